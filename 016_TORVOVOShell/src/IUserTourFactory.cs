@@ -1,0 +1,11 @@
+using TORVOVO.Presentation;
+
+namespace TORVOVO.Shell
+{
+    public interface IUserTourFactory
+    {
+        string Name { get; }
+
+        AbstractUserTour CreateTour();
+    }
+}

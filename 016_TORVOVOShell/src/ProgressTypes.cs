@@ -1,0 +1,8 @@
+namespace TORVOVO.Shell
+{
+    public enum ProgressTypes
+    {
+        Installing,
+        Configuring
+    }
+}

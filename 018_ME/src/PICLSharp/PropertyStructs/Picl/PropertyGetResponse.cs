@@ -1,0 +1,37 @@
+using System.Runtime.Serialization;
+
+namespace PICLSharp.PropertyStructs.Picl
+{
+    /// <summary>
+    /// Status is expected to hold one of the constants below. The text is compared as written,
+    /// spaces included.
+    /// </summary>
+    [DataContract]
+    public struct PropertyGetResponse
+    {
+        public const string Successful = "Successful";
+        public const string PropertyNotFound = "Property Not Found";
+        public const string PropertyNoLongerAvailable = "Property No Longer Available";
+
+        [DataMember]
+        public string Component { get; set; }
+
+        [DataMember]
+        public string ComponentString { get; set; }
+
+        [DataMember]
+        public string GUID { get; set; }
+
+        [DataMember]
+        public string GroupString { get; set; }
+
+        [DataMember]
+        public string NameString { get; set; }
+
+        [DataMember]
+        public string Value { get; set; }
+
+        [DataMember]
+        public string Status { get; set; }
+    }
+}

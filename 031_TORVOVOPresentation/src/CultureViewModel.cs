@@ -1,0 +1,43 @@
+using System.Globalization;
+
+namespace TORVOVO.Presentation
+{
+	/// <summary>
+	/// Wraps a CultureInfo together with a display name; equality and hashing come from the culture
+	/// alone, ignoring DisplayName.
+	/// </summary>
+	public class CultureViewModel
+	{
+	    // Properties //
+		public CultureInfo CultureInfo { get; set; }
+		public string DisplayName { get; set; }
+		public string Name
+		{
+			get { return CultureInfo.Name; }
+		}
+
+	    // Constructor //
+		public CultureViewModel(CultureInfo cultureInfo)
+		{
+			CultureInfo = cultureInfo;
+		}
+
+	    // Overridden Methods //
+		public override bool Equals(object obj)
+		{
+			// The cast throws InvalidCastException for other types, and a null argument throws
+			// NullReferenceException.
+			return CultureInfo.Equals(((CultureViewModel)obj).CultureInfo);
+		}
+
+		public override int GetHashCode()
+		{
+			return CultureInfo.GetHashCode();
+		}
+
+		public override string ToString()
+		{
+			return CultureInfo.ToString();
+		}
+	}
+}

@@ -1,0 +1,26 @@
+namespace TORVOVO.Presentation
+{
+	/// <summary>
+	/// Enum representing the items categories of the printer combo-box
+	/// as defined in the GlobalMenu.xml resource dictionary
+	/// </summary>
+	public enum PrinterComboBoxGroup
+	{
+		/// <summary>
+		/// The printers listed here are those we persist in the DB.
+		/// </summary>
+		MyPrinters,
+		/// <summary>
+		/// System printers installed on the user's PC that are not in the first list. 
+		/// </summary>
+		MySystemPrinters,
+		/// <summary>
+		/// Syranex printers that we have but we don't have the user's in the database.
+		/// </summary>
+		OtherSyranexPrinters,
+		/// <summary>
+		/// Text signaling the user that they don't have any printer.
+		/// </summary>
+		NoPrinter,
+	};
+}

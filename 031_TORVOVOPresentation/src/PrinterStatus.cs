@@ -1,0 +1,20 @@
+namespace TORVOVO.Presentation
+{
+	/// <summary>
+	/// Enum representing the status of the items of the printer combo-box
+	/// as defined in the GlobalMenu.xml resource dictionary
+	/// </summary>
+	public enum PrinterStatus
+	{
+		/// <summary>
+		/// Online and Offline are set only after the printer's status has been checked; until then
+		/// a printer stays Unknown.
+		/// </summary>
+		Online,
+		Offline,
+		/// <summary>
+		/// Used when we haven't checked the status of the printer.
+		/// </summary>
+		Unknown,
+	};
+}

@@ -1,0 +1,11 @@
+namespace PrintEngine.PrinterServices.SyranexJ4000
+{
+    /// <summary>
+    /// Separate from the Caltenor CartridgeType; that enum adds the value 2.
+    /// </summary>
+    public enum CartridgeType
+    {
+        Unknown = 0,
+        StandardSyranex = 1,
+    }
+}

@@ -1,0 +1,12 @@
+// ReSharper disable once CheckNamespace
+namespace ZalvoLio
+{
+    /// <summary>
+    /// No member is 0, so a default-initialised field holds neither value.
+    /// </summary>
+    public enum ShapeType
+    {
+        Rectangle = 1,
+        Oval      = 2,
+    }
+}

@@ -1,0 +1,40 @@
+using TORVOVO.Core.Application;
+
+namespace TORVOVO.Grandfathering
+{
+    /// <summary>
+    /// Fixed credentials and module file name for the CLP rollform pipe marker edition.
+    /// </summary>
+    public class ClpRollformPipeMarkerGrandfatheringCredentials : IGrandfatheringCredentials
+    {
+        public string ApplicationId
+        {
+            // Must match the factory key, so it reuses the same application constant.
+            get { return ApplicationConstants.CLPROLLFORM_PIPEMARKER_APP_NAME; }
+        }
+
+        public string AssemblyFileName
+        {
+            get
+            {
+                return "TORVOVO.ClpRollformPipeMarker.App.dll";
+            }
+        }
+
+        public string GrandfatherPassword
+        {
+            get
+            {
+                return "<GRANDFATHER_PASSWORD>";
+            }
+        }
+
+        public int GrandfatherUserID
+        {
+            get
+            {
+                return 3117422;
+            }
+        }
+    }
+}

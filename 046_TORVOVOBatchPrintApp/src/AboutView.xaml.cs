@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace TORVOVO.BatchPrint.App
+{
+    /// <summary>
+    /// Interaction logic for AboutView.xaml
+    /// </summary>
+    public partial class AboutView : UserControl
+    {
+        /// <summary>
+        /// Empty view; it only loads its XAML.
+        /// </summary>
+        public AboutView()
+        {
+            InitializeComponent();
+        }
+    }
+}

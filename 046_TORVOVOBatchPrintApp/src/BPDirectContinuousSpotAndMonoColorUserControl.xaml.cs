@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+
+namespace TORVOVO.BatchPrint.App
+{
+    /// <summary>
+    /// Interaction logic for BPDirectContinuousSpotAndMonoColorUserControl.xaml
+    /// </summary>
+    public partial class BPDirectContinuousSpotAndMonoColorUserControl : UserControl
+    {
+        /// <summary>
+        /// Layout-only view for this mode; the constructor just loads the XAML, which holds one
+        /// image named FlashAccessoryInfom.
+        /// </summary>
+        public BPDirectContinuousSpotAndMonoColorUserControl()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

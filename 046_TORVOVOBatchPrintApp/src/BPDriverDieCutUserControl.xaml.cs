@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+
+namespace TORVOVO.BatchPrint.App
+{
+    /// <summary>
+    /// Interaction logic for BPDriverDieCutUserControl.xaml
+    /// </summary>
+    public partial class BPDriverDieCutUserControl : UserControl
+    {
+        /// <summary>
+        /// Layout-only view for this mode; the XAML is an empty grid and the constructor just loads
+        /// it.
+        /// </summary>
+        public BPDriverDieCutUserControl()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

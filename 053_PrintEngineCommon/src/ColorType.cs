@@ -1,0 +1,21 @@
+namespace PrintEngine.Common
+{
+    /// <summary>Defines the color type that may be found within a design.</summary>
+    public enum ColorType
+    {
+        /// <summary>Monochrome</summary>
+        Monochrome,
+
+        /// <summary>Spot color</summary>
+        SpotColor,
+
+        /// <summary>4as color</summary>
+        FullColor,
+
+        /// <summary>Color type not yet set</summary>
+        NotSet,
+
+        /// <summary>Alternate color</summary>
+        AlternateColor,
+    }
+}

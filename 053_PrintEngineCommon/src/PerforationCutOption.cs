@@ -1,0 +1,25 @@
+namespace PrintEngine.Common
+{
+    /// <summary>This enumeration allow users to configure perforation and cut behavior of printers 
+    /// at the end of a single job.</summary>
+    public enum PerforationCutOption
+    {
+        /// <summary>Perforation cut at end of every label row.</summary>
+        EndOfLabelRow,
+        
+        /// <summary>Perforation then cut at the end of the whole job.</summary>
+        EndOfJob,
+        
+        /// <summary>Perforation cuts at indexes, not cut at the end of the job.</summary>
+        PerfCutAfterIndexAndPerfCutAtEnd,
+        
+        /// <summary>Perforation cuts at indexes, and cut at the end of the job.</summary>
+        PerfCutAfterIndexAndFullCutAtEnd,
+        
+        /// <summary>Perforation cuts and cuts at indexes, and cut at the end of the job.</summary>
+        PerfCutAndFullCutAfterIndexAndFullCutAtEnd,
+
+        /// <summary>Never cut.</summary>
+        Never
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace PrintEngine.Common
+{
+    /// <summary>
+    /// Describes a print job error that may occur while printing a label.
+    /// </summary>
+    [Flags]
+    public enum PrintJobErrors
+    {
+        /// <summary>No error occurred.</summary>
+        NoError = 0,
+
+        /// <summary>Device-dependent status information could not be retrieved from printer.</summary>
+        NoBidiDataGotten = 1,
+
+        /// <summary>Label is wider than the installed supply.</summary>
+        LabelIsWiderThanInstalledSupply = 2,
+
+        /// <summary>Label is longer than the installed supply.</summary>
+        LabelIsLongerThanInstalledSupply = 4
+    }
+}

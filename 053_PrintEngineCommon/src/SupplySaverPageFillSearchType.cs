@@ -1,0 +1,11 @@
+namespace PrintEngine.Common
+{
+    /// <summary>Type of search used when filling a page with labels.</summary>
+    public enum SupplySaverPageFillSearchType
+    {
+        /// <summary>Assign sequencial values of a template to a page.</summary>
+        UseInOrder,
+        /// <summary>Search for the best instance of the reference template that could fit in a page</summary>
+        UseLargestOne,
+    }
+}

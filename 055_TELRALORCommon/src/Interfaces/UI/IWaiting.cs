@@ -1,0 +1,10 @@
+namespace TELRALOR.Common.Interfaces.UI
+{
+   /// <summary>
+   /// Message shown while busy.
+   /// </summary>
+   public interface IWaiting
+   {
+      string WaitingMessage { get; }
+   }
+}

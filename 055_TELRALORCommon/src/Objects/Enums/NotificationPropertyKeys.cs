@@ -1,0 +1,13 @@
+namespace TELRALOR.Common.Objects.Enums
+{
+   /// <summary>
+   /// Supply or area a notification concerns.
+   /// </summary>
+   public enum NotificationPropertyKeys
+   {
+      CMY,
+      MONO,
+      Substrate,
+      General
+   }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace TELRALOR.Common.Objects.Events
+{
+    /// <summary>
+    /// Has no payload; subscribers must fetch the notification themselves.
+    /// </summary>
+    internal class NotificationAvailableEvent : PubSubEvent
+    {
+    }
+}

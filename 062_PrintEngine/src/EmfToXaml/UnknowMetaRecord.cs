@@ -1,0 +1,10 @@
+	
+namespace EmfToXaml
+{
+    /// <summary>
+    /// A unknown meta record.
+    /// </summary>
+    public class UnknowMetaRecord : EmfMetaRecord
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace PrintEngine.UDF.Enumerations
+{
+	/// <summary>
+	/// Weeding options for cut output.
+	/// </summary>
+	public enum WeedingType
+	{
+		NoWeeding,
+		WeedLine, 
+		WeedObject
+	}
+}

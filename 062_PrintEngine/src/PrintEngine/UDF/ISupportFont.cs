@@ -1,0 +1,10 @@
+namespace PrintEngine.UDF
+{
+    /// <summary>
+    /// An entity that can report the font it uses.
+    /// </summary>
+    public interface ISupportFont
+    {
+        UdfFont GetFont();
+    }
+}

@@ -1,0 +1,218 @@
+using PrintEngine.UDF.Enumerations;
+using System.ComponentModel;
+
+namespace PrintEngine.UDF
+{
+    /// <summary>
+    /// Values are shown through the localizing converter, so renaming a member affects its display
+    /// text.
+    /// </summary>
+    [TypeConverter(typeof (UDFEnumLocalizeConverter))]
+    public enum LabelProcessingDirection
+    {
+        Horizontal,
+        Vertical
+    }
+
+    public enum ObjectCopyLayoutType
+    {
+        AllLabels,
+        AllLabelsEveryX,
+        DiscreteSet
+    }
+
+    public enum ObjectSlant
+    {
+        SlantNeeded,
+        RotationNeeded
+    }
+
+    public enum PageOrientation
+    {
+        Default,
+        Portrait,
+        Landscape
+    }
+
+    /// <summary>
+    /// Placement point on an entity; stored designs may hold these values by position, so keep the
+    /// member order.
+    /// </summary>
+    public enum PositionPoint
+    {
+        None,
+        TopLeft,
+        TopLeftInner,
+        TopMiddle,
+        TopRight,
+        TopRightInner,
+        MiddleLeft,
+        MiddleRight,
+        BottomLeft,
+        BottomLeftInner,
+        BottomMiddle,
+        BottomRight,
+        BottomRightInner,
+        BaseLeft,
+        /// <summary>
+        /// Inner points use character offsets rather than the bounding rectangle.
+        /// </summary>
+        BaseLeftInner, // for characters, offsets only, e.g. top of T
+        BaseMiddle,
+        BaseRight,
+        BaseRightInner, // see above
+        TopOfCharLeft, // for characters, caps height
+        TopOfCharLeftInner, // for characters, caps height
+        TopOfCharRight, // for characters, caps height
+        TopOfCharRightInner, // for characters, caps height
+        BottomOfDescenderLeft, // for characters, offsets only, e.g. bottom of p
+        BottomOfDescenderLeftInner, // for characters, offsets only, e.g. bottom of p
+        BottomOfDescenderRight, // for characters, offsets only, e.g. bottom of p
+        BottomOfDescenderRightInner, // for characters, offsets only, e.g. bottom of p
+        TopOfNotchLeft, //  for characters, offsets only, e.g. top of T (serif part)
+        TopOfNotchRight, //  for characters, offsets only, e.g. top of T (serif part)
+        /// <summary>
+        /// HR points mirror the plain points but allow fractional width and height.
+        /// </summary>
+        HRTopLeft, //High Resolution(HR) points for handling decimal width and height points
+        HRTopLeftInner,
+        HRTopMiddle,
+        HRTopRight,
+        HRTopRightInner,
+        HRMiddleLeft,
+        HRMiddleRight,
+        HRBottomLeft,
+        HRBottomLeftInner,
+        HRBottomMiddle,
+        HRBottomRight,
+        HRBottomRightInner,
+        HRBaseLeft,
+        HRBaseLeftInner,            // offsets only, e.g. top of T
+        HRBaseMiddle,
+        HRBaseRight,
+        HRBaseRightInner,           // see above
+        HRBottomOfDescenderLeft,        // offsets only, e.g. bottom of p
+        HRBottomOfDescenderLeftInner,   // offsets only, e.g. bottom of p
+        HRBottomOfDescenderRight,       // offsets only, e.g. bottom of p
+        HRBottomOfDescenderRightInner,  // offsets only, e.g. bottom of p
+        HRTopOfNotchLeft, //  offsets only, e.g. top of T (serif part)
+        HRTopOfNotchRight, //  offsets only, e.g. top of T (serif part)
+        Center,
+        /// <summary>
+        /// Members before LAST form the range to enumerate; members after it are context based.
+        /// </summary>
+        LAST,             // LAST has no meaning in UDF except as a placeholder to limit the items when enumerating through the enum
+
+        // Placement points based on context instead of rectangle size
+        BeginMiddle, // Left Start
+
+        EndMiddle, // Right Start
+
+        BeginInnerMiddle, // Left End
+
+        EndInnerMiddle, // Right End
+
+        // Followings are Context Based Placement Points and will provide information for context based scale and resize during label fitment
+        BeginLeft, // Left - context start,  default vertical top, can be vertical bottom for appropriate label, can be left
+        BeginRight, // Right - context start,  default vertical top, can be vertical bottom for appropriate label, can be left
+        EndLeft, // Left - context end, default vertical bottom, can be vertical top for appropriate label
+        EndRight, // Right - context end, default vertical bottom, can be vertical top for appropriate label
+
+        /// <summary>
+        /// Used when none of the other points applies to the entity.
+        /// </summary>
+        Free //when there is no valid point for the entity
+    }
+
+    /// <summary>
+    /// QR code error correction levels, from lowest (L) to highest (H).
+    /// </summary>
+    public enum QRErrorCorrection
+    {
+        L,
+        M,
+        Q,
+        H
+    }
+
+    /// <summary>
+    /// Which resize handles an entity offers in the designer.
+    /// </summary>
+    public enum ResizeHandleType
+    {
+        Both,
+        HorizontalOnly,
+        VerticalOnly,
+        RightOnly,
+        DownOnly,
+        DownAndRightOnly,
+        None
+    }
+
+    /// <summary>
+    /// How RFID input data is read: as ASCII text or as hexadecimal.
+    /// </summary>
+    public enum RfidInputDataType
+    {
+        Ascii,
+        Hex
+    }
+
+    /// <summary>
+    /// Lock state to apply to an RFID tag.
+    /// </summary>
+    public enum RfidSecurityType
+    {
+        Open,
+        Lock,
+        Unlock,
+        PermaLock,
+        PermaUnlock
+    }
+
+    public enum SizingType
+    {
+        KeepOriginalSize,
+        AllowSizing,
+        AllowStretching
+    }
+
+    public enum StartLabelPos
+    {
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        BottomRight
+    }
+
+    /// <summary>
+    /// Kept only so that older design files still deserialize; the explicit numbers must not
+    /// change.
+    /// </summary>
+    [System.Obsolete("Class obsolete - do not use. Class is saved for the deserialization of older design files.")]
+    public enum SubWizardType
+    {
+        None = 0,
+        LM110Block = 1,
+        Datacomm = 2,
+        Fusebox = 3
+    }
+
+    /// <summary>
+    /// Explicit values must not change, since they may be stored in design files.
+    /// </summary>
+    public enum Type110Block
+    {
+        Backbone = 0,
+        Horizontal = 1
+    }
+
+	/// <summary>
+	/// Explicit values must not change, since they may be stored in design files.
+	/// </summary>
+	public enum VisualElementType
+	{
+		Text = 0,
+		Barcode = 1
+   }
+}
