@@ -1,6 +1,6 @@
 using System;
 
-namespace ME.MonitoringEngineShared.Logging;
+namespace PrintEngine.Logging;
 
 // this is a default logger for process that don't use external logger. it's not ver user friendly so it is preferred to suppoly external logger when possible
 public sealed class DefaultLogger : ILogger

@@ -1,6 +1,6 @@
 using System;
 
-namespace ME.MonitoringEngineShared.Logging
+namespace PrintEngine.Logging
 {
   /// <summary>
   /// Each IsXEnabled check lets callers skip building costly messages. The Format methods take a

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Reflection;
 using log4net;
 
-namespace ME.MonitoringEngineShared.Logging;
+namespace PrintEngine.Logging;
 
 /// <summary>
 /// ILogger adapter over log4net. Every message is prefixed with the caller's class, method and line

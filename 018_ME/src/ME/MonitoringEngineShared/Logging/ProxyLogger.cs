@@ -1,6 +1,6 @@
 using System;
 
-namespace ME.MonitoringEngineShared.Logging;
+namespace PrintEngine.Logging;
 
 /// <summary>
 /// Global access point for the active ILogger. It falls back to DefaultLogger until Configure is

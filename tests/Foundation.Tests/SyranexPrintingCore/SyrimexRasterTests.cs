@@ -1,0 +1,52 @@
+using System;
+using Syranex.Printing.Core;
+using Xunit;
+
+namespace Foundation.Tests.SyranexPrintingCore
+{
+    public class SyrimexRasterTests
+    {
+        private static uint ReadUInt32(byte[] b, int offset) =>
+            (uint)(b[offset] << 24 | b[offset + 1] << 16 | b[offset + 2] << 8 | b[offset + 3]);
+
+        [Fact]
+        public void HeaderCarriesThePageConfigBigEndian()
+        {
+            var header = SyrimexHeaderBuilder.Build(new SyrimexPageConfig
+            {
+                Width = 100, Height = 50, DpiX = 300, DpiY = 300, NumCopies = -2, CutMode = CutMode.AfterPage, Quality = "Draft"
+            });
+
+            Assert.Equal(SyrimexConstants.HeaderSize, header.Length);
+            Assert.Equal("SyrimexRaster", System.Text.Encoding.ASCII.GetString(header, 0, 13));
+            Assert.Equal(0, header[13]);
+            Assert.Equal(100u, ReadUInt32(header, SyrimexConstants.OffsetWidth));
+            Assert.Equal(300u, ReadUInt32(header, SyrimexConstants.OffsetHWResolutionX));
+            Assert.Equal(4u, ReadUInt32(header, SyrimexConstants.OffsetCutMedia));
+            Assert.Equal(0u, ReadUInt32(header, SyrimexConstants.OffsetNumCopies));
+            Assert.Equal((uint)SyrimexConstants.PrintQuality.Draft, ReadUInt32(header, SyrimexConstants.OffsetPrintQuality));
+            Assert.Equal(300u, ReadUInt32(header, SyrimexConstants.OffsetBytesPerLine));
+        }
+
+        [Fact]
+        public void QualityOtherThanDefaultOrDraftIsHighWithVendorOptimize()
+        {
+            Assert.Equal(((uint)SyrimexConstants.PrintQuality.High, "syranex-Photo"), SyrimexHeaderBuilder.MapQualityStringToSyrimexValues("Photo"));
+            Assert.Equal(((uint)SyrimexConstants.PrintQuality.Normal, ""), SyrimexHeaderBuilder.MapQualityStringToSyrimexValues(null));
+        }
+
+        [Fact]
+        public void CompressEncodesRowRepeatsRunsAndLiterals()
+        {
+            // Two identical rows of 4 pixels: three red pixels then one blue.
+            byte[] row = { 255, 0, 0, 255, 0, 0, 255, 0, 0, 0, 0, 255 };
+            var raw = new byte[row.Length * 2];
+            Buffer.BlockCopy(row, 0, raw, 0, row.Length);
+            Buffer.BlockCopy(row, 0, raw, row.Length, row.Length);
+
+            var packed = RlePackBits.Compress(raw, 4, 2);
+
+            Assert.Equal(new byte[] { 1, 2, 255, 0, 0, 0, 0, 0, 255 }, packed);
+        }
+    }
+}
