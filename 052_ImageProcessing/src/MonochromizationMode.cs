@@ -7,6 +7,11 @@ namespace ImageProcessing
 	{
 		Legacy,
 		BinaryThreshold,
-		BinaryDitherFS
+		BinaryDitherFS,
+		// Names the callers (054, 062) store and select by; None leaves the image as it is.
+		None,
+		Threshold,
+		LumThreshold,
+		MatrixDiscovery
 	}
 }

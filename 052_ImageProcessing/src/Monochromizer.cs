@@ -42,12 +42,12 @@ namespace ImageProcessing
             if (mode == MonochromizationMode.None)
                 return retImageData;
 
-            if (mode == MonochromizationMode.BinaryThreshold)
+            if (mode == MonochromizationMode.BinaryThreshold || mode == MonochromizationMode.Threshold || mode == MonochromizationMode.LumThreshold)
             {
                 var binThresholdImpl = new BinaryThresholdImplementation(processParameters);
                 RowParallelHelper.IterateRows(_parallelConfig, retImageData, pixelWidth, pixelHeight, binThresholdImpl.Execute);
             }
-            else if (mode == MonochromizationMode.BinaryDitherFS)
+            else if (mode == MonochromizationMode.BinaryDitherFS || mode == MonochromizationMode.MatrixDiscovery)
             {
                 // Alpha is cleared to opaque before dithering, so the diffusion step only sees
                 // colour channels.
