@@ -15,6 +15,12 @@ namespace AppStoreServiceDtos
         [EnumMember]
         Firmware = 0x1,      // YB updates are an "addition" to the Firmware. In order to install a YB update you need to install Firmware
         [EnumMember]
-        YB = 0x2             // Firmware Update requires a reboot
+        YB = 0x2,            // Firmware Update requires a reboot
+        [EnumMember]
+        Manual = 0x4,
+        // Names the network printers app uses for the values above; they are not part of the wire contract.
+        FIRMWARE = Firmware,
+        LabelLibrary = YB,
+        FirmwareAndLabelLibrary = Firmware | YB
     }
 }

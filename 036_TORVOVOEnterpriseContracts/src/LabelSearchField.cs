@@ -22,6 +22,7 @@ namespace TORVOVO.Enterprise.Contracts
         FullName,
         Keywords,
         Site,
-        UserId
+        UserId,
+        Name
     }
 }
