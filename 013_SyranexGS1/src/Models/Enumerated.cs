@@ -32,7 +32,7 @@ namespace Syranex.GS1.Models
     public enum Gs1StringParseStatus
     {
         /// <summary>Successfully parsed the entire string</summary>
-        Success,
+        FullRead,
         /// <summary>Partially parsed - invalid element encountered mid-stream</summary>
         PartialRead,
         /// <summary>Input was not a GS1 string</summary>

@@ -98,7 +98,7 @@ namespace Syranex.GS1.Services
                 charactersText);
         }
 
-        public (int min, int max) GetAllowedCharsRange(ElementString elementString)
+        public (int resultMin, int resultMax) GetAllowedCharsRange(ElementString elementString)
         {
             return _validator.GetAllowedCharsRange(elementString);
         }
@@ -134,7 +134,7 @@ namespace Syranex.GS1.Services
         }
 
         /// <inheritdoc />
-        public (bool isValid, string singleErrorMessage, string lineErrorMessages)
+        public (bool isValid, string errorMessage, string fieldIdentifier)
             ValidateCompleteStringDetailed(
                 IList<Gs1ElementStringData> elementStrings,
                 CultureInfo culture = null)
@@ -143,7 +143,7 @@ namespace Syranex.GS1.Services
         }
 
         /// <inheritdoc />
-        public (bool isValid, string singleErrorMessage, string lineErrorMessages, bool usedDefaultUntranslatedError)
+        public (bool isValid, string errorMessage, string fieldIdentifier, bool wasTranslated)
             ValidateCompleteStringDetailedWithDefaultUntranslatedError(
                 IList<Gs1ElementStringData> elementStrings,
                 CultureInfo culture = null)
@@ -153,7 +153,7 @@ namespace Syranex.GS1.Services
                 culture);
         }
 
-        public (bool isValid, string singleErrorMessage, string lineErrorMessages, bool usedDefaultUntranslatedError)
+        public (bool isValid, string errorMessage, string fieldIdentifier, bool wasTranslated)
             ValidateCompleteStringDetailedWithDefaultUntranslatedErrorByCultureName(
                 IList<Gs1ElementStringData> elementStrings,
                 string cultureName)
@@ -229,6 +229,10 @@ namespace Syranex.GS1.Services
                         new[] { new Gs1ElementValidationError(Gs1ElementValidationErrorCode.ValueRequired) });
                 }
                 result = paddedStrings[0].Value;
+            }
+            else if (!string.IsNullOrWhiteSpace(digitalLinkBaseUrl))
+            {
+                result = BuildDigitalLinkUri(paddedStrings, digitalLinkBaseUrl);
             }
             else
             {
