@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Commands;
-using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 using PICLSharp;
 
 namespace ME.MonitoringEngine {

@@ -1,7 +1,7 @@
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Commands;
-using ME.MonitoringEngineShared.Logging;
-using ME.MonitoringEngineShared.PropertyKeys;
+using PrintEngine.Logging;
+using static ME.MonitoringEngineShared.PropertyKeys;
 using PICLSharp;
 using PICLSharp.PropertyStructs.Picl;
 using System;
@@ -22,7 +22,7 @@ using PiclLiteStructs = PICLSharp.PropertyStructs.PiclLite;
 namespace ME.MonitoringEngine
 {
     [Serializable]
-    public class MonitoringEngineService : IMonitoringEngineService
+    public class MonitoringEngineService : IMonitoringEngineService_1
     {
         public static MonitoringEngineService Instance { get { return _instance; } }
 
@@ -172,13 +172,13 @@ namespace ME.MonitoringEngine
 
         /// <summary>
         /// A new client id is always created, whatever id came in, and the stored callback is null
-        /// when the object is not an IMonitoringEngineServiceCallback.
+        /// when the object is not an IMonitoringEngineServiceCallback_1.
         /// </summary>
         private static bool ConnectToMonitoringService(AppDomainClientIdentifier appDomainClientId, AppDomainClientContext appDomainClientState, ConnectToMonitoringServiceCommand commandArguments, MarshalByRefObject applicationCallback, out string commandResultsTypeId, out byte[] commandResultsAsJsonBytes)
         {
             var appDomainSessionId = Interlocked.Increment(ref _nextAppDomainSessionId);
             appDomainClientId = new AppDomainClientIdentifier(Guid.NewGuid(), appDomainSessionId);
-            _appDomainClients[appDomainClientId] = new AppDomainClientContext(appDomainClientId, commandArguments.AppName, commandArguments.ConnectionName, applicationCallback as IMonitoringEngineServiceCallback);
+            _appDomainClients[appDomainClientId] = new AppDomainClientContext(appDomainClientId, commandArguments.AppName, commandArguments.ConnectionName, applicationCallback as IMonitoringEngineServiceCallback_1);
 
             commandResultsTypeId = "ConnectToMonitoringEngineServiceCommandResultTypeId";
             commandResultsAsJsonBytes = new ConnectToMonitoringEngineServiceCommandResult(appDomainClientId).Serialize();

@@ -1,5 +1,5 @@
 using ME.MonitoringEngineShared;
-using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 using System;
 using System.Runtime.Remoting;
 using System.Security.Permissions;

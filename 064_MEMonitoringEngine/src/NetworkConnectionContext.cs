@@ -10,7 +10,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 using static PICLSharp.PiclObjectHelper;
+using PropertyStructs = PICLSharp.PropertyStructs;
 
 namespace ME.MonitoringEngine
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Remoting.Messaging;
 using System.Threading;
 using ME.MonitoringEngineShared;
-using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 
 namespace ME.MonitoringEngine
 {

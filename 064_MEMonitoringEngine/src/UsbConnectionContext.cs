@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 using PICLSharp;
 using PICLSharp.PropertyStructs.PiclLite;
 using WinUSBNet;

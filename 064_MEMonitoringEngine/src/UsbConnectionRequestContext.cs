@@ -1,4 +1,3 @@
-using ME.MonitoringEngineApi._1;
 using ME.MonitoringEngineShared;
 using System;
 

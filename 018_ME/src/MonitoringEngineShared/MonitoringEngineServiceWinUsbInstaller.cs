@@ -1,4 +1,4 @@
-using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 using System;
 using System.Diagnostics;
 using System.IO;

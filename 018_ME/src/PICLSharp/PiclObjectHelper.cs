@@ -24,6 +24,13 @@ namespace PICLSharp
             }
             return true;
         }
+        /// <summary>
+        /// Frames this envelope as its own type (PiclObject or PiclLiteObject).
+        /// </summary>
+        public byte[] ToByteArray(byte[] identifierGuid)
+        {
+            return this is PiclLiteObject ? ToByteArray<PiclLiteObject>(identifierGuid) : ToByteArray<PiclObject>(identifierGuid);
+        }
         public byte[] ToByteArray<T>(byte[] identifierGuid)
         {
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(T));

@@ -15,6 +15,10 @@ namespace mscoree
   [TypeIdentifier]
   public interface ICorRuntimeHost
   {
+    // The eleven methods before EnumDomains (CreateLogicalThreadState .. GetDefaultDomain) are
+    // not called; the gap keeps EnumDomains at its place in the COM vtable.
+    void _VtblGap1_11();
+
     [MethodImpl(MethodImplOptions.InternalCall)]
     void EnumDomains(out IntPtr hEnum);
 

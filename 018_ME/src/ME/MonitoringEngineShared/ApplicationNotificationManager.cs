@@ -138,7 +138,7 @@ namespace ME.MonitoringEngineShared
                         }
                         catch (Exception ex)
                         {
-                            Logging.ProxyLogger.Instance.Debug(ex);
+                            PrintEngine.Logging.ProxyLogger.Instance.Debug(ex);
                         }
                     }
                 }
@@ -167,7 +167,7 @@ namespace ME.MonitoringEngineShared
                         }
                         catch (Exception ex)
                         {
-                            Logging.ProxyLogger.Instance.Debug(ex);
+                            PrintEngine.Logging.ProxyLogger.Instance.Debug(ex);
                         }
                     }
                 }

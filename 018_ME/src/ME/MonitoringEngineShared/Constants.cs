@@ -16,7 +16,9 @@ namespace ME.MonitoringEngineShared
   {
     NotSet = 1,
     Standard = 2,
-    DirectQuery = 3
+    DirectQuery = 3,
+    Once = 4,
+    AlwaysOn = 5
   }
 
   /// <summary>

@@ -169,7 +169,7 @@ namespace ME.MonitoringEngineShared
                     }
                     catch (Exception ex)
                     {
-                        Logging.ProxyLogger.Instance.Debug(ex);
+                        PrintEngine.Logging.ProxyLogger.Instance.Debug(ex);
                     }
                 }
             }
@@ -200,7 +200,7 @@ namespace ME.MonitoringEngineShared
                     }
                     catch (Exception ex)
                     {
-                        Logging.ProxyLogger.Instance.Debug(ex);
+                        PrintEngine.Logging.ProxyLogger.Instance.Debug(ex);
                     }
                 }
             }

@@ -182,7 +182,7 @@ namespace ME.MonitoringEngineShared
             }
             catch (Exception ex)
             {
-                Logging.ProxyLogger.Instance.Error(ex);
+                PrintEngine.Logging.ProxyLogger.Instance.Error(ex);
             }
             finally
             {
@@ -194,7 +194,7 @@ namespace ME.MonitoringEngineShared
                 }
                 catch (Exception ex)
                 {
-                    Logging.ProxyLogger.Instance.Debug(ex);
+                    PrintEngine.Logging.ProxyLogger.Instance.Debug(ex);
                 }
 
                 _monitoringEngineServiceInterface = null;

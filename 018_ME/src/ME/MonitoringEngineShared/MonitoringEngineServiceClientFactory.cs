@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 using ME.MonitoringEngineShared.Commands;
 
 namespace ME.MonitoringEngineShared

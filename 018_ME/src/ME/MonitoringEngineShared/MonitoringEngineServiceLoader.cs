@@ -1,4 +1,4 @@
-using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 using mscoree;
 using System;
 using System.Collections.Generic;
@@ -17,7 +17,7 @@ namespace ME.MonitoringEngineShared
     {
         const string MonitoringEngineServiceAppDomainFriendlyName = "_syranex._monitoring_engine_service._appdomain";
         const string MonitoringEngineServiceMutexName = "_syranex._monitoring_engine_service._mutex";
-        const string MonitoringEngineServiceStubAssemblyName = @"ME.MonitoringEngineApi.1, Version=1.0.0.0, Culture=neutral, PublicKeyToken=d1b8b51a0c1937e0";
+        const string MonitoringEngineServiceStubAssemblyName = @"ME.MonitoringEngineApi.1, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null";
         const string MonitoringEngineServiceStubTypeName = @"ME.MonitoringEngineShared.MonitoringEngineServiceStub";
 
         static IMonitoringEngineService_1 _monitoringEngineInterface = null;
@@ -145,6 +145,8 @@ namespace ME.MonitoringEngineShared
         /// </summary>
         static AppDomain FindMonitoringEngineAppDomain()
         {
+            // Mono has no COM runtime host to list the domains with, so no engine domain is found.
+            if (Type.GetType("Mono.Runtime") != null) return null;
             ICorRuntimeHost runtimeInterface = null;
             try
             {

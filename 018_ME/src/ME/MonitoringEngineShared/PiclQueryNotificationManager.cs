@@ -4,7 +4,7 @@ using System.Runtime.Remoting;
 using System.Collections.Generic;
 using System.Security.Permissions;
 
-using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 using ME.MonitoringEngineShared.Commands;
 
 namespace ME.MonitoringEngineShared

@@ -14,7 +14,7 @@ public class GenericCommandResult : SerializedJsonObjectBase<GenericCommandResul
     /// <summary>
     /// errors may be null or empty, and nothing here checks it. Info defaults to an empty string.
     /// </summary>
-    public GenericCommandResult(string[] errors, string warning, string info = "")
+    public GenericCommandResult(string[] errors = null, string warning = null, string info = "")
     {
         Version = 1;
         Errors = errors;

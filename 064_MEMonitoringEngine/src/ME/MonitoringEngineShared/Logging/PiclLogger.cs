@@ -5,6 +5,7 @@ using System.Linq;
 using PICLSharp;
 using PICLSharp.PropertyStructs.Picl;
 using ME.MonitoringEngineShared.Logging;
+using PrintEngine.Logging;
 
 namespace ME.MonitoringEngineShared.Logging {
 

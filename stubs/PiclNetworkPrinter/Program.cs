@@ -1,0 +1,18 @@
+// Stand-in network PICL printer, run on its own: listens where App.config says until Enter.
+using System;
+
+namespace PiclNetworkPrinter
+{
+    public static class Program
+    {
+        public static void Main()
+        {
+            using (var printer = PiclPrinter.FromSettings())
+            {
+                printer.Start();
+                Console.WriteLine("PICL printer stand-in listening on {0}:{1}; Enter stops it.", printer.Host, printer.Port);
+                Console.ReadLine();
+            }
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Threading;
+using ME.MonitoringEngineShared;
+using ME.MonitoringEngineShared.Commands;
+using Xunit;
+
+namespace MonitoringEngine.Tests
+{
+    public class DeliveryTests
+    {
+        const string PrintSpooler = "90AF7DE7-6DB1-45AF-A46F-C66605612E61";
+        const string AllJobsGroup = "D3BDA7E5-BDC4-46E4-85F9-286A2602048D";
+
+        static DeviceRecord Job(string name, string status)
+        {
+            return new DeviceRecord(PrintSpooler, AllJobsGroup + ":" + name, string.Empty, name, status);
+        }
+
+        [Fact]
+        public void PrintJobsListKeepsReportedJobsAndDropsFailedOnes()
+        {
+            var list = new PrintJobsList();
+            list.Update(new[] { Job("J1", "Successful"), Job("J2", "Successful"), new DeviceRecord("OtherComponent", AllJobsGroup + ":J3", string.Empty, "J3", "Successful") });
+            Assert.Equal(new[] { "J1", "J2" }, list.PrintJobs.Keys);
+
+            list.Update(new[] { Job("J1", "Property No Longer Available") });
+            Assert.Null(list.Find("J1"));
+            Assert.NotNull(list.Find("J2"));
+        }
+
+        [Fact]
+        public void ApplicationNotificationManagerQueuesConnectionIdsAndWakesOnlyOnFirst()
+        {
+            var manager = new ApplicationNotificationManager();
+            var wakeUps = 0;
+            manager.DeviceRecordsAvailableHandler = () => wakeUps++;
+            var client = new AppDomainClientIdentifier(Guid.NewGuid(), 1);
+            var first = new ConnectionIdentifier(Guid.NewGuid(), 2, ConnectionBehavior.Once);
+            var second = new ConnectionIdentifier(Guid.NewGuid(), 3, ConnectionBehavior.Once);
+
+            manager.HandleEvent(DeviceRecordsAvailableEvent.EventIdentifier, DeviceRecordsAvailableEvent.EventIdentifierTypeId, new DeviceRecordsAvailableEvent(client, first).Serialize());
+            manager.HandleEvent(DeviceRecordsAvailableEvent.EventIdentifier, DeviceRecordsAvailableEvent.EventIdentifierTypeId, new DeviceRecordsAvailableEvent(client, second).Serialize());
+            manager.HandleEvent(DeviceRecordsAvailableEvent.EventIdentifier, "UnknownTypeId", new DeviceRecordsAvailableEvent(client, second).Serialize());
+
+            Assert.Equal(1, wakeUps);
+            using (var wake = new ManualResetEvent(true))
+            {
+                Assert.Equal(first, manager.GetNextDeviceRecordsAvailableConnectionId(wake));
+                Assert.Equal(second, manager.GetNextDeviceRecordsAvailableConnectionId(wake));
+                Assert.Null(manager.GetNextDeviceRecordsAvailableConnectionId(wake));
+                Assert.False(wake.WaitOne(0));
+            }
+        }
+
+        [Fact]
+        public void PiclQueryNotificationManagerDropsEventsOutsideARun()
+        {
+            var responses = 0;
+            var manager = new PiclQueryNotificationManager(() => { }, () => responses++);
+            var requestId = new ConnectionIdentifier(Guid.NewGuid(), 7, ConnectionBehavior.DirectQuery);
+            var json = new RunPiclQueryResponseEvent(requestId, new byte[] { 1, 2, 3 }).Serialize();
+
+            manager.HandleEvent(RunPiclQueryResponseEvent.EventIdentifier, RunPiclQueryResponseEvent.EventIdentifierTypeId, json);
+            using (manager.Run())
+            using (var wake = new ManualResetEvent(true))
+            {
+                Assert.Null(manager.GetNextRunPiclQueryResponseEvent(wake));
+                manager.HandleEvent(RunPiclQueryResponseEvent.EventIdentifier, RunPiclQueryResponseEvent.EventIdentifierTypeId, json);
+
+                Assert.Equal(1, responses);
+                var queued = manager.GetNextRunPiclQueryResponseEvent(wake);
+                Assert.Equal(requestId, queued.ConnectionRequestId);
+                Assert.Equal(new byte[] { 1, 2, 3 }, queued.PiclResponseAsBytes);
+            }
+        }
+    }
+}
