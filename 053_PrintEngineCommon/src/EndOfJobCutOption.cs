@@ -17,6 +17,12 @@ namespace PrintEngine.Common
         /// <summary>Perforation cut at current index</summary>
         PerfAfterIndex,
         /// <summary>Perforation cut after current index and cut at the end of the job</summary>
-        PerfAndCutAfterIndexes
+        PerfAndCutAfterIndexes,
+        /// <summary>Cut after each media (per-printer registry setting, code 0)</summary>
+        CUT_AFTER_EACH_MEDIA,
+        /// <summary>Registry-setting name of <see cref="EndOfLabel"/> (code 1)</summary>
+        CUT_AFTER_EACH_LABEL = EndOfLabel,
+        /// <summary>Registry-setting name of <see cref="EndOfJob"/> (code 2)</summary>
+        CUT_AT_END_OF_JOB = EndOfJob
     }
 }

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 using System.Runtime.InteropServices;
+using PrintEngine.Common.Framework;
 using CM = PrintEngine.Common.Framework.Constants;
 using PrintEngine.Logging;
 

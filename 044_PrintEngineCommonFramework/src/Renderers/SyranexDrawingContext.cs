@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Media.Effects;
-using PE.Logging;
 
 namespace PrintEngine.Common.Framework.Renderers
 {

@@ -3,6 +3,7 @@ using CymeNia.UDF.DataAdapters;
 using CymeNia.UDF.LinkedData;
 using CymeNia.UDF.LinkedData.SchemeObjects;
 using System;
+using PrintEngine.Common;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;

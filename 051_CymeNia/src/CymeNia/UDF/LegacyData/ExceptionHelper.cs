@@ -5,10 +5,10 @@ using System.Security;
 using System.Threading;
 
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.Common
 {
 	/// <summary>
-	/// This is a duplicate of <code>PE.Common.ExceptionHelper</code> and was added to reduce assembly dependencies
+	/// Argument and state checks that throw with a formatted message.
 	/// </summary>
 	[Obsolete("This is a duplicate of PE.Common.ExceptionHelper and was added to reduce assembly dependencies")]
 	public static class ExceptionHelper

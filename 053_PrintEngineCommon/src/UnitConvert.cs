@@ -1,0 +1,18 @@
+// Written for the build: the defaults that the unit-conversion extension methods (053, 044, 021) fall back on.
+namespace PrintEngine.Common
+{
+    /// <summary>
+    /// Default values for unit conversions.
+    /// </summary>
+    public static class UnitConvert
+    {
+        /// <summary>Printer resolution, in dots per inch, used when no DPI is given.</summary>
+        public const double DefaultDpi = 300.0;
+
+        /// <summary>Number of decimals used for rounding and comparisons when none is given.</summary>
+        public const int DefaultPrecision = 3;
+
+        /// <summary>Part dimensions are stored in ten-thousandths of an inch.</summary>
+        public const int DefaultPartDimension = 10000;
+    }
+}
