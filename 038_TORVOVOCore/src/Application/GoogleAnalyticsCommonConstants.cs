@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using TORVOVO.Core.Services;
 using Link360.Common.Common.CenterLib.Services;
-using PE.Logging;
 
 namespace TORVOVO.Core.Application
 {

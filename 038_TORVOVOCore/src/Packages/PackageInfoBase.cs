@@ -132,6 +132,9 @@ namespace TORVOVO.Core.Packages
 
         private DateTime? GetReleaseDateFromAppFolder(string folder)
         {
+            // A manifest read from a stream has no folder, and so no release date.
+            if (folder == null) return null;
+
             // Only the first match is used when several DLLs fit the pattern. Throws if the folder
             // does not exist.
             var appFilename = Directory.EnumerateFiles(folder, "TORVOVO.*.App.dll").FirstOrDefault();
