@@ -52,7 +52,7 @@ namespace PrintEngine.DirectPrintInterface
 
                 Interface.ErrorMessage status = directPrintInterface.OpenBiDiConnection(printerName, printerCommunicationErrors);
 
-                if (status != Interface.ErrorMessage.OpenBiDiPortSuccess)
+                if (status != Interface.ErrorMessage.ConnectionOpened)
                 {
                     return;
                 }
@@ -164,9 +164,9 @@ namespace PrintEngine.DirectPrintInterface
             // Every read waits up to 5000 ms, so one query cycle can block for several of these
             // timeouts when the printer does not answer.
             int timeout = 5000;
-            // endCheck is false, so the read does not wait for an end marker and returns whatever
-            // the buffer received.
-            return directPrintInterface.ReadFromPrinter(printerName, timeout, ref data, out dataLength, endCheck: false, printerCommunicationErrors: printerCommunicationErrors);
+            // useTempBytes is false, so the read goes straight into data and its length bounds what
+            // one read returns.
+            return directPrintInterface.ReadFromPrinter(printerName, timeout, ref data, out dataLength, useTempBytes: false, printerCommunicationErrors: printerCommunicationErrors);
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using PrintEngine.Common.Framework;
 using PrintEngine.Common.Framework.DiscoveryAndCommunication;
 using PrintEngine.Common.Framework.Properties;
 using PrintersDiscovery;
+using Constants = PrintersDiscovery.Constants;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Threading;
+using System.Xml.Linq;
 using PrintEngine.Logging;
 
 namespace PrintEngine.DirectPrintInterface
@@ -121,7 +123,7 @@ namespace PrintEngine.DirectPrintInterface
             // possibly with an empty list.
             try
             {
-                GetSyranexDirectPrintPrinters(PrintersDiscovery.DiscoveryConnector.PrintersType.IP_AND_USB, clearCache);
+                GetSyranexDirectPrintPrinters(PrintersDiscovery.DiscoveryConnector.PrintersType.All, clearCache);
             }
             catch(Exception e)
             {
@@ -129,7 +131,7 @@ namespace PrintEngine.DirectPrintInterface
                 // Try again with USB printers only (P44400).
                 try
                 {
-                    GetSyranexDirectPrintPrinters(PrintersDiscovery.DiscoveryConnector.PrintersType.USB_ONLY, clearCache);
+                    GetSyranexDirectPrintPrinters(PrintersDiscovery.DiscoveryConnector.PrintersType.OnlyUSB, clearCache);
                 }
                 catch(Exception exc)
                 {
@@ -140,12 +142,12 @@ namespace PrintEngine.DirectPrintInterface
 
         public void EnumSyranexDirectPrintUsbPrinters(bool clearCache = false)
         {
-            GetSyranexDirectPrintPrinters(PrintersDiscovery.DiscoveryConnector.PrintersType.USB_ONLY, clearCache);
+            GetSyranexDirectPrintPrinters(PrintersDiscovery.DiscoveryConnector.PrintersType.OnlyUSB, clearCache);
         }
 
         public void EnumSyranexDirectPrintNetworkPrinters(bool clearCache = false)
         {
-            GetSyranexDirectPrintPrinters(PrintersDiscovery.DiscoveryConnector.PrintersType.NETWORK_ONLY, clearCache);
+            GetSyranexDirectPrintPrinters(PrintersDiscovery.DiscoveryConnector.PrintersType.OnlyNetwork, clearCache);
         }
 
         /// <summary>
@@ -277,7 +279,7 @@ namespace PrintEngine.DirectPrintInterface
         /// </returns>
         public ErrorMessage OpenUniDiConnection(string printerName, List<PrinterCommunicationError> printerCommunicationErrors)
         {
-            return OpenConnection(ComConnector.CommandType.eUniDi, printerName, printerCommunicationErrors);
+            return OpenConnection(ComConnector.CommandType.UniDi, printerName, printerCommunicationErrors);
         }
 
         /// <summary>
@@ -293,7 +295,7 @@ namespace PrintEngine.DirectPrintInterface
         /// </returns>
         public ErrorMessage OpenBiDiConnection(string printerName, List<PrinterCommunicationError> printerCommunicationErrors)
         {
-            return OpenConnection(ComConnector.CommandType.eBiDi, printerName, printerCommunicationErrors);
+            return OpenConnection(ComConnector.CommandType.BiDi, printerName, printerCommunicationErrors);
         }
 
         /// <summary>
@@ -768,7 +770,7 @@ namespace PrintEngine.DirectPrintInterface
 
             // CAB-protocol printers use their own query path. All others use the byte query, with
             // 1 retry by default, which gives two attempts.
-            if(dpd.BidiQueryProtocol == BidiQueryProtocol.eCab)
+            if(dpd.BidiQueryProtocol == BidiQueryProtocol.CAB)
             {
                 CabQuerySupport.QueryCabPrinter(this, printerName, out bidiDataAsObject, printerCommunicationErrors);
                 return;
@@ -895,11 +897,11 @@ namespace PrintEngine.DirectPrintInterface
                 {
                     ComConnector.PrinterType printerType;
                     if (dpd.Enumed_PrinterType == "USBPrintPrinter")
-                        printerType = ComConnector.PrinterType.eUSBPrint;
+                        printerType = ComConnector.PrinterType.USBPrintPrinter;
                     else if (dpd.Enumed_PrinterType == "WinUSBPrinter")
-                        printerType = ComConnector.PrinterType.eWinUSB;
+                        printerType = ComConnector.PrinterType.WinUSBPrinter;
                     else
-                        printerType = ComConnector.PrinterType.eNet;
+                        printerType = ComConnector.PrinterType.NetworkPrinter;
 
                     // An IP address, when present, takes priority over the host name and device
                     // path.
@@ -908,7 +910,7 @@ namespace PrintEngine.DirectPrintInterface
                     else
                         m_current_comConnector = new ComConnector(printerType, dpd.Enumed_HostName, dpd.Enumed_DevicePath, printerName);
 
-                    ComConnector.ErrorMessage comErrorMessage = ComConnector.ErrorMessage.eNoError;
+                    ComConnector.ErrorMessage comErrorMessage = ComConnector.ErrorMessage.Success;
 
                     // Setup the network ports if this is a network printer
                     if (!string.IsNullOrEmpty(dpd.Enumed_HostName) || !string.IsNullOrEmpty(dpd.Enumed_IPAddress))
@@ -923,21 +925,21 @@ namespace PrintEngine.DirectPrintInterface
                             // by trapping the error and returning.
                             if (m_current_comConnector.DeviceIPAddress == null)
                             {
-                                comErrorMessage = ComConnector.ErrorMessage.eWshGetHostEntryFailed;
+                                comErrorMessage = ComConnector.ErrorMessage.ResolutionFailed;
                             }
                         }
                         else
                         {
-                            // Printers with no query protocol, or one below eCab in the enum
+                            // Printers with no query protocol, or one below CAB in the enum
                             // order, get a separate status port (9101) and bidirectional use. That
                             // is why only they take the lock.
-                            if (dpd.BidiQueryProtocol == null || dpd.BidiQueryProtocol < PrintersDiscovery.BidiQueryProtocol.eCab)
+                            if (dpd.BidiQueryProtocol == null || dpd.BidiQueryProtocol < PrintersDiscovery.BidiQueryProtocol.CAB)
                             {
                                 m_current_comConnector.SetNetworkControlValues(9100, 9101, true);
 
                                 // Set up a lock to ensure only one instance connects to the printer.
                                 if (m_current_comConnector.AcquireLock(out comErrorMessage, printerCommunicationErrors, IsNewWifiChipPrinter) == false)
-                                    comErrorMessage = ComConnector.ErrorMessage.eCouldNotGetALock;
+                                    comErrorMessage = ComConnector.ErrorMessage.LockFailed;
                             }
                             else
                             {
@@ -948,7 +950,7 @@ namespace PrintEngine.DirectPrintInterface
 
                     // The connection is opened only if the port setup and lock steps reported no
                     // error.
-                    if (comErrorMessage == ComConnector.ErrorMessage.eNoError)
+                    if (comErrorMessage == ComConnector.ErrorMessage.Success)
                     {
                         bool ok = false;
                         ComConnector.ErrorMessage errorMessage;
@@ -993,6 +995,26 @@ namespace PrintEngine.DirectPrintInterface
             }
 
             return m_InstallLocation;
+        }
+
+        /// <summary>
+        /// Records a network printer known only by its IP address in the installed direct printers file
+        /// (Enumed_Printers/Printer), with the address standing in for the host name. An entry with the same
+        /// printer name is replaced; a missing file is created.
+        /// </summary>
+        public void AddPrinterWithoutHostnameToXmlFile(string printerName, string ipAddress, string installedDirectPrintersXmlFilePath)
+        {
+            XDocument doc = File.Exists(installedDirectPrintersXmlFilePath)
+                ? XDocument.Load(installedDirectPrintersXmlFilePath)
+                : new XDocument(new XElement("Enumed_Printers"));
+            doc.Root.Elements("Printer").Where(p => (string)p.Element("Enumed_PrinterName") == printerName).Remove();
+            doc.Root.Add(new XElement("Printer",
+                new XElement("Enumed_PrinterName", printerName),
+                new XElement("Enumed_DevicePath"),
+                new XElement("Enumed_PrinterType", "Network"),
+                new XElement("Enumed_HostName", ipAddress),
+                new XElement("Enumed_IPAddress", ipAddress)));
+            doc.Save(installedDirectPrintersXmlFilePath);
         }
 
         /// <summary>

@@ -12,11 +12,30 @@ namespace PrintersDiscovery
 	{
 		public Bonjour.DNSSDEventManager DNSSDEventManager { get; private set; }
 		/// <summary>
-		/// This is never set to true in this class, so every callback is dropped until something
-		/// else sets it.
+		/// True between ActivateCallbacks and DeactivateCallbacks; callbacks arriving outside that
+		/// window are dropped.
 		/// </summary>
 		public bool CallbacksWereActivated { get; private set; } = false;
 		public DNSSDEventManagerHelper() { }
+
+		internal void ActivateCallbacks(Bonjour.DNSSDEventManager eventManager)
+		{
+			DNSSDEventManager = eventManager;
+			eventManager.ServiceFound += DnsEventManagerServiceFound;
+			eventManager.ServiceLost += DnsEventManagerServiceLost;
+			eventManager.ServiceResolved += DnsEventManagerServiceResolved;
+			eventManager.OperationFailed += DnsEventManagerOperationFailed;
+			CallbacksWereActivated = true;
+		}
+
+		internal void DeactivateCallbacks()
+		{
+			CallbacksWereActivated = false;
+			DNSSDEventManager.ServiceFound -= DnsEventManagerServiceFound;
+			DNSSDEventManager.ServiceLost -= DnsEventManagerServiceLost;
+			DNSSDEventManager.ServiceResolved -= DnsEventManagerServiceResolved;
+			DNSSDEventManager.OperationFailed -= DnsEventManagerOperationFailed;
+		}
 
 		/// <summary>
 		/// Each handler passes itself as the sender, so BonjourDeviceWatcher can tell which helper

@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace PrintersDiscovery
 {
-    public static class DirectDiscoveryServiceMethodManager
+    public static partial class DiscoveryManager
     {
         /// <summary>
         /// Calls a public static parameterless method found by name on the provider's service type,

@@ -1,4 +1,3 @@
-using PrintEngine.PrinterServices.Xdm;
 
 namespace PrintersDiscovery
 {

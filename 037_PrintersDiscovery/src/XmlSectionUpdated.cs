@@ -1,5 +1,3 @@
-using PrintEngine.PrinterServices.Xdm;
-using PrintEngine.PrinterServices.Xdm.Printers;
 
 namespace PrintersDiscovery
 {
