@@ -57,7 +57,7 @@ namespace ExportUDF
             var bitmap = BitmapExporter.ExportToBitmap(labelObject, 6 * Convert.ToInt32(UnitConvert.DefaultDpi));
 
             //Draw the label image into the PDF
-            context.DrawImage(XImage.FromBitmapSource(bitmap), barcode.Position.X, barcode.Position.Y, size.Width.DotsToInches(), size.Height.DotsToInches());
+            context.DrawImage(bitmap.ToXImage(), barcode.Position.X, barcode.Position.Y, size.Width.DotsToInches(), size.Height.DotsToInches());
 
         }
     }

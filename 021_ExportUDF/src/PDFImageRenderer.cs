@@ -56,7 +56,7 @@ namespace ExportUDF
                 // restored below.
                 if (image != null)
                 {
-                    context.DrawImage(XImage.FromBitmapSource(image), imageObject.Position.X, imageObject.Position.Y,
+                    context.DrawImage(image.ToXImage(), imageObject.Position.X, imageObject.Position.Y,
                         imageObject.Width,
                         imageObject.Height);
                 }

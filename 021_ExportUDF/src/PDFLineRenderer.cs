@@ -45,7 +45,7 @@ namespace ExportUDF
             }
             
             // BorderColor sets the stroke and LineThickness sets its width in the page's units.
-            XPen linePen = new XPen(XColor.FromArgb(lineObject.BorderColor), lineObject.LineThickness);
+            XPen linePen = new XPen(lineObject.BorderColor.ToXColor(), lineObject.LineThickness);
             context.DrawLine(linePen, lineObject.Point1, lineObject.Point2);
            
             if (xGraphicsState != null)

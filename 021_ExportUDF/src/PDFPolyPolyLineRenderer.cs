@@ -71,14 +71,14 @@ namespace ExportUDF
                 {
                     // With zero thickness the outline takes the fill color, so a filled shape gets
                     // no visible border in another color.
-                    XPen pen = new XPen(XColor.FromArgb(line.Thickness > 0 ? line.StrokeColor : line.FillColor), line.Thickness)
+                    XPen pen = new XPen((line.Thickness > 0 ? line.StrokeColor : line.FillColor).ToXColor(), line.Thickness)
                     {
                         LineJoin = line.IsLineRounded ? XLineJoin.Round : XLineJoin.Miter
                     };
 
                     if (line.Filled)
                     {
-                        context.DrawPolygon(pen, new XSolidBrush(XColor.FromArgb(line.FillColor)), points, XFillMode.Winding);
+                        context.DrawPolygon(pen, new XSolidBrush(line.FillColor.ToXColor()), points, XFillMode.Winding);
                     }
                     else
                     {
@@ -89,7 +89,7 @@ namespace ExportUDF
                 }
                 else if (line.Thickness > 0)
                 {
-                    XPen pen = new XPen(XColor.FromArgb(line.StrokeColor), line.Thickness)
+                    XPen pen = new XPen(line.StrokeColor.ToXColor(), line.Thickness)
                     {
                         LineJoin = line.IsLineRounded ? XLineJoin.Round : XLineJoin.Miter
                     };

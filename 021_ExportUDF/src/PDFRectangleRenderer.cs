@@ -44,18 +44,18 @@ namespace ExportUDF
            
             // The border uses BorderColor only when DrawBorder is set, otherwise ForeColor, and is
             // stroked at LineThickness either way.
-            var rectBorderPen = new XPen(XColor.FromArgb(rectObject.DrawBorder ? rectObject.BorderColor : rectObject.ForeColor), rectObject.LineThickness);
+            var rectBorderPen = new XPen((rectObject.DrawBorder ? rectObject.BorderColor : rectObject.ForeColor).ToXColor(), rectObject.LineThickness);
 
             // This draws a small fixed black square at (-1, -1), 0.5 on each side, inside any
             // rotation, before the rectangle itself.
-            context.DrawRectangle(new XPen(XColors.Black, 0.1), new XSolidBrush( XColor.FromArgb(Colors.Black)), -1, -1, 0.5, 0.5);   // Offset rectangle
+            context.DrawRectangle(new XPen(XColors.Black, 0.1), new XSolidBrush( Colors.Black.ToXColor()), -1, -1, 0.5, 0.5);   // Offset rectangle
 
             // An unfilled rectangle uses a transparent brush, so only the border shows.
             var rectColor = rectObject.IsFilled ? rectObject.BackColor : Colors.Transparent;
             
             // The rectangle is placed at Position with its own Width and Height, and rotates about
             // the same center.
-            context.DrawRectangle(rectBorderPen, new XSolidBrush(XColor.FromArgb(rectColor)), rectObject.Position.X, rectObject.Position.Y, rectObject.Width, rectObject.Height);
+            context.DrawRectangle(rectBorderPen, new XSolidBrush(rectColor.ToXColor()), rectObject.Position.X, rectObject.Position.Y, rectObject.Width, rectObject.Height);
 
             if (xGraphicsState != null)
             {

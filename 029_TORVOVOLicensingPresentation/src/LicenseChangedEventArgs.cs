@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TORVOVO.Core.Bundle;
 
 namespace TORVOVO.Licensing.Presentation
 {
@@ -10,11 +11,15 @@ namespace TORVOVO.Licensing.Presentation
     {
         public List<LicenseInfo> LicenseInfos { get; private set; }
 
-        public LicenseChangedEventArgs(IEnumerable<LicenseInfo> licenses)
+        /// <summary>The bundles installed with the applications; empty when the caller gave none.</summary>
+        public List<BundleInfo> BundleInfos { get; private set; }
+
+        public LicenseChangedEventArgs(IEnumerable<LicenseInfo> licenses, IEnumerable<BundleInfo> bundleInfos = null)
         {
             // Copies the sequence into a new list, so later changes to the caller's collection do
             // not affect this event. A null argument throws ArgumentNullException.
             LicenseInfos = new List<LicenseInfo>(licenses);
+            BundleInfos = new List<BundleInfo>(bundleInfos ?? new BundleInfo[0]);
         }
     }
 

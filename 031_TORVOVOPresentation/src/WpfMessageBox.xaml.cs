@@ -279,7 +279,7 @@ namespace TORVOVO.Presentation
 
             if (isContinue)
             {
-                messageBox.btnOk.Content = Resources.UnhandledException_Continue;
+                messageBox.btnOk.Content = Properties.Resources.UnhandledException_Continue;
             }
 
             messageBox.btnCopyDetails.Visibility = Visibility.Collapsed;

@@ -101,7 +101,8 @@ namespace TORVOVO.Licensing
 
         public bool IsApplicationActivated()
         {
-            if (PersonalLicense.IsActivated())
+            // A free licence has no activation state; only a paid personal licence is asked.
+            if (!PersonalLicense.IsFreeEntry() && PersonalLicense.IsActivated())
             {
                 return true;
             }

@@ -185,7 +185,7 @@ namespace TORVOVO.Licensing
                                                  lic => lic.LicenseState == LicenseState.DemoMode,
                                                  lic => ValidateSystemIdentifiers(lic),
                                                  lic =>
-                                                 DateTime.UtcNow > lic.LastUpdated || (lic.LastUpdated - DateTime.UtcNow).Hours < AllowedTimeDiffInHours
+                                                 DateTime.UtcNow > lic.LastUpdated || (lic.LastUpdated - DateTime.UtcNow).TotalHours < AllowedTimeDiffInHours
                                              };
                         if (!ValidateAliases(License, validationList))
                         {
@@ -246,7 +246,7 @@ namespace TORVOVO.Licensing
                                          lic => string.Equals(lic.LicensedEntryId, License.LicensedEntryId, StringComparison.InvariantCulture),
                                          lic => lic.LicenseState == LicenseState.DemoMode,
                                          lic => ValidateSystemIdentifiers(lic),
-                                         lic => DateTime.UtcNow > lic.LastUpdated || (lic.LastUpdated - DateTime.UtcNow).Hours < AllowedTimeDiffInHours
+                                         lic => DateTime.UtcNow > lic.LastUpdated || (lic.LastUpdated - DateTime.UtcNow).TotalHours < AllowedTimeDiffInHours
                                      };
                 if (!ValidateAliases(License, validationList))
                 {
@@ -288,7 +288,7 @@ namespace TORVOVO.Licensing
 
             // The demo is rejected when LastUpdated is 12 or more hours ahead of now. Later times
             // are always accepted.
-            licenseIsValid = licenseIsValid && (DateTime.UtcNow > License.LastUpdated || (License.LastUpdated - DateTime.UtcNow).Hours < AllowedTimeDiffInHours);
+            licenseIsValid = licenseIsValid && (DateTime.UtcNow > License.LastUpdated || (License.LastUpdated - DateTime.UtcNow).TotalHours < AllowedTimeDiffInHours);
             
             var firstAlias = License.Aliases.First();
             var aliasFile = new TEntryLicenseFile();
@@ -319,7 +319,7 @@ namespace TORVOVO.Licensing
                                                                    lic =>
                                                                    lic.EffectiveEndDate == License.EffectiveEndDate,
                                                                    lic =>
-                                                                   Math.Abs((lic.LastUpdated - License.LastUpdated).Hours) <
+                                                                   Math.Abs((lic.LastUpdated - License.LastUpdated).TotalHours) <
                                                                    AllowedTimeDiffInHours
                                                                });
             // Even when the entry is disabled, execution continues, and Initialize still saves the

@@ -6,7 +6,6 @@ namespace PrintEngine.UDF;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Plugin;
 
 /// <summary>
 /// Builds grid entities and fills their cells with centred text, images or grouped images; every

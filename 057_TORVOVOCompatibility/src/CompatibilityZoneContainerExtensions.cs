@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using PrintEngine.UDF;
+using PrintEngine.UDF.Extensions;
 
 namespace TORVOVO.Compatibility
 {

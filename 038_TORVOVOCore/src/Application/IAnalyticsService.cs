@@ -14,7 +14,7 @@ namespace TORVOVO.Core.Application
         /// parameters holds extra key/value data; each key must be a non-empty string, as noted for
         /// UserMachineName.
         /// </summary>
-        void TrackEvent(string action, string value, Dictionary<string, string> parameters);
+        void TrackEvent(string action, string value, Dictionary<string, string> parameters = null);
 
         /// <summary>
         /// fatal marks whether the exception ended the operation or the application.
@@ -24,7 +24,7 @@ namespace TORVOVO.Core.Application
         /// <summary>
         /// fatal defaults to false, so a caller that passes no value reports a non-fatal exception.
         /// </summary>
-        void TrackExceptionWithInfo(string description, Exception ex, Dictionary<string, string> parameters, bool fatal = false);
+        void TrackExceptionWithInfo(string description, Exception ex, Dictionary<string, string> parameters = null, bool fatal = false);
 
         /// <summary>
         /// Get the unique clientID from analytics service (perhaps to send payloads to Google Analytics not using this class)

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using EmfToXaml.Interop.GDI32;
+using static EmfToXaml.Interop.GDI32;
 
 namespace EmfToXaml {
     [Serializable]

@@ -1,4 +1,4 @@
-using EmfToXaml.Interop.GDI32;
+using static EmfToXaml.Interop.GDI32;
 
 namespace EmfToXaml {
     public class GdiComment : EmfMetaRecord {

@@ -1,5 +1,5 @@
 using System;
-using EmfToXaml.Interop.GDI32;
+using static EmfToXaml.Interop.GDI32;
 
 namespace EmfToXaml {
     public class LogPalette {

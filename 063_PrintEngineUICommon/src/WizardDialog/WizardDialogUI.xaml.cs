@@ -157,6 +157,7 @@ namespace PrintEngine.UI.Common.WizardDialog
 				listBoxItem.ContentTemplateSelector = selector;
 			}
 
+			MainFrame.Content = WizardState?.CurrentPage;
 			RefreshButtons();
 		}
 
@@ -174,6 +175,7 @@ namespace PrintEngine.UI.Common.WizardDialog
 					bindingExpr.UpdateTarget();
 			}
 
+			MainFrame.Content = WizardState?.CurrentPage;
 			RefreshButtons();
 		}
 
@@ -224,6 +226,9 @@ namespace PrintEngine.UI.Common.WizardDialog
 			// ContainerFromItem returns null before the containers are generated, so scrolling is
 			// only attempted once they exist.
 			if (e.AddedItems.Count == 0) return;
+			var selectedWrap = e.AddedItems[0] as WizardDialogPageWrapper;
+			if (selectedWrap != null && WizardState != null && selectedWrap.Page != WizardState.CurrentPage)
+				OnPageSelected(selectedWrap.Page);
 			if (itmPagesList.ItemContainerGenerator.Status ==
 	GeneratorStatus.ContainersGenerated)
 			{
@@ -245,6 +250,13 @@ namespace PrintEngine.UI.Common.WizardDialog
 		private void btnFinish_Click(object sender, RoutedEventArgs e)
 		{
 			OnFinishButtonClicked();
+		}
+
+		private void btnCancel_Click(object sender, RoutedEventArgs e)
+		{
+			// A CancelButtonClicked handler that sets Cancel keeps the dialog open.
+			if (!OnCancelButtonClicked())
+				DialogResult = false;
 		}
 
 		private void HelpCommand_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)

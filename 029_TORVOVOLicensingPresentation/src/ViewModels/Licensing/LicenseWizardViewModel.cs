@@ -8,7 +8,6 @@ using TORVOVO.Licensing.Presentation.Properties;
 using TORVOVO.Presentation;
 using Prism.Commands;
 using Prism.Events;
-using Application = TORVOVO.Presentation.Application;
 
 namespace TORVOVO.Licensing.Presentation.ViewModels.Licensing
 {

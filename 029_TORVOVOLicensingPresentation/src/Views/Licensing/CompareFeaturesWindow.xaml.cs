@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using TORVOVO.Licensing.Presentation.Events;
 using TORVOVO.Licensing.Presentation.Properties;
-using Application = TORVOVO.Presentation.Application;
 
 namespace TORVOVO.Licensing.Presentation.Views.Licensing
 {

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using TORVOVO.Licensing.Presentation.Events;
 using TORVOVO.Licensing.Presentation.Properties;
 using TORVOVO.Licensing.Presentation.ViewModels.Licensing;
-using Application = TORVOVO.Presentation.Application;
 
 namespace TORVOVO.Licensing.Presentation.Views.Licensing
 {

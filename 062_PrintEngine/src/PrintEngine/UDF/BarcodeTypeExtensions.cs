@@ -39,7 +39,7 @@ namespace PrintEngine.UDF
                 case BarcodeType.GS1DataMatrix:
                     return Gs1BarcodeType.Gs1DataMatrix;
                 case BarcodeType.GS1QR:
-                    return Gs1BarcodeType.Gs1Qr;
+                    return Gs1BarcodeType.Gs1QRCode;
                 default:
                     return null;
             }

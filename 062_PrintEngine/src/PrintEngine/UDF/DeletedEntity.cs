@@ -36,7 +36,7 @@ namespace PrintEngine.UDF
         /// <param name="labelEntity">LabelEntity</param>
         /// <param name="region">Region</param>
         /// <param name="labelNumber">label number</param>
-        public DeletedEntity(EntityBase labelEntity, Region region, int labelNumber, Guid? zoneId, int? lastLineOfOriginalText)
+        public DeletedEntity(EntityBase labelEntity, Region region, int labelNumber, Guid? zoneId = null, int? lastLineOfOriginalText = null)
         {
             _labelEntity = labelEntity;
             _labelEntityId = labelEntity.ID;
@@ -69,7 +69,7 @@ namespace PrintEngine.UDF
         /// <param name="labelEntity">LabelEntity</param>
         /// <param name="region">Region</param>
         /// <param name="labelRange">LabelRange</param>
-        public DeletedEntity(EntityBase labelEntity, Region region, LabelRange labelRange, Guid? zoneId, int? lastLineOfOriginalText)
+        public DeletedEntity(EntityBase labelEntity, Region region, LabelRange labelRange, Guid? zoneId = null, int? lastLineOfOriginalText = null)
         {
             _labelEntity = labelEntity;
             _labelEntityId = labelEntity.ID;

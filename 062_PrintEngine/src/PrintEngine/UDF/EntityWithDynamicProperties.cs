@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Windows;
 using System.Windows.Media;
-using PrintEngine.UDF.UdfDataTypes;
 
 namespace PrintEngine.UDF
 {

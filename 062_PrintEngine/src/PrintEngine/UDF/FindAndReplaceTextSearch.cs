@@ -1,4 +1,3 @@
-using PrintEngine.Common.ExceptionHandling;
 using PrintEngine.Common.Extensions;
 using PrintEngine.Logging;
 using PrintEngine.UDF.Enumerations;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PE.Entities;
 using PE.UDF.ApplicationDataStore;
 using PrintEngine.Common;
 using PrintEngine.UDF.Entities;

@@ -1,4 +1,5 @@
 using ImageProcessing;
+using PrintEngine.Common.Framework;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.Logging;

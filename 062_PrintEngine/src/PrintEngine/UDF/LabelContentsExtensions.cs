@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PrintEngine.Common;
-using PrintEngine.UDF.UdfDataTypes;
 using System.Collections.ObjectModel;
 using PrintEngine.UDF.Extensions;
 using PrintEngine.UDF.Databinding.CombinedFields;

@@ -174,7 +174,9 @@ namespace PrintEngine.UDF
     {
         KeepOriginalSize,
         AllowSizing,
-        AllowStretching
+        AllowStretching,
+        // Sized with its container (grid cells), not by the user.
+        Relative
     }
 
     public enum StartLabelPos

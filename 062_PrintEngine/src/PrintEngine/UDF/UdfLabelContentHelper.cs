@@ -1,11 +1,9 @@
-using Syranex.GS1.Barcode;
 using PrintEngine.Common;
 using PrintEngine.UDF.Databinding;
 using PrintEngine.UDF.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrintEngine.UDF.Databinding.InformationReferenceData.Base;
 
 namespace PrintEngine.UDF
 {
@@ -782,7 +780,7 @@ namespace PrintEngine.UDF
                     {
                         // The re-applied date entities are marked copy-to-all, so later label
                         // creation picks them up again as incremented dates.
-                        re.SetProperty<bool>("CopyToAllLabels", true);
+                        re.SetProperty("CopyToAllLabels", true);
                         if (re.IsReverseColor)
                         {
                             re.BackColor = region.OwnerDesign.FirstSide.BackColor;

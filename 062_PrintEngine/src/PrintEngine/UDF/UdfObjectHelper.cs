@@ -6,7 +6,6 @@ using PrintEngine.UDF.Extensions;
 using PrintEngine.UDF.Databinding;
 using System.IO;
 using System.Windows.Media;
-using PE.Common.Framework;
 using PrintEngine.Common;
 using PrintEngine.Common.Extensions;
 

@@ -1,5 +1,4 @@
 using PrintEngine.Common;
-using PrintEngine.UDF.metafile;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,10 +10,7 @@ using System.Xml.Serialization;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
 using System.Windows;
-using PrintEngine.UDF.Utility_Classes;
 using PrintEngine.Logging;
-using PrintEngine.Common.BarcodeInformation_Classes;
-using PrintEngine.Common.ImageExtensions;
 using System.Linq;
 
 namespace PrintEngine.UDF

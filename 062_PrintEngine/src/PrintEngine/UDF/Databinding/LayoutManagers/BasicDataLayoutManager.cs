@@ -173,7 +173,7 @@ namespace PrintEngine.UDF.Databinding.LayoutManagers
                                     if (zoneContainerEntity == null)
                                     {
                                         Guid zoneId = targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Where(z => z.ZoneId != originalZoneContainer.ZoneId).FirstOrDefault().ZoneId;
-                                        zoneContainerEntity = (ZoneContainerEntity)originalZoneContainer.Clone(regenerateId: false);
+                                        zoneContainerEntity = (ZoneContainerEntity)originalZoneContainer.Clone(copyEntityIDs: true);
                                         zoneContainerEntity.ZoneId = zoneId;
                                         columnFormatToMirroredZone.ZoneId = zoneId;
                                     }
@@ -183,8 +183,8 @@ namespace PrintEngine.UDF.Databinding.LayoutManagers
                                     }
                                     deletedEntities.AddRange(AddEntityToRegion(entityToAddClone, targetRegion, labelNumber, columnFormatToMirroredZone));
                                     zoneContainerEntity.ArrangeTextItems();
-                                    entityToAddClone.SetProperty("MirrorLinksToEntities", entityToAdd.ID.ToString());
-                                    entityToAdd.SetProperty("MirrorLinksToEntities", entityToAddClone.ID.ToString());
+                                    ((EntityWithDynamicProperties)entityToAddClone).SetProperty("MirrorLinksToEntities", entityToAdd.ID.ToString());
+                                    ((EntityWithDynamicProperties)entityToAdd).SetProperty("MirrorLinksToEntities", entityToAddClone.ID.ToString());
                                 }
 
                                 // The first region that is not the target counts as the second

@@ -1,0 +1,7 @@
+namespace TORVOVO.Presentation
+{
+	/// <summary>The data context of LogOutControl.</summary>
+	public class LogOutControlViewmodel
+	{
+	}
+}

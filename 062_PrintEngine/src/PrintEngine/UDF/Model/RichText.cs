@@ -1,0 +1,356 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Documents;
+
+namespace PrintEngine.UDF
+{
+    /// <summary>
+    /// The text of a rich-text entity: paragraphs of runs, each level with its own font.
+    /// FlowDocumentExtensions.Load/Save turn it into a WPF FlowDocument and back.
+    /// </summary>
+    [Serializable]
+    public class RichTextDocument
+    {
+        public const string NewLine = "\r\n";
+
+        public RichTextDocument()
+        {
+            Font = new UdfFont();
+            Paragraphs = new List<RichTextParagraph>();
+            TextAlignment = TextAlignment.Left;
+        }
+
+        public RichTextDocument(string text)
+            : this()
+        {
+            Text = text;
+        }
+
+        public List<RichTextParagraph> Paragraphs { get; private set; }
+
+        /// <summary>Default font of the document.</summary>
+        public UdfFont Font { get; set; }
+
+        public TextAlignment TextAlignment { get; set; }
+
+        /// <summary>Size change applied by auto-sizing; handed to the FlowDocument's Tag.</summary>
+        public double AutoSizeDelta { get; set; }
+
+        /// <summary>
+        /// The plain text: the paragraphs joined by CR LF. Setting it keeps the font of the
+        /// first run and writes one paragraph per line.
+        /// </summary>
+        public string Text
+        {
+            get
+            {
+                return string.Join(NewLine, Paragraphs.Select(p => p.Text));
+            }
+            set
+            {
+                var templateParagraph = Paragraphs.FirstOrDefault();
+                var templateRun = templateParagraph?.Runs.FirstOrDefault();
+                Paragraphs.Clear();
+
+                var lines = (value ?? string.Empty).Replace(NewLine, "\n").Replace('\r', '\n').Split('\n');
+                foreach (var line in lines)
+                {
+                    var paragraph = templateParagraph != null ? templateParagraph.CloneWithoutRuns() : new RichTextParagraph { Font = (UdfFont)Font.Clone(), TextAlignment = TextAlignment };
+                    var run = templateRun != null ? templateRun.Clone() : new RichTextRun { Font = (UdfFont)paragraph.Font.Clone() };
+                    run.Text = line;
+                    paragraph.Runs.Add(run);
+                    Paragraphs.Add(paragraph);
+                }
+            }
+        }
+
+        public int Length
+        {
+            get { return Text.Length; }
+        }
+
+        public bool IsEmpty
+        {
+            get { return Paragraphs.All(p => p.Runs.All(r => string.IsNullOrEmpty(r.Text) || r.Text == RichTextRun.ZeroWidthSpace)); }
+        }
+
+        public RichTextDocument Clone()
+        {
+            var clone = new RichTextDocument
+            {
+                Font = (UdfFont)Font.Clone(),
+                TextAlignment = TextAlignment,
+                AutoSizeDelta = AutoSizeDelta
+            };
+            foreach (var paragraph in Paragraphs)
+                clone.Paragraphs.Add(paragraph.Clone());
+            return clone;
+        }
+
+        /// <summary>Sets the document-wide values on a FlowDocument.</summary>
+        public void CopyTo(FlowDocument doc)
+        {
+            Font.CopyTo(doc);
+            doc.TextAlignment = TextAlignment;
+        }
+
+        public void CopyFrom(FlowDocument doc)
+        {
+            Font.CopyFrom(doc);
+            TextAlignment = doc.TextAlignment;
+            if (doc.Tag is double)
+                AutoSizeDelta = (double)doc.Tag;
+        }
+
+        /// <summary>
+        /// Gives the target this document's formatting: document font and alignment, and for
+        /// each of its paragraphs the format of the paragraph (and first run) at the same place
+        /// here, or of the last one. The target keeps its text.
+        /// </summary>
+        public void RestoreFormatingTo(RichTextDocument target)
+        {
+            if (target == null)
+                return;
+
+            target.Font = (UdfFont)Font.Clone();
+            target.TextAlignment = TextAlignment;
+            if (Paragraphs.Count == 0)
+                return;
+
+            for (int i = 0; i < target.Paragraphs.Count; i++)
+            {
+                var template = Paragraphs[Math.Min(i, Paragraphs.Count - 1)];
+                var paragraph = target.Paragraphs[i];
+                paragraph.Font = (UdfFont)template.Font.Clone();
+                paragraph.TextAlignment = template.TextAlignment;
+                paragraph.LineSpacing = template.LineSpacing;
+                var templateRun = template.Runs.FirstOrDefault();
+                if (templateRun == null)
+                    continue;
+                foreach (var run in paragraph.Runs)
+                    run.Font = (UdfFont)templateRun.Font.Clone();
+            }
+        }
+
+        public bool IsVisuallyEquivalent(RichTextDocument other)
+        {
+            if (other == null || other.Paragraphs.Count != Paragraphs.Count || other.TextAlignment != TextAlignment || !Font.IsVisuallyEquivalent(other.Font))
+                return false;
+            for (int i = 0; i < Paragraphs.Count; i++)
+            {
+                if (!Paragraphs[i].IsVisuallyEquivalent(other.Paragraphs[i]))
+                    return false;
+            }
+            return true;
+        }
+
+        public void Serialize(UdfBinaryWriter writer, UdfSerializationContext context)
+        {
+            Font.Serialize(writer, context);
+            writer.Write((int)TextAlignment);
+            writer.Write(AutoSizeDelta);
+            writer.Write(Paragraphs.Count);
+            foreach (var paragraph in Paragraphs)
+                paragraph.Serialize(writer, context);
+        }
+
+        public void Deserialize(UdfBinaryReader reader, UdfSerializationContext context)
+        {
+            Font = new UdfFont();
+            Font.Deserialize(reader, context);
+            TextAlignment = (TextAlignment)reader.ReadInt32();
+            AutoSizeDelta = reader.ReadDouble();
+            Paragraphs.Clear();
+            int count = reader.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                var paragraph = new RichTextParagraph();
+                paragraph.Deserialize(reader, context);
+                Paragraphs.Add(paragraph);
+            }
+        }
+
+        public override string ToString()
+        {
+            return Text;
+        }
+    }
+
+    /// <summary>
+    /// One paragraph of a RichTextDocument.
+    /// </summary>
+    [Serializable]
+    public class RichTextParagraph
+    {
+        public RichTextParagraph()
+        {
+            Font = new UdfFont();
+            Runs = new List<RichTextRun>();
+            TextAlignment = TextAlignment.Left;
+        }
+
+        public List<RichTextRun> Runs { get; private set; }
+        public UdfFont Font { get; set; }
+        public TextAlignment TextAlignment { get; set; }
+
+        /// <summary>Line spacing factor; 0 keeps the default.</summary>
+        public double LineSpacing { get; set; }
+
+        public string Text
+        {
+            get
+            {
+                var builder = new StringBuilder();
+                foreach (var run in Runs)
+                    builder.Append(run.Text);
+                return builder.ToString();
+            }
+        }
+
+        public RichTextParagraph Clone()
+        {
+            var clone = CloneWithoutRuns();
+            foreach (var run in Runs)
+                clone.Runs.Add(run.Clone());
+            return clone;
+        }
+
+        internal RichTextParagraph CloneWithoutRuns()
+        {
+            return new RichTextParagraph
+            {
+                Font = (UdfFont)Font.Clone(),
+                TextAlignment = TextAlignment,
+                LineSpacing = LineSpacing
+            };
+        }
+
+        public void CopyTo(Paragraph paragraph)
+        {
+            Font.CopyTo(paragraph);
+            paragraph.TextAlignment = TextAlignment;
+            if (LineSpacing > 0)
+                paragraph.LineHeight = LineSpacing;
+        }
+
+        public void CopyFrom(Paragraph paragraph)
+        {
+            Font.CopyFrom(paragraph);
+            TextAlignment = paragraph.TextAlignment;
+            LineSpacing = double.IsNaN(paragraph.LineHeight) ? 0 : paragraph.LineHeight;
+        }
+
+        public bool IsVisuallyEquivalent(RichTextParagraph other)
+        {
+            if (other == null || other.Runs.Count != Runs.Count || other.TextAlignment != TextAlignment || !other.LineSpacing.Equals(LineSpacing))
+                return false;
+            for (int i = 0; i < Runs.Count; i++)
+            {
+                if (Runs[i].Text != other.Runs[i].Text || !Runs[i].Font.IsVisuallyEquivalent(other.Runs[i].Font))
+                    return false;
+            }
+            return true;
+        }
+
+        public void Serialize(UdfBinaryWriter writer, UdfSerializationContext context)
+        {
+            Font.Serialize(writer, context);
+            writer.Write((int)TextAlignment);
+            writer.Write(LineSpacing);
+            writer.Write(Runs.Count);
+            foreach (var run in Runs)
+            {
+                writer.Write(run is BaseLineRun);
+                run.Serialize(writer, context);
+            }
+        }
+
+        public void Deserialize(UdfBinaryReader reader, UdfSerializationContext context)
+        {
+            Font = new UdfFont();
+            Font.Deserialize(reader, context);
+            TextAlignment = (TextAlignment)reader.ReadInt32();
+            LineSpacing = reader.ReadDouble();
+            Runs.Clear();
+            int count = reader.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                var run = reader.ReadBoolean() ? new BaseLineRun() : new RichTextRun();
+                run.Deserialize(reader, context);
+                Runs.Add(run);
+            }
+        }
+
+        public override string ToString()
+        {
+            return Text;
+        }
+    }
+
+    /// <summary>
+    /// A piece of text with one font.
+    /// </summary>
+    [Serializable]
+    public class RichTextRun
+    {
+        /// <summary>Placeholder text that keeps an otherwise empty line (U+200B).</summary>
+        public const string ZeroWidthSpace = "\u200B";
+
+        public RichTextRun()
+        {
+            Font = new UdfFont();
+            Text = string.Empty;
+        }
+
+        public string Text { get; set; }
+        public UdfFont Font { get; set; }
+
+        public RichTextRun Clone()
+        {
+            var clone = (RichTextRun)MemberwiseClone();
+            clone.Font = Font != null ? (UdfFont)Font.Clone() : null;
+            return clone;
+        }
+
+        public void CopyTo(Run run)
+        {
+            run.Text = Text;
+            Font.CopyTo(run);
+        }
+
+        public void CopyFrom(Run run)
+        {
+            Text = run.Text;
+            Font.CopyFrom(run);
+        }
+
+        public void Serialize(UdfBinaryWriter writer, UdfSerializationContext context)
+        {
+            writer.Write(Text ?? string.Empty);
+            Font.Serialize(writer, context);
+        }
+
+        public void Deserialize(UdfBinaryReader reader, UdfSerializationContext context)
+        {
+            Text = reader.ReadString();
+            Font = new UdfFont();
+            Font.Deserialize(reader, context);
+        }
+
+        public override string ToString()
+        {
+            return Text;
+        }
+    }
+
+    /// <summary>
+    /// The empty run at the end of a paragraph that carries the baseline (TextBaselineTools).
+    /// </summary>
+    [Serializable]
+    public class BaseLineRun : RichTextRun
+    {
+    }
+}

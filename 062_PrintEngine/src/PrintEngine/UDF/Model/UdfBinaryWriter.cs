@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Windows;
+using System.Windows.Media;
+
+namespace PrintEngine.UDF
+{
+    /// <summary>
+    /// Binary writer of the UDF stores: the BinaryWriter primitives plus the GUID, colour, point,
+    /// rectangle, date and stream values that the entities and stores write. UdfBinaryReader reads
+    /// each of them back in the same layout.
+    /// </summary>
+    public class UdfBinaryWriter : BinaryWriter
+    {
+        public UdfBinaryWriter(Stream output)
+            : base(output)
+        {
+        }
+
+        /// <summary>16 bytes, as Guid.ToByteArray gives them.</summary>
+        public void Write(Guid value)
+        {
+            Write(value.ToByteArray());
+        }
+
+        /// <summary>A, R, G, B as four bytes.</summary>
+        public void Write(Color value)
+        {
+            Write(value.A);
+            Write(value.R);
+            Write(value.G);
+            Write(value.B);
+        }
+
+        public void Write(Point value)
+        {
+            Write(value.X);
+            Write(value.Y);
+        }
+
+        public void Write(Size value)
+        {
+            // An empty size is written as -1, -1.
+            Write(value.IsEmpty ? -1d : value.Width);
+            Write(value.IsEmpty ? -1d : value.Height);
+        }
+
+        /// <summary>X, Y, Width, Height; an empty rectangle is written with a negative width.</summary>
+        public void Write(Rect value)
+        {
+            if (value.IsEmpty)
+            {
+                Write(0d);
+                Write(0d);
+                Write(-1d);
+                Write(-1d);
+                return;
+            }
+
+            Write(value.X);
+            Write(value.Y);
+            Write(value.Width);
+            Write(value.Height);
+        }
+
+        public void Write(Thickness value)
+        {
+            Write(value.Left);
+            Write(value.Top);
+            Write(value.Right);
+            Write(value.Bottom);
+        }
+
+        /// <summary>The date as ticks and kind (DateTime.ToBinary).</summary>
+        public void Write(DateTime value)
+        {
+            Write(value.ToBinary());
+        }
+
+        /// <summary>
+        /// Writes the remaining bytes of the stream behind an Int64 length, so that
+        /// UdfBinaryReader.ReadMemoryStream can read them back.
+        /// </summary>
+        public void Write(Stream value)
+        {
+            if (value == null)
+            {
+                Write(0L);
+                return;
+            }
+
+            long length = value.CanSeek ? value.Length - value.Position : -1;
+            if (length < 0)
+            {
+                var buffer = new MemoryStream();
+                value.CopyTo(buffer);
+                buffer.Seek(0, SeekOrigin.Begin);
+                value = buffer;
+                length = buffer.Length;
+            }
+
+            Write(length);
+            WriteRawData(value);
+        }
+
+        /// <summary>
+        /// Copies the stream from its current position to this writer, with no length in front.
+        /// </summary>
+        public void WriteRawData(Stream source)
+        {
+            Flush();
+            source.CopyTo(BaseStream);
+        }
+    }
+}
