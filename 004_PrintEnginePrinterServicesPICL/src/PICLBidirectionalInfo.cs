@@ -6,9 +6,6 @@ using PICLSharp.PropertyStructs.Picl;
 using PrintEngine.Logging;
 using ME.MonitoringEngineShared;
 using PrintEngine.Common.Framework.DiscoveryAndCommunication;
-using PrintEngine.Common.SubstrateProperties;
-using PrintEngine.Common.Helpers;
-using PrintEngine.Common.Transactions;
 using PrintEngine.LabelPartsDB;
 
 namespace PrintEngine.PrinterServices.PICL

@@ -6,11 +6,7 @@ using System.IO.Ports;
 using System.Runtime.ExceptionServices;
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Commands;
-using ME.MonitoringEngineShared.DataBlockNames;
-using ME.MonitoringEngineShared.Logging;
 
-using ProductInformation = ME.MonitoringEngineShared.Commands.ProductInformation;
-using PrintEngine.PrinterServices.PCD;
 
 
 namespace PrintEngine.PrinterServices.PICL

@@ -1,5 +1,5 @@
 using ME.MonitoringEngineShared;
-using ME.MonitoringEngineShared.PropertyKeys;
+using static ME.MonitoringEngineShared.PropertyKeys;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PrintEngine.Logging;

@@ -15,7 +15,7 @@ using PrintEngine.Common.Framework.Properties;
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Commands;
 using PrintEngine.Common.Framework;
-using PrintEngine.Common.Framework.Constants;
+using static PrintEngine.Common.Framework.Constants;
 using PrintEngine.PrinterServices.PICL.PiclPrinter;
 using System.Windows.Media;
 using System.Collections.ObjectModel;
@@ -37,7 +37,7 @@ namespace PrintEngine.PrinterServices.PICL
         /// through reflection. A field whose value is null is skipped. The result is shared by all
         /// instances, so it must not be changed in place.
         /// </summary>
-        private static readonly Lazy<List<PropertyGetRequest>> _cachedAllMappedPropertyGetRequests = new Lazy<List<PropertyGetRequest>>(() =>
+        private static readonly System.Lazy<List<PropertyGetRequest>> _cachedAllMappedPropertyGetRequests = new System.Lazy<List<PropertyGetRequest>>(() =>
             {
                 var response = new List<PropertyGetRequest>();
 
@@ -148,10 +148,10 @@ namespace PrintEngine.PrinterServices.PICL
             // GUID. Any other match method uses the compound key.
             switch (key.MatchMethod)
             {
-                case MatchMethodType.ComponentOnly:
+                case MatchMethodType.Group:
                     return key.GroupKey.Group;
 
-                case MatchMethodType.GuidOnly:
+                case MatchMethodType.Identifier:
                     return key.GUID;
             }
             return key.CompoundKey;
@@ -2288,35 +2288,35 @@ namespace PrintEngine.PrinterServices.PICL
         /// </summary>
         public int GetErrorStatus()
         {
-            PiclPrinterErrorCodeFlags errorCodeFlags = PiclPrinterErrorCodeFlags.ErrorCode_None;
+            PiclPrinterErrorCodeFlags errorCodeFlags = PiclPrinterErrorCodeFlags.None;
 
             if (_piclData.IsCutError)
             {
-                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.ErrorCode_CutError;
+                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.CutError;
             }
             if (_piclData.MediaIsInvalid)
             {
-                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.ErrorCode_MediaInvalid;
+                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.MediaIsInvalid;
             }
             if (_piclData.LowPowerError == true)
             {
-                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.ErrorCode_LowPowerError;
+                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.LowPowerError;
             }
             if (_piclData.LeadingEdgeError == true)
             {
-                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.ErrorCode_LeadingEdgeError;
+                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.LeadingEdgeError;
             }
             if (_piclData.SubstrateStallError == true)
             {
-                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.ErrorCode_SubstrateStallError;
+                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.SubstateStallError;
             }
             if (_piclData.SubtrateOutError == true)
             {
-                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.ErrorCode_SubstrateOut;
+                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.SubstrateOutError;
             }
             if (_piclData.HeadOpenError == true)
             {
-                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.ErrorCode_HeadOpen;
+                errorCodeFlags = errorCodeFlags | PiclPrinterErrorCodeFlags.HeadOpenError;
             }
             return Convert.ToInt32(errorCodeFlags);
         }

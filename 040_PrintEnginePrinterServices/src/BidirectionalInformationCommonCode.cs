@@ -56,7 +56,7 @@ namespace PrintEngine.PrinterServices
                 {
                     // The name lookup does not filter by printer here; the printer check below
                     // rejects parts that do not fit.
-                    labelPart = PartsDB.GetLabelPartByName(partName, out foundYNumber);
+                    labelPart = PartsDB.GetLabelPartByName(partName, false, out foundYNumber);
                     if (labelPart != null) labelPart.DefaultYNumber = foundYNumber;
                 }
             }

@@ -10,6 +10,7 @@ using PrintEngine.Common.Framework.DiscoveryAndCommunication;
 using System.Linq;
 using System.Collections.Generic;
 using PrintEngine.PrinterSpecificInfo;
+using PICLSharp.PropertyStructs.Picl;
 
 namespace PrintEngine.PrinterServices
 {
@@ -94,6 +95,18 @@ namespace PrintEngine.PrinterServices
         /// The result data.
         /// </summary>
         public string OperationResult = @"Invalid";
+        /// <summary>
+        /// Whether the monitoring connection made for the operation subscribes to all printer properties.
+        /// </summary>
+        public bool SubscribeAllProperties;
+        /// <summary>
+        /// Whether the monitoring connection made for the operation gets all printer properties.
+        /// </summary>
+        public bool GetAllProperties;
+        /// <summary>
+        /// The properties a multiple-get request asks for; null asks for every known property.
+        /// </summary>
+        public List<PropertyGetRequest> PropertyGetRequests;
     }
 
     /// <summary>

@@ -402,7 +402,7 @@ namespace PrintEngine.PrinterServices
         /// Network printers and printers without a driver name give null. An empty driver name from
         /// the fresh information means the device is gone and sets isDisconnected.
         /// </summary>
-        public IPrinter GetDirectPrinterWithContext(IPrinter printer, bool windowsContext, out bool isDisconnected)
+        public IPrinter GetDirectPrinterWithContext(IPrinter printer, bool windowsContext, ref bool isDisconnected)
         {
             isDisconnected = false;
 
@@ -1074,6 +1074,7 @@ namespace PrintEngine.PrinterServices
                     usbPrinterDiscoveryInfoInterface.DriverName,
                     usbPrinterDiscoveryInfoInterface.IsPiclLitePrinter,
                     usbPrinterDiscoveryInfoInterface.IsBcsUsbPrinter,
+                    true,
                     usbPrinterDiscoveryInfoInterface.GetBidiectionalData,
                     out connectionRequestId);
 

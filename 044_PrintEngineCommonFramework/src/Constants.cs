@@ -26,6 +26,8 @@ namespace PrintEngine.Common.Framework
 
         public const string PrinterProvidersXmlFile = "PrinterProviders.xml";
 
+        public const int MAX_NUMBER_OF_AREAS_PER_PART = 4;
+
         #region Printer IDs
 
         // From PrinterModel.xsd

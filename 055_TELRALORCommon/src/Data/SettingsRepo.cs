@@ -232,9 +232,10 @@ namespace TELRALOR.Common.Data
                   await db.AddAsync(cartridgePrices).ConfigureAwait(false);
                }
 
-               // The new cartridge row has no saved ID yet; the relationship with EF Core tracking
-               // is expected to supply the foreign key on save.
+               // A new cartridge row has no saved ID yet; the navigation lets EF Core supply the
+               // foreign key on save.
                LabelSupplyPrice labelSupplyPrice = newPrices.ToLabelSupplyPrices(cartridgePrices.ID);
+               labelSupplyPrice.CartridgePrices = cartridgePrices;
                await db.AddAsync(labelSupplyPrice).ConfigureAwait(false);
                await db.SaveChangesAsync().ConfigureAwait(false);
                this.GetLogger().Info($"Successfully added {newPrices} to the database.");

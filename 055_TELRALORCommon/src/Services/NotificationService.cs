@@ -67,6 +67,7 @@ namespace TELRALOR.Common.Services
             // updates that concern notifications.
             eventAggregator.GetEvent<PrinterSelectedEvent>().Subscribe(async () => await UpdateNotifications().ConfigureAwait(false));
             eventAggregator.GetEvent<RecordsAvailableEvent>().Subscribe(async (FunctionalGroupUpdateEventArgs args) => await UpdateNotifications().ConfigureAwait(false), ThreadOption.PublisherThread, false, args => args.NotificationsGroup);
+            eventAggregator.GetEvent<DeletePassingNotification>().Subscribe(async notification => await DeletePassingNotification(notification).ConfigureAwait(false));
 
             // Not awaited, so the constructor returns before the first refresh finishes and any
             // exception it raises is not observed here.

@@ -6,5 +6,9 @@ namespace TELRALOR.Common.Objects.Enums;
 public enum Units
 {
    Metric,
-   Imperial
+   Imperial,
+   /// <summary>
+   /// What ToUnits gives for text that names neither of the others.
+   /// </summary>
+   ROLL_WIDTH
 }

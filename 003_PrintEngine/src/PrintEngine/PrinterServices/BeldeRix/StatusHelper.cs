@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml.Linq;
 using PrintEngine.Common;
-using PrintEngine.Common.Clients;
 using PrintEngine.Common.Framework.DiscoveryAndCommunication;
 using PrintEngine.Logging;
 using PrintEngine.Common.Framework;

@@ -1,4 +1,4 @@
-namespace PrintEngine.PrinterServices.SyranexJ4000
+namespace PrintEngine.PrinterServices
 {
     /// <summary>
     /// Separate from the Caltenor CartridgeType; that enum adds the value 2.

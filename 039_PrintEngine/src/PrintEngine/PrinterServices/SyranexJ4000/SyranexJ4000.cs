@@ -1,5 +1,6 @@
 using System.Linq;
 using PrintEngine.Common;
+using PrintEngine.Common.Framework.DiscoveryAndCommunication;
 
 namespace PrintEngine.PrinterServices.SyranexJ4000
 {

@@ -55,6 +55,33 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
         int IBidirectionalInformation.DotsPerInch { get { return 0; } }
         public bool EncodeRfidDataSupported { get { return false; } }
         public bool SubstrateIsRfidMedia { get { return false; } }
+
+        // The status record carries none of the following; as for the J5000, they are not supported.
+        public string FirmwareVersion { get { throw new NotSupportedException(); } }
+        public string LabelLibraryVersion { get { throw new NotSupportedException(); } }
+        public string BluetoothMacAddress { get { throw new NotSupportedException(); } }
+        public string SubstrateBNumber { get { throw new NotSupportedException(); } }
+        public string SerialNumber { get { throw new NotSupportedException(); } }
+        public string WirelessFwVersion { get { throw new NotSupportedException(); } }
+        public string ReportedUserError { get { throw new NotSupportedException(); } }
+        int IBidirectionalInformation.PostPrintAccessoryType { get { throw new NotSupportedException(); } }
+        public int MaximumPrinterSupportedPrintSpeedInMilsPerSec { get { throw new NotSupportedException(); } }
+        public int MaximumSmartCellSupportedPrintSpeedInMilsPerSec { get { throw new NotSupportedException(); } }
+        public int UserPrintSpeedInMilsPerSec { get { throw new NotSupportedException(); } }
+        public int UserPrintDensityAdjustment { get { throw new NotSupportedException(); } }
+        public string SubstrateROMIdentifier { get { throw new NotSupportedException(); } }
+        public string UserPostPrintOperation { get { throw new NotSupportedException(); } }
+        public int PrinterAccessoryMode { get { throw new NotSupportedException(); } }
+        public int PeelAndPresentMode { get { throw new NotSupportedException(); } }
+        public int SubstrateMode { get { throw new NotSupportedException(); } }
+        public int EndCutterSubAssembly { get { throw new NotSupportedException(); } }
+        public string[] AvailablePrintQualityModes { get { throw new NotSupportedException(); } }
+        public bool PrinterLowMemoryThresholdExceeded { get { throw new NotSupportedException(); } }
+        public string GetRibbonPartName() { throw new NotSupportedException(); }
+        public string GetRibbonYNumber() { throw new NotSupportedException(); }
+        public int GetErrorStatus() { throw new NotSupportedException(); }
+        public void ExecutePiclPrinterPropertyOperation(PiclPrinterDataObject dto) { throw new NotSupportedException(); }
+        public bool GetPrintJobComplete() { throw new NotSupportedException(); }
         #endregion
 
         /// <summary>

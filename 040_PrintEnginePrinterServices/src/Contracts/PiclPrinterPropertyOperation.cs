@@ -1,0 +1,49 @@
+// Written for the build: the operations PiclPrinterDataObject asks of a PICL printer
+// (piclBidirectionalInfo.ExecutePiclPrinterPropertyOperation), named as its callers name them.
+namespace PrintEngine.PrinterServices
+{
+    public enum PiclPrinterPropertyOperation
+    {
+        GetPrinterProperty,
+        SetGetPrinterProperty,
+        UnsubscribePrinterProperty,
+        PiclGetRequest,
+        PiclGetMultipleRequest,
+        PiclSetRequest,
+        GetDirectoryContents,
+        DirectoryContents,
+        CopyFileFromPrinter,
+        UploadLocalFile,
+        DownloadLocalFile,
+        PiclPrinterDownLoadFile,
+        DownloadFirmwareUpgradeFile,
+        DeleteFile,
+        GetFreeMemory,
+        PiclPrinterGetMemory,
+        CleanPrinthead,
+        AutoAlignPrintheads,
+        PausePrinting,
+        ResumePrinting,
+        CancelPrinting,
+        Disconnect,
+        PiclPrinterSendDisconnect,
+        InitializeLastPowerUp,
+        CreateCustomPartFromPrinter,
+        SelectSubstrate,
+        SelectCompatSubstrate,
+        GetSubstrateEndCutDistancePiclProperty,
+        SetSubstrateInitialFeedPiclProperty,
+        SetChangePrinterLanguage,
+        SetM811JPrinterLanguage,
+        GetPrintJobComplete,
+        GetPrintJobCompleteStatus,
+        GetPiclLiteAnalyticsEnabled,
+        GetPiclLiteLifetimeAnalytics,
+        BootmodeEnable,
+        GetBootmodeEnableStatus,
+        PlfPackage,
+        PlfBinPackage,
+        PllJsonPackage,
+        YlCsvPackage
+    }
+}
