@@ -53,7 +53,7 @@ namespace DaEventViewerRuntime
                             (@record as ISessionGuid).SessionGuid == _eventViewerRecordsRuntime.SessionGuid));
 
                         EventViewerServiceNewRecordsAvailableEventArgs<T> newEventViewerRecordsAvailable =
-                            new EventViewerServiceNewRecordsAvailableEventArgs<T>(newRecords, existingRecords);
+                            new EventViewerServiceNewRecordsAvailableEventArgs<T>(newRecords, existingRecords, EventViewerSessionedException.Null);
 
                         object applicationReturnValue =
                             _applicationEventViewerRecordsConsumerDelegate.Invoke(newEventViewerRecordsAvailable);

@@ -319,8 +319,8 @@ namespace DaEventViewerRuntime
                                                                                                           serverHostOrIpAddress,
                                                                                                           localLogName,
                                                                                                           localQuery,
-                                                                                                          callbackFunction, maximumOlderRecordsToRead: 1,
-                                                                                                          connectionTimeout: _connectionTimeout);
+                                                                                                          callbackFunction, numberOfPreviousEventViewerRecordsMax: 1,
+                                                                                                          eventLogReaderTimeout: _connectionTimeout);
         }
 
         public async Task<EventViewerResult> TestServerConnection(string desiredServerHostNameOrIpAddress, string desiredLogName)
@@ -459,8 +459,8 @@ namespace DaEventViewerRuntime
                                                                                                         serverHostOrIpAddress,
                                                                                                         localLogName,
                                                                                                         localQuery,
-                                                                                                        callbackFunction, maximumOlderRecordsToRead: _maxNumberOfOlderRecordsToRead,
-                                                                                                        connectionTimeout: _connectionTimeout);
+                                                                                                        callbackFunction, numberOfPreviousEventViewerRecordsMax: _maxNumberOfOlderRecordsToRead,
+                                                                                                        eventLogReaderTimeout: _connectionTimeout);
         }
 
         /// <summary>

@@ -27,5 +27,22 @@ public enum Finishings
     /// </summary>
     TrimAfterPages = 60,
     TrimAfterDocuments = 61,
-    TrimAfterJob = 63
+    TrimAfterJob = 63,
+    /// <summary>One cut once the job has printed.</summary>
+    Cut = TrimAfterJob,
+    /// <summary>The labels stay joined on the roll, which is cut after the document.</summary>
+    RollCut = TrimAfterDocuments,
+    /// <summary>Each label is separated from the next.</summary>
+    MinorLabelSeparation = TrimAfterPages
+}
+
+/// <summary>
+/// Corner of the raster where the printer starts processing a page.
+/// </summary>
+public enum PageProcessingStartLocation
+{
+    TOP_LEFT = 0,
+    TOP_RIGHT = 1,
+    BOTTOM_RIGHT = 2,
+    BOTTOM_LEFT = 3
 }

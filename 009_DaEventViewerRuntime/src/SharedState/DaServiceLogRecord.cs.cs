@@ -156,7 +156,7 @@ namespace DaEventViewerRuntime.SharedState
             DaServiceLogRecordBinaryDataPackager<DaServiceLogRecord> binaryDataPackager =
                 new DaServiceLogRecordBinaryDataPackager<DaServiceLogRecord>();
             // The payload is written compressed, and the same packager type reads it back.
-            return binaryDataPackager.DaServiceSerializeToBinaryEventRecordData(this, compress: true);
+            return binaryDataPackager.DaServiceSerializeToBinaryEventRecordData(this, useCompression: true);
         }
 
         private class DaServiceLogRecordBinaryDataPackager<T> : DaServiceBinaryDataPackager<T> where T : class

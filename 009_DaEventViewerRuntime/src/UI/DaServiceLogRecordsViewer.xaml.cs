@@ -91,7 +91,7 @@ namespace DaEventViewerRuntime.UI
           // The busy overlay covers the grid while the reprint is awaited, and is hidden again on
           // both the normal path and the exception path.
           this.ReprintStatusIndicator.Visibility = Visibility.Visible;
-          Tuple<bool, Exception> reprintStatus = await this.ReprintCommand.Reprint(reprintButton.DataContext as DaServiceLogRecordViewModel);
+          Tuple<bool, Exception> reprintStatus = await this.ReprintCommand.DoReprint(reprintButton.DataContext as DaServiceLogRecordViewModel);
           this.ReprintStatusIndicator.Visibility = Visibility.Hidden;
 
           bool success = reprintStatus.Item1;

@@ -63,7 +63,7 @@ namespace DaEventViewerRuntime.UI
             new ObservableCollection<EventViewerChannelFilterChoiceViewModel>();
 
         private readonly EventViewerChannelFilterChoiceViewModel _allFilterChoice =
-                new EventViewerChannelFilterChoiceViewModel(Resources.DaEventViewerSharedResources.
+                new EventViewerChannelFilterChoiceViewModel(UI.Resources.DaEventViewerSharedResources.
                     ChannelDropdown_AllChannels, 0, true);
        
         #endregion Fields
@@ -196,7 +196,7 @@ namespace DaEventViewerRuntime.UI
 
             if (AllChannelsAreSelected())
             {
-                ChannelListBoxButtonText.Text = Resources.DaEventViewerSharedResources.ChannelDropdown_AllChannels;
+                ChannelListBoxButtonText.Text = UI.Resources.DaEventViewerSharedResources.ChannelDropdown_AllChannels;
             }
             else if (unknownChannelsToShow.Length == 1)
             {

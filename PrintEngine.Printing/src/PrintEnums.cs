@@ -1,0 +1,74 @@
+// Written for the build: the print-job choices that the print dialog (054), the batch print app (046),
+// the preview (026) and the print processor (024) read and set. Names that callers use for the same
+// choice share one value.
+namespace PrintEngine.Printing
+{
+    public enum PrintProcessorType
+    {
+        DirectPrint = 0,
+        Direct = DirectPrint,
+    }
+
+    /// <summary>Which sides of the media are printed.</summary>
+    public enum SideToPrint
+    {
+        Side1 = 0,
+        Front = Side1,
+        TopOnly = Side1,
+        Side2 = 1,
+        BottomOnly = Side2,
+        Both = 2,
+        BothSides = Both,
+        DoubleSided = Both,
+        Duplex = Both,
+        TopAndBottom = Both,
+        TwoSidedFlipLongEdge = Both,
+    }
+
+    /// <summary>How the second side of a two-sided job is laid out.</summary>
+    public enum Side2PrintType
+    {
+        Standard = 0,
+        OriginalOrientation = Standard,
+        Mirror = 1,
+        MirroredImage = Mirror,
+        UpsideDown = 2,
+        SaveAndRotate = 3,
+    }
+
+    public enum PrintJobType
+    {
+        Direct = 0,
+        Discrete = 1,
+        Saved = 2,
+    }
+
+    /// <summary>Which labels of the design are printed.</summary>
+    public enum LabelsToPrint
+    {
+        All = 0,
+        AllLabels = All,
+        Printable = All,
+        Selection = 1,
+        Selected = Selection,
+        SelectedLabels = Selection,
+        SelectLabelsToPrint = Selection,
+        PrintSelectedLabels = Selection,
+        Range = 2,
+        Counter = 3,
+        CustomPrintRanges = 4,
+        Custom = CustomPrintRanges,
+        Current = 5,
+        Revision = 6,
+        PreviouslyPrintedLabels = 7,
+        FirstOnly = 8,
+    }
+
+    /// <summary>How copies are made.</summary>
+    public enum CopiesToPrint
+    {
+        Collated = 0,
+        AllForms = 1,
+        PrintContentCopies = 2,
+    }
+}
