@@ -95,6 +95,11 @@ namespace PrintEngine.UDF.DataAdapters
             return ((OdbcCommandBuilder)CommandBuilder).QuoteIdentifier(identifier, ((PostGresDatabaseConnectionWrapper)connection).odbcConnection);
         }
 
+        public override string GetUserName()
+        {
+            throw new NotSupportedException();
+        }
+
         protected override DbCommandBuilder CreateCommandBuilder()
         {
             return new OdbcCommandBuilder();

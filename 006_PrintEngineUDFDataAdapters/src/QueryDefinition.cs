@@ -55,7 +55,7 @@ namespace PrintEngine.UDF.DataAdapters
                         StringBuilder singleFilterBuilder = new StringBuilder();
                         string nativeNameTypeCheck = strFieldNameWithAnnotation;
 
-                        if (QueryNotation != FieldSQLQueryNotation.Native)
+                        if (QueryNotation != FieldSQLQueryNotation.Oracle)
                         {
                             nativeNameTypeCheck = strFieldNameWithSquareBrackets;
                         }
@@ -84,10 +84,10 @@ namespace PrintEngine.UDF.DataAdapters
                             case FilterOperator.LessThanOrEqual:
                                 singleFilterBuilder.Append(" <= ");
                                 break;
-                            case FilterOperator.IN:
+                            case FilterOperator.In:
                                 singleFilterBuilder.Append(" IN ");
                                 break;
-                            case FilterOperator.LIKE:
+                            case FilterOperator.Like:
                                 singleFilterBuilder.Append(" LIKE ");
                                 break;
                             default:
@@ -96,13 +96,13 @@ namespace PrintEngine.UDF.DataAdapters
 
                         // value
                         string valueQuote = string.Empty;
-                        if (filterCriterion.Operator != FilterOperator.IN)
+                        if (filterCriterion.Operator != FilterOperator.In)
                         {
                             if (filterCriterion.FieldType == typeof(string))
                                 valueQuote = "'";
                             else if (filterCriterion.FieldType == typeof(DateTime))
                             {
-                                if (QueryNotation != FieldSQLQueryNotation.Access)
+                                if (QueryNotation != FieldSQLQueryNotation.Other)
                                     valueQuote = "'";
                                 else
                                     valueQuote = "#";
@@ -120,7 +120,7 @@ namespace PrintEngine.UDF.DataAdapters
                         singleFilterBuilder.AppendFormat("{0}{1}{0}", valueQuote, filterValue);
 
                         // null check for not equal and less than
-                        if (filterCriterion.Operator != FilterOperator.IN &&
+                        if (filterCriterion.Operator != FilterOperator.In &&
                             (filterCriterion.Operator == FilterOperator.NotEqual ||
                              filterCriterion.Operator == FilterOperator.LessThan ||
                              filterCriterion.Operator == FilterOperator.LessThanOrEqual))
@@ -136,7 +136,7 @@ namespace PrintEngine.UDF.DataAdapters
 
                         // and or criteria
                         if (filterCriterion == this.FilterCriteria.Last() ||
-                            filterCriterion.AndOr == FilterCriteriaBoolean.Null)
+                            filterCriterion.AndOr == FilterCriteriaBoolean.None)
                             criteriaBuilder.Append(" ");
                         else if (filterCriterion.AndOr == FilterCriteriaBoolean.And)
                             criteriaBuilder.Append(" AND ");
@@ -162,7 +162,7 @@ namespace PrintEngine.UDF.DataAdapters
                 foreach (var sortCriterion in this.SortCriteria)
                 {
                     if (sortCriterion.SortOrder == FieldSortOrder.Ascending)
-                        if (QueryNotation != FieldSQLQueryNotation.Native)
+                        if (QueryNotation != FieldSQLQueryNotation.Oracle)
                         {
                             sortFields.Add(string.Format("[{0}]", sortCriterion.Field));
                         }
@@ -171,7 +171,7 @@ namespace PrintEngine.UDF.DataAdapters
                             sortFields.Add(string.Format("{0}", sortCriterion.Field));
                         }
                     else
-                        if (QueryNotation != FieldSQLQueryNotation.Native)
+                        if (QueryNotation != FieldSQLQueryNotation.Oracle)
                         {
                             sortFields.Add(string.Format("[{0}] DESC", sortCriterion.Field));
                         }

@@ -188,7 +188,7 @@ namespace PrintEngine.UDF.Logic
         /// <param name="zoneInfoId"></param>
         /// <param name="sideIndex"></param>
         /// <param name="createIfNotExist"></param>
-        public DocumentZoneProperties GetZoneProperties(Guid? zoneInfoId, int sideIndex, bool createIfNotExist = false)
+        public DocumentZoneProperties GetZoneProperties(Guid? zoneInfoId = null, int sideIndex = -1, bool createIfNotExist = false)
         {
             // With createIfNotExist set, this goes through AddZoneProperties, which calls back in
             // here with the flag false. That keeps the recursion to one level and never adds a

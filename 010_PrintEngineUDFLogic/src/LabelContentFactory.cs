@@ -132,7 +132,7 @@ namespace PrintEngine.UDF.Logic
         /// <param name="generationMode"></param>
         /// <param name="fromLabelNumber"></param>
         /// <returns></returns>
-        public static Dictionary<Region, List<LabelContent>> GetSampleLabelContentCollection(int startingLabelIndex, int endingLabelIndex, LabelContentGenerationMode generationMode, int? fromLabelNumber)
+        public static Dictionary<Region, List<LabelContent>> GetSampleLabelContentCollection(int startingLabelIndex, int endingLabelIndex, LabelContentGenerationMode generationMode = LabelContentGenerationMode.Default, int? fromLabelNumber = null)
         {
             Dictionary<Region, List<LabelContent>> contentCollection = new Dictionary<Region, List<LabelContent>>();
 
@@ -267,7 +267,7 @@ namespace PrintEngine.UDF.Logic
                 {
                     // The copy gets new IDs, so the preview content never shares identity with the
                     // stored content.
-                    labelContent = (LabelContent)foundLabelContent.DeepClone(keepID: false);
+                    labelContent = (LabelContent)foundLabelContent.DeepClone(false);
                     labelContent.CleanZoneContainerChildAttributes();
 
                     // Reapplying defaults happens after the clone, so only the preview copy is
@@ -353,7 +353,7 @@ namespace PrintEngine.UDF.Logic
         public static LabelContent MakeProfileContentCompatibleWithLabelPart(Region labelRegion, int sideIndex, LabelContent originalLabelContent)
         {
             // Every side is rebuilt from its content 0. This throws if the side has no content 0.
-            LabelContent labelContent = ((LabelContent)labelRegion.LabelContents.Find(0)).DeepClone(keepID: false);
+            LabelContent labelContent = ((LabelContent)labelRegion.LabelContents.Find(0)).DeepClone(false);
             IRenderer renderer = RendererFactory.GetRenderer(new Guid("CFBE4EB0-037B-11DE-8C30-0800200C9A66"));
 
             LabelContentFactory.ConvertLabelContent(originalLabelContent, labelContent, sideIndex, _mappedZoneIDs, renderer, _supportedColors, _labelFileSupportsCut);
@@ -518,7 +518,7 @@ namespace PrintEngine.UDF.Logic
                         if (textEntity.IsDataBound)
                             resultId = textEntity.DataSchemeId;
                         else
-                            textEntity.GetObjectCopiedId(ref resultId);
+                            textEntity.GetObjectCopiedId(out resultId);
 
                         EntityBase otherDuplicate;
                         if (dataSetDictionary.TryGetValue(resultId, out otherDuplicate))
@@ -836,7 +836,7 @@ namespace PrintEngine.UDF.Logic
             {
                 // The clone carries the label file defaults and serves as the source that the real
                 // container is converted to.
-                ZoneContainerEntity clonedZoneContainer = zoneContainer.Clone(keepID: false) as ZoneContainerEntity;
+                ZoneContainerEntity clonedZoneContainer = zoneContainer.Clone(false) as ZoneContainerEntity;
                 var labelFileProps = GetDocumentZonePropertiesForZoneContainer(zoneContainer);
 
                 if (labelFileProps != null)

@@ -59,7 +59,7 @@ namespace PrintEngine.BuildUDF
             region.PageProperties.VerticalQty = 1;
             region.PageProperties.HorizontalGap = 0.0;
             region.PageProperties.VerticalGap = 0.0;
-            region.PageProperties.PageOrientation = PageOrientation.InvertedPortrait;
+            region.PageProperties.PageOrientation = PageOrientation.Portrait;
         }
 
         /// <summary>
@@ -1110,7 +1110,7 @@ namespace PrintEngine.BuildUDF
             // ArcFrom3Points returns nonzero when it cannot fit an arc, for example when the three
             // points are collinear. The fallback is the open polyline start, second point, last
             // point, so text is still laid out along two straight legs.
-            if (PolyLineHelper.ArcFrom3Points(start, secPoint, lastPoint, ref center, ref startAngle, ref arc) != 0)
+            if (PolyLineHelper.ArcFrom3Points(start, secPoint, lastPoint, out center, out startAngle, out arc) != 0)
             {
                 arc = new System.Collections.Generic.List<Point>();
                 arc.Add(start);

@@ -7,7 +7,11 @@ namespace PrintEngine.BuildUDF
     public enum TextOnCurveOrientation : byte
     {
         CurveOnTop,
-        CurveOnBottom
+        CurveOnBottom,
+        // Names under which the editor (011, 030) and CreateTextOnArc store and read the orientation.
+        Above,
+        Outside,
+        Inside
     }
 
     public enum TextArtType : byte
@@ -22,7 +26,9 @@ namespace PrintEngine.BuildUDF
         PeakDown,
         PeakUp,
         AngleDown,
-        AngleUp
+        AngleUp,
+        // No text art: CreateTextArt leaves the text straight.
+        None
     }
 
     public static class TextOnCurveHelper

@@ -83,8 +83,8 @@ namespace SolriVia.Config
             TemplateColumnName = string.Empty;
             IPAddress = String.Empty;
             PortNumber = String.Empty;
-            EPlanSampleCategory = EPlanSampleCategory.OneAccount;
-            SelectedDefinitionOption = DefinitionOption.Manual;
+            EPlanSampleCategory = EPlanSampleCategory.None;
+            SelectedDefinitionOption = DefinitionOption.None;
             FieldMap = new FieldMapDto();
             TemplateOverrideFieldMaps = new TemplateOverrideFieldMapsDto();
             ConfigMessages = new ConfigMessagesDto();

@@ -60,6 +60,9 @@ namespace TORVOVO.Bootstrapper.UI
         public string Default64BitInstallDir { get; private set; }
         public bool Autorun { get; set; }
         public MessageService MessageService { get; private set; }
+        public bool IsLastScreen { get; set; }
+        public bool HasAdminPermissions { get; set; }
+        public System.Windows.Media.ImageSource UacImage { get; set; }
 
         public Version TelralorPackageVersion
         {
@@ -547,10 +550,9 @@ namespace TORVOVO.Bootstrapper.UI
 
                     if (arg.ToUpper().StartsWith("/LOC"))
                     {
-                        // The localization value is uppercased before it is stored, so
-                        // "/LOC:de-de" stores "DE-DE". This value is then compared with
-                        // DefaultLanguage as written.
-                        string selectedLocalization = arg.Split(':').Last().ToUpper();
+                        // The culture name is stored as written (e.g. "de-DE"), so that it
+                        // matches DefaultLanguage and names its transform.
+                        string selectedLocalization = arg.Split(':').Last();
                         Localization = selectedLocalization;
                     }
 

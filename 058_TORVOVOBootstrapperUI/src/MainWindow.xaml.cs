@@ -4,8 +4,6 @@ using TORVOVO.Bootstrapper.UI.Wizard;
 using TORVOVO.Common.Analytics;
 using TORVOVO.Core.Application;
 using TORVOVO.Presentation;
-using TORVOVO.StateManager.Models;
-using TORVOVO.StateManager.Wix;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -14,7 +14,7 @@ namespace TORVOVO.Core.Application
         /// parameters holds extra key/value data; each key must be a non-empty string, as noted for
         /// UserMachineName.
         /// </summary>
-        void TrackEvent(string action, string value, Dictionary<string, string> parameters = null);
+        void TrackEvent(string action, string value = null, Dictionary<string, string> parameters = null);
 
         /// <summary>
         /// fatal marks whether the exception ended the operation or the application.

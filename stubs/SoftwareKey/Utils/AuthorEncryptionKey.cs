@@ -5,5 +5,16 @@ namespace com.softwarekey.Client.Utils
 {
     public sealed class AuthorEncryptionKey
     {
+        public AuthorEncryptionKey()
+        {
+        }
+
+        /// <summary>
+        /// A key given as the author's key id and key data strings. The stand-in keeps no key
+        /// material from them, so nothing sealed with the author's key opens with it.
+        /// </summary>
+        public AuthorEncryptionKey(string encryptionKeyId, string encryptionKeyData, bool isHexEncoded)
+        {
+        }
     }
 }

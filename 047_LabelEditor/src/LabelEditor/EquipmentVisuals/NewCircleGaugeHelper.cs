@@ -1,7 +1,5 @@
-using LabelEditor.PropertyAdapters;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.UDF;
-using PrintEngine.UDF.Enums;
 
 namespace LabelEditor.EquipmentVisuals
 {

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using LabelEditor.PropertyAdapters;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.UDF;
-using PrintEngine.UDF.Enums;
 
 namespace LabelEditor.EquipmentVisuals
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using Eldetec.Udf.PrintEngine.Common;
 
 namespace PrintEngine.UDF
 {

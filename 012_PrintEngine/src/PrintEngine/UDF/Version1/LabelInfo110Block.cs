@@ -3,7 +3,7 @@ namespace PrintEngine.UDF.Version1
 	using System;
 
 	[Serializable]
-	public class LabelInfo110Block : ICloneable, IUdfSerializable
+	public class LabelInfo110Block : SubWizardInfo, ICloneable, IUdfSerializable
 	{
 		#region ICloneable Members
 
@@ -12,7 +12,7 @@ namespace PrintEngine.UDF.Version1
 			return this.Clone();
 		}
 
-		public LabelInfo110Block Clone()
+		public override SubWizardInfo Clone()
 		{
 			LabelInfo110Block clone = new LabelInfo110Block();
 			clone.WirePairQty = this.WirePairQty;
@@ -26,7 +26,7 @@ namespace PrintEngine.UDF.Version1
 
 		#region IUdfSerializable Members
 
-		public void Deserialize(
+		public override void Deserialize(
 			UdfBinaryReader reader,
 			UdfSerializationContext context)
 		{
@@ -38,7 +38,7 @@ namespace PrintEngine.UDF.Version1
 			this.BlockHeight = reader.ReadDouble();
 		}
 
-		public void Serialize(
+		public override void Serialize(
 			UdfBinaryWriter writer,
 			UdfSerializationContext context)
 		{
@@ -63,6 +63,11 @@ namespace PrintEngine.UDF.Version1
 			writer.Write(this.BlockQty);
 			writer.Write(this.BlockWidth);
 			writer.Write(this.BlockHeight);
+		}
+
+		public override SubWizardType SubWizardType
+		{
+			get { return SubWizardType.LM110Block; }
 		}
 
 		public int WirePairQty

@@ -1,7 +1,7 @@
-using CymeNia.Logging;
-using CymeNia.UDF.DataAdapters;
-using CymeNia.UDF.LinkedData;
-using CymeNia.UDF.LinkedData.SchemeObjects;
+using PrintEngine.Logging;
+using PrintEngine.UDF.DataAdapters;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 using System;
 using PrintEngine.Common;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
     /// <summary>
     /// Base class for data sources

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using CymeNia.UDF.Databinding;
-using CymeNia.UDF.DataAdapters;
-using CymeNia.UDF.LinkedData;
-using CymeNia.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.Databinding;
+using PrintEngine.UDF.DataAdapters;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
 	/// <summary>
 	/// Rewrites legacy databound tables in a loaded design into data schemes and re-adds their
@@ -346,12 +346,12 @@ namespace CymeNia.UDF.LegacyData
 				case "ExcelDataSource":
 					return DatabaseType.Excel;
 				case "SqlDataSource":
-					return DatabaseType.MSSQL;
+					return DatabaseType.SQL;
 				case "LotusDataSource":
 					return DatabaseType.Lotus;
 				case "DelimitedTextFileDataSource":
 				case "Text":
-					return DatabaseType.TextFile;
+					return DatabaseType.Text;
 #pragma warning restore 618
 				default:
 					throw new ArgumentException("sourceTypeName");

@@ -4,12 +4,12 @@ using System.Data.Odbc;
 using System.Data.OleDb;
 using System.Linq;
 using System.Text;
-using CymeNia.UDF.LinkedData;
-using CymeNia.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
 
 

@@ -6,13 +6,13 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using CymeNia.UDF.LinkedData;
-using CymeNia.Logging;
-using CymeNia.UDF.LinkedData.SchemeObjects;
-using CymeNia.UDF.DataAdapters;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.Logging;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.DataAdapters;
 using System.Diagnostics.Contracts;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
     /// <summary>
     /// Data source that represents an csv or delimited data source

@@ -1,9 +1,9 @@
 using System;
 using System.Data.OleDb;
 using System.IO;
-using CymeNia.UDF.LinkedData;
+using PrintEngine.UDF.LinkedData;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
     /// <summary>
     ///  Data source that represents an excel data source

@@ -1,4 +1,4 @@
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
     /// <summary>
     /// Provides the minimum set of methods/properties required to obtain specified query results from

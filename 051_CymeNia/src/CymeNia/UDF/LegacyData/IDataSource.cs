@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using CymeNia.UDF.LinkedData.SchemeObjects;
-using CymeNia.UDF.DataAdapters;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.DataAdapters;
 using System.Data;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
     /// <summary>
     /// Provides the minimum set of methods/properties required to obtain specified query results from

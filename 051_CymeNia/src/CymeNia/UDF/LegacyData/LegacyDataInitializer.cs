@@ -1,9 +1,9 @@
-using CymeNia.UDF.LinkedData;
-using CymeNia.UDF.Obsolete;
-using CymeNia.UDF.Obsolete.DataStore;
-using CymeNia.UDF.Obsolete.LinkedData;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.Obsolete;
+using PrintEngine.UDF.Obsolete.DataStore;
+using PrintEngine.UDF.Obsolete.LinkedData;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
 	/// <summary>
 	/// This construct has been replaced by the new Data scheme.

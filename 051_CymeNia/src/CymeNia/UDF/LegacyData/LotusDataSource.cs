@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using System.Linq;
-using CymeNia.UDF.LinkedData;
-using CymeNia.UDF.LinkedData.SchemeObjects;
-using CymeNia.UDF.DataAdapters;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.DataAdapters;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
     /// <summary>
     /// Standalone source with its own cache in the Table property. It does not share

@@ -1,8 +1,8 @@
-using CymeNia.UDF.LinkedData;
-using CymeNia.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 using System;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
     /// <summary>
     /// Database source built from ConnectionInfo. ODBC strings are turned into OLE DB strings
@@ -27,7 +27,7 @@ namespace CymeNia.UDF.LegacyData
         {
             //When using Oracle database we need to build SQL queries using oracle based notation
             if (IsOracleDatabase())
-                SqlQueryNotation = FieldSQLQueryNotation.OracleNotation;
+                SqlQueryNotation = FieldSQLQueryNotation.Oracle;
         }
 
 

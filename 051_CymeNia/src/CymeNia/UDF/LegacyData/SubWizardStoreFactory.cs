@@ -1,7 +1,7 @@
-using CymeNia.UDF.Obsolete;
-using CymeNia.UDF.Obsolete.DataStore;
+using PrintEngine.UDF.Obsolete;
+using PrintEngine.UDF.Obsolete.DataStore;
 
-namespace CymeNia.UDF.LegacyData
+namespace PrintEngine.UDF.LegacyData
 {
 	/// <summary>
 	/// Creates the store used when deserializing sub-wizard data from older files.

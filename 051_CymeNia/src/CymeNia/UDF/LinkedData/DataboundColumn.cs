@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using CymeNia.UDF.Obsolete.LinkedData;
+using PrintEngine.UDF.Obsolete.LinkedData;
 
-namespace CymeNia.UDF.LinkedData
+namespace PrintEngine.UDF.LinkedData
 {
 	/// <summary>
 	/// <para>Class obsolete - do not use.</para>

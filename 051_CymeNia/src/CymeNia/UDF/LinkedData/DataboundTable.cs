@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using CymeNia.UDF.Extensions;
-using CymeNia.UDF.LinkedData.SchemeObjects;
-using CymeNia.UDF.Obsolete.LinkedData;
+using PrintEngine.UDF.Extensions;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.Obsolete.LinkedData;
 
-namespace CymeNia.UDF.LinkedData
+namespace PrintEngine.UDF.LinkedData
 {
     /// <summary>
     /// Kept so older design files still load. Column 0 always holds the label number and is the
@@ -160,7 +160,7 @@ namespace CymeNia.UDF.LinkedData
         {
             get
             {
-                foreach (IDataboundColumn column in Table.Columns)
+                foreach (DataColumn column in Table.Columns)
                 {
                     yield return column.ColumnName;
                 }

@@ -414,7 +414,7 @@ namespace PrintEngine.UDF.LegacyData
       if (fileContext.UdfSchemaVersion < 35)
       {
         // When schema is 34 or less, the element could be a barcode or a text box. Default to barcode.
-        legacyInitialScheme = new ColumnEntity() { ElementType = VisualElementType.BarcodeElementType };
+        legacyInitialScheme = new ColumnEntity() { ElementType = VisualElementType.Barcode };
       }
 
       //read table name schema if we load pre 16.

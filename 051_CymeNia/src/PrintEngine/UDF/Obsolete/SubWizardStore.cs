@@ -66,7 +66,7 @@ namespace PrintEngine.UDF.Obsolete
                 }
                 var dataLength = reader.ReadUInt32();
                 // Files before version 14 carry no type field and only ever held wire wizards.
-                SubWizardType subWizardType = SubWizardType.Wire;
+                SubWizardType subWizardType = SubWizardType.LM110Block;
                 if (fileContext.UdfSchemaVersion >= 14)
                 {
                     subWizardType = (SubWizardType)reader.ReadUInt32();
@@ -79,8 +79,8 @@ namespace PrintEngine.UDF.Obsolete
                     case SubWizardType.Datacomm:
                         wizard = new DatacommInfo();
                         break;
-                    case SubWizardType.Wire:
-                        wizard = new LabelInfo110Block();
+                    case SubWizardType.LM110Block:
+                        wizard = new Version1.LabelInfo110Block();
                         break;
                 }
 

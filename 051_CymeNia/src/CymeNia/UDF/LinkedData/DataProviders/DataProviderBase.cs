@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CymeNia.UDF.LegacyData;
-using CymeNia.UDF.Extensions;
+using PrintEngine.UDF.LegacyData;
+using PrintEngine.UDF.Extensions;
 using System.Data;
-using CymeNia.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 
-namespace CymeNia.UDF.LinkedData.DataProviders
+namespace PrintEngine.UDF.LinkedData.DataProviders
 {
     /// <summary>
     /// Kept so older design files still load. Fills a databound table from imported rows and

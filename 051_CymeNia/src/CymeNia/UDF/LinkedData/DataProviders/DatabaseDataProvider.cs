@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CymeNia.UDF.Extensions;
-using CymeNia.UDF.LegacyData;
+using PrintEngine.UDF.Extensions;
+using PrintEngine.UDF.LegacyData;
 using System.Data;
-using CymeNia.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 
-namespace CymeNia.UDF.LinkedData.DataProviders
+namespace PrintEngine.UDF.LinkedData.DataProviders
 {
     /// <summary>
     /// Kept so older design files still load. Adds the import's date formatting before rows are

@@ -1,9 +1,9 @@
 using System.Data;
 using System.Collections.Generic;
 using System;
-using CymeNia.UDF.LinkedData.SchemeObjects;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 
-namespace CymeNia.UDF.LinkedData.DataProviders
+namespace PrintEngine.UDF.LinkedData.DataProviders
 {
     /// <summary>
     /// Kept so older design files still load. Builds, fills and refreshes a databound table from

@@ -1,4 +1,5 @@
 using System;
+using PrintEngine.UDF.LinkedData;
 
 namespace PrintEngine.UDF.Version1.LinkedData.SchemeObjects {
     /// <summary>

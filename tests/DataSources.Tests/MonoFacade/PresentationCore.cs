@@ -1,0 +1,64 @@
+// Mono only (built by the test project with mcs, never compiled into the tests): Mono has no
+// PresentationCore, yet every cell of a UdfDataTable is a RichTextDocument, whose font and
+// alignment fields are of PresentationCore types. This facade holds just those types so that the
+// documents can be created under Mono; nothing here draws. It carries PresentationCore's public
+// key (delay-signed), taken from Mono's WindowsBase, which shares it.
+using System.Reflection;
+[assembly: AssemblyVersion("4.0.0.0")]
+
+namespace System.Windows
+{
+    public enum TextAlignment { Left, Right, Center, Justify }
+
+    public enum BaselineAlignment { Top, Center, Bottom, Baseline, TextTop, TextBottom, Subscript, Superscript }
+}
+
+namespace System.Windows.Media
+{
+    [Serializable]
+    public struct Color : IEquatable<Color>
+    {
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+
+        public static Color FromArgb(byte a, byte r, byte g, byte b)
+        {
+            return new Color { A = a, R = r, G = g, B = b };
+        }
+
+        public bool Equals(Color other)
+        {
+            return A == other.A && R == other.R && G == other.G && B == other.B;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Color other && Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            return (A << 24) | (R << 16) | (G << 8) | B;
+        }
+
+        public static bool operator ==(Color left, Color right)
+        {
+            return left.Equals(right);
+        }
+
+        public static bool operator !=(Color left, Color right)
+        {
+            return !left.Equals(right);
+        }
+    }
+
+    public static class Colors
+    {
+        public static Color Black
+        {
+            get { return Color.FromArgb(255, 0, 0, 0); }
+        }
+    }
+}

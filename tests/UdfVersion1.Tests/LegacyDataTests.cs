@@ -1,0 +1,33 @@
+using System.IO;
+using System.Linq;
+using PrintEngine.UDF.LegacyData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
+using Xunit;
+
+namespace UdfVersion1.Tests
+{
+    public class LegacyDataTests
+    {
+        [Fact]
+        public void DelimitedFileReadsEveryRowUnderGeneratedColumnNames()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "a;b\r\n1;2\r\n");
+                var source = new DelimitedTextFileDataSource(path, new[] { ';' });
+                Table table = source.Tables.Single();
+                Assert.Equal(new[] { "F1", "F2" }, table.ColumnNames.ToArray());
+
+                var all = source.GetDataSet(table, new PrintEngine.UDF.DataAdapters.QueryDefinition()).Tables[0];
+                Assert.Equal(2, all.Rows.Count);
+                Assert.Equal("b", all.Rows[0]["F2"]);
+                Assert.Equal("2", all.Rows[1]["F2"]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
