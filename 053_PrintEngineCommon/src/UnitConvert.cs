@@ -6,8 +6,9 @@ namespace PrintEngine.Common
     /// </summary>
     public static class UnitConvert
     {
-        /// <summary>Printer resolution, in dots per inch, used when no DPI is given.</summary>
-        public const double DefaultDpi = 300.0;
+        /// <summary>Resolution used when no DPI is given: WPF's 96 device-independent units per inch, in
+        /// which the renderers and the editor measure.</summary>
+        public const double DefaultDpi = 96.0;
 
         /// <summary>Number of decimals used for rounding and comparisons when none is given.</summary>
         public const int DefaultPrecision = 3;
