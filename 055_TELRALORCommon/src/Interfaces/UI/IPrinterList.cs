@@ -15,6 +15,10 @@ namespace TELRALOR.Common.Interfaces.UI
 
       public ObservableCollection<PrinterInfoModelButton> PrinterInfoModelButtonCollection { get; set; }
       public bool ArePrintersAvailable { get; set; }
+      /// <summary>
+      /// How long the waiting dialog shows before the no-printers dialog; 0 means unset.
+      /// </summary>
+      public int WaitTimeInMilliseconds { get; set; }
 
       #endregion Properties
 
@@ -22,5 +26,10 @@ namespace TELRALOR.Common.Interfaces.UI
       /// Called when printers did not load in time.
       /// </summary>
       void HandlePrintersLoadingTimeOut();
+
+      /// <summary>
+      /// Looks for printers again (the no-printers dialog's Retry).
+      /// </summary>
+      void ReloadPrinters();
    }
 }

@@ -83,13 +83,13 @@ namespace TELRALOR.Common.UI.ViewModels.MainTabs
             // Tracked before the action runs, so a failed or unsupported action is still recorded.
             TrackAnalytics(task);
 
-            await task switch
+            await (task switch
             {
                 MaintenanceTasks.AlignPrinthead => AlignPrintheadAsync(),
                 MaintenanceTasks.CleanInkNozzles => CleanInkNozzlesAsync(),
                 MaintenanceTasks.PrintTestLabel => PrintTestLabelAsync(),
                 _ => throw new NotSupportedException(),
-            };
+            });
         }
 
         /// <summary>

@@ -1,0 +1,18 @@
+// Written for the build: the value put under the "IgnoreDriversWithDirectPrintSupport" discovery
+// option (Constants.DriverDiscovery_IgnoreDriversWithDirectPrintSupport) by 054, 017, 060, 055, 066,
+// 046, 056 and 007; it says whether Windows driver printers that also print directly are listed.
+namespace PrintEngine.Common.Framework
+{
+    public enum IgnoreDriversWithDirectPrintSupport
+    {
+        DoNotIgnore,
+        ShowBoth,
+        Yes,
+        NoDirectPrintCapable,
+        ManageParts,
+
+        // Other names for the values above.
+        True = Yes,
+        ignoreDriversWithDirectPrintSupport_false = DoNotIgnore
+    }
+}
