@@ -1,6 +1,8 @@
 // Stand-in for a network PICL printer. Each request frame is a 16-byte GUID, an Int32 length and
 // DataContract JSON (PICLSharp framing); property get requests are answered from the table, and
-// GetAllProperties / SubscribeAllCurrentAndNewProperties get the whole table once.
+// GetAllProperties / SubscribeAllCurrentAndNewProperties get the whole table once. Property sets
+// change the table (a subscribed client is sent the new values), and directory browse requests
+// (file-transfer frames) list a folder under the files folder, printer paths mapped onto it.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -17,14 +19,16 @@ namespace PiclNetworkPrinter
     public class PiclPrinter : IDisposable
     {
         private readonly Dictionary<string, string> _properties;
+        private readonly string _filesFolder;
         private readonly List<Socket> _clients = new List<Socket>();
         private TcpListener _listener;
 
-        public PiclPrinter(string host, int port, IEnumerable<KeyValuePair<string, string>> properties)
+        public PiclPrinter(string host, int port, IEnumerable<KeyValuePair<string, string>> properties, string filesFolder = null)
         {
             Host = host;
             Port = port;
             _properties = properties.ToDictionary(p => p.Key, p => p.Value);
+            _filesFolder = filesFolder;
         }
 
         public string Host { get; private set; }
@@ -37,14 +41,15 @@ namespace PiclNetworkPrinter
         public IDictionary<string, string> Properties { get { return _properties; } }
 
         /// <summary>
-        /// Reads Host, Port and the property table file from this assembly's App.config.
+        /// Reads Host, Port, the property table file and the files folder from this assembly's App.config.
         /// </summary>
         public static PiclPrinter FromSettings()
         {
             var exePath = new Uri(typeof(PiclPrinter).Assembly.CodeBase).LocalPath;
             var settings = ConfigurationManager.OpenExeConfiguration(exePath).AppSettings.Settings;
-            var tablePath = Path.Combine(Path.GetDirectoryName(exePath), settings["PropertiesFile"].Value);
-            return new PiclPrinter(settings["Host"].Value, int.Parse(settings["Port"].Value), ReadTable(tablePath));
+            var folder = Path.GetDirectoryName(exePath);
+            return new PiclPrinter(settings["Host"].Value, int.Parse(settings["Port"].Value), ReadTable(Path.Combine(folder, settings["PropertiesFile"].Value)),
+                Path.Combine(folder, settings["FilesFolder"].Value));
         }
 
         public static IEnumerable<KeyValuePair<string, string>> ReadTable(string path)
@@ -91,6 +96,7 @@ namespace PiclNetworkPrinter
 
         private void Serve(Socket client)
         {
+            var subscribed = false;
             try
             {
                 while (true)
@@ -100,11 +106,18 @@ namespace PiclNetworkPrinter
                     var frame = new byte[20 + size];
                     Buffer.BlockCopy(header, 0, frame, 0, 20);
                     Receive(client, frame, 20, size);
-                    if (!PiclObjectHelper.CompareByteArrays(frame, 0, PiclGuidIdentifier.JSON_Picl_GUID)) continue;
+                    var fileTransfer = PiclObjectHelper.CompareByteArrays(frame, 0, PiclGuidIdentifier.JSON_PiclFileTransfer_GUID);
+                    if (!fileTransfer && !PiclObjectHelper.CompareByteArrays(frame, 0, PiclGuidIdentifier.JSON_Picl_GUID)) continue;
 
                     var request = PiclObjectHelper.ToPiclObject<PiclObject>(frame);
                     if (request.Disconnect) break;
-                    var response = Answer(request);
+                    subscribed |= request.SubscribeAllCurrentAndNewProperties;
+                    if (fileTransfer && request.DirectoryBrowseRequest.Location != null)
+                    {
+                        client.Send(new PiclObject { DirectoryBrowseResponse = Browse(request.DirectoryBrowseRequest.Location) }.ToByteArray<PiclObject>(PiclGuidIdentifier.JSON_PiclFileTransfer_GUID));
+                    }
+
+                    var response = Answer(request, subscribed);
                     if (response.PropertyGetResponses.Count > 0)
                     {
                         client.Send(response.ToByteArray<PiclObject>(PiclGuidIdentifier.JSON_Picl_GUID));
@@ -121,25 +134,51 @@ namespace PiclNetworkPrinter
             }
         }
 
-        private PiclObject Answer(PiclObject request)
+        private PiclObject Answer(PiclObject request, bool subscribed)
         {
             var responses = new List<PropertyGetResponse>();
+            foreach (var set in request.PropertySetRequests ?? new List<PropertySetRequest>())
+            {
+                lock (_properties) _properties[set.Component + "|" + set.GUID] = set.Value;
+                if (subscribed) responses.Add(Response(set.Component, set.GUID, set.Value, PropertyGetResponse.Successful));
+            }
             if (request.GetAllProperties || request.SubscribeAllCurrentAndNewProperties)
             {
-                foreach (var property in _properties)
+                lock (_properties)
                 {
-                    var key = property.Key.Split('|');
-                    responses.Add(Response(key[0], key[1], property.Value, PropertyGetResponse.Successful));
+                    foreach (var property in _properties)
+                    {
+                        var key = property.Key.Split('|');
+                        responses.Add(Response(key[0], key[1], property.Value, PropertyGetResponse.Successful));
+                    }
                 }
             }
             foreach (var get in request.PropertyGetRequests ?? new List<PropertyGetRequest>())
             {
                 string value;
-                responses.Add(_properties.TryGetValue(get.Component + "|" + get.GUID, out value)
+                bool found;
+                lock (_properties) found = _properties.TryGetValue(get.Component + "|" + get.GUID, out value);
+                responses.Add(found
                     ? Response(get.Component, get.GUID, value, PropertyGetResponse.Successful)
                     : Response(get.Component, get.GUID, null, PropertyGetResponse.PropertyNotFound));
             }
             return new PiclObject { PropertyGetResponses = responses };
+        }
+
+        /// <summary>
+        /// The files and folders right inside the printer directory, as printer paths ("/Store/Logs" lists
+        /// "/Store/Logs/a.txt" from files folder\Store\Logs).
+        /// </summary>
+        private DirectoryBrowseResponseStructure Browse(string location)
+        {
+            var folder = _filesFolder == null ? null : Path.Combine(_filesFolder, location.Trim('/', '\\').Replace('/', Path.DirectorySeparatorChar));
+            if (folder == null || !Directory.Exists(folder))
+            {
+                return new DirectoryBrowseResponseStructure(location, new List<string>(), "DirectoryNotFound");
+            }
+
+            var entries = Directory.GetFileSystemEntries(folder).Select(e => location.TrimEnd('/') + "/" + Path.GetFileName(e)).OrderBy(e => e, StringComparer.Ordinal).ToList();
+            return new DirectoryBrowseResponseStructure(location, entries, entries.Count == 0 ? "DirectoryEmpty" : PropertyGetResponse.Successful);
         }
 
         private static PropertyGetResponse Response(string component, string guid, string value, string status)

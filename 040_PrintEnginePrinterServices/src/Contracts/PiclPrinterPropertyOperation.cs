@@ -4,13 +4,10 @@ namespace PrintEngine.PrinterServices
 {
     public enum PiclPrinterPropertyOperation
     {
-        GetPrinterProperty,
-        SetGetPrinterProperty,
         UnsubscribePrinterProperty,
         PiclGetRequest,
         PiclGetMultipleRequest,
         PiclSetRequest,
-        GetDirectoryContents,
         DirectoryContents,
         CopyFileFromPrinter,
         UploadLocalFile,
@@ -44,6 +41,12 @@ namespace PrintEngine.PrinterServices
         PlfPackage,
         PlfBinPackage,
         PllJsonPackage,
-        YlCsvPackage
+        YlCsvPackage,
+
+        // The names PiclPrinterUpgradeHelper and the wrappers give to the property get and set and the
+        // directory listing that piclBidirectionalInfo carries out.
+        GetPrinterProperty = PiclGetRequest,
+        SetGetPrinterProperty = PiclSetRequest,
+        GetDirectoryContents = DirectoryContents
     }
 }
