@@ -254,11 +254,11 @@ public class GridStructure : INotifyPropertyChanged
         OnPropertyChanged("RowHeights");
     }
 
-    /// <summary>The columns of a nested grid follow the cell holding it.</summary>
-    public bool AreColumnsDepended => ParentCell != null;
+    /// <summary>The columns of a nested grid follow the cell holding it (set by the grid tool).</summary>
+    public bool AreColumnsDepended { get; set; }
 
-    /// <summary>The rows of a nested grid follow the cell holding it.</summary>
-    public bool AreRowsDepended => ParentCell != null && ParentCell.UpdateEmbeddedStructureHeight;
+    /// <summary>The rows of a nested grid follow the cell holding it (set by the grid tool).</summary>
+    public bool AreRowsDepended { get; set; }
 
     /// <summary>The smallest width of the column: the cell minimum, or what a nested grid in it needs.</summary>
     public double GetMinAllowedColumnWidth(int columnIndex, double minCellWidth)
@@ -293,6 +293,12 @@ public class GridStructure : INotifyPropertyChanged
     public double GetMinAllowedStructureHeight(double minCellHeight)
     {
         return Enumerable.Range(0, RowCount).Sum(row => GetMinAllowedRowHeight(row, minCellHeight));
+    }
+
+    /// <summary>The smallest height of the row, whichever edge of it the grid editor moves.</summary>
+    public double GetMinAllowedRowHeight(int rowIndex, RowsResizeDirection resizeDirection, double minCellHeight)
+    {
+        return GetMinAllowedRowHeight(rowIndex, minCellHeight);
     }
 
     /// <summary>The smallest height of each of the rows.</summary>

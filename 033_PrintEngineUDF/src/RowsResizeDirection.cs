@@ -7,5 +7,10 @@ public enum RowsResizeDirection
 	/// <summary>
 	/// None means rows are not resized in either direction.
 	/// </summary>
-	None
+	None,
+	/// <summary>The grid editor's row handles: the top or bottom edge of the rows moves, or all
+	/// rows share the change.</summary>
+	Top,
+	Bottom,
+	BalanceRowsHeights
 }

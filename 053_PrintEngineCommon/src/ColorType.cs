@@ -17,5 +17,11 @@ namespace PrintEngine.Common
 
         /// <summary>Alternate color</summary>
         AlternateColor,
+
+        /// <summary>Regulatory (ISO safety sign) colours, kept as they are like full colour</summary>
+        RegulatoryISO,
+
+        /// <summary>Other name the callers use for <see cref="NotSet"/> (no colour type chosen)</summary>
+        None = NotSet,
     }
 }

@@ -49,19 +49,19 @@ namespace LabelPartsDB.Tests
             using (var data = new TempData())
             {
                 var db = DefaultPrinterPartAdjustmentsDatabase.Load(data["DefaultPrinterPartAdjustment.xml"]);
-                var adjustment = db.GetDefaultPrinterPartAdjustment("Syranex BBP72", "y1234567");
+                var adjustment = db.GetDefaultPrinterPartAdjustment("Syranex BBP72", "1234567");
 
                 Assert.Equal(-50, adjustment.VerticalAdjustment);
                 Assert.Equal("B33-25-423", adjustment.PartName);
-                Assert.Null(db.GetDefaultPrinterPartAdjustment("Syranex BBP72", "Y0000000"));
-                Assert.Same(adjustment, db.GetDefaultPrinterPartAdjustmentForDirectOrDriver("BBP72", true, "Y1234567"));
+                Assert.Null(db.GetDefaultPrinterPartAdjustment("Syranex BBP72", "0000000"));
+                Assert.Same(adjustment, db.GetDefaultPrinterPartAdjustmentForDirectOrDriver("BBP72", true, "1234567"));
 
-                var direct = new DefaultPrinterPartAdjustment { YNumber = "Y1234567", PartName = "B33-25-423", HorizontalAdjustment = 9 };
+                var direct = new DefaultPrinterPartAdjustment { YNumber = "1234567", PartName = "B33-25-423", HorizontalAdjustment = 9 };
                 db.Adjustments.Add("BBP72|Direct", new System.Collections.Generic.List<DefaultPrinterPartAdjustment> { direct });
                 db.SaveAs(data["saved.xml"]);
                 var reloaded = DefaultPrinterPartAdjustmentsDatabase.Load(data["saved.xml"]);
-                Assert.Equal(9, reloaded.GetDefaultPrinterPartAdjustmentForDirectOrDriver("BBP72", true, "Y1234567").HorizontalAdjustment);
-                Assert.Equal(100, reloaded.GetDefaultPrinterPartAdjustmentForDirectOrDriver("BBP72", false, "Y1234567").HorizontalAdjustment);
+                Assert.Equal(9, reloaded.GetDefaultPrinterPartAdjustmentForDirectOrDriver("BBP72", true, "1234567").HorizontalAdjustment);
+                Assert.Equal(100, reloaded.GetDefaultPrinterPartAdjustmentForDirectOrDriver("BBP72", false, "1234567").HorizontalAdjustment);
 
                 Assert.Empty(DefaultPrinterPartAdjustmentsDatabase.Load(data["missing.xml"]).Adjustments);
             }

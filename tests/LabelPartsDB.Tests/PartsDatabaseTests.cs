@@ -59,17 +59,17 @@ namespace LabelPartsDB.Tests
                 string yNumber;
                 var byRelatedName = combined.GetLabelPartByName("b33-25-423-yl", false, out yNumber);
                 Assert.Equal("B33-25-423", byRelatedName.Name);
-                Assert.Equal("Y7654321", yNumber);
+                Assert.Equal("7654321", yNumber);
                 Assert.Null(combined.GetLabelPartByName("b33-25-423-yl", true));
 
-                Assert.Equal("B33-25-423", combined.GetLabelPartByYNumberAndPrinterName("Y7654321", "Syranex BBP72").Name);
-                Assert.Null(combined.GetLabelPartByYNumberAndPrinterName("Y2000000", "Syranex i7100"));
+                Assert.Equal("B33-25-423", combined.GetLabelPartByYNumberAndPrinterName("7654321", "Syranex BBP72").Name);
+                Assert.Null(combined.GetLabelPartByYNumberAndPrinterName("2000000", "Syranex i7100"));
 
                 Assert.Equal(3, combined.GetLabelPartsByPrinterId(BBP72).Count());
                 // The BBP72 Plus id also finds the parts of the printer type named BBP72.
                 Assert.Equal(3, combined.GetLabelPartsByPrinterId(Constants.BBP72PlusPrinterID).Count());
 
-                Assert.Equal(100, factory.DefaultPPAdjustmentsDatabase.GetDefaultPrinterPartAdjustment("Syranex BBP72", "Y1234567").HorizontalAdjustment);
+                Assert.Equal(100, factory.DefaultPPAdjustmentsDatabase.GetDefaultPrinterPartAdjustment("Syranex BBP72", "1234567").HorizontalAdjustment);
             }
         }
 

@@ -20,7 +20,19 @@ namespace PrintEngine.Common.Framework.Renderers
         public enum AutoClose
         {
             YES = 1,
-            NO = 2
+            NO = 2,
+
+            // Other names the callers use. Disposing closes the WPF context (e.g. one from
+            // DrawingVisual.RenderOpen):
+            Yes = YES,
+            True = YES,
+            RenderOpen = YES,
+            ClosesVisual = YES,
+            AutoDispose = YES,
+            Both = YES,
+            // The context stays open (a context WPF hands to OnRender, or one the caller closes):
+            PassThrough = NO,
+            ClosedManually = NO
         }
 
         public enum MonochromizeMode
@@ -28,7 +40,22 @@ namespace PrintEngine.Common.Framework.Renderers
             NONE = 1,
             ENHANCED_MONOCHROMIZED_PRINTING = 2,
             WINDOWS_DRIVER_MONOCHROMIZED_PRINTING = 3,
-            WINDOWS_DRIVER_LEGACY_PRINTING = 4
+            WINDOWS_DRIVER_LEGACY_PRINTING = 4,
+            /// <summary>Named by the barcode shape preview; not one of the printing modes.</summary>
+            Region = 5,
+
+            // Other names the callers use. Colours are kept as they are:
+            None = NONE,
+            Default = NONE,
+            DefaultValue = NONE,
+            IgnoreTransparency = NONE,
+            // Drawing is turned to black and white:
+            ToMono = ENHANCED_MONOCHROMIZED_PRINTING,
+            Monochromize = ENHANCED_MONOCHROMIZED_PRINTING,
+            ForceBlackAndWhite = ENHANCED_MONOCHROMIZED_PRINTING,
+            MonochromePreview = ENHANCED_MONOCHROMIZED_PRINTING,
+            Enabled = ENHANCED_MONOCHROMIZED_PRINTING,
+            True = ENHANCED_MONOCHROMIZED_PRINTING
         }
 
 

@@ -545,6 +545,50 @@ namespace PrintEngine.UDF
         }
 
         /// <summary>
+        /// The dynamic property with the key when there is one, else the entity's own property.
+        /// </summary>
+        public override object GetPropertyValue(string propertyName)
+        {
+            object value;
+            if (TryGetDynamicProperty(propertyName, out value))
+                return value;
+            return base.GetPropertyValue(propertyName);
+        }
+
+        /// <summary>
+        /// Updates the dynamic property with the key (converted to its stored type) when there is
+        /// one, else the entity's own property.
+        /// </summary>
+        public override void UpdatePropertyValue(object source, string propertyName, object data, string dataFormatString)
+        {
+            object current;
+            if (!TryGetDynamicProperty(propertyName, out current))
+            {
+                base.UpdatePropertyValue(source, propertyName, data, dataFormatString);
+                return;
+            }
+
+            if (current is string)
+                SetProperty(propertyName, string.IsNullOrEmpty(dataFormatString) ? Convert.ToString(data) : string.Format(dataFormatString, data));
+            else if (current is int || current is double || current is bool)
+                SetDynamicProperty(new KeyValuePair<string, object>(propertyName, Convert.ChangeType(data, current.GetType(), System.Globalization.CultureInfo.InvariantCulture)));
+            else if (data != null)
+                SetDynamicProperty(new KeyValuePair<string, object>(propertyName, data));
+        }
+
+        private bool TryGetDynamicProperty(string key, out object value)
+        {
+            value = null;
+            if (_propIntColl.ContainsKey(key)) value = _propIntColl[key];
+            else if (_propStringColl.ContainsKey(key)) value = _propStringColl[key];
+            else if (_propDoubleColl.ContainsKey(key)) value = _propDoubleColl[key];
+            else if (_propBoolColl.ContainsKey(key)) value = _propBoolColl[key];
+            else if (_propColorColl.ContainsKey(key)) value = _propColorColl[key];
+            else if (_propPointColl.ContainsKey(key)) value = _propPointColl[key];
+            return value != null;
+        }
+
+        /// <summary>
         /// Adds or updates a property of any type
         /// </summary>
         /// <typeparam name="T">Type of value to add or update</typeparam>

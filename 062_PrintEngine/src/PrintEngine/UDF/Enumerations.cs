@@ -68,7 +68,8 @@ namespace PrintEngine.UDF
         UPCE1Ext5 = 1002,
         Aztec = 1003,
         Codabar = 1004,
-        GS1QR = 1005
+        GS1QR = 1005,
+        MaxiCode = 1006
     }
 
     /// <summary>

@@ -11,14 +11,39 @@ namespace PrintEngine.UDF
     public enum LabelProcessingDirection
     {
         Horizontal,
-        Vertical
+        Vertical,
+        /// <summary>Along a row from right to left.</summary>
+        RightToLeft,
+
+        // Other names the callers use for the same directions: label order across the rows
+        // first, or down the columns first.
+        HorizontalFirst = Horizontal,
+        Forward = Horizontal,
+        LeftToRight = Horizontal,
+        VerticalFirst = Vertical,
+        Down = Vertical
     }
 
+    /// <summary>
+    /// How an object copy is spread over the labels; stored by name in the entity's
+    /// "ObjectCopyLayoutType" property.
+    /// </summary>
     public enum ObjectCopyLayoutType
     {
         AllLabels,
         AllLabelsEveryX,
-        DiscreteSet
+        DiscreteSet,
+        /// <summary>On the other labels the original was shared with (within the copy width).</summary>
+        AllOtherLabels,
+        /// <summary>On the target labels, adding labels up to them where the design is shorter.</summary>
+        ExtendLabelCount,
+        /// <summary>Each copy is the previous one incremented.</summary>
+        Increment_As_You_Copy,
+
+        // Other names the callers use for the same layouts.
+        ToAllLabels = AllLabels,
+        StepLabel = AllLabelsEveryX,
+        ToAllLabelsWithinCopyWidth = AllOtherLabels
     }
 
     public enum ObjectSlant
@@ -31,7 +56,12 @@ namespace PrintEngine.UDF
     {
         Default,
         Portrait,
-        Landscape
+        Landscape,
+        /// <summary>Portrait, the labels following each other down a continuous tape (columns from the vertical quantity).</summary>
+        Portrait_VertContinuous,
+
+        /// <summary>Width and height swapped, as Landscape.</summary>
+        EastWest = Landscape
     }
 
     /// <summary>
@@ -121,7 +151,13 @@ namespace PrintEngine.UDF
         /// <summary>
         /// Used when none of the other points applies to the entity.
         /// </summary>
-        Free //when there is no valid point for the entity
+        Free, //when there is no valid point for the entity
+
+        /// <summary>
+        /// Barcode human-readable text that stands as its own text objects (free text) instead of
+        /// being drawn by the barcode.
+        /// </summary>
+        Forced
     }
 
     /// <summary>

@@ -6,6 +6,8 @@ namespace PrintEngine.UDF.Enumerations
     public enum SearchDirection
     {
         Forward = 0,
-        Backward = 1
+        Backward = 1,
+        /// <summary>No search in progress.</summary>
+        None = 2
     }
 }

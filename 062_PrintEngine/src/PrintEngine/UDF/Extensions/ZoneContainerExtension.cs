@@ -209,6 +209,17 @@ namespace PrintEngine.UDF.Extensions
             return removedEntities;
         }
 
+        /// <summary>
+        /// Enforces the line count; with lockHeight the zone keeps its height, so only the lines
+        /// that fit are added (no overflow). Fitting the text of the lines is left to the renderer,
+        /// whatever autoFitAllLines says. (autoFitAllLines is nullable so that calls with three
+        /// plain bools keep binding to the overload above.)
+        /// </summary>
+        public static List<EntityBase> EnforceFixedLineCount(this ZoneContainerEntity zoneContainerEntity, int fixedLineCountToEnforce, bool? autoFitAllLines, bool lockHeight)
+        {
+            return zoneContainerEntity.EnforceFixedLineCount(fixedLineCountToEnforce, allowOverflow: !lockHeight);
+        }
+
         public static bool AddRemoveLinesToStackedText(this ZoneContainerEntity zoneContainerEntity, bool addOrRemoveLinesDueToRotation = false)
         {
             if (zoneContainerEntity.IsWiremarked && !addOrRemoveLinesDueToRotation)
@@ -743,7 +754,7 @@ namespace PrintEngine.UDF.Extensions
         }
 
         [Obsolete("Naming is confusing. Use GetTotalLineHeight instead")]
-        public static double GetTotalLineBounds(ZoneContainerEntity zoneContainerEntity)
+        public static double GetTotalLineBounds(this ZoneContainerEntity zoneContainerEntity)
         {
             return GetTotalLineHeight(zoneContainerEntity);
         }
@@ -952,7 +963,7 @@ namespace PrintEngine.UDF.Extensions
         }
 
 
-        public static int GetFirstUsedLine(ZoneContainerEntity zoneContainerEntity)
+        public static int GetFirstUsedLine(this ZoneContainerEntity zoneContainerEntity)
         {
             var firstUsedLine = 0;
             // This returns 0 when no line is used.
@@ -967,7 +978,7 @@ namespace PrintEngine.UDF.Extensions
             return firstUsedLine;
         }
 
-        public static int GetLastUsedLine(ZoneContainerEntity zoneContainerEntity)
+        public static int GetLastUsedLine(this ZoneContainerEntity zoneContainerEntity)
         {
             // This returns 0 both when only the first line is used and when no line is used.
             var lastUsedLine = 0;

@@ -254,7 +254,10 @@ namespace PrintEngine.UDF
             {
                 region.OwnerDesign = this;
                 foreach (var entity in region.LabelEntities)
+                {
                     entity.ParentRegion = region;
+                    entity.PostLoad();
+                }
             }
         }
 

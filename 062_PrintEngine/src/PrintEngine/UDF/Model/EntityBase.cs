@@ -43,7 +43,14 @@ namespace PrintEngine.UDF
         protected bool m_canMove = true;
         protected bool m_canResize = true;
         protected bool m_isInGroup;
-        protected int m_zOrder;
+        protected double m_zOrder;
+        protected bool m_drawBorder;
+        protected Color m_borderColor = Colors.Black;
+        protected double m_borderWidth;
+        protected Guid m_legacyDataboundColumnId;
+
+        [NonSerialized]
+        private object m_tag;
         protected ResizeHandleType m_resizePattern = ResizeHandleType.Both;
 
         [NonSerialized]
@@ -393,7 +400,7 @@ namespace PrintEngine.UDF
         }
 
         /// <summary>Drawing order among the entities of a label (higher is in front).</summary>
-        public virtual int ZOrder
+        public virtual double ZOrder
         {
             get { return m_zOrder; }
             set
@@ -404,6 +411,64 @@ namespace PrintEngine.UDF
                     NotifyPropertyChanged("ZOrder");
                 }
             }
+        }
+
+        /// <summary>A border is drawn around the entity (BorderColor, BorderWidth).</summary>
+        public virtual bool DrawBorder
+        {
+            get { return m_drawBorder; }
+            set
+            {
+                if (m_drawBorder != value)
+                {
+                    m_drawBorder = value;
+                    NotifyPropertyChanged("DrawBorder");
+                }
+            }
+        }
+
+        public virtual Color BorderColor
+        {
+            get { return m_borderColor; }
+            set
+            {
+                if (m_borderColor != value)
+                {
+                    m_borderColor = value;
+                    NotifyPropertyChanged("BorderColor");
+                }
+            }
+        }
+
+        /// <summary>Border width in dots.</summary>
+        public virtual double BorderWidth
+        {
+            get { return m_borderWidth; }
+            set
+            {
+                if (m_borderWidth != value)
+                {
+                    m_borderWidth = value;
+                    NotifyPropertyChanged("BorderWidth");
+                }
+            }
+        }
+
+        /// <summary>Free use by the caller; not saved.</summary>
+        public object Tag
+        {
+            get { return m_tag; }
+            set { m_tag = value; }
+        }
+
+        /// <summary>
+        /// The column of a legacy data-bound table (old files) the entity was bound to; the legacy
+        /// data converter rebinds the entity to a data scheme from it.
+        /// </summary>
+        public Guid LegactDataboundColumnID
+        {
+            get { return m_legacyDataboundColumnId; }
+            set { m_legacyDataboundColumnId = value; }
         }
 
         /// <summary>The entity can be bound to a data scheme (IDataBoundEntity).</summary>
@@ -528,6 +593,43 @@ namespace PrintEngine.UDF
         {
         }
 
+        /// <summary>Runs after the design holding the entity has been read.</summary>
+        public virtual void PostLoad()
+        {
+        }
+
+        /// <summary>The value of the named property (a dotted path such as "Font.Size"), or null.</summary>
+        public virtual object GetPropertyValue(string propertyName)
+        {
+            object owner = this;
+            foreach (var name in propertyName.Split('.'))
+            {
+                var property = owner == null ? null : owner.GetType().GetProperty(name);
+                if (property == null)
+                    return null;
+                owner = property.GetValue(owner, null);
+            }
+            return owner;
+        }
+
+        /// <summary>
+        /// Sets the named property from data; a string property gets the data formatted with the
+        /// format string, other types a converted value.
+        /// </summary>
+        public virtual void UpdatePropertyValue(object source, string propertyName, object data, string dataFormatString)
+        {
+            var property = GetType().GetProperty(propertyName);
+            if (property == null || !property.CanWrite)
+                return;
+
+            object value = data;
+            if (property.PropertyType == typeof(string))
+                value = string.IsNullOrEmpty(dataFormatString) ? Convert.ToString(data) : string.Format(dataFormatString, data);
+            else if (data != null && !property.PropertyType.IsInstanceOfType(data))
+                value = Convert.ChangeType(data, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
+            property.SetValue(this, value, null);
+        }
+
         /// <summary>Applies label-dependent values for the label about to be shown or printed.</summary>
         public virtual void UpdateEntityState(int currentLabelNbr)
         {
@@ -550,7 +652,10 @@ namespace PrintEngine.UDF
                 && Height.Equals(target.Height)
                 && Rotation.Equals(target.Rotation)
                 && ForeColor == target.ForeColor
-                && BackColor == target.BackColor;
+                && BackColor == target.BackColor
+                && DrawBorder == target.DrawBorder
+                && BorderColor == target.BorderColor
+                && BorderWidth.Equals(target.BorderWidth);
         }
 
         /// <summary>A copy with a new ID.</summary>
@@ -587,6 +692,11 @@ namespace PrintEngine.UDF
             destination.m_resizePattern = m_resizePattern;
             destination.m_isInGroup = m_isInGroup;
             destination.m_zOrder = m_zOrder;
+            destination.m_drawBorder = m_drawBorder;
+            destination.m_borderColor = m_borderColor;
+            destination.m_borderWidth = m_borderWidth;
+            destination.m_legacyDataboundColumnId = m_legacyDataboundColumnId;
+            destination.m_tag = m_tag;
             destination.m_parentRegion = m_parentRegion;
         }
 
@@ -633,7 +743,11 @@ namespace PrintEngine.UDF
             m_canResize = reader.ReadBoolean();
             m_resizePattern = (ResizeHandleType)reader.ReadInt32();
             m_isInGroup = reader.ReadBoolean();
-            m_zOrder = reader.ReadInt32();
+            m_zOrder = reader.ReadDouble();
+            m_drawBorder = reader.ReadBoolean();
+            m_borderColor = reader.ReadColor();
+            m_borderWidth = reader.ReadDouble();
+            m_legacyDataboundColumnId = reader.ReadGuid();
 
             if (context != null && context.GetEntity(m_id) == null)
                 context.AddEntity(this);
@@ -672,6 +786,10 @@ namespace PrintEngine.UDF
             writer.Write((int)m_resizePattern);
             writer.Write(m_isInGroup);
             writer.Write(m_zOrder);
+            writer.Write(m_drawBorder);
+            writer.Write(m_borderColor);
+            writer.Write(m_borderWidth);
+            writer.Write(m_legacyDataboundColumnId);
         }
 
         #endregion

@@ -22,6 +22,38 @@ namespace PrintEngine.UDF
             region.AddLabelEntity(entity, 0);
         }
 
+        /// <summary>Places the entity on the labels the placement names.</summary>
+        public static void AddEntityToRegion(EntityBase entity, Region region, LabelPlacementParam labelPlacement)
+        {
+            region.AddLabelEntity(entity, labelPlacement.StartLabelNumber, labelPlacement.EndLabelNumber,
+                labelPlacement.EveryNLabels, labelPlacement.LabelProcessingDirection);
+        }
+
+        /// <summary>A line from the start to the end point (not yet placed on a label).</summary>
+        public static LineEntity CreateLine(Region region, Point startPoint, Point endPoint)
+        {
+            var line = EntityFactory.GetLabelObject(LineEntity.LineTypeId) as LineEntity ?? new LineEntity();
+            line.ParentRegion = region;
+            line.Initialize();
+            line.LineThickness = 0.05;
+            line.Point1 = startPoint;
+            line.Point2 = endPoint;
+            return line;
+        }
+
+        /// <summary>A rectangle over the bounds (not yet placed on a label).</summary>
+        public static RectangleEntity CreateRectangle(Region region, Rect boundsRect)
+        {
+            var rectangle = EntityFactory.GetLabelObject(RectangleEntity.RectangleTypeId) as RectangleEntity ?? new RectangleEntity();
+            rectangle.ParentRegion = region;
+            rectangle.Initialize();
+            rectangle.LineThickness = 0.05;
+            rectangle.Position = boundsRect.TopLeft;
+            rectangle.Width = boundsRect.Width;
+            rectangle.Height = boundsRect.Height;
+            return rectangle;
+        }
+
         public static RichTextEntity CreateRichText(Region region, Point location)
         {
             return CreateRichText(region, location, string.Empty);
@@ -154,6 +186,15 @@ namespace PrintEngine.UDF
             foreach (var line in polyLines)
                 entity.AddPolyLine(line);
             return entity;
+        }
+
+        /// <summary>
+        /// A poly-polyline made of the lines; like the other Create methods it is not yet placed:
+        /// the caller places it, with the placement or otherwise.
+        /// </summary>
+        public static PolyPolyLineEntity CreatePolyPoly(Region region, IEnumerable<PolyLine> polyLines, LabelPlacementParam labelPlacement)
+        {
+            return CreatePolyPoly(region, polyLines);
         }
 
         private static ImageEntity NewImage(Region region, Rect boundsRect)

@@ -58,6 +58,9 @@ namespace PrintEngine.UDF
         /// <summary>Background colour of the region (the label stock).</summary>
         public Color BackColor { get; set; } = Colors.White;
 
+        /// <summary>Foreground (print) colour of the region.</summary>
+        public Color ForeColor { get; set; } = Colors.Black;
+
         /// <summary>Labels without content are still produced (e.g. for line-mode parts).</summary>
         public bool GenerateEmptyLabelContents { get; set; }
 
@@ -210,7 +213,7 @@ namespace PrintEngine.UDF
         /// Removes the entities from the label (or from all labels), each from the zone that
         /// holds it; zone lines are left empty when replaceWithEmpty.
         /// </summary>
-        public void RemoveLabelEntites(IEnumerable<EntityBase> labelEntities, bool replaceWithEmpty, int? labelNumber = null)
+        public void RemoveLabelEntites(IEnumerable<EntityBase> labelEntities, bool replaceWithEmpty = false, int? labelNumber = null)
         {
             foreach (var entity in labelEntities.ToList())
             {
@@ -395,6 +398,31 @@ namespace PrintEngine.UDF
             return result;
         }
 
+        /// <summary>
+        /// For each label, its entities bound to the same data scheme, column and column format as
+        /// one of the given entities (the given ones left out); labels without any are left out.
+        /// </summary>
+        public static Dictionary<int, List<EntityBase>> GetAllRelatedDataBoundEntitesByLabelNumber(IDictionary<int, List<EntityBase>> entitiesByLabelNumber, IEnumerable<EntityBase> entities)
+        {
+            var given = entities.ToList();
+            var related = GetAllRelatedDataBoundEntites(entitiesByLabelNumber, given).Except(given).ToList();
+            return entitiesByLabelNumber
+                .Select(pair => new KeyValuePair<int, List<EntityBase>>(pair.Key, pair.Value.Where(related.Contains).ToList()))
+                .Where(pair => pair.Value.Count > 0)
+                .ToDictionary(pair => pair.Key, pair => pair.Value);
+        }
+
+        /// <summary>
+        /// The entities (in containers too) bound, in an old file, to a column of the legacy
+        /// data-bound table (LegactDataboundColumnID).
+        /// </summary>
+        public IList<EntityBase> FindBoundLabelEntities(IDataboundTable table)
+        {
+            return AllEntities()
+                .Where(e => e.LegactDataboundColumnID != Guid.Empty && table.FindDataboundColumnById(e.LegactDataboundColumnID) != null)
+                .ToList();
+        }
+
         /// <summary>True when the entity is placed on more than one label.</summary>
         public bool IsLabelEntityLinked(EntityBase labelEntity)
         {
@@ -524,6 +552,7 @@ namespace PrintEngine.UDF
                 Width = Width,
                 Height = Height,
                 BackColor = BackColor,
+                ForeColor = ForeColor,
                 PageProperties = PageProperties.Clone(),
                 GenerateEmptyLabelContents = GenerateEmptyLabelContents,
                 HasMirrorLinkedEntities = HasMirrorLinkedEntities,
@@ -563,6 +592,7 @@ namespace PrintEngine.UDF
             writer.Write(HasMirrorLinkedEntities);
             writer.Write(HasRotatedEnds);
             writer.Write(BackColor);
+            writer.Write(ForeColor);
         }
 
         public void Deserialize(UdfBinaryReader reader, UdfSerializationContext context)
@@ -575,6 +605,7 @@ namespace PrintEngine.UDF
             HasMirrorLinkedEntities = reader.ReadBoolean();
             HasRotatedEnds = reader.ReadBoolean();
             BackColor = reader.ReadColor();
+            ForeColor = reader.ReadColor();
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace PrintEngine.UDF
 {
@@ -8,8 +9,16 @@ namespace PrintEngine.UDF
     /// </summary>
     [Serializable]
     [Obsolete("Class obsolete - do not use. Class is saved for the deserialization of older design files.")]
-    public abstract class SubWizardInfo : IUdfSerializable
+    public abstract class SubWizardInfo : IUdfSerializable, INotifyPropertyChanged
     {
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            PropertyChanged?.Invoke(this, e);
+        }
+
         public abstract SubWizardType SubWizardType { get; }
 
         public abstract void Deserialize(UdfBinaryReader reader, UdfSerializationContext context);

@@ -11,7 +11,7 @@ namespace PrintEngine.UDF
         /// Vertical text: every character of the document (line breaks dropped) on its own line,
         /// keeping the document's formatting.
         /// </summary>
-        public static RichTextDocument VerticalizeText(RichTextDocument data)
+        public static RichTextDocument VerticalizeText(this RichTextDocument data)
         {
             var result = data != null ? data.Clone() : new RichTextDocument();
             var characters = (data?.Text ?? string.Empty).Where(c => c != '\r' && c != '\n').Select(c => c.ToString());
