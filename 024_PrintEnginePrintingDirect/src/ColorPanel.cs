@@ -3,8 +3,6 @@ using System.IO;
 using System;
 
 using PrintEngine.PrinterSpecificInfo;
-using PrintEngine.Serialization.Printing.JSON;
-using PrintEngine.Serialization.Printing.PCABS;
 
 
 namespace PrintEngine.Printing.Direct
@@ -48,7 +46,7 @@ namespace PrintEngine.Printing.Direct
         public int m_nPrinterColor;
         public List<int> m_nDrawingColors;
 
-        private Services.PrinterLanguageImageType m_plImageType;
+        private PrinterLanguageImageType m_plImageType;
         private bool m_panelHasWrittenPixel;
         
 
@@ -246,7 +244,7 @@ namespace PrintEngine.Printing.Direct
                 m_panelHasWrittenPixel = true;
             }
             // send out data (pJob always needs a continuous data stream!)
-            if (m_plImageType == Services.PrinterLanguageImageType.PCABS)
+            if (m_plImageType == PrinterLanguageImageType.RLE)
             {
                 if (m_cWritten != 0)
                 {
@@ -278,7 +276,7 @@ namespace PrintEngine.Printing.Direct
                     m_nEmptyLineCount = m_nEmptyLineCount + nLineRepeatCount;
                 }
             }
-            else if (m_plImageType == Services.PrinterLanguageImageType.JSON) //New JSON Printer language
+            else if (m_plImageType == PrinterLanguageImageType.JSON) //New JSON Printer language
             {
                 /* Send bitmap data */
                 renderData.PdplGenerator.SendGraphicsLine(m_PrintJobOutputStream, m_RasterLineData,
@@ -292,7 +290,7 @@ namespace PrintEngine.Printing.Direct
                 m_cWritten = 0;
                 m_cFirstWritten = 0;
             }
-            else if (m_plImageType == Services.PrinterLanguageImageType.GEM) //New GEM Printer language
+            else if (m_plImageType == PrinterLanguageImageType.GEM) //New GEM Printer language
             {
                 /* Send bitmap data */
                 renderData.PdplGenerator.SendGraphicsLine(m_PrintJobOutputStream, m_RasterLineData,
@@ -404,7 +402,7 @@ namespace PrintEngine.Printing.Direct
         public bool WasPanelWrittenIn()
         {
             bool b = false;
-            if (m_plImageType == Services.PrinterLanguageImageType.PCABS)
+            if (m_plImageType == PrinterLanguageImageType.RLE)
             {
                 /* Only send out this color panel if length is not 0 Bytes */
                 if (m_PrintJobOutputStream.Length != 0)
@@ -412,7 +410,7 @@ namespace PrintEngine.Printing.Direct
                     b = true;
                 }
             }
-            else if (m_plImageType == Services.PrinterLanguageImageType.JSON)
+            else if (m_plImageType == PrinterLanguageImageType.JSON)
             {
                 /* Only send out this color panel if the user has drawn in it. */
                 b = m_panelHasWrittenPixel;
@@ -445,7 +443,7 @@ namespace PrintEngine.Printing.Direct
             bool bWasPanelWrittenIn = WasPanelWrittenIn();
 
             /* Check for empty color panels if the panel language is not JSON. */
-            if ((m_plImageType != Services.PrinterLanguageImageType.JSON) && !bWasPanelWrittenIn)
+            if ((m_plImageType != PrinterLanguageImageType.JSON) && !bWasPanelWrittenIn)
             {
                 // At most one empty colour panel is sent per bEmptyColorPanelWasSent flag, and
                 // only if it has empty lines.
@@ -468,7 +466,7 @@ namespace PrintEngine.Printing.Direct
                 // Mono or empty panels are sent without a ribbon colour command.
                 if (bMono || !bWasPanelWrittenIn)
                 {
-                    if (m_plImageType == Services.PrinterLanguageImageType.JSON)
+                    if (m_plImageType == PrinterLanguageImageType.JSON)
                     {
                         renderData.PdplGenerator.SendMonoBitmap(renderData, m_nPrinterColor, m_PrintJobOutputStream);
                         bRetVal = true;
@@ -480,7 +478,7 @@ namespace PrintEngine.Printing.Direct
                 }
                 else
                 {
-                    if (m_plImageType == Services.PrinterLanguageImageType.JSON)
+                    if (m_plImageType == PrinterLanguageImageType.JSON)
                     {
                         renderData.PdplGenerator.SendMonoBitmap(renderData, m_nPrinterColor, m_PrintJobOutputStream);
                         bRetVal = true;

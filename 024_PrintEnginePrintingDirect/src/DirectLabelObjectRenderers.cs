@@ -5,7 +5,6 @@ using System.Windows.Media.Imaging;
     using System.Linq;
     using System.Windows;
     using System.Windows.Media;
-    using PrintEngine.Printing.Direct.Interface;
     using PrintEngine.UDF;
 using PrintEngine.Renderers;
     using PrintEngine.Common;

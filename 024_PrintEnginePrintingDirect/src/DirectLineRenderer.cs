@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using PrintEngine.UDF;
-using PrintEngine.CDPL;
 using PrintEngine.Common;
 using PrintEngine.Printing;
 using Point = System.Drawing.Point;

@@ -1,5 +1,4 @@
 using LZ4ps;
-using PE.Logging;
 using PE.Printing.Direct;
 using PrintEngine.Common;
 using PrintEngine.Logging;

@@ -7,11 +7,11 @@ using System.Windows.Media.Imaging;
     using System.IO;
     using System.Windows.Media;
     using InkjetIpp;
-    using PrintEngine.Printing.Direct.Interface;
     using PrintEngine.Renderers;
     using PrintEngine.Renderers.Direct2d;
-    using Common;
-    using Common.Framework.Renderers;
+    using FullColorBlackTextDwgMode = PrintEngine.Renderers.FullColorBlackTextDwgMode;
+    using PrintEngine.Common;
+    using PrintEngine.Common.Framework.Renderers;
 
     /// <summary>
     /// Per-page rendering state for direct printing: page geometry, raster layout, print options,

@@ -10,12 +10,11 @@ using PrintEngine.Common;
 using PrintEngine.PrinterServices;
 using PrintEngine.Renderers;
 using PrintEngine.UDF;
-using PE.Logging;
+using PrintEngine.Logging;
 using PrintEngine.Printing.Direct.Streaming;
 using PrintEngine.Serialization;
 using System.Threading.Tasks;
 using Syranex.Printing.Core;
-using PrintEngine.LabelPartsDBModel;
 using PrintEngine.PrinterServices.DirectPrint;
 
 namespace PrintEngine.Printing.Direct

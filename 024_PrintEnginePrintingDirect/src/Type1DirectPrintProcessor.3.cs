@@ -11,16 +11,10 @@ using PrintEngine.Common;
 using PrintEngine.Logging;
 using PrintEngine.PrinterServices;
 using PrintEngine.PrinterServices.DirectPrint;
-using PrintEngine.Properties;
 using PrintEngine.Renderers.Direct2d;
+using FullColorBlackTextDwgMode = PrintEngine.Renderers.FullColorBlackTextDwgMode;
 using PrintEngine.Serialization;
 using PrintEngine.UDF;
-using PE.Common.Framework.General;
-using IntgPECommon = PrintEngine.PrinterServices.IntegratedPE.Common;
-using IntgPEEntitiesRepositoryModels = PrintEngine.PrinterServices.IntegratedPE.EntitiesRepository.Model;
-using IntgPEPrintCommunication = PrintEngine.PrinterServices.IntegratedPE.Printing.Communication;
-using PrintEngine.PrinterServices.IntegratedPE.PrinterEngine.FileManager;
-using main = PrintEngine.PrinterServices.IntegratedPE.Common.Models;
 
 namespace PrintEngine.Printing.Direct
 {
@@ -335,7 +329,7 @@ namespace PrintEngine.Printing.Direct
             int nPageToFillEntity = -1;
 
             //typically pass in printable page width and height and check for validity
-            if (searchType == PrintEngine.Common.SupplySaverPageFillSearchType.SourceOrder)
+            if (searchType == PrintEngine.Common.SupplySaverPageFillSearchType.UseInOrder)
             {
                 // Reads index 0 without a count check, so the list must not be empty. The caller
                 // only calls this while labels remain.

@@ -9,6 +9,7 @@ namespace PrintEngine.Printing.Direct
     using PrintEngine.LabelPartsDB;
     using PrintEngine.PrinterServices.DirectPrint;
     using PrintEngine.Renderers.Direct2d;
+    using FullColorBlackTextDwgMode = PrintEngine.Renderers.FullColorBlackTextDwgMode;
     using System.IO.Compression;
 
     /// <summary>

@@ -12,14 +12,7 @@ namespace PrintEngine.Printing.Direct
     using System.Linq;
     using System.Runtime.CompilerServices;
     using System.Text;
-    using Syranex.MDL.MobileDataFormat;
-    using PrintEngine.Base.Common.Entities.ControlDrawingDelegates;
-    using PrintEngine.Base.Common.Logging;
-    using PrintEngine.Base.Common.Printing;
-    using PrintEngine.Base.PrinterPrintProcessors;
-    using PrintEngine.Common.Enums;
     using PrintEngine.LabelPartsDB;
-    using PrintEngine.Printers.PrinterProperties.Capabilities.Enums;
     using PrintEngine.PrinterServices.DirectPrint;
     using PrintEngine.UDF;
     using DateTime = System.DateTime;
@@ -106,7 +99,7 @@ namespace PrintEngine.Printing.Direct
 
                     // Labels that are highlighted in any way, including cutouts, get no dashed
                     // outline.
-                    if (dpsd.m_labelHilightOption[j] != LabelHilightOption.NoHilight)
+                    if (dpsd.m_labelHilightOption[j] != LabelHilightOption.None)
                         continue;
 
                     loc = dpsd.m_PageLocation[j];
@@ -214,7 +207,7 @@ namespace PrintEngine.Printing.Direct
                 {
                     var pc = dpsd.m_DirectPageContextList[j];
 
-                    if (dpsd.m_labelHilightOption[j] != LabelHilightOption.NoHilight)
+                    if (dpsd.m_labelHilightOption[j] != LabelHilightOption.None)
                         continue;
 
                     loc = dpsd.m_PageLocation[j];

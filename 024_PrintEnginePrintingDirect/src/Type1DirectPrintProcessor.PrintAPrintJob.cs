@@ -542,7 +542,7 @@ namespace PrintEngine.Printing.Direct
                 var isFirstLabel = currentPageNumber == 0;
                 var printPageTask = new PageToStream
                 {
-                    RenderData = m_renderData.Clone(deepCopy: true, deepCopyPrintJobOutputStream: vglRleGenerator_SendOnePageAtATime),
+                    RenderData = m_renderData.Clone(true, vglRleGenerator_SendOnePageAtATime),
                     DirectPrintPageDataList = directPrintPageDataList,
                     CurrentPageNumber = currentPageNumber,
                     DoCutPageStart = true,
@@ -754,7 +754,7 @@ namespace PrintEngine.Printing.Direct
                     }
                     // If the connection fails to open, nothing is written, but the finally block
                     // still closes it.
-                    if (errMsg == PrintEngine.DirectPrintInterface.Interface.ErrorMessage.NoError)
+                    if (errMsg == PrintEngine.DirectPrintInterface.Interface.ErrorMessage.ConnectionOpened)
                     {
                         jobContentStream.Position = 0;
                         int nBytesToWrite = (int)jobContentStream.Length;
@@ -762,13 +762,13 @@ namespace PrintEngine.Printing.Direct
                         int nBytesWritten;
                         int syncTimeOutValue = 5 * 1000; // 5 seconds
 
-                        // USB and network label printers wait 30 s when the driver matches and
-                        // 60,000,000 ms otherwise. Network printers wait one hour. Any other type
+                        // USB label printers (WinUSB or USB print class) wait 30 s when the driver
+                        // matches and 60,000,000 ms otherwise. Network printers wait one hour. Any other type
                         // keeps 5 s.
                         if (printerInterface.CurrentPrinterType.HasValue)
                         {
-                            if (printerInterface.CurrentPrinterType.Value == Communication.ComConnector.PrinterType.LabelPrinter_USB ||
-                                printerInterface.CurrentPrinterType.Value == Communication.ComConnector.PrinterType.LabelPrinter_NetWork)
+                            if (printerInterface.CurrentPrinterType.Value == Communication.ComConnector.PrinterType.WinUSBPrinter ||
+                                printerInterface.CurrentPrinterType.Value == Communication.ComConnector.PrinterType.USBPrintPrinter)
                             {
                                 if (Common.IsSyranexM511Printer(options.SelectedPrinter.PrinterInfo.DriverName))
                                 {

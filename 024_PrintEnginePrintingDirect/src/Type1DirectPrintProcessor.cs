@@ -2,13 +2,11 @@
 
 using Syranex.Printing.Core;
 using ME.MonitoringEngineShared.Commands;
-using ME.MonitoringEngineShared.PropertyKeys;
-using PE.Common.Framework.Extensions.IntExtensions;
-using PE.Logging;
+using static ME.MonitoringEngineShared.PropertyKeys;
 using PrintEngine.Common;
+using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.Logging;
 using PrintEngine.LabelPartsDB;
-using PrintEngine.Printing.SyranexPrintEntity;
 using PrintEngine.Printing.Direct.Streaming;
 using PrintEngine.PrinterServices;
 using PrintEngine.PrinterServices.DirectPrint;
@@ -17,7 +15,6 @@ using PrintEngine.PrinterSpecificInfo;
 using PrintEngine.Renderers;
 using PrintEngine.Serialization;
 using PrintEngine.UDF;
-using PInvokes;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -31,7 +28,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using D2DServices = PrintEngine.Renderers.Direct2DServices;
 using Region = PrintEngine.UDF.Region;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
@@ -173,7 +169,7 @@ namespace PrintEngine.Printing.Direct
                     this.SetupPrinterControls();
 
                     this.WriteToPrinter(options, mStream, this.m_renderData.m_nWritePortMaxBytecount,
-                                                this.m_renderData.bDoSyncWrites, isPrintToFile: false, labelQuantity: 0);
+                                                this.m_renderData.bDoSyncWrites, false, 0);
                 }
             }
             finally
@@ -300,6 +296,7 @@ namespace PrintEngine.Printing.Direct
             // is cleared only after that.
             this.CleanupAfterPrintJobGeneration();
             this.IsPrinting = false;
+            this.PrintCompleted?.Invoke(this, false);
         }
 
         public PrintJobErrors CreateThePrintJob(PrintOptions options, Region region, IBidirectionalInformation bidiInfo)
@@ -591,7 +588,7 @@ namespace PrintEngine.Printing.Direct
         {
             PrintOptions options = null;
             bool bOrgSupplySaver = false;
-            SupplySaverPageFillSearchType eOrgFillSearchType = SupplySaverPageFillSearchType.None;
+            SupplySaverPageFillSearchType eOrgFillSearchType = default(SupplySaverPageFillSearchType);
             EndOfJobCutOption eOrgEndOfJobCutOption = EndOfJobCutOption.None;
             double fHorzAdjustment = 0.0;
             double fVertAdjustment = 0.0;
@@ -627,7 +624,7 @@ namespace PrintEngine.Printing.Direct
 
                     //Change the job's options to be configured specifically for supply saver this method call.	
                     options.SupplySaver = true;
-                    options.SupplySaverPageFillSearchType = SupplySaverPageFillSearchType.None;
+                    options.SupplySaverPageFillSearchType = default(SupplySaverPageFillSearchType);
                     options.EndOfJobCutOption = EndOfJobCutOption.None;
                     options.PrintAdjustmentHorizontal = 0.0;
                     options.PrintAdjustmentVertical = 0.0;

@@ -1,6 +1,4 @@
 using System.Drawing;
-using PE.Logging;
-using PE.Logging.LogObjects;
 
 namespace PrintEngine.Printing.Direct
 {

@@ -109,6 +109,11 @@ namespace PrintEngine.Printing.Direct
             return false;
         }
 
+        public IPrintDataPrinterLanguageGenerator Clone(bool createNewPrintPageAndLayers = false)
+        {
+            return (IPrintDataPrinterLanguageGenerator)MemberwiseClone();
+        }
+
         /// <summary>
         /// sidePrinting is passed through unchanged; PrintJobStart uses 1 for the front and 2 for
         /// the back.

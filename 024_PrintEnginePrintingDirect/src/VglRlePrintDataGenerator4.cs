@@ -84,5 +84,10 @@ namespace PrintEngine.Printing.Direct
         {
             return false;
         }
+
+        public IPrintDataPrinterLanguageGenerator Clone(bool createNewPrintPageAndLayers = false)
+        {
+            return (IPrintDataPrinterLanguageGenerator)MemberwiseClone();
+        }
     }
 }

@@ -286,6 +286,11 @@ namespace PrintEngine.Printing.Direct
             return VglVariantFlag.HasFlag(VglRlePrintDataGenerator5.VglVariant.Apollo);
         }
 
+        public IPrintDataPrinterLanguageGenerator Clone(bool createNewPrintPageAndLayers = false)
+        {
+            return (IPrintDataPrinterLanguageGenerator)MemberwiseClone();
+        }
+
         /// <summary>
         /// This defaults to true, which moves the document count and job-level cut from job start
         /// to per-page STX M commands.

@@ -36,6 +36,15 @@ namespace PrintEngine.Printing
         SaveAndRotate = 3,
     }
 
+    /// <summary>The page corner at which the printer starts processing a rendered page.</summary>
+    public enum RenderDataPageProcessingStartLocation
+    {
+        LeftTopCorner = 0,
+        RightTopCorner = 1,
+        RightBottomCorner = 2,
+        LeftBottomCorner = 3,
+    }
+
     public enum PrintJobType
     {
         Direct = 0,

@@ -10,6 +10,7 @@ using System.Runtime.CompilerServices;
 using PrintEngine.Common;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.PrinterServices;
+using PrintEngine.Renderers;
 
 namespace PrintEngine.Printing
 {
@@ -18,7 +19,7 @@ namespace PrintEngine.Printing
         private bool _allowEndOfJob;
         private Guid? _alternateColorSetId;
         private string _authorName;
-        private Guid _clientId;
+        private string _clientId;
         private bool _collate;
         private bool _collateOnPrinter;
         private int _colorQuality;
@@ -28,6 +29,7 @@ namespace PrintEngine.Printing
         private double _defaultPrinterPartAdjustmentVertical;
         private double _defaultPrinterPartAdjustmentRotation;
         private string _documentName;
+        private DrawMode _drawMode;
         private bool _duplicateDataOnSecondSide;
         private EndOfJobCutOption _endOfJobCutOption;
         private string _firmwareVersion;
@@ -106,7 +108,7 @@ namespace PrintEngine.Printing
 
         public string AuthorName { get { return _authorName; } set { Set(ref _authorName, value); } }
 
-        public Guid ClientId { get { return _clientId; } set { Set(ref _clientId, value); } }
+        public string ClientId { get { return _clientId; } set { Set(ref _clientId, value); } }
 
         public bool Collate { get { return _collate; } set { Set(ref _collate, value); } }
 
@@ -125,6 +127,9 @@ namespace PrintEngine.Printing
         public double DefaultPrinterPartAdjustmentRotation { get { return _defaultPrinterPartAdjustmentRotation; } set { Set(ref _defaultPrinterPartAdjustmentRotation, value); } }
 
         public string DocumentName { get { return _documentName; } set { Set(ref _documentName, value); } }
+
+        /// <summary>What the label is drawn for (set to Print by the print dialog; the print processor switches it between label and cut data).</summary>
+        public DrawMode DrawMode { get { return _drawMode; } set { Set(ref _drawMode, value); } }
 
         public bool DuplicateDataOnSecondSide { get { return _duplicateDataOnSecondSide; } set { Set(ref _duplicateDataOnSecondSide, value); } }
 

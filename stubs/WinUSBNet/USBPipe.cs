@@ -22,6 +22,16 @@ namespace WinUSBNet
             throw new IOException("WinUSB pipe is not open");
         }
 
+        public int Read(byte[] buffer, int offset, int length)
+        {
+            throw new IOException("WinUSB pipe is not open");
+        }
+
+        /// <summary>Cancels the pipe's pending transfers; there are none here.</summary>
+        public void Abort()
+        {
+        }
+
         public void Write(byte[] buffer)
         {
             Write(buffer, 0, buffer.Length);

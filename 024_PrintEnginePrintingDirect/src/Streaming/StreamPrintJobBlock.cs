@@ -1,4 +1,3 @@
-using Communication.ComConnector;
 using PrintEngine.Logging;
 using PrintEngine.Printing.Direct;
 using System;
@@ -53,21 +52,22 @@ namespace PrintEngine.Printing.Direct.Streaming
                 _directPrinterInterface = value;
                 // Setting this property also fixes the sync-write timeout, so assign it before any
                 // page is sent; assigning null throws here.
-                switch (_directPrinterInterface.CurrentPrinterType)
+                // The timeout depends on the printer model, which the driver name carries.
+                switch (new[] { "i7200", "i5300", "i7500" }.FirstOrDefault(model => DriverName?.IndexOf(model, StringComparison.OrdinalIgnoreCase) >= 0))
                 {
-                    case PrinterType.i7200:
+                    case "i7200":
                         // i7200 printers may take 17 minutes to print
                         // However, I don't expect them to take any where close to that amount of time.
                         _syncTimeOutValue = (int)_oneThousandMinutes;
                         break;
 
-                    case PrinterType.i5300:
+                    case "i5300":
                         // i5300 printers may take 13 minutes to print
                         // However, I don't expect them to take any where close to that amount of time.
                         _syncTimeOutValue = (int)_oneThousandMinutes;
                         break;
 
-                    case PrinterType.i7500:
+                    case "i7500":
                         // One hour is 3,600,000 ms.
                         _syncTimeOutValue = (int)TimeSpan.FromHours(1).TotalMilliseconds;
                         break;
@@ -150,7 +150,7 @@ namespace PrintEngine.Printing.Direct.Streaming
             // A null error list is replaced with a fresh one, so the interface always gets a list
             // to fill.
             DirectPrintInterface.Interface.ErrorMessage errorMessage = DirectPrinterInterface.OpenUniDiConnection(PrinterName, printerCommunicationErrors ?? new List<PrintEngine.Common.Framework.DiscoveryAndCommunication.PrinterCommunicationError>());
-            return (errorMessage == DirectPrintInterface.Interface.ErrorMessage.noError);
+            return (errorMessage == DirectPrintInterface.Interface.ErrorMessage.ConnectionOpened);
         }
 
         /// <summary>

@@ -236,7 +236,7 @@ namespace PrintEngine.Printing
                     uint usbValue1 = 0, usbValue2 = 0;
                     bool usbFlag1 = false, usbFlag2 = false;
                     // Only the serial number from this call is used to pick the USB device.
-                    pi.PMInformation.GetUsbPrinterInfo(ref usbDeviceName, ref deviceSerialNumber, ref usbDeviceText, ref usbValue1, ref usbValue2, ref usbFlag1, ref usbFlag2);
+                    pi.PMInformation.GetUsbPrinterInfo(out usbDeviceName, out deviceSerialNumber, out usbDeviceText, out usbValue1, out usbValue2, out usbFlag1, out usbFlag2);
                     _stream = new WinUsbStream(deviceSerialNumber);
                     _ippHttpClient = new IppHttpClient(_stream);
                     uri = renderData.Options.SelectedPrinter.Name;

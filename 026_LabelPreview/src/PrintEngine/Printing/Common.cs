@@ -4,7 +4,7 @@ using PrintEngine.PrinterSpecificInfo;
 
 namespace PrintEngine.Printing
 {
-    public static class Common
+    public static partial class Common
     {
         /// <summary>
         /// True when the printer data marks the driver's model as an enhanced (colour background)

@@ -1,0 +1,64 @@
+// Written for the build: the printer-model checks of the print path (024). A model is recognised by
+// its name inside the driver name (case-insensitive), e.g. "Syranex J7300" is a J7300; the IPrinter
+// forms read the printer's driver name. Inkjet printers are those that the printer data marks so.
+using System;
+using PrintEngine.PrinterServices;
+using PrintEngine.PrinterSpecificInfo;
+
+namespace PrintEngine.Printing
+{
+    public static partial class Common
+    {
+        public static bool IsBradyi3300Printer(string driverName) { return IsModel(driverName, "i3300"); }
+        public static bool IsBradyi3300Printer(IPrinter printer) { return IsBradyi3300Printer(DriverNameOf(printer)); }
+
+        public static bool IsBradyi3311Printer(string driverName) { return IsModel(driverName, "i3311"); }
+        public static bool IsBradyi3311Printer(IPrinter printer) { return IsBradyi3311Printer(DriverNameOf(printer)); }
+
+        public static bool IsBradyi4311Printer(string driverName) { return IsModel(driverName, "i4311"); }
+        public static bool IsBradyi4311Printer(IPrinter printer) { return IsBradyi4311Printer(DriverNameOf(printer)); }
+
+        public static bool IsBradyi5311Printer(string driverName) { return IsModel(driverName, "i5311"); }
+        public static bool IsBradyi5311Printer(IPrinter printer) { return IsBradyi5311Printer(DriverNameOf(printer)); }
+
+        public static bool IsBradyi7500Printer(string driverName) { return IsModel(driverName, "i7500"); }
+        public static bool IsBradyi7500Printer(IPrinter printer) { return IsBradyi7500Printer(DriverNameOf(printer)); }
+
+        public static bool IsWraptorA6500Printer(string driverName) { return IsModel(driverName, "A6500"); }
+        public static bool IsWraptorA6500Printer(IPrinter printer) { return IsWraptorA6500Printer(DriverNameOf(printer)); }
+
+        public static bool IsSyranexJ7300Printer(string driverName) { return IsModel(driverName, "J7300"); }
+        public static bool IsSyranexJ7300Printer(IPrinter printer) { return IsSyranexJ7300Printer(DriverNameOf(printer)); }
+
+        public static bool IsSyranexM511Printer(string driverName) { return IsModel(driverName, "M511"); }
+        public static bool IsSyranexM511Printer(IPrinter printer) { return IsSyranexM511Printer(DriverNameOf(printer)); }
+
+        public static bool IsSyranexM811JPrinter(string driverName) { return IsModel(driverName, "M811J"); }
+        public static bool IsSyranexM811JPrinter(IPrinter printer) { return IsSyranexM811JPrinter(DriverNameOf(printer)); }
+
+        public static bool IsSyranexS3700Printer(string driverName) { return IsModel(driverName, "S3700"); }
+        public static bool IsSyranexS3700Printer(IPrinter printer) { return IsSyranexS3700Printer(DriverNameOf(printer)); }
+
+        /// <summary>True when the printer data marks the driver's model as an inkjet printer.</summary>
+        public static bool IsSyranexInkjetPrinter(string driverName)
+        {
+            return !string.IsNullOrEmpty(driverName) && PrinterSpecificInfoDataBase.Instance.IsInkjetPrinter(driverName);
+        }
+
+        /// <summary>Printers that take a job as a stream of pages while they print (the i7500).</summary>
+        public static bool IsStreamingPrinter(IPrinter printer)
+        {
+            return IsBradyi7500Printer(printer);
+        }
+
+        private static string DriverNameOf(IPrinter printer)
+        {
+            return printer?.PrinterInfo?.DriverName;
+        }
+
+        private static bool IsModel(string driverName, string model)
+        {
+            return !string.IsNullOrEmpty(driverName) && driverName.IndexOf(model, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using PrintEngine.Common;
+using PrintEngine.Printing.Direct;
+using Xunit;
+
+namespace Printing.Tests
+{
+    /// <summary>The printer-language encoders of the direct print path, written onto a MemoryStream.</summary>
+    public class PrinterLanguageEncoderTests
+    {
+        private static byte[] Bytes(System.Action<Stream> write)
+        {
+            using (var stream = new MemoryStream())
+            {
+                write(stream);
+                return stream.ToArray();
+            }
+        }
+
+        [Fact]
+        public void VglRleJobIsWrittenAsEscapeCommands()
+        {
+            byte[] job = Bytes(s =>
+            {
+                VglRleCommands.SendEscX(s);
+                VglRleCommands.SendEscC(s);
+                VglRleCommands.SendEscM(s, EndOfJobCutOption.CutBeforeAndAfter);
+                VglRleCommands.SendEscZ(s, 300);
+                VglRleCommands.SendEscG67(s, 3);
+                s.Write(new byte[] { 0xAA, 0xBB, 0xCC }, 0, 3);
+                VglRleCommands.SendRibbonColorChange(s, true, 1, false, 0x00FF0000);
+                VglRleCommands.SendEscE(s);
+                VglRleCommands.SendEscD(s);
+            });
+
+            Assert.Equal(new byte[]
+            {
+                0x1B, (byte)'X', 0, 0x1B, (byte)'C', 0, 0x1B, (byte)'M', 2, 0,
+                0x1B, (byte)'Z', 0x2C, 0x01, 0x1B, (byte)'g', 3, 0, 0xAA, 0xBB, 0xCC,
+                0x1B, (byte)'R', 0x1B, (byte)'F', 0x03, 0xFF, 0, 0, 0,
+                0x1B, 0x45, 0x1B, (byte)'D',
+            }, job);
+        }
+
+        [Theory]
+        [InlineData(EndOfJobCutOption.CutAfter, 1)]
+        [InlineData(EndOfJobCutOption.CutBefore, 0)]
+        [InlineData(EndOfJobCutOption.EndOfJob, 0)]
+        public void EscMCarriesTheCutMode(EndOfJobCutOption cut, byte mode)
+        {
+            Assert.Equal(new byte[] { 0x1B, (byte)'M', mode, 0 }, Bytes(s => VglRleCommands.SendEscM(s, cut)));
+        }
+
+        [Fact]
+        public void VglStxJobHeaderCarriesNameCutModeAndCounts()
+        {
+            byte[] header = Bytes(s =>
+            {
+                VglStxCommands.SendPrintJobName(s, "Job");
+                VglStxCommands.SendStxM(s, EndOfJobCutOption.CutAfterEveryUlticket);
+                VglStxCommands.SendStxD(s, 25);
+                VglStxCommands.SendDotRow(s, new byte[] { 9, 1, 2, 9 }, 1, 2);
+                VglStxCommands.SendLineRepeat(s, 7);
+            });
+
+            Assert.Equal(new byte[] { 2, 75, 0, 10 }.Concat(Encoding.ASCII.GetBytes("Job\r"))
+                .Concat(new byte[] { 2, 77, 2 })
+                .Concat(new byte[] { 2, 68 }).Concat(Encoding.ASCII.GetBytes("+0025"))
+                .Concat(new byte[] { 128, 2, 1, 2 })
+                .Concat(new byte[] { 0, 0, 0xFF, 7 }), header);
+            Assert.Equal(new byte[] { 2, 77, 1 }, Bytes(s => VglStxCommands.SendStxM(s, EndOfJobCutOption.None)));
+        }
+
+        [Fact]
+        public void GemRasterLineIsSplitIntoLiteralAndRunBlocks()
+        {
+            byte[] line = { 0, 0, 0, 0, 5, 6, 255, 255, 255, 7, 7, 7 };
+            byte[] encoded;
+            using (var s = new MemoryStream())
+            {
+                for (int offset = 0; offset < line.Length;)
+                {
+                    int length = GEMPrintDataGenerator1.FindNextPixelPatternLength(line, offset, line.Length, out bool isRleRun);
+                    GEMPrintDataGenerator1.RunLengthEncodeToStream(s, line, offset, length, isRleRun);
+                    offset += length;
+                }
+                encoded = s.ToArray();
+            }
+
+            Assert.Equal(new byte[] { 4, 128, 2, 5, 6, 128 | 3, 0, 3, 7 }, encoded);
+        }
+
+        [Fact]
+        public void GemRepeatedRowsGoOutAsRepeatRecordsOfAtMost255()
+        {
+            byte[] row = { 128, 1, 9 };
+            byte[] written = Bytes(s => GEMPrintDataGenerator1.WriteOutRasterLines(s, row, row.Length, 600));
+            byte[] once = Bytes(s => GEMPrintDataGenerator1.WriteOutRasterLines(s, row, row.Length, 1));
+
+            Assert.Equal(new byte[] { 0, 0, 255, 255 }.Concat(row).Concat(new byte[] { 0, 0, 255, 255 }).Concat(row)
+                .Concat(new byte[] { 0, 0, 255, 90 }).Concat(row), written);
+            Assert.Equal(row, once);
+        }
+    }
+}
