@@ -14,5 +14,20 @@ namespace PrintEngine.UDF.Logic
         /// </summary>
         Linked = 3,
         NotLinked = 4,
+        /// <summary>
+        /// Used by object copies in line mode for the labels between the source and the last one
+        /// needed; the factory gives it no own branch.
+        /// </summary>
+        EmptyEntities = 5,
+        /// <summary>
+        /// A line added as the user types past the last line in line mode, based on the line
+        /// being edited; the factory treats it as Default.
+        /// </summary>
+        NewDynamicLabelAdded = 6,
+        /// <summary>
+        /// Other name the callers use for Default: based on the label given as fromLabelNumber,
+        /// else on the nearest one below.
+        /// </summary>
+        BasedOnLabelN = Default,
     }
 }

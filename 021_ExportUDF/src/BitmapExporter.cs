@@ -331,8 +331,7 @@ namespace ExportUDF
         #region Region Export Methods
 
         /// <summary>
-        /// Renders one label of a region at its natural size. The background passed here is
-        /// region.ForeColor.
+        /// Renders one label of a region at its natural size.
         /// </summary>
         public static BitmapSource ExportToBitmap(Region region, int labelIndex, int dpi, bool useLengthOverride = false)
         {
@@ -349,7 +348,7 @@ namespace ExportUDF
 
             List<BitmapSource> renderedRegions = new List<BitmapSource>();
             // LabelContents is copied to a list on every call to allow indexing by position.
-            AddLabelToBitmaps(renderedRegions, region.PageProperties, null, dpi, region.ForeColor,region.LabelContents.ToList()[labelIndex],
+            AddLabelToBitmaps(renderedRegions, region.PageProperties, null, dpi, region.BackColor,region.LabelContents.ToList()[labelIndex],
                 labelIndex, null, useLengthOverride);
 
             return renderedRegions[0];

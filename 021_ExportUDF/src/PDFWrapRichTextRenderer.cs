@@ -250,7 +250,7 @@ namespace ExportUDF
 
             if (textObject.DrawBorder)
             {
-                context.DrawRectangle(new XPen(textObject.BorderColor.ToXColor(), textObject.BorderWidth), new XRect(r.TopLeft, r.BottomRight));
+                context.DrawRectangle(new XPen(textObject.BorderColor.ToXColor(), textObject.BorderWidth), new XRect(r.TopLeft.ToXPoint(), r.BottomRight.ToXPoint()));
             }
 
             if (graphicsState != null)
@@ -399,17 +399,17 @@ namespace ExportUDF
         
         private static XFont ConvertFont(UdfFont font)
         {
-            XFontStyle style = 0;
-            if (font.Bold) style |= XFontStyle.Bold;
-            if (font.Italic) style |= XFontStyle.Italic;
-            if (font.Underline) style |= XFontStyle.Underline;
+            XFontStyleEx style = 0;
+            if (font.Bold) style |= XFontStyleEx.Bold;
+            if (font.Italic) style |= XFontStyleEx.Italic;
+            if (font.Underline) style |= XFontStyleEx.Underline;
             // Sizes are in dots and are converted as with every other coordinate here.
             return new XFont(font.FontFamily, font.Size.DotsToInches(), style, new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default));
         }
 
         private void DrawStubString(XGraphics context, string fontFamily, bool isItalic)
         {
-            context.DrawString("1", new XFont(fontFamily, 12.0.DotsToInches(), XFontStyle.Bold | (isItalic ? XFontStyle.Italic : 0), new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default)), XBrushes.Black, new XPoint(-1, -1));
+            context.DrawString("1", new XFont(fontFamily, 12.0.DotsToInches(), XFontStyleEx.Bold | (isItalic ? XFontStyleEx.Italic : 0), new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default)), XBrushes.Black, new XPoint(-1, -1));
         }
     }
 }

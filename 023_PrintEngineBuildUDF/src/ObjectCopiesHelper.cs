@@ -28,7 +28,7 @@ namespace PrintEngine.BuildUDF
 
 			// An entity with no copied-set id belongs to no set, so the result is an empty list
 			// rather than an error.
-			if (sourceEntity.GetObjectCopiedId(ref initialCopiedId) == false)
+			if (sourceEntity.GetObjectCopiedId(out initialCopiedId) == false)
 			{
 				return relatedObjects;
 			}
@@ -39,7 +39,7 @@ namespace PrintEngine.BuildUDF
 			{
 				foreach (EntityBase e in r.LabelEntities.GetNonContainerEntities())
 				{
-					if (e.GetObjectCopiedId(ref currentCopiedId) == true
+					if (e.GetObjectCopiedId(out currentCopiedId) == true
 						&& currentCopiedId == initialCopiedId
 						&& e.ID != sourceEntity.ID)
 					{

@@ -1,14 +1,23 @@
 using System;
 using System.Globalization;
+using System.Windows.Input;
 using Prism.Commands;
 using Prism.Events;
 
 namespace TORVOVO.Licensing.Presentation
 {
-    /// <summary>A dialog's view model: the window sets CloseAction, and the view model calls it to close the window.</summary>
+    /// <summary>
+    /// A dialog's view model: the window sets CloseAction, and the view model calls it to close the
+    /// window. Escape in a modal window runs BackCommand; every close of the window calls CloseNotify.
+    /// </summary>
     public interface IDialogActions
     {
         EventHandler CloseAction { get; set; }
+
+        ICommand BackCommand { get; }
+
+        /// <summary>Tells the view model that its window has closed (raises its Closed event).</summary>
+        void CloseNotify();
     }
 
     /// <summary>The messages the licensing view models send to their colleagues.</summary>

@@ -36,5 +36,8 @@ namespace TORVOVO.Licensing.Presentation
         public string ApplicationTitle { get; set; }
 
         public string TransferLicenseCommandTitle { get; set; }
+
+        /// <summary>Whether the application's own licence is activated on this computer.</summary>
+        public bool IsActive { get; set; }
     }
 }

@@ -43,6 +43,7 @@ namespace TORVOVO.Licensing.Presentation
                 ApplicationId = applicationInfo.Id,
                 ApplicationTitle = applicationInfo.Title,
                 IsFreeApp = appLicense.IsFreeEntry(),
+                IsActive = !appLicense.IsFreeEntry() && appLicense.IsActivated(),
                 TransferLicenseCommandTitle =
                     string.Format(Resources.ResourceManager.GetString("LicenseDialog_Title", culture), applicationInfo.Title)
             };

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Interop;
 
 namespace TORVOVO.Presentation
 {
@@ -8,5 +9,10 @@ namespace TORVOVO.Presentation
 	/// </summary>
 	public class CustomizableChromeWindow : Window
 	{
+		/// <summary>
+		/// Whether the window is shown with ShowDialog: while a modal dialog runs, its thread is
+		/// modal, and the windows it disables get no input.
+		/// </summary>
+		public bool IsModal => IsVisible && ComponentDispatcher.IsThreadModal;
 	}
 }

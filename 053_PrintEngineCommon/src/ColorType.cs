@@ -23,5 +23,12 @@ namespace PrintEngine.Common
 
         /// <summary>Other name the callers use for <see cref="NotSet"/> (no colour type chosen)</summary>
         None = NotSet,
+
+        /// <summary>Other names the callers use for <see cref="FullColor"/> (four-colour, colour parts)</summary>
+        CMYK = FullColor,
+        Color = FullColor,
+
+        /// <summary>Other name the callers use for <see cref="SpotColor"/> (black and one spot colour)</summary>
+        TwoColor = SpotColor,
     }
 }

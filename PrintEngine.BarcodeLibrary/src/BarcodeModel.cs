@@ -36,6 +36,17 @@ namespace PrintEngine.BarcodeLibrary
 
         public string CheckDigit { get; private set; }
 
+        /// <summary>The human-readable text ending with the check digit.</summary>
+        public string HumanReadableTextWithCheckDigit
+        {
+            get
+            {
+                return string.IsNullOrEmpty(CheckDigit) || HumanReadableText.EndsWith(CheckDigit, StringComparison.Ordinal)
+                    ? HumanReadableText
+                    : HumanReadableText + CheckDigit;
+            }
+        }
+
         /// <summary>
         /// The modules of one row as a string of '1' (dark) and '0'.
         /// </summary>

@@ -25,6 +25,17 @@ namespace PrintEngine.BarcodeLibrary
             return data;
         }
 
+        /// <summary>
+        /// The mask that shows the text and its check digit as they are, one '#' per character.
+        /// </summary>
+        public static string CreateDefaultMask(string humanReadableText, string checkDigit)
+        {
+            string text = humanReadableText ?? string.Empty;
+            if (!string.IsNullOrEmpty(checkDigit) && !text.EndsWith(checkDigit, StringComparison.Ordinal))
+                text += checkDigit;
+            return new string('#', text.Length);
+        }
+
         public static Typeface CreateTypeface(UdfFont font)
         {
             return new Typeface(new FontFamily(font?.FontFamily ?? UdfFont.DefaultFontFamily),

@@ -10,7 +10,7 @@ namespace PrintEngine.LabelProperties
     /// <summary>
     /// Label-wide settings shown beside the selection: the part and its colour type.
     /// </summary>
-    public class LabelPartProperties
+    public class LabelPropertiesClass
     {
         public LabelPartInfo PartInfo { get; set; }
         public ColorType ColorType { get; set; }
@@ -33,7 +33,7 @@ namespace PrintEngine.LabelProperties
             BarcodeProperties = new BarcodePropertyHolder();
             StackedTextProperties = new StackedTextPropertyHolder();
             PolyLineProperties = new PolyLinePropertyHolder();
-            LabelProperties = new LabelPartProperties();
+            LabelProperties = new LabelPropertiesClass();
             ConstrainToLabel = true;
         }
 
@@ -48,7 +48,7 @@ namespace PrintEngine.LabelProperties
         public BarcodePropertyHolder BarcodeProperties { get; private set; }
         public StackedTextPropertyHolder StackedTextProperties { get; private set; }
         public PolyLinePropertyHolder PolyLineProperties { get; private set; }
-        public LabelPartProperties LabelProperties { get; private set; }
+        public LabelPropertiesClass LabelProperties { get; set; }
 
         /// <summary>
         /// Objects are kept on the label while moved or resized.

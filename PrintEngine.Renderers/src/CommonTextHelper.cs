@@ -147,7 +147,7 @@ namespace PrintEngine.Renderers
         /// <summary>
         /// Keeps the text metrics of the entity in step with its text and width.
         /// </summary>
-        public static void UpdateTextEntityMetrics(RichTextEntity entity)
+        public static void UpdateTextEntityMetrics(this RichTextEntity entity)
         {
             if (entity == null)
                 return;

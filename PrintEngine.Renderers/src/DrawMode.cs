@@ -40,18 +40,6 @@ namespace PrintEngine.Renderers
         DottedRedSquare = 8
     }
 
-    /// <summary>
-    /// How black text is drawn on full-colour printers.
-    /// </summary>
-    public enum FullColorBlackTextDwgMode
-    {
-        Process = 0,
-        UseCmykColorForBlackTextDrawing,
-        PrintsAsBlackOnFullColorPrinters,
-        Partial_Black_Nongeometry_Only,
-        No_Black_Nongeometry
-    }
-
     public static class DrawModeExtensions
     {
         /// <summary>

@@ -35,3 +35,17 @@ namespace PrintEngine.Renderers
         bool IsDataValid(EntityBase labelObject, object variableData);
     }
 }
+
+namespace PrintEngine.Renderers
+{
+    public static class RendererExtensions
+    {
+        /// <summary>
+        /// Draws the entity with the overrides (callers name them renderOverride).
+        /// </summary>
+        public static void Render(this IRenderer renderer, SyranexDrawingContext drawingContext, EntityBase labelObject, IRenderOverrides renderOverride, DrawMode drawMode = DrawMode.Normal)
+        {
+            renderer.Render(drawingContext, labelObject, drawMode, renderOverride);
+        }
+    }
+}

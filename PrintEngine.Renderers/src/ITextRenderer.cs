@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Documents;
 using PrintEngine.Renderers.AutoFit;
 using PrintEngine.UDF;
 
@@ -40,5 +41,21 @@ namespace PrintEngine.Renderers
         /// Changes the font size so the text fits the size (drawing units).
         /// </summary>
         AutoFitResult AutoFitTextToBounds(EntityBase labelObject, Size bounds);
+
+        /// <summary>
+        /// Scales the fonts of the document being edited for the entity so that it fits the size.
+        /// </summary>
+        AutoFitResult AutoFitTextToBounds(EntityBase labelObject, FlowDocument document, Size bounds);
+
+        /// <summary>
+        /// The whitespace; with trimVerticalMargins the font's own space above and below the
+        /// inked text is left out of the top and bottom.
+        /// </summary>
+        Thickness CalculateWhitespace(EntityBase labelObject, bool trimVerticalMargins);
+
+        /// <summary>
+        /// The size of the text laid out in lines no wider than the restriction (drawing units).
+        /// </summary>
+        Size CalculateMultilineRestrictedSize(RichTextEntity labelObject, Size restriction);
     }
 }

@@ -1,5 +1,8 @@
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using PrintEngine.Common;
+using PrintEngine.UDF;
 
 namespace PrintEngine.Renderers
 {
@@ -20,6 +23,11 @@ namespace PrintEngine.Renderers
         bool DrawEmptyTextRectangle { get; set; }
         FullColorBlackTextDwgMode fullColorBlackTextDwgMode { get; set; }
         bool bDrawTextAsGeometry { get; set; }
+        Pen OverridePen { get; set; }
+        BitmapImage ImagePlaceholderSource { get; set; }
+        RichTextRun ImageHintText { get; set; }
+        bool bDrawGroupEntityCutElements { get; set; }
+        bool PreventGroupedEntitiesToBeCutAndFill { get; set; }
     }
 
     public class RenderOverride : IRenderOverrides
@@ -56,5 +64,20 @@ namespace PrintEngine.Renderers
 
         /// <summary>Text is drawn as outline geometry instead of glyphs.</summary>
         public bool bDrawTextAsGeometry { get; set; }
+
+        /// <summary>Lines and outlines are stroked with this pen instead of the entity's own (selection outline).</summary>
+        public Pen OverridePen { get; set; }
+
+        /// <summary>The picture drawn in place of an empty image (ImagePlaceholderMode.Image).</summary>
+        public BitmapImage ImagePlaceholderSource { get; set; }
+
+        /// <summary>The hint drawn in place of an empty image (ImagePlaceholderMode.HintText).</summary>
+        public RichTextRun ImageHintText { get; set; }
+
+        /// <summary>The cut elements of the members of a group are drawn too.</summary>
+        public bool bDrawGroupEntityCutElements { get; set; }
+
+        /// <summary>The members of a group are not drawn as cut and fill.</summary>
+        public bool PreventGroupedEntitiesToBeCutAndFill { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows;
+using System.Windows.Documents;
 using System.Windows.Media;
 using PrintEngine.Common.Framework.Renderers;
 using PrintEngine.Renderers.AutoFit;
@@ -133,6 +134,11 @@ namespace PrintEngine.Renderers
 
         public Thickness CalculateWhitespace(EntityBase labelObject)
         {
+            return CalculateWhitespace(labelObject, false);
+        }
+
+        public Thickness CalculateWhitespace(EntityBase labelObject, bool trimVerticalMargins)
+        {
             var entity = labelObject as RichTextEntity;
             if (entity == null)
                 return new Thickness();
@@ -141,10 +147,11 @@ namespace PrintEngine.Renderers
             double expansion = CommonTextHelper.GetExpansion(entity);
             double boxWidth = entity.Width * DotsPerInch;
             double boxHeight = entity.Height * DotsPerInch;
-            double top = CommonTextHelper.VerticalOffset(entity.VerticalTextAlignment, boxHeight, metrics.Height) + metrics.TopWhitespace;
+            double inner = trimVerticalMargins ? 0 : metrics.TopWhitespace + metrics.BottomWhitespace;
+            double top = CommonTextHelper.VerticalOffset(entity.VerticalTextAlignment, boxHeight, metrics.Height) + (trimVerticalMargins ? 0 : metrics.TopWhitespace);
             double left = metrics.Start * expansion;
             return new Thickness(left, top, Math.Max(0, boxWidth - left - metrics.Width * expansion),
-                                 Math.Max(0, boxHeight - top - (metrics.Height - metrics.TopWhitespace - metrics.BottomWhitespace)));
+                                 Math.Max(0, boxHeight - top - (metrics.Height - inner)));
         }
 
         /// <summary>
@@ -186,6 +193,20 @@ namespace PrintEngine.Renderers
         public AutoFitResult AutoFitTextToBounds(EntityBase labelObject, Size bounds)
         {
             return AutoFitEngine.Instance.FitTextToSize(labelObject as RichTextEntity, bounds);
+        }
+
+        public AutoFitResult AutoFitTextToBounds(EntityBase labelObject, FlowDocument document, Size bounds)
+        {
+            return AutoFitEngine.Instance.FitFlowDocumentToSize(labelObject as RichTextEntity, document, bounds);
+        }
+
+        public Size CalculateMultilineRestrictedSize(RichTextEntity labelObject, Size restriction)
+        {
+            if (labelObject == null)
+                return Size.Empty;
+            double expansion = CommonTextHelper.GetExpansion(labelObject);
+            var metrics = CommonTextHelper.CalculateTextMetrics(CommonTextHelper.PrepareDocument(labelObject), TextWrapping.Wrap, Math.Max(1, restriction.Width / expansion));
+            return new Size(Math.Min(metrics.Width * expansion, restriction.Width), metrics.Height);
         }
 
         /// <summary>

@@ -27,7 +27,9 @@ namespace PrintEngine.Renderers
                 Pen pen = line.Thickness > 0 && stroke.A > 0
                     ? new Pen(Freeze(new SolidColorBrush(stroke)), line.Thickness * DotsPerInch)
                     : null;
-                if (pen != null && line.IsLineRounded)
+                if (overrides.OverridePen != null)
+                    pen = overrides.OverridePen;
+                else if (pen != null && line.IsLineRounded)
                 {
                     pen.StartLineCap = pen.EndLineCap = PenLineCap.Round;
                     pen.LineJoin = PenLineJoin.Round;
@@ -103,6 +105,14 @@ namespace PrintEngine.Renderers
             {
                 drawingContext.DrawImage(source, box);
                 return;
+            }
+            if ((overrides.ImagePlaceholderMode & ImagePlaceholderMode.Image) != 0 && overrides.ImagePlaceholderSource != null)
+                drawingContext.DrawImage(overrides.ImagePlaceholderSource, box);
+            if ((overrides.ImagePlaceholderMode & ImagePlaceholderMode.HintText) != 0 && !string.IsNullOrEmpty(overrides.ImageHintText?.Text))
+            {
+                var text = new FormattedText(overrides.ImageHintText.Text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
+                    new Typeface("Arial"), Math.Max(1, box.Height / 4), Brushes.Gray) { MaxTextWidth = Math.Max(1, box.Width), TextAlignment = TextAlignment.Center };
+                drawingContext.DrawText(text, new Point(box.X, box.Y + (box.Height - text.Height) / 2));
             }
             if ((overrides.ImagePlaceholderMode & ImagePlaceholderMode.DottedRedSquare) != 0)
             {

@@ -1,15 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
+using PrintEngine.Common.ExtensionMethods;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
 
 namespace PrintEngine.Renderers
 {
     /// <summary>
-    /// Wire-mark mode of the zone containers (stacked text) of a label.
+    /// The text lines of one zone (stacked text) of one label: wire-mark mode, rotation, vertical
+    /// alignment, line layout and the label length that line mode gives the label. Bounds of the
+    /// zone and its lines are in inches, lengths "needed" in drawing units (96 per inch). The static
+    /// members work on a region and label without an instance.
     /// </summary>
-    public static class StackedTextHelper
+    public partial class StackedTextHelper
     {
         /// <summary>
         /// Fixed-size objects in line mode may be resized by the user.

@@ -17,7 +17,7 @@ namespace PrintEngine.Common.Framework.Extensions
         /// <summary>
         /// rect.Contains works like that Contains(point) and Contains(point - 1). This extension works like that Contains(point) && Contains(point - 0.001)
         /// </summary>
-        public static bool ContainsWithRound(this Rect rect1, Rect rect2, int decimals)
+        public static bool ContainsWithRound(this Rect rect1, Rect rect2, int decimals = 3)
         {
             // Both rectangles are rounded before comparing, so edges differing below the given
             // decimals count as contained.

@@ -74,6 +74,15 @@ namespace PrintEngine.Common.Framework.Renderers
         private DrawingContext _wpfDrawingContext;
 
         /// <summary>
+        /// Wraps a WPF context that its owner closes (e.g. the one handed to OnRender): disposing
+        /// the wrapper does not close it.
+        /// </summary>
+        public static SyranexDrawingContext Create(DrawingContext wpfDrawingContext)
+        {
+            return Create(wpfDrawingContext, AutoClose.NO);
+        }
+
+        /// <summary>
         /// A null WPF context is allowed; draw calls then do nothing. A null
         /// alwaysTrackDrawingOperations is treated as false.
         /// </summary>

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
+using System.Windows.Documents;
+using PrintEngine.UDF.Extensions;
 using PrintEngine.UDF;
 
 namespace PrintEngine.Renderers.AutoFit
@@ -19,14 +21,23 @@ namespace PrintEngine.Renderers.AutoFit
         SizeChanged = 2,
         MaxLinesExceeded = 4,
         StackedTextExceeded = 8,
-        TextDoesNotFit = 16
+        TextDoesNotFit = 16,
+        MinimumFontSizeReached = 32
     }
 
     public static class AutoFitResultHelper
     {
-        public static bool IsFontSizeChanged(AutoFitResult result)
+        public static bool IsFontSizeChanged(this AutoFitResult result)
         {
             return (result & AutoFitResult.FontSizeChanged) == AutoFitResult.FontSizeChanged;
+        }
+
+        /// <summary>
+        /// The text was made as small as the fit goes (and may still not fit).
+        /// </summary>
+        public static bool IsMinimumFontSizeReachedFlagSet(this AutoFitResult result)
+        {
+            return (result & AutoFitResult.MinimumFontSizeReached) == AutoFitResult.MinimumFontSizeReached;
         }
     }
 
@@ -214,7 +225,37 @@ namespace PrintEngine.Renderers.AutoFit
             ScaleFonts(document, scale);
             entity.Value = document;
             CommonTextHelper.UpdateTextEntityMetrics(entity);
-            return AutoFitResult.FontSizeChanged;
+            return WithMinimumFlag(AutoFitResult.FontSizeChanged, document);
+        }
+
+        private static AutoFitResult WithMinimumFlag(AutoFitResult result, RichTextDocument scaled)
+        {
+            return LargestFontSize(scaled) <= MinimumFontSize + 1e-6 ? result | AutoFitResult.MinimumFontSizeReached : result;
+        }
+
+        /// <summary>
+        /// Scales the font sizes of the document being edited (in place) so that the text fits
+        /// the size; the entity gives wrapping, expansion and the largest font size.
+        /// </summary>
+        public AutoFitResult FitFlowDocumentToSize(RichTextEntity entity, FlowDocument document, Size bounds)
+        {
+            if (entity == null || document == null || bounds.Width <= 0 || bounds.Height <= 0)
+                return AutoFitResult.None;
+            var text = document.Save();
+            double scale = FindScale(entity, text, bounds);
+            if (Math.Abs(scale - 1.0) < 1e-4)
+                return AutoFitResult.None;
+            ScaleFontSizes(document, scale);
+            ScaleFonts(text, scale);
+            return WithMinimumFlag(AutoFitResult.FontSizeChanged, text);
+        }
+
+        private static void ScaleFontSizes(DependencyObject element, double scale)
+        {
+            if (element.ReadLocalValue(TextElement.FontSizeProperty) != DependencyProperty.UnsetValue)
+                element.SetValue(TextElement.FontSizeProperty, (double)element.GetValue(TextElement.FontSizeProperty) * scale);
+            foreach (var child in LogicalTreeHelper.GetChildren(element).OfType<DependencyObject>().ToList())
+                ScaleFontSizes(child, scale);
         }
 
         public static double LargestFontSize(RichTextDocument document)

@@ -11,7 +11,7 @@ using Prism.Events;
 
 namespace TORVOVO.Licensing.Presentation.ViewModels.Licensing
 {
-    public class LicenseWizardViewModel : ViewModelBase, IDialogActions
+    public partial class LicenseWizardViewModel : ViewModelBase, IDialogActions
     {
         #region Private members
 

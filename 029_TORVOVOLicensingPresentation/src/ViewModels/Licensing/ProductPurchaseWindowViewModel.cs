@@ -9,7 +9,7 @@ using Prism.Events;
 
 namespace TORVOVO.Licensing.Presentation.ViewModels.Licensing
 {
-    public class ProductPurchaseWindowViewModel : ViewModelBase, IDialogActions
+    public partial class ProductPurchaseWindowViewModel : ViewModelBase, IDialogActions
     {
 		#region Constructors
 

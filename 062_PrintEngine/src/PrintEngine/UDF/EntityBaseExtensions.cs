@@ -564,6 +564,18 @@ namespace PrintEngine.UDF
             return false;
         }
 
+        /// <summary>
+        /// The dynamic string property with the key read as a GUID (e.g. a copy ID); false when
+        /// the entity has no such property or it is not a GUID.
+        /// </summary>
+        public static bool TryGetValue(this EntityBase source, string key, out Guid value)
+        {
+            value = Guid.Empty;
+            return source is EntityWithDynamicProperties entity
+                && entity.ContainsStringPropertyKey(key)
+                && Guid.TryParse(entity.GetStringProperty(key), out value);
+        }
+
         public static bool GetObjectCopiedId(this EntityBase source, out Guid objectCopyId)
         {
             objectCopyId = Guid.Empty;

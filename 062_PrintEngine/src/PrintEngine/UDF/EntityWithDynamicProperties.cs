@@ -19,6 +19,12 @@ namespace PrintEngine.UDF
         /// </summary>
         private static readonly Guid Id = new Guid("68238AAD-B9E3-4C07-85A7-1D1465214486");
 
+        /// <summary>String property key holding the copy-set ID of an object copy.</summary>
+        public const string ObjectCopiedIdKey = "ObjectCopiedSetIdKey";
+
+        /// <summary>String property key holding the copy ID of an object copied across zones.</summary>
+        public const string AcrossZonesObjectCopiedIdKey = "AcrossZonesObjectCopyIdKey";
+
         /// <summary>
         /// Int properties
         /// </summary>
@@ -614,6 +620,26 @@ namespace PrintEngine.UDF
         public virtual void SetProperty(string key, int value)
         {
             SetProperty<int>(_propIntColl, key, value);
+        }
+
+        /// <summary>
+        /// Adds or updates a property of one of the stored types (int, string, double, bool,
+        /// Color, Point), through the typed setter.
+        /// </summary>
+        public void SetProperty<T>(string key, T value)
+        {
+            object boxed = value;
+            if (boxed is int) SetProperty(key, (int)boxed);
+            else if (boxed is string || boxed == null) SetProperty(key, (string)boxed);
+            else if (boxed is double) SetProperty(key, (double)boxed);
+            else if (boxed is bool) SetProperty(key, (bool)boxed);
+            else if (boxed is Color) SetProperty(key, (Color)boxed);
+            else if (boxed is Point) SetProperty(key, (Point)boxed);
+            // Smaller integers are kept as int, other numbers as double, as the typed overloads
+            // take them.
+            else if (boxed is byte || boxed is sbyte || boxed is short || boxed is ushort || boxed is char) SetProperty(key, Convert.ToInt32(boxed));
+            else if (boxed is float || boxed is long || boxed is uint || boxed is ulong || boxed is decimal) SetProperty(key, Convert.ToDouble(boxed));
+            else throw new NotSupportedException(typeof(T).Name);
         }
 
         /// <summary>

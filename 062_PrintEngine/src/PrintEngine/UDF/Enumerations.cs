@@ -69,7 +69,16 @@ namespace PrintEngine.UDF
         Aztec = 1003,
         Codabar = 1004,
         GS1QR = 1005,
-        MaxiCode = 1006
+        MaxiCode = 1006,
+        GS1_DataBarExpanded = 1007,
+        PostalRoyal = 1008,
+
+        // Other names the callers use for the same symbologies.
+        PostalPostnet = Postnet,
+        Pdf417 = PDF417,
+        MicroPdf417 = MicroPDF417,
+        Gs1DatamatrixCode = GS1DataMatrix,
+        MAXICODE_MODE_2_AND_3 = MaxiCode
     }
 
     /// <summary>

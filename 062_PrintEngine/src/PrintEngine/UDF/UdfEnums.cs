@@ -157,7 +157,17 @@ namespace PrintEngine.UDF
         /// Barcode human-readable text that stands as its own text objects (free text) instead of
         /// being drawn by the barcode.
         /// </summary>
-        Forced
+        Forced,
+
+        // Other names the callers use for the same points.
+        UpperLeft = TopLeft,
+        Upperleft = TopLeft,
+        LeftTop = TopLeft,
+        TOP_LEFT = TopLeft,
+        RightMiddle = MiddleRight,
+        Global_Free = Forced,
+        /// <summary>No human-readable text.</summary>
+        Off = None
     }
 
     /// <summary>
@@ -182,7 +192,28 @@ namespace PrintEngine.UDF
         RightOnly,
         DownOnly,
         DownAndRightOnly,
-        None
+        None,
+
+        /// <summary>Rotated: the end points move the shape but do not resize it.</summary>
+        RotatedResize,
+        /// <summary>No side or corner handle resizes.</summary>
+        DirectionalFreeRotate,
+        /// <summary>Resized from the top and bottom handles only.</summary>
+        TopRight,
+        /// <summary>Resized from the left and right handles only.</summary>
+        BottomRight,
+        Corners,
+        CornersOnly,
+        AllSides,
+
+        // Other names the callers use for the same patterns.
+        All = Both,
+        AnyScale = Both,
+        Horizontal = HorizontalOnly,
+        NoResizing = None,
+        ResizeDisabled = None,
+        /// <summary>Anchored at the top left: resized down and to the right.</summary>
+        TopLeft = DownAndRightOnly
     }
 
     /// <summary>
@@ -212,7 +243,18 @@ namespace PrintEngine.UDF
         AllowSizing,
         AllowStretching,
         // Sized with its container (grid cells), not by the user.
-        Relative
+        Relative,
+
+        // Other names the callers use for the same sizing: a locked size, a frame that keeps the
+        // picture's aspect ratio (shrunk to fit it), and a frame sized freely (the picture stretched).
+        LockSize = KeepOriginalSize,
+        Aspect = AllowSizing,
+        WidthToHeight = AllowSizing,
+        Shrink = AllowSizing,
+        Fill = AllowSizing,
+        Stretch = AllowStretching,
+        FreeSize = AllowStretching,
+        Crop = AllowStretching
     }
 
     public enum StartLabelPos

@@ -19,6 +19,12 @@ namespace PrintEngine.UDF
         public static readonly int LINECOUNT_VARIES = -1;
 
         /// <summary>
+        /// String property key of a line that is mirrored by lines of another zone: their IDs,
+        /// comma separated.
+        /// </summary>
+        public const string MirrorLinksToEntitiesKey = "MirrorLinksToEntities";
+
+        /// <summary>
         /// Type identifier assigned to both the entity type and the shape type in the constructor.
         /// </summary>
         public static readonly Guid TYPE_ID = new Guid("43186070-E858-4A40-AFBC-25245C4823F6");

@@ -22,12 +22,14 @@ namespace PrintEngine.UDF
         private readonly Dictionary<string, byte[]> m_images = new Dictionary<string, byte[]>();
         [NonSerialized]
         private Dictionary<string, BitmapImage> m_bitmaps = new Dictionary<string, BitmapImage>();
+        [NonSerialized]
+        private MemoryStream m_thumbnailView;
 
         public Design()
         {
             ID = Guid.NewGuid();
-            Regions = new List<Region>();
-            TemplateRegions = new List<Region>();
+            Regions = new RegionCollection();
+            TemplateRegions = new RegionCollection();
             AppData = new Dictionary<Guid, ApplicationData>();
             UdfSchemaVersion = CurrentUdfSchemaVersion;
         }
@@ -35,10 +37,19 @@ namespace PrintEngine.UDF
         public Guid ID { get; set; }
 
         /// <summary>The printable regions (sides) of the design.</summary>
-        public List<Region> Regions { get; private set; }
+        public RegionCollection Regions { get; private set; }
 
         /// <summary>The template regions (preprinted template content).</summary>
-        public List<Region> TemplateRegions { get; private set; }
+        public RegionCollection TemplateRegions { get; private set; }
+
+        /// <summary>
+        /// PNG picture of the design that the editor draws for file lists; not part of the file.
+        /// </summary>
+        public MemoryStream ThumbnailView
+        {
+            get { return m_thumbnailView; }
+            set { m_thumbnailView = value; }
+        }
 
         /// <summary>The first side.</summary>
         public Region FirstSide
@@ -234,6 +245,44 @@ namespace PrintEngine.UDF
         }
 
         #endregion
+
+        /// <summary>
+        /// The entity with the ID, looked for in the regions and template regions, on every
+        /// label and inside containers; null if there is none.
+        /// </summary>
+        public EntityBase Find(Guid id)
+        {
+            foreach (var region in Regions.Concat(TemplateRegions))
+            {
+                var entities = region.LabelEntities.GetAllEntities()
+                    .Concat(region.LabelContents.SelectMany(content => content.LabelEntities.GetAllEntities()));
+                var entity = entities.FirstOrDefault(e => e.ID == id);
+                if (entity != null)
+                    return entity;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The fixed line count of the first zone container of the first side, or
+        /// <see cref="ZoneContainerEntity.LINECOUNT_VARIES"/> when there is none or it varies.
+        /// </summary>
+        public int GetFixedLineCountOfFirstZone()
+        {
+            var region = FirstSide;
+            if (region == null)
+                return ZoneContainerEntity.LINECOUNT_VARIES;
+            var zone = region.LabelEntities.OfType<ZoneContainerEntity>()
+                .Concat(region.LabelContents.OrderBy(content => content.LabelNumber).SelectMany(content => content.LabelEntities.OfType<ZoneContainerEntity>()))
+                .FirstOrDefault();
+            return zone != null ? zone.FixedLineCount : ZoneContainerEntity.LINECOUNT_VARIES;
+        }
+
+        /// <summary>The largest number of labels that a template region lays out (0 without templates).</summary>
+        public int GetMaxTemplateLayoutLabels()
+        {
+            return TemplateRegions.Count == 0 ? 0 : TemplateRegions.Max(region => region.LabelContents.GetLabelQty());
+        }
 
         /// <summary>
         /// True for a line-mode design: its labels are built of text lines in zone containers.

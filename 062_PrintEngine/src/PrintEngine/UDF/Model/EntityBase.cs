@@ -705,6 +705,12 @@ namespace PrintEngine.UDF
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>Raises PropertyChanged for the property, for a change made from outside.</summary>
+        public void NotifyProperty(string propertyName)
+        {
+            NotifyPropertyChanged(propertyName);
+        }
+
         public override string ToString()
         {
             return string.Format("{0} {1}", GetType().Name, string.IsNullOrEmpty(m_name) ? m_id.ToString() : m_name);

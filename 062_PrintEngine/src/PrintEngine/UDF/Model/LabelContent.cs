@@ -75,6 +75,26 @@ namespace PrintEngine.UDF
         /// A copy of the label with copies of its entities; withID keeps the IDs of the label and
         /// of the entities.
         /// </summary>
+        /// <summary>True when the label is built of text lines in zone containers.</summary>
+        public bool IsLineMode()
+        {
+            return LabelEntities.OfType<ZoneContainerEntity>().Any();
+        }
+
+        /// <summary>Moves the entity to the front (drawn last) on this label.</summary>
+        public void PullEntityToFront(EntityBase entity)
+        {
+            if (LabelEntities.Contains(entity))
+                LabelEntities.SetIndexToItem(LabelEntities.Count - 1, entity);
+        }
+
+        /// <summary>Moves the entity to the back (drawn first) on this label.</summary>
+        public void DropEntityToBack(EntityBase entity)
+        {
+            if (LabelEntities.Contains(entity))
+                LabelEntities.SetIndexToItem(0, entity);
+        }
+
         public LabelContent DeepClone(bool withID = true)
         {
             var clone = new LabelContent(LabelNumber)

@@ -199,6 +199,23 @@ namespace PrintEngine.UDF
             AddLabelEntityCore(labelEntity, labelNumbers, zoneId);
         }
 
+        /// <summary>
+        /// Takes the entity off every label (and zone) that holds it; the region keeps it.
+        /// Returns the numbers of those labels.
+        /// </summary>
+        public List<int> RemoveLabelContent(EntityBase labelEntity)
+        {
+            var labelNumbers = new List<int>();
+            if (labelEntity == null)
+                return labelNumbers;
+            foreach (var content in LabelContents.ToList())
+            {
+                if (RemoveFromContent(content, labelEntity, null, false))
+                    labelNumbers.Add(content.LabelNumber);
+            }
+            return labelNumbers;
+        }
+
         /// <summary>Takes the entity off the labels, from the zone when given.</summary>
         public bool RemoveLabelContent(EntityBase labelEntity, IEnumerable<int> labelNumbers, Guid? zoneId = null)
         {
@@ -508,6 +525,12 @@ namespace PrintEngine.UDF
         public LabelContent InsertLabel(int labelNumber, LabelContent sample)
         {
             return LabelContents.InsertLabelFromLabel(this, sample, labelNumber);
+        }
+
+        /// <summary>Inserts an empty label at the label number (later labels move up).</summary>
+        public LabelContent InsertLabel(int labelNumber)
+        {
+            return InsertLabel(labelNumber, null);
         }
 
         /// <summary>

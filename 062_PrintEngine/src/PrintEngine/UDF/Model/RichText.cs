@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Documents;
+using PrintEngine.UDF.Extensions;
 
 namespace PrintEngine.UDF
 {
@@ -11,8 +12,17 @@ namespace PrintEngine.UDF
     /// The text of a rich-text entity: paragraphs of runs, each level with its own font.
     /// FlowDocumentExtensions.Load/Save turn it into a WPF FlowDocument and back.
     /// </summary>
+    /// <summary>
+    /// A part of rich text that carries a font: the document, a paragraph or a run.
+    /// </summary>
     [Serializable]
-    public class RichTextDocument
+    public abstract class RichTextElement
+    {
+        public UdfFont Font { get; set; }
+    }
+
+    [Serializable]
+    public class RichTextDocument : RichTextElement
     {
         public const string NewLine = "\r\n";
 
@@ -30,9 +40,6 @@ namespace PrintEngine.UDF
         }
 
         public List<RichTextParagraph> Paragraphs { get; private set; }
-
-        /// <summary>Default font of the document.</summary>
-        public UdfFont Font { get; set; }
 
         public TextAlignment TextAlignment { get; set; }
 
@@ -75,6 +82,42 @@ namespace PrintEngine.UDF
         public bool IsEmpty
         {
             get { return Paragraphs.All(p => p.Runs.All(r => string.IsNullOrEmpty(r.Text) || r.Text == RichTextRun.ZeroWidthSpace)); }
+        }
+
+        /// <summary>The position before the first character of <see cref="Text"/>.</summary>
+        public RichTextPosition DocumentStart
+        {
+            get { return new RichTextPosition(this, 0); }
+        }
+
+        /// <summary>The position after the last character of <see cref="Text"/>.</summary>
+        public RichTextPosition DocumentEnd
+        {
+            get { return new RichTextPosition(this, Length); }
+        }
+
+        /// <summary>A new WPF FlowDocument holding this document.</summary>
+        public FlowDocument ToFlowDocument()
+        {
+            var flowDocument = new FlowDocument();
+            flowDocument.Load(this);
+            return flowDocument;
+        }
+
+        /// <summary>
+        /// Rounds each paragraph's line spacing to the half points the printer takes: a fraction
+        /// up to .25 goes down, one below .75 goes to .5, and a larger one up to the next point.
+        /// </summary>
+        public void CoerceLineSpacings()
+        {
+            foreach (var paragraph in Paragraphs)
+            {
+                double points = paragraph.LineSpacing / 96 * 72;
+                double floor = Math.Floor(points);
+                double fraction = points - floor;
+                points = fraction <= .25 ? floor : fraction < .75 ? floor + .5 : floor + 1;
+                paragraph.LineSpacing = points / 72 * 96;
+            }
         }
 
         public RichTextDocument Clone()
@@ -183,7 +226,7 @@ namespace PrintEngine.UDF
     /// One paragraph of a RichTextDocument.
     /// </summary>
     [Serializable]
-    public class RichTextParagraph
+    public class RichTextParagraph : RichTextElement
     {
         public RichTextParagraph()
         {
@@ -193,7 +236,6 @@ namespace PrintEngine.UDF
         }
 
         public List<RichTextRun> Runs { get; private set; }
-        public UdfFont Font { get; set; }
         public TextAlignment TextAlignment { get; set; }
 
         /// <summary>Line spacing factor; 0 keeps the default.</summary>
@@ -207,6 +249,15 @@ namespace PrintEngine.UDF
                 foreach (var run in Runs)
                     builder.Append(run.Text);
                 return builder.ToString();
+            }
+            set
+            {
+                // One run holds the new text, in the font of the first run.
+                var templateRun = Runs.FirstOrDefault();
+                var run = templateRun != null ? templateRun.Clone() : new RichTextRun { Font = (UdfFont)Font.Clone() };
+                run.Text = value ?? string.Empty;
+                Runs.Clear();
+                Runs.Add(run);
             }
         }
 
@@ -294,7 +345,7 @@ namespace PrintEngine.UDF
     /// A piece of text with one font.
     /// </summary>
     [Serializable]
-    public class RichTextRun
+    public class RichTextRun : RichTextElement
     {
         /// <summary>Placeholder text that keeps an otherwise empty line (U+200B).</summary>
         public const string ZeroWidthSpace = "\u200B";
@@ -306,7 +357,6 @@ namespace PrintEngine.UDF
         }
 
         public string Text { get; set; }
-        public UdfFont Font { get; set; }
 
         public RichTextRun Clone()
         {
@@ -352,5 +402,38 @@ namespace PrintEngine.UDF
     [Serializable]
     public class BaseLineRun : RichTextRun
     {
+    }
+
+    /// <summary>A character offset into the <see cref="RichTextDocument.Text"/> of a document.</summary>
+    public class RichTextPosition
+    {
+        public RichTextPosition(RichTextDocument document, int offset)
+        {
+            Document = document;
+            Offset = offset;
+        }
+
+        public RichTextDocument Document { get; private set; }
+
+        public int Offset { get; private set; }
+    }
+
+    /// <summary>The text of a document between two of its positions.</summary>
+    public class RichTextRange
+    {
+        public RichTextRange(RichTextPosition start, RichTextPosition end)
+        {
+            Start = start;
+            End = end;
+        }
+
+        public RichTextPosition Start { get; private set; }
+
+        public RichTextPosition End { get; private set; }
+
+        public string Text
+        {
+            get { return Start.Document.Text.Substring(Start.Offset, End.Offset - Start.Offset); }
+        }
     }
 }

@@ -37,6 +37,9 @@ namespace PrintEngine.UDF
         public Color Color { get; set; }
         public BaselineAlignment BaselineAlignment { get; set; }
 
+        /// <summary>The text is shown in capitals.</summary>
+        public bool AllCaps { get; set; }
+
         public object Clone()
         {
             return MemberwiseClone();
@@ -57,7 +60,8 @@ namespace PrintEngine.UDF
                 && Underline == other.Underline
                 && StrikeOut == other.StrikeOut
                 && Color == other.Color
-                && BaselineAlignment == other.BaselineAlignment;
+                && BaselineAlignment == other.BaselineAlignment
+                && AllCaps == other.AllCaps;
         }
 
         /// <summary>
@@ -140,6 +144,7 @@ namespace PrintEngine.UDF
             writer.Write(StrikeOut);
             writer.Write(Color);
             writer.Write((int)BaselineAlignment);
+            writer.Write(AllCaps);
         }
 
         public void Deserialize(UdfBinaryReader reader, UdfSerializationContext context)
@@ -152,6 +157,7 @@ namespace PrintEngine.UDF
             StrikeOut = reader.ReadBoolean();
             Color = reader.ReadColor();
             BaselineAlignment = (BaselineAlignment)reader.ReadInt32();
+            AllCaps = reader.ReadBoolean();
         }
 
         public override string ToString()

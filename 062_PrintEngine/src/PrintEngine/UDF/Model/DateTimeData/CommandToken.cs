@@ -25,6 +25,12 @@ namespace PrintEngine.UDF.Databinding.DateTimeData
             CultureName = CultureInfo.CurrentCulture.Name;
         }
 
+        /// <summary>A token at index 0, the first of its expression.</summary>
+        public CommandToken(string command, bool isNumeric)
+            : this(command, isNumeric, DateTime.Now, 0)
+        {
+        }
+
         public CommandToken(string command, bool isNumeric, int index)
             : this(command, isNumeric, DateTime.Now, index)
         {
