@@ -106,7 +106,7 @@ namespace EmfToXaml {
 
             int count = 28; //offset in struct + size of the above defined data
             for (int i = 0; i < temp.cptl; i++) {
-                IntPtr ptr1 = new IntPtr(this._lpEMFR.ToInt32() + count + i * Marshal.SizeOf(typeof(Interop.POINTL)));
+                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTL)));
                 rec.aptl[i] = (Interop.POINTL)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTL));
             }
 
@@ -126,7 +126,7 @@ namespace EmfToXaml {
 
             int count = 28; //offset in struct + size of the above defined data
             for (int i = 0; i < temp.cpts; i++) {
-                IntPtr ptr1 = new IntPtr(this._lpEMFR.ToInt32() + count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
+                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
                 rec.apts[i] = (Interop.POINTS)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTS));
             }
 
@@ -145,7 +145,7 @@ namespace EmfToXaml {
 
             int count = 28;
             for (int i = 0; i < temp.cptl; i++) {
-                IntPtr ptr1 = new IntPtr(this._lpEMFR.ToInt32() + count + i * 8);
+                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * 8);
                 rec.aptl[i] = (Interop.POINTL)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTL));
             }
 
@@ -162,7 +162,7 @@ namespace EmfToXaml {
 
             int count = 28;
             for (int i = 0; i < temp.cpts; i++) {
-                IntPtr ptr1 = new IntPtr(this._lpEMFR.ToInt32() + count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
+                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
                 rec.apts[i] = (Interop.POINTS)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTS));
             }
 
@@ -182,13 +182,13 @@ namespace EmfToXaml {
             int count = 28; //offset in struct + size of the above defined data
             for (int i = 0; i < temp.nPolys; i++) {
                 count = count + Marshal.SizeOf(typeof(UInt32));
-                IntPtr ptr1 = new IntPtr(this._lpEMFR.ToInt32() + count);
+                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count);
                 rec.aPolyCounts[i] = (UInt32)Marshal.PtrToStructure(ptr1, typeof(UInt32));
             }
 
             count = count + Marshal.SizeOf(typeof(UInt32)); //added offset
             for (int i = 0; i < temp.cpts; i++) {
-                IntPtr ptr1 = new IntPtr(this._lpEMFR.ToInt32() + count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
+                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
                 rec.apts[i] = (Interop.POINTS)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTS));
             }
 
