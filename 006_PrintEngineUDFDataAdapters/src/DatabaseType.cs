@@ -38,6 +38,11 @@ namespace PrintEngine.UDF.DataAdapters
         /// <summary>
         /// Json Data Adapter
         /// </summary>
-        Json
+        Json,
+
+        /// <summary>
+        /// Not a known database (a scheme file naming no known type)
+        /// </summary>
+        Unknown
     }
 }

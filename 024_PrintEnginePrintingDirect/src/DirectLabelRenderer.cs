@@ -6,7 +6,6 @@ using System.Windows.Media;
 using PrintEngine.UDF;
 using PrintEngine.LabelEditor;
 using PrintEngine.Renderers;
-using PrintEngine.LabelEditor.BarCode;
 using PrintEngine.Common;
 using PrintEngine.LabelPartsDB;
 using Point = System.Windows.Point;

@@ -6,8 +6,6 @@ using System.Windows.Media;
 using PrintEngine.Common;
 using PrintEngine.UDF;
 using PrintEngine.LabelEditor;
-using PrintEngine.LabelEditor.BarCode;
-using PrintEngine.LabelEditor.QRCode;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Renderers;
 using Point=System.Drawing.Point;

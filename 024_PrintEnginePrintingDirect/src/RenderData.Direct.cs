@@ -9,7 +9,7 @@ using System.Windows.Media.Imaging;
     using InkjetIpp;
     using PrintEngine.Renderers;
     using PrintEngine.Renderers.Direct2d;
-    using FullColorBlackTextDwgMode = PrintEngine.Renderers.FullColorBlackTextDwgMode;
+    using FullColorBlackTextDwgMode = PrintEngine.Common.FullColorBlackTextDwgMode;
     using PrintEngine.Common;
     using PrintEngine.Common.Framework.Renderers;
 

@@ -12,7 +12,7 @@ using PrintEngine.Logging;
 using PrintEngine.PrinterServices;
 using PrintEngine.PrinterServices.DirectPrint;
 using PrintEngine.Renderers.Direct2d;
-using FullColorBlackTextDwgMode = PrintEngine.Renderers.FullColorBlackTextDwgMode;
+using FullColorBlackTextDwgMode = PrintEngine.Common.FullColorBlackTextDwgMode;
 using PrintEngine.Serialization;
 using PrintEngine.UDF;
 

@@ -9,7 +9,7 @@ namespace PrintEngine.Printing.Direct
     using PrintEngine.LabelPartsDB;
     using PrintEngine.PrinterServices.DirectPrint;
     using PrintEngine.Renderers.Direct2d;
-    using FullColorBlackTextDwgMode = PrintEngine.Renderers.FullColorBlackTextDwgMode;
+    using FullColorBlackTextDwgMode = PrintEngine.Common.FullColorBlackTextDwgMode;
     using System.IO.Compression;
 
     /// <summary>

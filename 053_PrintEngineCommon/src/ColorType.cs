@@ -30,5 +30,12 @@ namespace PrintEngine.Common
 
         /// <summary>Other name the callers use for <see cref="SpotColor"/> (black and one spot colour)</summary>
         TwoColor = SpotColor,
+
+        /// <summary>Other names the print processors use for <see cref="Monochrome"/> (one black or ribbon-colour panel)</summary>
+        Mono = Monochrome,
+        MonoBlack = Monochrome,
+
+        /// <summary>Other name the print processors use for <see cref="FullColor"/> (four colour panels on the front, none on the back)</summary>
+        Colour4Plus0 = FullColor,
     }
 }

@@ -14,6 +14,17 @@ namespace PrintEngine.Common
         /// draw only the black elements, or skip them.
         /// </summary>
         DrawOnlyBlack, 
-        ExcludeOnlyBlack
+        ExcludeOnlyBlack,
+
+        /// <summary>The printer setting: black text prints with the black ink of a full-colour printer.</summary>
+        PrintsAsBlackOnFullColorPrinters,
+        /// <summary>The printer setting: black text is drawn with the CMYK (process) colours.</summary>
+        UseCmykColorForBlackTextDrawing,
+
+        // Other names the print processors use: plain process drawing (no black/colour split),
+        // the pass that draws only the black non-geometry text, and the one that leaves it out.
+        Process = NotSet,
+        Partial_Black_Nongeometry_Only = DrawOnlyBlack,
+        No_Black_Nongeometry = ExcludeOnlyBlack
     }
 }

@@ -18,6 +18,14 @@ namespace PrintEngine.Common
         LabelIsWiderThanInstalledSupply = 2,
 
         /// <summary>Label is longer than the installed supply.</summary>
-        LabelIsLongerThanInstalledSupply = 4
+        LabelIsLongerThanInstalledSupply = 4,
+
+        /// <summary>The printer's driver is not installed on this system.</summary>
+        PrinterDriverNotExists = 8,
+
+        // Other names the print processors use.
+        None = NoError,
+        WidthTooLarge = LabelIsWiderThanInstalledSupply,
+        HeightTooLarge = LabelIsLongerThanInstalledSupply
     }
 }

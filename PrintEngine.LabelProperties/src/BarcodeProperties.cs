@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using PrintEngine.UDF;
 
 namespace PrintEngine.LabelProperties
@@ -74,5 +76,20 @@ namespace PrintEngine.LabelProperties
     [Serializable]
     public class BarcodePropertyHolder : BarcodeProperties, IPropertyHolder
     {
+        private double? _height;
+
+        /// <summary>
+        /// Height of the selected barcodes (null when they differ), shown with the selection; the
+        /// editor sets it when a barcode's height changes. Not one of the values written back.
+        /// </summary>
+        [NotASnapshotValue]
+        public double? Height { get { return _height; } set { Set(ref _height, value, "Height"); } }
+
+        public override void ReloadNewValues(IEnumerable<EntityBase> labelEntities)
+        {
+            base.ReloadNewValues(labelEntities);
+            var heights = Entities.Select(e => e.Height).Distinct().ToList();
+            Height = heights.Count == 1 ? heights[0] : (double?)null;
+        }
     }
 }

@@ -18,6 +18,12 @@ namespace PrintEngine.LabelProperties
             get { return _properties; }
         }
 
+        /// <summary>
+        /// The whole document of a rich text (its runs keep fonts that the sets show as mixed),
+        /// written back to a rich text by ApplyTo; null for other entities.
+        /// </summary>
+        public RichTextDocument RichTextDocument { get; set; }
+
         public bool IsEmpty
         {
             get { return _properties.Count == 0; }
@@ -39,13 +45,16 @@ namespace PrintEngine.LabelProperties
 
         public void ApplyTo(EntityBase entity)
         {
+            var richText = entity as RichTextEntity;
+            if (richText != null && RichTextDocument != null)
+                richText.Value = RichTextDocument.Clone();
             foreach (var properties in _properties)
                 properties.ApplyTo(entity);
         }
 
         public object Clone()
         {
-            var clone = new CompositeLabelEntityProperties();
+            var clone = new CompositeLabelEntityProperties { RichTextDocument = RichTextDocument?.Clone() };
             foreach (var properties in _properties)
                 clone.Add(properties is ICloneable cloneable ? (IEntityProperties)cloneable.Clone() : properties);
             return clone;

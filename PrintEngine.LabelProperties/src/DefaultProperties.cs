@@ -85,6 +85,15 @@ namespace PrintEngine.LabelProperties
             }
         }
 
+        /// <summary>
+        /// The zone (line mode) settings of these defaults, as one object; setting a value
+        /// changes these defaults.
+        /// </summary>
+        public DocumentZonePropertiesWrapper DocumentZonePropertiesWrapper()
+        {
+            return new DocumentZonePropertiesWrapper(this);
+        }
+
         public void LoadFrom(IEnumerable<EntityBase> entities)
         {
             foreach (var entity in entities)

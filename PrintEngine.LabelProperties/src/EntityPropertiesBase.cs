@@ -195,10 +195,16 @@ namespace PrintEngine.LabelProperties
             return ValueProperties(SnapshotType).Any(p => !Equals(p.GetValue(this), p.GetValue(_original)));
         }
 
-        public void ResetOriginal()
+        public virtual void ResetOriginal()
         {
             _original = CreateEmpty();
             CopyValuesTo(_original);
+        }
+
+        /// <summary>The values as loaded (or last reset), or null before loading.</summary>
+        protected EntityPropertiesBase OriginalValues
+        {
+            get { return _original; }
         }
 
         public IEntityProperties CloneOriginalState()

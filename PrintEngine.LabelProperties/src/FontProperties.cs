@@ -94,6 +94,12 @@ namespace PrintEngine.LabelProperties
             }
         }
 
+        /// <summary>Copies the font values to the other set.</summary>
+        public void CopyTo(FontProperties target)
+        {
+            CopyValuesTo(target);
+        }
+
         public override void ApplyTo(EntityBase entity)
         {
             if (!IsAcceptableEntity(entity))
@@ -169,5 +175,33 @@ namespace PrintEngine.LabelProperties
     [Serializable]
     public class FontPropertyHolder : FontProperties, IPropertyHolder
     {
+        [NonSerialized]
+        private Dictionary<EntityBase, RichTextDocument> _originalDocuments = new Dictionary<EntityBase, RichTextDocument>();
+
+        /// <summary>The font values as loaded (or last reset), or null before loading.</summary>
+        public FontProperties Original
+        {
+            get { return OriginalValues as FontProperties; }
+        }
+
+        /// <summary>Also keeps a copy of each loaded rich text's document (its runs carry the fonts).</summary>
+        public override void ResetOriginal()
+        {
+            base.ResetOriginal();
+            _originalDocuments = Entities.OfType<RichTextEntity>().Where(e => e.Value != null)
+                .ToDictionary(e => (EntityBase)e, e => e.Value.Clone());
+        }
+
+        /// <summary>
+        /// A copy of the document the rich text had when loaded (its current one when it was not
+        /// loaded here).
+        /// </summary>
+        public RichTextDocument CloneOriginalRichTextDocument(RichTextEntity richTextEntity)
+        {
+            RichTextDocument document;
+            if (_originalDocuments != null && _originalDocuments.TryGetValue(richTextEntity, out document))
+                return document.Clone();
+            return richTextEntity.Value?.Clone();
+        }
     }
 }

@@ -149,5 +149,10 @@ namespace PrintEngine.LabelProperties
     [Serializable]
     public class RichTextPropertyHolder : RichTextProperties, IPropertyHolder
     {
+        /// <summary>The values as loaded (or last reset), or null before loading.</summary>
+        public RichTextProperties Original
+        {
+            get { return OriginalValues as RichTextProperties; }
+        }
     }
 }

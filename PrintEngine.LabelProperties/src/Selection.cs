@@ -42,7 +42,7 @@ namespace PrintEngine.LabelProperties
     }
 
     /// <summary>
-    /// One selected entity and the label it was selected on.
+    /// One selected entity and the labels it was selected on.
     /// </summary>
     public class SelectedEntity
     {
@@ -52,9 +52,13 @@ namespace PrintEngine.LabelProperties
             LabelNumber = labelNumber;
             LabelWidth = labelWidth;
             LabelHeight = labelHeight;
+            Labels = new List<int> { labelNumber };
         }
 
         public EntityBase Entity { get; private set; }
+
+        /// <summary>The numbers of the labels the entity is selected on, the first one first.</summary>
+        public List<int> Labels { get; private set; }
         public int LabelNumber { get; private set; }
         public double LabelWidth { get; private set; }
         public double LabelHeight { get; private set; }

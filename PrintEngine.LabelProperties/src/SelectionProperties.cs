@@ -97,6 +97,8 @@ namespace PrintEngine.LabelProperties
                 {
                     if (!_selectedEntities.ContainsKey(entity))
                         _selectedEntities.Add(entity, new SelectedEntity(entity, label.LabelNumber, label.LabelWidth, label.LabelHeight));
+                    else if (!_selectedEntities[entity].Labels.Contains(label.LabelNumber))
+                        _selectedEntities[entity].Labels.Add(label.LabelNumber);
                 }
             }
             foreach (var holder in Holders)

@@ -7,6 +7,10 @@ namespace PrintEngine.Printing
     {
         DirectPrint = 0,
         Direct = DirectPrint,
+        /// <summary>WpfPrintProcessor: a Windows driver through WPF.</summary>
+        Wpf = 1,
+        /// <summary>GdiPrintProcessor: a Windows driver through GDI.</summary>
+        Gdi = 2,
     }
 
     /// <summary>Which sides of the media are printed.</summary>

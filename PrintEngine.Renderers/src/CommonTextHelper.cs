@@ -295,9 +295,9 @@ namespace PrintEngine.Renderers
         /// <summary>
         /// The outlines of the entity's text laid out in the rectangle (drawing units).
         /// </summary>
-        public static Geometry GetTextOutlinesGeometry(RichTextEntity entity, TextWrapping wrapping, TextMetrics metrics, Rect layoutRect, bool applyVerticalAlignment)
+        public static PathGeometry GetTextOutlinesGeometry(RichTextEntity entity, TextWrapping wrapping, TextMetrics metrics, Rect layoutRect, bool applyVerticalAlignment)
         {
-            var group = new GeometryGroup { FillRule = FillRule.Nonzero };
+            var group = new PathGeometry { FillRule = FillRule.Nonzero };
             var document = PrepareDocument(entity);
             double expansion = GetExpansion(entity);
             double y = layoutRect.Y;
@@ -306,7 +306,7 @@ namespace PrintEngine.Renderers
             foreach (var paragraph in document.Paragraphs)
             {
                 var formatted = CreateFormattedText(paragraph, wrapping, layoutRect.Width / expansion);
-                group.Children.Add(formatted.BuildGeometry(new Point(layoutRect.X, y)));
+                group.AddGeometry(formatted.BuildGeometry(new Point(layoutRect.X, y)));
                 y += formatted.Height;
             }
             return group;

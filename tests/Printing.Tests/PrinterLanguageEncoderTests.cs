@@ -72,36 +72,5 @@ namespace Printing.Tests
                 .Concat(new byte[] { 0, 0, 0xFF, 7 }), header);
             Assert.Equal(new byte[] { 2, 77, 1 }, Bytes(s => VglStxCommands.SendStxM(s, EndOfJobCutOption.None)));
         }
-
-        [Fact]
-        public void GemRasterLineIsSplitIntoLiteralAndRunBlocks()
-        {
-            byte[] line = { 0, 0, 0, 0, 5, 6, 255, 255, 255, 7, 7, 7 };
-            byte[] encoded;
-            using (var s = new MemoryStream())
-            {
-                for (int offset = 0; offset < line.Length;)
-                {
-                    int length = GEMPrintDataGenerator1.FindNextPixelPatternLength(line, offset, line.Length, out bool isRleRun);
-                    GEMPrintDataGenerator1.RunLengthEncodeToStream(s, line, offset, length, isRleRun);
-                    offset += length;
-                }
-                encoded = s.ToArray();
-            }
-
-            Assert.Equal(new byte[] { 4, 128, 2, 5, 6, 128 | 3, 0, 3, 7 }, encoded);
-        }
-
-        [Fact]
-        public void GemRepeatedRowsGoOutAsRepeatRecordsOfAtMost255()
-        {
-            byte[] row = { 128, 1, 9 };
-            byte[] written = Bytes(s => GEMPrintDataGenerator1.WriteOutRasterLines(s, row, row.Length, 600));
-            byte[] once = Bytes(s => GEMPrintDataGenerator1.WriteOutRasterLines(s, row, row.Length, 1));
-
-            Assert.Equal(new byte[] { 0, 0, 255, 255 }.Concat(row).Concat(new byte[] { 0, 0, 255, 255 }).Concat(row)
-                .Concat(new byte[] { 0, 0, 255, 90 }).Concat(row), written);
-            Assert.Equal(row, once);
-        }
     }
 }

@@ -84,7 +84,9 @@ namespace PrintEngine.Common.Framework.Renderers
 
         /// <summary>
         /// A null WPF context is allowed; draw calls then do nothing. A null
-        /// alwaysTrackDrawingOperations is treated as false.
+        /// alwaysTrackDrawingOperations is treated as false. softwarePipelineIsBeingUsed tells that
+        /// the context draws into a software-rendered bitmap (direct printing's WPF band), not
+        /// the Direct2D pipeline.
         /// </summary>
         public static SyranexDrawingContext Create(
                     DrawingContext wpfDrawingContext,
@@ -92,15 +94,22 @@ namespace PrintEngine.Common.Framework.Renderers
                     MonochromizeMode monochromizeMode = MonochromizeMode.NONE,
                     double? dpiX = null,
                     double? dpiY = null,
-                    bool? alwaysTrackDrawingOperations = false)
+                    bool? alwaysTrackDrawingOperations = false,
+                    bool softwarePipelineIsBeingUsed = false)
         {
             return new SyranexDrawingContext(wpfDrawingContext,
                                                       autoClose,
                                                       monochromizeMode,
                                                       dpiX,
                                                       dpiY,
-                                                      alwaysTrackDrawingOperations);
+                                                      alwaysTrackDrawingOperations)
+            {
+                SoftwarePipelineIsBeingUsed = softwarePipelineIsBeingUsed
+            };
         }
+
+        /// <summary>True when the context draws into a software-rendered bitmap.</summary>
+        public bool SoftwarePipelineIsBeingUsed { get; private set; }
 
         protected SyranexDrawingContext(
                     DrawingContext wpfDrawingContext,

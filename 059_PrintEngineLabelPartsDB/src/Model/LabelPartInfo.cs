@@ -36,7 +36,7 @@ namespace PrintEngine.LabelPartsDB
         private PartSensorType _sensorType = PartSensorType.None;
         private int _width;
         private int _height;
-        private int _originalHeight;
+        private int? _originalHeight;
         private int _marginLeft;
         private int _marginTop;
         private int _gapHorizontal;
@@ -128,9 +128,10 @@ namespace PrintEngine.LabelPartsDB
         public int Height { get { return _height; } set { Set(ref _height, value); } }
 
         /// <summary>
-        /// The height the part had in the database, before any change of length in a design.
+        /// The height the part had in the database, before any change of length in a design; null
+        /// when the record gives none.
         /// </summary>
-        public int OriginalHeight { get { return _originalHeight; } set { Set(ref _originalHeight, value); } }
+        public int? OriginalHeight { get { return _originalHeight; } set { Set(ref _originalHeight, value); } }
 
         public int MarginLeft { get { return _marginLeft; } set { Set(ref _marginLeft, value); } }
 
@@ -396,7 +397,7 @@ namespace PrintEngine.LabelPartsDB
             SubstrateMode = XmlRead.Int(node, "SubstrateMode");
             Width = XmlRead.Int(node, "Width");
             Height = XmlRead.Int(node, "Height");
-            OriginalHeight = XmlRead.Int(node, "OriginalHeight", Height);
+            OriginalHeight = string.IsNullOrWhiteSpace(XmlRead.Text(node, "OriginalHeight")) ? (int?)null : XmlRead.Int(node, "OriginalHeight");
             MarginLeft = XmlRead.Int(node, "MarginLeft");
             MarginTop = XmlRead.Int(node, "MarginTop");
             GapHorizontal = XmlRead.Int(node, "GapHorizontal");
@@ -485,7 +486,8 @@ namespace PrintEngine.LabelPartsDB
 
             XmlRead.Write(xmlDoc, element, "Width", Width);
             XmlRead.Write(xmlDoc, element, "Height", Height);
-            XmlRead.Write(xmlDoc, element, "OriginalHeight", OriginalHeight);
+            if (OriginalHeight.HasValue)
+                XmlRead.Write(xmlDoc, element, "OriginalHeight", OriginalHeight.Value);
             XmlRead.Write(xmlDoc, element, "MarginLeft", MarginLeft);
             XmlRead.Write(xmlDoc, element, "MarginTop", MarginTop);
             XmlRead.Write(xmlDoc, element, "GapHorizontal", GapHorizontal);
@@ -572,7 +574,8 @@ namespace PrintEngine.LabelPartsDB
             writer.Write(SubstrateMode);
             writer.Write(Width);
             writer.Write(Height);
-            writer.Write(OriginalHeight);
+            writer.Write(OriginalHeight.HasValue);
+            writer.Write(OriginalHeight ?? 0);
             writer.Write(MarginLeft);
             writer.Write(MarginTop);
             writer.Write(GapHorizontal);
@@ -653,7 +656,9 @@ namespace PrintEngine.LabelPartsDB
             SubstrateMode = reader.ReadInt32();
             Width = reader.ReadInt32();
             Height = reader.ReadInt32();
-            OriginalHeight = reader.ReadInt32();
+            bool hasOriginalHeight = reader.ReadBoolean();
+            int originalHeight = reader.ReadInt32();
+            OriginalHeight = hasOriginalHeight ? originalHeight : (int?)null;
             MarginLeft = reader.ReadInt32();
             MarginTop = reader.ReadInt32();
             GapHorizontal = reader.ReadInt32();

@@ -222,7 +222,13 @@ namespace PrintEngine.UDF
     public enum RfidInputDataType
     {
         Ascii,
-        Hex
+        Hex,
+        /// <summary>Decimal digits.</summary>
+        Decimal,
+
+        // The names the print data (parsed by name) and the generators use.
+        Text = Ascii,
+        Hexadecimal = Hex
     }
 
     /// <summary>
@@ -234,7 +240,14 @@ namespace PrintEngine.UDF
         Lock,
         Unlock,
         PermaLock,
-        PermaUnlock
+        PermaUnlock,
+
+        // The names the print data (parsed by name) and the processors use.
+        None = Open,
+        TempLock = Lock,
+        TempUnlock = Unlock,
+        PermanentLock = PermaLock,
+        PermanentUnlock = PermaUnlock
     }
 
     public enum SizingType

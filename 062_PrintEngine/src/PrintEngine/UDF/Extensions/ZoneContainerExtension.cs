@@ -132,7 +132,11 @@ namespace PrintEngine.UDF.Extensions
             }
         }
 
-        public static List<EntityBase> EnforceFixedLineCount(this ZoneContainerEntity zoneContainerEntity, int fixedLineCountToEnforce, bool allowOverflow = false, bool removeBottomEmptyLines = false, bool onlyOverflowNonEmptyLines = false)
+        /// <remarks>
+        /// This never changes LineNumberOfLastOriginalText: callers that pass
+        /// doNotUpdateLineNumberOfLastOriginalText set it themselves afterwards.
+        /// </remarks>
+        public static List<EntityBase> EnforceFixedLineCount(this ZoneContainerEntity zoneContainerEntity, int fixedLineCountToEnforce, bool allowOverflow = false, bool removeBottomEmptyLines = false, bool onlyOverflowNonEmptyLines = false, bool doNotUpdateLineNumberOfLastOriginalText = false)
         {
             var removedEntities = new List<EntityBase>();
 
@@ -218,6 +222,39 @@ namespace PrintEngine.UDF.Extensions
         public static List<EntityBase> EnforceFixedLineCount(this ZoneContainerEntity zoneContainerEntity, int fixedLineCountToEnforce, bool? autoFitAllLines, bool lockHeight)
         {
             return zoneContainerEntity.EnforceFixedLineCount(fixedLineCountToEnforce, allowOverflow: !lockHeight);
+        }
+
+        /// <summary>
+        /// Enforces the line count in steps: with addRemoveLines, lines are added or removed as by
+        /// the overload above; else, with adjust, only the bottom lines that no longer fit the
+        /// zone's height are removed (none are added). With arrange the lines are placed again.
+        /// Returns the removed lines. (arrange is nullable so that calls with four plain bools keep
+        /// binding to the first overload.)
+        /// </summary>
+        public static List<EntityBase> EnforceFixedLineCount(this ZoneContainerEntity zoneContainerEntity, int fixedLineCountToEnforce, bool adjust, bool addRemoveLines, bool? arrange)
+        {
+            var removedEntities = new List<EntityBase>();
+            if (addRemoveLines)
+            {
+                removedEntities = zoneContainerEntity.EnforceFixedLineCount(fixedLineCountToEnforce);
+            }
+            else if (adjust && zoneContainerEntity.LabelEntities.Count > 0)
+            {
+                var lineDifference = GetNumberOfLinesToAddOrRemove(zoneContainerEntity, fixedLineCountToEnforce);
+                while (lineDifference < 0 && zoneContainerEntity.LabelEntities.Count > 1)
+                {
+                    var lastItem = zoneContainerEntity.LabelEntities[zoneContainerEntity.LabelEntities.Count - 1];
+                    zoneContainerEntity.LabelEntities.Remove(lastItem);
+                    removedEntities.Add(lastItem);
+                    lineDifference++;
+                }
+                if (removedEntities.Count > 0)
+                    RenumberLines(zoneContainerEntity);
+            }
+
+            if (arrange == true)
+                ArrangeTextItems(zoneContainerEntity);
+            return removedEntities;
         }
 
         public static bool AddRemoveLinesToStackedText(this ZoneContainerEntity zoneContainerEntity, bool addOrRemoveLinesDueToRotation = false)
@@ -538,8 +575,10 @@ namespace PrintEngine.UDF.Extensions
             zoneContainerEntity.ArrangeTextItems();
         }
 
+        /// <param name="stopPreview">True when the wiremark is stopped only to be started again
+        /// right after (to regenerate the copies); the steps are the same either way.</param>
         public static void StopWireMark(this ZoneContainerEntity zoneContainerEntity,
-            bool alwaysHaveLinesTopToBottom = false)
+            bool stopPreview = false)
         {
             // The copies keep their entities but lose their text and binding. The
             // EnforceFixedLineCount call below, with removeBottomEmptyLines, then trims the empty

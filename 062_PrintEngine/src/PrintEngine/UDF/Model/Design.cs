@@ -294,6 +294,41 @@ namespace PrintEngine.UDF
         }
 
         /// <summary>
+        /// A copy of the design whose regions (same IDs) hold copies of the labels and entities,
+        /// so that changes to it leave this design as it is. With isDeepCopy the data schemes are
+        /// copied too; else the copy shares them. Images and application data are shared.
+        /// </summary>
+        public object Clone(bool isDeepCopy)
+        {
+            var clone = new Design { ID = ID, UdfSchemaVersion = UdfSchemaVersion, ThumbnailView = ThumbnailView };
+            foreach (var region in Regions)
+                clone.AddRegion(CloneRegion(region));
+            foreach (var region in TemplateRegions)
+                clone.AddTemplateRegion(CloneRegion(region));
+            foreach (var scheme in m_dataSchemes)
+                clone.m_dataSchemes.Add(isDeepCopy ? scheme.Clone() : scheme);
+            foreach (var pair in AppData)
+                clone.AppData[pair.Key] = pair.Value;
+            clone.CloneImageStorage(this);
+            return clone;
+        }
+
+        private static Region CloneRegion(Region region)
+        {
+            // The labels are copied with their IDs and the entities' IDs.
+            var clone = region.Clone(false);
+            clone.ID = region.ID;
+            foreach (var content in region.LabelContents)
+            {
+                var contentClone = content.DeepClone(true);
+                clone.LabelContents.Add(contentClone);
+                foreach (var entity in contentClone.LabelEntities)
+                    clone.AddLabelEntity(entity);
+            }
+            return clone;
+        }
+
+        /// <summary>
         /// Runs after a design is read: links the regions to the design and the entities to
         /// their regions.
         /// </summary>

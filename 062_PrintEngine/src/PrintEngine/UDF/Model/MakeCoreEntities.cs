@@ -177,6 +177,20 @@ namespace PrintEngine.UDF
             return group;
         }
 
+        /// <summary>
+        /// A group of the entities (its bounds follow them); not yet placed: the caller adds it
+        /// to a label.
+        /// </summary>
+        public static GroupEntity CreateGroup(Region region, IEnumerable<EntityBase> entities)
+        {
+            var group = new GroupEntity();
+            group.ParentRegion = region;
+            group.Initialize();
+            foreach (var entity in entities)
+                group.AddEntity(entity);
+            return group;
+        }
+
         /// <summary>A poly-polyline made of the lines.</summary>
         public static PolyPolyLineEntity CreatePolyPoly(Region region, IEnumerable<PolyLine> polyLines)
         {

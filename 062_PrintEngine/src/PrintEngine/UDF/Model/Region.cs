@@ -245,9 +245,25 @@ namespace PrintEngine.UDF
             return RemoveLabelEntityCore(labelEntity, new[] { labelNumber }, null, false, false);
         }
 
-        public bool RemoveLabelEntity(EntityBase labelEntity, int labelNumber, bool move, bool replaceWithEmpty)
+        /// <summary>
+        /// Removes the entity from the label; with move it stays in the region. With
+        /// autoScaleZoneContainer the zones it leaves have their lines arranged again.
+        /// </summary>
+        public bool RemoveLabelEntity(EntityBase labelEntity, int labelNumber, bool move, bool autoScaleZoneContainer)
         {
-            return RemoveLabelEntityCore(labelEntity, new[] { labelNumber }, null, move, replaceWithEmpty);
+            var zones = autoScaleZoneContainer ? GetZonesHolding(labelEntity, labelNumber) : new List<ZoneContainerEntity>();
+            bool removed = RemoveLabelEntityCore(labelEntity, new[] { labelNumber }, null, move, false);
+            foreach (var zone in zones)
+                PrintEngine.UDF.Extensions.ZoneContainerExtension.ArrangeTextItems(zone);
+            return removed;
+        }
+
+        private List<ZoneContainerEntity> GetZonesHolding(EntityBase labelEntity, int labelNumber)
+        {
+            var content = LabelContents.Find(labelNumber);
+            if (content == null || labelEntity == null)
+                return new List<ZoneContainerEntity>();
+            return content.LabelEntities.OfType<ZoneContainerEntity>().Where(z => z.LabelEntities.Any(x => x.ID == labelEntity.ID)).ToList();
         }
 
         public bool RemoveLabelEntity(EntityBase labelEntity, int labelNumber, Guid zoneId)
@@ -276,9 +292,14 @@ namespace PrintEngine.UDF
             return RemoveLabelEntityCore(labelEntity, labelNumbers, null, false, false);
         }
 
-        public bool RemoveLabelEntity(EntityBase labelEntity, IEnumerable<int> labelNumbers, bool move, bool replaceWithEmpty)
+        /// <summary>
+        /// Removes the entity from the labels: with removeAllZones from the zones too, else only
+        /// where it stands outside a zone. removeUnderSameParent leaves a removed zone line empty
+        /// in its zone (the line count is kept).
+        /// </summary>
+        public bool RemoveLabelEntity(EntityBase labelEntity, IEnumerable<int> labelNumbers, bool removeAllZones, bool removeUnderSameParent)
         {
-            return RemoveLabelEntityCore(labelEntity, labelNumbers, null, move, replaceWithEmpty);
+            return RemoveLabelEntityCore(labelEntity, labelNumbers, null, false, removeUnderSameParent, removeAllZones);
         }
 
         public bool RemoveLabelEntity(EntityBase labelEntity, IEnumerable<int> labelNumbers, Guid zoneId)
@@ -291,9 +312,13 @@ namespace PrintEngine.UDF
             return RemoveLabelEntityCore(labelEntity, labelNumbers, zoneId, false, replaceWithEmpty);
         }
 
-        public bool RemoveLabelEntity(EntityBase labelEntity, IEnumerable<int> labelNumbers, Guid zoneId, bool move, bool replaceWithEmpty)
+        /// <summary>
+        /// Removes the entity from the zone on the labels (from every zone with removeAllZones);
+        /// removeUnderSameParent leaves the removed line empty in its zone.
+        /// </summary>
+        public bool RemoveLabelEntity(EntityBase labelEntity, IEnumerable<int> labelNumbers, Guid zoneId, bool removeAllZones, bool removeUnderSameParent)
         {
-            return RemoveLabelEntityCore(labelEntity, labelNumbers, zoneId, move, replaceWithEmpty);
+            return RemoveLabelEntityCore(labelEntity, labelNumbers, removeAllZones ? (Guid?)null : zoneId, false, removeUnderSameParent);
         }
 
         /// <summary>Removes the entity from every n-th label from start to last.</summary>
@@ -311,7 +336,7 @@ namespace PrintEngine.UDF
         /// Removes the entity from the labels (from the zone when given). Unless it is being
         /// moved, an entity left on no label is also taken out of the region.
         /// </summary>
-        private bool RemoveLabelEntityCore(EntityBase labelEntity, IEnumerable<int> labelNumbers, Guid? zoneId, bool move, bool replaceWithEmpty)
+        private bool RemoveLabelEntityCore(EntityBase labelEntity, IEnumerable<int> labelNumbers, Guid? zoneId, bool move, bool replaceWithEmpty, bool includeZones = true)
         {
             if (labelEntity == null)
                 return false;
@@ -321,7 +346,7 @@ namespace PrintEngine.UDF
             {
                 var content = LabelContents.Find(labelNumber);
                 if (content != null)
-                    removed |= RemoveFromContent(content, labelEntity, zoneId, replaceWithEmpty);
+                    removed |= RemoveFromContent(content, labelEntity, zoneId, replaceWithEmpty, includeZones);
             }
 
             if (!move && !LabelContents.Any(content => content.LabelEntities.FindLabelEntity(labelEntity.ID) != null))
@@ -330,12 +355,12 @@ namespace PrintEngine.UDF
             return removed;
         }
 
-        private static bool RemoveFromContent(LabelContent content, EntityBase labelEntity, Guid? zoneId, bool replaceWithEmpty)
+        private static bool RemoveFromContent(LabelContent content, EntityBase labelEntity, Guid? zoneId, bool replaceWithEmpty, bool includeZones = true)
         {
             bool removed = false;
             var zones = zoneId.HasValue
                 ? content.LabelEntities.OfType<ZoneContainerEntity>().Where(z => z.ZoneId == zoneId.Value)
-                : content.LabelEntities.OfType<ZoneContainerEntity>();
+                : content.LabelEntities.OfType<ZoneContainerEntity>().Where(z => includeZones);
             foreach (var zone in zones.ToList())
             {
                 removed |= zone.RemoveLabelEntity(labelEntity, replaceWithEmpty);
@@ -531,6 +556,64 @@ namespace PrintEngine.UDF
         public LabelContent InsertLabel(int labelNumber)
         {
             return InsertLabel(labelNumber, null);
+        }
+
+        /// <summary>
+        /// Deletes the label (later labels move down by one) and returns what it held for undo:
+        /// the lines of its zones with their zone ID, the other entities (and empty zones) with
+        /// none. Entities left on no label are taken out of the region.
+        /// </summary>
+        public RemovedContent DeleteLabel(int labelNumber)
+        {
+            var removedContent = new RemovedContent(labelNumber);
+            var content = LabelContents.Find(labelNumber);
+            if (content != null)
+            {
+                foreach (var entity in content.LabelEntities.ToList())
+                {
+                    var zone = entity as ZoneContainerEntity;
+                    if (zone != null && zone.LabelEntities.Count > 0)
+                    {
+                        foreach (var line in zone.LabelEntities)
+                            removedContent.LabelEntities.Add(new RemovedEntity(line, zone.ZoneId));
+                    }
+                    else
+                    {
+                        removedContent.LabelEntities.Add(new RemovedEntity(entity, null));
+                    }
+                }
+
+                LabelContents.Remove(content);
+                foreach (var entity in content.LabelEntities)
+                {
+                    if (!LabelContents.Any(c => c.LabelEntities.Contains(entity)))
+                        m_labelEntities.Remove(entity);
+                }
+            }
+
+            foreach (var later in LabelContents.Where(c => c.LabelNumber > labelNumber).ToList())
+                later.LabelNumber--;
+            if (LabelContents.GetSerializedLastPrintableLabelNbr > labelNumber)
+                LabelContents.LastPrintableLabelNbr = LabelContents.GetSerializedLastPrintableLabelNbr - 1;
+
+            return removedContent;
+        }
+
+        /// <summary>The text lines of the zones, on all labels, with line numbers first .. last.</summary>
+        public IList<EntityBase> GetLabelObjectTextWithLineNumbers(int firstLineNumber, int lastLineNumber)
+        {
+            return LabelContents
+                .SelectMany(content => content.LabelEntities.OfType<ZoneContainerEntity>())
+                .SelectMany(zone => zone.LabelEntities.OfType<RichTextEntity>())
+                .Where(line => line.LineNumber >= firstLineNumber && line.LineNumber <= lastLineNumber)
+                .Cast<EntityBase>()
+                .ToList();
+        }
+
+        /// <summary>True when a label of the region holds a cut entity (in a group or zone too).</summary>
+        public bool ContainsCutEntities()
+        {
+            return LabelContents.Any(content => content.LabelEntities.ContainsCutEntities());
         }
 
         /// <summary>
