@@ -1,7 +1,7 @@
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
-using PrintEngine.UDF.Ranges;
+using static PrintEngine.UDF.Ranges;
 using System;
 using System.Windows;
 

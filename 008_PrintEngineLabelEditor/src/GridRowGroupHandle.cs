@@ -1,4 +1,4 @@
-using PrintEngine.UDF.Ranges;
+using static PrintEngine.UDF.Ranges;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;

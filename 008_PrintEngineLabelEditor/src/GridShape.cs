@@ -134,9 +134,9 @@ namespace PrintEngine.LabelEditor
 
         protected override void CreateHandles(Color handleColor, Color secondaryHandleColor)
         {
-            // A grid with NoHandles returns before its state is refreshed and before old handles
+            // A grid with no handles returns before its state is refreshed and before old handles
             // are deleted.
-            if (Grid.HandlesVisibility == GridHandlesVisibility.NoHandles)
+            if (Grid.HandlesVisibility == GridHandlesVisibility.None)
             {
                 return;
             }

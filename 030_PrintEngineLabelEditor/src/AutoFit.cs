@@ -8,6 +8,13 @@ namespace PrintEngine.LabelEditor
         None,
         Text,
         StackedText,
-        FixedBounds
+        FixedBounds,
+
+        // The names the applications' error fixers use: plain rich text, rich text with fixed
+        // bounds, stacked text.
+        Rich = Text,
+        RichText = FixedBounds,
+        RichOverride = FixedBounds,
+        Stacked = StackedText
     }
 }

@@ -417,7 +417,7 @@ namespace PrintEngine.LabelEditor
                     // has HRI, not Forced, or nothing to measure) skips the property tagging.
                     var hr = (EntityWithDynamicProperties) barcodeEntity.CreateFreeHumanReadableText(humanRead.LabelNumber, schemeId, oldPositionPoint);
                     var objCopiedType = "";
-                    barcodeEntity.GetObjectCopiedLayoutType(ref objCopiedType);
+                    barcodeEntity.GetObjectCopiedLayoutType(out objCopiedType);
                     if(hr != null)
                     {
                         hr.SetProperty("ObjectCopiedSetIdKey", objCopiedId.ToString());
@@ -749,7 +749,7 @@ namespace PrintEngine.LabelEditor
             // A null default location keeps the barcode's current value instead of clearing it.
             barcodeEntity.HumanReadableLocation = barcodeProperties.HumanReadableLocation ?? barcodeEntity.HumanReadableLocation;
 
-            if(barcodeEntity.BarcodeType == BarcodeType.QRCode || barcodeEntity.BarcodeType == BarcodeType.MaxiCode || barcodeEntity.BarcodeType == BarcodeType.PDF417 || barcodeEntity.BarcodeType == BarcodeType.MicroPDF417 ||
+            if(barcodeEntity.BarcodeType == BarcodeType.QR || barcodeEntity.BarcodeType == BarcodeType.MaxiCode || barcodeEntity.BarcodeType == BarcodeType.PDF417 || barcodeEntity.BarcodeType == BarcodeType.MicroPDF417 ||
                 barcodeEntity.BarcodeType == BarcodeType.Aztec)
             {
                 if(barcodeEntity.HumanReadableLocation != PositionPoint.Forced)
@@ -837,9 +837,10 @@ namespace PrintEngine.LabelEditor
         /// <summary>
         /// Switches each barcode's HRI location and drops its links to free text. When a surface is
         /// given, two undo items are pushed per barcode: the property change, and the HRI list
-        /// change. The free text entities themselves are not removed here.
+        /// change. The free text entities themselves are not removed here. Without a location (their
+        /// free text was deleted) the barcodes are left with no human-readable text.
         /// </summary>
-        public static void UpdateBarcodesTextPosition(EditorSurface editorSurface, List<BarcodeEntity> barcodes, PositionPoint positionPoint)
+        public static void UpdateBarcodesTextPosition(EditorSurface editorSurface, List<BarcodeEntity> barcodes, PositionPoint positionPoint = PositionPoint.None)
         {
             if(barcodes == null)
             {
@@ -1260,7 +1261,7 @@ namespace PrintEngine.LabelEditor
             }
 
             return barcodeShape.BarcodeType != BarcodeType.PDF417 && barcodeShape.BarcodeType != BarcodeType.MicroPDF417 &&
-                   barcodeShape.BarcodeType != BarcodeType.QRCode && barcodeShape.BarcodeType != BarcodeType.MaxiCode &&
+                   barcodeShape.BarcodeType != BarcodeType.QR && barcodeShape.BarcodeType != BarcodeType.MaxiCode &&
                    !(barcodeShape.BarcodeType == BarcodeType.Aztec);
         }
 
@@ -1510,7 +1511,7 @@ namespace PrintEngine.LabelEditor
 
             ApplyFreeHumanReadableLayoutRules(barcodeEntity, entity);
 
-            if(oldPositionPoint.Equals(PositionPoint.Bottom))
+            if(oldPositionPoint.Equals(PositionPoint.BottomMiddle))
             {
                 // Centred: for a 2 in wide barcode and a 1 in wide text, X is the barcode's left
                 // plus 0.5 in. The text's bottom edge touches the barcode's top edge.
@@ -1599,13 +1600,13 @@ namespace PrintEngine.LabelEditor
             // Spaces on by default; multi-line defaults ON unless explicitly false.
             bool spacesInHri = !barcodeEntity.ContainsBooleanPropertyKey("IsGs1HriIncludeSpaces") || barcodeEntity.GetBoolProperty("IsGs1HriIncludeSpaces");
             bool gs1HriMultiline = !barcodeEntity.ContainsBooleanPropertyKey("IsGs1HriMultiline") || barcodeEntity.GetBoolProperty("IsGs1HriMultiline");
-            var spacingMode = spacesInHri ? Syranex.GS1.Models.Gs1HriSpacingMode.Native : Syranex.GS1.Models.Gs1HriSpacingMode.NoSpaces;
+            var spacingMode = spacesInHri ? Syranex.GS1.Models.Gs1HriSpacingMode.Healthcare : Syranex.GS1.Models.Gs1HriSpacingMode.Standard;
 
             Syranex.GS1.Models.Gs1StringParseResult parseResult = builderService.ParseString(barcodeValue, gs1Type);
 
-            // Only InvalidInput is rejected; other parse statuses still proceed to the build, and
+            // Only NotGs1String is rejected; other parse statuses still proceed to the build, and
             // a build that fails or returns no data falls back too.
-            if(parseResult.Status == Syranex.GS1.Models.Gs1StringParseStatus.InvalidInput)
+            if(parseResult.Status == Syranex.GS1.Models.Gs1StringParseStatus.NotGs1String)
             {
                 return false;
             }
@@ -1614,7 +1615,7 @@ namespace PrintEngine.LabelEditor
 
             Syranex.GS1.Models.Gs1StringBuildResult buildResult = builderService.BuildString(parsedElements,
                 gs1Type,
-                Syranex.GS1.Models.Gs1StringBuildMode.GenerateBarcodeValue,
+                Syranex.GS1.Models.Gs1StringBuildMode.HumanReadable,
                 false,
                 null,
                 spacingMode,

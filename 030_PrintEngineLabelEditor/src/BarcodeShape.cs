@@ -7,13 +7,11 @@ using PrintEngine.BarcodeLibrary;
 using PrintEngine.BarcodeLibrary.Renderer;
 using PrintEngine.Common.Framework;
 using PrintEngine.Common.Framework.Renderers;
-using PrintEngine.LabelEditor.Commands;
 using PrintEngine.LabelProperties;
 using PrintEngine.Logging;
 using PrintEngine.Renderers;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
-using PrintEngine.UI.Common.Extensions;
 namespace PrintEngine.LabelEditor
 {
     public class BarcodeShape : ShapeBase, IBarcodeShape
@@ -784,7 +782,7 @@ namespace PrintEngine.LabelEditor
                 return;
             }
 
-            BarcodeProperties propertyForBarcode = editorSurface.DefaultProperties?.BarcodeProperties;
+            PrintEngine.LabelProperties.BarcodeProperties propertyForBarcode = editorSurface.DefaultProperties?.BarcodeProperties;
             if (propertyForBarcode == null)
             {
                 return;

@@ -10,7 +10,6 @@ using PrintEngine.BarcodeLibrary;
 using PrintEngine.BarcodeLibrary.Renderer;
 using PrintEngine.Logging;
 using PrintEngine.UDF;
-using PrintEngine.UDF.Types.Logic;
 using PrintEngine.UI.Common;
 using Visibility = System.Windows.Visibility;
 using Geometry = System.Windows.Media.Geometry;
@@ -689,7 +688,7 @@ namespace PrintEngine.LabelEditor
             // human-readable text and check digit.
             if (string.IsNullOrEmpty(textRenderer.TextMask))
             {
-                textRenderer.TextMask = BarcodeRenderer.CreateDefaultMask(barcodeModel.HumanReadableText, barcodeModel.CheckDigit);
+                textRenderer.TextMask = Renderers.BarcodeRenderer.CreateDefaultMask(barcodeModel.HumanReadableText, barcodeModel.CheckDigit);
             }
 
             return textRenderer.MaskText(barcodeModel.HumanReadableText, barcodeModel.CheckDigit);

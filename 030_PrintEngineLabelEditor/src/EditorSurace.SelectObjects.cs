@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using PrintEngine.LabelEditor.Tools;
 using PrintEngine.UDF;
 using IShapeContainer = PrintEngine.LabelEditor.IShapeContainer;
 

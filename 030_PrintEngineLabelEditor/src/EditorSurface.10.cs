@@ -1,9 +1,6 @@
-using PE.Common.Framework;
 using PrintEngine.BarcodeLibrary;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.LabelEditor.CommandHistory;
-using PrintEngine.LabelEditor.Multimedia;
-using PrintEngine.LabelEditor.Renderers.RenderObjects;
 using PrintEngine.Renderers;
 using PrintEngine.UDF;
 using PrintEngine.UDF.DataAdapters;
@@ -404,7 +401,7 @@ namespace PrintEngine.LabelEditor
                     // In row view, sheets form a single column, so it is the previous sheet.
                     // Negative numbers mean there is no sheet above.
                     int labelSurfaceNum = labelSurface.LabelSurfaceNumber - PartInfo.ColumnsPerSheet;
-                    if (ViewType == EditorSurfaceViewType.RowView)
+                    if (ViewType == EditorSurfaceViewType.SingleRow)
                     {
                         labelSurfaceNum = labelSurface.LabelSurfaceNumber - 1;
                     }
@@ -516,7 +513,7 @@ namespace PrintEngine.LabelEditor
                     // Unlike moving up, there is no upper bound check here. A number past the end
                     // is left to the lookup and realization returning null.
                     int labelSurfaceNum = labelSurface.LabelSurfaceNumber + PartInfo.ColumnsPerSheet;
-                    if (ViewType == EditorSurfaceViewType.RowView)
+                    if (ViewType == EditorSurfaceViewType.SingleRow)
                     {
                         labelSurfaceNum = labelSurface.LabelSurfaceNumber + 1;
                     }

@@ -1,24 +1,11 @@
 using PrintEngine.Common.Framework.Extensions;
-using PrintEngine.Data.Extensions.Enums;
 using PrintEngine.LabelEditor.CommandHistory;
-using PrintEngine.LabelEditor.Common.Geometry;
-using PrintEngine.LabelEditor.Common.Intercommunication;
-using PrintEngine.LabelEditor.Digital_Signature;
 using PrintEngine.LabelEditor.ExtensionMethods;
-using PrintEngine.LabelEditor.TransformationOperations;
-using PrintEngine.LabelEditor.Validators;
 using PrintEngine.LabelPartsDB;
-using PrintEngine.PrintEngineWeb.Common.Framework;
-using PrintEngine.PrintEngineWeb.Common.Framework.Extensions;
-using PrintEngine.PrintEngineWeb.Common.Framework.Logging;
 using PrintEngine.Renderers;
 using PrintEngine.UDF;
-using PrintEngine.UDF.Exceptions;
 using PrintEngine.UDF.Extensions;
-using PrintEngine.UDF.Logic.Localization;
-using PrintEngine.UDF.Logic.Preview;
 using PrintEngine.UDF.Properties;
-using PrintEngine.UDF.Utility;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -28,7 +15,6 @@ using Color = System.Windows.Media.Color;
 using ColorType = PrintEngine.Common.ColorType;
 using Colors = System.Windows.Media.Colors;
 using Panel = System.Windows.Controls.Panel;
-using _log4Net = PrintEngine.PrintEngineWeb.Common.Framework.Logging.Log4Net;
 namespace PrintEngine.LabelEditor
 {
     using System.Collections.Generic;
@@ -36,8 +22,6 @@ namespace PrintEngine.LabelEditor
     using System.Windows.Controls.Primitives;
     using System.Windows.Documents;
     using System.Windows.Input;
-    using ColorExtensions = PrintEngine.LabelEditor.ExtensionMethods.ColorExtensions;
-    using DragDropData = BuildUDF.DragDropData;
     using ObjectCopiesHelper = BuildUDF.ObjectCopiesHelper;
     using Point = System.Windows.Point;
     using Rect = System.Windows.Rect;
@@ -81,7 +65,7 @@ namespace PrintEngine.LabelEditor
                         {
                             SelectionManager.SelectLabelEntity(
                                 entity: relatedRichTextShape,
-                                lineNumber: relatedRichTextShape.Contents.FirstOrDefault().LabelNumber,
+                                labelNumber: relatedRichTextShape.Contents.FirstOrDefault().LabelNumber,
                                 region: relatedRichTextShape.ParentRegion);
 
                             SelectLabelSurface(relatedRichTextShape.Contents.FirstOrDefault().LabelNumber);
@@ -103,7 +87,7 @@ namespace PrintEngine.LabelEditor
                     {
                         SelectionManager.SelectLabelEntity(
                             entity: relatedShape,
-                            lineNumber: relatedShape.Contents.FirstOrDefault().LabelNumber,
+                            labelNumber: relatedShape.Contents.FirstOrDefault().LabelNumber,
                             region: relatedShape.ParentRegion);
                         
                         SelectLabelSurface(relatedShape.Contents.FirstOrDefault().LabelNumber);

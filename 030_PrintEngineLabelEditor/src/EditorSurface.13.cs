@@ -1,15 +1,14 @@
 using Syranex.GS1;
-using EditorDatamatrix;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PrintEngine.BarcodeLibrary;
 using PrintEngine.BuildUDF;
 using PrintEngine.Common;
-using PrintEngine.LabelEditor.AllegroRibbon;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Logging;
 using PrintEngine.Renderers;
+using PrintEngine.Renderers.AutoFit;
 using PrintEngine.Serialization;
 using PrintEngine.UDF;
 using PrintEngine.UDF.DataAdapters;
@@ -19,18 +18,14 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO.Compression;
 using System.Linq;
-using System.Printing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Point = System.Windows.Point;
-using Shape = PrintEngine.UDF.ShapeEntity;
 using System.Windows.Media.TextFormatting;
 using System.Security.Cryptography;
 using PrintEngine.LabelEditor.ExtensionMethods;
 using PrintEngine.UDF.Extensions;
-using PrintEngine.PdfExtensions;
-using SVGToUDF;
 using System.Runtime.InteropServices;
 
 namespace PrintEngine.LabelEditor
@@ -178,12 +173,10 @@ namespace PrintEngine.LabelEditor
             {
                 if (entity.ID == entityId)
                 {
-                    // AutoFit is set first and resetAutoFit is false so the width calculation
-                    // keeps the flag instead of clearing it straight away.
+                    // AutoFit is set first so the width calculation fits the font to the line.
                     entity.AutoFit = true;
                     entity.SetRichTextWidthForZoneContainer(
-                        MinLableLength,
-                        resetAutoFit: false);
+                        MinLableLength);
 
                     autoFitEntity = entity;
                     // Fixed line counts are enforced only on containers that are not wiremarked;

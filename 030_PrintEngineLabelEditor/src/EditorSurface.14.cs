@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Threading;
 using PrintEngine.Renderers;
+using PrintEngine.Renderers.AutoFit;
 using PrintEngine.UDF;
 using PrintEngine.LabelProperties;
 using PrintEngine.LabelPartsDB;
@@ -647,7 +648,7 @@ namespace PrintEngine.LabelEditor
                 // Remove any blank trailing label contents
                 foreach (LabelContent labelContent in region.LabelContents.Skip(1).Reverse().ToArray())
                 {
-                    if (!labelContent.IsEmpty())
+                    if (!labelContent.IsEmpty)
                         break;
                     region.LabelContents.Remove(labelContent);
                 }

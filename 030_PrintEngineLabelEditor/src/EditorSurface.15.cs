@@ -117,7 +117,7 @@ namespace PrintEngine.LabelEditor
         return null;
       }
       var shape1 = label.GetShapes().First(s => object.ReferenceEquals(s.LabelEntity, newEntity));
-      var templateEntity = shape.LabelEntity.GetTemplateEntity();
+      var templateEntity = shape.LabelEntity.GetTemplateEntity<RichTextEntity>();
       if (templateEntity != null && shape1.LabelEntity is RichTextEntity labelEntity)
       {
         // Paragraphs are padded up to the template's count before its formatting is restored, so
@@ -378,7 +378,7 @@ namespace PrintEngine.LabelEditor
             var rect = new Rect(origin, new Size(width, height));
             dc.DrawRectangle(Background, null, rect);
 
-            if (ViewType == EditorSurfaceViewType.SingleView && ShowLiner && PartInfo.IsContinuous)
+            if (ViewType == EditorSurfaceViewType.Single && ShowLiner && PartInfo.IsContinuous)
             {
               WebWidthRect = GetWebWidthRect();
               dc.DrawRectangle(new SolidColorBrush(LinerColor), null, WebWidthRect);
@@ -478,7 +478,7 @@ namespace PrintEngine.LabelEditor
 
       RealizeLabelSurfaces(visibleItemIndices);
 
-      if (ViewType == EditorSurfaceViewType.SingleView && SelectedLabelSurfaceNumbers.Count == 0)
+      if (ViewType == EditorSurfaceViewType.Single && SelectedLabelSurfaceNumbers.Count == 0)
       {
         SelectFirstLabelSurface();
       }

@@ -9,15 +9,8 @@ using System.Windows.Media;
 using PrintEngine.BuildUDF;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework;
-using PrintEngine.Common.ShapeUtilities;
-using PrintEngine.LabelEditor.Commands;
-using PrintEngine.LabelEditor.Commands.ShapeCommands.Barcodes;
 using PrintEngine.LabelEditor.CommandHistory;
-using PrintEngine.LabelEditor.Logger;
 using PrintEngine.LabelProperties;
-using PrintEngine.LabelPropertyCommon;
-using PrintEngine.LabelPropertyCommon.GlobalCache;
-using PrintEngine.LabelPropertyCommon.PropertyHandlers;
 using PrintEngine.Renderers;
 using PrintEngine.Serialization;
 using PrintEngine.UDF;
@@ -25,34 +18,13 @@ using PrintEngine.UDF.DataAdapters;
 using PrintEngine.UDF.Databinding;
 using PrintEngine.UDF.Extensions;
 using PrintEngine.UDF.Logic;
-using PrintEngine.UDF.Logic.Printing;
-using PrintEngine.UDF.Logic.Units;
-using PrintEngine.UDF.Logic.Variables;
-using PrintEngine.UDF.VdpEntities;
-using PrintEngine.UDF.Window;
-using PrintEngine.UDF.Window.Parameter;
 using PrintEngine.UI.Common;
-using PrintEngine.UI.Common.Controls;
-using VdpData.Database.Entity;
-using PrintDirection = PrintEngine.UDF.PrintDirection;
 using static PrintEngine.LabelEditor.BarcodeHumanReadableEntitiesHelper;
-using PrintEngine.LabelEditor.Parameters;
-using PrintEngine.LabelEditor.UserControls;
-using PrintEngine.LabelPropertyCommon.Property;
-using PrintEngine.LabelPropertyCommon.UserControls;
-using PrintEngine.LabelPropertyCommon.Validation;
-using PrintEngine.UDF.BuiltInObjects;
-using VdpData.Database.Logic;
-using VdpData.Database.Repository;
 using Brush = System.Windows.Media.Brush;
 using Control = System.Windows.Controls.Control;
-using FontDB = PrintEngine.UDF.FontDB;
 using Image = System.Windows.Controls.Image;
-using Line = PrintEngine.UDF.Line;
 using Point = System.Windows.Point;
 using Rectangle = System.Drawing.Rectangle;
-using MessageBox = PrintEngine.UI.Common.Controls.MessageBox;
-using PrintEngine.UDF.BuilderValues;
 using PropertiesResizingChanges = System.Collections.Generic.Dictionary<System.Guid, (object oldProperties, object newProperties)>;
 using u = System.ValueTuple<PrintEngine.UDF.LabelContent, PrintEngine.UDF.ZoneContainerEntity>;
 
@@ -182,7 +154,7 @@ namespace PrintEngine.LabelEditor
             // after the removal.
             if (!deleteBarcodesAssociatedWithSelectedHrText)
             {
-                BarcodeHumanReadableEntitiesHelper.UpdateBarcodesTextPosition(this, barcodeEntities);
+                BarcodeHumanReadableEntitiesHelper.UpdateBarcodesTextPosition(this, barcodeEntities, PositionPoint.None);
             }
         }
 
@@ -411,7 +383,7 @@ namespace PrintEngine.LabelEditor
 
                 // The passed entity is left out because its own properties are already changed by
                 // the caller.
-                EntityBase[] allLinkedEntitiesExceptPassed = allLinkedEntities.Except(new EntityBase[] { dataBoundEntity }).ToArray();
+                EntityBase[] allLinkedEntitiesExceptPassed = allLinkedEntities.Except(new EntityBase[] { entity }).ToArray();
                 UpdateBoundAndLinkedEntityProperties(allLinkedEntitiesExceptPassed, oldParentShapeProperties, newParentShapeProperties, overrideOffset);
 
                 return;

@@ -14,14 +14,11 @@ namespace PrintEngine.LabelEditor
     using System.Windows.Threading;
     using PrintEngine.Common.Framework.Extensions;
     using PrintEngine.LabelEditor.CommandHistory;
-    using PrintEngine.LabelEditor.Commands;
     using PrintEngine.LabelPartsDB;
     using PrintEngine.LabelProperties;
     using PrintEngine.Logging;
     using PrintEngine.UDF;
     using PrintEngine.UDF.Extensions;
-    using PrintEngine.UDF.TextBlocks;
-    using PrintEngine.UDF.Visitors;
 
     using Region = PrintEngine.UDF.Region;
 
@@ -595,7 +592,7 @@ namespace PrintEngine.LabelEditor
                                     {
                                         if (s != null)
                                         {
-                                            currentChild.Labels[j].RemoveVisualFromLabel(s);
+                                            currentChild.Labels[j].RemoveVisualFromLabel((UIElement)s);
                                             s.Dispose();
                                         }
                                     }

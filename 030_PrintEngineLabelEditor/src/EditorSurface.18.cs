@@ -10,21 +10,17 @@ using System.Windows;
 using System.Windows.Automation.Peers;
 using PrintEngine.LabelProperties;
 using PrintEngine.Renderers;
-using PrintEngine.LabelBuilder;
+using PrintEngine.Renderers.AutoFit;
 using PrintEngine.UDF;
-using PrintEngine.UDF.FormatUtilities;
 using Color = System.Windows.Media.Color;
 using Extensions = PrintEngine.UDF.Extensions;
 using Matrix = System.Windows.Media.Matrix;
-using PrintEngine.Common.Runtime;
-using PrintEngine.LabelBuilder.ReverseMap;
 using PrintEngine.UDF.Extensions;
 
 namespace PrintEngine.LabelEditor
 {
 	using System.Windows.Controls;
 	using CommandHistory;
-	using PrintEngine.LabelBuilder.FieldResolver;
 	using PrintEngine.LabelPartsDB;
 
 	/// <summary>
@@ -122,7 +118,7 @@ namespace PrintEngine.LabelEditor
 					// entity are available to the later calls in this pass.
 					foreach (var autofitEntity in entry.Value.OfType<RichTextEntity>().Where(x => x.AutoFit))
 					{
-						this.AutoSizeRichText(entry.Key, autofitEntity.ID, suppressNotify: false, autoFitData: autoFitData);
+						this.AutoSizeRichText(entry.Key, autofitEntity.ID, updateUI: true, cache: autoFitData);
 					}
 				}
 
@@ -132,7 +128,7 @@ namespace PrintEngine.LabelEditor
 					// and skips the remaining autofit work and the selection restore.
 					int labelNumber = labelsToEntities.First(x => x.Value.Contains(entity)).Key;
 
-					this.AutoSizeRichText(labelNumber, entity.ID, suppressNotify: false, autoFitData: autoFitData);
+					this.AutoSizeRichText(labelNumber, entity.ID, updateUI: true, cache: autoFitData);
 				}
 
 
@@ -333,7 +329,7 @@ namespace PrintEngine.LabelEditor
 									{
 										if (labelContent.LabelEntities.Contains(entity))
 										{
-											this.AutoSizeRichText(labelContent.LabelNumber, entity.ID, suppressNotify: false, autoFitData: autoFitData);
+											this.AutoSizeRichText(labelContent.LabelNumber, entity.ID, updateUI: true, cache: autoFitData);
 											performedAutofit = true;
 
 										}

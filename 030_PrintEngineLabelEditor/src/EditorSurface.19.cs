@@ -11,22 +11,13 @@ using PrintEngine.Common.Framework;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.LabelEditor.CommandHistory;
 using PrintEngine.LabelProperties;
-using PrintEngine.Localization;
 using PrintEngine.Renderers;
 using PrintEngine.UDF;
-using PrintEngine.UDF.BellaUtility;
 using PrintEngine.UDF.Extensions;
-using PrintEngine.UDF.VariableEncoder;
-using PE.LabelEditor.Tools;
 using PrintEngine.Logging;
 using System.Windows.Media.Effects;
 using System.ComponentModel;
-using PE.Common.Framework.Wpf.Extensions;
-using PrintEngine.LabelProperties.TransferProperties;
 using PrintEngine.Common;
-using PE.Common.Framework.Wpf;
-using PE.LabelEditor.Repositioning;
-using PrintEngine.LabelEditor.ViewModel;
 
 namespace PrintEngine.LabelEditor
 {
@@ -66,7 +57,7 @@ namespace PrintEngine.LabelEditor
                 // branches below can assign to it. Each branch replaces it.
                 var labelContentsAndCopyEntity = new[] { new {
                 LabelContent = new LabelContent(),
-                Entity = new EntityBase()
+                Entity = (EntityBase)null
             } };
                 if (dbEntity != null && dbEntity.IsDataBound)
                 {
@@ -268,7 +259,7 @@ namespace PrintEngine.LabelEditor
             entity.Position = destinationPoints[0];
 
             // Update all related DataBoundEntities position
-            foreach (var entityItem in Region.GetAllRelatedDataBoundEntites(ActiveRegion.GetEntitiesByLabelNumber(), entity))
+            foreach (var entityItem in Region.GetAllRelatedDataBoundEntites(ActiveRegion.GetEntitiesByLabelNumber(), new[] { entity }))
             {
                 // Bound copies of this element on other labels follow the new position only. Their
                 // sizes are not changed here.
@@ -391,7 +382,7 @@ namespace PrintEngine.LabelEditor
             entity.Position = destinationPoints[0];
 
             // Update all related DataBoundEntities position
-            foreach (var entityItem in Region.GetAllRelatedDataBoundEntites(ActiveRegion.GetEntitiesByLabelNumber(), entity))
+            foreach (var entityItem in Region.GetAllRelatedDataBoundEntites(ActiveRegion.GetEntitiesByLabelNumber(), new[] { entity }))
             {
                 entityItem.Position = destinationPoints[0];
             }

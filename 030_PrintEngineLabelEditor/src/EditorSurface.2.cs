@@ -1,4 +1,3 @@
-using PE.Common.Framework;
 #pragma warning disable CA2000 // Dispose objects before losing scope
 #pragma warning disable CA1068 // CancellationToken parameters must come last
 
@@ -30,10 +29,8 @@ namespace PrintEngine.LabelEditor
     using PrintEngine.Serialization;
     using PrintEngine.UDF;
     using PrintEngine.UDF.Extensions;
-    using PrintEngine.UDF.Helpers;
     using PrintEngine.UDF.Logic;
     using StackedTextHelper = PrintEngine.Renderers.StackedTextHelper;
-    using TextAlignment = UDF.TextAlignment;
     using UserControl = System.Windows.Controls.UserControl;
 
     /// <summary>
@@ -706,7 +703,7 @@ namespace PrintEngine.LabelEditor
                             }
                         }
 
-                        var deleteUndoItem = new CommandHistory.DeleteSelectionHistoryItem(e.TextEntity, region, e.LabelNumber, zoneId, lineNbrOfLastOriginalText, deleteFromUndoHistory: true);
+                        var deleteUndoItem = new CommandHistory.DeleteSelectionHistoryItem(e.TextEntity, region, e.LabelNumber, zoneId, lineNbrOfLastOriginalText, true);
                         this.PushUndoItem(deleteUndoItem);
                     }
 

@@ -10,7 +10,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using PrintEngine.Common.Framework.Extensions;
-using PrintEngine.Common.Interfaces;
 using PrintEngine.LabelEditor.CommandHistory;
 using PrintEngine.LabelProperties;
 using PrintEngine.LabelPartsDB;
@@ -18,7 +17,6 @@ using PrintEngine.Logging;
 using PrintEngine.Renderers;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
-using PrintEngine.UDF.Serialization;
 using PrintEngine.Common.Framework;
 
 namespace PrintEngine.LabelEditor
@@ -73,8 +71,8 @@ namespace PrintEngine.LabelEditor
                 Guid entityToCompareId = Guid.Empty;
                 Guid entityId = Guid.Empty;
 
-                entityToCompare.GetObjectCopiedId(ref entityToCompareId);
-                entity.GetObjectCopiedId(ref entityId);
+                entityToCompare.GetObjectCopiedId(out entityToCompareId);
+                entity.GetObjectCopiedId(out entityId);
 
                 if (entityToCompareId != entityId)
                 {
@@ -250,7 +248,7 @@ namespace PrintEngine.LabelEditor
             {
                 if (fontProperties != null)
                 {
-                    var fontPropertiesTemp = fontProperties.Clone();
+                    var fontPropertiesTemp = (FontProperties)fontProperties.Clone();
                     fontPropertiesTemp.FontFamily = null;
                     fontPropertiesTemp.FontSize = null;
                     fontPropertiesTemp.ApplyTo(textEntity);
@@ -258,7 +256,7 @@ namespace PrintEngine.LabelEditor
                 
                 if (richTextProperties != null)
                 {
-                    var richTextProperiesTemp = richTextProperties.Clone();
+                    var richTextProperiesTemp = (RichTextProperties)richTextProperties.Clone();
                     richTextProperiesTemp.AutoFit = null;
                     richTextProperiesTemp.VerticalAlignment = null;
                     richTextProperiesTemp.ApplyTo(textEntity);

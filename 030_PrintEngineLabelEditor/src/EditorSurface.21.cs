@@ -1,5 +1,4 @@
 using PrintEngine.LabelEditor.CommandHistory;
-using PrintEngine.LabelEditor.RichTextStyle;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.LabelProperties;
 using PrintEngine.Renderers;

@@ -14,28 +14,15 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using PrintEngine.LabelEditor.CommandHistory;
-using PrintEngine.LabelEditor.CommandHistory.Actions;
 using PrintEngine.LabelProperties;
 using PrintEngine.Renderers;
 using PrintEngine.UDF;
-using PrintEngine.UDF.Collaboration.Serializer;
 using PrintEngine.UDF.Extensions;
-using PrintEngine.UDF.Extensions.Automation;
-using PrintEngine.UDF.Scripting;
 using PrintEngine.Common.Framework;
 using System.Windows.Forms;
-using PrintEngine.Common.Framework.ComponentModel.DescribedByLib;
 using PrintEngine.Common.Framework.Extensions;
-using PrintEngine.LabelEditor.Automation;
-using PrintEngine.LabelEditor.Automation.CommandHistory;
-using PrintEngine.LabelEditor.Automation.Peers;
-using PrintEngine.LabelEditor.Automation.Selection;
 using PrintEngine.Logging;
-using PrintEngine.UDF.Units;
-using PrintEngine.UDF.ZOrder;
-using Action = PrintEngine.UDF.Action;
 using Size = System.Windows.Size;
-using Page = PrintEngine.UDF.Page;
 using System.ComponentModel;
 
 namespace PrintEngine.LabelEditor

@@ -12,10 +12,8 @@ using System.Reflection;
 using PrintEngine.LabelProperties;
 using PrintEngine.BarcodeLibrary;
 using PrintEngine.UDF;
-using PrintEngine.LabelEditor.Editor;
 using System.Collections.ObjectModel;
 using PrintEngine.LabelPartsDB;
-using PrintEngine.UI.Common.Attachments;
 using PrintEngine.UDF.Logic;
 using PrintEngine.UDF.Extensions;
 
@@ -683,7 +681,6 @@ namespace PrintEngine.LabelEditor
         public SelectionChangedController SelectionChangedController { get; set; }
         public bool AllowAutoSizeLabels { get; set; }
 
-        private bool m_AllowResizeLabelOnAutoSize;
         public bool AllowResizeLabelOnAutoSize
         {
             get { return m_AllowResizeLabelOnAutoSize; }
@@ -699,7 +696,6 @@ namespace PrintEngine.LabelEditor
             }
         }
 
-        private bool m_ChangeSingleLabelSize;
         public bool ChangeSingleLabelSize
         {
             get { return m_ChangeSingleLabelSize; }

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.ComponentModel;
 using PrintEngine.BarcodeLibrary;
-using PrintEngine.BarcodeLibrary.Common;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework;
 using PrintEngine.Common.Framework.Extensions;
@@ -22,9 +21,6 @@ using PrintEngine.UDF;
 using PrintEngine.UDF.Databinding;
 using PrintEngine.UDF.Extensions;
 using PrintEngine.UDF.Logic;
-using PrintEngine.UDF.Utilities;
-using PrintEngine.Utilities;
-using PE.Common.Framework.Logging;
 using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
@@ -45,7 +41,6 @@ namespace PrintEngine.LabelEditor
         DependencyProperty.Register("ShowExtraBlankRow", typeof(bool), typeof(EditorSurface), new FrameworkPropertyMetadata(true));
        
 
-        private static string stringTag;
 
         private int m_printableLabelQty = 1; // this determines how many individual labels to print
 
@@ -139,14 +134,13 @@ namespace PrintEngine.LabelEditor
                                                      typeof(DateTimeExpression), typeof(EditorSurface),
                                                     new PropertyMetadata(null));
 
-            // A null default is given for a bool property.
             RefreshDateTimeBeforePrintedProperty = DependencyProperty.Register("RefreshDateTimeBeforePrinted",
                                                      typeof(bool), typeof(EditorSurface),
-                                                    new PropertyMetadata(null));
+                                                    new PropertyMetadata(false));
 
             RefreshDateTimeWhenOpenedProperty = DependencyProperty.Register("RefreshDateTimeWhenOpened",
                                                      typeof(bool), typeof(EditorSurface),
-                                                    new PropertyMetadata(null));
+                                                    new PropertyMetadata(false));
         }
 
         public EditorSurface()

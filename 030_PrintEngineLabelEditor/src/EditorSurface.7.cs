@@ -11,23 +11,14 @@ namespace PrintEngine.LabelEditor
     using System.Linq;
     using System.Windows;
 
-    using PrintEngine.LabelEditor.Commands;
     using PrintEngine.LabelEditor.CommandHistory;
-    using PrintEngine.LabelEditor.Controls;
-    using PrintEngine.LabelEditor.Extensions;
-    using PrintEngine.LabelEditor.Services;
-    using PrintEngine.LabelEditor.ViewModels;
-    using PrintEngine.LabelEditor.Wiremark;
     using PrintEngine.LabelProperties;
-    using PrintEngine.LabelProperties.PropertyDescriptions;
     using PrintEngine.UDF;
     using PrintEngine.UDF.Databinding;
     using PrintEngine.UDF.Extensions;
     using PrintEngine.UDF.Logic;
-    using PrintEngine.UI.Common.ViewModels;
     using PrintEngine.UDF.DataAdapters;
     using System.Linq.Expressions;
-    using PrintEngine.LabelEditor.Interfaces;
 
     /// <summary> The surface component of the label editor. </summary>
     public partial class EditorSurface : VirtualizingPanel, IScrollInfo, INotifyPropertyChanged, IEditorSurface, IDisposable
@@ -141,7 +132,7 @@ namespace PrintEngine.LabelEditor
                 
                 // Fourth:  Copy selected item onto label(s)
                 var sourceLabelSurface = this.GetLabelSurfaceFromLabelNumber(sourceLabelSurfaceNumber);
-                this.CopyAllObjects(sourceLabelSurface, labelNumbers, doCreateLinkedSet: createLinkedSet || !createNotLinkedSet);
+                this.CopyAllObjects(sourceLabelSurface, labelNumbers, copyLinked: createLinkedSet || !createNotLinkedSet);
 
                 // The surface count is grown to match the UDF after the copy, and the resulting
                 // row count change is recorded so that undo can reverse it.
@@ -550,7 +541,7 @@ namespace PrintEngine.LabelEditor
                 foreach (Region region in this.LabelDesign.Regions)
                 {
                     //We must create delete history items from the highest to lowest label number.
-                    IEnumerable<int> tmpNumbers = selectedLabelNumbers.ToArray().Reverse<int>();
+                    IEnumerable<int> tmpNumbers = Enumerable.Reverse(selectedLabelNumbers.ToArray());
 
                     // Empty-content cleanup is held back while labels are deleted one by one and
                     // is run once when the block ends.
@@ -635,7 +626,7 @@ namespace PrintEngine.LabelEditor
                 foreach (Region region in this.LabelDesign.Regions)
                 {
                     //We must create delete history items from the highest to lowest label number.
-                    IEnumerable<int> tmpNumbers = labelNumbersToDelete.ToArray().Reverse<int>();
+                    IEnumerable<int> tmpNumbers = Enumerable.Reverse(labelNumbersToDelete.ToArray());
 
                     using (region.LabelContents.SuppressRemoveEmptyContents())
                     {

@@ -481,7 +481,7 @@ namespace PrintEngine.LabelEditor
                             if (currentLabel.Region.LabelContents.Find(labelNumber) != null && !wiremarkForNewLabel.IsWiremarkMode)
                             {
                                 wiremarkForNewLabel.StartWiremarkMode((x) => DefaultProperties.Apply(x));
-                                PushUndoItem(new StartWiremarkModeHistoryItem(currentLabel.Region, labelNumber, wiremarkOnTheLabel.ZoneId, createNewLabel: true));
+                                PushUndoItem(new StartWiremarkModeHistoryItem(currentLabel.Region, labelNumber, wiremarkOnTheLabel.ZoneId, true));
                             }
                         }
                     }

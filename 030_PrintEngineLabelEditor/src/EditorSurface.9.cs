@@ -6,70 +6,18 @@ namespace PrintEngine.LabelEditor
     using System.Linq;
     using System.Windows;
     using System.Windows.Media;
-    using PrintEngine.UDF.LabelMap;
     using System.Windows.Documents;
     using PrintEngine.LabelProperties;
-    using PrintEngine.LabelPartsDB.ObjectPersistence;
     using PrintEngine.UDF;
     using PrintEngine.UDF.Extensions;
     using PrintEngine.LabelEditor.CommandHistory;
     using PrintEngine.BuildUDF;
     using static System.Windows.Forms.AxHost;
-    using PE.Common.Framework;
     using PrintEngine.Common.Framework;
     using PrintEngine.Common.Framework.Extensions;
 
     public partial class EditorSurface
     {
-        /// <summary>
-        /// Gets or sets the label surface view mode.
-        /// </summary>
-        /// <value>
-        /// The label surface view mode.
-        /// </value>
-        public LabelSurfaceViewType LabelSurfaceViewType { get; set; }
-
-        /// <summary>
-        /// Gets or sets the label view rotation value
-        /// </summary>
-        public double LabelViewRotation { get; set; }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether the surface is in line mode or form mode.
-        /// </summary>
-        public bool IsLineMode { get; set; }
-
-        /// <summary>
-        /// Gets or sets the selection changed controller.
-        /// </summary>
-        /// <value>
-        /// The selection changed controller.
-        /// </value>
-        public SelectionChangedController SelectionChangedController { get; set; }
-
-        /// <summary>
-        /// Gets the selected label surfaces.
-        /// </summary>
-        public IEnumerable<LabelSurface> SelectedLabelSurfaces
-        {
-            get
-            {
-                // A surface counts as selected when it is shown.
-                return this.InternalChildren.OfType<LabelSurface>().Where(x => x.Show);
-            }
-        }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether the form is in editing template mode.
-        /// This is primarily used to control the selectability of entities
-        /// </summary>
-        /// <remarks>
-        /// The readable value can be different than the setter - due to
-        /// the fact the readable value is active based on template mode OR hidden object locked off.
-        /// The setter is only the specific setting for template mode.
-        /// </remarks>
-        public bool IsEditingTemplate { get; set; }
-
         /// <summary>
         ///     Gets or sets the active region.
         /// </summary>

@@ -4,7 +4,6 @@ using System.Linq;
 
 using PrintEngine.LabelEditor.CommandHistory;
 using PrintEngine.DataProviders;
-using PrintEngine.PrinterManagement;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
 

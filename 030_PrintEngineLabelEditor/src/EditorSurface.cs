@@ -13,14 +13,8 @@ using System.Windows.Media;
 using PrintEngine.BarcodeLibrary;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework.Extensions;
-using PrintEngine.DataCubes;
 using PrintEngine.DataProviders;
-using PrintEngine.DocumentObjects;
-using PrintEngine.Generation;
 using PrintEngine.LabelEditor.CommandHistory;
-using PrintEngine.LabelEditor.PrintPreview;
-using PrintEngine.LabelEditor.Rulers;
-using PrintEngine.LabelEditor.Templates;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Logging;
 using PrintEngine.Renderers;
@@ -28,9 +22,7 @@ using PrintEngine.Serialization;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
 using PrintEngine.UDF.Logic;
-using PrintEngine.UI.Common.Extensions;
 using RectExtensions = PrintEngine.Common.Framework.Extensions.RectExtensions;
-using Size = PrintEngine.UDF.Size;
 
 namespace PrintEngine.LabelEditor
 {
@@ -48,24 +40,24 @@ namespace PrintEngine.LabelEditor
 
         #region Dependency properties
 
-        public static readonly DependencyProperty LabelSurfaceViewTypeProperty = DependencyProperty.Register("LabelSurfaceViewType", typeof(LabelSurfaceViewType), typeof(EditorSurface), new UIPropertyMetadata(LabelSurfaceViewType.EditMode, OnLabelSurfaceViewTypeChanged));
-        public static readonly DependencyProperty LabelViewRotationProperty = DependencyProperty.Register("LabelViewRotation", typeof(LabelSurfaceViewRotation), typeof(EditorSurface), new UIPropertyMetadata(LabelSurfaceViewRotation.StandardOrientation, OnLabelViewRotationChanged));
-        public static readonly DependencyProperty ShowLinerProperty = DependencyProperty.Register("ShowLiner", typeof(bool), typeof(EditorSurface), new UIPropertyMetadata(false, OnShowLinerChanged));
-        public static readonly DependencyProperty ZoomFactorProperty = DependencyProperty.Register("ZoomFactor", typeof(double), typeof(EditorSurface), new UIPropertyMetadata(1.0, OnZoomFactorChanged));
-        public static readonly DependencyProperty ShowGridProperty = DependencyProperty.Register("ShowGrid", typeof(bool), typeof(EditorSurface), new UIPropertyMetadata(false, OnEditMetaChanged));
-        public static readonly DependencyProperty SnapToGridProperty = DependencyProperty.Register("SnapToGrid", typeof(bool), typeof(EditorSurface), new UIPropertyMetadata(false, OnEditMetaChanged));
-        public static readonly DependencyProperty SnapSpacingProperty = DependencyProperty.Register("SnapSpacing", typeof(double), typeof(EditorSurface), new UIPropertyMetadata(0.125, OnEditMetaChanged));
-        public static readonly DependencyProperty SnapToObjectsProperty = DependencyProperty.Register("SnapToObjects", typeof(bool), typeof(EditorSurface), new UIPropertyMetadata(false, OnEditMetaChanged));
+        public static readonly DependencyProperty LabelSurfaceViewTypeProperty;
+        public static readonly DependencyProperty LabelViewRotationProperty;
+        public static readonly DependencyProperty ShowLinerProperty;
+        public static readonly DependencyProperty ZoomFactorProperty;
+        public static readonly DependencyProperty ShowGridProperty;
+        public static readonly DependencyProperty SnapToGridProperty;
+        public static readonly DependencyProperty SnapSpacingProperty;
+        public static readonly DependencyProperty SnapToObjectsProperty;
 
-        public static readonly DependencyProperty ViewTypeProperty = DependencyProperty.Register("ViewType", typeof(LabelSurfaceViewType), typeof(EditorSurface));
-        public static readonly DependencyProperty MinimumZoomFactorProperty = DependencyProperty.Register("MinimumZoomFactor", typeof(double), typeof(EditorSurface));
-        public static readonly DependencyProperty MaximumZoomFactorProperty = DependencyProperty.Register("MaximumZoomFactor", typeof(double), typeof(EditorSurface));
-        public static readonly DependencyProperty LastUsedDateTimeExpressionProperty = DependencyProperty.Register("LastUsedDateTimeExpression", typeof(string), typeof(EditorSurface));
-        public static readonly DependencyProperty RefreshDateTimeBeforePrintedProperty = DependencyProperty.Register("RefreshDateTimeBeforePrinted", typeof(bool), typeof(EditorSurface));
-        public static readonly DependencyProperty RefreshDateTimeWhenOpenedProperty = DependencyProperty.Register("RefreshDateTimeWhenOpened", typeof(bool), typeof(EditorSurface));
-        public static readonly DependencyProperty AutoSizeLabelProperty = DependencyProperty.Register("AutoSizeLabel", typeof(bool), typeof(EditorSurface));
-        public static readonly DependencyProperty ShowAutosizeTicksProperty = DependencyProperty.Register("ShowAutosizeTicks", typeof(bool), typeof(EditorSurface));
-        public static readonly DependencyProperty LinerColorProperty = DependencyProperty.Register("LinerColor", typeof(Color), typeof(EditorSurface));
+        public static readonly DependencyProperty ViewTypeProperty;
+        public static readonly DependencyProperty MinimumZoomFactorProperty;
+        public static readonly DependencyProperty MaximumZoomFactorProperty;
+        public static readonly DependencyProperty LastUsedDateTimeExpressionProperty;
+        public static readonly DependencyProperty RefreshDateTimeBeforePrintedProperty;
+        public static readonly DependencyProperty RefreshDateTimeWhenOpenedProperty;
+        public static readonly DependencyProperty AutoSizeLabelProperty;
+        public static readonly DependencyProperty ShowAutosizeTicksProperty;
+        public static readonly DependencyProperty LinerColorProperty;
 
         #endregion
 
@@ -75,7 +67,6 @@ namespace PrintEngine.LabelEditor
 
         #endregion
 
-        private RulerUnit _untiOfMeasure;
         private readonly FindAndReplaceHelper _findAndReplaceHelper;
 
         #region Fields
@@ -91,8 +82,6 @@ namespace PrintEngine.LabelEditor
 
         #region Constants
 
-        public static double MaxLableLength = 36.0;
-        public static double MinLableLength = 1.0;
         public static int DefaultZoomFactor = 3;
 
         #endregion
@@ -107,12 +96,10 @@ namespace PrintEngine.LabelEditor
         private bool m_ChangeSingleLabelSize = false;
         private bool m_offscreenLabelsDirty = false;
         private ZoomToFitWindowDirection m_doZoomToFitWindow = ZoomToFitWindowDirection.Unset;
-        private LabelPartInfo m_partInfo;
         private bool m_UseRowCopies = false;
         private bool _canEditTextEntity;
         private bool _isDuplicateEnds;
         private bool _isRotateEnds;
-        public static readonly DependencyProperty ShowExtraBlankRowProperty = DependencyProperty.Register("ShowExtraBlankRow", typeof(bool), typeof(EditorSurface));
 
         /// <summary>
         /// Tells if the currently selected objects can be cut to the clipboard.
@@ -236,7 +223,7 @@ namespace PrintEngine.LabelEditor
                 {
                     copiedLabelObjects = ClipboardHelper.GetDataFromClipboard(clipboardType) as IList<CopiedLabelObject>;
                 }
-                catch (SerializationException ex)
+                catch (System.Runtime.Serialization.SerializationException ex)
                 {
                     ProxyLogger.Instance.Error(ex);
                     return false;

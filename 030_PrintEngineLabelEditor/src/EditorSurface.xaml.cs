@@ -1,26 +1,11 @@
-using Syranex.Common.Logging;
-using SyranexCommon.Exceptions;
 using PrintEngine.Common.Framework.Extensions;
-using PE.Printer;
 using PrintEngine.BarcodeLibrary;
 using PrintEngine.Common;
-using PrintEngine.LabelEditor.AutoCompleteTextBox;
 using PrintEngine.LabelEditor.CommandHistory;
-using PrintEngine.LabelEditor.Extensions;
-using PrintEngine.LabelEditor.HarnessMarkers;
-using PrintEngine.LabelEditor.OutputPages;
-using PrintEngine.LabelEditor.OutputPages.MultiPage;
-using PrintEngine.LabelEditor.Rules;
-using PrintEngine.LabelEditor.TextBlockZoneBarcodeTypes;
-using PrintEngine.LabelEditor.TreeProperties;
-using PrintEngine.LabelEditor.Utilities;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
 using PrintEngine.UDF.Logic;
-using PrintEngine.UDF.Logic.Tools;
-using PrintEngine.UI.Common.Toolbar;
-using SVGToUDF;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +15,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Windows = System.Windows;
-using static PrintEngine.LabelEditor.Extensions.EditorSurfaceExtensions;
 
 namespace PrintEngine.LabelEditor
 {

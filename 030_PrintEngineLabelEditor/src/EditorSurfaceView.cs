@@ -215,7 +215,7 @@ namespace PrintEngine.LabelEditor
                 // This causes problems with ComboBox drop down buttons
                 // Fix - if any Visual under the cursor is of type ComboBoxItem(Button is a child of ComboBoxItem), don't 
                 // start the mouse capture - this will help the ComboBox drop downs to respond properly.
-                if (!this.IsMouseCaptured && visual != null && visual.FindAncestor(typeof(ComboBoxItem)) == null)
+                if (!this.IsMouseCaptured && visual != null && VisualUtils.FindAncestor(visual, typeof(ComboBoxItem)) == null)
                 {
                     Mouse.Capture(this, CaptureMode.SubTree); // Canvas and Panel would not support this.
                 }

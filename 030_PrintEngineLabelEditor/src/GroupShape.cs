@@ -6,6 +6,7 @@ using System . Windows ;
 using System . Windows . Input ;
 using System . Windows . Media ;
 using PrintEngine . Common . Framework . Extensions ;
+using PrintEngine.Renderers;
 
 namespace PrintEngine . LabelEditor
 {

@@ -3,8 +3,6 @@ using System.Windows.Automation.Peers;
 using System.Windows.Media;
 using PrintEngine.UI.Common.Utils;
 using PrintEngine.Common.Framework.Extensions;
-using PrintEngine.LabelEditor.ViewModels;
-using PrintEngine.LabelEditor.Controls.BarcodeShapes;
 using PrintEngine.UDF;
 
 namespace PrintEngine.LabelEditor

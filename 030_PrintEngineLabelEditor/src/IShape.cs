@@ -10,7 +10,7 @@ namespace PrintEngine.LabelEditor
     /// <summary>
     /// Core shape contract linking a UDF entity to its visual, its selection handles and editing.
     /// </summary>
-    public interface IShape
+    public interface IShape : IDisposable
     {
         /// <summary>
         ///   Returns the Underlying UDF Label Entity.

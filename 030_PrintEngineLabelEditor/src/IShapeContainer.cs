@@ -10,6 +10,12 @@ namespace PrintEngine.LabelEditor
     public interface IShapeContainer : IShape
     {
         /// <summary>
+        /// Raises a routed event from the container (RichTextShape asks its container for an edit
+        /// box this way).
+        /// </summary>
+        void RaiseEvent(System.Windows.RoutedEventArgs e);
+
+        /// <summary>
         ///   Return all the shapes in thie group.
         /// </summary>
         IList<IShape> Shapes { get; }

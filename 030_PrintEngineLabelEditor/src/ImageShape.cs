@@ -713,7 +713,7 @@ namespace PrintEngine.LabelEditor
             if (UdfImage.SizeType != SizingType.Stretch)
             {
                 // Here the axis being dragged decides which factor both axes use.
-                if (sizeType == ResizeType.ResizeHorizontal)
+                if (sizeType == ResizeType.UseHorizontal)
                     verticalFactor = horizontalFactor;
                 else
                     horizontalFactor = verticalFactor;

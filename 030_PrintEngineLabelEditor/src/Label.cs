@@ -1656,7 +1656,7 @@ namespace PrintEngine.LabelEditor
                 double y = thePoint.Y;
 
 
-                if (EditorSurfaceProperties.UnitOfMeasure == UnitOfMeasure.English)
+                if (EditorSurfaceProperties.UnitOfMeasure == RulerUnit.Inch)
                 {
                     // convert dots to inches so we can find the closest approximation
                     var baseX = x.DotsToInches();
@@ -4344,7 +4344,7 @@ namespace PrintEngine.LabelEditor
                 // dimensions.
                 if (content != null && content.OverrideLabelLength != null && (EditorSurfaceProperties.AllowResizeLabelOnAutoSize || EditorSurfaceProperties.ChangeSingleLabelSize))
                 {
-                    defaultZone.UpdateFromPartInfo(info, (double)content.OverrideLabelLength);
+                    defaultZone.UpdateFromPartInfo(info, content.OverrideLabelLength.Value);
                 }
                 Zones.Add(defaultZone);
             }

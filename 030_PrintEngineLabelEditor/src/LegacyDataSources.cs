@@ -16,6 +16,7 @@ using PrintEngine.UDF.DataAdapters;
 using PrintEngine.UDF.LinkedData.SchemeObjects;
 using PrintEngine.Logging;
 using PrintEngine.DataProviders;
+using TextFileDataParser = PrintEngine.DataProviders.TextFileDataParser;
 
 namespace PrintEngine.LabelEditor
 {
@@ -51,11 +52,11 @@ namespace PrintEngine.LabelEditor
         #endregion
 
         #region Constructor
-        public BaseDataSource(string filePath, char[] delimiters)
+        public BaseDataSource(string filePath, char[] delimiters, bool isFirstRowHeader = false)
         {
             ExceptionHelper.EnsureArgumentNotNullOrEmpty(filePath, "filePath", Resources.Global_Error_StringIsEmpty);
 
-            m_isFirstRowHeader = false;
+            m_isFirstRowHeader = isFirstRowHeader;
             m_SourcePath = filePath;
             m_delimiters = delimiters;
             m_InternalTable = null;
@@ -519,7 +520,7 @@ namespace PrintEngine.LabelEditor
         }
 
         public DelimitedTextFileDataSource(string filePath, char[] delimiters, bool isFirstRowHeader)
-            : base(filePath, delimiters)
+            : base(filePath, delimiters, isFirstRowHeader)
         {
         }
 
@@ -568,10 +569,13 @@ namespace PrintEngine.LabelEditor
                         // row. A trailing CRLF yields an empty last entry, which is skipped below.
                         string[] rows = reader.ReadToEnd().Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
+                        // A header row is skipped once; empty rows are always skipped.
+                        bool skipHeader = IsFirstRowHeader;
                         foreach (var row in rows)
                         {
-                            if (IsFirstRowHeader || String.IsNullOrEmpty(row))
+                            if (skipHeader || String.IsNullOrEmpty(row))
                             {
+                                skipHeader = false;
                                 continue;
                             }
                             else
@@ -1105,7 +1109,7 @@ namespace PrintEngine.LabelEditor
             // assigned after the base constructor, so it is not yet set while the tables load.
             if (this.IsOracleDatabase())
             {
-                this.SqlQueryNotation = FieldSQLQueryNotation.FieldSQLQueryNotationOracle;
+                this.SqlQueryNotation = FieldSQLQueryNotation.Oracle;
             }
         }
         #endregion

@@ -397,7 +397,7 @@ namespace PrintEngine.LabelEditor
                 newFontSize = CalculateMaxFontSizeForZoneContainer(zoneContainer, currentRichTextEntity, defaultProperties, newFontSize);
 
                 // if no max lines has been applied, no line count needs to be checked
-                if (Math.Max(1, defaultProperties.StackedTextProperties.FixedLineCount) == 1)
+                if (Math.Max(1, defaultProperties.StackedTextProperties.FixedLineCount.GetValueOrDefault()) == 1)
                 {
                     permittedLineCounts.Add(1);
 

@@ -7,6 +7,7 @@ using PrintEngine . Common . Framework . Renderers ;
 using PrintEngine . LabelEditor . CommandHistory ;
 using PrintEngine . UDF ;
 using PrintEngine . UDF . Extensions ;
+using PrintEngine.Renderers;
 
 namespace PrintEngine . LabelEditor
 {

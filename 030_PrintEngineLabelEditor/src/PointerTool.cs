@@ -4,14 +4,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using PrintEngine.LabelEditor.Extensions;
 using PrintEngine.LabelProperties;
 using PrintEngine.Logging;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
-using PrintEngine.UDF.Logic.DataSource;
-using PrintEngine.UDF.Logic.Extensions;
-using PrintEngine.UDF.Logic.PickList;
 
 namespace PrintEngine.LabelEditor
 {
@@ -81,7 +77,7 @@ namespace PrintEngine.LabelEditor
                         else
                         {
                             Point pt = Mouse.GetPosition(CurrentLabel);
-                            stackedTextShape.OpenForEditing(pt, directEditMode: true);
+                            stackedTextShape.OpenForEditing(pt, doNotOpenDataBoundText: true);
                             return;
                         }
                     }

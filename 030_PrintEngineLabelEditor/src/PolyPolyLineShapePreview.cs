@@ -7,7 +7,6 @@ using System.Windows.Media.Imaging;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.Common.Framework.Renderers;
-using PrintEngine.LabelEditor.Adorners;
 
 using PrintEngine.UDF;
 using PrintEngine.Renderers;

@@ -1,8 +1,6 @@
 using System.Windows;
 using PrintEngine.UDF;
 using PrintEngine.LabelProperties;
-using PrintEngine.LabelEditor.Controls;
-using Barcode = PrintEngine.UDF.Barcode;
 
 namespace PrintEngine.LabelEditor
 {

@@ -293,7 +293,7 @@ namespace PrintEngine.LabelEditor
                         var y = Math.Min(p1.Y, p2.Y);
 
                         var newTopLeft = new Point(x, y);
-                        lineShape.MoveShape(newTopLeft);
+                        lineShape.MoveShape(newTopLeft, false);
                         lineShape.Point1 = p1.DotsToInches();
                         lineShape.Point2 = p2.DotsToInches();
                     }
@@ -331,7 +331,7 @@ namespace PrintEngine.LabelEditor
                     EnforceMinimumGs1HriFontSize(CurrentDrawObject); // Enlarge the size to the min allowed.
 
                     // And now move it to the correct position.
-                    CurrentDrawObject.MoveShape(ShapePreview.Bounds.TopLeft);
+                    CurrentDrawObject.MoveShape(ShapePreview.Bounds.TopLeft, false);
                 }
                 newAnchorOffset = EditorSurface.CalculateCrossZoneDataBoundEntityOffset(oldAnchor, CurrentDrawObject);
                 // Move the handles of the resized object
@@ -834,7 +834,7 @@ namespace PrintEngine.LabelEditor
             bool isCopyAcrossZones = entity.IsEntityObjectCopyAcrossZones();
             bool isObjectCopied = entity.IsEntityObjectCopied();
             Guid standardObjectCopyId = Guid.Empty;
-            entity.GetObjectCopiedId(ref standardObjectCopyId);
+            entity.GetObjectCopiedId(out standardObjectCopyId);
             Guid acrossZonesObjectCopyID = entity.GetAcrossZonesObjectCopyId();
 
             if (dataBoundEntity != null && !dataBoundEntity.IsUnique)
@@ -861,7 +861,7 @@ namespace PrintEngine.LabelEditor
 
                     if (isObjectCopied)
                     {
-                        if (relatedEntity.GetObjectCopiedId(ref tempGuid))
+                        if (relatedEntity.GetObjectCopiedId(out tempGuid))
                         {
                             if (standardObjectCopyId == tempGuid)
                             {

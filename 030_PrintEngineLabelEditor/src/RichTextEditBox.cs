@@ -1,6 +1,5 @@
 namespace PrintEngine.LabelEditor
 {
-    using Framework.Extensions;
     using LabelProperties;
     using PrintEngine.Common.Framework.Extensions;
     using PrintEngine.UDF;

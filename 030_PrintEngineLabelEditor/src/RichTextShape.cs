@@ -9,7 +9,6 @@ using PrintEngine.Common;
 using PrintEngine.Common.Framework.Renderers;
 using PrintEngine.LabelEditor.CommandHistory;
 using PrintEngine.LabelEditor.ExtensionMethods;
-using PrintEngine.LabelEditor.Resources;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Databinding;
 using PrintEngine.UDF.Extensions;
@@ -850,7 +849,7 @@ namespace PrintEngine.LabelEditor
                 {
                     double horizontalFactor = RichTextEditBox.TextBounds.Width.DotsToInches() / LabelEntity.Width;
                     double verticalFactor = RichTextEditBox.TextBounds.Height.DotsToInches() / LabelEntity.Height;
-                    ResizeShape(horizontalFactor, verticalFactor, LabelEntity.Position);
+                    ResizeShape(horizontalFactor, verticalFactor, LabelEntity.Position, null);
                 }
 
                 // Wrapped text only grows in height here. A factor of 1.0 or less leaves the
@@ -859,7 +858,7 @@ namespace PrintEngine.LabelEditor
                 {
                     double verticalFactor = RichTextEditBox.TextBounds.Height.DotsToInches() / LabelEntity.Height;
                     if (verticalFactor > 1.0)
-                        ResizeShape(1.0, verticalFactor, LabelEntity.Position);
+                        ResizeShape(1.0, verticalFactor, LabelEntity.Position, null);
                 }
 
                 // The edit box must be fully detached, including its handlers, shape link and

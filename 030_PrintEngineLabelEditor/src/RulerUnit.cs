@@ -6,6 +6,18 @@ namespace PrintEngine.LabelEditor
     public enum RulerUnit
     {
         Inch,
-        Millimeter
+        Millimeter,
+
+        // The other names under which the editor's callers (030, 045, 046, 054, 066) read the
+        // same two units.
+        Inches = Inch,
+        inches = Inch,
+        US = Inch,
+        Millimeters = Millimeter,
+        mm = Millimeter,
+        Metric = Millimeter,
+        MetricMillimeters = Millimeter,
+        MillimetersNoRounding = Millimeter,
+        Centimeters = Millimeter
     }
 }

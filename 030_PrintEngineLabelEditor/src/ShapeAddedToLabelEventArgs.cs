@@ -1,5 +1,4 @@
 using System.Windows;
-using PrintEngine.LabelEditor.Controls;
 
 namespace PrintEngine.LabelEditor
 {

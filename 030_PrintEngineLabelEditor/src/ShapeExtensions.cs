@@ -6,6 +6,14 @@ namespace PrintEngine . LabelEditor
     public static class ShapeExtensions
     {
         /// <summary>
+        /// The object as T, or null when it is not one.
+        /// </summary>
+        public static T As<T> ( this object source ) where T : class
+        {
+            return source as T ;
+        }
+
+        /// <summary>
         /// True only for a RichTextShape that is data-bound to a scheme whose type is DateTimeData.
         /// A null design, or a scheme that is not found, gives false.
         /// </summary>

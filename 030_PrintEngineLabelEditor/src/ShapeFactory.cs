@@ -9,6 +9,15 @@ namespace PrintEngine.LabelEditor
     public static class ShapeFactory
     {
         /// <summary>
+        /// A shape for an entity that is not shown on a label (e.g. to measure a group's child); it
+        /// belongs to the first label.
+        /// </summary>
+        public static IShape GetShape(Guid labelEntityTypeId, EntityBase labelEntity)
+        {
+            return GetShape(labelEntityTypeId, labelEntity, 0);
+        }
+
+        /// <summary>
         /// Returns null when no config entry exists for the type id or it names no shape class; any
         /// failure while loading is rethrown as NotSupportedException.
         /// </summary>

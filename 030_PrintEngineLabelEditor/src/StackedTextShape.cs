@@ -1,7 +1,6 @@
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.Common.Framework.Renderers;
 using PrintEngine.LabelProperties;
-using PrintEngine.LabelProperties.Utility;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
 using System;
@@ -1643,7 +1642,7 @@ namespace PrintEngine.LabelEditor
         /// is linked or data bound. A null return means the line number is negative or no such line
         /// exists.
         /// </summary>
-        internal RichTextShape OpenLineForEditing(int lineNumber, Point openPosition, bool doNotOpenDataBoundText, bool? isEditingTemplate = null)
+        internal RichTextShape OpenLineForEditing(int lineNumber, Point openPosition, bool doNotOpenDataBoundText = true, bool? isEditingTemplate = null)
         {
             if (lineNumber < 0)
                 return null;

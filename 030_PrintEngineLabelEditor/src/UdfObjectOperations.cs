@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using PE.Common.Framework.Extensions;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.DataProviders;
 using PrintEngine.LabelPartsDB;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using PrintEngine.Common.Framework.Extensions;
-using PrintEngine.LabelEditor.Common;
 using PrintEngine.LabelEditor.Shapes;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Renderers;
@@ -155,7 +154,7 @@ namespace PrintEngine.LabelEditor
             {
                 // A release outside the allowed zone discards the preview without creating a
                 // shape.
-                CurrentLabel.RemoveVisualFromLabel(ShapePreview);
+                CurrentLabel.RemoveVisualFromLabel(ShapePreview as UIElement);
             }
             
             AllowCurrentLabelToChange = true;

@@ -18,6 +18,16 @@ namespace PrintEngine.LabelEditor
 
         Height,
 
-        Both
+        Both,
+
+        // The names the hosts and previews use for the same directions. Unset (nothing requested
+        // yet) is None.
+        Unset = None,
+        DoNotZoomToFitWindow = None,
+        Horizontal = Width,
+        FitAcross = Width,
+        Vertical = Height,
+        FitDown = Height,
+        BothVertAndHoriz = Both
     }
 }

@@ -79,6 +79,16 @@ namespace PrintEngine.BarcodeLibrary
     }
 
     /// <summary>
+    /// The data starts or ends with characters the symbology does not take there (Codabar's start
+    /// and stop characters). Callers catch it beside EncodingException, so it is not one.
+    /// </summary>
+    [Serializable]
+    public class InvalidStartEndCharactersException : Exception
+    {
+        public InvalidStartEndCharactersException(string message) : base(message) { }
+    }
+
+    /// <summary>
     /// Whether a barcode's data and size can be printed.
     /// </summary>
     public enum BarcodeStatus

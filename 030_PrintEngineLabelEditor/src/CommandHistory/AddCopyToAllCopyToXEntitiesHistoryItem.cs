@@ -42,10 +42,10 @@ namespace PrintEngine.LabelEditor.CommandHistory
 
                     // An entity with no copy set id is not part of a copy set, so the whole step
                     // stops here.
-                    if (!_copiedEntity.GetObjectCopiedId(ref objectCopiedId))
+                    if (!_copiedEntity.GetObjectCopiedId(out objectCopiedId))
                         return;
 
-                    if (_copiedEntity.GetObjectCopiedLayoutType(ref layoutType))
+                    if (_copiedEntity.GetObjectCopiedLayoutType(out layoutType))
                         isIncrementAsYouCopy = layoutType == ObjectCopyLayoutType.Increment_As_You_Copy.ToString();
 
                     // Get Related LabelContents

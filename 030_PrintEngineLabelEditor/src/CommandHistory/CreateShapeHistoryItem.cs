@@ -20,7 +20,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
         readonly bool _isLineMode;
         readonly int[] _affectedLabels;
 
-        public CreateShapeHistoryItem(bool isLineMode, Region region, EntityBase labelEntity, int labelNumber, Guid? zoneID, bool replaceWithEmpty = true)
+        public CreateShapeHistoryItem(bool isLineMode, Region region, EntityBase labelEntity, int labelNumber, Guid? zoneID = null, bool replaceWithEmpty = true)
         {
             _isLineMode = isLineMode;
             _createdEntities = new[] { new CreatedEntity(region, labelEntity, labelNumber, zoneID, replaceWithEmpty) };

@@ -49,7 +49,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
             _labelEntityId = labelEntity.ID;
         }
 
-        public CreatedEntity(Region region, EntityBase labelEntity, int labelNumber, Guid? zoneId)
+        public CreatedEntity(Region region, EntityBase labelEntity, int labelNumber, Guid? zoneId = null)
         {
             _region = region;
             _labelEntity = labelEntity;

@@ -25,8 +25,8 @@ namespace PrintEngine.LabelEditor.CommandHistory
         readonly bool _deleteDuplicateLines;
 
         public DeleteSelectionHistoryItem(
-            EntityBase labelEntity, Region region, int labelNumber, Guid? zoneId,
-            int? lineNumberOfLastOriginalText, bool replaceWithEmpty = true)
+            EntityBase labelEntity, Region region, int labelNumber, Guid? zoneId = null,
+            int? lineNumberOfLastOriginalText = null, bool replaceWithEmpty = true)
         {
             _deletedEntities = new[] { new DeletedEntity(labelEntity, region, labelNumber, zoneId, lineNumberOfLastOriginalText, replaceWithEmpty) };
             _deleteDuplicateLines = true;

@@ -1,5 +1,3 @@
-using LabelEditor.Extensions;
-using LabelEditor.Model;
 using PrintEngine.Renderers;
 using PrintEngine.UDF;
 using System.Linq;

@@ -83,7 +83,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
                         zc.UpdateWiremarkLinkedEntitiesText(rte);
                     }
 
-                    this.EditorSurface.NotifyShapesOfPropertyChange(rte);
+                    this.EditorSurface.NotifyShapesOfPropertyChange(new[] { rte });
                     // Lines are added or removed to fit the restored text before ArrangeTextItems
                     // lays them out.
                     zc.AddRemoveLinesToStackedText(false);
@@ -115,7 +115,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
                         zc.UpdateWiremarkLinkedEntitiesText(rte);
                     }
 
-                    this.EditorSurface.NotifyShapesOfPropertyChange(rte);
+                    this.EditorSurface.NotifyShapesOfPropertyChange(new[] { rte });
                     zc.AddRemoveLinesToStackedText(false);
                     zc.ArrangeTextItems();
                     this.EditorSurface.NotifyShapesOfPropertyChange(zc.LabelEntities);

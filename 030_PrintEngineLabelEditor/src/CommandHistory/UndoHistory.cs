@@ -88,6 +88,10 @@ namespace PrintEngine.LabelEditor.CommandHistory
                 // Each item is undone before it moves to the redo stack; if Undo throws, the item
                 // is lost from both stacks and no notification is raised.
                 item.Undo();
+                if (isUndoSelection)
+                {
+                    this.SelectEntities(item, ActionType.Undo);
+                }
                 this.redoStack.Push(item);
 
                 if (result != null)
@@ -119,6 +123,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
             {
                 IHistoryItem item = this.redoStack.Pop();
                 item.Redo();
+                this.SelectEntities(item, ActionType.Redo);
                 this.undoStack.Push(item);
 
                 if (result != null)
@@ -273,9 +278,9 @@ namespace PrintEngine.LabelEditor.CommandHistory
 
                 foreach (var labelContent in entity.Contents)
                 {
-                    // In padded view, or when there is one label at most, every label is selected;
+                    // In the multiple (grid) view, or when there is one label at most, every label is selected;
                     // otherwise only the lowest.
-                    if (editorSurface.ViewType == ViewType.Padded || labelSurfaces.Count() <= 1 || labelContent.LabelNumber == labelSurfaces.First())
+                    if (editorSurface.ViewType == EditorSurfaceViewType.Multiple || labelSurfaces.Count() <= 1 || labelContent.LabelNumber == labelSurfaces.First())
                     {
                         editorSurface.SelectLabelSurface(labelContent.LabelNumber);
                         editorSurface.SelectShapeOnLabel(entity.ID, labelContent.LabelNumber);

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using PrintEngine.UDF;
-using PrintEngine.UDF.Barcodes;
 
 namespace PrintEngine.LabelEditor.CommandHistory
 {

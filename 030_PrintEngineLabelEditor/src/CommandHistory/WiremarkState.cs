@@ -1,6 +1,4 @@
 using PrintEngine.LabelEditor;
-using PrintEngine.LabelEditor.Extensions;
-using PrintEngine.LabelEditor.PropertyManagement;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
 using System.Collections.Generic;

@@ -377,7 +377,7 @@ namespace PrintEngine.LabelEditor.Utility_Classes
                     color = _defaultColor;
                 }
             }
-            else if (editorSurface.SelectionProperties.LabelProperties.ColorType == ColorType.Alternate)
+            else if (editorSurface.SelectionProperties.LabelProperties.ColorType == ColorType.AlternateColor)
             {
                 if (!color.HasValue || !_alternateColors.Contains(color.Value))
                 {

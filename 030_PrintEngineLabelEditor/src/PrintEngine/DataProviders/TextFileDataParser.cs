@@ -112,6 +112,7 @@ namespace PrintEngine.DataProviders
                     doubleQuoteStarted = false;
                     isInsideDoubleQuote = false;
                     isLeadingSpace = true;
+                    continue;
                 }
 
                 if(!bError)
