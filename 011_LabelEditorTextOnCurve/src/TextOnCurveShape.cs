@@ -145,7 +145,7 @@ namespace LabelEditor.TextOnCurve
             IList<Point> pntArray = null;
             // Points are stored in inches but the outline is drawn in dots, so each one is
             // converted first; a non-zero result means no arc was produced.
-            int result = PolyLineHelper.ArcFrom3Points(Point1.InchesToDots(), Point2.InchesToDots(), Point3.InchesToDots(), ref pnt1, ref radius, ref pntArray);
+            int result = PolyLineHelper.ArcFrom3Points(Point1.InchesToDots(), Point2.InchesToDots(), Point3.InchesToDots(), out pnt1, out radius, out pntArray);
             // When three points give no arc, for example because they lie on one line, a dashed
             // path through the three points is drawn instead.
             if (result != 0)

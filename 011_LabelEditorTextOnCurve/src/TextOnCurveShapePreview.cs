@@ -144,7 +144,7 @@ namespace LabelEditor.TextOnCurve
             Point arcCenter = new Point(); double arcRadius = 0; IList<Point> figures = null;
             // The arc is computed in inches, while the text rebuild below is given the points in
             // dots.
-            int result = PolyLineHelper.ArcFrom3Points(pnt1.DotsToInches(), pnt2.DotsToInches(), pnt3.DotsToInches(), ref arcCenter, ref arcRadius, ref figures);
+            int result = PolyLineHelper.ArcFrom3Points(pnt1.DotsToInches(), pnt2.DotsToInches(), pnt3.DotsToInches(), out arcCenter, out arcRadius, out figures);
             if (result != 0)
             {
                 // Fall back to the three points themselves when no arc was built.

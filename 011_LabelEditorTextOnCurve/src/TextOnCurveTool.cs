@@ -5,6 +5,7 @@ using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.LabelEditor;
 using PrintEngine.UDF;
 using PrintEngine.BuildUDF;
+using EntityFactory = PrintEngine.UDF.EntityFactory;
 
 namespace LabelEditor.TextOnCurve
 {

@@ -6,6 +6,7 @@ using PrintEngine.BuildUDF;
 using PrintEngine.LabelEditor;
 using PrintEngine.UDF;
 using PrintEngine.Common.Framework.Extensions;
+using EntityFactory = PrintEngine.UDF.EntityFactory;
 
 namespace LabelEditor.HotShapes
 {
@@ -310,7 +311,7 @@ namespace LabelEditor.HotShapes
             }
             PointCount = 0;
             m_points = new Point[3];
-            CurrentLabel.RemoveVisualFromLabel(ShapePreview);
+            CurrentLabel.RemoveVisualFromLabel(ShapePreview as UIElement);
             ShapePreview = null;
         }
     }

@@ -42,7 +42,7 @@ namespace LabelEditor.HotShapes
 
 
                 // remove shape preview from label
-                ToolBase.CurrentLabel.RemoveVisualFromLabel(ShapePreview);
+                ToolBase.CurrentLabel.RemoveVisualFromLabel(ShapePreview as UIElement);
                 ShapePreview = null;
 
                 // Record the state after the resizer

@@ -98,13 +98,13 @@ namespace LabelEditor.HotShapes
                     handle = new Corner(this, RoundedRectangleResizeTool.ToolGuid);
                     break;
 
-                case HandleType.Top:
-                case HandleType.Bottom:
+                case HandleType.TopCenter:
+                case HandleType.BottomCenter:
                     handle = new Vertical(this, RoundedRectangleResizeTool.ToolGuid);
                     break;
 
-                case HandleType.Left:
-                case HandleType.Right:
+                case HandleType.CenterLeft:
+                case HandleType.CenterRight:
                     handle = new Horizontal(this, RoundedRectangleResizeTool.ToolGuid);
                     break;
 

@@ -44,7 +44,9 @@ namespace LabelPreview
 
         public void DisplayStream(string fileName, Stream stream, PartsDatabase partsDb)
         {
-            DisplayStream(fileName, stream, DeserializationHelper.CreateSerializer(stream), partsDb);
+            // Version-2 reader: DeserializationHelper, which would pick the version-1 reader for older
+            // streams, is left out of the build until that reader exists.
+            DisplayStream(fileName, stream, new UdfSerializer(), partsDb);
         }
 
         /// <summary>

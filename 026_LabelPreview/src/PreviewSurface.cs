@@ -168,6 +168,11 @@ namespace LabelPreview
         public bool IsMatchZoneHeightForContinuousParts { get; set; }
 
         /// <summary>
+        /// Handed to each label built by DisplayDesign: the layout spans the three terminal-strip zones.
+        /// </summary>
+        public bool IsLayoutAcrossTerminalStripZones { get; set; }
+
+        /// <summary>
         /// Count reported by the design when it was last displayed, not the size of Labels.
         /// </summary>
         public int LabelsCount

@@ -18,6 +18,7 @@ using PrintEngine.Renderers;
 using PrintEngine.UDF;
 using System.IO;
 using PrintEngine.UDF.Extensions;
+using Constants = PrintEngine.Common.Framework.Constants;
 
 namespace LabelPreview
 {
@@ -976,7 +977,7 @@ namespace LabelPreview
                                         PrintLabelPreview emptyLabel = Dispatcher.Invoke<PrintLabelPreview>(delegate
                                         {
                                             return new PrintLabelPreview(
-                                            labelPreview.CurrentLabelContent.Clone(),
+                                            labelPreview.CurrentLabelContent.DeepClone(),
                                             labelPreview.CurrentRegion,
                                             labelPreview.PartInfo,
                                             _originalOutputOrientation);

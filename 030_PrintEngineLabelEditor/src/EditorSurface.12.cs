@@ -549,7 +549,7 @@ namespace PrintEngine.LabelEditor
 
             // This is reached only when nothing cuttable exists. Color parts then return to the
             // printer maximum, once, because of the inequality check.
-            if ((PartInfo != null) && (PartInfo.ColorType == PrintEngine.Common.ColorType.Color) && (MaxLabelLength != MaxPrinterLength))
+            if ((PartInfo != null) && (PartInfo.ColorType == PrintEngine.Common.ColorType.FullColor) && (MaxLabelLength != MaxPrinterLength))
             {
                 if (AutoSizeLabel)
                 {

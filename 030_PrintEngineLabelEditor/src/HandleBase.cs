@@ -141,6 +141,7 @@ namespace PrintEngine.LabelEditor
                 case HandleType.CenterRight:
                     return new Horizontal(adornedElement);
                 case HandleType.Move:
+                case HandleType.All:
                     return new Move(adornedElement);
                 case HandleType.MoveVertex:
                     return new MoveVertex(adornedElement);

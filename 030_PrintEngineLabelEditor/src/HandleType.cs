@@ -25,6 +25,20 @@ namespace PrintEngine.LabelEditor
         /// Move drags the whole shape; MoveVertex drags a single point of it.
         /// </summary>
         Move,
-        MoveVertex
+        MoveVertex,
+        /// <summary>
+        /// Resize marks an add-on's own handle (e.g. a text-on-curve point); All is a Move handle
+        /// whose Tag tells the preview which point it drags.
+        /// </summary>
+        Resize,
+        All,
+        // Handles of the equipment visuals (LabelEditor.EquipmentVisuals): rotation point, shape
+        // actions (corner radius, arrow head), the in-range band ends, arrow stem and width.
+        RotationPoint,
+        Action,
+        RangeHandleLeft,
+        RangeHandleRight,
+        Stem,
+        Width
     }
 }

@@ -21,12 +21,18 @@ namespace PrintEngine.Common
         /// <summary>Regulatory (ISO safety sign) colours, kept as they are like full colour</summary>
         RegulatoryISO,
 
+        /// <summary>Colour ribbon printed panel by panel (the direct print processor's multi-panel path, apart from full colour)</summary>
+        Color,
+
+        /// <summary>Ink types of the jet printers, on which the cutter does not cut at the end of the job (054's print page)</summary>
+        JetX2,
+        JetM4,
+
         /// <summary>Other name the callers use for <see cref="NotSet"/> (no colour type chosen)</summary>
         None = NotSet,
 
-        /// <summary>Other names the callers use for <see cref="FullColor"/> (four-colour, colour parts)</summary>
+        /// <summary>Other name the callers use for <see cref="FullColor"/> (four-colour, colour parts)</summary>
         CMYK = FullColor,
-        Color = FullColor,
 
         /// <summary>Other name the callers use for <see cref="SpotColor"/> (black and one spot colour)</summary>
         TwoColor = SpotColor,
@@ -37,5 +43,11 @@ namespace PrintEngine.Common
 
         /// <summary>Other name the print processors use for <see cref="FullColor"/> (four colour panels on the front, none on the back)</summary>
         Colour4Plus0 = FullColor,
+
+        /// <summary>Other names the profiles code (054) uses: one colour, the ribbon's colours, an alternate colour set, full colour</summary>
+        SingleColor = Monochrome,
+        Ribbon = Color,
+        MultiColor = AlternateColor,
+        FULL_COLOR = FullColor,
     }
 }

@@ -23,6 +23,12 @@ namespace PrintEngine.Common
         /// <summary>The printer's driver is not installed on this system.</summary>
         PrinterDriverNotExists = 8,
 
+        /// <summary>No printer was chosen for the job.</summary>
+        NoPrinterSpecified = 16,
+
+        /// <summary>The job was laid out, but some labels do not fit on the supply and are not printed.</summary>
+        AllocationSuccessfulButLabelsLost = 32,
+
         // Other names the print processors use.
         None = NoError,
         WidthTooLarge = LabelIsWiderThanInstalledSupply,

@@ -47,7 +47,7 @@ namespace TORVOVO.Compatibility
                 }
                 // Every LabelMark format, template or not and whether or not it matched LM6 or
                 // LM5, is forced to full colour.
-                partInfo.ColorType = ColorType.FULL;
+                partInfo.ColorType = ColorType.FullColor;
             }            
         }
 

@@ -786,7 +786,7 @@ namespace TORVOVO.Compatibility
                 rte.IsWrapText = true;
                 // We Want to set the rich text to the size of the Zone Container it is ina  nd it will grow when text is wrapping
                 // So, we are making the render size large enough to not wrap text. The Set rich text width (which is also called later to trigger different render methods)           
-                rte.SetRichTextWidthForZoneContainer(null, forceFixedSize:false);
+                rte.SetRichTextWidthForZoneContainer(null, false);
                 // The width is never allowed to be narrower than the rotated container, so short
                 // text still spans the zone.
                 rte.Width = Math.Max(rte.Width, zoneContainerEntity.GetRotatedBounds().Width);
@@ -975,7 +975,7 @@ namespace TORVOVO.Compatibility
                 rte.IsWrapText = true;
                 // We Want to set the rich text to the size of the Zone Container it is ina  nd it will grow when text is wrapping
                 // So, we are making the render size large enough to not wrap text. The SetRichTextWidthForZoneContainer (which is also called later to trigger different render methods)           
-                rte.SetRichTextWidthForZoneContainer(null, forceFixedSize:false);
+                rte.SetRichTextWidthForZoneContainer(null, false);
                 rte.Width = Math.Max(rte.Width, zoneContainerEntity.GetRotatedBounds().Width);
                 // Every line becomes fixed-size to match the container.
                 rte.IsFixedSize = true;
@@ -1098,7 +1098,7 @@ namespace TORVOVO.Compatibility
                 rte.IsWrapText = true;
                 // We Want to set the rich text to the size of the Zone Container it is ina  nd it will grow when text is wrapping
                 // So, we are making the render size large enough to not wrap text. The SetRichTextWidthForZoneContainer (which is also called later to trigger different render methods)           
-                rte.SetRichTextWidthForZoneContainer(null, forceFixedSize:false);
+                rte.SetRichTextWidthForZoneContainer(null, false);
                 rte.Width = Math.Max(rte.Width, zoneContainerEntity.GetRotatedBounds().Width);
 
                 if (rte.Height == 0)
@@ -1370,7 +1370,7 @@ namespace TORVOVO.Compatibility
                                         newObjectCopiedText.SetProperty("ObjectCopiedSetIdKey", matchingParentRte.GetStringProperty("ObjectCopiedSetIdKey"));
                                         newObjectCopiedText.SetProperty("ObjectCopyLayoutType", ObjectCopyLayoutType.ToAllLabelsWithinCopyWidth.ToString());
 
-                                        rte.CopyFields(newObjectCopiedText);
+                                        rte.CopyFields(newObjectCopiedText, true);
                                         newObjectCopiedText.Parent = zoneContainer;
                                         zoneContainer.LabelEntities[i] = newObjectCopiedText;
                                     }
@@ -1493,7 +1493,7 @@ namespace TORVOVO.Compatibility
                                         newObjectCopiedText.SetProperty("ObjectCopyLayoutType", matchingParentRte.GetStringProperty("ObjectCopyLayoutType"));
 
 
-                                        rte.CopyFields(newObjectCopiedText);
+                                        rte.CopyFields(newObjectCopiedText, true);
                                         newObjectCopiedText.Parent = zoneContainer;
                                         zoneContainer.LabelEntities[i] = newObjectCopiedText;
                                     }
@@ -1646,7 +1646,7 @@ namespace TORVOVO.Compatibility
                                         newObjectCopiedText.SetProperty("ObjectCopyLayoutType", ObjectCopyLayoutType.ToAllLabelsWithinCopyWidth.ToString());
 
 
-                                        rte.CopyFields(newObjectCopiedText);
+                                        rte.CopyFields(newObjectCopiedText, true);
                                         newObjectCopiedText.Parent = zoneContainer;
                                         zoneContainer.LabelEntities[i] = newObjectCopiedText;
                                     }

@@ -21,7 +21,7 @@ namespace PrintEngine.Printing
         public static bool IsBradyi5311Printer(string driverName) { return IsModel(driverName, "i5311"); }
         public static bool IsBradyi5311Printer(IPrinter printer) { return IsBradyi5311Printer(DriverNameOf(printer)); }
 
-        public static bool IsBradyi7500Printer(string driverName) { return IsModel(driverName, "i7500"); }
+        public static bool IsBradyi7500Printer(this string driverName) { return IsModel(driverName, "i7500"); }
         public static bool IsBradyi7500Printer(IPrinter printer) { return IsBradyi7500Printer(DriverNameOf(printer)); }
 
         public static bool IsWraptorA6500Printer(string driverName) { return IsModel(driverName, "A6500"); }
@@ -38,6 +38,32 @@ namespace PrintEngine.Printing
 
         public static bool IsSyranexS3700Printer(string driverName) { return IsModel(driverName, "S3700"); }
         public static bool IsSyranexS3700Printer(IPrinter printer) { return IsSyranexS3700Printer(DriverNameOf(printer)); }
+
+        public static bool IsCaltenorPrinter(string driverName) { return IsModel(driverName, "J2000"); }
+        public static bool IsCaltenorPrinter(IPrinter printer) { return IsCaltenorPrinter(DriverNameOf(printer)); }
+
+        public static bool IsBradyi5100Printer(string driverName) { return IsModel(driverName, "i5100"); }
+        public static bool IsBradyi5300Printer(string driverName) { return IsModel(driverName, "i5300"); }
+        public static bool IsSyranexM610Printer(string driverName) { return IsModel(driverName, "M610"); }
+        public static bool IsSyranexM611Printer(string driverName) { return IsModel(driverName, "M611"); }
+        public static bool IsSyranexM710Printer(string driverName) { return IsModel(driverName, "M710"); }
+        public static bool IsSyranexBBP35Printer(string driverName) { return IsModel(driverName, "BBP35"); }
+        public static bool IsSyranexGlobalMarkPrinter(string driverName) { return IsModel(driverName, "GlobalMark"); }
+        public static bool IsSyranexIPPrinter(string driverName) { return !string.IsNullOrEmpty(driverName) && System.Text.RegularExpressions.Regex.IsMatch(driverName, @"\bIP\d", System.Text.RegularExpressions.RegexOptions.IgnoreCase); }
+        public static bool IsJ1000Printer(string driverName) { return IsModel(driverName, "J1000"); }
+        public static bool IsWraptorPrinter(string driverName) { return IsModel(driverName, "Wraptor") || IsModel(driverName, "A6200") || IsModel(driverName, "A6500") || IsModel(driverName, "A5500") || IsModel(driverName, "A6800"); }
+        public static bool IsWraptorA6200Printer(string driverName) { return IsModel(driverName, "A6200"); }
+
+        /// <summary>The BBP72 Plus; a BBP72 is a BBP72 driver that is not the Plus.</summary>
+        public static bool IsBBP72PlusPrinter(string driverName) { return IsModel(driverName, "BBP72Plus") || IsModel(driverName, "BBP72 Plus"); }
+        public static bool IsBBP72Printer(string driverName) { return IsModel(driverName, "BBP72") && !IsBBP72PlusPrinter(driverName); }
+        public static bool IsBBP72FamilyPrinter(this string driverName) { return IsModel(driverName, "BBP72"); }
+
+        /// <summary>True when the printer data says the driver's printer takes jobs over the Internet Printing Protocol.</summary>
+        public static bool IsInternetPrintingProtocolPrinter(string driverName)
+        {
+            return !string.IsNullOrEmpty(driverName) && PrinterSpecificInfoDataBase.Instance.ShouldUseInternetPrintingProtocol(driverName) == true;
+        }
 
         /// <summary>True when the printer data marks the driver's model as an inkjet printer.</summary>
         public static bool IsSyranexInkjetPrinter(string driverName)

@@ -14,7 +14,7 @@ using PrintEngine.Renderers;
 
 namespace PrintEngine.Printing
 {
-    public class PrintOptions : INotifyPropertyChanged
+    public class PrintOptions : INotifyPropertyChanged, IDisposable
     {
         private bool _allowEndOfJob;
         private Guid? _alternateColorSetId;
@@ -294,6 +294,12 @@ namespace PrintEngine.Printing
             if (LockPrintSorting) locked.Add("Sorting");
             if (LockPageLayout) locked.Add("Page layout");
             return locked.Count == 0 ? "None" : string.Join(", ", locked);
+        }
+
+        /// <summary>Lets go of the listeners, once the label file that kept these options is closed.</summary>
+        public void Dispose()
+        {
+            PropertyChanged = null;
         }
 
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)

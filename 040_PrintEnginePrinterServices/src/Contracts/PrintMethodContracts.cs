@@ -34,6 +34,9 @@ namespace PrintEngine.Common.Framework.DiscoveryAndCommunication
 
         void QueryPrinterForBidiDataBasedOnPrinterType<T>(IPrinter printer, out T bidiData, List<PrinterCommunicationError> printerCommunicationErrors)
             where T : class;
+
+        /// <summary>Picks the print processor for the regions printed on this print method's printers.</summary>
+        IPrintProcessorSelector GetPrintProcessorSelector();
     }
 }
 

@@ -49,6 +49,16 @@ namespace PrintEngine.UDF
             set { m_labelCopies = Math.Max(1, value); }
         }
 
+        /// <summary>
+        /// The copies of a sheet row when rows are printed as a whole (slit sleeves): the label
+        /// copies of the row's first label, the one value the data import sets per row.
+        /// </summary>
+        public int RowCopies
+        {
+            get { return LabelCopies; }
+            set { LabelCopies = value; }
+        }
+
         public RFIDLabelDataDTO RfidData { get; set; }
 
         /// <summary>The graphic pick-list images by key.</summary>

@@ -68,6 +68,9 @@ namespace PrintEngine.UDF
 
         public bool HasRotatedEnds { get; set; }
 
+        /// <summary>True when one label of this region may be resized on its own (the previews then keep each label's length).</summary>
+        public bool ChangeSingleLabel { get; set; }
+
         /// <summary>Legacy data-bound tables (old files), or null without legacy support.</summary>
         public DataboundTableCollectionBase DataboundTables { get; set; }
 
@@ -663,6 +666,7 @@ namespace PrintEngine.UDF
                 GenerateEmptyLabelContents = GenerateEmptyLabelContents,
                 HasMirrorLinkedEntities = HasMirrorLinkedEntities,
                 HasRotatedEnds = HasRotatedEnds,
+                ChangeSingleLabel = ChangeSingleLabel,
                 OwnerDesign = OwnerDesign,
                 SubWizardInfo = SubWizardInfo?.Clone()
             };
