@@ -25,9 +25,18 @@ namespace PrintEngine.UDF.Logic
         /// </summary>
         NewDynamicLabelAdded = 6,
         /// <summary>
+        /// LineMode builds the sample for a line-mode label; DontUse asks for no particular
+        /// handling. Like Default, both copy the nearest content numbered below the one needed.
+        /// </summary>
+        LineMode = 7,
+        DontUse = 8,
+        /// <summary>
         /// Other name the callers use for Default: based on the label given as fromLabelNumber,
         /// else on the nearest one below.
         /// </summary>
         BasedOnLabelN = Default,
+        /// <summary>Other names the layout managers (054) use: contents that follow a profile, and those that don't.</summary>
+        AlwaysSpooled = Linked,
+        AlwaysSingle = NotLinked,
     }
 }

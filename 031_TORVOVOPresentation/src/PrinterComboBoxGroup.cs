@@ -22,5 +22,16 @@ namespace TORVOVO.Presentation
 		/// Text signaling the user that they don't have any printer.
 		/// </summary>
 		NoPrinter,
+		/// <summary>
+		/// Print-management entries; no printer of this list is put in this group.
+		/// </summary>
+		PMA,
+		/// <summary>
+		/// Names the print page and the batch print app read the groups under: the Syranex printers
+		/// that are there (online), and the other printers installed on the PC.
+		/// </summary>
+		Physical = MyPrinters,
+		InstalledPrinters = MyPrinters,
+		OnlineNonSyranex = MySystemPrinters,
 	};
 }

@@ -16,5 +16,17 @@ namespace TORVOVO.Presentation
 		/// Used when we haven't checked the status of the printer.
 		/// </summary>
 		Unknown,
+		/// <summary>
+		/// The printer is online but printing.
+		/// </summary>
+		Busy,
+		/// <summary>
+		/// Names the print page and the batch print app read the same states under: a printer that
+		/// is online is ready and available, one that is missing or offline is not found.
+		/// </summary>
+		Ready = Online,
+		IsAvailable = Online,
+		Ok = Online,
+		NotFound = Offline,
 	};
 }

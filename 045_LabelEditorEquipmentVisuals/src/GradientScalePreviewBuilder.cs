@@ -14,7 +14,7 @@ namespace LabelEditor.EquipmentVisuals
         {
             var builder = new GradientScaleBuilder(new GradientScalePropertyAdapter((GroupEntity)entity));
 
-            builder.Build(setNewValueIntoSourceObject: true);
+            builder.Build(normalizeInRangeIndicator: true, buildForPrinting: false);
         }
     }
 }

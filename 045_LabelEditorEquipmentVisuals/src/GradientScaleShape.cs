@@ -75,7 +75,7 @@ namespace LabelEditor.EquipmentVisuals
                 // A resize factor of 1 on both axes means nothing is being stretched, so only then
                 // are the preview's dynamic properties copied over before the bands are scaled.
                 if (gaugeEntity != null && shapePreview != null && resizeX == 1 && resizeY == 1)
-                    gaugeEntity.DynamicProperties = shapePreview.LabelEntity.DynamicProperties;
+                    gaugeEntity.DynamicProperties = ((EntityWithDynamicProperties)shapePreview.LabelEntity).DynamicProperties;
                 var gaugeStretchSize = 1D;
                 // The long side decides the scale direction; if it switches between width and
                 // height, the new long side is divided by the old long side instead of applying
@@ -113,7 +113,7 @@ namespace LabelEditor.EquipmentVisuals
             {
                 var gaugeEntity = LabelEntity.LabelEntity;
                 if (gaugeEntity != null && shapePreview != null)
-                    gaugeEntity.DynamicProperties = shapePreview.LabelEntity.DynamicProperties;
+                    gaugeEntity.DynamicProperties = ((EntityWithDynamicProperties)shapePreview.LabelEntity).DynamicProperties;
                 // The bands must fit within the longer of the two new dimensions.
                 var gaugeStretchSize = height;
 

@@ -21,7 +21,7 @@ namespace LabelEditor.EquipmentVisuals
         /// <summary>
         /// Wraps the routed event so handlers attach through the WPF element.
         /// </summary>
-        public event EventHandler<PromptForCircleGaugeEventArgs> PromptForMagnehelicGauge
+        public event EventHandler<PromptForMagnehelicGaugeEventArgs> PromptForMagnehelicGauge
         {
             add
             {
@@ -124,10 +124,7 @@ namespace LabelEditor.EquipmentVisuals
             return !e.CancelCreation;
         }
 
-        /// <summary>
-        /// The owner type given in registration is NewCircleGaugeShape, not this class.
-        /// </summary>
-        public static readonly RoutedEvent PromptForMagnehelicGaugeEvent = EventManager.RegisterRoutedEvent(nameof(PromptForMagnehelicGaugeEvent), RoutingStrategy.Bubble, typeof(EventHandler<PromptForCircleGaugeEventArgs>), typeof(NewCircleGaugeShape));
+        public static readonly RoutedEvent PromptForMagnehelicGaugeEvent = EventManager.RegisterRoutedEvent(nameof(PromptForMagnehelicGaugeEvent), RoutingStrategy.Bubble, typeof(EventHandler<PromptForMagnehelicGaugeEventArgs>), typeof(MagnehelicGaugeShape));
 
     }
 }

@@ -1,6 +1,7 @@
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.Common.Framework.Renderers;
 using PrintEngine.Renderers;
+using PrintEngine.LabelEditor;
 using PrintEngine.UDF;
 using System.Linq;
 using System.Windows;

@@ -17,7 +17,7 @@ namespace LabelEditor.EquipmentVisuals
 			{
 				adapter.BackColor = System.Windows.Media.Colors.White;
 			}
-			// Builds without normalising; what the true argument means is not shown here.
+			// Builds without normalising, as for printing (with the bleed past a cut line).
 			RotationalArrowBuilder.BuildEntityWithoutNormalization(adapter, true);
 		}
 	}

@@ -190,7 +190,7 @@ namespace LabelEditor.EquipmentVisuals
             // drift off the arc.
             var bounds = BoundsInDots;
             Point rotationCenter = bounds.GetCenter();
-            if (LabelEntity is object && LabelEntity.RotationAnchor == PositionPoint.Corner)
+            if (LabelEntity is object && LabelEntity.RotationAnchor == PositionPoint.TopLeft)
                 rotationCenter = bounds.TopLeft;
 
             RotateTransform rotation = new RotateTransform(Rotation, rotationCenter.X, rotationCenter.Y);
@@ -255,7 +255,7 @@ namespace LabelEditor.EquipmentVisuals
 
             var bounds = BoundsInDots;
             Point rotationCenter = bounds.GetCenter();
-            if (LabelEntity is object && LabelEntity.RotationAnchor == PositionPoint.Corner)
+            if (LabelEntity is object && LabelEntity.RotationAnchor == PositionPoint.TopLeft)
                 rotationCenter = bounds.TopLeft;
 
             RotateTransform rotation = new RotateTransform(Rotation, rotationCenter.X, rotationCenter.Y);

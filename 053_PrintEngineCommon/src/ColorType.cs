@@ -49,5 +49,15 @@ namespace PrintEngine.Common
         Ribbon = Color,
         MultiColor = AlternateColor,
         FULL_COLOR = FullColor,
+
+        /// <summary>Design colour modes of the print page (054): a graphic or a hybrid (graphic and text) label, on which a stored cut option is not applied</summary>
+        Graphic = 9,
+        Hybrid = 10,
+
+        /// <summary>Other names the print page (054) uses: spot and full colour, an alternate colour set, and the standard (full) colours that an alternate set falls back to</summary>
+        Spot = SpotColor,
+        Full = FullColor,
+        Alternate = AlternateColor,
+        Standard = FullColor,
     }
 }

@@ -26,7 +26,7 @@ namespace PrintEngine.Common
         CUT_AT_END_OF_JOB = EndOfJob,
 
         /// <summary>Perforation cut (cut partly through) at the end of the job</summary>
-        PerfCutEndOfJob,
+        PerfCutEndOfJob = CUT_AFTER_EACH_MEDIA + 1,
         /// <summary>Perforation cut after the current index</summary>
         PerfCutAfterIndex,
 

@@ -20,6 +20,10 @@ namespace PrintEngine.Common
         PerfCutAndFullCutAfterIndexAndFullCutAtEnd,
 
         /// <summary>Never cut.</summary>
-        Never
+        Never,
+
+        /// <summary>Other names the print options of the post-print cutters (054) use for <see cref="Never"/>: no perforation cut.</summary>
+        None = Never,
+        NoCutAfterRow = Never
     }
 }

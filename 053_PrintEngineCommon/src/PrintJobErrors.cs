@@ -32,6 +32,12 @@ namespace PrintEngine.Common
         // Other names the print processors use.
         None = NoError,
         WidthTooLarge = LabelIsWiderThanInstalledSupply,
-        HeightTooLarge = LabelIsLongerThanInstalledSupply
+        HeightTooLarge = LabelIsLongerThanInstalledSupply,
+        /// <summary>The print page's (054) name for a label wider than the installed part.</summary>
+        InstalledPartTooSmall = LabelIsWiderThanInstalledSupply,
+        /// <summary>Content longer than a panel of the installed ribbon.</summary>
+        InstalledRibbonTooSmall = 64,
+        /// <summary>Neither the installed part nor the installed ribbon fits the label.</summary>
+        LabelRibbonMismatch = 128
     }
 }

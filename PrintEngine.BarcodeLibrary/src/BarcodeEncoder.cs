@@ -55,6 +55,24 @@ namespace PrintEngine.BarcodeLibrary
         }
 
         /// <summary>
+        /// True when the data can be encoded; otherwise false with the encoding exception in error
+        /// (the form the print page and the batch print app call).
+        /// </summary>
+        public static bool IsValid(BarcodeType barcodeType, string data, ref Exception error)
+        {
+            try
+            {
+                GetEncoder(barcodeType).Encode(data, CheckDigitAlgorithm.None);
+                return true;
+            }
+            catch (EncodingException ex)
+            {
+                error = ex;
+                return false;
+            }
+        }
+
+        /// <summary>
         /// The modulo 10 check digit of a digit string (weights 3 and 1 from the right), as used
         /// by EAN, UPC and ITF-14.
         /// </summary>

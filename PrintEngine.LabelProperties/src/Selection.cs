@@ -94,11 +94,12 @@ namespace PrintEngine.LabelProperties
     /// </summary>
     public class SelectionChangedPropertiesEventArgs : EventArgs
     {
-        public SelectionChangedPropertiesEventArgs(IEnumerable<EntityBase> selectedEntities)
+        public SelectionChangedPropertiesEventArgs(IDictionary<EntityBase, SelectedEntity> selectedEntities)
         {
-            SelectedEntities = selectedEntities.ToList();
+            SelectedEntities = new Dictionary<EntityBase, SelectedEntity>(selectedEntities);
         }
 
-        public IEnumerable<EntityBase> SelectedEntities { get; private set; }
+        /// <summary>The selected entities, each with the labels it is selected on.</summary>
+        public IDictionary<EntityBase, SelectedEntity> SelectedEntities { get; private set; }
     }
 }

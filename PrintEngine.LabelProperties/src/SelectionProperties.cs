@@ -103,7 +103,7 @@ namespace PrintEngine.LabelProperties
             }
             foreach (var holder in Holders)
                 holder.LoadFromEntities(_selectedEntities.Keys);
-            SelectionChangedPropertiesEvent?.Invoke(this, new SelectionChangedPropertiesEventArgs(_selectedEntities.Keys));
+            SelectionChangedPropertiesEvent?.Invoke(this, new SelectionChangedPropertiesEventArgs(_selectedEntities));
         }
 
         /// <summary>

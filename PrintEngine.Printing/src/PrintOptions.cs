@@ -271,6 +271,18 @@ namespace PrintEngine.Printing
             return clone;
         }
 
+        /// <summary>
+        /// Sets each public settable property of <paramref name="target"/> to this one's value, so
+        /// that whatever is bound to the target keeps its instance and sees the new values.
+        /// </summary>
+        public void CopyTo(PrintOptions target)
+        {
+            foreach (var property in typeof(PrintOptions).GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
+            {
+                property.SetValue(target, property.GetValue(this));
+            }
+        }
+
         /// <summary>True when every post-print (finishing) setting equals that of <paramref name="other"/>.</summary>
         public bool ArePostPrintSettingsUnchangedFrom(PrintOptions other)
         {

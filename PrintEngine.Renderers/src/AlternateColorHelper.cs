@@ -49,6 +49,24 @@ namespace PrintEngine.Renderers
             new AlternateColorSet(SKITTLESRYK_ID, "RYK", new[] { Colors.Red, Colors.Yellow, Colors.Black })
         };
 
+        /// <summary>
+        /// True for the printers whose cartridges come in alternate colour sets: the Caltenor
+        /// (J2000), the one printer that the print page maps a cartridge to a set for.
+        /// </summary>
+        public static bool PrinterSupportsAlternateColorSets(string printerDriverName)
+        {
+            return !string.IsNullOrEmpty(printerDriverName) && printerDriverName.IndexOf("J2000", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        /// <summary>
+        /// True when a design of the colour type prints with the alternate colour set of the ID
+        /// its file names: the type is the alternate colour and the ID is a Guid.
+        /// </summary>
+        public static bool UseAlternateColorSet(PrintEngine.Common.ColorType colorType, string alternateColorSetId)
+        {
+            return colorType == PrintEngine.Common.ColorType.AlternateColor && Guid.TryParse(alternateColorSetId, out _);
+        }
+
         /// <summary>The set with the ID, or null when there is none.</summary>
         public static AlternateColorSet GetAlternateColorSetById(Guid id)
         {

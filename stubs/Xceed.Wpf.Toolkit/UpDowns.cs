@@ -259,6 +259,11 @@ namespace Xceed.Wpf.Toolkit.Primitives
             }
 
             SetValidSpinDirection();
+            RaiseValueChangedEvent(oldValue, newValue);
+        }
+
+        protected virtual void RaiseValueChangedEvent(T oldValue, T newValue)
+        {
             RaiseEvent(new RoutedPropertyChangedEventArgs<object>(oldValue, newValue, ValueChangedEvent));
         }
 

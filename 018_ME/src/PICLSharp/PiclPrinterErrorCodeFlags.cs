@@ -17,6 +17,15 @@ namespace PICLSharp
     LeadingEdgeError = 16,
     SubstateStallError = 32,
     SubstrateOutError = 64,
-    HeadOpenError = 128
+    HeadOpenError = 128,
+    // Names the print page (054) reads the same flags under.
+    CUTTER_JAM = CutError,
+    SUBSTRATE_MISMATCH = MediaIsInvalid,
+    SUBSTRATE_NOT_FOUND = SubstrateRemainingOut,
+    BATTERY_LOW = LowPowerError,
+    LEADING_EDGE = LeadingEdgeError,
+    SUBSTRATE_STALL = SubstateStallError,
+    SUBSTRATE_NOT_DETECTED = SubstrateOutError,
+    LOCK_LEVER_OPEN = HeadOpenError,
   }
 }

@@ -1,7 +1,7 @@
-using CymeNia.LabelEditor;
+using PrintEngine.LabelEditor;
 
 // ReSharper disable CheckNamespace
-namespace CymeNia.LabelShapePropertiesControl
+namespace PrintEngine.LabelShapePropertiesControl
 // ReSharper restore CheckNamespace
 {
     public interface IPositionalShapePropertiesControlFactory : IShapePropertiesControlFactory

@@ -1,5 +1,5 @@
 // ReSharper disable CheckNamespace
-namespace CymeNia.LabelShapePropertiesControl
+namespace PrintEngine.LabelShapePropertiesControl
 // ReSharper restore CheckNamespace
 {
     /// <summary>

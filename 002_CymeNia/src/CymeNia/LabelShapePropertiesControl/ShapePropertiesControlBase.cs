@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 // ReSharper disable CheckNamespace
-namespace CymeNia.LabelShapePropertiesControl
+namespace PrintEngine.LabelShapePropertiesControl
 // ReSharper restore CheckNamespace
 {
     /// <summary>

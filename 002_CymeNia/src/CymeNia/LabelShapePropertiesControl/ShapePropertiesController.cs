@@ -4,12 +4,12 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using CymeNia.LabelEditor;
-using CymeNia.LabelProperties;
-using Label = CymeNia.LabelEditor.Label;
+using PrintEngine.LabelEditor;
+using PrintEngine.LabelProperties;
+using Label = PrintEngine.LabelEditor.Label;
 
 // ReSharper disable CheckNamespace
-namespace CymeNia.LabelShapePropertiesControl
+namespace PrintEngine.LabelShapePropertiesControl
 // ReSharper restore CheckNamespace
 {
     /// <summary>
@@ -93,6 +93,8 @@ namespace CymeNia.LabelShapePropertiesControl
             this.ControlledEditorSurface.AddHandler(ShapeBase.MovingFinishedEvent, new RoutedEventHandler(OnShapeMovingFinished));
             this.ControlledEditorSurface.AddHandler(RichTextShape.EditingOpenedEvent, new RoutedEventHandler(OnEditingOpened));
             this.ControlledEditorSurface.AddHandler(BarcodeShape.PromptForBarcodeDataEvent, new RoutedEventHandler(OnEditingOpened));
+            this.ControlledEditorSurface.AddHandler(Label.ShapeRemovingFromLabelEvent, new RoutedEventHandler(OnShapeDeselected));
+            this.ControlledEditorSurface.SelectionProperties.SelectionChangedPropertiesEvent += OnSelectionChanged;
         }
 
         /// <summary>
@@ -153,8 +155,6 @@ namespace CymeNia.LabelShapePropertiesControl
             this.ControlledEditorSurface.RemoveHandler(ShapeBase.MovingFinishedEvent, new RoutedEventHandler(OnShapeMovingFinished));
             this.ControlledEditorSurface.RemoveHandler(RichTextShape.EditingOpenedEvent, new RoutedEventHandler(OnEditingOpened));
             this.ControlledEditorSurface.RemoveHandler(BarcodeShape.PromptForBarcodeDataEvent, new RoutedEventHandler(OnEditingOpened));   
-            // Removing a handler that was never attached is harmless for both routed and CLR
-            // events.
             this.ControlledEditorSurface.SelectionProperties.SelectionChangedPropertiesEvent -= OnSelectionChanged;         
             _disposed = true;
         }

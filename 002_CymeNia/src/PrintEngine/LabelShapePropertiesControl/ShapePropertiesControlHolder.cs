@@ -171,6 +171,14 @@ namespace PrintEngine.LabelShapePropertiesControl
             }
         }
 
+        /// <summary>
+        /// The shape's bounds on the label, turned by its rotation, in dots.
+        /// </summary>
+        protected Rect CalcRotatedBoundsInDots()
+        {
+            return Shape.RotatedBoundsInDots;
+        }
+
         private static EditorSurface FindEditorSurface(UIElement element)
         {
             DependencyObject parent = element;

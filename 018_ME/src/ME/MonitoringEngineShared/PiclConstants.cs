@@ -122,7 +122,9 @@ namespace ME.MonitoringEngineShared
     Printing = 1,
     PrintComplete = 2,
     PrintError = 3,
-    Unknown = 4
+    Unknown = 4,
+    // The name the printer info dialog (054) reads a finished job under.
+    Completed = PrintComplete
   }
 
   public static class AeppConstants

@@ -9,14 +9,22 @@ namespace LabelEditor.EquipmentVisuals
     public enum EndingType
     {
         Interval,
-        Value
+        Value,
+        // The scale ends where its interval count gives out (auto), or at a share of the length.
+        Auto,
+        Ratio,
+        // The equipment-visual shapes' name for Value.
+        EndingValue = Value
     }
 
     /// <summary>Font size of the scale numbers: worked out from the mark spacing, or set by the user.</summary>
     public enum FontSizeType
     {
         Automatic,
-        Custom
+        Custom,
+        // The equipment-visual shapes' names for Automatic and Custom.
+        Calculated = Automatic,
+        FixedSize = Custom
     }
 
     /// <summary>Direction in which the scale numbers count up.</summary>

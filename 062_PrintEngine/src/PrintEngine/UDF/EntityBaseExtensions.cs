@@ -281,6 +281,16 @@ namespace PrintEngine.UDF
             return value;
         }
 
+        /// <summary>
+        /// Sets a string dynamic property (e.g. the mirror link between two entities); an entity
+        /// without dynamic properties keeps none.
+        /// </summary>
+        public static void SetProperty(this EntityBase source, string key, string value)
+        {
+            if (!(source is EntityWithDynamicProperties entity)) return;
+            entity.SetProperty(key, value);
+        }
+
         public static void RemoveDynamicallyGeneratedGraphicErrorStateEnum(this EntityBase source)
         {
             if (!(source is EntityWithDynamicProperties entity)) return;

@@ -166,6 +166,7 @@ namespace PrintEngine.UDF
         TOP_LEFT = TopLeft,
         RightMiddle = MiddleRight,
         Global_Free = Forced,
+        Embedded = Forced,
         /// <summary>No human-readable text.</summary>
         Off = None
     }

@@ -1,12 +1,23 @@
 namespace PrintEngine.PrinterServices.Caltenor
 {
     /// <summary>
-    /// Has the value 2, which the J4000 CartridgeType does not have.
+    /// Has the value 2, which the J4000 CartridgeType does not have. The print page (054) reads the
+    /// installed and the expected cartridge of a colour printer as this type, with the values after 2.
     /// </summary>
     public enum CartridgeType
     {
         Unknown = 0,
         StandardSyranex = 1,
         SkittlesRYK = 2,
+        None,
+        Unsupported,
+        CMYK,
+        Skittles,
+        FullColorOnly,
+        AlternateColorOnly,
+        FourPASS,
+        AITextLabels,
+        ThreeColor,
+        SpotRed,
     }
 }

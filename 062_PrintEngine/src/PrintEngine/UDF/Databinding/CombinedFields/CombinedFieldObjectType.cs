@@ -10,6 +10,8 @@ namespace PrintEngine.UDF.Databinding.CombinedFields
         NewSeparator,
         LineBreak,
         DateTimeField,
-        SpecialChar
+        SpecialChar,
+        BatchNumber,
+        DefaultBarcodeData
     }
 }
