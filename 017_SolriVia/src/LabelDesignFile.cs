@@ -27,6 +27,14 @@ namespace SolriVia
         private const string HeaderKeyPrinterDriverName = "PrinterDriverName";
         private const string HeaderKeyName = "Name";
 
+        // Older design files with data stores deserialize only once legacy data support is registered.
+        static LabelDesignFile()
+        {
+#pragma warning disable 618
+            PrintEngine.UDF.LegacyData.LegacyDataInitializer.InitializeLegacyDataSupport();
+#pragma warning restore 618
+        }
+
 		public Dictionary<string, string> HeaderData { get; protected set; }
 
 		public bool AllowFreeFormText

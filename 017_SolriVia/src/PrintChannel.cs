@@ -127,7 +127,7 @@ namespace SolriVia
             {
                 // With reprints always watch the eventlog
                 steps.Add(new ReprintsWatcherStep(name: "ReprintsWatcher",
-                                                  inlet: stepsInput));
+                                                  outlet: stepsInput));
             }
             else
             {
@@ -140,19 +140,19 @@ namespace SolriVia
             {
                 // Setup to listen to a web socket
                 steps.Add(new WebSocketListenerStep(name: "WebSocketListener",
-                                                    inlet: stepsInput));
+                                                    outlet: stepsInput));
             }
             else
             {
                 steps.Add(new FolderWatcherStep(name: "FolderWatcher",
-                                                inlet: stepsInput));
+                                                outlet: stepsInput));
             }
 
             WorkQueue controlVariablesOutput = new WorkQueue();
             queues.Add(controlVariablesOutput);
             steps.Add(new ApplyControlVariablesStep(name: "ApplyControlVariables",
-                                                    inlet: stepsInput,
-                                                    outlet: controlVariablesOutput));
+                                                    inQueue: stepsInput,
+                                                    outQueue: controlVariablesOutput));
 
             WorkQueue schemeOutput = new WorkQueue();
             queues.Add(schemeOutput);
@@ -164,22 +164,22 @@ namespace SolriVia
             WorkQueue designOutput = new WorkQueue();
             queues.Add(designOutput);
             steps.Add(new GenerateDesignFileStep(name: "GenerateDesign",
-                                                 inlet: schemeOutput,
-                                                 outlet: designOutput));
+                                                 inq: schemeOutput,
+                                                 outq: designOutput));
 
             WorkQueue stepsOutput = new WorkQueue();
             queues.Add(stepsOutput);
             steps.Add(new MapAndApplyStep(name: "MapAndApply",
-                                          inlet: designOutput,
-                                          outlet: stepsOutput));
+                                          inQueue: designOutput,
+                                          outQueue: stepsOutput));
 
             // Kept by the channel so the error handler can push a parent item to print once all of
             // its children have been removed.
             printOutput = new WorkQueue();
             queues.Add(printOutput);
             steps.Add(new PrintLabelsStep(name: "PrintLabels",
-                                          inlet: stepsOutput,
-                                          outlet: printOutput));
+                                          inq: stepsOutput,
+                                          outq: printOutput));
 
             steps.Add(new PrintResultsStep("Results",
                                            inlet: printOutput));
@@ -514,7 +514,7 @@ namespace SolriVia
 
 
             // Every failure raises a Pause trigger; reprint failures add ReprintFailure.
-            var notifyParam = new SharedState.DaServiceLogRecord(step.DisplayNameForReporting, DateTime.Now, NotificationTrigger.Pause | (isReprint ? NotificationTrigger.ReprintFailure : NotificationTrigger.None),
+            var notifyParam = new DaEventViewerRuntime.SharedState.DaServiceLogRecord(step.DisplayNameForReporting, DateTime.Now, NotificationTrigger.Pause | (isReprint ? NotificationTrigger.ReprintFailure : NotificationTrigger.None),
                 _channelNumber, _channelName, _channelGuid, printer, reprintCode, reprintInfo, stackTrace).SerializeToDaServiceBinaryData();
 
             Registrar.GetInstance().SendNotification(errorSb.ToString(), EventLogEntryType.Error, 3000, notifyParam);

@@ -310,7 +310,7 @@ namespace SolriVia
             {
                 var args = new Dictionary<string, object>
                     {
-                        { "IgnoreDriversWithDirectPrintSupport", Framework.IgnoreDriversWithDirectPrintSupport.True }
+                        { "IgnoreDriversWithDirectPrintSupport", PrintEngine.Common.Framework.IgnoreDriversWithDirectPrintSupport.True }
                     };
                 var printers = new Printers();
                 printers.RefreshInstalledPrinters(args);
@@ -476,7 +476,7 @@ namespace SolriVia
 
                 SetColorPrinterMonochromization(driveName, labelDesignFile.UdfDesign);
 
-                var printProcessor = (WpfPrintProcessor)PrintEngine.Printing.PrintProcessorFactory.CreateProcessor(Constants.WpfPrintProcessorID);
+                var printProcessor = (WpfPrintProcessor)PrintEngine.Printing.PrintProcessorFactory.CreateProcessor(PrintEngine.Common.Framework.Constants.WpfPrintProcessorID);
                 using (ManualResetEvent printCompletedEvent = new ManualResetEvent(false))
                 {
                     printProcessor.PrintCompleted += ((sender, cancelled) =>
@@ -617,7 +617,7 @@ namespace SolriVia
         {
             var args = new Dictionary<string, object>
             {
-                { "IgnoreDriversWithDirectPrintSupport", Framework.IgnoreDriversWithDirectPrintSupport.True }
+                { "IgnoreDriversWithDirectPrintSupport", PrintEngine.Common.Framework.IgnoreDriversWithDirectPrintSupport.True }
             };
 
             ChannelConfig cfg = (ChannelConfig)channelConfigBase;
@@ -798,7 +798,7 @@ namespace SolriVia
             }
             string fileName = Path.GetFileNameWithoutExtension(fullpathFilename);
 
-            if (eItemType == WorkItemType.Normal)
+            if (eItemType == WorkItemType.Regular)
             {
                 string printerName = _printerName;
 

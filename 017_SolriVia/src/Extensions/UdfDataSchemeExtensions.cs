@@ -74,7 +74,7 @@ namespace SolriVia.Extensions
                     else
                     {
                         // remove the entity from the label if the database does not have enough columns or rows
-                        region.RemoveLabelEntity(entity);
+                        region.RemoveLabelEntity((EntityBase)entity);
                         entity.RemoveHumanReadableText(); // remove human readable entities
                     }
                 }
