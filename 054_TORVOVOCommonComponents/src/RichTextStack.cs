@@ -6,11 +6,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using Microsoft.Practices.ServiceLocation;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.LabelEditor.CommandHistory;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.LabelProperties;
+using SolriVia;
 
 namespace TORVOVO.Common.Components
 {
