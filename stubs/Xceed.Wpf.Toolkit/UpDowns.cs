@@ -267,6 +267,12 @@ namespace Xceed.Wpf.Toolkit.Primitives
             RaiseEvent(new RoutedPropertyChangedEventArgs<object>(oldValue, newValue, ValueChangedEvent));
         }
 
+        /// <summary>Takes the text typed so far into Value.</summary>
+        protected void CommitInput()
+        {
+            SyncTextAndValueProperties(true, Text);
+        }
+
         /// <summary>Sets Value from the text (or the text from Value); false when the text is no value.</summary>
         protected virtual bool SyncTextAndValueProperties(bool updateValueFromText, string text)
         {

@@ -43,7 +43,13 @@ namespace Telralor.Tests
                 aggregator.GetEvent<HighestNotificationSeverityUpdatedEvent>().Subscribe(s => highest = s);
                 var engine = new PrintEngineService(new SettingsRepo(aggregator), aggregator, new ListedPrinters(), null);
                 var repo = new NotificationRepo();
+                // The service clears the stored alerts at construction, without awaiting it: wait for
+                // that first pass (it ends by publishing NotificationAvailableEvent) before the test's
+                // own alert is stored, or the clear may remove it.
+                var firstPass = new TaskCompletionSource<bool>();
+                aggregator.GetEvent<NotificationAvailableEvent>().Subscribe(() => firstPass.TrySetResult(true));
                 var notifications = new NotificationService(repo, engine, aggregator, null);
+                await Task.WhenAny(firstPass.Task, Task.Delay(TimeSpan.FromSeconds(30)));
                 engine.Printers.Add(Printers.Record("Printer A"));
                 engine.UpdateSelectedPrinter("Printer A");
 
