@@ -98,7 +98,7 @@ namespace TORVOVO.Shell
         LoginState = CreateRandomValue();
         LoginNonce = CreateRandomValue();
 
-        LoginUri = new Uri(new AuthorizeRequest(AuthorizeEndpoint)
+        LoginUri = new Uri(new RequestUrl(AuthorizeEndpoint)
                     .CreateAuthorizeUrl(ClientId,
                                         "id_token token",
                                         "access_token_modified offline_access openid profile email",
@@ -108,12 +108,12 @@ namespace TORVOVO.Shell
                                         responseMode: "form_post"));
 
 
-        LogoutUri = new Uri(new AuthorizeRequest(EndSessionEndpoint)
-                        .Create(new Dictionary<string, string>
+        LogoutUri = new Uri(new RequestUrl(EndSessionEndpoint)
+                        .Create(new Parameters(new Dictionary<string, string>
                         {
                           { "id_token_hint", App.Instance.UserAccountManager.IdentityToken },
                           { "post_logout_redirect_uri", LoginUri.AbsoluteUri }
-                        }));
+                        })));
 
         // Ensure the stock WPF webbrowser proxy is configured, in case the user has selected this proxy method.
         try
@@ -186,7 +186,7 @@ namespace TORVOVO.Shell
           IHTMLElement element = hTMLDocument.getElementById("email");
           if (element != null)
           {
-            var email = element.getAttribute("value");
+            var email = element.getAttribute("value") as string;
             if (!string.IsNullOrWhiteSpace(email))
             {
               // If the account email doesn't match the login email, then the two accounts must be separated since the toolbar

@@ -3,6 +3,8 @@ namespace TORVOVO.Shell
     public enum ProgressTypes
     {
         Installing,
-        Configuring
+        Configuring,
+        Bar,
+        BarAndBlocked
     }
 }

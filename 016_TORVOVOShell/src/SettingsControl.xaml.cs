@@ -406,7 +406,7 @@ namespace TORVOVO.Shell
         {
             using (var dialog = new System.Windows.Forms.FolderBrowserDialog())
             {
-                dialog.Description = Resources.MainShell_SettingsDialog_SelectFolderMessage;
+                dialog.Description = Properties.Resources.MainShell_SettingsDialog_SelectFolderMessage;
                 dialog.SelectedPath = this.DocumentPathTextBox.Text;
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
@@ -503,7 +503,7 @@ namespace TORVOVO.Shell
             // Choosing No cancels the restart; the saved settings apply on the next launch.
             if (this._messageService.Show(
                     null,
-                    Resources.MainShell_SettingsDialog_ChangeLanguageConfirmationMessage,
+                    Properties.Resources.MainShell_SettingsDialog_ChangeLanguageConfirmationMessage,
                     window.Title,
                     MessageBoxButton.YesNo)
                 == MessageBoxResult.No)
@@ -565,8 +565,8 @@ namespace TORVOVO.Shell
             {
                 _messageService.Show(
                    null,
-                   Resources.MainShell_SettingsDialog_InvalidPathMessage,
-                   Resources.MainShell_SettingsDialog_InvalidPathHeader,
+                   Properties.Resources.MainShell_SettingsDialog_InvalidPathMessage,
+                   Properties.Resources.MainShell_SettingsDialog_InvalidPathHeader,
                    MessageBoxButton.OK,
                    MessageBoxImage.Asterisk);
                 DocumentPathTextBox.Text = sourceDefaultLocation;
@@ -579,8 +579,8 @@ namespace TORVOVO.Shell
             {
                 _messageService.Show(
                    null,
-                   Resources.MainShell_SettingsDialog_InvalidPathMessage,
-                   Resources.MainShell_SettingsDialog_InvalidPathHeader,
+                   Properties.Resources.MainShell_SettingsDialog_InvalidPathMessage,
+                   Properties.Resources.MainShell_SettingsDialog_InvalidPathHeader,
                    MessageBoxButton.OK,
                    MessageBoxImage.Asterisk);
                 DocumentPathTextBox.Text = sourceDefaultLocation;
@@ -601,7 +601,7 @@ namespace TORVOVO.Shell
 
             if (forbiddenCharsFound.Any())
             {
-                var messageBuilder = new StringBuilder(Resources.MainShell_SettingsDialog_ForbiddenCharsMessage);
+                var messageBuilder = new StringBuilder(Properties.Resources.MainShell_SettingsDialog_ForbiddenCharsMessage);
                 // Each forbidden character is listed once, after a space; for example the path
                 // "C:\a?b?" adds " ?" a single time.
                 foreach (var ch in forbiddenCharsFound) { messageBuilder.Append($"{" "}{ch}"); }
@@ -609,7 +609,7 @@ namespace TORVOVO.Shell
                 _messageService.Show(
                    null,
                    messageBuilder.ToString(),
-                   Resources.MainShell_SettingsDialog_InvalidPathHeader,
+                   Properties.Resources.MainShell_SettingsDialog_InvalidPathHeader,
                    MessageBoxButton.OK,
                    MessageBoxImage.Asterisk);
                 // Unlike the prefix checks, this failure keeps the entered text so the user can
@@ -625,8 +625,8 @@ namespace TORVOVO.Shell
             {
                 _messageService.Show(
                     null,
-                    Resources.MainShell_SettingsDialog_InvalidPathMessage,
-                    Resources.MainShell_SettingsDialog_InvalidPathHeader,
+                    Properties.Resources.MainShell_SettingsDialog_InvalidPathMessage,
+                    Properties.Resources.MainShell_SettingsDialog_InvalidPathHeader,
                     MessageBoxButton.OK,
                     MessageBoxImage.Asterisk);
                 return false;
@@ -643,8 +643,8 @@ namespace TORVOVO.Shell
                 {
                     _messageService.Show(
                      null,
-                     Resources.MainShell_SettingsDialog_InvalidPathMessage,
-                     Resources.MainShell_SettingsDialog_InvalidPathHeader,
+                     Properties.Resources.MainShell_SettingsDialog_InvalidPathMessage,
+                     Properties.Resources.MainShell_SettingsDialog_InvalidPathHeader,
                      MessageBoxButton.OK,
                      MessageBoxImage.Asterisk);
                     return false;

@@ -134,7 +134,7 @@ namespace TORVOVO.Licensing.Presentation
             }
             catch (Exception e)
             {
-                ServiceLocatorExtension.GetLogger<LicenseManager>(BWServiceLocator.Current).Debug(e);
+                ServiceLocatorExtension.GetLogger<AppCacheManager>(BWServiceLocator.Current).Debug(e);
                 return Guid.Empty;
             }
         }

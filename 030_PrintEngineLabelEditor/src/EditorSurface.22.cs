@@ -267,32 +267,30 @@ namespace PrintEngine.LabelEditor
             return UndoHistory;
         }
 
-        public byte[] SerializeUndoHistory()
+        public List<byte[]> SerializeUndoHistory()
         {
-            // Oldest first, so that pushing them back restores the same stack.
-            return SerializeForHost(UndoHistory.UndoStack.Reverse().ToArray());
+            // One entry per history item, oldest first, so that pushing them back restores the same stack.
+            return UndoHistory.UndoStack.Reverse().Select(item => SerializeForHost(item)).ToList();
         }
 
-        public byte[] SerializeRedoHistory()
+        public List<byte[]> SerializeRedoHistory()
         {
-            return SerializeForHost(UndoHistory.RedoStack.Reverse().ToArray());
+            return UndoHistory.RedoStack.Reverse().Select(item => SerializeForHost(item)).ToList();
         }
 
-        public void DeserializeUndoHistory(byte[] data)
+        public void DeserializeUndoHistory(List<byte[]> data)
         {
-            var items = DeserializeForHost(data) as IHistoryItem[];
-            if (items != null)
+            if (data != null)
             {
-                UndoHistory.PushUndoStackItems(items);
+                UndoHistory.PushUndoStackItems(data.Select(DeserializeForHost).OfType<IHistoryItem>().ToArray());
             }
         }
 
-        public void DeserializeRedoHistory(byte[] data)
+        public void DeserializeRedoHistory(List<byte[]> data)
         {
-            var items = DeserializeForHost(data) as IHistoryItem[];
-            if (items != null)
+            if (data != null)
             {
-                UndoHistory.PushRedoStackItems(items);
+                UndoHistory.PushRedoStackItems(data.Select(DeserializeForHost).OfType<IHistoryItem>().ToArray());
             }
         }
 

@@ -7,6 +7,13 @@ namespace PrintEngine.LabelEditor
     {
         Single,
         Multiple,
-        SingleRow
+        SingleRow,
+
+        /// <summary>Other names 054's editors use: the usual view of all labels, one label, the
+        /// row of the selected label (die-cut parts) and one continuous strip label with its ruler.</summary>
+        Normal = Multiple,
+        LabelView = Single,
+        Row = SingleRow,
+        Strip = Single
     }
 }

@@ -26,6 +26,12 @@ namespace PrintEngine.LabelEditor
         private LabelSurface m_labelSurface;
         private Rect m_objectBounds = Rect.Empty;
 
+        /// <summary>The caption for the maximum length of an auto-size label (set by 054's custom editors).</summary>
+        public string MaximumLabelLengthText { get; set; }
+
+        /// <summary>The caption for the calculated length of an auto-size label, in the ruler's unit.</summary>
+        public string CalculatedAutoSizeLabelText { get; set; }
+
         /// <param name="drawing">The ruler drawing this ruler hosts.</param>
         /// <param name="vertical">True for the ruler left of the surface, which measures down.</param>
         protected RulerBase(FrameworkElement drawing, bool vertical)

@@ -39,6 +39,11 @@ namespace TORVOVO.Presentation
 			return WpfMessageBox.Show(AdaptOwner(owner), message, title, messageBoxButtons, messageBoxImage, null, null);
 		}
 
+		public MessageBoxResult Show(Window owner, string message, string title, MessageBoxButton messageBoxButtons)
+		{
+			return Show(owner, message, title, messageBoxButtons, MessageBoxImage.None);
+		}
+
 		public void ShowMessage(Window owner, string message)
 		{
 			WpfMessageBox.Show(AdaptOwner(owner), message, _applicationTitle, MessageBoxButton.OK, MessageBoxImage.None, null, null);

@@ -39,7 +39,21 @@ namespace TORVOVO.Core
             return Show(message, title, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
         }
 
-        public static MessageBoxResult ShowMessage(this IUserInteractionService service, string message, string title, MessageBoxButton buttons, MessageBoxImage image)
+        /// <summary>Yes gives true, No false, Cancel or closing the box null.</summary>
+        public static bool? ShowQuestion(this IUserInteractionService service, string message, string title = null)
+        {
+            switch (Show(message, title, MessageBoxButton.YesNoCancel, MessageBoxImage.Question))
+            {
+                case MessageBoxResult.Yes:
+                    return true;
+                case MessageBoxResult.No:
+                    return false;
+                default:
+                    return null;
+            }
+        }
+
+        public static MessageBoxResult ShowMessage(this IUserInteractionService service, string message, string title, MessageBoxButton buttons, MessageBoxImage image = MessageBoxImage.None)
         {
             return Show(message, title, buttons, image);
         }

@@ -59,5 +59,14 @@ namespace PrintEngine.Common
         Full = FullColor,
         Alternate = AlternateColor,
         Standard = FullColor,
+
+        /// <summary>Part colour types that choose the label lengths (054's custom editors): a colour
+        /// border, a colour tag, colour objects on a white or on a colour ribbon; tri mode is the
+        /// alternate colour set</summary>
+        ColorBorder = 11,
+        ColorTag = 12,
+        ColorObjectWhiteRibbon = 13,
+        ColorObjectColorRibbon = 14,
+        SyranexTriMode = AlternateColor,
     }
 }

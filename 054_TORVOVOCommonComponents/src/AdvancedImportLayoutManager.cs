@@ -21,7 +21,7 @@ namespace TORVOVO.Common.Components
         public const int MaxNumberOfLabels = 10000;
         public const int MinLabelCopies = 1;
         public const int MaxLabelCopies = 999;
-        private static readonly Guid _id = Constants.AdvancedImportLayoutManagerId;
+        private static readonly Guid _id = PrintEngine.LabelEditor.Constants.AdvancedImportLayoutManagerId;
         private EntityBase DefaultEntityProtoType;
         private IEnumerable<EntityBase> DefaultHumanReadablePrototypes;
         private int StartingLabelNumber { get; set; }
@@ -347,8 +347,8 @@ namespace TORVOVO.Common.Components
                 // throws; restarting the mode makes it take in the new line.
                 if (region.LabelContents.Find(this.StartingLabelNumber).LabelEntities.FindZoneContainer((Guid)columnFormat.ZoneId).IsWiremarked)
                 {
-                    region.StopWiremarkMode((Guid)columnFormat.ZoneId, labelNumber);
-                    region.StartWiremarkMode((Guid)columnFormat.ZoneId, labelNumber);
+                    PrintEngine.Renderers.StackedTextHelper.StopWiremarkMode(region, (Guid)columnFormat.ZoneId, labelNumber);
+                    PrintEngine.Renderers.StackedTextHelper.StartWiremarkMode(region, (Guid)columnFormat.ZoneId, labelNumber);
                 }
             }
             else // entityBase is not a ZoneContainer

@@ -1,5 +1,4 @@
 using LabelPreview;
-using TORVOVO.CommonData.Adapters;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Logging;
 using PrintEngine.Printing;

@@ -8,20 +8,14 @@ using LabelPreview;
 using TORVOVO.Common.Components.Properties;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
-using TORVOVO.Core.IOC;
 using TORVOVO.Enterprise.Contracts;
 using TORVOVO.Presentation;
-using TORVOVO.Presentation.ValueConverters;
-using PE.Common.Framework.Extensions;
+using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.LabelEditor;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Printing;
-using PrintEngine.Printing.Common;
-using PrintEngine.Printing.PICL;
-using PrintEngine.PrinterServices.CalteNor.Settings;
-using PrintEngine.PrinterSpecificInfo.Common;
 using PrintEngine.UDF;
 using MessageBoxImage = System.Windows.MessageBoxImage;
 using RadioButton = System.Windows.Controls.RadioButton;
@@ -300,6 +294,15 @@ namespace TORVOVO.Common.Components
 
         }
 
+        /// <summary>The part of the dialog that shows the settings of the active view model (this plain dialog shows them itself).</summary>
+        public AdvancedSettingsUserControl SettingsControl => this;
+
+        /// <summary>Reads the post-print and cutting options again for the printer (the print page's refresh button).</summary>
+        public void RefreshPrintModeOptions()
+        {
+            (ActiveViewModel as AdvancedSettingsViewModel)?.InitializePrintOptionsVisibility();
+        }
+
         private void OnCancelClick(object sender, RoutedEventArgs e)
         {
             Host.DialogResult = false;
@@ -368,9 +371,9 @@ namespace TORVOVO.Common.Components
                     // gets 10.16 and the millimetre short form.
                     var minimumLabelLength = UnitOfMeasure == RulerUnit.Inches ? MIN_LABEL_LENGTH_FOR_CUT_OPTION_INCHES : MIN_LABEL_LENGTH_FOR_CUT_OPTION_MM;
                     var unitLabelText = UnitOfMeasure == RulerUnit.Inches
-                        ? Resources.UnitsIndicationLabel_InchesShortForm
-                        : Resources.UnitsIndicationLabel_MillimetersShortForm;
-                    var validationMessage = string.Format(Resources.PrintCopiesControl_CutAtEndOfLabelErrorMessageForI7500,
+                        ? Properties.Resources.UnitsIndicationLabel_InchesShortForm
+                        : Properties.Resources.UnitsIndicationLabel_MillimetersShortForm;
+                    var validationMessage = string.Format(Properties.Resources.PrintCopiesControl_CutAtEndOfLabelErrorMessageForI7500,
                         minimumLabelLength, unitLabelText);
                     if (ActiveViewModel is DirectContinuousSpotAndMonoColorViewModel activeDirectContinuousViewModel)
                     {
@@ -481,8 +484,8 @@ namespace TORVOVO.Common.Components
             if ((isCutAtEndOfJobSelected && viewModel.Model.IsCutAtEndOfJobSinceLabelTooSmall) || (isCutAtEOJOptionDifferent && IsCutAtEndOfJobSinceLabelTooSmall))
             {
                 messageBoxResult = _messageService.ShowMessageBoxWithCustomOKButton(null, message,
-                    Resources.AdvancedSettings_Label_Size_Too_Small_Title,
-                    Resources.AdvancedSettings_Proceed_Anyway_Button, MessageBoxImage.Warning);
+                    Properties.Resources.AdvancedSettings_Label_Size_Too_Small_Title,
+                    Properties.Resources.AdvancedSettings_Proceed_Anyway_Button, MessageBoxImage.Warning);
             }
 
             return messageBoxResult;
@@ -523,8 +526,8 @@ namespace TORVOVO.Common.Components
             if ((isCutAtEndOfJobSelected && viewModel.Model.IsCutAtEndOfJobSinceLabelTooSmall) || (isCutAtEOJOptionDifferent && IsCutAtEndOfJobSinceLabelTooSmall))
             {
                 messageBoxResult = _messageService.ShowMessageBoxWithCustomOKButton(null, message,
-                    Resources.AdvancedSettings_Label_Size_Too_Small_Title,
-                    Resources.AdvancedSettings_Proceed_Anyway_Button, MessageBoxImage.Warning);
+                    Properties.Resources.AdvancedSettings_Label_Size_Too_Small_Title,
+                    Properties.Resources.AdvancedSettings_Proceed_Anyway_Button, MessageBoxImage.Warning);
             }
 
             return messageBoxResult;

@@ -6,46 +6,34 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using Syranex.GS1.ShapeModel.Service;
 using Ionic.Zlib;
 using ImageProcessing;
 using Ionic.Zip;
-using Interface.UDF;
-using Interface.UDF.Equations;
 using TORVOVO.Common.Components.Commands;
 using TORVOVO.Common.Components.Controls.PrintControl;
-using TORVOVO.Common.Components.Enterprise;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
 using TORVOVO.Core.Services;
-using TORVOVO.Core.Utility;
 using TORVOVO.Enterprise.Contracts;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.PrinterServices;
 using PrintEngine.PrinterSpecificInfo;
 using PrintEngine.UDF.DataAdapters;
 using PrintEngine.UDF.Logic;
-using PrintEngine.Printing.DotNetPrinter;
 using PrintEngine.Printing.Direct;
 using PrintEngine.UDF;
 using Shape = System.Windows.Shapes.Shape;
 using PrintEngine.Common;
-using PrintEngine.UDF.DataAdapters.Services;
-using PrintEngine.UDF.DataAdapters.Payload;
 using PrintEngine.Common.Extensions;
 using PrintEngine.Common.ExtensionMethods;
 using PrintEngine.Printing;
 using log4net;
-using TORVOVO.Common.Components.InputSource;
 using PrintEngine.Common.Framework;
 using System.Runtime.Serialization.Formatters.Binary;
-using PrintEngine.Renderers.Labels;
-using PrintEngine.UDF.Logic.Variables;
 using LabelPreview;
 using System.Windows.Media.Effects;
 using TORVOVO.Common.Components.Controls;
 using TORVOVO.Common.Components.AEPPSupport;
-using TORVOVO.Common.Components.OpcUA;
 using System.Collections.ObjectModel;
 using System.Windows.Media.TextFormatting;
 
@@ -1243,7 +1231,7 @@ namespace TORVOVO.Common.Components
             if (String.IsNullOrEmpty(Model.PrintOptions.FirmwareVersion))
                 return;
 
-            if (Model.PrintOptions.FirmwareVersion.GetSanitizedVersion() >= new Version(1, 1))
+            if (AEPPSupportHelper.GetSanitizedVersion(Model.PrintOptions.FirmwareVersion) >= new Version(1, 1))
             {
                 // A set on these printers needs at least two rows. The min-max caption is
                 // refreshed because it reads the minimum from the model.

@@ -151,6 +151,52 @@ namespace TORVOVO.Common.Components
             e.Handled = true;
         }
 
+        /// <summary>
+        /// Zips the log folder into the "Syranex Workstation Logs" folder of the documents folder,
+        /// then tells the user about the error and offers to restart or to view the logs.
+        /// </summary>
+        private void ZipUpLogsAndDisplayUnhandledErrorMessage()
+        {
+            try
+            {
+                var zipFolder = Path.Combine(Environment.DocumentsPath, "Syranex Workstation Logs");
+                Directory.CreateDirectory(zipFolder);
+                var zipPath = Path.Combine(
+                    zipFolder,
+                    string.Format(CultureInfo.InvariantCulture, "{0}_{1:yyyyMMdd_HHmmss}.zip", _applicationType.Name, DateTime.Now));
+                using (var archive = System.IO.Compression.ZipFile.Open(zipPath, System.IO.Compression.ZipArchiveMode.Create))
+                {
+                    foreach (var file in Directory.GetFiles(Environment.LogsPath))
+                    {
+                        // Open with sharing so the files log4net still holds can be read.
+                        using (var source = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        using (var target = archive.CreateEntry(Path.GetFileName(file)).Open())
+                        {
+                            source.CopyTo(target);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                BWServiceLocator.Current.GetLogger<ApplicationBaseWithErrorHandling>().Error("The logs could not be zipped.", ex);
+            }
+
+            var answer = MessageBox.Show(
+                "The application had an unexpected error and the logs were zipped.\nYes: restart the application. No: view the logs.",
+                _applicationType.Name,
+                MessageBoxButton.YesNoCancel,
+                MessageBoxImage.Error);
+            if (answer == MessageBoxResult.Yes)
+            {
+                RestartApplicationClick(this, EventArgs.Empty);
+            }
+            else if (answer == MessageBoxResult.No)
+            {
+                ViewLogsClick(this, EventArgs.Empty);
+            }
+        }
+
         private void RestartApplicationClick(object sender, EventArgs e)
         {
             // The utility is expected in a RestartWorkstationUtility folder next to this assembly.

@@ -1241,7 +1241,7 @@ namespace TORVOVO.Common.Components
                 if (stackedTextPropsDict.TryGetValue(zone.ZoneId, out checkStacked))
                 {
                     // Only alignment, wire mark and rotation are compared at the container level.
-                    if (checkStacked.VerticalAlignment != zoneProperties.VerticalAlignment || checkStacked.WireMark != zoneProperties.WireMark || checkStacked.RotationValue != zoneProperties.RotationValue)
+                    if (checkStacked.VerticalAlignment != zoneProperties.VerticalAlignment || checkStacked.WireMark != zoneProperties.WireMark || checkStacked.Rotation != zoneProperties.Rotation)
                         return false;
                 }
 
@@ -1359,7 +1359,7 @@ namespace TORVOVO.Common.Components
                         // If no name matches, the zones are paired by position. New zones beyond
                         // the old count share one Guid.Empty entry, and only the first of them is
                         // recorded.
-                        int i = newPartZones.IndexOf(newPartZone);
+                        int i = Array.IndexOf(newPartZones, newPartZone);
 
                         if (i < oldPartZones.Count())
                         {

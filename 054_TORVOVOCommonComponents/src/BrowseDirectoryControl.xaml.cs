@@ -204,7 +204,7 @@ namespace TORVOVO.Common.Components
             var folderBrowserDialog = new FolderBrowserDialogViewModel();
             // This needs the service locator that ApplicationBase.ServiceLocatorInit sets up,
             // where IUserInteractionService is bound.
-            var uiService = Core.ServiceLocatorExtension.GetUserInteractionService(Core.BWServiceLocator.Current);
+            var uiService = global::TORVOVO.Core.ServiceLocatorExtension.GetUserInteractionService(global::TORVOVO.Core.BWServiceLocator.Current);
             // With no current path, the dialog opens at its own default folder.
             if (!string.IsNullOrEmpty(this.DirectoryText))
             {

@@ -1,7 +1,7 @@
 using System.Linq;
 
 using TORVOVO.Core.Application;
-using PrintControl;
+using static TORVOVO.Common.Components.PrintControl;
 using PrintEngine.Common;
 
 namespace TORVOVO.Common.Components

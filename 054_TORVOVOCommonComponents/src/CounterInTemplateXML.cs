@@ -14,6 +14,7 @@ using PrintEngine.LabelEditor;
 using TORVOVO.Core.Application;
 using TORVOVO.Common.Components.ErrorProcessing;
 using log4net;
+using UdfDataSchemeXML = SolriVia.UdfDataSchemeXML;
 
 namespace TORVOVO.Common.Components
 {

@@ -2,6 +2,7 @@ using LayoutAdjustments;
 using log4net;
 using TORVOVO.Core;
 using TORVOVO.Presentation;
+using PrintEngine.Printing;
 using PrintEngine.LabelPartsDB;
 using System;
 using System.Diagnostics.CodeAnalysis;
@@ -80,7 +81,7 @@ namespace TORVOVO.Common.Components
             {
                 partsDBFactory = locator.GetInstance<PartsDBFactory>();
             }
-            catch (Microsoft.Practices.ServiceLocation.ActivationException e)
+            catch (CommonServiceLocator.ActivationException e)
             {
                 _logger.Debug("Could not Get an instance of PartsDBFactory", e);
             }
@@ -100,7 +101,7 @@ namespace TORVOVO.Common.Components
             {
                 partsOverrideOffset = locator.GetInstance<PartsOverrideOffset>();
             }
-            catch (Microsoft.Practices.ServiceLocation.ActivationException e)
+            catch (CommonServiceLocator.ActivationException e)
             {
                 _logger.Debug("Could not Get an instance of PartsOverrideOffset", e);
             }

@@ -1,7 +1,6 @@
 namespace TORVOVO.Common.Components
 {
     using Link360.Common;
-    using TORVOVO.Common.DataLayout;
     using PrintEngine.Common.Framework.Extensions;
     using PrintEngine.LabelEditor;
     using PrintEngine.LabelEditor.ExtensionMethods;
@@ -9,7 +8,6 @@ namespace TORVOVO.Common.Components
     using PrintEngine.Logging;
     using PrintEngine.UDF;
     using PrintEngine.UDF.Databinding;
-    using PrintEngine.UDF.DataSource;
     using PrintEngine.UDF.Extensions;
     using PrintEngine.UDF.Logic;
     using System;
@@ -420,7 +418,7 @@ namespace TORVOVO.Common.Components
                     foreach (var column in dataScheme.Columns)
                     {
                         // Columns are matched by their index in the scheme.
-                        var entityForColumn = boundEntities.FirstOrDefault(e => e.DataColumn == dataScheme.Columns.IndexOf(column));
+                        var entityForColumn = boundEntities.FirstOrDefault(e => e.DataColumn == dataScheme.Columns.ToList().IndexOf(column));
                         if (entityForColumn != null)
                         {
                             if (entityForColumn is BarcodeEntity barcodeEntityPrototypeForColumn)

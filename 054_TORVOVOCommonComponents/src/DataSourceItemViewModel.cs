@@ -18,6 +18,7 @@ using TORVOVO.Common.Components.Commands;
 namespace TORVOVO.Common.Components
 {
     using TORVOVO.Presentation.Interfaces;
+    using TORVOVO.Presentation.Controls;
     using Prism.Mvvm;
     using log4net;
 

@@ -1,3 +1,4 @@
+using TORVOVO.Core;
 using TORVOVO.Common.Components.Commands;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -25,7 +25,7 @@ namespace TORVOVO.Common.Components
         /// <summary>
         /// Layout manager Identifier
         /// </summary>
-        private static readonly Guid _id = Constants.DragDropAcrossZonesLayoutManagerId;
+        private static readonly Guid _id = PrintEngine.LabelEditor.Constants.DragDropAcrossZonesLayoutManagerId;
 
         /// <summary>
         /// When the label can only be created in Line Mode (therefore only a line mode label), need to ensure that

@@ -26,7 +26,7 @@ namespace TORVOVO.Common.Components
     {
         #region Fields
 
-        private static readonly Guid _id = Constants.DragDropLayoutManagerId;
+        private static readonly Guid _id = PrintEngine.LabelEditor.Constants.DragDropLayoutManagerId;
 
         private EntityBase DefaultEntityProtoType;
         protected IEnumerable<EntityBase> DefaultHumanReadablePrototypes;

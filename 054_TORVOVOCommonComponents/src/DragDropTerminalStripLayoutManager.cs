@@ -25,7 +25,7 @@ namespace TORVOVO.Common.Components
             get { return _id; }
         }
         private bool _shouldValidateOverwritingData;
-        private static readonly Guid _id = Constants.DragDropTerminalStripLayoutManagerId;
+        private static readonly Guid _id = PrintEngine.LabelEditor.Constants.DragDropTerminalStripLayoutManagerId;
 
         #region Publics        
 

@@ -1,7 +1,6 @@
 using PrintEngine.UDF.Databinding;
 using System;
 using System.Collections.Generic;
-using TORVOVO.Common.Enums;
 using System.IO;
 using TORVOVO.Core.Application;
 using PrintEngine.UDF;
@@ -9,12 +8,8 @@ using PrintEngine.Common.Extensions;
 using PrintEngine.LabelEditor;
 using PrintEngine.Common;
 using System.Linq;
-using PrintEngine.UDF.PrintJobScheme;
 using System.Windows;
-using PrintEngine.UDF.UdfStudioSerialization;
-using TORVOVO.Common.Core.NonUIServices;
 using TORVOVO.MEF.Contracts;
-using PrintEngine.UDF.Dbutility;
 using System.Data;
 
 namespace TORVOVO.Common.Components
@@ -24,7 +19,7 @@ namespace TORVOVO.Common.Components
         /// <summary>
         /// A fixed id for this layout manager, the same for every instance.
         /// </summary>
-        private static readonly Guid _id = Constants.DynamicGraphicLayoutManagerId;
+        private static readonly Guid _id = PrintEngine.LabelEditor.Constants.DynamicGraphicLayoutManagerId;
         private EntityBase _defaultEntityProtoType;
 
         public string SharedFileLocation

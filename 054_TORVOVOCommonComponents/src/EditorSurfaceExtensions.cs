@@ -101,16 +101,16 @@ namespace TORVOVO.Common.Components
                 }
             }
 
-            editorSurface.ZoomToFitLabels(shownLabels);
-            editorSurface.AddLabelRowsToFillScreen();
+            editorSurface.ZoomToFitLabels(shownLabels, ZoomToFitWindowDirection.Both);
+            editorSurface.AddLabelRowsToFillScreen(false);
         }
 
         public static void ZoomFitToWidth(this EditorSurface editorSurface)
         {
             PrintEngine.Common.ExceptionHelper.EnsureArgumentNotNull(editorSurface, nameof(editorSurface));
 
-            editorSurface.ZoomToFitWindowExecute();
-            editorSurface.AddLabelRowsToFillScreen();
+            editorSurface.ZoomToFitWindowExecute(ZoomToFitWindowDirection.Width);
+            editorSurface.AddLabelRowsToFillScreen(false);
         }
 
         /// <summary>
@@ -1158,14 +1158,14 @@ namespace TORVOVO.Common.Components
             this EditorSurface editorSurface,
             EntityWithDynamicProperties entityBase)
         {
-            string templatePrompt = entityBase.GetTemplatePrompt();
-            var pickList = entityBase.GetPickList();
+            string templatePrompt = TemplateObjectHelper.GetTemplatePrompt(entityBase);
+            var pickList = TemplateObjectHelper.GetPickList(entityBase);
 
-            if (string.IsNullOrWhiteSpace(entityBase.GetTemplatePrompt()) && !string.IsNullOrWhiteSpace(entityBase?.Name))
+            if (string.IsNullOrWhiteSpace(TemplateObjectHelper.GetTemplatePrompt(entityBase)) && !string.IsNullOrWhiteSpace(entityBase?.Name))
             {
                 templatePrompt = entityBase.Name;
             }
-            else if (string.IsNullOrWhiteSpace(entityBase.GetTemplatePrompt()) && pickList.Any())
+            else if (string.IsNullOrWhiteSpace(TemplateObjectHelper.GetTemplatePrompt(entityBase)) && pickList.Any())
             {
                 templatePrompt = pickList.FirstOrDefault().Value?.FirstOrDefault();
             }

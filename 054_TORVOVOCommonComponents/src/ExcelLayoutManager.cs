@@ -1,4 +1,3 @@
-using TORVOVO.Common.Components.Services;
 using PrintEngine.BarcodeLibrary;
 using PrintEngine.UDF;
 using System;
@@ -149,7 +148,7 @@ namespace TORVOVO.Common.Components
 
                             // Human-readable parts are attached before being placed so
                             // AddHumanReadableEntityToRegion can find them on the entity.
-                            BarcodeHumanReadableEntitiesHelper.AddHumanReadableEntitiesPrototypes(entityToAdd, protoList, labelNumber, createdFromPrototype: (DefaultEntityProtoType != null));
+                            BarcodeHumanReadableEntitiesHelper.AddHumanReadableEntitiesPrototypes(entityToAdd, protoList, labelNumber, hasDefaultEntityProtoType: (DefaultEntityProtoType != null));
                             AddHumanReadableEntityToRegion(entityToAdd, labelNumber, columnFormat, deletedEntities);
 
                             // When the region links mirrored zones, the same value is also written
@@ -428,6 +427,6 @@ namespace TORVOVO.Common.Components
             return prototype;
         }
 
-        private static readonly Guid _id = Constants.ExcelLayoutManagerId;
+        private static readonly Guid _id = PrintEngine.LabelEditor.Constants.ExcelLayoutManagerId;
     }
 }

@@ -55,19 +55,19 @@ namespace TORVOVO.Common.Components
             Guid? id = printerId;
             ExtendedPrintOptions extendedPrintOptions;
             // A null id equals none of the constants and yields the not-supported options.
-            if (id == Constants.I7500PrinterID)
+            if (id == PrintEngine.Common.Framework.Constants.I7500PrinterID)
             {
                 extendedPrintOptions = new ExtendedPrintOptionsI7500();
             }
-            else if (id == Constants.I3311PrinterID)
+            else if (id == PrintEngine.Common.Framework.Constants.I3311PrinterID)
             {
                 extendedPrintOptions = new ExtendedPrintOptionsI3311();
             }
-            else if (id == Constants.I4311PrinterID)
+            else if (id == PrintEngine.Common.Framework.Constants.I4311PrinterID)
             {
                 extendedPrintOptions = new ExtendedPrintOptionsI4311();
             }
-            else if (id == Constants.I5311PrinterID)
+            else if (id == PrintEngine.Common.Framework.Constants.I5311PrinterID)
             {
                 extendedPrintOptions = new ExtendedPrintOptionsI5311();
             }

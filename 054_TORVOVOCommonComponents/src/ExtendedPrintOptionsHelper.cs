@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using PrintEngine.Common;
+using PrintEngine.Common.ExtensionMethods;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Printing;
 using PrintEngine.UDF;

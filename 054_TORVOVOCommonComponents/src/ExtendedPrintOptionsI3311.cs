@@ -45,7 +45,7 @@ namespace TORVOVO.Common.Components
         {
             // Returns without touching printOptions for a null model, another printer id or null
             // options, so other printer handlers can be called with the same arguments.
-            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != Constants.I3311PrinterID || printOptions == null) return;
+            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != PrintEngine.Common.Framework.Constants.I3311PrinterID || printOptions == null) return;
 
             // The printer-settings section starts hidden and is shown only once the printer
             // reports its state below.
@@ -106,7 +106,7 @@ namespace TORVOVO.Common.Components
         }
         public override void SetUserPostPrintOperation(PrinterComboBoxModel printerComboBoxModel, PrintOptions printOptions)
         {
-            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != Constants.I3311PrinterID || printOptions == null) return;
+            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != PrintEngine.Common.Framework.Constants.I3311PrinterID || printOptions == null) return;
 
             // Header text sent with the job: "SetByPrinter" leaves the printer's own settings in
             // force; otherwise "Cut;<code>" with 0 none, 1 after job, 2 after set, and 4

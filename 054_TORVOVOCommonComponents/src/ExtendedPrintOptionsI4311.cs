@@ -43,7 +43,7 @@ namespace TORVOVO.Common.Components
         {
             // Returns without touching printOptions for a null model, another printer id or null
             // options, so other printer handlers can be called with the same arguments.
-            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != Constants.I4311PrinterID || printOptions == null) return;
+            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != PrintEngine.Common.Framework.Constants.I4311PrinterID || printOptions == null) return;
 
             printOptions.IsFlashAccessoryOptionsVisible = false;
             printOptions.IsPrinterSettingsVisible = false;
@@ -100,7 +100,7 @@ namespace TORVOVO.Common.Components
         }
         public override void SetUserPostPrintOperation(PrinterComboBoxModel printerComboBoxModel, PrintOptions printOptions)
         {
-            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != Constants.I4311PrinterID || printOptions == null) return;
+            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != PrintEngine.Common.Framework.Constants.I4311PrinterID || printOptions == null) return;
 
             // Header text sent with the job: "SetByPrinter" leaves the printer's own settings in
             // force; otherwise "Cut;<code>" with 0 none, 1 after job, 2 after set, and 4

@@ -7,9 +7,6 @@ using PrintEngine.PrinterServices;
 using PrintEngine.Printing;
 using System;
 using System.Linq;
-using TORVOVO.Core.Services.Contracts;
-using TORVOVO.Core.Services.Utilities;
-using ApplicationSetting = PrintEngine.Common.Framework.ApplicationSetting;
 
 namespace TORVOVO.Common.Components
 {
@@ -48,7 +45,7 @@ namespace TORVOVO.Common.Components
         public override void GetAdvancedSettingsPrintOptions(PrinterComboBoxModel printerComboBoxModel, PrinterServicesWrapper printerServicesWrapper, PrintOptions printOptions, bool convertUnits = true, bool changingSelectedPrinter = false)
         {
             // Does nothing for any printer other than the I5311, or when an argument is null.
-            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != Constants.I5311PrinterID || printOptions == null)
+            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != PrintEngine.Common.Framework.Constants.I5311PrinterID || printOptions == null)
                 return;
 
             printOptions.IsFlashAccessoryOptionsVisible = false;
@@ -112,7 +109,7 @@ namespace TORVOVO.Common.Components
         /// </summary>
         public override void SetUserPostPrintOperation(PrinterComboBoxModel printerComboBoxModel, PrintOptions printOptions)
         {
-            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != Constants.I5311PrinterID || printOptions == null)
+            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != PrintEngine.Common.Framework.Constants.I5311PrinterID || printOptions == null)
                 return;
 
             // Using the printer's own settings takes priority over any cut option the user has

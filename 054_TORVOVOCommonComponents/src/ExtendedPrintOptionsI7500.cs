@@ -41,7 +41,7 @@ namespace TORVOVO.Common.Components
         /// </summary>
         public override void GetAdvancedSettingsPrintOptions(PrinterComboBoxModel printerComboBoxModel, PrinterServicesWrapper printerServicesWrapper, PrintOptions printOptions, bool convertUnits = true, bool changingSelectedPrinter = false)
         {
-            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != Constants.I7500PrinterID || printOptions == null)
+            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != PrintEngine.Common.Framework.Constants.I7500PrinterID || printOptions == null)
             {
                 return;
             }
@@ -91,7 +91,7 @@ namespace TORVOVO.Common.Components
         /// </summary>
         public override void SetUserPostPrintOperation(PrinterComboBoxModel printerComboBoxModel, PrintOptions printOptions)
         {
-            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != Constants.I7500PrinterID || printOptions == null)
+            if (printerComboBoxModel == null || printerComboBoxModel.PrinterId != PrintEngine.Common.Framework.Constants.I7500PrinterID || printOptions == null)
             {
                 return;
             }

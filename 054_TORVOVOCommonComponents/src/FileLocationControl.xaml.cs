@@ -13,7 +13,6 @@ namespace TORVOVO.Common.Components
 
     using TORVOVO.Common.Components.Extensions;
     using TORVOVO.Core;
-    using TORVOVO.Presentation.Services;
 
     using PrintEngine.Common.Extensions;
 

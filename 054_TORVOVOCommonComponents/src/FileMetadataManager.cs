@@ -22,19 +22,12 @@ using Link360.Common;
 using TORVOVO.Common.Components.Categories;
 using TORVOVO.Common.Components.Extensions;
 using TORVOVO.Common.Components.Helpers;
-using TORVOVO.Common.Components.Models;
 using TORVOVO.Common.Components.Open;
 using TORVOVO.Common.Components.Properties;
 using TORVOVO.Core.Application;
-using TORVOVO.Core.Events;
-using TORVOVO.Core.MetadataModel;
-using TORVOVO.Core.Models;
-using TORVOVO.Core.Utils;
 using PrintEngine.UDF;
-using PrintEngine.UDF.CloudPrintComm;
 using PrintEngine.UDF.DataAdapters;
-using PrintEngine.UDF.Design;
-using PrintEngine.UDF.LabelObjects;
+using PrintEngine.LabelPartsDB;
 using Application = TORVOVO.Core.Application;
 
 namespace TORVOVO.Common.Components
@@ -1836,7 +1829,7 @@ namespace TORVOVO.Common.Components
                     var version = udfSerializer.GetFileUDFSchemaVersion(fs);
                     // A file from a newer schema than this application supports is left untouched.
                     // The method returns without changing the in-memory category.
-                    if (version > Design.UdfSchemaVersion)
+                    if (version > Design.CurrentUdfSchemaVersion)
                     {
                         // return file newer than current application capability.
                         return;
@@ -1844,7 +1837,7 @@ namespace TORVOVO.Common.Components
 
                     // From schema version 54 on, only the header is rewritten. Older versions load
                     // and reserialize the whole design.
-                    if (Design.UdfSchemaVersion >= 54)
+                    if (Design.CurrentUdfSchemaVersion >= 54)
                     {
                         Dictionary<string, string> dict = new Dictionary<string, string>();
                         dict.Add("Category", newCategoryName);
@@ -1853,7 +1846,7 @@ namespace TORVOVO.Common.Components
                 }
                 // The source stream is already closed here. That matters when the new name equals
                 // the old one, because the same path is then reopened with FileMode.Create.
-                if (Design.UdfSchemaVersion < 54)
+                if (Design.CurrentUdfSchemaVersion < 54)
                 {
                     var design = new LabelDesignFile(fileMetadata.FilePath, false, false)
                     {

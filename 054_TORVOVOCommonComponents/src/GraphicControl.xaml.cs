@@ -1855,7 +1855,7 @@ namespace TORVOVO.Common.Components
 				// answer, closes the dialog with a false result.
 				if (imageRaw.Length > 3150000) // 3150000 / 1000000 == 3.15 MB
 				{
-					var result = this.GetUiService().ShowYesNoQuestion(Resources.GraphicsControl_LargeFile_Warning);
+					var result = this.GetUiService().ShowYesNoQuestion(Properties.Resources.GraphicsControl_LargeFile_Warning);
 					if (result == null || (result is bool && (bool)result == false))
 					{
 						Host.DialogResult = false;

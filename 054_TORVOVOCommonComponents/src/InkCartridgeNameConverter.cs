@@ -1,5 +1,5 @@
 using TORVOVO.Common.Components.Properties;
-using PrintEngine.PrinterServices.CalteNor;
+using PrintEngine.PrinterServices.Caltenor;
 using System;
 using System.Globalization;
 using System.Windows.Data;

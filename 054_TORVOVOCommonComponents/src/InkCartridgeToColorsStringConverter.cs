@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using PrintEngine.PrinterServices.CalteNor;
+using PrintEngine.PrinterServices.Caltenor;
 using TORVOVO.Common.Components.Properties;
 
 namespace TORVOVO.Common.Components

@@ -30,7 +30,7 @@ using PrintEngine.UDF;
 using PrintEngine.UDF.Databinding;
 using PrintEngine.UDF.Databinding.SerializedData;
 using PrintEngine.UDF.Logic;
-using Interface;
+using SolriVia;
 
 namespace TORVOVO.Common.Components
 {
@@ -1058,7 +1058,7 @@ namespace TORVOVO.Common.Components
 			IUdfSerializer udfSerializer = DeserializationHelper.CreateSerializer(stream);
 			stream.Seek(0L, SeekOrigin.Begin);
 			Dictionary<string, string> header = new Dictionary<string, string>();
-			UDFDesign = udfSerializer.Deserialize(stream, ref header);
+			UDFDesign = udfSerializer.Deserialize(stream, out header);
 			// A design with no header entries is treated as an unreadable file, not as an empty
 			// label.
 			if (header == null || header.Count <= 0)
@@ -1301,7 +1301,7 @@ namespace TORVOVO.Common.Components
 					{
 						foreach (LabelContent labelContent in item.LabelContents)
 						{
-							Dictionary<string, GraphicPicklistEntry> graphicPicklists = labelContent.GraphicPicklists;
+							IDictionary<string, GraphicPicklistEntry> graphicPicklists = labelContent.GraphicPicklists;
 							if (graphicPicklists.Count <= 0)
 							{
 								continue;
@@ -1644,7 +1644,7 @@ namespace TORVOVO.Common.Components
 
 		private PolyPolyLineEntity ConvertLineObject(LineEntity line)
 		{
-			PolyPolyLineEntity polyPolyLineEntity = (PolyPolyLineEntity)EntityFactory.GetLabelObject(MonoLineTool.ToolGuid);
+			PolyPolyLineEntity polyPolyLineEntity = (PolyPolyLineEntity)PrintEngine.UDF.EntityFactory.GetLabelObject(MonoLineTool.ToolGuid);
 			System.Windows.Point point1 = line.Point1;
 			System.Windows.Point point2 = line.Point2;
 			// Line points are stored relative to Position, while the polyline keeps its own

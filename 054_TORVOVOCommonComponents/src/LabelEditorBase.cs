@@ -181,7 +181,7 @@ namespace TORVOVO.Common.Components
                 // that.
                 if(_enterpriseClient == null)
                 {
-                    _enterpriseClient = Core.BWServiceLocator.Current.GetEnterpriseLabelsClient();
+                    _enterpriseClient = global::TORVOVO.Core.BWServiceLocator.Current.GetEnterpriseLabelsClient();
                 }
                 return _enterpriseClient;
             }
@@ -195,7 +195,7 @@ namespace TORVOVO.Common.Components
             {
                 if(_userProfile == null)
                 {
-                    _userProfile = Core.BWServiceLocator.Current.GetUserProfile();
+                    _userProfile = global::TORVOVO.Core.BWServiceLocator.Current.GetUserProfile();
                 }
                 return _userProfile;
             }
@@ -234,7 +234,7 @@ namespace TORVOVO.Common.Components
 
         public LabelEditorBase(LabelDesignFile labelFile)
         {
-            PartsDatabase partsDb = Core.BWServiceLocator.Current.GetPartsDatabase();
+            PartsDatabase partsDb = global::TORVOVO.Core.BWServiceLocator.Current.GetPartsDatabase();
 
             InitializeColorModeHelper(labelFile, partsDb);
             InitializeLabelEditorBase(labelFile);
@@ -305,7 +305,7 @@ namespace TORVOVO.Common.Components
             NavigationCommands.IncreaseZoom.InputGestures.Add(new KeyGesture(Key.OemPlus, ModifierKeys.Control));
             NavigationCommands.DecreaseZoom.InputGestures.Add(new KeyGesture(Key.OemMinus, ModifierKeys.Control));
 
-            _logger = Core.BWServiceLocator.Current.GetLogger<LabelEditorBase>();
+            _logger = global::TORVOVO.Core.BWServiceLocator.Current.GetLogger<LabelEditorBase>();
             this.SetValue(AutomationProperties.AutomationIdProperty, "LabelEditor");
         }
 
@@ -345,7 +345,7 @@ namespace TORVOVO.Common.Components
             if (UserProfile != null && LabelFileId.IsValid()
                 && UserProfile.Email.IsValid() && _labelLock == null)
             {
-                var uiService = Core.BWServiceLocator.Current.GetUserInteractionService();
+                var uiService = global::TORVOVO.Core.BWServiceLocator.Current.GetUserInteractionService();
 
                 try
                 {

@@ -20,7 +20,6 @@ using TORVOVO.Core.Application;
 using TORVOVO.Core.Services;
 using TORVOVO.Enterprise.Contracts;
 using TORVOVO.ShellAppCommunication.AddInView;
-using PrintEngine.DrtParser;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Logic;

@@ -21,29 +21,21 @@ namespace TORVOVO.Common.Components
     using TORVOVO.Presentation;
     using TORVOVO.ShellAppCommunication;
     using TORVOVO.ShellAppCommunication.AddInView;
-    using PrinterServices;
     using PrintEngine.Common;
     using PrintEngine.Common.Framework;
     using PrintEngine.Common.Framework.Extensions;
-    using PrintEngine.InkConsumableCartridgeManagement;
     using PrintEngine.LabelEditor;
     using PrintEngine.LabelPartsDB;
-    using PrintEngine.LabelPropertiesControl;
     using PrintEngine.Printing;
-    using PrintEngine.PrintManager.AddInView.V1;
     using PrintEngine.Renderers;
     using PrintEngine.UDF;
     using PrintEngine.UDF.Logic;
     using TORVOVO.Common.Components.Extensions;
-    using PrintEngine.LabelPropertiesControl.PrintRangeControl;
     using PrintEngine.LabelProperties;
     using System.Windows.Ink;
-    using TORVOVO.Common.UserSettings;
     using Prism;
-    using PrintEngine.Printing.PrintLabel.AddInView.V3;
     using PrintEngine.UDF.DataAdapters;
     using TORVOVO.Core.Services;
-    using PrintEngine.Common.Diagnostics;
 
     /// <summary>
     /// The PrintControl xaml.
@@ -92,7 +84,7 @@ namespace TORVOVO.Common.Components
             {
                 // Without common settings, only a J7300 reached through its driver uses cached
                 // driver values; SelectedPrinter must be non-null here.
-                if (SelectedPrinter.PrinterId == Constants.J7300PrinterID && !SelectedPrinter.IsDirectPrinter)
+                if (SelectedPrinter.PrinterId == PrintEngine.Common.Framework.Constants.J7300PrinterID && !SelectedPrinter.IsDirectPrinter)
                 {
                     // The three cached values are set together and cleared together, so all three
                     // present means a cache from an earlier driver read.

@@ -1,56 +1,15 @@
 using ME.MonitoringEngineShared.Commands;
-using ME.MonitoringEngineShared.Failures;
-using ME.MonitoringEngineShared.Monitoring;
-using TORVOVO.Applications.Discovery.Service;
-using TORVOVO.Applications.Failures.Models;
-using TORVOVO.Application.Settings;
-using TORVOVO.Common.Attributes;
-using TORVOVO.Common.Authentication;
 using TORVOVO.Common.Components.Helpers;
-using TORVOVO.Common.Components.ViewModels;
-using TORVOVO.Common.Configuration;
-using TORVOVO.Common.Enums;
-using TORVOVO.Common.Localization;
-using TORVOVO.Common.Models;
-using TORVOVO.Common.Models.BestPrintSettings;
-using TORVOVO.Common.Models.Hardware;
-using TORVOVO.Common.Models.LabelApplicator;
-using TORVOVO.Common.Models.Printers;
-using TORVOVO.Common.Models.PrintQueue;
-using TORVOVO.Common.Navigation;
-using TORVOVO.Common.Options;
-using TORVOVO.Common.Services.Messaging;
-using TORVOVO.Common.StaticHelpers;
-using TORVOVO.Common.Utilities;
-using TORVOVO.Common.Wrapers;
-using TORVOVO.Contracts.Browser;
-using TORVOVO.Contracts.Discovery;
-using TORVOVO.Contracts.EventAggregator;
-using TORVOVO.Contracts.Hardware;
-using TORVOVO.Contracts.Printer;
-using TORVOVO.Contracts.Printing;
-using TORVOVO.Contracts.Services;
-using TORVOVO.Contracts.State;
-using TORVOVO.Contracts.Util;
-using TORVOVO.Enterprise.Contracts.IntegratedApplications.CommandServices.Messages;
-using TORVOVO.Enterprise.Contracts.IntegratedApplications.LabelQueueService;
-using TORVOVO.License.Contracts.PrintQueueService;
-using TORVOVO.Licensing.PrinterFeatureManagement.LicenseValidation.Model;
 using TORVOVO.Presentation;
-using TORVOVO.Telemetry.Service.CommandQueueService.CommandPolicyService.LabelPreviewCommand.Contracts.Models;
-using PrintEngine.Builders;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Printing;
-using PrintEngine.Printing.Models;
 using PrintEngine.PrinterServices;
 using PrintEngine.PrinterSpecificInfo;
-using PrintEngine.PrinterSpecificInfo.Models;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Extensions;
 using Prism.Events;
-using Prism.Ioc;
 using System;
 using System.ComponentModel;
 using System.Net.NetworkInformation;
@@ -58,19 +17,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 using System.Threading.Tasks;
-using PrintEngine.LabelProperties.Riglets;
-using TORVOVO.Shell.Printers.Forms.Viewmodels;
-using TORVOVO.Licensing.PieceCountProductLicensing.Model.Products;
-using PrintEngine.PrinterSpecificInfo.Models.InkSubstitution;
-using TORVOVO.Applications.Sdk.Service.Messages.Data;
-using TORVOVO.Shell.Printers.Models;
-using PrintEngine.Render.Models;
 using System.Runtime.CompilerServices;
-using BuildUDF.Interfaces;
-using PrintEngine.Common.Models;
 using PrintEngine.UDF.DataAdapters;
-using PrintEngine.LabelProperties.CustomProperties;
-using PrintEngine.Render.Models.Settings;
 
 namespace TORVOVO.Common.Components
 {
@@ -104,7 +52,7 @@ namespace TORVOVO.Common.Components
         {
             // The options are captured once so the print and any print-to-file error report use
             // the same settings even if the user changes them while printing.
-            var currentPrintOptions = UserPrintOptions;
+            var currentPrintOptions = PrintOptions;
 
             Action performDirectPrintingAction = null;
             // Declared first and assigned after so the lambda can be handed to the notification

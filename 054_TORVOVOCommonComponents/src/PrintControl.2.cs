@@ -5,22 +5,15 @@ using TORVOVO.Common.Components.AEPPSupport;
 using TORVOVO.Common.Components.Helpers;
 using TORVOVO.Common.Components.Properties;
 using TORVOVO.Common.Native;
-using TORVOVO.Common.Properties;
-using TORVOVO.Common.Services;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
-using TORVOVO.Core.Log;
 using TORVOVO.Core.Services;
-using TORVOVO.Enterprise.Common;
 using TORVOVO.Enterprise.Contracts;
 using TORVOVO.Presentation;
-using TORVOVO.Presentation.Controls.ErrorOverlay;
 using TORVOVO.Presentation.Controls.ProgressBar_Control;
 using TORVOVO.Presentation.Helpers;
 using TORVOVO.ShellAppCommunication.AddInView;
 using PE::PrintEngine.Common;
-using PE::PrintEngine.Common.AEPP;
-using PE::PrintEngine.Common.AEPP.WEF;
 using PrintEngine.LabelEditor;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Logging;
@@ -29,7 +22,6 @@ using PrintEngine.PrinterServices;
 using PrintEngine.PrinterSpecificInfo;
 using PrintEngine.UDF;
 using PrintEngine.UDF.DataAdapters;
-using PrintEngine.UDF.InputDataQuery;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -115,14 +107,14 @@ namespace TORVOVO.Common.Components
                                         ? MIN_LABEL_LENGTH_FOR_CUT_OPTION_INCHES
                                         : MIN_LABEL_LENGTH_FOR_CUT_OPTION_MM;
                                     var unit = UnitOfMeasure == RulerUnit.Inches
-                                    ? Resources.UnitsIndicationLabel_InchesShortForm
-                                    : Resources.UnitsIndicationLabel_MillimetersShortForm;
-                                    var errorMessageForI7500 = string.Format(Resources.PrintCopiesControl_CutAtEndOfLabelErrorMessageForI7500, minLabelLength, unit);
+                                    ? Properties.Resources.UnitsIndicationLabel_InchesShortForm
+                                    : Properties.Resources.UnitsIndicationLabel_MillimetersShortForm;
+                                    var errorMessageForI7500 = string.Format(Properties.Resources.PrintCopiesControl_CutAtEndOfLabelErrorMessageForI7500, minLabelLength, unit);
                                     var msgBoxRes = _messageService.ShowWith2DynamicButtons(null,
                                     errorMessageForI7500,
-                                    Resources.AdvancedSettings_Label_Size_Too_Small_Title,
-                                    Resources.AdvancedSettings_Proceed_Anyway_Button, null,
-                                    Resources.AdvancedSettings_Go_To_Advanced_Settings, advancedSettingsButton_Click, MessageBoxImage.Warning);
+                                    Properties.Resources.AdvancedSettings_Label_Size_Too_Small_Title,
+                                    Properties.Resources.AdvancedSettings_Proceed_Anyway_Button, null,
+                                    Properties.Resources.AdvancedSettings_Go_To_Advanced_Settings, advancedSettingsButton_Click, MessageBoxImage.Warning);
 
                                     // Cancel or No from the dialog, meaning the window was closed
                                     // or the user went to advanced settings, abandons the print.
@@ -328,7 +320,7 @@ namespace TORVOVO.Common.Components
 
         private bool IsWraptorJobNamed()
         {
-            string title = Resources.WraptorPrintPromptTitle;
+            string title = Properties.Resources.WraptorPrintPromptTitle;
             // The spinner is closed before the naming dialog is shown.
             _printSpinner?.Dispose();
             // Spin until the spinner window has really closed, so the naming dialog does not open
@@ -371,8 +363,8 @@ namespace TORVOVO.Common.Components
             // The SplashScreenHelper requires Window object, but does not adhere to
             //   most BW window patterns (such as requiring ApplicationBase)
             Window splashScreenWindow = CenteredCircularProgressBarWithBodyText.Create(
-                Resources.PrintControl_PrintSpinner_ProgressText,
-                Resources.PrintControl_PrintSpinner_BodyText);
+                Properties.Resources.PrintControl_PrintSpinner_ProgressText,
+                Properties.Resources.PrintControl_PrintSpinner_BodyText);
             // Owning the splash window to the main window handle keeps it above the main window.
             new NativeWindowWrapper(splashScreenWindow).Owner = ApplicationBase.MainWindowHandleForSingleton;
             return splashScreenWindow;

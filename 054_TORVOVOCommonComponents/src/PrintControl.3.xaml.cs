@@ -8,11 +8,10 @@ using System.Windows.Input;
 using TORVOVO.Common.Components.Commands;
 using TORVOVO.Common.Components.Controls.PrintControl;
 using TORVOVO.Common.Components.Extensions;
-using TORVOVO.Common.Components.Model;
 using TORVOVO.Core;
 using TORVOVO.Presentation;
+using TORVOVO.Presentation.Controls.ProgressBar_Control;
 using TORVOVO.Presentation.Helpers;
-using TORVOVO.Presentation.Model;
 using TORVOVO.Core.Application;
 using TORVOVO.ShellAppCommunication.AddInView.V4.DataStructures;
 using PrintEngine.Common;
@@ -20,11 +19,9 @@ using PrintEngine.LabelEditor;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Printing;
 using PrintEngine.PrinterServices;
+using PrinterStatus = TORVOVO.Presentation.PrinterStatus;
 using PrintEngine.Renderers;
-using PrintEngine.Services;
-using TORVOVO.Presentation.Controls.ProgressBar_Control;
 using TORVOVO.Common.Components.AEPPSupport;
-using TORVOVO.Core.Application.Services.Core.Settings;
 
 namespace TORVOVO.Common.Components
 {
@@ -297,7 +294,7 @@ namespace TORVOVO.Common.Components
             // the right messages and buttons.
             _enforceAlternateColorMismatches = !compatibleColorSets.Any();
 
-            SetupInkCartridgeControl(this.SelectedPrinter == null ? this.LabelDesignFile.PrinterDriverName : SelectedPrinter.DriverName, ColorType);
+            SetupInkCartridgeControl(this.SelectedPrinter == null ? this.LabelDesignFile.PrinterDriverName : SelectedPrinter.DriverName, ColorType, PrintOptions?.AlternateColorSetId);
         }
 
         public IEnumerable<PrintEngine.LabelEditor.EntityErrorState> GetAeppUnsupportedObjects(int labelIndex)

@@ -9,12 +9,10 @@ namespace TORVOVO.Common.Components
     using System.Windows;
     using System.Windows.Controls;
     using log4net;
-    using TORVOVO.Common.Components.Common.Helper;
     using TORVOVO.Common.Components.Controls.PrintControl;
     using TORVOVO.Common.Components.Extensions;
     using TORVOVO.Core;
     using TORVOVO.Core.Application;
-    using TORVOVO.Core.Global.DataClasses;
     using TORVOVO.Core.Services;
     using TORVOVO.Presentation;
     using TORVOVO.Presentation.Helpers;
@@ -23,7 +21,8 @@ namespace TORVOVO.Common.Components
     using PrintEngine.Logging;
     using PrintEngine.LabelPartsDB;
     using PrintEngine.PrinterServices;
-    using PrintEngine.PrinterServices.CalteNor;
+    using PrintEngine.PrinterServices.Caltenor;
+    using CartridgeType = PrintEngine.PrinterServices.Caltenor.CartridgeType;
     using PrintEngine.PrinterServices.PICL;
     using PrintEngine.Printing;
     using PrintEngine.Printing.Direct;
@@ -142,7 +141,7 @@ namespace TORVOVO.Common.Components
                 this._printSpinner?.Dispose();
                 this.Dispatcher.Invoke(() =>
                 {
-                    TORVOVO.Presentation.MessageService.ShowError(null, Resources.Error_PrintJobFailedTwoSidedPrintingMisMatching, Resources.Error_SyranexPrint);
+                    _messageService.Show(null, Properties.Resources.Error_PrintJobFailedTwoSidedPrintingMisMatching, Properties.Resources.Error_SyranexPrint, MessageBoxButton.OK, MessageBoxImage.Error);
                 });
                 ShowPrintSpinner();
                 return false;
@@ -245,7 +244,7 @@ namespace TORVOVO.Common.Components
                 //     Enable coloring the print button red
                 //     Raise an error message on print control panel
                 if (
-                    PrintEngine.Printing.Common.IsCalteNorPrinter(currentPrintOptions.SelectedPrinter)
+                    PrintEngine.Printing.Common.IsCaltenorPrinter(currentPrintOptions.SelectedPrinter)
                     && _enforceAllCartridgeMismatches
                 )
                 {
@@ -263,11 +262,11 @@ namespace TORVOVO.Common.Components
                 // Alternate using the installed cartridge's colour set.
                 if (this._enforceAllCartridgeMismatches || this._enforceAlternateColorMismatches)
                 {
-                    string message = string.Format(CultureInfo.CurrentCulture, Resources.InkCartridgeError_OnPrintClick,
-                        Resources.CartridgeName_J20_RYK, Resources.CartridgeName_J20_CMY);
+                    string message = string.Format(CultureInfo.CurrentCulture, Properties.Resources.InkCartridgeError_OnPrintClick,
+                        Properties.Resources.CartridgeName_J20_RYK, Properties.Resources.CartridgeName_J20_CMY);
 
                     Dispatcher.Invoke(() =>
-                        TORVOVO.Presentation.MessageService.ShowError(null, message, Resources.Error_SyranexPrint));
+                        _messageService.Show(null, message, Properties.Resources.Error_SyranexPrint, MessageBoxButton.OK, MessageBoxImage.Error));
 
                     this.InkCartridgeErrorVisibility = Visibility.Visible;
                     this.ColorModeMismatch = true;
@@ -327,8 +326,8 @@ namespace TORVOVO.Common.Components
                     // the dialog (null) is treated as No and cancels the job.
                     if (this.PrintRegion.RegionContainsUnsupportedColors(currentPrintOptions.AlternateColorSetId.Value, true))
                     {
-                        string message = string.Format(CultureInfo.CurrentCulture, Resources.InkCartridge_PrintJobWarning, Resources.CartridgeName_J20_CMY);
-                        var result = this.Dispatcher.Invoke(() => MessageService.AskYesNoQuestion(null, message, Resources.InkCartridge_PrintColorMismatch));
+                        string message = string.Format(CultureInfo.CurrentCulture, Properties.Resources.InkCartridge_PrintJobWarning, Properties.Resources.CartridgeName_J20_CMY);
+                        var result = this.Dispatcher.Invoke(() => (bool?)(_messageService.Show(null, message, Properties.Resources.InkCartridge_PrintColorMismatch, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes));
                         if (result == null || result == false)
                             return false;
                     }
@@ -386,7 +385,7 @@ namespace TORVOVO.Common.Components
                             // The driver is called here only when the second-stage window is
                             // hidden; when it is visible the call happens further down, so each
                             // path sends once.
-                            if (!_secondStageWindow.IsVisible)
+                            if (_secondStageWindow?.IsVisible != true)
                                 this.DoPrintDriver(showPrintPopup, currentPrintOptions);
                         });
 
@@ -395,7 +394,7 @@ namespace TORVOVO.Common.Components
                             if (PrintEngine.Printing.Common.IsSyranexJ7300Printer(currentPrintOptions.SelectedPrinter) &&
                                 p.PrinterLowMemoryThresholdExceeded)
                             {
-                                this._logger.Error(Resources.PrintPage_PrinterLowMemoryThresholdExceeded);
+                                this._logger.Error(Properties.Resources.PrintPage_PrinterLowMemoryThresholdExceeded);
                                 this.Dispatcher.Invoke(() => CarouselScrollHelper.PrintJobCompleted(p, this.MainPrintDesignFile));
                                 return false;
                             }
@@ -413,7 +412,7 @@ namespace TORVOVO.Common.Components
                         var performDirectPrintingAction = new Action(delegate { DoPrintDriver(showPrintPopup, currentPrintOptions); });
                         this.Dispatcher.Invoke(() =>
                         {
-                            if (this._secondStageWindow.IsVisible)
+                            if (this._secondStageWindow?.IsVisible == true)
                             {
                                 performDirectPrintingAction.Invoke();
                             }
@@ -433,15 +432,14 @@ namespace TORVOVO.Common.Components
                     this._logger.Fatal("Direct Print Exception : " + exception);
                     this.Dispatcher.Invoke(() =>
                     {
-                        this._messageService.ShowErrorWithDynamicButton(null, Resources.Error_PrintingFailed, TORVOVO.Presentation.Properties.Resources.UnhandledException_ViewLogFiles, this.ViewLogsClick, Resources.HighPerformancePrintingFailed_Exception);
+                        this._messageService.ShowErrorWithDynamicButton(null, Properties.Resources.Error_PrintingFailed, TORVOVO.Presentation.Properties.Resources.UnhandledException_ViewLogFiles, this.ViewLogsClick, Properties.Resources.HighPerformancePrintingFailed_Exception);
                     });
                 }
             }
             else
             {
-                // Non-direct processors go through the overload that takes the options, on the UI
-                // thread.
-                this.Dispatcher.Invoke(() => this.DoPrint(showPrintPopup, currentPrintOptions));
+                // Non-direct processors send the options through the driver path, on the UI thread.
+                this.Dispatcher.Invoke(() => this.DoPrintDriver(showPrintPopup, currentPrintOptions));
             }
 
             // Reached for every job that was dispatched, including one whose direct send threw and
@@ -532,7 +530,7 @@ namespace TORVOVO.Common.Components
             {
                 this.Dispatcher.Invoke(() =>
                 {
-                    this._uiService.ShowError(Resources.PrintControl_CutObjectsError_MessageBody, Resources.PrintControl_CutObjectsError_MessageHeader);
+                    this._uiService.ShowError(Properties.Resources.PrintControl_CutObjectsError_MessageBody, Properties.Resources.PrintControl_CutObjectsError_MessageHeader);
                 });
 
                 return true;
@@ -568,6 +566,17 @@ namespace TORVOVO.Common.Components
         /// </summary>
         /// <param name="showPrintPopup">Whether to show the guide popup after printing</param>
         /// <param name="currentPrintOptions">The print options</param>
+        /// <summary>
+        /// Asks where a print-to-file job goes. Returns whether a valid path was chosen, and the
+        /// error to raise when the chosen path is not valid (null when the user cancelled).
+        /// </summary>
+        private (bool, PrintToFileErrorEventArgs) SetPrintToFilePath()
+        {
+            var printOptions = this.PrintOptions;
+            bool pathSelected = Helpers.PrintToFileHelper.GetPrintToFilePrinterPRNFilename(ref printOptions, this._commonSettings, out PrintToFileErrorEventArgs errorEvent);
+            return (pathSelected, errorEvent);
+        }
+
         private void DoPrintDriver(bool showPrintPopup, PrintOptions currentPrintOptions)
         {
             try
@@ -579,19 +588,19 @@ namespace TORVOVO.Common.Components
             catch (PrintingCanceledException exception)
             {
                 this._logger.Debug(exception);
-                this._messageService.ShowErrorWithDynamicButton(null, Resources.PrintPage_GenericFailedToPrintMessage, TORVOVO.Presentation.Properties.Resources.UnhandledException_ViewLogFiles, this.ViewLogsClick, Resources.PrintPage_FailedToPrint);
+                this._messageService.ShowErrorWithDynamicButton(null, Properties.Resources.PrintPage_GenericFailedToPrintMessage, TORVOVO.Presentation.Properties.Resources.UnhandledException_ViewLogFiles, this.ViewLogsClick, Properties.Resources.PrintPage_FailedToPrint);
                 return;
             }
             catch (FileNotFoundException exception)
             {
                 this._logger.Error(exception);
-                this._messageService.ShowErrorWithDynamicButton(null, Resources.PrintPage_CheckDriverFailedToPrintMessage, TORVOVO.Presentation.Properties.Resources.UnhandledException_ViewLogFiles, this.ViewLogsClick, Resources.PrintPage_FailedToPrint);
+                this._messageService.ShowErrorWithDynamicButton(null, Properties.Resources.PrintPage_CheckDriverFailedToPrintMessage, TORVOVO.Presentation.Properties.Resources.UnhandledException_ViewLogFiles, this.ViewLogsClick, Properties.Resources.PrintPage_FailedToPrint);
                 return;
             }
             catch (Exception exception)
             {
                 this._logger.Fatal(exception);
-                this._messageService.ShowErrorWithDynamicButton(null, Resources.PrintPage_GenericFailedToPrintMessage, TORVOVO.Presentation.Properties.Resources.UnhandledException_ViewLogFiles, this.ViewLogsClick, Resources.PrintPage_FailedToPrint);
+                this._messageService.ShowErrorWithDynamicButton(null, Properties.Resources.PrintPage_GenericFailedToPrintMessage, TORVOVO.Presentation.Properties.Resources.UnhandledException_ViewLogFiles, this.ViewLogsClick, Properties.Resources.PrintPage_FailedToPrint);
                 return;
             }
 

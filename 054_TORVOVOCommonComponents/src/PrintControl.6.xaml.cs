@@ -2,7 +2,6 @@ using PrintEngine.Printing.Direct;
 using PrintEngine.BarcodeLibrary;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.UDF.Databinding;
-using PrintEngine.UDF.DataValueConverters;
 using PrintEngine.UDF.Logic;
 using System;
 using System.Collections;
@@ -16,20 +15,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using TORVOVO.CommonData.PrintOptions;
 using TORVOVO.Common;
 using TORVOVO.Common.Components.Controls;
-using TORVOVO.Common.Components.DataBindingOutput;
 using TORVOVO.Common.Components.Extensions;
-using TORVOVO.Common.Components.Framework;
 using TORVOVO.Common.Components.Helpers;
-using TORVOVO.Common.Components.Specs;
-using TORVOVO.Common.Components.Utilities;
-using TORVOVO.Common.UserSettings;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
 using TORVOVO.Core.Services;
-using TORVOVO.Enterprise.Contracts.EntitySerialization;
 using TORVOVO.MEF.Contracts;
 using TORVOVO.Presentation;
 using TORVOVO.Presentation.Helpers;
@@ -37,10 +29,6 @@ using PrintEngine.Printing;
 using PrintEngine;
 using PrintEngine.Common.Extensions;
 using PrintEngine.Common.Framework;
-using PrintEngine.Common.Services;
-using PrintEngine.PrinterServices.Exceptions;
-using PrintEngine.UDF.DataAdapters.Counter;
-using PrintEngine.PrinterServices.S350Specific;
 using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using static System.String;
@@ -52,7 +40,6 @@ using PrintEngine.PrinterServices;
 using System.Threading;
 using Xceed.Wpf.Toolkit;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
-using TiffBitsPerSample = TORVOVO.CommonData.PrintOptions.TiffBitsPerSample;
 using static TORVOVO.Common.Components.Extensions.LabelDesignExtensions;
 using log4net;
 
@@ -272,7 +259,7 @@ public partial class PrintControl : INotifyPropertyChanged, IDataErrorInfo
                 return;
             }
 
-            if (SelectedPrinter.PrinterId == Constants.WraptorPrinterID || SelectedPrinter.PrinterId == Constants.WraptorA6500PrinterID)
+            if (SelectedPrinter.PrinterId == PrintEngine.Common.Framework.Constants.WraptorPrinterID || SelectedPrinter.PrinterId == PrintEngine.Common.Framework.Constants.WraptorA6500PrinterID)
             {
                 advancedSettingsButton.IsEnabled = false;
                 return;
@@ -316,7 +303,7 @@ public partial class PrintControl : INotifyPropertyChanged, IDataErrorInfo
             // print-to-file. It is also enabled when a matching non-Wraptor entry exists in the
             // list.
             advancedSettingsButton.IsEnabled = selectedPrinterInfo != null && selectedPrinterInfo.PrinterId
-                != Constants.WraptorPrinterID && selectedPrinterInfo.PrinterId != Constants.WraptorA6500PrinterID ||
+                != PrintEngine.Common.Framework.Constants.WraptorPrinterID && selectedPrinterInfo.PrinterId != PrintEngine.Common.Framework.Constants.WraptorA6500PrinterID ||
                 SelectedPrinter?.PrinterId != TORVOVO.Presentation.PrinterComboBoxModel.PRINTTOFILE_GUID;
 
             // Determine whether user post or print operation is required, and update UO based on that

@@ -7,32 +7,26 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using LabelPreview;
-using TORVOVO.Analytics.Contract;
-using TORVOVO.Common.Components.Views;
 using TORVOVO.Core;
-using TORVOVO.Core.Common;
 using TORVOVO.Presentation;
 using TORVOVO.Presentation.Controls.ProgressBar_Control;
 using TORVOVO.Presentation.Helpers;
-using PE.Common.Framework.Extensions;
-using PE.Logging;
+using PrintEngine.Common.Framework.Extensions;
+using PrintEngine.Logging;
 using PrintEngine.BarcodeLibrary;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.LabelEditor;
 using PrintEngine.LabelPartsDB;
-using PrintEngine.LabelPartsDB.Drawing;
 using PrintEngine.Logging;
 using PrintEngine.Printing;
 using PrintEngine.PrinterServices;
+using PrintEngine.PrinterServices.PICL;
+using PrinterStatus = TORVOVO.Presentation.PrinterStatus;
 using PrintEngine.PrinterSpecificInfo;
 using PrintEngine.UDF;
-using PrintEngineExport.LabelPartsDB.Parts;
 using PICLSharp;
 using System.IO;
-using TORVOVO.Common.Components.Util;
-using TORVOVO.CommonData.VirtualFiles;
-using TORVOVO.CommonData.Wrappers;
 using PrintEngine.BuildUDF;
 using System.Windows.Automation;
 
@@ -298,7 +292,7 @@ namespace TORVOVO.Common.Components
                         InstalledPart, InstalledPartTapeColor, InstalledRibbon?.PanelLength ?? 0, this._nativeBiDi, printOptions, PrintRegion);
                     // The installed supply is set before LoadDesign, then RefreshPreview runs
                     // last. That order is used on every branch.
-                    this.printControlLandscape.printPreviewLandscape.PreviewSurface.LoadDesign(UDFDesign, PrintOptions.LabelPartInfo, outputOrientation, isLimitingToPrintableRegionForce: true, fitWidth: 0, fitHeight: 0, imageCutOption: false, driverName);
+                    this.printControlLandscape.printPreviewLandscape.PreviewSurface.LoadDesign(UDFDesign, PrintOptions.LabelPartInfo, outputOrientation, isClearPreviousDesign: true, minLabelLength: 0, maxLabelLength: 0, isLayoutAcrossTerminalStripZones: false, driverName);
                     this.printControlLandscape.printPreviewLandscape.PreviewSurface.RefreshPreview(printOptions, IsDisplaySide2Preview);
                 }
                 else
@@ -306,7 +300,7 @@ namespace TORVOVO.Common.Components
                     this.printControlPortrait.printPreviewPortrait.SetupPrintPreviewType(printOptions);
                     this.printControlPortrait.printPreviewPortrait.PreviewSurface.SetCurrentInstalledSupply(
                         InstalledPart, InstalledPartTapeColor, InstalledRibbon?.PanelLength ?? 0, this._nativeBiDi, printOptions, PrintRegion);
-                    this.printControlPortrait.printPreviewPortrait.PreviewSurface.LoadDesign(UDFDesign, PrintOptions.LabelPartInfo, outputOrientation, isLimitingToPrintableRegionForce: true, 0, 0, false, driverName);
+                    this.printControlPortrait.printPreviewPortrait.PreviewSurface.LoadDesign(UDFDesign, PrintOptions.LabelPartInfo, outputOrientation, isClearPreviousDesign: true, 0, 0, false, driverName);
                     this.printControlPortrait.printPreviewPortrait.PreviewSurface.RefreshPreview(printOptions, IsDisplaySide2Preview);
                 }
             }
@@ -315,7 +309,7 @@ namespace TORVOVO.Common.Components
                 this.printControlPortrait.printPreviewPortrait.SetupPrintPreviewType(printOptions);
                 this.printControlPortrait.printPreviewPortrait.PreviewSurface.SetCurrentInstalledSupply(
                     InstalledPart, InstalledPartTapeColor, InstalledRibbon?.PanelLength ?? 0, this._nativeBiDi, printOptions, PrintRegion);
-                this.printControlPortrait.printPreviewPortrait.PreviewSurface.LoadDesign(UDFDesign, PrintOptions.LabelPartInfo, outputOrientation, isLimitingToPrintableRegionForce: true, 0, 0, false, driverName);
+                this.printControlPortrait.printPreviewPortrait.PreviewSurface.LoadDesign(UDFDesign, PrintOptions.LabelPartInfo, outputOrientation, isClearPreviousDesign: true, 0, 0, false, driverName);
                 this.printControlPortrait.printPreviewPortrait.PreviewSurface.RefreshPreview(printOptions, IsDisplaySide2Preview);
             }
 
@@ -542,7 +536,7 @@ namespace TORVOVO.Common.Components
                     // so the availability check below sees fresh supply data.
                     using (var splashScreenHelper = new SplashScreenHelper(ApplicationBase.MainWindowHandleForSingleton))
                     {
-                        splashScreenHelper.Show(() => CenteredCircularProgressBar.Create(Properties.Resources.PrintControl_CheckingSuppliesSplashScreen), minimumTimeMS: 1000, isTopMost: false);
+                        splashScreenHelper.Show(() => CenteredCircularProgressBar.Create(Properties.Resources.PrintControl_CheckingSuppliesSplashScreen));
                         ProcessInstalledPrinterSupply();
                     }
                     supplySaverEnabled = this.CheckIfSupplySaverAvailable(true);

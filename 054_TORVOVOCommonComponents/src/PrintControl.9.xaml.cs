@@ -1,60 +1,31 @@
 using Ninject;
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Commands;
-using TORVOVO.Common.Components.ExtendedPrintOptions;
 using TORVOVO.Common.Components.Properties;
-using TORVOVO.Common.Components.WPF.Framework;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
 using TORVOVO.Core.Services;
 using TORVOVO.CommonData;
-using TORVOVO.Enterprise.Contracts.CommonDataContracts;
-using TORVOVO.Main;
-using TORVOVO.Core.Trace;
 using TORVOVO.Presentation;
-using TORVOVO.Presentation.Addons;
-using TORVOVO.Presentation.Common.Attributes;
-using TORVOVO.Presentation.Common.Exceptions;
-using TORVOVO.Presentation.Configuration;
-using TORVOVO.Presentation.Controls;
-using TORVOVO.Presentation.Controls.Collections;
 using TORVOVO.Presentation.Controls.ProgressBar_Control;
-using TORVOVO.Presentation.FileOperations;
-using TORVOVO.Presentation.Framework.Behaviors;
-using TORVOVO.Presentation.FrameworkHelper.Addons.LayoutEditor;
+using TORVOVO.Presentation.Controls;
 using TORVOVO.Presentation.Helpers;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework;
-using PrintEngine.Common.Framework.EventAggregation.Services;
 using PrintEngine.Common.Framework.Extensions;
-using PrintEngine.Common.FrameworkHelpers;
-using PrintEngine.Common.FrameworkHelpers.Converters;
-using PrintEngine.LabelEditor.Common;
-using PrintEngine.LabelEditor.Common.UserControls;
-using PrintEngine.LabelEditor.CropsAndMarks;
-using PrintEngine.LabelEditor.Framework;
-using PrintEngine.LabelEditor.Models;
-using PrintEngine.LabelEditor.Windows;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Logging;
 using PrintEngine.Printing;
-using PrintEngine.Printing.Common;
-using PrintEngine.Printing.Direct.Constants;
-using PrintEngine.Printing.Framework.Services;
 using PrintEngine.PrinterServices;
-using PrintEngine.PrinterServices.Base;
-using PrintEngine.PrinterServices.CalteNor;
-using PrintEngine.PrinterServices.SyranexS3700;
+using PrinterStatus = TORVOVO.Presentation.PrinterStatus;
+using PrintEngine.PrinterServices.Caltenor;
+using CartridgeType = PrintEngine.PrinterServices.Caltenor.CartridgeType;
 using PrintEngine.PrinterServices.DirectPrint;
 using PrintEngine.PrinterSpecificInfo;
 using PrintEngine.Renderers;
-using PrintEngine.Renderers.RenderBitmapHelpers.Extensions;
-using PrintEngine.Renderers.Svg;
 using PrintEngine.UDF;
 using PrintEngine.UDF.DataAdapters;
 using PrintEngine.UDF.Logic;
-using PrintEngine.Common.Services;
-using PrintEngine.LabelEditor.Services;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
@@ -90,7 +61,7 @@ namespace TORVOVO.Common.Components
                     {
                         // A CMY cartridge installed while the design expects AITextLabels blocks
                         // printing, since the print button is disabled here.
-                        headerMessage = string.Format(Resources.InkCartridge_FullColorModeMismatchErrorMessage, Resources.CartridgeName_J20_CMY);
+                        headerMessage = string.Format(Properties.Resources.InkCartridge_FullColorModeMismatchErrorMessage, Properties.Resources.CartridgeName_J20_CMY);
                         InkCartridgeErrorVisibility = Visibility.Visible;
                         ColorModeMismatch = true;
                         CartridgeBidiNotAvailable = false;
@@ -98,7 +69,7 @@ namespace TORVOVO.Common.Components
                     }
                     else if (InstalledCartridgeType == CartridgeType.AITextLabels && DisplayedCartridgeType == CartridgeType.FourPASS && _enforceAllCartridgeMismatches)
                     {
-                        headerMessage = string.Format(Resources.InkCartridge_MulticolorModeMismatchErrorMessage, Resources.CartridgeName_J20_RYK);
+                        headerMessage = string.Format(Properties.Resources.InkCartridge_MulticolorModeMismatchErrorMessage, Properties.Resources.CartridgeName_J20_RYK);
                         InkCartridgeErrorVisibility = Visibility.Visible;
                         ColorModeMismatch = true;
                         CartridgeBidiNotAvailable = false;
@@ -119,7 +90,7 @@ namespace TORVOVO.Common.Components
                     {
                         MessageViewModel viewModel = new MessageViewModel(headerMessage, MessageBoxButton.OK, MessageBoxImage.Hand);
                         _analyticsService.TrackEvent("Print page. File/cartridge mismatch error", $"Installed cartridge type {InstalledCartridgeType}");
-                        ServiceLocatorExtension.GetUserInteractionService(BWServiceLocator.Current).Show(viewModel, Resources.InkCartridge_ColorModeErrorTitle);
+                        ServiceLocatorExtension.GetUserInteractionService(BWServiceLocator.Current).Show(viewModel, Properties.Resources.InkCartridge_ColorModeErrorTitle);
                     }
 
                     // Returning here skips the Unknown/else block below, so the state set above is
@@ -140,9 +111,9 @@ namespace TORVOVO.Common.Components
                 InkCartridgeErrorVisibility = Visibility.Visible;
                 if (!IsUpdatingPrintControl && !IsShowSplashScreenHelper)
                 {
-                    headerMessage = string.Format(Resources.InkCartridge_UnknownInkCartridgeMessage);
+                    headerMessage = string.Format(Properties.Resources.InkCartridge_UnknownInkCartridgeMessage);
                     MessageViewModel viewModel = new MessageViewModel(headerMessage, MessageBoxButton.OK, MessageBoxImage.Hand);
-                    ServiceLocatorExtension.GetUserInteractionService(BWServiceLocator.Current).Show(viewModel, Resources.InkCartridge_BiDiErrorTitle);
+                    ServiceLocatorExtension.GetUserInteractionService(BWServiceLocator.Current).Show(viewModel, Properties.Resources.InkCartridge_BiDiErrorTitle);
                 }
 
                 // BV-31325 Allow print using default print mode, when there are not a color set installed. ie. Cleaning cartridge.
@@ -175,7 +146,7 @@ namespace TORVOVO.Common.Components
             {
                 if (displayErrors)
                 {
-                    _uiService.ShowError(Resources.PrintControl_CheckSupplySaver_PreprintedError);
+                    _uiService.ShowError(Properties.Resources.PrintControl_CheckSupplySaver_PreprintedError);
                 }
 
                 PrintOptions.SupplySaver = false;
@@ -188,7 +159,7 @@ namespace TORVOVO.Common.Components
             {
                 if (displayErrors)
                 {
-                    _uiService.ShowError(Resources.PrintControl_CheckSupplySaver_NoPrinterError);
+                    _uiService.ShowError(Properties.Resources.PrintControl_CheckSupplySaver_NoPrinterError);
                 }
 
                 PrintOptions.SupplySaver = false;
@@ -200,7 +171,7 @@ namespace TORVOVO.Common.Components
             {
                 if (displayErrors)
                 {
-                    _uiService.ShowError(Resources.PrintControl_CheckSupplySaver_DieCutError);
+                    _uiService.ShowError(Properties.Resources.PrintControl_CheckSupplySaver_DieCutError);
                 }
 
                 PrintOptions.SupplySaver = false;
@@ -247,11 +218,11 @@ namespace TORVOVO.Common.Components
                     // message here, and the ribbon-too-small check below is skipped for them.
                     if (!PrintEngine.Printing.Common.IsSyranexInkjetPrinter(SelectedPrinter?.DriverName))
                     {
-                        _uiService.ShowError(Resources.PrintControl_CheckSupplySaver_PartAndRibbonSizeError);
+                        _uiService.ShowError(Properties.Resources.PrintControl_CheckSupplySaver_PartAndRibbonSizeError);
                     }
                     else
                     {
-                        _uiService.ShowError(Resources.PrintControl_CheckSupplySaver_PartSizeError);
+                        _uiService.ShowError(Properties.Resources.PrintControl_CheckSupplySaver_PartSizeError);
                     }
                 }
 
@@ -263,7 +234,7 @@ namespace TORVOVO.Common.Components
             {
                 if (displayErrors)
                 {
-                    _uiService.ShowError(Resources.PrintControl_CheckSupplySaver_RibbonSizeError);
+                    _uiService.ShowError(Properties.Resources.PrintControl_CheckSupplySaver_RibbonSizeError);
                 }
 
                 PrintOptions.SupplySaver = false;
@@ -274,7 +245,7 @@ namespace TORVOVO.Common.Components
             {
                 if (displayErrors)
                 {
-                    _uiService.ShowError(Resources.PrintControl_CheckSupplySaver_PartSizeError);
+                    _uiService.ShowError(Properties.Resources.PrintControl_CheckSupplySaver_PartSizeError);
                 }
 
                 PrintOptions.SupplySaver = false;
@@ -368,7 +339,7 @@ namespace TORVOVO.Common.Components
             {
                 splashScreenHelper.Show(() =>
                 {
-                    return CenteredCircularProgressBar.Create(Resources.PrintControl_CheckingSuppliesSplashScreen);
+                    return CenteredCircularProgressBar.Create(Properties.Resources.PrintControl_CheckingSuppliesSplashScreen);
                 });
 
                 // Check for an installed supply
@@ -646,7 +617,7 @@ namespace TORVOVO.Common.Components
                 // Checks run only for RFID printing to the printer with an installed RFID part and
                 // a non-custom design part. InstalledPart is dereferenced without a null test; any
                 // exception is logged and treated as no mismatch.
-                if (!PrintOptions.IsRfidPrinter || printControl.StorePrintJobOnPrinter || !InstalledPart.IsRfidPart || PrintOptions.LabelPartInfo.IsCustom)
+                if (!PrintOptions.IsRfidPrinter || this.StorePrintJobOnPrinter || !InstalledPart.IsRfidPart || PrintOptions.LabelPartInfo.IsCustom)
                 {
                     return false;
                 }
@@ -657,14 +628,14 @@ namespace TORVOVO.Common.Components
                                                                         string.Join(
                                                                             Environment.NewLine,
                                                                             new[] {
-                                                                                    Resources.RfidPartMismatch_Line1,
-                                                                                    Resources.RfidPartMismatch_Line2,
-                                                                                    Resources.RfidPartMismatch_Line3
+                                                                                    Properties.Resources.RfidPartMismatch_Line1,
+                                                                                    Properties.Resources.RfidPartMismatch_Line2,
+                                                                                    Properties.Resources.RfidPartMismatch_Line3
                                                                                     }),
                                                                         MessageBoxButton.OK,
                                                                         MessageBoxImage.Hand);
 
-                    ServiceLocatorExtension.GetUserInteractionService(BWServiceLocator.Current).Show(viewModel, Resources.IncorrectPartDetected);
+                    ServiceLocatorExtension.GetUserInteractionService(BWServiceLocator.Current).Show(viewModel, Properties.Resources.IncorrectPartDetected);
 
                     string label = $"Installed part: {InstalledPart.DefaultYNumber}, Design file part: {PrintOptions.LabelPartInfo.DefaultYNumber}";
                     _analyticsService.TrackEvent("Print page. RFID Part Mismatch", label);
@@ -844,12 +815,12 @@ namespace TORVOVO.Common.Components
             // Because && binds tighter than ||, the driver dialog opens either for a continuous
             // part on a printer that is neither direct nor J7300, or for any J5000, J2000 or J4000
             // printer.
-            if (SelectedPrinter.PrinterId != Constants.J7300PrinterID &&
+            if (SelectedPrinter.PrinterId != PrintEngine.Common.Framework.Constants.J7300PrinterID &&
                  !SelectedPrinter.IsDirectPrinter &&
                  PrintOptions.LabelPartInfo.IsContinuous ||
-                (SelectedPrinter.PrinterId == Constants.J5000PrinterID ||
-                 SelectedPrinter.PrinterId == Constants.J2000PrinterID ||
-                 SelectedPrinter.PrinterId == Constants.J4000PrinterID))
+                (SelectedPrinter.PrinterId == PrintEngine.Common.Framework.Constants.J5000PrinterID ||
+                 SelectedPrinter.PrinterId == PrintEngine.Common.Framework.Constants.J2000PrinterID ||
+                 SelectedPrinter.PrinterId == PrintEngine.Common.Framework.Constants.J4000PrinterID))
             {
                 EditPrintProperties();
                 return;
@@ -866,13 +837,13 @@ namespace TORVOVO.Common.Components
             SetAdvancedSettingsCommonSettings(advancedSettingsPrintOptions);
             CreateAdvancedSettingsUserControl(advancedSettingsPrintOptions);
 
-            if (this.GetUiService().Show(SettingsUserControl, Resources.PrintAdvancedSettingsControl_AdvancedSettings))
+            if (this.GetUiService().Show(SettingsUserControl, Properties.Resources.PrintAdvancedSettingsControl_AdvancedSettings))
             {
                 // The notice is shown only when post-print settings changed, and never in the
                 // PrintStation application.
                 if (_isExtendedPrintOptionsPrinter && !advancedSettingsPrintOptions.ArePostPrintSettingsUnchangedFrom(PrintOptions) && BWServiceLocator.Current.GetInstance<ApplicationBase>().Id != ApplicationConstants.PRINTSTATION)
                 {
-                    this.GetUiService().ShowMessage(Resources.PrintAdvancedSettingsControl_SaveAdvancedSettingsToVelmenixFile, Resources.PrintAdvancedSettingsControl_PrinterSettings, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    this.GetUiService().ShowMessage(Properties.Resources.PrintAdvancedSettingsControl_SaveAdvancedSettingsToVelmenixFile, Properties.Resources.PrintAdvancedSettingsControl_PrinterSettings, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }
 
                 // Analytics compare the old PrintOptions with the edited copy, so this must run

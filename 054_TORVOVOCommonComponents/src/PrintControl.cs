@@ -10,17 +10,15 @@ namespace TORVOVO.Common.Components
     using System.Xml.Serialization;
     using Microsoft.Win32;
     using TORVOVO.CommonData;
-    using TORVOVO.CommonData.Extensions;
     using TORVOVO.Core;
     using TORVOVO.Core.Extensions;
     using TORVOVO.Presentation;
-    using PE.Common.Framework;
+    using PrintEngine.Common.Framework;
     using PrintEngine.Common;
     using PrintEngine.LabelPartsDB;
-    using PrintEngine.PrinterServices.CalteNor;
+    using PrintEngine.PrinterServices.Caltenor;
     using PrintEngine.Printing;
     using PrintEngine.UDF;
-    using RM.Print.Framework.Core;
 
     public partial class PrintControl : VELMENIXUserControl, INotifyPropertyChanged, IDataErrorInfo
     {

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using TORVOVO.Common.Components.Commands;
 using TORVOVO.Common.Components.Controls.PrintControl;
-using TORVOVO.Common.Components.Controls.PrintControl.PrinterInfoDialog.Model;
 using TORVOVO.Common.Components.Extensions;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
@@ -22,7 +21,8 @@ using PrintEngine.LabelPartsDB;
 using PrintEngine.Printing;
 using PrintEngine.Printing.Direct;
 using PrintEngine.PrinterServices;
-using PrintEngine.PrinterServices.CalteNor;
+using PrintEngine.PrinterServices.Caltenor;
+using CartridgeType = PrintEngine.PrinterServices.Caltenor.CartridgeType;
 using MonitoringEngineServiceSession = ME.MonitoringEngineShared.MonitoringEngineServiceSession;
 
 namespace TORVOVO.Common.Components
@@ -167,6 +167,9 @@ namespace TORVOVO.Common.Components
         private CounterHistoryManager _counterHistoryManager;
         private bool _isShowSplashScreenHelper;
         private bool _isPrinterSettingsDialogFirstInstance;
+        // The window of a direct print's second stage. Nothing in this code base opens one, so it stays
+        // unset and counts as hidden: the driver is then called once, before the printer checks.
+        private Window _secondStageWindow;
 
         /// <summary>
         /// Both start true, so a change of selected printer resets adjustments and updates mappings

@@ -1,4 +1,3 @@
-using TORVOVO.Common.StaticHelpers;
 using TORVOVO.Presentation;
 using PrintEngine.LabelProperties;
 using System.Windows;

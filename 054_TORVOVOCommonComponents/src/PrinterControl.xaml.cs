@@ -1,13 +1,6 @@
-using VELMENIXUtilities.Ui.HelpText;
-using Microsoft.Practices.ServiceLocation;
 using TORVOVO.Common.Components.Helpers;
-using TORVOVO.Common.Components.ViewModels;
-using TORVOVO.Common.Options;
-using TORVOVO.Common.Services.Messaging;
-using TORVOVO.Common.Wrapers;
 using TORVOVO.Presentation;
-using NinjectAdapter;
-using PrintEngine.Printing.Models;
+using TORVOVO.Core;
 using PrintEngine.PrinterSpecificInfo;
 using System;
 using System.Diagnostics;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using ImportPdfControl;
 using TORVOVO.Common;
 using PrintEngine.Printing;
-using TORVOVO.Common.Services;
 using PrintEngine.Common.Framework.DiscoveryAndCommunication;
 
 namespace TORVOVO.Common.Components

@@ -1,6 +1,5 @@
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Commands;
-using TORVOVO.Common.Components.Controls.PrintControl.PrinterInfoDialog.Model;
 using TORVOVO.CommonData;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
@@ -10,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static TORVOVO.Common.Components.Properties.Resources;
-using Extensions = PrintEngine.Common.Framework.Extensions.DoubleExtensions;
+using InchExtensions = PrintEngine.Common.Framework.Extensions.DoubleExtensions;
 
 namespace TORVOVO.Common.Components
 {
@@ -518,7 +517,7 @@ namespace TORVOVO.Common.Components
                         {
                             if ((ApplicationBase.EnvironmentForSingleton is not null) && ApplicationBase.EnvironmentForSingleton.UnitOfMeasure == "Millimeter")
                             {
-                                stringInchWidth = string.Format("{0} {1}", Extensions.InchesToMM(InchWidth), PrinterStatus_ContinuousPartAbbrevation);
+                                stringInchWidth = string.Format("{0} {1}", InchExtensions.InchesToMM(InchWidth), PrinterStatus_ContinuousPartAbbrevation);
                             }
                             else
                             {
@@ -532,7 +531,7 @@ namespace TORVOVO.Common.Components
                             var stringInchHeight = nonTCLabelHeight > -1 ? nonTCLabelHeight / 1000 : _substrateHeightInInches;
                             if ((ApplicationBase.EnvironmentForSingleton is not null) && ApplicationBase.EnvironmentForSingleton.UnitOfMeasure == "Millimeter")
                             {
-                                stringInchWidth = string.Format("{0} x {1} {2}", Extensions.InchesToMM(InchWidth), Extensions.InchesToMM(stringInchHeight), PrinterStatus_MillimeterAbbrevation);
+                                stringInchWidth = string.Format("{0} x {1} {2}", InchExtensions.InchesToMM(InchWidth), InchExtensions.InchesToMM(stringInchHeight), PrinterStatus_MillimeterAbbrevation);
                             }
                             else
                             {

@@ -2,7 +2,6 @@ using log4net;
 using LZ4ps;
 using ME.MonitoringEngineShared;
 using TORVOVO.Common.Components.Properties;
-using TORVOVO.Common.Local;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
 using TORVOVO.Core.Services;
@@ -259,7 +258,7 @@ namespace TORVOVO.Common.Components
 
         public void FreshenDiscoveredDevices(string discoverySystemName, string discoveryProviderName)
         {
-            if (discoveryProviderName == Constants.DIRECT_PRINT_PROVIDER_METADATA)
+            if (discoveryProviderName == PrintersDiscovery.Constants.DIRECT_PRINT_PROVIDER_METADATA)
             {
                 var discoveredPrinters = ManualDeviceWatcher.GetAvailableMetadataPrinters();
                 if (discoveredPrinters != null)
@@ -2201,7 +2200,7 @@ namespace TORVOVO.Common.Components
                                     // USB direct printers that are missing from the metadata cache
                                     // are added to it, so their names survive later discovery
                                     // passes. A failure is logged and the printer is still listed.
-                                    _installedPrinters.AddMetadataPrinter(Constants.DIRECT_PRINT_PROVIDER_METADATA, printerNameWithContext);
+                                    _installedPrinters.AddMetadataPrinter(PrintersDiscovery.Constants.DIRECT_PRINT_PROVIDER_METADATA, printerNameWithContext);
                                 }
                             }
                         }

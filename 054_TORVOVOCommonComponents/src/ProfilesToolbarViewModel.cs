@@ -5,8 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
-using Syranex.GS1.Source.Public;
-using GraphicManager.Implementation.PrinterInformation;
 using Ionic.Zip;
 using log4net;
 using Microsoft.WindowsAPICodePack.Shell;
@@ -15,17 +13,13 @@ using TORVOVO.Core.Application;
 using TORVOVO.Core.Services;
 using TORVOVO.Presentation.Controls.ProgressBar_Control;
 using TORVOVO.Presentation.Helpers;
-using TORVOVO.Presentation.ViewModelHelper;
 using PrintEngine.Common;
 using PrintEngine.LabelEditor;
 using PrintEngine.LabelPartsDB;
-using PrintEngine.PrinterServices.DirectPrint.Data;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Logic;
 using TORVOVO.Common.Components.Commands;
 using TORVOVO.Common.Components.Properties;
-using TORVOVO.Common.Components.UserControls;
-using TORVOVO.Core.ComponentHelpers;
 
 namespace TORVOVO.Common.Components
 {
@@ -704,8 +698,7 @@ namespace TORVOVO.Common.Components
                     // saved from the open label, and the handler receives empty event args.
                     bool isSaveSource = Environment.StackTrace.Contains(nameof(SaveAsToProfileCommandExecute)) || Environment.StackTrace.Contains(nameof(SaveProfileCommandExecute));
                     _splashScreenHelper = new SplashScreenHelper(ApplicationBase.MainWindowHandleForSingleton);
-                    _splashScreenHelper.Show(() => CenteredCircularProgressBar.Create(Resources.ExtensionManipulateDesign_EvaluatingData),
-                        isTimeBased: false);
+                    _splashScreenHelper.Show(() => CenteredCircularProgressBar.Create(Resources.ExtensionManipulateDesign_EvaluatingData));
                     // Delaying the evaluation by 250 ms lets the splash shown above appear before
                     // the check blocks the UI thread. The splash is disposed in
                     // EvaluateSelectedProfileForErrors.
@@ -841,8 +834,7 @@ namespace TORVOVO.Common.Components
                     _profilesDBManager.RemovePartIdFromNoProfileList(_labelDesignFile.PartInfo.Id);
 
                     _splashScreenHelper = new SplashScreenHelper(ApplicationBase.MainWindowHandleForSingleton);
-                    _splashScreenHelper.Show(() => CenteredCircularProgressBar.Create(Resources.ProfilesToolbar_ApplyingProfile),
-                        isTimeBased: false);
+                    _splashScreenHelper.Show(() => CenteredCircularProgressBar.Create(Resources.ProfilesToolbar_ApplyingProfile));
                     // The wait state ends before this runs; the splash stays up until
                     // ApplyProfileToLabelDesign disposes it.
                     DelayedAction(250, (o, a) => ApplyProfileToLabelDesign());

@@ -1,5 +1,3 @@
-using TORVOVO.Common.Components.BarcodeHumanReadable.Models;
-using PE.Common.Helper.BarcodeHumanReadable;
 using PrintEngine.Common;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.LabelEditor;
@@ -21,7 +19,7 @@ namespace TORVOVO.Common.Components
     public class SequenceDataLayoutManager : IUdfDataLayoutManager
     {
         public const int MaxNumberOfLabels = 10000;
-        private static readonly Guid _id = Constants.SequenceLayoutManagerId;
+        private static readonly Guid _id = PrintEngine.LabelEditor.Constants.SequenceLayoutManagerId;
 
         public Guid Id => _id;
 

@@ -1,6 +1,7 @@
 namespace TORVOVO.Common.Components
 {
     using System.Windows;
+    using TORVOVO.Core;
 
     /// <summary>
     /// Interaction logic for SupplySaverInfoControl.xaml

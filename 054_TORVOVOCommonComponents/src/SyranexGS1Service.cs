@@ -56,7 +56,7 @@ namespace TORVOVO.Common.Components
                 _gs1DataModelUtils = new Gs1DataModelUtils();
                 _gs1Search = new Gs1Search();
 
-                _allElementStrings = _gs1DataLoader.LoadApplicationIdentifiers(configuredCulture: _configuredCulture);
+                _allElementStrings = _gs1DataLoader.LoadApplicationIdentifiers(culture: _configuredCulture);
             }
             catch (Exception ex)
             {
@@ -209,13 +209,13 @@ namespace TORVOVO.Common.Components
 
         public static string BuildGs1BarcodeString(BarcodeEntity barcodeEntity, List<Gs1ElementStringData> elementStrings)
         {
-            const Gs1StringBuildMode buildMode = Gs1StringBuildMode.Standard;
+            const Gs1StringBuildMode buildMode = Gs1StringBuildMode.BarcodeData;
             return Gs1BuildString(barcodeEntity, elementStrings, buildMode);
         }
 
         public static string BuildGs1HriString(BarcodeEntity barcodeEntity, List<Gs1ElementStringData> elementStrings)
         {
-            const Gs1StringBuildMode buildMode = Gs1StringBuildMode.Hri;
+            const Gs1StringBuildMode buildMode = Gs1StringBuildMode.HumanReadable;
             return Gs1BuildString(barcodeEntity, elementStrings, buildMode);
         }
 
@@ -266,7 +266,7 @@ namespace TORVOVO.Common.Components
             // GS1-128.
             var gs1BarcodeType = barcodeEntity.BarcodeType == BarcodeType.Gs1DatamatrixCode
                 ? Gs1BarcodeType.Gs1DataMatrix
-                : Gs1BarcodeType.Gs1128;
+                : Gs1BarcodeType.Gs1_128;
 
             // Determine if HRI should include spaces
             bool hriIncludeSpaces = true; // Default to true
@@ -277,7 +277,7 @@ namespace TORVOVO.Common.Components
                 hriIncludeSpaces = barcodeEntity.GetBoolProperty(LabelTemplateConstants.IsGs1HriIncludeSpaces);
             }
 
-            var hriSpacingMode = hriIncludeSpaces ? Gs1HriSpacingMode.WithSpaces : Gs1HriSpacingMode.WithoutSpaces;
+            var hriSpacingMode = hriIncludeSpaces ? Gs1HriSpacingMode.Healthcare : Gs1HriSpacingMode.Standard;
             var buildResult = _gs1BuilderService?.BuildString(elementStrings, gs1BarcodeType, buildMode, false, null, hriSpacingMode, hriSpacesSwitch == 1);
             return buildResult?.Data ?? string.Empty;
         }

@@ -185,7 +185,7 @@ namespace TORVOVO.Common.Components
                         // Its name does not start with TB_PRINTABLE_ZONE_, so AdjustLabelSize
                         // never counts it in the label length. Other code reads its Width and
                         // OffsetX as the reference for every block.
-                        var printableZone = new LabelZoneInfo(Guid.NewGuid(), DEFAULT_PRINTABLE_ZONE_NAME, partInfo.Id)
+                        var defaultPrintableZone = new LabelZoneInfo(Guid.NewGuid(), DEFAULT_PRINTABLE_ZONE_NAME, partInfo.Id)
                         {
                             ParentLabelPart = initialPrintableZone.ParentLabelPart,
                             CornerRadius = initialPrintableZone.CornerRadius,
@@ -202,7 +202,7 @@ namespace TORVOVO.Common.Components
                         // All catalog zones are dropped here. From now on the part consists of the
                         // reference zone plus one zone per block.
                         partInfo.Zones.Clear();
-                        partInfo.Zones.Add(printableZone);
+                        partInfo.Zones.Add(defaultPrintableZone);
                     }
                 }
             }

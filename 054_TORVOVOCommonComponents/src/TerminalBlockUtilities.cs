@@ -204,7 +204,7 @@ namespace TORVOVO.Common.Components
             lineEntity.CanMove = false;
             lineEntity.CanSelect = false;
             lineEntity.LineThickness = thickness;
-            lineEntity.AddEntityToRegion(region, labelPlacement);
+            MakeCoreEntities.AddEntityToRegion(lineEntity, region, labelPlacement);
 
             blockItem.Separators.Add(lineEntity.ID);
 
@@ -231,7 +231,7 @@ namespace TORVOVO.Common.Components
             lineEntity.CanMove = false;
             lineEntity.CanSelect = false;
             lineEntity.LineThickness = thickness;
-            lineEntity.AddEntityToRegion(region, labelPlacement);
+            MakeCoreEntities.AddEntityToRegion(lineEntity, region, labelPlacement);
 
             blockItem.Separators.Add(lineEntity.ID);
             startAndEndPoints = new PolyLine();
@@ -256,7 +256,7 @@ namespace TORVOVO.Common.Components
             lineEntity.CanMove = false;
             lineEntity.CanSelect = false;
             lineEntity.LineThickness = thickness;
-            lineEntity.AddEntityToRegion(region, labelPlacement);
+            MakeCoreEntities.AddEntityToRegion(lineEntity, region, labelPlacement);
 
             blockItem.Separators.Add(lineEntity.ID);
             startAndEndPoints = new PolyLine();
@@ -281,7 +281,7 @@ namespace TORVOVO.Common.Components
             lineEntity.CanMove = false;
             lineEntity.CanSelect = false;
             lineEntity.LineThickness = thickness;
-            lineEntity.AddEntityToRegion(region, labelPlacement);
+            MakeCoreEntities.AddEntityToRegion(lineEntity, region, labelPlacement);
 
             blockItem.Separators.Add(lineEntity.ID);
         }
@@ -301,7 +301,7 @@ namespace TORVOVO.Common.Components
             // The "TB_TEXT_BLOCK_" prefix is what GetRotationForTextEntity searches for when it
             // picks a base rotation.
             textEntity.Name = $"TB_TEXT_BLOCK__{printableZone.Name}";
-            textEntity.AddEntityToRegion(region);
+            MakeCoreEntities.AddEntityToRegion(textEntity, region);
         }
 
         /// <summary>
@@ -431,7 +431,7 @@ namespace TORVOVO.Common.Components
                 var rotationSpacer = GetRotationForTextEntity(spacerRect, region, Guid.Empty, false, rotation);
                 newText = PrintEngine.BuildUDF.BuildUDF.CreateText(spacerRect, region, new UdfFont(), string.Empty, true);
                 partInfo.SetupTerminalBlockDefaultPropertiesToTextEntity(newText, region, labelIndex, index, 1, true, rotationSpacer, defaultProperties);
-                newText.AddEntityToRegion(region, labelPlacementParam);
+                MakeCoreEntities.AddEntityToRegion(newText, region, labelPlacementParam);
                 blocksForLabelIndex[index].TextEntityOne = newText.ID;
                 blocksForLabelIndex[index].TextEntityTwo = Guid.Empty;
             }
@@ -446,7 +446,7 @@ namespace TORVOVO.Common.Components
                 // parts get the rotation through their default properties instead.
                 var text1Rotation = isChicletPart ? 0.0 : rotation1;
                 partInfo.SetupTerminalBlockDefaultPropertiesToTextEntity(newText, region, labelIndex, index, 1, false, text1Rotation, defaultProperties);
-                newText.AddEntityToRegion(region, labelPlacementParam);
+                MakeCoreEntities.AddEntityToRegion(newText, region, labelPlacementParam);
                 blocksForLabelIndex[index].TextEntityOne = newText.ID;
                 blocksForLabelIndex[index].TextEntityTwo = Guid.Empty;
 
@@ -460,7 +460,7 @@ namespace TORVOVO.Common.Components
                     RichTextEntity newText2 = PrintEngine.BuildUDF.BuildUDF.CreateText(rect2, region, new UdfFont(), string.Empty, true);
                     var text2Rotation = isChicletPart ? 0.0 : rotation2;
                     partInfo.SetupTerminalBlockDefaultPropertiesToTextEntity(newText2, region, labelIndex, index, 2, false, text2Rotation, defaultProperties);  
-                    newText2.AddEntityToRegion(region, labelPlacementParam);
+                    MakeCoreEntities.AddEntityToRegion(newText2, region, labelPlacementParam);
                     blocksForLabelIndex[index].TextEntityTwo = newText2.ID;
 
                     ApplyChicletRotation(isChicletPart, region, newText2.ID, rotation2);

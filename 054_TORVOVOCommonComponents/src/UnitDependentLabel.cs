@@ -1,6 +1,7 @@
 using PrintEngine.LabelEditor;
 using System.Windows;
 using System.Windows.Controls;
+using Label = System.Windows.Controls.Label;
 using System.Windows.Data;
 using System.Windows.Media;
 

@@ -1,6 +1,6 @@
 namespace TORVOVO.Common.Components
 {
-    using PE.Common.Framework.Extensions;
+    using PrintEngine.Common.Framework.Extensions;
     using PrintEngine.LabelEditor;
     using System;
     using System.ComponentModel;

@@ -5,6 +5,7 @@ namespace TORVOVO.Common.Components
     using System.Windows;
     using System.Windows.Automation.Peers;
     using Xceed.Wpf.Toolkit;
+    using Xceed.Wpf.Toolkit.Primitives;
 
     /// <summary>
     /// Derived from Xceed DoubleUpDown to round the value to the configured number of decimal places.

@@ -1,12 +1,13 @@
 namespace TORVOVO.Common.Components
 {
-    using PE.Common.Framework.Extensions;
+    using PrintEngine.Common.Framework.Extensions;
     using PrintEngine.LabelEditor;
     using System;
     using System.ComponentModel;
     using System.Globalization;
     using System.Windows;
     using System.Windows.Controls;
+    using Label = System.Windows.Controls.Label;
     using System.Windows.Data;
     using System.Windows.Media;
 

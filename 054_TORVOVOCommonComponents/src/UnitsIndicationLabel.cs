@@ -4,6 +4,7 @@ namespace TORVOVO.Common.Components
     using PrintEngine.LabelEditor;
     using System.Windows;
     using System.Windows.Controls;
+    using Label = System.Windows.Controls.Label;
     using System.Windows.Data;
     using System.Windows.Media;
 

@@ -1,3 +1,4 @@
+using TORVOVO.Core;
 using TORVOVO.Common.Components.Commands;
 using TORVOVO.Common.Components.Helpers;
 using TORVOVO.Common.Components.Properties;
@@ -118,19 +119,19 @@ namespace TORVOVO.Common.Components
             // Checks run in priority order: label count or embedded-font size wins over the i4311
             // errors, and any of these replaces the per-object list. Only the two i4311 cases hide
             // Ignore.
-            if (errors.Contains(Resources.StoreErrors_LabelCount) ||
-                errors.Contains(Resources.StoreErrors_EmbeddedFontsByteSize))
+            if (errors.Contains(Properties.Resources.StoreErrors_LabelCount) ||
+                errors.Contains(Properties.Resources.StoreErrors_EmbeddedFontsByteSize))
             {
                 // too many labels error message
                 warningMessage = Over500LabelsWarningMessage();
             }
-            else if (errors.Contains(Resources.StoreErrors_i4311_TemplateLabelCount))
+            else if (errors.Contains(Properties.Resources.StoreErrors_i4311_TemplateLabelCount))
             {
                 // too many label templates error message
                 hideIgnoreButton = true;
                 warningMessage = I4311TemplateLabelCountWarningMessage();
             }
-            else if (errors.Contains(Resources.StoreErrors_i4311_DoubleSidedPart_Title))
+            else if (errors.Contains(Properties.Resources.StoreErrors_i4311_DoubleSidedPart_Title))
             {
                 // prints two sides error message
                 hideIgnoreButton = true;
@@ -164,7 +165,7 @@ namespace TORVOVO.Common.Components
             if (!IsShowFixButton)
             {
                 // COrectly show OK button instead of CANCEL button
-                cancelButton.Content = Resources.Button_OK;
+                cancelButton.Content = Properties.Resources.Button_OK;
                 cancelButton.Style = fixButton.Style;
             }
         }
@@ -181,13 +182,13 @@ namespace TORVOVO.Common.Components
 
         private string UnsupportedObjectWarningMessage()
         {
-            string warning = Resources.UnsupportedObjectsDialog_WarningMessage + Environment.NewLine + Environment.NewLine;
+            string warning = Properties.Resources.UnsupportedObjectsDialog_WarningMessage + Environment.NewLine + Environment.NewLine;
 
             if (IsShowFixButton)
             {
-                warning += Resources.UnsupportedObjectsDialog_FixMessage + Environment.NewLine + Environment.NewLine;
+                warning += Properties.Resources.UnsupportedObjectsDialog_FixMessage + Environment.NewLine + Environment.NewLine;
             }
-            warning += Resources.UnsupportedObjectsDialog_HelpMessage;
+            warning += Properties.Resources.UnsupportedObjectsDialog_HelpMessage;
             // Ties the help link to HelpCommand by name, which resolves because DataContext is
             // this dialog.
             warning = OpenHyperlinkHelper.AddCommandToHyperlink(warning, nameof(HelpCommand));
@@ -198,7 +199,7 @@ namespace TORVOVO.Common.Components
         {
             // Add the first line reminding the user that certain printers do
             // not allow this feature.
-            string warning = Resources.UnsupportedObjectsDialog_ObjectsNotSupportedMessage + Environment.NewLine;
+            string warning = Properties.Resources.UnsupportedObjectsDialog_ObjectsNotSupportedMessage + Environment.NewLine;
 
             // Add a bullet for each feature expected not to work.
             foreach (string error in errors)
@@ -206,11 +207,11 @@ namespace TORVOVO.Common.Components
                 warning += Bullet_Point + error + Environment.NewLine;
             }
 
-            warning += Environment.NewLine + Resources.UnsupportedObjectsDialog_StoreMessage + Environment.NewLine;
+            warning += Environment.NewLine + Properties.Resources.UnsupportedObjectsDialog_StoreMessage + Environment.NewLine;
 
             if (_showEmbedFontsSuggestion)
             {
-                warning += Environment.NewLine + Resources.UnsupportedObjectsDialog_EmbedFontsSuggestionMessage + Environment.NewLine;
+                warning += Environment.NewLine + Properties.Resources.UnsupportedObjectsDialog_EmbedFontsSuggestionMessage + Environment.NewLine;
             }
 
             var currentApp = TORVOVO.Core.BWServiceLocator.Current.GetInstance<ApplicationBase>();
@@ -225,7 +226,7 @@ namespace TORVOVO.Common.Components
                 )
             )
             {
-                warning += Environment.NewLine + Resources.UnsupportedObjectsDialog_HelpMessage;
+                warning += Environment.NewLine + Properties.Resources.UnsupportedObjectsDialog_HelpMessage;
             }
             warning = OpenHyperlinkHelper.AddCommandToHyperlink(warning, nameof(HelpCommand));
 
@@ -234,27 +235,27 @@ namespace TORVOVO.Common.Components
 
         private string Over500LabelsWarningMessage()
         {
-            string warning = Resources.UnsupportedObjectsDialog_TooManyLabelsErrorMessage + Environment.NewLine +
+            string warning = Properties.Resources.UnsupportedObjectsDialog_TooManyLabelsErrorMessage + Environment.NewLine +
                              Environment.NewLine +
-                             Resources.UnsupportedObjectsDialog_TooManyLabelsErrorMessagePart2 + Environment.NewLine +
-                             Bullet_Point + Resources.UnsupportedObjectsDialog_ReduceNumLabels + Environment.NewLine +
-                             Bullet_Point + Resources.UnsupportedObjectsDialog_SimplifyLabelContent + Environment.NewLine +
-                             Bullet_Point + Resources.UnsupportedObjectsDialog_RemoveEmbeddedFonts + Environment.NewLine + Environment.NewLine +
-                             Resources.UnsupportedObjectsDialog_SelectIgnore;
+                             Properties.Resources.UnsupportedObjectsDialog_TooManyLabelsErrorMessagePart2 + Environment.NewLine +
+                             Bullet_Point + Properties.Resources.UnsupportedObjectsDialog_ReduceNumLabels + Environment.NewLine +
+                             Bullet_Point + Properties.Resources.UnsupportedObjectsDialog_SimplifyLabelContent + Environment.NewLine +
+                             Bullet_Point + Properties.Resources.UnsupportedObjectsDialog_RemoveEmbeddedFonts + Environment.NewLine + Environment.NewLine +
+                             Properties.Resources.UnsupportedObjectsDialog_SelectIgnore;
             return warning;
         }
 
         private string I4311TemplateLabelCountWarningMessage()
         {
-            string warning = Resources.UnsupportedObjectsDialog_i4311TooManyLabelsErrorMessage + Environment.NewLine + Environment.NewLine +
-                                Resources.UnsupportedObjectsDialog_i4311TooManyLabelsErrorMessage2;
+            string warning = Properties.Resources.UnsupportedObjectsDialog_i4311TooManyLabelsErrorMessage + Environment.NewLine + Environment.NewLine +
+                                Properties.Resources.UnsupportedObjectsDialog_i4311TooManyLabelsErrorMessage2;
             return warning;
         }
 
         private string I4311TwoSidedLabelWarningMessage()
         {
-            string warning = Resources.StoreErrors_i4311_DoubleSidedPart_Body + Environment.NewLine + Environment.NewLine +
-                                Resources.StoreErrors_i4311_DoubleSidedPart_Body2;
+            string warning = Properties.Resources.StoreErrors_i4311_DoubleSidedPart_Body + Environment.NewLine + Environment.NewLine +
+                                Properties.Resources.StoreErrors_i4311_DoubleSidedPart_Body2;
             return warning;
         }
 

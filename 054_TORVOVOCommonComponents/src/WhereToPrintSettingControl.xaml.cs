@@ -1,4 +1,3 @@
-using TORVOVO.CommonData.Adapters;
 using PrintEngine.Logging;
 using PrintEngine.Printing;
 using System.Windows;

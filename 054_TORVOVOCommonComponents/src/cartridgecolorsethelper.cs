@@ -1,5 +1,6 @@
 using PrintEngine.PrinterServices;
-using PrintEngine.PrinterServices.CalteNor;
+using PrintEngine.PrinterServices.Caltenor;
+using CartridgeType = PrintEngine.PrinterServices.Caltenor.CartridgeType;
 using PrintEngine.Renderers;
 using System;
 
@@ -18,7 +19,7 @@ namespace TORVOVO.Common.Components
 		/// </summary>
 		static CartridgeColorSetHelper()
 		{
-			_J2000PrinterDriverName = new CalteNorName().DriverName;
+			_J2000PrinterDriverName = new CaltenorName().DriverName;
 		}
 		private static string _J2000PrinterDriverName;
 		/// <summary>
@@ -63,7 +64,7 @@ namespace TORVOVO.Common.Components
 			var supplyInfo = wrapper.GetSupplyInfoFromPrinter(printerDriverName, tryBiDi, false);
 			// Supply info that is null or not J2000 bidirectional data gives Guid.Empty rather
 			// than a default set.
-			var bidi = supplyInfo?.NativeBiDi as ICalteNorBidirectionalInfo;
+			var bidi = supplyInfo?.NativeBiDi as ICaltenorBidirectionalInfo;
 			if (bidi != null)
 			{
 				CartridgeType cartridge = bidi.GetCartridgeType();
@@ -80,7 +81,7 @@ namespace TORVOVO.Common.Components
 		/// <returns>May return Guid.Empty if no cartridge information is available</returns>
 		public static Guid GetColorSetIdFromSupplyInfo(SupplyInfo supplyInfo, string printerDriverName)
 		{
-			var bidi = supplyInfo?.NativeBiDi as ICalteNorBidirectionalInfo;
+			var bidi = supplyInfo?.NativeBiDi as ICaltenorBidirectionalInfo;
 			if (bidi != null)
 			{
 				CartridgeType cartridge = bidi.GetCartridgeType();
@@ -126,7 +127,7 @@ namespace TORVOVO.Common.Components
 			// Passes true as the third argument where the color-set lookup passes false; no supply
 			// data gives Unsupported.
 			var supplyInfo = wrapper.GetSupplyInfoFromPrinter(printerDriverName, tryBiDi, true);
-			var bidi = supplyInfo?.NativeBiDi as ICalteNorBidirectionalInfo;
+			var bidi = supplyInfo?.NativeBiDi as ICaltenorBidirectionalInfo;
 			if (bidi != null)
 			{
 				return bidi.GetCartridgeType();
@@ -136,7 +137,7 @@ namespace TORVOVO.Common.Components
 
 		public static CartridgeType GetCartridgeTypeFromSupplyInfo(SupplyInfo supplyInfo)
 		{
-			var bidi = supplyInfo?.NativeBiDi as ICalteNorBidirectionalInfo;
+			var bidi = supplyInfo?.NativeBiDi as ICaltenorBidirectionalInfo;
 			if (bidi != null)
 			{
 				return bidi.GetCartridgeType();

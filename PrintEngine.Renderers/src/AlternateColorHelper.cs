@@ -67,6 +67,54 @@ namespace PrintEngine.Renderers
             return colorType == PrintEngine.Common.ColorType.AlternateColor && Guid.TryParse(alternateColorSetId, out _);
         }
 
+        /// <summary>
+        /// True when the entity shows a colour that the set cannot print: a pixel of an image, or
+        /// the fore or back colour of any other entity. Transparent parts, white and the region's
+        /// background count as unprinted. With fuzzy matching a colour within a small distance of
+        /// an ink counts as that ink.
+        /// </summary>
+        public static bool EntityContainsUnsupportedColors(PrintEngine.UDF.Region region, PrintEngine.UDF.EntityBase entity, List<Color> alternateColors, Guid alternateColorSetId, bool useFuzzyMatching)
+        {
+            var inks = alternateColors ?? GetAlternateColorSetById(alternateColorSetId)?.GetAllDisplayColors() ?? new List<Color>();
+            var background = region?.BackColor ?? Colors.White;
+            Func<Color, bool> unsupported = color =>
+                color.A >= 128 && !SameColor(color, Colors.White, false) && !SameColor(color, background, false)
+                && !inks.Any(ink => SameColor(color, ink, useFuzzyMatching));
+
+            if (entity is PrintEngine.UDF.ImageEntity image)
+            {
+                var bitmap = image.GetBitmapImage();
+                if (bitmap == null)
+                {
+                    return false;
+                }
+
+                var pixels = new System.Windows.Media.Imaging.FormatConvertedBitmap(bitmap, PixelFormats.Bgra32, null, 0);
+                int stride = pixels.PixelWidth * 4;
+                var data = new byte[stride * pixels.PixelHeight];
+                pixels.CopyPixels(data, stride, 0);
+                var seen = new HashSet<int>();
+                for (int i = 0; i < data.Length; i += 4)
+                {
+                    var color = Color.FromArgb(data[i + 3], data[i + 2], data[i + 1], data[i]);
+                    if (seen.Add(BitConverter.ToInt32(data, i)) && unsupported(color))
+                    {
+                        return true;
+                    }
+                }
+
+                return false;
+            }
+
+            return entity != null && (unsupported(entity.ForeColor) || unsupported(entity.BackColor));
+        }
+
+        private static bool SameColor(Color a, Color b, bool fuzzy)
+        {
+            int dr = a.R - b.R, dg = a.G - b.G, db = a.B - b.B;
+            return fuzzy ? dr * dr + dg * dg + db * db <= 48 * 48 : dr == 0 && dg == 0 && db == 0;
+        }
+
         /// <summary>The set with the ID, or null when there is none.</summary>
         public static AlternateColorSet GetAlternateColorSetById(Guid id)
         {

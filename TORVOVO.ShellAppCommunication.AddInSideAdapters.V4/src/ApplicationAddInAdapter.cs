@@ -79,6 +79,8 @@ namespace TORVOVO.ShellAppCommunication.AddInSideAdapters
 
         public bool OpenFile(string filePath) => FileService.OpenFile(filePath);
 
+        public bool OpenFile(System.IO.Stream fileStream) => FileService.OpenFile(fileStream);
+
         public bool InitializeWithEditingContext(Dictionary<string, object> sourceEditingContext)
         {
             var service = _view as IApplicationCustomExtensionService;

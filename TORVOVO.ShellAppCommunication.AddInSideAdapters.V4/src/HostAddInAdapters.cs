@@ -81,6 +81,11 @@ namespace TORVOVO.ShellAppCommunication.AddInSideAdapters
             return ((IApplicationFileServiceContract)Contract).OpenFile(filePath);
         }
 
+        public bool OpenFile(System.IO.Stream fileStream)
+        {
+            return ((IApplicationFileServiceContract)Contract).OpenFile(fileStream);
+        }
+
         public bool InitializeWithEditingContext(Dictionary<string, object> sourceEditingContext)
         {
             return ((IApplicationCustomExtensionServiceContract)Contract).InitializeWithEditingContext(sourceEditingContext);

@@ -95,6 +95,8 @@ namespace TORVOVO.ShellAppCommunication.Contracts
         bool IsFileOpened(string filePath);
 
         bool OpenFile(string filePath);
+
+        bool OpenFile(System.IO.Stream fileStream);
     }
 
     public interface IApplicationCustomExtensionServiceContract : IContract

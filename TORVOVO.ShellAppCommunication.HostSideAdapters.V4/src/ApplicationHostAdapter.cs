@@ -89,6 +89,11 @@ namespace TORVOVO.ShellAppCommunication.HostSideAdapters
             return ((IApplicationFileServiceContract)Contract).OpenFile(filePath);
         }
 
+        public bool OpenFile(System.IO.Stream fileStream)
+        {
+            return ((IApplicationFileServiceContract)Contract).OpenFile(fileStream);
+        }
+
         public bool InitializeWithEditingContext(System.Collections.Generic.Dictionary<string, object> sourceEditingContext)
         {
             return ((IApplicationCustomExtensionServiceContract)Contract).InitializeWithEditingContext(sourceEditingContext);

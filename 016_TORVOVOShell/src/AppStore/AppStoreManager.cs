@@ -24,6 +24,8 @@ using log4net;
 using Newtonsoft.Json.Linq;
 using UIExtensions;
 
+using TORVOVO.Licensing.Presentation;
+using Application = System.Windows.Application;
 namespace TORVOVO.Shell.AppStore
 {
     public class AppStoreManager

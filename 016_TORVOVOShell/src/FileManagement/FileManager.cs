@@ -20,6 +20,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
 
+using Application = System.Windows.Application;
+
 namespace TORVOVO.Shell.FileManagement
 {
     public class FileManager
@@ -409,7 +411,9 @@ namespace TORVOVO.Shell.FileManagement
 
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
-                    IUdfSerializer serializer = DeserializationHelper.CreateSerializer(fs);
+                    // DeserializationHelper (054/026) picks the version-1 or version-2 reader; the version-1 reader is not
+                    // in the tree and neither copy compiles here, so the version-2 reader is used.
+                    IUdfSerializer serializer = new UdfSerializer();
                     var _headerData = serializer.GetHeaderData(fs);
 
                     if (_headerData != null && _headerData.Count > 0)
@@ -423,7 +427,7 @@ namespace TORVOVO.Shell.FileManagement
                             {
                                 fs.Seek(0, SeekOrigin.Begin);
 
-                                var labelDocument = serializer.Deserialize(fs, ref _headerData);
+                                var labelDocument = serializer.Deserialize(fs, out _headerData);
 
                                 if (labelDocument.FirstSide.LabelEntities.Any(x => x is ZoneContainerEntity))
                                 {

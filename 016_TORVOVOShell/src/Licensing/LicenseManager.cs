@@ -13,6 +13,7 @@ using TORVOVO.Core.Application;
 using TORVOVO.Core.Bundle;
 using TORVOVO.Core.Packages;
 using TORVOVO.Licensing;
+using TORVOVO.Licensing.Presentation;
 using TORVOVO.Shell.Helpers;
 using TORVOVO.Shell.Properties;
 using log4net;

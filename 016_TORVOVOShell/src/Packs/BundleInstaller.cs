@@ -15,7 +15,7 @@ namespace TORVOVO.Shell.Packs
         }
 
         /// <summary>
-        /// Upgrade extracts the whole bundle over the existing folder. Any other installation type
+        /// Update extracts the whole bundle over the existing folder. Any other installation type
         /// keeps only license, XML and PNG files from the pack.
         /// </summary>
         public InstallationResult Install(PackBase pack, string name, string entry, InstallationType installationType)
@@ -23,7 +23,7 @@ namespace TORVOVO.Shell.Packs
             var bundleFolder = Path.Combine(_bundlesFolderPath, entry);
 
             // Extract bundle batch
-            if (installationType == InstallationType.Upgrade)
+            if (installationType == InstallationType.Update)
             {
                 Directory.CreateDirectory(bundleFolder);
 

@@ -16,7 +16,7 @@ namespace TORVOVO.Shell.Packs
         }
 
         /// <summary>
-        /// Upgrade only adds or overwrites layout files and merges the library. Any other type
+        /// Update only adds or overwrites layout files and merges the library. Any other type
         /// first finds the layouts the installed library associates with this pack, so that layouts
         /// missing from the new pack can be removed during extraction.
         /// </summary>
@@ -27,7 +27,7 @@ namespace TORVOVO.Shell.Packs
             // read before extraction.
             Directory.CreateDirectory(layoutLibraryFolder);
 
-            if (installationType == InstallationType.Upgrade)
+            if (installationType == InstallationType.Update)
             {
                 ExtractLayoutFiles(pack,entry,layoutLibraryFolder);
                 MergeLayoutLibrary(pack,entry);

@@ -16,6 +16,8 @@ using TORVOVO.Shell.Properties;
 using TORVOVO.Shell.Services.Packs;
 using log4net;
 
+using TORVOVO.Licensing.Presentation;
+using Application = System.Windows.Application;
 namespace TORVOVO.Shell.Packs
 {
     public class PackManager

@@ -30,7 +30,7 @@ using PrintEngine.LabelEditor;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.UDF;
 using PrintEngine.UI.Common.Utils;
-using Environment = TORVOVO.Presentation.Environment;
+using Environment = TORVOVO.Core.Application.ApplicationEnvironment;
 
 namespace TORVOVO.Common.Components.CustomApp
 {

@@ -110,7 +110,7 @@ namespace TORVOVO.Common.Components.CustomApp
 			{
 				string closeQuestion = string.Format(
 						CultureInfo.CurrentCulture,
-						Resources.LabelEditor_CloseQuestion,
+						Properties.Resources.LabelEditor_CloseQuestion,
 						this.Name);
 
 				bool? answer = uiService.ShowYesNoQuestion(closeQuestion);
@@ -125,7 +125,7 @@ namespace TORVOVO.Common.Components.CustomApp
 
 			string saveQuestion = string.Format(
 						CultureInfo.CurrentCulture,
-						Resources.LabelEditor_WantToSaveDialogQuestion,
+						Properties.Resources.LabelEditor_WantToSaveDialogQuestion,
 						this.Name);
 
 			// Null from the three-way prompt is treated as cancel and keeps the editor open.
@@ -428,18 +428,18 @@ namespace TORVOVO.Common.Components.CustomApp
 			Enum.TryParse(ApplicationBase.EnvironmentForSingleton.UnitOfMeasure, out RulerUnit rulerUnit);
 
 			this.UnitOfMeasure = rulerUnit;
-			this.EditorControl.HorizontalRulerControl.MaximumLabelLengthText = Resources.AutoSizeMaximumLength;
-			this.EditorControl.VerticalRulerControl.MaximumLabelLengthText = Resources.AutoSizeMaximumLength;
+			this.EditorControl.HorizontalRulerControl.MaximumLabelLengthText = Properties.Resources.AutoSizeMaximumLength;
+			this.EditorControl.VerticalRulerControl.MaximumLabelLengthText = Properties.Resources.AutoSizeMaximumLength;
 
 			if (rulerUnit == RulerUnit.Inch)
 			{
-				this.EditorControl.HorizontalRulerControl.CalculatedAutoSizeLabelText = Resources.AutoSizeCalculatedLabelLengthInch;
-				this.EditorControl.VerticalRulerControl.CalculatedAutoSizeLabelText = Resources.AutoSizeCalculatedLabelLengthInch;
+				this.EditorControl.HorizontalRulerControl.CalculatedAutoSizeLabelText = Properties.Resources.AutoSizeCalculatedLabelLengthInch;
+				this.EditorControl.VerticalRulerControl.CalculatedAutoSizeLabelText = Properties.Resources.AutoSizeCalculatedLabelLengthInch;
 			}
 			else
 			{
-				this.EditorControl.HorizontalRulerControl.CalculatedAutoSizeLabelText = Resources.AutoSizeCalculatedLabelLengthMM;
-				this.EditorControl.VerticalRulerControl.CalculatedAutoSizeLabelText = Resources.AutoSizeCalculatedLabelLengthMM;
+				this.EditorControl.HorizontalRulerControl.CalculatedAutoSizeLabelText = Properties.Resources.AutoSizeCalculatedLabelLengthMM;
+				this.EditorControl.VerticalRulerControl.CalculatedAutoSizeLabelText = Properties.Resources.AutoSizeCalculatedLabelLengthMM;
 			}
 		}
 

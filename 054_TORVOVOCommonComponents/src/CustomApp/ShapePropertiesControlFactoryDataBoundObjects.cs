@@ -19,12 +19,12 @@ namespace TORVOVO.Common.Components.CustomApp
     {
         public ShapePropertiesControlBase GetShapePropertiesControlForPlacementLocation(ShapeBase shape, PlacementPoint placementPoint)
         {
-            if (placementPoint == PlacementPoint.Top)
+            if (placementPoint == PlacementPoint.TopLeft)
             {
                 return GetShapePropertiesControlTop(shape);
             }
 
-            if (placementPoint == PlacementPoint.Bottom)
+            if (placementPoint == PlacementPoint.BottomLeft)
             {
                 return GetShapePropertiesControlBottom(shape);
             }
@@ -36,7 +36,7 @@ namespace TORVOVO.Common.Components.CustomApp
         public ShapePropertiesControlBase GetShapePropertiesUI(ShapeBase shape)
         {
             // The non-positional request always uses the Top placement.
-            return GetShapePropertiesControlForPlacementLocation(shape, PlacementPoint.Top);
+            return GetShapePropertiesControlForPlacementLocation(shape, PlacementPoint.TopLeft);
         }
 
         private ShapePropertiesControlBase GetShapePropertiesControlTop(ShapeBase shape)

@@ -10,6 +10,7 @@ using PrintEngine.LabelEditor.CommandHistory;
 using PrintEngine.LabelProperties;
 using PrintEngine.Renderers;
 using PrintEngine.UDF;
+using BarcodeProperties = PrintEngine.LabelProperties.BarcodeProperties;
 
 namespace TORVOVO.Common.Components.ErrorProcessing
 {
@@ -342,7 +343,7 @@ namespace TORVOVO.Common.Components.ErrorProcessing
                     var oldState = new Dictionary<EntityBase, IEntityProperties>
                     {
                         {
-                            barcode, new BarcodeProperties
+                            barcode, new EntityProperties
                                 {
                                     Height = height
                                 }
@@ -351,7 +352,7 @@ namespace TORVOVO.Common.Components.ErrorProcessing
                     var newState = new Dictionary<EntityBase, IEntityProperties>
                     {
                         {
-                            barcode, new BarcodeProperties
+                            barcode, new EntityProperties
                                 {
                                     Height = barcode.Height
                                 }

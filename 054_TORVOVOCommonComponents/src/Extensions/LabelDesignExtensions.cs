@@ -16,6 +16,8 @@ namespace TORVOVO.Common.Components.Extensions
     using LabelPreview;
     using PrintEngine.LabelProperties;
     using PrintEngine.Renderers;
+    using PrintEngine.Renderers.AutoFit;
+    using UDF = PrintEngine.UDF;
     using PrintEngine.UDF;
     using PrintEngine.UDF.DataAdapters;
     using PrintEngine.UDF.Databinding;
@@ -1067,7 +1069,7 @@ namespace TORVOVO.Common.Components.Extensions
             }
             // Counter data is refreshed last, after all other schemes, so counters can cover the
             // labels those schemes produced.
-            if (labelDesignFile.UDFDesign.IsDesignCountainsACounterScheme(true))
+            if (CounterPrintingHelper.IsDesignCountainsACounterScheme(labelDesignFile.UDFDesign, true))
             {
                 // lock the Label Contents to Label Quantitiy
                 labelDesignFile.UDFDesign.SetGenerateEmptyLabelContentsOnAllRegions(false);
@@ -1706,7 +1708,7 @@ namespace TORVOVO.Common.Components.Extensions
             var columnFormatIndex = columnFormat.Column.ColumnFormats.ToList().IndexOf(columnFormat);
             // The entity must match the scheme, the column index within the table used and the
             // format's position in the column's format list.
-            return entities.OfType<IDataBoundEntity>().FirstOrDefault(e =>
+            return (EntityBase)entities.OfType<IDataBoundEntity>().FirstOrDefault(e =>
             {
                 if (e.IsDataBound)
                 {

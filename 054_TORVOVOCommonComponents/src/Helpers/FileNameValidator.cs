@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using TORVOVO.Core;
 using TORVOVO.Core.Services;
 using TORVOVO.Common.Components.Properties;
 

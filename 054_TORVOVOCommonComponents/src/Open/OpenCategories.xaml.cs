@@ -60,7 +60,7 @@ namespace TORVOVO.Common.Components.Open
                 {
                     // The previous preview stays on screen when the file is missing.
                     this.GetUiService().ShowError(
-                        string.Format(Resources.Common_ErrorMessages_FileNotFound, e.CategoryItem.FileName)
+                        string.Format(Properties.Resources.Common_ErrorMessages_FileNotFound, e.CategoryItem.FileName)
                    );
                 }
             }

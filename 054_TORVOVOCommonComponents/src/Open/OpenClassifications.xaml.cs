@@ -8,7 +8,6 @@ using System.Windows;
 using System.IO;
 using System.Windows.Controls;
 using System.Windows.Input;
-using TORVOVO.Presentation.ExtensionMethods;
 
 namespace TORVOVO.Common.Components.Open
 {

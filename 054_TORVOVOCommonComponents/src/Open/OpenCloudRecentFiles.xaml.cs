@@ -125,8 +125,8 @@ namespace TORVOVO.Common.Components.Open
                 if (!openPrintPartnerButton.IsEnabled)
                 {
                     this.GetUiService().ShowError(
-                        Resources.OpenFile_PrintPartner,
-                        Resources.OpenFile_PrintPartner);
+                        Properties.Resources.OpenFile_PrintPartner,
+                        Properties.Resources.OpenFile_PrintPartner);
                     return;
                 }
 
@@ -197,7 +197,7 @@ namespace TORVOVO.Common.Components.Open
                         {
                             openPreviewControl.ClearLayout();
                             this.GetUiService().ShowError(
-                                 string.Format(Resources.Common_ErrorMessages_FileNotFound, fileFromCloud.FileName)
+                                 string.Format(Properties.Resources.Common_ErrorMessages_FileNotFound, fileFromCloud.FileName)
                                );
 
                             _logger.Error(exception.ToString());
@@ -225,7 +225,7 @@ namespace TORVOVO.Common.Components.Open
                     }
 
                     this.GetUiService().ShowError(
-                        string.Format(Resources.Common_ErrorMessages_FileNotFound, file.FileName)
+                        string.Format(Properties.Resources.Common_ErrorMessages_FileNotFound, file.FileName)
                     );
                 }
             }

@@ -99,7 +99,7 @@ namespace TORVOVO.Common.Components.Open
                 }
 
                 this.GetUiService().ShowError(
-                    string.Format(Resources.Common_ErrorMessages_FileNotFound, file.FileName)
+                    string.Format(Properties.Resources.Common_ErrorMessages_FileNotFound, file.FileName)
                 );
 
             }

@@ -1122,5 +1122,571 @@ namespace TORVOVO.Common.Components.Properties {
                 return ResourceManager.GetString("TechSuppPage_OccasionalNativeLanguage", resourceCulture);
             }
         }
+    
+        
+        public static string AEPP_CannotDetectFirmwareVersion {
+            get {
+                return ResourceManager.GetString("AEPP_CannotDetectFirmwareVersion", resourceCulture);
+            }
+        }
+        
+        public static string AEPP_LatestFirmwareMessage {
+            get {
+                return ResourceManager.GetString("AEPP_LatestFirmwareMessage", resourceCulture);
+            }
+        }
+        
+        public static string AboutPage_CopyRight {
+            get {
+                return ResourceManager.GetString("AboutPage_CopyRight", resourceCulture);
+            }
+        }
+        
+        public static string AboutPage_TechSupport {
+            get {
+                return ResourceManager.GetString("AboutPage_TechSupport", resourceCulture);
+            }
+        }
+        
+        public static string AboutPage_Terms_Conditions {
+            get {
+                return ResourceManager.GetString("AboutPage_Terms_Conditions", resourceCulture);
+            }
+        }
+        
+        public static string AdvancedSettings_Go_To_Advanced_Settings {
+            get {
+                return ResourceManager.GetString("AdvancedSettings_Go_To_Advanced_Settings", resourceCulture);
+            }
+        }
+        
+        public static string AdvancedSettings_Label_Size_Too_Small_Title {
+            get {
+                return ResourceManager.GetString("AdvancedSettings_Label_Size_Too_Small_Title", resourceCulture);
+            }
+        }
+        
+        public static string AdvancedSettings_Proceed_Anyway_Button {
+            get {
+                return ResourceManager.GetString("AdvancedSettings_Proceed_Anyway_Button", resourceCulture);
+            }
+        }
+        
+        public static string AlternatePrintOrientationSelected {
+            get {
+                return ResourceManager.GetString("AlternatePrintOrientationSelected", resourceCulture);
+            }
+        }
+        
+        public static string AutoFitEditorError_CantFixBarcode {
+            get {
+                return ResourceManager.GetString("AutoFitEditorError_CantFixBarcode", resourceCulture);
+            }
+        }
+        
+        public static string AutoFitEditorError_CantFixBarcodeContinuous {
+            get {
+                return ResourceManager.GetString("AutoFitEditorError_CantFixBarcodeContinuous", resourceCulture);
+            }
+        }
+        
+        public static string AutoFitEditorError_FixCaption {
+            get {
+                return ResourceManager.GetString("AutoFitEditorError_FixCaption", resourceCulture);
+            }
+        }
+        
+        public static string AutoSizeCalculatedLabelLengthInch {
+            get {
+                return ResourceManager.GetString("AutoSizeCalculatedLabelLengthInch", resourceCulture);
+            }
+        }
+        
+        public static string AutoSizeCalculatedLabelLengthMM {
+            get {
+                return ResourceManager.GetString("AutoSizeCalculatedLabelLengthMM", resourceCulture);
+            }
+        }
+        
+        public static string AutoSizeMaximumLength {
+            get {
+                return ResourceManager.GetString("AutoSizeMaximumLength", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeAutoFitEditorError_CantFixBarcode {
+            get {
+                return ResourceManager.GetString("BarcodeAutoFitEditorError_CantFixBarcode", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeAutoFitEditorError_CantFixBarcodeContinuous {
+            get {
+                return ResourceManager.GetString("BarcodeAutoFitEditorError_CantFixBarcodeContinuous", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeMinMaxValues_BarcodeWidth {
+            get {
+                return ResourceManager.GetString("BarcodeMinMaxValues_BarcodeWidth", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeMinMaxValues_CharsPerCm {
+            get {
+                return ResourceManager.GetString("BarcodeMinMaxValues_CharsPerCm", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeMinMaxValues_CharsPerInch {
+            get {
+                return ResourceManager.GetString("BarcodeMinMaxValues_CharsPerInch", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeMinMaxValues_ErrorState {
+            get {
+                return ResourceManager.GetString("BarcodeMinMaxValues_ErrorState", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeMinMaxValues_Inches {
+            get {
+                return ResourceManager.GetString("BarcodeMinMaxValues_Inches", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeMinMaxValues_MaxXDim {
+            get {
+                return ResourceManager.GetString("BarcodeMinMaxValues_MaxXDim", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeMinMaxValues_Mils {
+            get {
+                return ResourceManager.GetString("BarcodeMinMaxValues_Mils", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeMinMaxValues_MinXDim {
+            get {
+                return ResourceManager.GetString("BarcodeMinMaxValues_MinXDim", resourceCulture);
+            }
+        }
+        
+        public static string BarcodeMinMaxValues_Mm {
+            get {
+                return ResourceManager.GetString("BarcodeMinMaxValues_Mm", resourceCulture);
+            }
+        }
+        
+        public static string Button_OK {
+            get {
+                return ResourceManager.GetString("Button_OK", resourceCulture);
+            }
+        }
+        
+        public static string CartridgeName_J20_CMY {
+            get {
+                return ResourceManager.GetString("CartridgeName_J20_CMY", resourceCulture);
+            }
+        }
+        
+        public static string CartridgeName_J20_RYK {
+            get {
+                return ResourceManager.GetString("CartridgeName_J20_RYK", resourceCulture);
+            }
+        }
+        
+        public static string CartridgeName_Unknown {
+            get {
+                return ResourceManager.GetString("CartridgeName_Unknown", resourceCulture);
+            }
+        }
+        
+        public static string CategoriesControl_AllCategories {
+            get {
+                return ResourceManager.GetString("CategoriesControl_AllCategories", resourceCulture);
+            }
+        }
+        
+        public static string CategoriesControl_AllClassifications {
+            get {
+                return ResourceManager.GetString("CategoriesControl_AllClassifications", resourceCulture);
+            }
+        }
+        
+        public static string CategoriesControl_Create {
+            get {
+                return ResourceManager.GetString("CategoriesControl_Create", resourceCulture);
+            }
+        }
+        
+        public static string CategoriesControl_Rename {
+            get {
+                return ResourceManager.GetString("CategoriesControl_Rename", resourceCulture);
+            }
+        }
+        
+        public static string CategoryControl_CategoryAlreadyExists {
+            get {
+                return ResourceManager.GetString("CategoryControl_CategoryAlreadyExists", resourceCulture);
+            }
+        }
+        
+        public static string CategoryControl_CategoryInUse {
+            get {
+                return ResourceManager.GetString("CategoryControl_CategoryInUse", resourceCulture);
+            }
+        }
+        
+        public static string CategoryControl_CategoryInvalidCharacters {
+            get {
+                return ResourceManager.GetString("CategoryControl_CategoryInvalidCharacters", resourceCulture);
+            }
+        }
+        
+        public static string CategoryControl_CategoryNameTooLong {
+            get {
+                return ResourceManager.GetString("CategoryControl_CategoryNameTooLong", resourceCulture);
+            }
+        }
+        
+        public static string CategoryControl_DeleteCategoryConfirmation {
+            get {
+                return ResourceManager.GetString("CategoryControl_DeleteCategoryConfirmation", resourceCulture);
+            }
+        }
+        
+        public static string CategoryControl_MyLabelsCategory {
+            get {
+                return ResourceManager.GetString("CategoryControl_MyLabelsCategory", resourceCulture);
+            }
+        }
+        
+        public static string CategoryControl_MyTemplatesCategory {
+            get {
+                return ResourceManager.GetString("CategoryControl_MyTemplatesCategory", resourceCulture);
+            }
+        }
+        
+        public static string ChangeAlternatePrintOrientationSelection {
+            get {
+                return ResourceManager.GetString("ChangeAlternatePrintOrientationSelection", resourceCulture);
+            }
+        }
+        
+        public static string ChangeMirrorPrintSelection {
+            get {
+                return ResourceManager.GetString("ChangeMirrorPrintSelection", resourceCulture);
+            }
+        }
+        
+        public static string ColorQuality_Highest {
+            get {
+                return ResourceManager.GetString("ColorQuality_Highest", resourceCulture);
+            }
+        }
+        
+        public static string ColorQuality_Standart {
+            get {
+                return ResourceManager.GetString("ColorQuality_Standart", resourceCulture);
+            }
+        }
+        
+        public static string Common_ErrorMessages_FileNotFound {
+            get {
+                return ResourceManager.GetString("Common_ErrorMessages_FileNotFound", resourceCulture);
+            }
+        }
+        
+        public static string CounterInTemplateXmlNotExists_Error_Revised {
+            get {
+                return ResourceManager.GetString("CounterInTemplateXmlNotExists_Error_Revised", resourceCulture);
+            }
+        }
+        
+        public static string CounterMaximumPrintableLabelsExceed {
+            get {
+                return ResourceManager.GetString("CounterMaximumPrintableLabelsExceed", resourceCulture);
+            }
+        }
+        
+        public static string CounterNumberOfLabelsLessThanOrEqualZeroError {
+            get {
+                return ResourceManager.GetString("CounterNumberOfLabelsLessThanOrEqualZeroError", resourceCulture);
+            }
+        }
+        
+        public static string CounterPreviouslyPrintedLabelsTitle {
+            get {
+                return ResourceManager.GetString("CounterPreviouslyPrintedLabelsTitle", resourceCulture);
+            }
+        }
+        
+        public static string Counter_Sequence_SubType {
+            get {
+                return ResourceManager.GetString("Counter_Sequence_SubType", resourceCulture);
+            }
+        }
+        
+        public static string Error_PrintJobFailedTwoSidedPrintingMisMatching {
+            get {
+                return ResourceManager.GetString("Error_PrintJobFailedTwoSidedPrintingMisMatching", resourceCulture);
+            }
+        }
+        
+        public static string Error_PrintingFailed {
+            get {
+                return ResourceManager.GetString("Error_PrintingFailed", resourceCulture);
+            }
+        }
+        
+        public static string Error_SyranexPrint {
+            get {
+                return ResourceManager.GetString("Error_SyranexPrint", resourceCulture);
+            }
+        }
+        
+        public static string HighPerformancePrintingFailed_Exception {
+            get {
+                return ResourceManager.GetString("HighPerformancePrintingFailed_Exception", resourceCulture);
+            }
+        }
+        
+        public static string InkCartridge_PrintColorMismatch {
+            get {
+                return ResourceManager.GetString("InkCartridge_PrintColorMismatch", resourceCulture);
+            }
+        }
+        
+        public static string TemplateControls_ObjectName {
+            get {
+                return ResourceManager.GetString("TemplateControls_ObjectName", resourceCulture);
+            }
+        }
+        
+        public static string TemplateFileFormatMarker {
+            get {
+                return ResourceManager.GetString("TemplateFileFormatMarker", resourceCulture);
+            }
+        }
+        
+        public static string Unable_ToRefresh_ADE_Not_Installed {
+            get {
+                return ResourceManager.GetString("Unable_ToRefresh_ADE_Not_Installed", resourceCulture);
+            }
+        }
+        
+        public static string UnitsIndicationLabel_InchesShortForm {
+            get {
+                return ResourceManager.GetString("UnitsIndicationLabel_InchesShortForm", resourceCulture);
+            }
+        }
+        
+        public static string UnitsIndicationLabel_InchesShortFormNoPeriod {
+            get {
+                return ResourceManager.GetString("UnitsIndicationLabel_InchesShortFormNoPeriod", resourceCulture);
+            }
+        }
+        
+        public static string UnitsIndicationLabel_MillimetersShortForm {
+            get {
+                return ResourceManager.GetString("UnitsIndicationLabel_MillimetersShortForm", resourceCulture);
+            }
+        }
+        
+        public static string UnitsIndicationLabel_MillimetersShortFormNoPeriod {
+            get {
+                return ResourceManager.GetString("UnitsIndicationLabel_MillimetersShortFormNoPeriod", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_EmbedFontsSuggestionMessage {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_EmbedFontsSuggestionMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_FileTooLarge {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_FileTooLarge", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_FixMessage {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_FixMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_HelpMessage {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_HelpMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_ObjectsNotSupportedMessage {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_ObjectsNotSupportedMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_ReduceNumLabels {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_ReduceNumLabels", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_RemoveEmbeddedFonts {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_RemoveEmbeddedFonts", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_SelectIgnore {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_SelectIgnore", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_SimplifyLabelContent {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_SimplifyLabelContent", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_StoreMessage {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_StoreMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_Title {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_Title", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_TooManyLabelsErrorMessage {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_TooManyLabelsErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_TooManyLabelsErrorMessagePart2 {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_TooManyLabelsErrorMessagePart2", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_WarningMessage {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_WarningMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_i4311TooManyLabelsErrorMessage {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_i4311TooManyLabelsErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjectsDialog_i4311TooManyLabelsErrorMessage2 {
+            get {
+                return ResourceManager.GetString("UnsupportedObjectsDialog_i4311TooManyLabelsErrorMessage2", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjects_EmbedFontsSuggestion {
+            get {
+                return ResourceManager.GetString("UnsupportedObjects_EmbedFontsSuggestion", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjects_EnableEmbeddedFontsCaption {
+            get {
+                return ResourceManager.GetString("UnsupportedObjects_EnableEmbeddedFontsCaption", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjects_FontNotSupported_Error {
+            get {
+                return ResourceManager.GetString("UnsupportedObjects_FontNotSupported_Error", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjects_ObjectNotSupported_Error {
+            get {
+                return ResourceManager.GetString("UnsupportedObjects_ObjectNotSupported_Error", resourceCulture);
+            }
+        }
+        
+        public static string UnsupportedObjects_SaveMessage {
+            get {
+                return ResourceManager.GetString("UnsupportedObjects_SaveMessage", resourceCulture);
+            }
+        }
+        
+        public static string Update_Needed_Message {
+            get {
+                return ResourceManager.GetString("Update_Needed_Message", resourceCulture);
+            }
+        }
+        
+        public static string Update_Needed_Title {
+            get {
+                return ResourceManager.GetString("Update_Needed_Title", resourceCulture);
+            }
+        }
+        
+        public static string WantToContinue {
+            get {
+                return ResourceManager.GetString("WantToContinue", resourceCulture);
+            }
+        }
+        
+        public static string WhereToPrintSettingControl_BrowseForFile_InternetPrintingProtocolFilesFilter {
+            get {
+                return ResourceManager.GetString("WhereToPrintSettingControl_BrowseForFile_InternetPrintingProtocolFilesFilter", resourceCulture);
+            }
+        }
+        
+        public static string WhereToPrintSettingControl_BrowseForFile_PrinterFilesFilter {
+            get {
+                return ResourceManager.GetString("WhereToPrintSettingControl_BrowseForFile_PrinterFilesFilter", resourceCulture);
+            }
+        }
+        
+        public static string WinUSB_Installation_Prompt {
+            get {
+                return ResourceManager.GetString("WinUSB_Installation_Prompt", resourceCulture);
+            }
+        }
+        
+        public static string Wizard_CounterType {
+            get {
+                return ResourceManager.GetString("Wizard_CounterType", resourceCulture);
+            }
+        }
+        
+        public static string WraptorPrintPromptTitle {
+            get {
+                return ResourceManager.GetString("WraptorPrintPromptTitle", resourceCulture);
+            }
+        }
+    
+        
+        public static string UnitsIndicationTextBlock_InchesLongFormPlural {
+            get {
+                return ResourceManager.GetString("UnitsIndicationTextBlock_InchesLongFormPlural", resourceCulture);
+            }
+        }
+        
+        public static string UnitsIndicationTextBlock_MillimetersLongFormPlural {
+            get {
+                return ResourceManager.GetString("UnitsIndicationTextBlock_MillimetersLongFormPlural", resourceCulture);
+            }
+        }
     }
 }

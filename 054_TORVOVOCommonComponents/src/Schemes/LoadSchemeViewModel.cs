@@ -1493,7 +1493,7 @@ namespace TORVOVO.Common.Components.Schemes
                 case "Hex": return BaseSequenceType.Hex;
                 case "Octal": return BaseSequenceType.Octal;
                 case "Binary": return BaseSequenceType.Binary;
-                case "Custom": return BaseSequenceType.CustomPattern;
+                case "Custom": return BaseSequenceType.Custom;
                 case "Constant": return BaseSequenceType.Constant;
                 default:
                     return BaseSequenceType.Numeric;

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using TORVOVO.Presentation;
 
 namespace TORVOVO.Common.Components.Schemes
 {

@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using TORVOVO.Core;
 using TORVOVO.Presentation;
 
 namespace TORVOVO.Common.Components.Schemes

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 
 namespace TORVOVO.ShellAppCommunication.HostView
 {
@@ -10,6 +11,9 @@ namespace TORVOVO.ShellAppCommunication.HostView
         bool IsFileOpened(string filePath);
 
         bool OpenFile(string filePath);
+
+        /// <summary>Opens a label given as a stream (e.g. a cloud label).</summary>
+        bool OpenFile(Stream fileStream);
     }
 
     /// <summary>An extension's entry point, handed the editing context of the app that opens it.</summary>

@@ -1,3 +1,5 @@
+using TORVOVO.Core;
+
 namespace TORVOVO.Common.Components.Controls.Barcode_Controls
 {
 	/// <summary>

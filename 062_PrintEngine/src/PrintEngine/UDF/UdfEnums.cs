@@ -167,6 +167,7 @@ namespace PrintEngine.UDF
         RightMiddle = MiddleRight,
         Global_Free = Forced,
         Embedded = Forced,
+        Embed_Background = Forced,
         /// <summary>No human-readable text.</summary>
         Off = None
     }

@@ -4,13 +4,13 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
     using System.Windows.Controls;
     using System.Windows.Media;
 
-    public class
+    public static class
         VisualTreeHelpers
     {
         // Walk up the visual tree to find the parent control of type T
-        public T
+        public static T
             FindVisualParent<T>
-            (DependencyObject child)
+            (this DependencyObject child)
             where T:
                 DependencyObject
         {
@@ -30,7 +30,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
 
         // Recursively find a child control of a specific type and by Name
         public static T FindChild<T>(
-            DependencyObject parent,
+            this DependencyObject parent,
             string childName)
             where T:
                 FrameworkElement
@@ -71,7 +71,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
         }
 
         // Recursively search the visual tree for the first visual matching type T
-        public static T FindChildByType<T>(DependencyObject parent) where T : FrameworkElement
+        public static T FindChildByType<T>(this DependencyObject parent) where T : FrameworkElement
         {
             if (parent == null)
             {
@@ -133,7 +133,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
 
         public static void
             UpdateElementMarginByName<T>(
-                DependencyObject parent,
+                this DependencyObject parent,
                 string name,
                 Thickness newMargin)
             where T:
@@ -148,7 +148,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
         }
 
         // Generic helper to hide an element by name within a visual subtree
-        public static void HideElementByName(DependencyObject parent, string name)
+        public static void HideElementByName(this DependencyObject parent, string name)
         {
             var element = FindChild<FrameworkElement>(parent, name);
             if (element != null)
@@ -159,7 +159,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
         }
 
         // Typed overload to hide a specific control type by name
-        public static void HideElementByName<T>(DependencyObject parent, string name) where T : FrameworkElement
+        public static void HideElementByName<T>(this DependencyObject parent, string name) where T : FrameworkElement
         {
             var element = FindChild<T>(parent, name);
             if (element != null)
@@ -169,7 +169,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
         }
 
         // Set the Height of an element (typed) by name within a visual subtree
-        public static void SetHeightByName<T>(DependencyObject root, string name, double height) where T : FrameworkElement
+        public static void SetHeightByName<T>(this DependencyObject root, string name, double height) where T : FrameworkElement
         {
             var element = FindChild<T>(root, name);
             if (element is not null)
@@ -179,7 +179,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
         }
 
         // Set the RowSpan attached property for an element (typed) by name
-        public static void SetRowSpanByName<T>(DependencyObject root, string name, int rowSpan) where T : FrameworkElement
+        public static void SetRowSpanByName<T>(this DependencyObject root, string name, int rowSpan) where T : FrameworkElement
         {
             var element = FindChild<T>(root, name);
             if (element is not null)
@@ -189,7 +189,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
         }
 
         // Set the Height of a specific Grid row for a named Grid inside the visual subtree
-        public static void SetGridRowHeight(DependencyObject root, string gridName, int rowIndex, double pixelHeight)
+        public static void SetGridRowHeight(this DependencyObject root, string gridName, int rowIndex, double pixelHeight)
         {
             var grid = FindChild<Grid>(root, gridName);
             if (grid is not null)
@@ -205,7 +205,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
         }
 
         // Set the Width of a specific Grid column for a named Grid inside the visual subtree
-        public static void SetGridColumnWidth(DependencyObject root, string gridName, int columnIndex, double pixelWidth)
+        public static void SetGridColumnWidth(this DependencyObject root, string gridName, int columnIndex, double pixelWidth)
         {
             var grid = FindChild<Grid>(root, gridName);
             if (grid is not null)
@@ -219,7 +219,7 @@ namespace TORVOVO.Common.Components.Controls.GS1BarcodeDialog.Helpers
         }
 
         // Wrap an element (typed) in a ScrollViewer named scrollViewerName and set desired heights
-        public static ScrollViewer WrapElementInScrollViewer<T>(DependencyObject root, string elementName, string scrollViewerName, double maxHeight) where T : FrameworkElement
+        public static ScrollViewer WrapElementInScrollViewer<T>(this DependencyObject root, string elementName, string scrollViewerName, double maxHeight) where T : FrameworkElement
         {
             var element = FindChild<T>(root, elementName);
             if (element == null) return null;

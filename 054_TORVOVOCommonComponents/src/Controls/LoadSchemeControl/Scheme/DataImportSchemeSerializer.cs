@@ -761,7 +761,7 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
         {
             var xmlReaderSettings = new XmlReaderSettings();
 
-            StreamResourceInfo schemaResource = Application.GetResourceStream(Schema);
+            StreamResourceInfo schemaResource = System.Windows.Application.GetResourceStream(Schema);
             
             if (schemaResource is null)
                 throw new InvalidOperationException("Cannot locate XSD schema.");

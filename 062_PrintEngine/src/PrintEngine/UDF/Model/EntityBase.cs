@@ -510,6 +510,8 @@ namespace PrintEngine.UDF
                     m_contents = new List<LabelContent>();
                 return m_contents;
             }
+            // Lets an entity that replaces another (the print page's flattened images) stand in the same contents.
+            set { m_contents = value == null ? null : new List<LabelContent>(value); }
         }
 
         /// <summary>The label numbers of the contents that hold this entity.</summary>

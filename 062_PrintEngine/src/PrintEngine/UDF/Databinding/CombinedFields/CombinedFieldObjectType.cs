@@ -12,6 +12,12 @@ namespace PrintEngine.UDF.Databinding.CombinedFields
         DateTimeField,
         SpecialChar,
         BatchNumber,
-        DefaultBarcodeData
+        DefaultBarcodeData,
+
+        /// <summary>A link to another object (text or barcode) of the same label.</summary>
+        UdfObject,
+
+        /// <summary>A value taken from a scheme (SchemeId names it).</summary>
+        Scheme
     }
 }

@@ -1,0 +1,10 @@
+namespace TORVOVO.Shell.Licensing
+{
+    /// <summary>Where the activation wizard stands.</summary>
+    public enum ActivationWizardState
+    {
+        NotActivated,
+        Activated,
+        Failed
+    }
+}
