@@ -32,6 +32,25 @@ namespace TORVOVO.Enterprise.Client {
         _http.DefaultRequestHeaders.Add(CompanyIdHeader, companyId);
     }
 
+    /// <summary>
+    /// Runs a gateway call; a gateway error is logged and thrown as the client exception.
+    /// </summary>
+    internal static async Task<T> CallAsync<T>(TORVOVO.Enterprise.Contracts.ILogger logger, string what, Func<Task<T>> call) {
+      try {
+        return await call().ConfigureAwait(false);
+      }
+      catch (GatewayHttpRequestException ex) {
+        var message = "Enterprise gateway could not " + what;
+        logger.Error(message, ex);
+        throw ex.MapToException(message);
+      }
+    }
+
+    /// <summary>The clients' synchronous members wait on their asynchronous forms.</summary>
+    internal static T Wait<T>(Task<T> task) => task.ConfigureAwait(false).GetAwaiter().GetResult();
+
+    internal static void Wait(Task task) => task.ConfigureAwait(false).GetAwaiter().GetResult();
+
     internal static string Query(string path, params (string Name, object Value)[] parameters) {
       var pairs = parameters.Where(p => p.Value != null)
         .Select(p => p.Name + "=" + Uri.EscapeDataString(Convert.ToString(p.Value, System.Globalization.CultureInfo.InvariantCulture)));

@@ -8,6 +8,7 @@ using LabelData = Syranex.Enterprise.Gateway.Contracts.LabelData;
 using LabelDataHistoryRecord = Syranex.Enterprise.Gateway.Contracts.LabelDataHistoryRecord;
 using Syranex.Gateway.Client;
 using TORVOVO.Enterprise.Contracts;
+using static TORVOVO.Enterprise.Client.GatewayConnection;
 
 
 using ILogger = TORVOVO.Enterprise.Contracts.ILogger;
@@ -187,20 +188,7 @@ namespace TORVOVO.Enterprise.Client {
       _gateway.Dispose();
     }
 
-    private async Task<T> Call<T>(string what, Func<Task<T>> call) {
-      try {
-        return await call().ConfigureAwait(false);
-      }
-      catch (GatewayHttpRequestException ex) {
-        var message = "Enterprise gateway could not " + what;
-        _logger.Error(message, ex);
-        throw ex.MapToException(message);
-      }
-    }
-
-    private static T Wait<T>(Task<T> task) => task.ConfigureAwait(false).GetAwaiter().GetResult();
-
-    private static void Wait(Task task) => task.ConfigureAwait(false).GetAwaiter().GetResult();
+    private Task<T> Call<T>(string what, Func<Task<T>> call) => GatewayConnection.CallAsync(_logger, what, call);
   }
 
   /// <summary>A label save: its metadata and its file.</summary>

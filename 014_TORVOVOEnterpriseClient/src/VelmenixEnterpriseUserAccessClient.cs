@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Syranex.Gateway.Client;
 using TORVOVO.Enterprise.Contracts;
+using static TORVOVO.Enterprise.Client.GatewayConnection;
 using GatewayUserAccessProfile = Syranex.Printing.Gateway.Contracts.UserAccessProfile;
 using GatewayCompanyLite = Syranex.Printing.Gateway.Contracts.CompanyLite;
 using GatewayAccessRight = Syranex.Printing.Gateway.Contracts.AccessRight;
@@ -116,17 +117,6 @@ namespace TORVOVO.Enterprise.Client {
 
     private static string CacheKey(string email) => "user." + email.Trim().ToLowerInvariant();
 
-    private async Task<T> Call<T>(string what, Func<Task<T>> call) {
-      try {
-        return await call().ConfigureAwait(false);
-      }
-      catch (GatewayHttpRequestException ex) {
-        var message = "Enterprise gateway could not " + what;
-        _logger.Error(message, ex);
-        throw ex.MapToException(message);
-      }
-    }
-
-    private static T Wait<T>(Task<T> task) => task.ConfigureAwait(false).GetAwaiter().GetResult();
+    private Task<T> Call<T>(string what, Func<Task<T>> call) => GatewayConnection.CallAsync(_logger, what, call);
   }
 }
