@@ -42,5 +42,14 @@ namespace PrintEngine.PrinterServices.PICL
 
     /// <summary>The M611 printer (driver name M611, see m611PrinterName).</summary>
     public class m611Printer : piclPrinter<M611BidirectionalInfo>
-    { }
+    {
+        /// <summary>
+        /// True for an M611 "Edison" unit, which takes no firmware upgrade. No serial range of those units is known
+        /// to this build, so no serial number is taken for one and every M611 keeps its firmware update.
+        /// </summary>
+        public bool SerialNumberIsM611Edison(string serialNumber)
+        {
+            return false;
+        }
+    }
 }

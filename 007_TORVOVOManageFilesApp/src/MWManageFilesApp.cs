@@ -10,6 +10,7 @@ using TORVOVO.Presentation;
 using TORVOVO.ShellAppCommunication.AddInView;
 using Ninject;
 using PrintEngine.Common.Framework;
+using PrintEngine.PrinterServices;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

@@ -1,7 +1,6 @@
 using log4net;
 using TORVOVO.Common;
 using TORVOVO.Common.Components;
-using TORVOVO.Common.Components.ConnotativeEventArgs;
 using TORVOVO.Core;
 using TORVOVO.Core.Services;
 using TORVOVO.Enterprise.Contracts;

@@ -339,9 +339,7 @@ namespace TORVOVO.ManageFiles.App
             try
             {
                 var labelFileToUpdate = new LabelDesignFile(
-                    filePath: labelFileEntry.FileMetadata.FilePath,
-                    prepareForPrintingOrPreviewingOrExporting: false,
-                    showEmptyObjectFrames: false)
+                    filePath: labelFileEntry.FileMetadata.FilePath)
                 {
                     Keywords = keywords,
                     Category = category

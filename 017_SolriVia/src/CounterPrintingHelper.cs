@@ -10,6 +10,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using TORVOVO.Common.Components;
+using TORVOVO.Common.Components.ErrorProcessing;
 
 namespace SolriVia
 {

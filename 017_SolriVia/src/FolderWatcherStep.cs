@@ -118,7 +118,7 @@ namespace SolriVia
                 // A missing watch folder is created rather than treated as an error.
                 if (!Directory.Exists(WatchFolder))
                 {
-                    Registrar.GetInstance().Log.InfoFormat(0, Properties.Resources.CreatedWatchFolderFormat, WatchFolder);
+                    Registrar.GetInstance().Log.InfoFormat(0, Properties.Resources.CreatedWatchFolderFormat, WatchFolder, _channelName);
                     Directory.CreateDirectory(WatchFolder);
                 }
                 FileFilter = config.WatchFileFilter.Trim();
@@ -130,19 +130,19 @@ namespace SolriVia
                 WorkFolder = config.InternalWorkFolderPath.Trim();
                 if (!Directory.Exists(WorkFolder))
                 {
-                    Registrar.GetInstance().Log.InfoFormat(0, Properties.Resources.CreatedWorkFolderFormat, WorkFolder);
+                    Registrar.GetInstance().Log.InfoFormat(0, Properties.Resources.CreatedWorkFolderFormat, WorkFolder, _channelName);
                     Directory.CreateDirectory(WorkFolder);
                 }
                 ErrorFolder = config.ErrorFolderPath.Trim();
                 if (!Directory.Exists(ErrorFolder))
                 {
-                    Registrar.GetInstance().Log.InfoFormat(0, Properties.Resources.CreatedErrorFolderFormat, ErrorFolder);
+                    Registrar.GetInstance().Log.InfoFormat(0, Properties.Resources.CreatedErrorFolderFormat, ErrorFolder, _channelName);
                     Directory.CreateDirectory(ErrorFolder);
                 }
                 ReprintDataFolder = ChannelReprintDataFolderPath(config.ChannelId);
                 if (!Directory.Exists(ReprintDataFolder))
                 {
-                    Registrar.GetInstance().Log.InfoFormat(0, Properties.Resources.CreatedReprintDataFolderFormat, ReprintDataFolder);
+                    Registrar.GetInstance().Log.InfoFormat(0, Properties.Resources.CreatedReprintDataFolderFormat, ReprintDataFolder, _channelName);
                     Directory.CreateDirectory(ReprintDataFolder);
                 }
 
@@ -292,8 +292,8 @@ namespace SolriVia
         {
             string filePath = e.FullPath;
             Handler handler;
-            // The first Changed event after Created promotes the entry to Working and starts
-            // another move attempt; whichever task finds the file gone returns false.
+            // The first Changed event after Created promotes the entry to Working and hands the
+            // same handler on again; a handler moves its file once, so the second start does nothing.
             if (Pending.TryGetValue(filePath, out handler)) // Check pending
             {
                 // It is in pending so move away from pending
@@ -517,10 +517,19 @@ namespace SolriVia
             /// </summary>
             public void HandleFileOperation()
             {
+                // A handler started twice (Created, then Changed) runs once: a second run would
+                // delete the file the first one had just moved to the work folder.
+                if (Interlocked.Exchange(ref _started, 1) == 1)
+                {
+                    return;
+                }
+
                 // The operation runs on a thread-pool task that is not awaited; its result and any
                 // rethrown exception are not observed by the caller.
                 new Task<bool>(Operate).Start();
             }
+
+            private int _started;
 
             /// <summary>
             /// Called by 'thread' to actually operate on the file.

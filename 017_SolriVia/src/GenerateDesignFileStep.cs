@@ -47,7 +47,7 @@ namespace SolriVia
 			catch (Exception ex)
 			{
 				throw new ChannelConfigurationException(
-					String.Format(Properties.Resources.CannotLoadTemplateForChannelFormat, conf.ChannelName), ex);
+					String.Format(Properties.Resources.CannotLoadTemplateForChannelFormat, _templatePathName, conf.ChannelName), ex);
 			}
 		}
 
@@ -74,7 +74,7 @@ namespace SolriVia
 			// throws.
 			if (File.Exists(_templatePathName) && File.GetLastWriteTimeUtc(_templatePathName) != _sourceTemplateModifiedDate)
 			{
-				throw new ChannelConfigurationException(string.Format(Properties.Resources.TemplateFileChangedErrorFormat, _templatePathName, _channelName));
+				throw new ChannelConfigurationException(string.Format(Properties.Resources.TemplateFileChangedErrorFormat, _templatePathName, _channelName, _sourceTemplateModifiedDate, File.GetLastWriteTimeUtc(_templatePathName)));
 			}
 
 			// Create blank label for copying

@@ -9,6 +9,8 @@ using PrintEngine.LabelPartsDB;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Databinding;
 using TORVOVO.CommonData;
+using TORVOVO.Common.Components;
+using Region = PrintEngine.UDF.Region;
 
 namespace SolriVia
 {

@@ -24,6 +24,8 @@ using PrintEngine.UDF.Databinding.SerializedData;
 using PrintEngine.UDF.Extensions;
 using SimpleChannels;
 using SimpleChannels.Exceptions;
+using TORVOVO.Common.Components;
+using SolriVia.Extensions;
 
 using PrintEngine.UDF.DataAdapters.Transformations;
 

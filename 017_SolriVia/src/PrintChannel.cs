@@ -317,7 +317,7 @@ namespace SolriVia
 
                 errorSb.Append(String.Format(CultureInfo.CurrentCulture, Properties.Resources.ReprintFailedFormat, reprintCode));
                 errorSb.Append(Environment.NewLine + Environment.NewLine);
-                errorSb.Append(String.Format(CultureInfo.CurrentCulture, Properties.Resources.PrintChannel_ChannelErrorFormat, _channelName));
+                errorSb.Append(String.Format(CultureInfo.CurrentCulture, Properties.Resources.PrintChannel_ChannelErrorFormat, _channelName, step.DisplayNameForReporting));
                 errorSb.Append(Environment.NewLine + Environment.NewLine);
 
                 if (ex != null)
@@ -469,7 +469,7 @@ namespace SolriVia
                 // PrintFailedFormat receives reprintCode, which is always empty on this path.
                 errorSb.Append(String.Format(CultureInfo.CurrentCulture, Properties.Resources.PrintFailedFormat, reprintCode));
                 errorSb.Append(Environment.NewLine + Environment.NewLine);
-                errorSb.Append(String.Format(CultureInfo.CurrentCulture, Properties.Resources.PrintChannel_ChannelErrorFormat, _channelName));
+                errorSb.Append(String.Format(CultureInfo.CurrentCulture, Properties.Resources.PrintChannel_ChannelErrorFormat, _channelName, step.DisplayNameForReporting));
                 errorSb.Append(Environment.NewLine + Environment.NewLine);
                 errorSb.Append(String.Format(CultureInfo.CurrentCulture, Properties.Resources.InputMovedToErrorFormat, errorFile, _errorFolderPath));
                 errorSb.Append(Environment.NewLine + Environment.NewLine);

@@ -271,7 +271,8 @@ namespace SolriVia
                                                             _channelNumber,
                                                             _channelName,
                                                             _channelGuid,
-                                                            printerName);
+                                                            printerName,
+                                                            null);
             var serializedState = daServiceLogRecord.SerializeToDaServiceBinaryData();
             Registrar.GetInstance().SendNotification(message,
                                                     asWarning ? EventLogEntryType.Warning : EventLogEntryType.Error,
@@ -468,7 +469,7 @@ namespace SolriVia
                 // Date/time refresh, combined fields and barcode fitting run right before printing
                 // so that printed values reflect print time. Combined fields are updated after the
                 // date refresh, so they can include the fresh dates.
-                labelDesignFile.UdfDesign.RefreshDateTimeData();
+                labelDesignFile.UdfDesign.RefreshDateTimeData(false);
 
                 labelDesignFile.UdfDesign.UpdateCombinedFields();
 

@@ -71,7 +71,7 @@ namespace SolriVia
             if (!Directory.Exists(WorkFolder))
             {
                 Registrar.GetInstance()
-                      .Log.InfoFormat(0, Resources.CreatedWorkFolderFormat, WorkFolder);               
+                      .Log.InfoFormat(0, Resources.CreatedWorkFolderFormat, WorkFolder, _channelName);               
                 Directory.CreateDirectory(WorkFolder);
             }
             
@@ -79,7 +79,7 @@ namespace SolriVia
             if (!Directory.Exists(ErrorFolder))
             {
                 Registrar.GetInstance()
-                        .Log.InfoFormat(0, Resources.CreatedErrorFolderFormat, ErrorFolder);              
+                        .Log.InfoFormat(0, Resources.CreatedErrorFolderFormat, ErrorFolder, _channelName);              
                 Directory.CreateDirectory(ErrorFolder);
             }
 
@@ -88,7 +88,7 @@ namespace SolriVia
             if (!Directory.Exists(ReprintRequestsFolder))
             {
                 Registrar.GetInstance()
-                      .Log.InfoFormat(0, Resources.CreatedReprintRequestsFolderFormat, ReprintRequestsFolder);                
+                      .Log.InfoFormat(0, Resources.CreatedReprintRequestsFolderFormat, ReprintRequestsFolder, _channelName);                
 
                 Directory.CreateDirectory(ReprintRequestsFolder);
             }
@@ -97,7 +97,7 @@ namespace SolriVia
             if (!Directory.Exists(ReprintDataFolder))
             {
                 Registrar.GetInstance()
-                        .Log.InfoFormat(0, Resources.CreatedReprintDataFolderFormat, ReprintDataFolder);               
+                        .Log.InfoFormat(0, Resources.CreatedReprintDataFolderFormat, ReprintDataFolder, _channelName);               
 
                 Directory.CreateDirectory(ReprintDataFolder);
             }

@@ -188,6 +188,9 @@ namespace PrintEngine.LabelEditor
             set { SetValue(ShowLabelNumberProperty, value); }
         }
 
+        /// <summary>Whether a selected surface draws its labels' outlines in the selection brush.</summary>
+        public bool ShowSelectionRectangle { get; set; } = true;
+
         public bool ShowShadow
         {
             get { return (bool)GetValue(ShowShadowProperty); }
@@ -704,7 +707,8 @@ namespace PrintEngine.LabelEditor
                 return;
             }
 
-            var pen = new Pen(IsSelected ? SelectedBrush : BorderBrush, IsSelected ? BorderThickness * 2 : BorderThickness);
+            bool showSelected = IsSelected && ShowSelectionRectangle;
+            var pen = new Pen(showSelected ? SelectedBrush : BorderBrush, showSelected ? BorderThickness * 2 : BorderThickness);
             foreach (var label in VisibleLabels)
             {
                 Vector offset = VisualTreeHelper.GetOffset(label);

@@ -15,6 +15,8 @@ namespace TORVOVO.Presentation
 	/// <summary>The dialog handed out by ModalDialogHelper.CreateDialog for IModalDialogContent.</summary>
 	public interface IModalDialog2 : IModalDialog
 	{
+		/// <summary>Detaches the content from the dialog, so that the content and its view model can be released.</summary>
+		void ClearContent();
 	}
 
 	/// <summary>Content shown in a modal dialog; the dialog sets itself as Dialog when it takes the content.</summary>

@@ -32,6 +32,7 @@ namespace TORVOVO.Presentation
 		/// </summary>
 		Physical = MyPrinters,
 		InstalledPrinters = MyPrinters,
+		Printers = MyPrinters,
 		OnlineNonSyranex = MySystemPrinters,
 	};
 }

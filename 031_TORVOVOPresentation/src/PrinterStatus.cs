@@ -28,5 +28,7 @@ namespace TORVOVO.Presentation
 		IsAvailable = Online,
 		Ok = Online,
 		NotFound = Offline,
+		None = Online,
+		Supported = Online,
 	};
 }

@@ -6,6 +6,7 @@ namespace PrintEngine.PrinterServices
     {
         NotAvailable,
         Offline,
-        NormalOtherMedia
+        NormalOtherMedia,
+        Error
     }
 }

@@ -9,6 +9,8 @@ using System.Linq;
 
 namespace TORVOVO.BatchPrint.App
 {
+    using ViewModelBase = TORVOVO.Common.Components.ViewModelBase;
+
     /// <summary>
     /// Builds the about content for the single "BatchPrint" entry of the installed applications
     /// map.

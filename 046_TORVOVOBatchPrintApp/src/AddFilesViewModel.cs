@@ -130,7 +130,7 @@ namespace TORVOVO.BatchPrint.App
                         var item = new FileItem();
 
                         //load file
-                        item.LabelDesignFile = new LabelDesignFile(fileName, false, createPartObject: true);
+                        item.LabelDesignFile = new LabelDesignFile(fileName, false, true);
 
                         //if file is l6f, we need to update missing data
                         if (string.Equals(System.IO.Path.GetExtension(fileName), l6fExtension, StringComparison.OrdinalIgnoreCase))

@@ -91,7 +91,7 @@ namespace TORVOVO.BatchPrint.App
 
             // Closes as completed only when validation passes. An invalid print-to-file path
             // leaves the dialog open with no message.
-            if (Closed != null && ((TORVOVO.Common.ViewModelBase)(this.DataContext as BPAdvancedSettingsViewModel)).GetIsValid())
+            if (Closed != null && ((TORVOVO.Common.Components.ViewModelBase)(this.DataContext as BPAdvancedSettingsViewModel)).GetIsValid())
             {
                 Closed(this, new CloseableDialogContentEventArgs { IsCompleted = true });
             }

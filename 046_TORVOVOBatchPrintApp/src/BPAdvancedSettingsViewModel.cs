@@ -17,6 +17,7 @@ using TORVOVO.Common.Components;
 using TORVOVO.Common.Components.Commands;
 using TORVOVO.Common.Components.Controls.PrintControl;
 using TORVOVO.Core;
+using PrinterStatus = TORVOVO.Presentation.PrinterStatus;
 
 namespace TORVOVO.BatchPrint.App
 {

@@ -15,12 +15,11 @@ using CommonServiceLocator.NinjectAdapter;
 using ME.MonitoringEngineShared;
 using TORVOVO.Presentation;
 using Ninject;
-using PrintEngine.Common.Data;
 using PrintEngine.LabelPartsDB;
+using PrintEngine.Printing;
 using PrintEngine.Renderers;
 using PrintEngine.Common.Framework;
 using TORVOVO.Common.Components.Extensions;
-using TORVOVO.Common.Interfaces;
 using TORVOVO.Common;
 using PrintEngine.UDF.Databinding;
 

@@ -1,4 +1,5 @@
 using TORVOVO.Common;
+using TORVOVO.Common.Components;
 using TORVOVO.Presentation;
 
 namespace TORVOVO.BatchPrint.App

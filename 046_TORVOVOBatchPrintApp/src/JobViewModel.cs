@@ -1,12 +1,9 @@
-using CommonServiceLocator.NinjectAdapter.Unofficial;
 using log4net;
 using Microsoft.Win32;
 using TORVOVO.BatchPrint.App.Properties;
 using TORVOVO.Common;
 using TORVOVO.Common.Components;
 using TORVOVO.Common.Components.Extensions;
-using TORVOVO.Common.Components.LabelPartInfo;
-using TORVOVO.Common.Components.Utilities;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
 using TORVOVO.Core.Packages;
@@ -24,11 +21,8 @@ using PrintEngine.LabelEditor.CommandHistory;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Printing;
 using PrintEngine.Printing.Direct;
-using PrintEngine.Printing.EzSupplySaver;
 using PrintEngine.PrinterServices;
-using PrintEngine.PrinterServices.CalteNor;
 using PrintEngine.Renderers;
-using PrintEngine.Renderers.EncodableRenderers;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Databinding;
 using PrintEngine.UDF.LegacyData;
@@ -48,6 +42,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using CommonResources = TORVOVO.Common.Components.Properties.Resources;
+using CartridgeType = PrintEngine.PrinterServices.Caltenor.CartridgeType;
+using Constants = PrintEngine.Common.Framework.Constants;
+using PrinterStatus = TORVOVO.Presentation.PrinterStatus;
+using ProgressBar_Control = TORVOVO.Presentation.Controls.ProgressBar_Control;
 
 namespace TORVOVO.BatchPrint.App
 {
@@ -858,7 +856,7 @@ namespace TORVOVO.BatchPrint.App
                             x => x.RefreshDataBeforePrinted,
                             x =>
                             {
-                            }, string.Format(Resources.RefreshDataErrorMessage, temp.LabelDesignFile.Name), Resources.RefreshDataErrorQuestion, ref isCancelled).Any() &&
+                            }, string.Format(Resources.RefreshDataErrorMessage, temp.LabelDesignFile.Name), Resources.RefreshDataErrorQuestion, out isCancelled).Any() &&
                             GetIsFileInPreview(temp))
                         { ShowPreview(labelPartGroup, true); }
                         // isCancelled is passed by ref into the refresh-data prompt; when it comes

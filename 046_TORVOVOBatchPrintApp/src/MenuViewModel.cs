@@ -12,6 +12,8 @@ using System.Windows.Input;
 
 namespace TORVOVO.BatchPrint.App
 {
+    using ViewModelBase = TORVOVO.Common.Components.ViewModelBase;
+
     public class MenuViewModel : ViewModelBase
     {
         private string _currentJobName;

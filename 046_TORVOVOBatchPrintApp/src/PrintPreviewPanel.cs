@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Linq;
+using PrintEngine.LabelPartsDB;
 
 namespace TORVOVO.BatchPrint.App
 {

@@ -204,7 +204,7 @@ namespace TORVOVO.BatchPrint.App
                         // prompt offers Save, discard, or Cancel.
                         if (!ViewModel.Model.Groups.Any(x => x.LabelPartGroups.Any(y => !y.IsPrinted)))
                         {
-                            var response = BWServiceLocator.Current.GetInstance<MessageService>().Show(null, string.Format(Resources.JobView_CloseJobText2, ViewModel.Model.JobMetadata.FileName), MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
+                            var response = BWServiceLocator.Current.GetInstance<MessageService>().Show(null, string.Format(Properties.Resources.JobView_CloseJobText2, ViewModel.Model.JobMetadata.FileName), MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
                             if (response == MessageBoxResult.Yes)
                             {
                                 // Indicates User wants to Save
@@ -227,7 +227,7 @@ namespace TORVOVO.BatchPrint.App
                         {
                             if (ViewModel.Model.Groups.Any(x => x.LabelPartGroups.Any(y => !y.IsPrinted)))
                             {
-                                var response = BWServiceLocator.Current.GetInstance<MessageService>().Show(null, Resources.JobView_CloseJobText, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                                var response = BWServiceLocator.Current.GetInstance<MessageService>().Show(null, Properties.Resources.JobView_CloseJobText, MessageBoxButton.YesNo, MessageBoxImage.Warning);
                                 // No means the user does not want to close, so the tab stays open.
                                 if (response == MessageBoxResult.No)
                                 {
@@ -290,7 +290,7 @@ namespace TORVOVO.BatchPrint.App
         {
             _addViewFiles = new AddFilesView();
 
-            IModalDialog dialog = ModalDialogHelper.CreateDialog(Resources.AddFilesDialog_Header, _addViewFiles, true);
+            IModalDialog dialog = ModalDialogHelper.CreateDialog(Properties.Resources.AddFilesDialog_Header, _addViewFiles, true);
 
             bool? result;
             // The printer name cache lives only while the dialog is open and is released once it

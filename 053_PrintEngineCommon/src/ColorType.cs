@@ -30,6 +30,7 @@ namespace PrintEngine.Common
 
         /// <summary>Other name the callers use for <see cref="NotSet"/> (no colour type chosen)</summary>
         None = NotSet,
+        Empty = NotSet,
 
         /// <summary>Other name the callers use for <see cref="FullColor"/> (four-colour, colour parts)</summary>
         CMYK = FullColor,
@@ -40,6 +41,7 @@ namespace PrintEngine.Common
         /// <summary>Other names the print processors use for <see cref="Monochrome"/> (one black or ribbon-colour panel)</summary>
         Mono = Monochrome,
         MonoBlack = Monochrome,
+        MonochromeBlack = Monochrome,
 
         /// <summary>Other name the print processors use for <see cref="FullColor"/> (four colour panels on the front, none on the back)</summary>
         Colour4Plus0 = FullColor,
@@ -67,6 +69,10 @@ namespace PrintEngine.Common
         ColorTag = 12,
         ColorObjectWhiteRibbon = 13,
         ColorObjectColorRibbon = 14,
+        /// <summary>Colour parts printed mirror image (read through the liner) on a white calibration
+        /// background, right reading or plain (060's template preview shows the first as the second)</summary>
+        RightReadingMirrorImageColorCalibrationWhite = 15,
+        MirrorImageColorCalibrationWhite = 16,
         SyranexTriMode = AlternateColor,
     }
 }

@@ -12,6 +12,9 @@ namespace TORVOVO.Common.Components
     {
         private readonly List<FileMetadataArea> _areas = new List<FileMetadataArea>();
 
+        /// <summary>The site's areas as they were added (the batch print save page lists them).</summary>
+        public IEnumerable<FileMetadataArea> AreaList => _areas;
+
         public FileMetadataSite(string name)
         {
             Name = name;
@@ -78,6 +81,9 @@ namespace TORVOVO.Common.Components
     public class FileMetadataArea
     {
         private readonly List<string> _equipment = new List<string>();
+
+        /// <summary>The area's equipment as it was added.</summary>
+        public IEnumerable<string> EquipmentList => _equipment;
 
         public FileMetadataArea(string name)
         {

@@ -1001,7 +1001,7 @@ namespace TORVOVO.Common.Components
 				}
 				else
 				{
-					fileMetadata.LabelThumbnail = labelFile.UDFDesign.ThumbnailView;
+					fileMetadata.LabelThumbnail = labelFile.UDFDesign?.ThumbnailView;
 				}
 				fileMetadata.FilePath = labelFile.FilePath;
 				fileMetadata.Author = labelFile.Author;

@@ -7,20 +7,21 @@ namespace TORVOVO.Common.Components
 {
     /// <summary>
     /// Holds the fields of IMetadataBase with change notification; FileMetadata and JobMetadata
-    /// derive from it.
+    /// derive from it. Author, category and keywords start empty: a new batch print job has none of
+    /// them, and JobMetadata.WriteXml writes each one.
     /// </summary>
     public abstract class MetadataBase : IMetadataBase, INotifyPropertyChanged
     {
         private string _application;
         private string _area;
-        private string _author;
-        private string _category;
+        private string _author = string.Empty;
+        private string _category = string.Empty;
         private string _createDate;
         private string _equipment;
         private string _fileName;
         private string _filePath;
         private bool _isTemplateFile;
-        private string _keywords;
+        private string _keywords = string.Empty;
         private string _lastSaveDate;
         private string _site;
 

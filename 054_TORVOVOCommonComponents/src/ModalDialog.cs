@@ -5,7 +5,7 @@ using TORVOVO.Presentation;
 
 namespace TORVOVO.Common.Components
 {
-    public class ModalDialog<T> : IModalDialog where T : FrameworkElement, new()
+    public class ModalDialog<T> : IModalDialog<T> where T : FrameworkElement, new()
     {
         private readonly Window _window;
 

@@ -1,8 +1,11 @@
 // Written for the build: the static events through which the monitoring engine's client tells the
 // open pages (print page, batch print job view) that its connection status changed or that new
 // device records were collected. The client that connects to the engine and raises them
-// (StartMonitoringEngine, called by the manage-parts and network-printers apps) is not in this part yet.
+// (StartMonitoringEngine, called by the manage-parts, network-printers and data-pipeline apps) starts the
+// engine, opens the default connection and raises them for each change the engine reports.
 using System;
+using System.IO;
+using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Commands;
 
 namespace TORVOVO.Common.Components
@@ -21,6 +24,64 @@ namespace TORVOVO.Common.Components
         public static void RaiseDeviceRecordsAvailable(CollectedDeviceRecords collectedDeviceRecords)
         {
             MonitoringEngineServiceDeviceRecordsAvailableEvent?.Invoke(collectedDeviceRecords);
+        }
+
+        private static ApplicationNotificationManager _notificationManager;
+
+        /// <summary>
+        /// Starts the monitoring engine from the MonitoringEngine folder under the shared components path
+        /// (logging to logsPath) and opens its default connection under the given names. Returns false,
+        /// with the engine's message, when the engine or the connection cannot be started.
+        /// </summary>
+        public static bool StartMonitoringEngine(string sharedComponentsPath, string logsPath, string appName, string connectionName, out string message)
+        {
+            if (!MonitoringEngineServiceClientFactory.StartTheMonitoringEngineService(Path.Combine(sharedComponentsPath, "MonitoringEngine"), logsPath, out message))
+            {
+                return false;
+            }
+
+            if (_notificationManager == null)
+            {
+                _notificationManager = new ApplicationNotificationManager
+                {
+                    ConnectionStatusChangedHandler = RaisePendingConnectionStatuses,
+                    DeviceRecordsAvailableHandler = RaisePendingDeviceRecords,
+                };
+            }
+
+            return MonitoringEngineServiceClientFactory.CreateDefaultMonitoringEngineServiceConnection(appName, connectionName, _notificationManager);
+        }
+
+        private static void RaisePendingConnectionStatuses()
+        {
+            ConnectionIdentifier connectionId;
+            while ((connectionId = _notificationManager.GetNextConnectionStatusChangedConnectionId(null)) != null)
+            {
+                var connection = MonitoringEngineServiceClientFactory.MonitoringEngineServiceDefaultConnection;
+                if (connection != null && connection.QueryConnectionStatus(connectionId, out var statuses) && statuses != null)
+                {
+                    foreach (var status in statuses)
+                    {
+                        RaiseConnectionStatusChanged(status);
+                    }
+                }
+            }
+        }
+
+        private static void RaisePendingDeviceRecords()
+        {
+            ConnectionIdentifier connectionId;
+            while ((connectionId = _notificationManager.GetNextDeviceRecordsAvailableConnectionId(null)) != null)
+            {
+                var connection = MonitoringEngineServiceClientFactory.MonitoringEngineServiceDefaultConnection;
+                if (connection != null && connection.QueryCollectedDeviceRecords(connectionId, out _, out var records) && records != null)
+                {
+                    foreach (var record in records)
+                    {
+                        RaiseDeviceRecordsAvailable(record);
+                    }
+                }
+            }
         }
     }
 }

@@ -51,10 +51,11 @@ namespace TORVOVO.Common.Components
             printers.RemoveAll(p => p.IsDirectPrinter && p.DriverName != null && driverModels.Contains(p.DriverName));
         }
 
-        /// <summary>Removes the "No Printer" and "Print to File" entries.</summary>
-        public static void RemoveSpecialPrinters(List<PrinterComboBoxModel> printers)
+        /// <summary>Removes the "No Printer" and "Print to File" entries; returns the same list.</summary>
+        public static List<PrinterComboBoxModel> RemoveSpecialPrinters(List<PrinterComboBoxModel> printers)
         {
             printers.RemoveAll(p => p.PrinterId == PrinterComboBoxModel.NOPRINTER_GUID || p.IsPrintToFilePrinter());
+            return printers;
         }
 
         private static XDocument LoadSupportedPrinters(string file)

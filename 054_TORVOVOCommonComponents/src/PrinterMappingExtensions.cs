@@ -25,7 +25,7 @@ namespace TORVOVO.Common.Components
             PrinterNameMappingUtility.UpdateFileMapping(labelFile.FilePath, printerName, driverName);
         }
 
-        public static void RemovePrinterMapping(LabelDesignFile labelFile)
+        public static void RemovePrinterMapping(this LabelDesignFile labelFile)
         {
             PrinterNameMappingUtility.RemoveFileMapping(labelFile.FilePath);
         }

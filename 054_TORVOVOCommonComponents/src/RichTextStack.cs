@@ -45,6 +45,19 @@ namespace TORVOVO.Common.Components
             UpdateCachedData();
         }
 
+        /// <summary>The stack of a zone of SolriVia's label file (compiled in this assembly), bounded by its part's zone.</summary>
+        public RichTextStack(SolriVia.LabelDesignFile design, Region region, Guid zoneId, int labelIndex, UdfFont defaultFont)
+        {
+            Region = region;
+            ZoneId = zoneId;
+            LabelNumber = labelIndex;
+            this.defaultFont = defaultFont;
+            SetDefaultLineHeight(CalculateDefaultLineHeight());
+            Region.LabelContents.CreateLabelContent(LabelNumber);
+            Zone.ZoneBounds = design.PartInfo.GetZoneBoundInInches(region, labelIndex, zoneId, PrintEngine.Common.Framework.Extensions.IntExtensions.PartDimensionInInches);
+            UpdateCachedData();
+        }
+
         public RichTextStack(Design design, Region region, Guid zoneId, int labelIndex, UdfFont defaultFont)
         {
             Region = region;

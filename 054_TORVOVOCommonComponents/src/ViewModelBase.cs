@@ -7,9 +7,19 @@ using System.Linq.Expressions;
 
 namespace TORVOVO.Common.Components
 {
-    public abstract class ViewModelBase : INotifyPropertyChanged
+    public abstract class ViewModelBase : INotifyPropertyChanged, IDisposable
     {
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Lets a view that owns its view model release it (the batch-print job tab disposes its job view model).</summary>
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
 
         /// <summary>Run by the page that shows this view model when it becomes the active one (set by the view models and copied by Clone).</summary>
         public Action OnActivated { get; set; }

@@ -295,7 +295,7 @@ namespace TORVOVO.NetworkPrinters.App
                 var isUpgradableNetworkPrinter = IsUpgradableNetworkPrinter(driverName);
 
                 var isProtocolTypeNotValid = false;
-                var printerComboboxModelInfo = PrinterServicesWrapper.GetPrinterComboboxFromPrinterContext(printerNameWithContext, false, ref isProtocolTypeNotValid);
+                var printerComboboxModelInfo = PrinterServicesWrapper.GetPrinterComboboxFromPrinterContext(printerNameWithContext, false, out isProtocolTypeNotValid);
                 // A null result or a non-Syranex printer is left out of the list completely.
                 if (printerComboboxModelInfo == null || !printerComboboxModelInfo.IsSyranex)
                 {
@@ -986,10 +986,10 @@ namespace TORVOVO.NetworkPrinters.App
                                 // be installed. That is why AddSingleManualPrinter tests the
                                 // connection with withBidi set to false.
                                 var supplyInfo = this.PrinterServicesWrapper.GetSupplyInfoFromPrinter(printerName,
-                                        ref printerCommunicationErrors,
-                                        updateStatus: false,
-                                        computeInkCoverage: false,
-                                        applicationName: NetworkPrintersAppName);
+                                        out printerCommunicationErrors,
+                                        false,
+                                        false,
+                                        NetworkPrintersAppName);
                                 // A null result counts as a bidi failure even though the ping
                                 // succeeded.
                                 if (supplyInfo == null)

@@ -2,6 +2,7 @@ using TORVOVO.Common.Components;
 using TORVOVO.Common.Components.Commands;
 using PrintEngine.Common.Framework;
 using PrintEngine.Common.Framework.DiscoveryAndCommunication;
+using PrintEngine.PrinterServices;
 using TORVOVO.Presentation;
 using Prism.Mvvm;
 using System.Collections.ObjectModel;

@@ -12,6 +12,7 @@ using TORVOVO.NetworkPrinters.App.Properties;
 using TORVOVO.Presentation;
 using TORVOVO.Presentation.Controls.ProgressBar_Control;
 using TORVOVO.Presentation.Helpers;
+using TORVOVO.Shell;
 using PrintEngine.Common.Framework;
 using PrintEngine.Common.Framework.DiscoveryAndCommunication;
 using PrintEngine.Printing;
@@ -171,7 +172,7 @@ namespace TORVOVO.NetworkPrinters.App
 
         public bool IsPrinterOnline(IUpgradablePrinter upgradablePrinter)
         {
-            if (upgradablePrinter?.PrinterInfo?.Status == PrinterStateEnum.Online)
+            if (upgradablePrinter?.PrinterInfo?.Status == PrintEngine.PrinterServices.PrinterStatus.NormalOtherMedia)
             {
                 return true;
             }
@@ -335,7 +336,7 @@ namespace TORVOVO.NetworkPrinters.App
             return true;
         }
 
-        public void UpdatePrinterProcess(PrinterInfoModel printerInfoModel, RefreshPrintersDelegate refreshPrintersDelegate)
+        public void UpdatePrinterProcess(PrinterInfoModel printerInfoModel, RefreshPrintersDelegate refreshPrintersDelegate = null)
         {
             if (printerInfoModel == null)
             {
@@ -976,7 +977,7 @@ namespace TORVOVO.NetworkPrinters.App
                 {
                     List<PrinterCommunicationError> errors = null;
                     var supplyInfo = PrinterServicesWrapper.GetSupplyInfoFromPrinter(printerInfoModel.PrinterName,
-                                                                                            ref errors,
+                                                                                            out errors,
                                                                                             false,
                                                                                             false,
                                                                                             NetworkPrintersAppName);
@@ -1345,7 +1346,7 @@ namespace TORVOVO.NetworkPrinters.App
                         {
                             var s3700User100Error = "907A49D7-F54B-4706-A8C2-12A56DFC5E65";
 
-                            if (!upgradeablePrinter.ReportedUserError.Contains(s3700User100Error))
+                            if (!upgradeablePrinter.BidirectionalInfo.ReportedUserError.Contains(s3700User100Error))
                             {
                                 HideLoadingOverlay();
 

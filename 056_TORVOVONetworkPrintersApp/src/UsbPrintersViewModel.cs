@@ -22,6 +22,7 @@ using Printing = PrintEngine.Printing.Common;
 using TORVOVO.Presentation;
 using System.Diagnostics;
 using System.Threading.Tasks;
+using PrinterStatus = PrintEngine.PrinterServices.PrinterStatus;
 
 namespace TORVOVO.NetworkPrinters.App
 {
@@ -158,7 +159,7 @@ namespace TORVOVO.NetworkPrinters.App
                 BWServiceLocator.Current.GetLogger<MWNetworkPrintersApp>().Info("REFRESHING USB PRINTERS");
                 // Refresh runs under the wait state so the UI shows busy while printers are
                 // re-enumerated. The new list arrives through UpdatePrinterList.
-                PrinterServicesWrapper.RefreshPrinterServicesWrapper(refreshMethod: RefreshInstalledPrintersMode.IncludeOnlyLocalName);
+                PrinterServicesWrapper.RefreshPrinterServicesWrapper(refreshMode: RefreshInstalledPrintersMode.IncludeOnlyLocalName);
                 AnalyticsService.TrackEvent("Main screen. Refresh button clicked");
             }
         }
@@ -203,7 +204,7 @@ namespace TORVOVO.NetworkPrinters.App
                         localPrinterInfoCollection.Add(new PrinterInfoModel(printerNameWithContext.PrinterName, printerNameWithContext.DriverName,
                             printerNameWithContext.PrinterName, printerNameWithContext.PrinterLocation,
                             printerImage, false, String.Empty,
-                            isDirectPrinter: false, isUpgradablePrinter: false, upgradeInfo: null, isOnline: true, isForcedUpdatePrinter: false));
+                            isDirectPrinter: false, isFirmwareUpgradable: false, printerFirmwareInfo: null, isOnline: true, forceShowUpdateArrow: false));
 
                         if (printerNameWithContext.IsIDriverPrinterDiscoveryInfo())
                         {
@@ -253,7 +254,7 @@ namespace TORVOVO.NetworkPrinters.App
                     GetPrinterNameFromCombobox(combobox), printerNameWithContext.PrinterLocation,
                     combobox.ImageData, false,
                     directPrinterData != null ? directPrinterData.SerialNumber : String.Empty, 
-                    isDirectPrinter: directPrinterData != null, isUpgradablePrinter: upgradablePrinter != null, upgradeInfo: null, isOnline: isPrinterOnline, isForcedUpdatePrinter: forceShowUpgradeForBMP61);
+                    isDirectPrinter: directPrinterData != null, isFirmwareUpgradable: upgradablePrinter != null, printerFirmwareInfo: null, isOnline: isPrinterOnline, forceShowUpdateArrow: forceShowUpgradeForBMP61);
 
                 var printerFirmwareInfo = UpdatePrinter.GetUpgradeInfoFromPrinterName(printerInfoModel);
 
@@ -644,7 +645,7 @@ namespace TORVOVO.NetworkPrinters.App
 
                     // The wrapper is re-enumerated so that the status reflects the printer as it
                     // is now. The interface fetched just above was taken before this refresh.
-                    PrinterServicesWrapper.RefreshPrinterServicesWrapper(refreshMethod: RefreshInstalledPrintersMode.IncludeOnlyLocalName);
+                    PrinterServicesWrapper.RefreshPrinterServicesWrapper(refreshMode: RefreshInstalledPrintersMode.IncludeOnlyLocalName);
 
                     // Get discovered printer information
                     var printerNameWithContext = PrinterServicesWrapper.InstalledPrinters.GetDiscoveredPrinterNamesWithContext()?.FirstOrDefault(p => p.PrinterName == printerInfoModel.PrinterName);

@@ -19,10 +19,12 @@ using TORVOVO.DataPipeline.App.Mvvm.Prism5;
 using SolriVia;
 using TORVOVO.DataPipeline.App.Configuration;
 using TORVOVO.DataPipeline.App.Properties;
+using Resources = TORVOVO.DataPipeline.App.Properties.Resources;
 using TORVOVO.DataPipeline.App.Services;
 using TORVOVO.Presentation;
 using log4net;
 using SimpleChannels;
+using ILog = log4net.ILog;
 
 namespace TORVOVO.DataPipeline.App
 {
@@ -444,6 +446,23 @@ namespace TORVOVO.DataPipeline.App
             }
 
             _heartBeatTimer.Change(TimeSpan.FromSeconds(HeartbeatDelayInSeconds), Timeout.InfiniteTimeSpan);
+        }
+
+        /// <summary>
+        /// Opens the help file of the UI culture, found beside this assembly, at the given topic.
+        /// </summary>
+        public void ShowHelp(string topic)
+        {
+            var helpFile = GetHelpFilePath(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), CultureInfo.CurrentUICulture);
+            if (File.Exists(helpFile))
+            {
+                System.Windows.Forms.Help.ShowHelp(null, helpFile, System.Windows.Forms.HelpNavigator.Topic, topic);
+            }
+        }
+
+        public void CloseApp()
+        {
+            DataPipelineApp.Current?.CloseApplication();
         }
 
         public ICommand CloseAppCommand

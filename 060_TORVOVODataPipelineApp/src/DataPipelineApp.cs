@@ -24,8 +24,8 @@ using DaEventViewerRuntime.UI;
 using TORVOVO.Core;
 using SolriVia;
 using PrintEngine.Common.Framework;
-using Package = TORVOVO.Common.Components.Package;
 using PrintEngine.Logging;
+using CustomApp = TORVOVO.Common.Components.CustomApp;
 
 namespace TORVOVO.DataPipeline.App
 {
@@ -46,6 +46,7 @@ namespace TORVOVO.DataPipeline.App
         private string _eventLogHostName = "localhost";
 
         internal AppViewModel _appViewModel { get; private set; }
+        public static DataPipelineApp Current => (DataPipelineApp)Instance;
         public string Version { get; private set; }
         public UserSettings Settings { get; private set; }
         public string AppDataDirectory
@@ -153,6 +154,17 @@ namespace TORVOVO.DataPipeline.App
             StartMonitoringEngine();
 
             StartPrinterDiscoveryServices();
+        }
+
+        /// <summary>
+        /// The monitoring engine starts only when its folder exists under the shared components path.
+        /// </summary>
+        private void StartMonitoringEngine()
+        {
+            if (Directory.Exists(Path.Combine(Environment.SharedComponentsPath, "MonitoringEngine")))
+            {
+                MonitoringEngineServiceEvents.StartMonitoringEngine(Environment.SharedComponentsPath, Environment.LogsPath, ApplicationId, "monitoring", out _);
+            }
         }
 
         private void StartPrinterDiscoveryServices()

@@ -154,7 +154,7 @@ namespace TORVOVO.DataPipeline.App
 
         private void SetupText(EditMappingsViewModel step, string file, bool isFirstRowHeader = true)
         {
-            step.DataSourceType = DatabaseType.DelimitedFile;
+            step.DataSourceType = DatabaseType.Text;
             step.Database = file;
             step.IsFirstRowHeader = isFirstRowHeader;
         }

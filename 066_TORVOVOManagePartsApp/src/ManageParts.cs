@@ -10,6 +10,8 @@ using System.Runtime.CompilerServices;
 using TORVOVO.ManageParts.App.ViewModels;
 using PrintEngine.Common.Framework;
 using PrintEngine.Common.Framework.Extensions;
+using TORVOVO.ShellAppCommunication.AddInView.V4.Notification;
+using Constants = PrintEngine.Common.Framework.Constants;
 
 namespace TORVOVO.ManageParts.App
 {

@@ -419,7 +419,7 @@ namespace TORVOVO.ManageParts.App
 
         private void ShowAbout()
         {
-            var content = new AboutControl(Menu.About.GetAppInfo());
+            var content = new AboutControl(Menu.About.GetAppInfo(), null);
             MainWorkspace.Visibility = Visibility.Collapsed;
             // Clearing the previous selection stops OpenMenu from re-selecting a section while
             // About is shown.

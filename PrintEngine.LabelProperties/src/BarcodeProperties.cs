@@ -21,6 +21,7 @@ namespace PrintEngine.LabelProperties
         private bool? _isFitToFrame;
         private DmxErrorCorrection? _dmxErrorCorrection;
         private QRErrorCorrection? _qrErrorCorrection;
+        private string _template;
 
         public BarcodeType? BarcodeType { get { return _barcodeType; } set { Set(ref _barcodeType, value, "BarcodeType"); } }
         public double? Density { get { return _density; } set { Set(ref _density, value, "Density"); } }
@@ -32,6 +33,7 @@ namespace PrintEngine.LabelProperties
         public bool? IsFitToFrame { get { return _isFitToFrame; } set { Set(ref _isFitToFrame, value, "IsFitToFrame"); } }
         public DmxErrorCorrection? DmxErrorCorrection { get { return _dmxErrorCorrection; } set { Set(ref _dmxErrorCorrection, value, "DmxErrorCorrection"); } }
         public QRErrorCorrection? QRErrorCorrection { get { return _qrErrorCorrection; } set { Set(ref _qrErrorCorrection, value, "QRErrorCorrection"); } }
+        public string Template { get { return _template; } set { Set(ref _template, value, "Template"); } }
 
         public override bool IsAcceptableEntity(EntityBase entity)
         {
@@ -53,6 +55,7 @@ namespace PrintEngine.LabelProperties
             IsFitToFrame = barcode.IsFitToFrame;
             DmxErrorCorrection = barcode.DmxErrorCorrection;
             QRErrorCorrection = barcode.QRErrorCorrection;
+            Template = barcode.Template;
         }
 
         public override void ApplyTo(EntityBase entity)
@@ -70,6 +73,7 @@ namespace PrintEngine.LabelProperties
             if (IsFitToFrame.HasValue) barcode.IsFitToFrame = IsFitToFrame.Value;
             if (DmxErrorCorrection.HasValue) barcode.DmxErrorCorrection = DmxErrorCorrection.Value;
             if (QRErrorCorrection.HasValue) barcode.QRErrorCorrection = QRErrorCorrection.Value;
+            if (Template != null) barcode.Template = Template;
         }
     }
 

@@ -12,13 +12,13 @@ namespace PrintEngine.Printing
         public static bool IsBradyi3300Printer(string driverName) { return IsModel(driverName, "i3300"); }
         public static bool IsBradyi3300Printer(IPrinter printer) { return IsBradyi3300Printer(DriverNameOf(printer)); }
 
-        public static bool IsBradyi3311Printer(string driverName) { return IsModel(driverName, "i3311"); }
+        public static bool IsBradyi3311Printer(this string driverName) { return IsModel(driverName, "i3311"); }
         public static bool IsBradyi3311Printer(IPrinter printer) { return IsBradyi3311Printer(DriverNameOf(printer)); }
 
-        public static bool IsBradyi4311Printer(string driverName) { return IsModel(driverName, "i4311"); }
+        public static bool IsBradyi4311Printer(this string driverName) { return IsModel(driverName, "i4311"); }
         public static bool IsBradyi4311Printer(IPrinter printer) { return IsBradyi4311Printer(DriverNameOf(printer)); }
 
-        public static bool IsBradyi5311Printer(string driverName) { return IsModel(driverName, "i5311"); }
+        public static bool IsBradyi5311Printer(this string driverName) { return IsModel(driverName, "i5311"); }
         public static bool IsBradyi5311Printer(IPrinter printer) { return IsBradyi5311Printer(DriverNameOf(printer)); }
 
         public static bool IsBradyi7500Printer(this string driverName) { return IsModel(driverName, "i7500"); }
@@ -27,13 +27,13 @@ namespace PrintEngine.Printing
         public static bool IsWraptorA6500Printer(string driverName) { return IsModel(driverName, "A6500"); }
         public static bool IsWraptorA6500Printer(IPrinter printer) { return IsWraptorA6500Printer(DriverNameOf(printer)); }
 
-        public static bool IsSyranexJ7300Printer(string driverName) { return IsModel(driverName, "J7300"); }
-        public static bool IsSyranexJ7300Printer(IPrinter printer) { return IsSyranexJ7300Printer(DriverNameOf(printer)); }
+        public static bool IsSyranexJ7300Printer(this string driverName) { return IsModel(driverName, "J7300"); }
+        public static bool IsSyranexJ7300Printer(this IPrinter printer) { return IsSyranexJ7300Printer(DriverNameOf(printer)); }
 
-        public static bool IsSyranexM511Printer(string driverName) { return IsModel(driverName, "M511"); }
+        public static bool IsSyranexM511Printer(this string driverName) { return IsModel(driverName, "M511"); }
         public static bool IsSyranexM511Printer(IPrinter printer) { return IsSyranexM511Printer(DriverNameOf(printer)); }
 
-        public static bool IsSyranexM811JPrinter(string driverName) { return IsModel(driverName, "M811J"); }
+        public static bool IsSyranexM811JPrinter(this string driverName) { return IsModel(driverName, "M811J"); }
         public static bool IsSyranexM811JPrinter(IPrinter printer) { return IsSyranexM811JPrinter(DriverNameOf(printer)); }
 
         public static bool IsSyranexS3700Printer(string driverName) { return IsModel(driverName, "S3700"); }
@@ -46,6 +46,7 @@ namespace PrintEngine.Printing
         public static bool IsBradyi5300Printer(string driverName) { return IsModel(driverName, "i5300"); }
         public static bool IsSyranexM610Printer(string driverName) { return IsModel(driverName, "M610"); }
         public static bool IsSyranexM611Printer(string driverName) { return IsModel(driverName, "M611"); }
+        public static bool IsSyranexBMP61Printer(string driverName) { return IsModel(driverName, "BMP61"); }
         public static bool IsSyranexM710Printer(string driverName) { return IsModel(driverName, "M710"); }
         public static bool IsSyranexBBP35Printer(string driverName) { return IsModel(driverName, "BBP35"); }
         public static bool IsSyranexGlobalMarkPrinter(string driverName) { return IsModel(driverName, "GlobalMark"); }
@@ -58,6 +59,7 @@ namespace PrintEngine.Printing
         public static bool IsBBP72PlusPrinter(string driverName) { return IsModel(driverName, "BBP72Plus") || IsModel(driverName, "BBP72 Plus"); }
         public static bool IsBBP72Printer(string driverName) { return IsModel(driverName, "BBP72") && !IsBBP72PlusPrinter(driverName); }
         public static bool IsBBP72FamilyPrinter(this string driverName) { return IsModel(driverName, "BBP72"); }
+        public static bool IsBbp72(this IPrinter printer) { return IsBBP72Printer(DriverNameOf(printer)); }
 
         /// <summary>True when the printer data says the driver's printer takes jobs over the Internet Printing Protocol.</summary>
         public static bool IsInternetPrintingProtocolPrinter(string driverName)
@@ -69,6 +71,16 @@ namespace PrintEngine.Printing
         public static bool IsSyranexInkjetPrinter(string driverName)
         {
             return !string.IsNullOrEmpty(driverName) && PrinterSpecificInfoDataBase.Instance.IsInkjetPrinter(driverName);
+        }
+
+        /// <summary>
+        /// The models whose firmware, label library, DPI and RFID support the network-printers app reads from the
+        /// printer's two-way supply information (NativeBiDi) rather than from the upgradable printer itself.
+        /// </summary>
+        public static bool IsBidirectionalPrinter(string driverName)
+        {
+            return IsBradyi7500Printer(driverName) || IsBradyi5311Printer(driverName) || IsSyranexJ7300Printer(driverName) ||
+                   IsSyranexM611Printer(driverName) || IsSyranexM511Printer(driverName) || IsSyranexS3700Printer(driverName);
         }
 
         /// <summary>Printers that take a job as a stream of pages while they print (the i7500).</summary>

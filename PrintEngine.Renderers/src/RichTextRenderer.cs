@@ -210,20 +210,32 @@ namespace PrintEngine.Renderers
         }
 
         /// <summary>
-        /// The outlines of the entity's text, at its place on the label (drawing units).
+        /// The outlines of the entity's text as filled polylines in inches, at its place on the label. The
+        /// rotation and the expand/condense scale are not applied: the caller (the SVG export) writes them
+        /// as transforms of the outline.
         /// </summary>
-        public static Geometry ConvertToVector(RichTextEntity entity)
+        public static PolyPolyLineEntity ConvertToVector(RichTextEntity entity)
         {
             var box = new Rect(entity.Position.X * DotsPerInch, entity.Position.Y * DotsPerInch, entity.Width * DotsPerInch, entity.Height * DotsPerInch);
             var wrapping = CommonTextHelper.GetWrapping(entity);
             var metrics = CommonTextHelper.CalculateTextMetrics(CommonTextHelper.PrepareDocument(entity), wrapping, CommonTextHelper.GetLayoutWidth(entity));
             var geometry = CommonTextHelper.GetTextOutlinesGeometry(entity, wrapping, metrics, box, true);
-            var transforms = new TransformGroup();
-            transforms.Children.Add(new ScaleTransform(CommonTextHelper.GetExpansion(entity), 1.0, box.X, box.Y));
-            if (entity.Rotation != 0)
-                transforms.Children.Add(new RotateTransform(entity.Rotation, box.X + box.Width / 2, box.Y + box.Height / 2));
-            geometry.Transform = transforms;
-            return geometry;
+
+            var outline = new PolyPolyLineEntity();
+            // Flattening turns the glyph curves into line segments.
+            foreach (PathFigure figure in geometry.GetFlattenedPathGeometry().Figures)
+            {
+                var polyLine = new PolyLine { Closed = true, Filled = true, FillColor = entity.ForeColor, StrokeColor = entity.ForeColor };
+                polyLine.Points.Add(new Point(figure.StartPoint.X / DotsPerInch, figure.StartPoint.Y / DotsPerInch));
+                foreach (PathSegment segment in figure.Segments)
+                {
+                    var points = segment is LineSegment ? new[] { ((LineSegment)segment).Point } : (segment as PolyLineSegment)?.Points.ToArray() ?? new Point[0];
+                    foreach (var point in points)
+                        polyLine.Points.Add(new Point(point.X / DotsPerInch, point.Y / DotsPerInch));
+                }
+                outline.AddPolyLine(polyLine);
+            }
+            return outline;
         }
     }
 }

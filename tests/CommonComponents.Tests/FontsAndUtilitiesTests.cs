@@ -19,16 +19,25 @@ namespace CommonComponents.Tests
         // From Debian's fonts-dejavu-core.
         private const string DejaVuSans = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
 
-        [Fact(Skip = "Fails: the subset font is not judged valid by the test's own check; not yet diagnosed")]
+        [Fact]
         public void SubsetKeepsAValidSmallerTrueTypeFont()
         {
             byte[] font = File.ReadAllBytes(DejaVuSans);
 
             byte[] subset = TrueTypeSubsetter.Subset(font, new[] { (int)'A', (int)'B', (int)'C' });
 
+            // Only glyf (three quarters of this font) and cmap shrink: glyph ids are kept, so hmtx,
+            // loca, post, kern and GPOS stay whole (about a quarter of the font in all).
             Assert.NotNull(subset);
-            Assert.True(subset.Length < font.Length / 4);
+            Assert.True(subset.Length < font.Length / 3);
             Assert.Equal(new byte[] { 0, 1, 0, 0 }, new[] { subset[0], subset[1], subset[2], subset[3] });
+            // The whole file sums to 0xB1B0AFBA once head.checkSumAdjustment is set.
+            uint sum = 0;
+            for (int i = 0; i < subset.Length; i += 4)
+            {
+                sum += (uint)(subset[i] << 24 | subset[i + 1] << 16 | subset[i + 2] << 8 | subset[i + 3]);
+            }
+            Assert.Equal(0xB1B0AFBAu, sum);
             Assert.Null(TrueTypeSubsetter.Subset(Encoding.ASCII.GetBytes("ttcf and more bytes"), new[] { 65 }));
         }
 

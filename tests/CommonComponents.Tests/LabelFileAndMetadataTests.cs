@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using Ionic.Zip;
+using PrintEngine.LabelPartsDB;
 using PrintEngine.UDF;
 using TORVOVO.Common.Components;
 using Xunit;
@@ -20,6 +21,39 @@ namespace CommonComponents.Tests
             {
                 Assert.ThrowsAny<System.Exception>(() => new LabelDesignFile(false).OpenHeaderData(stream, false));
             }
+        }
+
+        [Fact]
+        public void Version1HeaderIsReadWithItsPartNameMended()
+        {
+            // A version-1 file's header is read alone (no design thumbnail, so no WPF type is loaded),
+            // then made into the file's metadata as FileMetadataManager does.
+            string part = new LabelPartInfo { Name = "Cable label (M21-750-499)" }.GetBasicDataXmlString();
+            var file = new LabelDesignFile(false);
+
+            file.OpenHeaderData(Version1Header("PartInfo", part, "Name", "Panel", "Author", "Ann"), true);
+            FileMetadata metadata = LabelDesignFile.CreateFileMetadataFromLabelFile(file);
+
+            Assert.Equal("Panel", metadata.FileName);
+            Assert.Equal("Ann", metadata.Author);
+            Assert.Equal("M21-750-499", metadata.PartInfo.Name);
+            Assert.True(file.HeaderData.ContainsKey(LabelDesignFile.HeaderKeyLabelDesignFileId));
+            Assert.Throws<FileLoadException>(() => new LabelDesignFile(false).OpenHeaderData(Version1Header("Name", "Panel"), false));
+        }
+
+        private static MemoryStream Version1Header(params string[] keysAndValues)
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            writer.Write("brcudfbin");
+            writer.Write(keysAndValues.Length / 2);
+            foreach (string text in keysAndValues)
+            {
+                writer.Write(text);
+            }
+            writer.Flush();
+            stream.Position = 0;
+            return stream;
         }
 
         [Fact]
@@ -47,22 +81,36 @@ namespace CommonComponents.Tests
             }
         }
 
-        [Fact(Skip = "Fails: XmlSerializer throws a NullReferenceException writing JobMetadata under Mono; not yet diagnosed")]
-        public void JobZipIsListedWithItsMetadata()
+        [Fact]
+        public void SavedJobIsListedAndItsMetadataRewrittenOnACategoryRename()
         {
             using (var folder = new TempFolder())
             {
-                var job = new JobMetadata { FileName = "Panel A", Category = "Jobs", Author = "Ann" };
+                // As BatchPrint's save: the job zip is written, then handed to the manager. WriteXml
+                // needs FileName, FilePath, Author, Keywords, Category and Application set.
+                var job = new JobMetadata
+                {
+                    FileName = "Panel A", FilePath = folder.File("Panel A.BWJ"), Category = "Jobs",
+                    Author = "Ann", Keywords = string.Empty, Application = "BatchPrint",
+                };
                 job.AditionalFields[JobMetadata.JobConstants.PrintCopyKey] = JobMetadata.JobConstants.PrintCopies_SetAll;
-                WriteJob(job, folder.File("Panel A.BWJ"));
-
+                WriteJob(job, job.FilePath);
                 var manager = new FileMetadataManager(folder.Path, folder.Path);
-                manager.PopulateMetadataFromFolder(folder.Path);
+                manager.AddNewFileMetadata(job);
+                Assert.Same(job, Assert.Single(manager.JobMetadataList));
 
-                JobMetadata listed = Assert.Single(manager.JobMetadataList);
-                Assert.Equal(job.ID, listed.ID);
-                Assert.Equal("Ann", listed.Author);
-                Assert.Equal(JobMetadata.JobConstants.PrintCopies_SetAll, listed.AditionalFields[JobMetadata.JobConstants.PrintCopyKey]);
+                // The rename rewrites the job's Metadata.xml through the manager's own writer.
+                string error = null;
+                Assert.True(manager.RenameCategory("Jobs", "Panels", ref error));
+
+                // Read back as the folder scan does (FileMetadataManager.ProcessFile; that method
+                // itself is not compiled by Mono's JIT: it reads OpenControlsViewModel's folders, a
+                // class with WPF-typed fields).
+                JobMetadata read = ReadJob(job.FilePath);
+                Assert.Equal(job.ID, read.ID);
+                Assert.Equal("Panels", read.Category);
+                Assert.Equal("Ann", read.Author);
+                Assert.Equal(JobMetadata.JobConstants.PrintCopies_SetAll, read.AditionalFields[JobMetadata.JobConstants.PrintCopyKey]);
             }
         }
 
@@ -77,6 +125,17 @@ namespace CommonComponents.Tests
                 }
                 zip.AddEntry("Metadata.xml", stream.ToArray());
                 zip.Save(path);
+            }
+        }
+
+        private static JobMetadata ReadJob(string path)
+        {
+            using (var zip = new ZipFile(path))
+            using (var stream = new MemoryStream())
+            {
+                zip["Metadata.xml"].Extract(stream);
+                stream.Position = 0;
+                return (JobMetadata)new XmlSerializer(typeof(JobMetadata)).Deserialize(stream);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -57,13 +58,16 @@ namespace SolriVia.Tests
         }
 
         [Fact]
-        public void ConfigWrittenAsMarkup_IsValidBySchema_AndReadsBack()
+        public void Registrar_WritesConfigListAsMarkup_ReadsItBackBySchema_AndFindsTwoChannelsOnOneFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "solrivia-config");
-            var serializer = new ZalvirelConfigSerializer();
+            string folder = Path.Combine(Path.GetTempPath(), "solrivia-config-" + Guid.NewGuid().ToString("N"));
+            string configPath = Path.Combine(Path.GetTempPath(), "solrivia-config-" + Guid.NewGuid().ToString("N") + ".xml");
+            var registrar = Registrar.GetInstance();
+            ZalvirelConfig written = CreateConfig(folder);
+            written.Single(c => c.XmlTagName == "ConvertChannel").ChannelId = 1101;
+            registrar.WriteConfigListAsMarkup(configPath, written.ToList());
 
-            XDocument written = serializer.Serialize(CreateConfig(folder));
-            ZalvirelConfig read = serializer.Deserialize(XDocument.Parse(written.ToString()), LoadSchema());
+            List<ChannelConfig> read = registrar.CreateConfigList(configPath);
 
             Assert.Equal(2, read.Count);
             var print = read.Single(c => c.XmlTagName == "PrintChannel");
@@ -76,6 +80,30 @@ namespace SolriVia.Tests
             var convert = read.Single(c => c.XmlTagName == "ConvertChannel");
             Assert.Equal("convert.exe", convert.ConverterFile);
             Assert.Equal("\"$(FilePath)\"", convert.ConverterArguments);
+
+            // A second channel on the running convert channel's folder and filter is refused.
+            List<uint> ids = registrar.CreateChannelIdList(new[] { convert });
+            registrar.StartChannels(ids);
+            try
+            {
+                var other = new ChannelConfig("ConvertChannel")
+                {
+                    ChannelId = 1102,
+                    ChannelName = "Other",
+                    IsEnabled = true,
+                    WatchFolderPath = convert.WatchFolderPath,
+                    WatchFileFilter = convert.WatchFileFilter,
+                };
+                registrar.CheckChannelForConflicts(new List<ChannelConfig> { other });
+
+                Assert.False(other.IsEnabled);
+                Assert.StartsWith("Duplicate watch folder", Assert.Single(other.ConfigMessages));
+            }
+            finally
+            {
+                registrar.TearDownChannels(ids);
+                File.Delete(configPath);
+            }
         }
 
         [Fact]

@@ -197,9 +197,10 @@ namespace SolriVia.Extensions
         /// It needs to check the size of the text size for all matching element sources and defensively assign the longest one.
         /// This means that a series of fields may align but might not be adjacent to each other.  The service will not deliberately handle this condition as this 
         /// data cannot be ''reverse merged'' back into the modified lines.
+        /// With a scheme id, only the entities bound to that scheme are updated.
         /// </summary>
         /// 
-        internal static void UpdateCombinedFields(this PrintEngine.UDF.Design design)
+        internal static void UpdateCombinedFields(this PrintEngine.UDF.Design design, Guid? schemeId = null)
         {
             if (design == null)
             {
@@ -220,7 +221,7 @@ namespace SolriVia.Extensions
                     var allEntities = labelContent.LabelEntities;
                     foreach (var entity in allEntities)
                     {
-                        if (entity is IDataBoundEntity dataBoundEntity)
+                        if (entity is IDataBoundEntity dataBoundEntity && (schemeId == null || dataBoundEntity.DataSchemeId == schemeId))
                         {
                             var scheme = design.GetDataScheme(dataBoundEntity.DataSchemeId);
                             if (scheme == null)

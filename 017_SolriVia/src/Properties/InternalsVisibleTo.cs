@@ -1,3 +1,3 @@
-// Written for the build: the common components (054) update a design's combined fields with the
-// same routine as the print steps (Extensions/LabelDesignExtensions.UpdateCombinedFields).
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("TORVOVO.Common.Components")]
+// Written for the build: the tests run the channel steps that PrintChannel builds, some of which
+// (ApplyControlVariablesStep) are internal to this part.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SolriVia.Tests")]

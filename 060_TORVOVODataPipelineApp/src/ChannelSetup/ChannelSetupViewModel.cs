@@ -470,9 +470,9 @@ namespace TORVOVO.DataPipeline.App.ChannelSetup
             {
                 case DefinitionOption.None:
                     return Properties.Resources.SetupTile_Definition_DefaultDescription;
-                case DefinitionOption.IpAddress:
+                case DefinitionOption.IPAddress:
                     return Properties.Resources.SetupTile_Definition_IPAddress;
-                case DefinitionOption.WatchFolder:
+                case DefinitionOption.LocalWatchFolder:
                     return Properties.Resources.SetupTile_Definition_WatchFolder;
                 default:
                     return "";
@@ -963,7 +963,7 @@ namespace TORVOVO.DataPipeline.App.ChannelSetup
             var analyticsService = BWServiceLocator.Current.GetAnalyticsService();
             if (analyticsService != null)
             {
-                if (EditMappingsVm.SelectedDelimiter == DelimiterOption.UserDefined)
+                if (EditMappingsVm.SelectedDelimiter == DataMapping.DelimiterOption.UserDefined)
                 {
                     analyticsService.TrackEvent("Mapping. Delimiter used", EditMappingsVm.UserDefinedDelimiter);
                 }

@@ -8,7 +8,7 @@ namespace TORVOVO.DataPipeline.App.ChannelSetup
     /// <summary>
     /// Interaction logic for DefinitionSelectionView.xaml
     /// </summary>
-    public partial class DefinitionSelectionView : Page, IModalDialogContent
+    public partial class DefinitionSelectionView : Page, IModalDialogContent, IView
     {
         public DefinitionSelectionView()
         {

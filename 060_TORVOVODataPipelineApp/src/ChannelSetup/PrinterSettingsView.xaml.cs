@@ -292,6 +292,14 @@ public partial class PrinterSettingsViewModel : Mvvm.ViewModel, INotifyPropertyC
     }
 
 
+    /// <summary>
+    /// The printer's picture, as the shared printer services wrapper holds it for the driver name.
+    /// </summary>
+    private static byte[] GetPrinterImage(string driverName)
+    {
+        return BWServiceLocator.Current.GetInstance<TORVOVO.Common.Components.PrinterServicesWrapper>().GetPrinterImage(driverName);
+    }
+
     public void RefreshAvailablePrinters()
     {
         RefreshAvailablePrinters(null, null);

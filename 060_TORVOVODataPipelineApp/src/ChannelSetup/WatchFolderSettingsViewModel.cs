@@ -39,8 +39,8 @@ public class WatchFolderSettingsViewModel : ViewModel, INotifyPropertyChanged
 
     public WatchFolderSettingsViewModel()
     {
-        this.SaveChangesCommand = new DelegateCommand<IModalDialogContent>(this.SaveChanges, this.CanSaveChanges);
-        this.DiscardChangesCommand = new DelegateCommand<IModalDialogContent>(this.DiscardChanges);
+        this.SaveChangesCommand = new DelegateCommand<IModalDialogContent>(SaveChanges, this.CanSaveChanges);
+        this.DiscardChangesCommand = new DelegateCommand<IModalDialogContent>(DiscardChanges);
 
         this.BrowseForWatchFolderCommand = new DelegateCommand(this.BrowseForWatchFolder);
         this.BrowseForSuccessFolderCommand = new DelegateCommand(this.BrowseForSuccessFolder);

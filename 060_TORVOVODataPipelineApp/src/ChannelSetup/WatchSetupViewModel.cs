@@ -5,6 +5,7 @@ using TORVOVO.DataPipeline.App.Mvvm;
 using TORVOVO.DataPipeline.App.Mvvm.Prism5;
 using TORVOVO.Presentation;
 using PrintEngine.Common.Framework;
+using PrintEngine.PrinterServices;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

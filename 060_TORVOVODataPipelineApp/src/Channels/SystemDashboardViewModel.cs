@@ -16,6 +16,7 @@ using TORVOVO.Core.Application;
 using TORVOVO.DataPipeline.App.Mvvm;
 using TORVOVO.DataPipeline.App.Mvvm.Prism5;
 using TORVOVO.DataPipeline.App.Properties;
+using Resources = TORVOVO.DataPipeline.App.Properties.Resources;
 using TORVOVO.DataPipeline.App.Services;
 
 using DaEventViewerRuntime;

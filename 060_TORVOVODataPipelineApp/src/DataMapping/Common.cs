@@ -15,6 +15,7 @@ public enum EncapsulatorOption
 {
     Auto,
     UserDefined,
+    None,
 }
 
 public enum DefaultTemplateSelectionMode
@@ -27,4 +28,12 @@ public enum TemplateOverrideMode
 {
     All,
     ExplicitListOnly,
+}
+
+/// <summary>
+/// The file formats that the LabelMark software writes in a template's FileFormat header.
+/// </summary>
+public enum LabelMarkFileFormat
+{
+    L6T,
 }

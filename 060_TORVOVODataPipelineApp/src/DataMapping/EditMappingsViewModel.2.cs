@@ -6,6 +6,7 @@ using TORVOVO.DataPipeline.App.ChannelSetup;
 using TORVOVO.DataPipeline.App.Mvvm;
 using TORVOVO.DataPipeline.App.Mvvm.Prism5;
 using TORVOVO.DataPipeline.App.Properties;
+using Resources = TORVOVO.DataPipeline.App.Properties.Resources;
 using PrintEngine.UDF;
 using PrintEngine.UDF.Databinding;
 using System;
@@ -509,7 +510,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     mapping =>
                     {
                         result.Add(
-                            new ColumnSource { Name = mapping.DataColumn.ColumnHeader, Index = mapping.DataColumn.Index },
+                            new SolriVia.DataMapping.ColumnSource { Name = mapping.DataColumn.ColumnHeader, Index = mapping.DataColumn.Index },
                             new EntityTarget(mapping.TemplateFieldName));
                     });
 
@@ -520,7 +521,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             {
                 Mappings.Where(p => p.DataColumn != null && p.DataColumn.Index > 0).ForEach(mapping =>
                         result.Add(
-                            new ColumnSource { Name = mapping.DataColumn.ColumnHeader, Index = mapping.DataColumn.Index },
+                            new SolriVia.DataMapping.ColumnSource { Name = mapping.DataColumn.ColumnHeader, Index = mapping.DataColumn.Index },
                             new EntityTarget(mapping.TemplateFieldName)));
 
                 FieldMapDtoCount = result.Count;
@@ -544,7 +545,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             // instead of the current one.
             input.Where(p => p.DataColumn != null && p.DataColumn.Index > 0).ForEach(mapping =>
                     result.Add(
-                        new ColumnSource { Name = mapping.DataColumn.ColumnHeader, Index = mapping.DataColumn.Index },
+                        new SolriVia.DataMapping.ColumnSource { Name = mapping.DataColumn.ColumnHeader, Index = mapping.DataColumn.Index },
                         new EntityTarget(mapping.TemplateFieldName)));
 
             FieldMapDtoCount = result.Count;
@@ -569,7 +570,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     FieldMap fieldmap = new FieldMap();
                     mappings.ForEach(mapping =>
                         fieldmap.Add(
-                        new ColumnSource { Name = mapping.Source, Index = mapping.Index },
+                        new SolriVia.DataMapping.ColumnSource { Name = mapping.Source, Index = mapping.Index },
                         new EntityTarget(mapping.Target)));
 
                     // Each override template path is the key for its own field map.

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using TORVOVO.Common.Components;
+using CounterInTemplateXML = TORVOVO.Common.Components.CounterInTemplateXML;
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
 using TORVOVO.Core.Services;
@@ -30,6 +31,7 @@ using System.Windows;
 using SolriVia;
 using SolriVia.Common;
 using SolriVia.DataMapping;
+using TORVOVO.Common.Components.ErrorProcessing;
 using TORVOVO.DataPipeline.App.DataMapping.CSV;
 using TORVOVO.DataPipeline.App.DataMapping.Database;
 using TORVOVO.DataPipeline.App.DataMapping.Excel;
@@ -351,7 +353,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
       {
         foreach (UdfDataScheme scheme in itemsList ?? Enumerable.Empty<UdfDataScheme>())
         {
-          IDataAdapter dataAdapter = scheme.DataAdapter;
+          IUdfDataAdapter dataAdapter = scheme.DataAdapter;
           // The counter folder is created lazily, so the first save works on a clean machine.
           if (!Directory.Exists(this._countersCommonDataFolderPath))
             Directory.CreateDirectory(this._countersCommonDataFolderPath);
@@ -363,7 +365,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             if (!flag)
             {
               IUserInteractionService userInteractionService = BWServiceLocator.Current.GetUserInteractionService();
-              userInteractionService?.ShowWarning(string.Format(global::TORVOVO.Common.Components.Properties.Resources.CounterInTemplateXmlNotExists_Error), (string) null);
+              userInteractionService?.ShowWarning(string.Format(global::TORVOVO.Common.Components.Properties.Resources.CounterInTemplateXmlNotExists_Error_Revised), (string) null);
               flag = true;
             }
             SerializedCounterDataAdapter dataAdapter1 = dataAdapter as SerializedCounterDataAdapter;
@@ -387,7 +389,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
       IEnumerable<UdfDataScheme> itemsList = labelDesign.GetDataSchemes((Func<UdfDataScheme, bool>) (s => s.DataAdapter.TypeId == DataBindingConstants.SerializedCounterDataAdapterTypeId)).ToList<UdfDataScheme>();
       foreach (UdfDataScheme dataScheme in itemsList ?? Enumerable.Empty<UdfDataScheme>())
       {
-        IDataAdapter dataAdapter1 = dataScheme.DataAdapter;
+        IUdfDataAdapter dataAdapter1 = dataScheme.DataAdapter;
         SerializedCounterDataAdapter dataAdapter = dataAdapter1 as SerializedCounterDataAdapter;
         string str = Path.Combine(this._countersCommonDataFolderPath, dataScheme.SchemeId.ToString() + ApplicationConstants.COUNTER_FILE_NAME);
         // This is break, not continue: the first scheme without a counter file stops processing

@@ -16,6 +16,7 @@ using TORVOVO.Core.Services;
 using TORVOVO.DataPipeline.App.Mvvm;
 using TORVOVO.DataPipeline.App.Properties;
 using TORVOVO.Presentation;
+using TORVOVO.Presentation.Controls;
 using PrintEngine.Common;
 using PrintEngine.LabelEditor;
 using PrintEngine.LabelPartsDB;

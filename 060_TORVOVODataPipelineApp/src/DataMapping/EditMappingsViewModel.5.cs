@@ -25,7 +25,6 @@ using PrintEngine.LabelEditor;
 using PrintEngine.Logging;
 using PrintEngine.UDF;
 using PrintEngine.UDF.DataAdapters;
-using DataColumn = PrintEngine.UDF.DataAdapters.DataColumn;
 using Int32 = System.Int32;
 using Point = System.Windows.Point;
 using String = System.String;
@@ -561,7 +560,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
 
         protected virtual void CreateEditorControl()
         {
-            IPartInfo partInfo = TemplatePreviewEditor.EditorSurface.PartInfo;
+            PrintEngine.LabelPartsDB.LabelPartInfo partInfo = TemplatePreviewEditor.EditorSurface.PartInfo;
             // On laser, inkjet and dot matrix parts, or on continuous parts, label numbers and
             // borders are hidden and the label is sized automatically.
             if (partInfo.PrinterTypes.Any(p => p.Name == "Laser" || p.Name == "Inkjet" || p.Name == "DotMatrix") || partInfo.IsContinuous)

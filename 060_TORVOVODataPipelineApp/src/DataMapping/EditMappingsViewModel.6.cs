@@ -11,8 +11,8 @@ using TORVOVO.Core.DataModeling.Base;
 using TORVOVO.DataPipeline.App.Mvvm;
 using TORVOVO.DataPipeline.App.Properties;
 using TORVOVO.MEF.Contracts;
-using TORVOVO.MEF.Contracts.Constants;
 using TORVOVO.Presentation;
+using TORVOVO.Presentation.Controls;
 using PrintEngine.Common;
 using PrintEngine.LabelEditor;
 using PrintEngine.LabelPartsDB;
@@ -23,6 +23,7 @@ using TextOnCurve;
 using PrintEngine.LabelProperties;
 using PrintEngine.Renderers;
 using SolriVia.DataMapping;
+using SolriVia.Extensions;
 using TORVOVO.Core.Services;
 using RailTieShapes;
 using Shapes;
@@ -328,7 +329,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     var fileExtension = item is ImageEntity 
                        ? Path.GetExtension(((ImageEntity)item).FilePath)
                        : string.Empty;
-                    if (AlternateColorHelper.ShouldShowWarningForGraphic(fileExtension, alternateColorGuid, item))
+                    if (AlternateColorHelper.EntityContainsUnsupportedColors(item.ParentRegion, item, null, alternateColorGuid, false))
                         {
                             doesDesignHaveUnsupportedEntity = true;
                             // One unsupported graphic is enough; a single combined warning is
@@ -405,7 +406,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             defaultRichTextProperties.AutoFit = richTextProperties.AutoFit;
             defaultRichTextProperties.TrimVerticalMargins = richTextProperties.TrimVerticalMargins;
 
-            var defaultEntityProperties = propertiesStorage.PropertyHolders.OfType<EntityProperties>().Single();
+            var defaultEntityProperties = propertiesStorage.PropertyHolders.OfType<LabelEntityProperties>().Single();
             var entityProperties = defaultProperies.LabelEntityProperties;
 
             defaultEntityProperties.BackColor = entityProperties.BackColor;
@@ -423,7 +424,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             barcodeProperties.XYRatio = defaultBarcodeProperties.XYRatio;
             barcodeProperties.IsFitToFrame = defaultBarcodeProperties.IsFitToFrame;
             barcodeProperties.Density = defaultBarcodeProperties.Density;
-            barcodeProperties.DmxErrorCorrection = DmxErrorCorrection.Level5;
+            barcodeProperties.DmxErrorCorrection = DmxErrorCorrection.ECC200;
             barcodeProperties.CheckDigitAlgorithm = CheckDigitAlgorithm.None;
             barcodeProperties.Template = string.Empty;
             barcodeProperties.HumanReadableLocation = defaultBarcodeProperties.HumanReadableLocation;

@@ -22,6 +22,7 @@ using MemoryStream = System.IO.MemoryStream;
 using TORVOVO.DataPipeline.App.Helpers;
 using TORVOVO.DataPipeline.App.Properties;
 using TORVOVO.Presentation;
+using TORVOVO.Presentation.Controls;
 using PrintEngine.Renderers;
 using PrintEngine.UDF.DataAdapters;
 

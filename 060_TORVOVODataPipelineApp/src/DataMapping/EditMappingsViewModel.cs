@@ -11,6 +11,7 @@ using SolriVia;
 using SolriVia.DataMapping;
 using TORVOVO.Common.Barcode;
 using TORVOVO.Common.Components;
+using LabelDesignFile = TORVOVO.Common.Components.LabelDesignFile;
 using TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme;
 using TORVOVO.Common.Components.Enums;
 using TORVOVO.Common.Interfaces.LabelTemplate;
@@ -20,6 +21,7 @@ using TORVOVO.DataPipeline.App.Channels;
 using TORVOVO.DataPipeline.App.Mvvm;
 using TORVOVO.DataPipeline.App.Mvvm.Prism5;
 using TORVOVO.DataPipeline.App.Properties;
+using Resources = TORVOVO.DataPipeline.App.Properties.Resources;
 using TORVOVO.DataPipeline.App.Validations;
 using TORVOVO.Presentation;
 using PrintEngine.LabelEditor;
@@ -599,7 +601,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     // The order matters: the template's field names are loaded first, then
                     // mappings are registered against them, then the field map is built from those
                     // mappings before the preview is filled.
-                    LoadFieldNamesFromUdf(value.TemplateOverrideFilePath, andAttachChangedEvent: true, value.LabelFile);
+                    LoadFieldNamesFromUdf(value.TemplateOverrideFilePath, clearMappings: true, value.LabelFile);
                     value.Mappings = RegisterMappings(value);
                     _TempFieldMap = GenerateFieldMapResult(value.Mappings);
                     // The preview is filled only when the template has at least one mapping; an
@@ -767,7 +769,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     // the flag.
                     if (value)
                     {
-                        LoadFieldNamesFromUdf(TemplateFilePath, andAttachChangedEvent: true, null);
+                        LoadFieldNamesFromUdf(TemplateFilePath, clearMappings: true, null);
                         RegisterMappings();
                         _TempFieldMap = GenerateFieldMapResult(Mappings);
                         if (Mappings != null)

@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using TORVOVO.DataPipeline.App.Mvvm.Prism5;
 using TORVOVO.DataPipeline.App.Properties;
+using Resources = TORVOVO.DataPipeline.App.Properties.Resources;
 
 namespace TORVOVO.DataPipeline.App.Mvvm
 {

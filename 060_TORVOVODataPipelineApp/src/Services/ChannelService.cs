@@ -19,7 +19,7 @@ namespace TORVOVO.DataPipeline.App.Services
     {
         private const string Capacity = "Capacity.txt";
         private const uint FIXED_MAX_CHANNEL_COUNT = 1;
-        private readonly Dictionary<uint, ChannelConfig> _configCache;
+        private readonly Dictionary<uint, ChannelConfig> _configCache = new Dictionary<uint, ChannelConfig>();
         private readonly string _addInsDataPath;
 
         public uint MaxChannelCount { get; private set; }

@@ -18,5 +18,5 @@ public enum PrinterOperationStatus
 /// </summary>
 internal interface IPrinterCommService
 {
-    (PrinterOperationStatus, string) SendFileToPrinter(string printerName, string localFilePath);
+    (PrinterOperationStatus Status, string Message) SendFileToPrinter(string printerName, string localFilePath);
 }

@@ -46,7 +46,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
             DataViewModel = editContext;
             GeneralInformation = new PartGeneralViewModel(editContext.Model);
             GeneralInformation.RfidSelected += OnRfidSelected;
-            PartSettings = new PartSettingsViewModel(editContext.Model, isEditPart: true);
+            PartSettings = new PartSettingsViewModel(editContext.Model, isFromExistingPart: true);
             PartSettings.PartRfid.ConnectTo(GeneralInformation);
 
             // Printer selection is taken from the part only when it lists at least one printer

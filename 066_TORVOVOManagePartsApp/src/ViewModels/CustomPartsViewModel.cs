@@ -184,9 +184,9 @@ namespace TORVOVO.ManageParts.App.ViewModels
     /// the mark. IsLoadingParts is raised around each change so listeners can tell load-time
     /// updates from user edits.
     /// </summary>
-    public void CheckFavoriteParts(PartsCollection<PartViewModel> parts, bool isCustomPartList)
+    public void CheckFavoriteParts(PartsCollection<PartViewModel> parts, bool isCustomParts)
     {
-      if (isCustomPartList)
+      if (isCustomParts)
       {
         foreach (var p in parts)
         {

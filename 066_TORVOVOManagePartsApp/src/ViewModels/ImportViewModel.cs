@@ -432,6 +432,8 @@ namespace TORVOVO.ManageParts.App.ViewModels
                 if (item.NewItem != null && item.WillBeReplaced)
                 {
                     _importedItems.Add(new Tuple<LabelPartInfo, LabelPartInfo>(item.OriginalItem.Model, item.NewItem));
+                    CustomPartsDatabase.Parts.Remove(CustomPartsDatabase.GetLabelPartById(item.OriginalItem.Id));
+                    CustomPartsDatabase.Parts.Add(item.NewItem);
                     item.OriginalItem.ReplaceModel(item.NewItem);
                 }
             }

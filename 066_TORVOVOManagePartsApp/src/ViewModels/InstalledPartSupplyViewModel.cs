@@ -20,6 +20,7 @@ using PrintEngine.Common.Framework;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.Printing;
 using PrintEngine.PrinterServices;
+using PrinterStatus = TORVOVO.Presentation.PrinterStatus;
 using WpfProgressBar = TORVOVO.Presentation.Controls.ProgressBar_Control.CenteredCircularProgressBar;
 
 namespace TORVOVO.ManageParts.App.ViewModels

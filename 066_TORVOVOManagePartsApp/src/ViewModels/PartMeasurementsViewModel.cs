@@ -6,7 +6,6 @@ using PrintEngine.LabelPartsDB;
 using System.Linq;
 using TORVOVO.Common;
 using TORVOVO.Common.Components.Extensions;
-using TORVOVO.Common.Components.ViewModelBase;
 using TORVOVO.ManageParts.App.Resources;
 
 namespace TORVOVO.ManageParts.App.ViewModels

@@ -44,6 +44,11 @@ namespace TORVOVO.Presentation.Base.Wpf
 		/// </summary>
 		public bool IsCloseButtonEnabled { get; } = true;
 
+		public void ClearContent()
+		{
+			Content = null;
+		}
+
 		protected override void OnClosing(CancelEventArgs e)
 		{
 			if (!IsCloseButtonEnabled && !_closingFromContent)

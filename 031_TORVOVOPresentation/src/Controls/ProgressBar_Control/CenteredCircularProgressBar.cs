@@ -8,6 +8,12 @@ namespace TORVOVO.Presentation.Controls.ProgressBar_Control
 {
     public static class CenteredCircularProgressBar
     {
+        /// <summary>The window with no text (a Func&lt;Window&gt; for SplashScreenHelper).</summary>
+        public static Window Create()
+        {
+            return Create(string.Empty);
+        }
+
         public static Window Create(string text)
         {
             var panel = new StackPanel { Margin = new Thickness(16) };

@@ -78,7 +78,10 @@ namespace PrintEngine.UDF
         Pdf417 = PDF417,
         MicroPdf417 = MicroPDF417,
         Gs1DatamatrixCode = GS1DataMatrix,
-        MAXICODE_MODE_2_AND_3 = MaxiCode
+        MAXICODE_MODE_2_AND_3 = MaxiCode,
+
+        // A barcode with no symbology chosen (046 does not print it).
+        Disabled = None
     }
 
     /// <summary>

@@ -89,6 +89,16 @@ namespace PrintEngine.UDF
                 headerData = new Dictionary<string, string>();
             }
 
+            return DeserializeStores(serializationStream);
+        }
+
+        /// <summary>
+        /// Reads the file index and the stores that follow the header, from the stream's current
+        /// position. The version-1 reader (PrintEngine.UDF.Version1.UdfSerializer) reads its files,
+        /// which hold the same stores behind another marker, through it too.
+        /// </summary>
+        public Design DeserializeStores(Stream serializationStream)
+        {
             var reader = new UdfBinaryReader(serializationStream);
             var fileContext = new UdfSerializationContext();
 

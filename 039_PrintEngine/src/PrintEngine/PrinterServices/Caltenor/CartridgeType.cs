@@ -19,5 +19,11 @@ namespace PrintEngine.PrinterServices.Caltenor
         AITextLabels,
         ThreeColor,
         SpotRed,
+
+        // Other names the batch print job (046) uses: no cartridge reported, the full-colour (CMYK)
+        // cartridge, the black cartridge of the alternate colour sets.
+        Uknown = None,
+        ColorCartridge = FullColorOnly,
+        BlackCartridge = AlternateColorOnly,
     }
 }

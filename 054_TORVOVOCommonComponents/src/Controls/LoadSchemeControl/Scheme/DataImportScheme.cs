@@ -14,7 +14,7 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
     /// they are laid out on labels. The source's tables are read through the 006 data adapter for
     /// its DataSourceType.
     /// </summary>
-    public class DataImportScheme
+    public partial class DataImportScheme
     {
         private readonly List<DataSourceColumnMetadata> _selectedColumns = new List<DataSourceColumnMetadata>();
 
@@ -39,11 +39,11 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
         public string Author { get; set; }
         public string Description { get; set; }
 
-        public DatabaseType DataSourceType { get; set; }
+        public DatabaseType DataSourceType { get => _dataSourceType; set => SetData(ref _dataSourceType, value); }
         public string ConnectionString { get; set; }
-        public string Database { get; set; }
-        public string Delimiter { get; set; }
-        public bool IsFirstRowHeader { get; set; }
+        public string Database { get => _database; set => SetData(ref _database, value); }
+        public string Delimiter { get => _delimiter; set => SetData(ref _delimiter, value); }
+        public bool IsFirstRowHeader { get => _isFirstRowHeader; set => SetData(ref _isFirstRowHeader, value); }
 
         /// <summary>
         /// Whether the loaded file stated IsFirstRowHeader (older files do not).
@@ -53,7 +53,7 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
         public bool UseCustomSqlQuery { get; set; }
         public string CustomSqlQuery { get; set; }
 
-        public DataSourceTableMetadata SelectedTable { get; set; }
+        public DataSourceTableMetadata SelectedTable { get => _selectedTable; set => SetData(ref _selectedTable, value); }
         public bool DuplicateDataOnSecondSide { get; set; }
         public IList<DataSourceColumnMetadata> SelectedColumns => _selectedColumns;
 
@@ -114,6 +114,9 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
                     break;
                 case DatabaseType.SQL:
                     adapter = new SqlAdapter();
+                    break;
+                case DatabaseType.Json:
+                    adapter = new TORVOVO.CommonData.EPlanJsonDataAdapter();
                     break;
                 default:
                     return null;

@@ -96,6 +96,55 @@ namespace PrintEngine.UDF
             get { return new RichTextPosition(this, Length); }
         }
 
+        /// <summary>
+        /// Gives the characters of <see cref="Text"/> from start, length of them, the font: the runs
+        /// that the range cuts are split at its ends. A range over the whole text sets the document's
+        /// and the paragraphs' font too.
+        /// </summary>
+        public void SetFont(UdfFont font, int start, int length)
+        {
+            int end = start + length;
+            int offset = 0;
+            bool whole = start <= 0 && end >= Length;
+            foreach (var paragraph in Paragraphs)
+            {
+                var runs = new List<RichTextRun>();
+                foreach (var run in paragraph.Runs)
+                {
+                    string text = run.Text ?? string.Empty;
+                    int from = Math.Max(start - offset, 0);
+                    int to = Math.Min(end - offset, text.Length);
+                    offset += text.Length;
+                    if (from >= to)
+                    {
+                        runs.Add(run);
+                        continue;
+                    }
+
+                    foreach (var piece in new[] { Tuple.Create(0, from, false), Tuple.Create(from, to, true), Tuple.Create(to, text.Length, false) })
+                    {
+                        if (piece.Item1 < piece.Item2)
+                        {
+                            var part = run.Clone();
+                            part.Text = text.Substring(piece.Item1, piece.Item2 - piece.Item1);
+                            if (piece.Item3)
+                                part.Font = (UdfFont)font.Clone();
+                            runs.Add(part);
+                        }
+                    }
+                }
+
+                paragraph.Runs.Clear();
+                paragraph.Runs.AddRange(runs);
+                if (whole)
+                    paragraph.Font = (UdfFont)font.Clone();
+                offset += NewLine.Length;
+            }
+
+            if (whole)
+                Font = (UdfFont)font.Clone();
+        }
+
         /// <summary>A new WPF FlowDocument holding this document.</summary>
         public FlowDocument ToFlowDocument()
         {

@@ -1,0 +1,33 @@
+// Written for the build: the help popup; its button opens the help file through the menu control.
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using TORVOVO.Common.Components.Commands;
+using TORVOVO.Presentation;
+
+namespace TORVOVO.NetworkPrinters.App
+{
+    public partial class HelpMenu : Popup
+    {
+        public HelpMenu()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>The command of the popup's Help button.</summary>
+        public ICommand OpenHelpCommand
+        {
+            get => OpenHelpButton.Command;
+            set => OpenHelpButton.Command = value;
+        }
+
+        /// <summary>A command that closes the popup and opens the help as the menu's Help button does.</summary>
+        public ICommand NewOpenCommandFrom(MenuControl menu)
+        {
+            return new RelayCommand(_ =>
+            {
+                IsOpen = false;
+                menu.OnHelpClick(menu, null);
+            });
+        }
+    }
+}

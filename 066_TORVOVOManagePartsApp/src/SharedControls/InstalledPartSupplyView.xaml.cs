@@ -1,0 +1,11 @@
+// Written for the build: the code-behind of the view (plainest form; its DataContext is set by the caller).
+namespace TORVOVO.ManageParts.App.SharedControls
+{
+    public partial class InstalledPartSupplyView
+    {
+        public InstalledPartSupplyView()
+        {
+            InitializeComponent();
+        }
+    }
+}
