@@ -1,18 +1,14 @@
 // Written for the build: the open and save file dialogs that this assembly shows through
-// IUserInteractionService.Show. The service puts the content in a modal host window; once that
-// window is up, the dialog runs as the system file dialog owned by it and closes the host with
-// its result, so Show returns true only when the user picked a file.
+// IUserInteractionService.Show (see HostedDialogViewModel), so Show returns true only when the user
+// picked a file.
 using System.Collections.Generic;
 using System.Windows;
 using Microsoft.Win32;
-using TORVOVO.Core.Services;
 
 namespace TORVOVO.Common.Components
 {
-    public abstract class FileDialogViewModel : IHostableContent
+    public abstract class FileDialogViewModel : HostedDialogViewModel
     {
-        private IModalContentHost _host;
-
         protected FileDialogViewModel(string filter, string defaultExtension)
         {
             Filter = filter;
@@ -30,27 +26,10 @@ namespace TORVOVO.Common.Components
 
         public IEnumerable<string> FileNames { get; protected set; }
 
-        public IModalContentHost Host
-        {
-            get { return _host; }
-            set
-            {
-                _host = value;
-                var window = value as Window;
-                if (window != null)
-                {
-                    window.Loaded += OnHostLoaded;
-                }
-            }
-        }
-
         protected abstract FileDialog CreateDialog();
 
-        private void OnHostLoaded(object sender, RoutedEventArgs e)
+        protected override bool ShowDialog(Window window)
         {
-            var window = (Window)sender;
-            window.Loaded -= OnHostLoaded;
-
             FileDialog dialog = CreateDialog();
             dialog.Filter = Filter;
             dialog.DefaultExt = DefaultExtension;
@@ -63,7 +42,7 @@ namespace TORVOVO.Common.Components
                 FileName = dialog.FileName;
                 FileNames = dialog.FileNames;
             }
-            window.DialogResult = result;
+            return result;
         }
     }
 

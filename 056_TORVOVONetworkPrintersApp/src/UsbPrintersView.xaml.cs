@@ -1,26 +1,11 @@
-// Written for the build: hands a name edit in the printer grid to the view model's Edit and Rename commands.
-using System.Windows.Controls;
-
+// Written for the build: the printer list's code-behind; the grid's edit handlers are PrinterGridView's.
 namespace TORVOVO.NetworkPrinters.App
 {
-    public partial class UsbPrintersView : UserControl
+    public partial class UsbPrintersView : PrinterGridView
     {
         public UsbPrintersView()
         {
             InitializeComponent();
-        }
-
-        private void OnBeginningEdit(object sender, DataGridBeginningEditEventArgs e)
-        {
-            (DataContext as PrinterBaseViewModel)?.EditCommand.Execute(e.Row.Item);
-        }
-
-        private void OnRowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
-        {
-            if (e.EditAction == DataGridEditAction.Commit)
-            {
-                (DataContext as PrinterBaseViewModel)?.RenameCommand.Execute(e.Row.Item);
-            }
         }
     }
 }

@@ -966,7 +966,20 @@ namespace PrintEngine.UDF
         public override void Serialize(UdfBinaryWriter writer, UdfSerializationContext fileContext)
         {
             base.Serialize(writer, fileContext);
+            WriteDynamicProperties(writer);
+        }
 
+        /// <summary>
+        /// Store layout (version-1 writers): the common entity block, then the dynamic properties.
+        /// </summary>
+        public override void Serialize(UdfBinaryWriter writer, UdfStoreSerializationContext fileContext)
+        {
+            base.Serialize(writer, fileContext);
+            WriteDynamicProperties(writer);
+        }
+
+        private void WriteDynamicProperties(UdfBinaryWriter writer)
+        {
             // The count is cast to byte, so more than 255 entries wraps (256 becomes 0), while
             // every entry is still written. The file is then unreadable by Deserialize.
             writer.Write((byte)_propIntColl.Count);

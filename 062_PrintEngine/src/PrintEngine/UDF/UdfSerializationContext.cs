@@ -34,6 +34,12 @@ namespace PrintEngine.UDF
         /// </value>
         public int UdfSchemaVersion { get; set; }
 
+        /// <summary>The UDF schema version, under the name the version-1 data objects read it.</summary>
+        public int SchemaVersion
+        {
+            get { return UdfSchemaVersion; }
+        }
+
         /// <summary>
         /// Provides mapping between entity ids and the deserialized entities.
         /// </summary>

@@ -1304,6 +1304,14 @@ namespace PrintEngine.UDF
         ///  <param name="CenterImageInBoundingBox">Indicates whether Contents should be centered in boundingBox</param>
         ///  <param name="MaintainImageAspectRatioLoadingIntoBoundingBox">Indicates whether Contents should maintain aspect ratio from boundingBox</param>
         /// <returns>Returns the UDF converted as a Group Entity</returns>
+        public static GroupEntity GetUdfEntityFromXamlPath(string imagePath, Color foregroundColor, Color backgroundColor, Rect boundRect)
+        {
+            // An Adobe Illustrator XAML file, read from its path.
+            bool colorSetResult;
+            using (var xmlReader = XmlReader.Create(imagePath))
+                return GetUdfEntityFromAdobeIllustratorXaml(xmlReader, foregroundColor, out colorSetResult, boundRect, backgroundColor);
+        }
+
         public static GroupEntity GetUdfEntityFromXamlPath(byte[] imageData, string imagePath, Color foregroundColor, Color backgroundColor, Rect boundRect, bool CenterImageInBoundingBox, bool MaintainImageAspectRatioLoadingIntoBoundingBox, bool preventRecoloring = false)
         {
             bool aColorSetResult;

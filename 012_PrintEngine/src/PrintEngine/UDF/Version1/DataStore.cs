@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using PrintEngine.UDF.LinkedData;
 using PrintEngine.UDF.Version1.LinkedData;
 
 namespace PrintEngine.UDF.Version1

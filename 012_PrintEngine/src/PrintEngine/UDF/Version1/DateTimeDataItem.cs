@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PrintEngine.UDF.Databinding.DateTimeData;
 
 namespace PrintEngine.UDF.Version1
 {

@@ -8,7 +8,7 @@ namespace PrintEngine.UDF.Version1
 	using System.Runtime.Serialization.Formatters.Binary;
 
 	using PrintEngine.Logging;
-	using PrintEngine.UDF.Databinding.DateTimeData;
+	using PrintEngine.UDF.Version1.Subsystems.ParserDateTime;
 
 	public static class DateTimeExpressionExtensions
 	{

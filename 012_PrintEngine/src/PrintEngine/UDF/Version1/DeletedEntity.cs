@@ -3,6 +3,7 @@ namespace PrintEngine.UDF.Version1
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
+	using PrintEngine.UDF.Obsolete;
 
 	public class DeletedEntity
 	{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using PrintEngine.UDF.Obsolete;
 
 namespace PrintEngine.UDF.Version1
 {

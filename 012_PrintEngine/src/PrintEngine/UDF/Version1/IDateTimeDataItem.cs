@@ -1,4 +1,5 @@
 using System;
+using PrintEngine.UDF.Databinding.DateTimeData;
 
 namespace PrintEngine.UDF.Version1
 {

@@ -14,7 +14,7 @@ namespace PrintEngine.UDF
     /// in the entity's block of the object store.
     /// </summary>
     [Serializable]
-    public abstract class EntityBase : INotifyPropertyChanged, ICloneable
+    public abstract class EntityBase : INotifyPropertyChanged, ICloneable, IUdfSerializable
     {
         #region Fields
 
@@ -766,6 +766,20 @@ namespace PrintEngine.UDF
         /// entity shared by several labels is written once.
         /// </summary>
         public virtual void Serialize(UdfBinaryWriter writer, UdfSerializationContext context)
+        {
+            WriteEntityBlock(writer, context);
+        }
+
+        /// <summary>
+        /// Store layout, as the version-1 entities write it: each class writes its own fields after
+        /// its base's, starting with this common entity block.
+        /// </summary>
+        public virtual void Serialize(UdfBinaryWriter writer, UdfStoreSerializationContext fileContext)
+        {
+            WriteEntityBlock(writer, fileContext);
+        }
+
+        private void WriteEntityBlock(UdfBinaryWriter writer, UdfSerializationContext context)
         {
             if (context != null && context.GetEntity(m_id) == null)
                 context.AddEntity(this);

@@ -61,6 +61,9 @@ namespace PrintEngine.UDF
 
         public RFIDLabelDataDTO RfidData { get; set; }
 
+        /// <summary>Wire-mark settings of the zones on this label in the version-1 model, written by its wire-mark store.</summary>
+        public Obsolete.WiremarkInfoCollection WiremarkInfoCollection { get; } = new Obsolete.WiremarkInfoCollection();
+
         /// <summary>The graphic pick-list images by key.</summary>
         public IDictionary<string, GraphicPicklistEntry> GraphicPicklists
         {

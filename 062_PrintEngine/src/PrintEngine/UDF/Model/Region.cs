@@ -81,6 +81,19 @@ namespace PrintEngine.UDF
         /// <summary>Legacy sub-wizard data (old files).</summary>
         public SubWizardInfo SubWizardInfo { get; set; }
 
+        /// <summary>
+        /// The 110-block settings of the version-1 model: the sub-wizard info when it is one (version-1 files
+        /// hold no other kind), written by its 110-block store.
+        /// </summary>
+        public SubWizardInfo LabelInfoFor110Block
+        {
+            get { return SubWizardInfo != null && SubWizardInfo.SubWizardType == SubWizardType.LM110Block ? SubWizardInfo : null; }
+            set { SubWizardInfo = value; }
+        }
+
+        /// <summary>Entity groups of the version-1 model (before zone containers), written by its group store.</summary>
+        public List<Obsolete.Group> Groups { get; } = new List<Obsolete.Group>();
+
         #region IEntityContainer
 
         /// <summary>Adds the entity to the region's entity list only (no label).</summary>
@@ -153,6 +166,16 @@ namespace PrintEngine.UDF
         public void AddLabelEntity(EntityBase labelEntity, int startLabel, int lastLabel, int everyNLabels, LabelProcessingDirection direction)
         {
             AddLabelEntityCore(labelEntity, Range(startLabel, lastLabel, everyNLabels), null);
+        }
+
+        /// <summary>
+        /// Adds the entity to every n-th label from start to last, counted in the processing direction from
+        /// the start corner (verticalOverride labels down a column when above 1).
+        /// </summary>
+        public void AddLabelEntity(EntityBase labelEntity, int startLabel, int lastLabel, int everyNLabels, LabelProcessingDirection direction, StartLabelPos startLabelPos, int verticalOverride)
+        {
+            AddLabelEntityCore(labelEntity, Range(startLabel, lastLabel, everyNLabels)
+                .Select(n => LabelLocation.GetNormalizedLabelNumber(this, direction, startLabelPos, n, verticalOverride, 0)), null);
         }
 
         public void AddLabelEntity(EntityBase labelEntity, int startLabel, int lastLabel, int everyNLabels, LabelProcessingDirection direction, Guid zoneId)

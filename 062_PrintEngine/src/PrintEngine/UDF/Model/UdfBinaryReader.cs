@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Media;
 
@@ -92,6 +94,31 @@ namespace PrintEngine.UDF
                 throw new EndOfStreamException("Unable to read the requested buffer from the stream");
 
             return new MemoryStream(bytes, 0, bytes.Length, true, true);
+        }
+
+        /// <summary>
+        /// Reads a class written by UdfBinaryWriter.WriteObjectType and creates an instance of it with its
+        /// parameterless constructor (the object's data is read after it).
+        /// </summary>
+        /// <summary>
+        /// The type of a name stored by an older build (its assembly versions dropped, so that the assemblies
+        /// loaded now are used), or null when it cannot be found.
+        /// </summary>
+        public static Type GetTypeWithNewAssemblyVersion(string typeName)
+        {
+            return Type.GetType(Regex.Replace(typeName, @",\s*Version=[^,\]]*", string.Empty), false);
+        }
+
+        /// <summary>Reads a value written by UdfBinaryWriter.WriteObject.</summary>
+        public object ReadObject()
+        {
+            var code = (TypeCode)ReadByte();
+            return code == TypeCode.Empty ? null : Convert.ChangeType(ReadString(), code, CultureInfo.InvariantCulture);
+        }
+
+        public object CreateObject()
+        {
+            return Activator.CreateInstance(Type.GetType(ReadString(), true), true);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Windows.Media;
@@ -110,6 +111,26 @@ namespace PrintEngine.UDF
         {
             Flush();
             source.CopyTo(BaseStream);
+        }
+
+        /// <summary>
+        /// Writes the class of the object ("Namespace.Type, Assembly"), so that
+        /// UdfBinaryReader.CreateObject can create an instance of it before it is read.
+        /// </summary>
+        public void WriteObject(object value)
+        {
+            // Its type code, then the value as invariant text (null: Empty alone); UdfBinaryReader.ReadObject
+            // converts it back. Values of other classes are stored as their text.
+            var code = value == null ? TypeCode.Empty : Convert.GetTypeCode(value);
+            Write((byte)code);
+            if (value != null)
+                Write(Convert.ToString(value, CultureInfo.InvariantCulture));
+        }
+
+        public void WriteObjectType(object value)
+        {
+            var type = value.GetType();
+            Write(type.FullName + ", " + type.Assembly.GetName().Name);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 using PrintEngine.UDF.Version1.LinkedData.SchemeObjects;
 using PrintEngine.UDF.Version1.Subsystems.ParserDateTime;
 

@@ -50,6 +50,12 @@ namespace PrintEngine.UDF.LinkedData.SchemeObjects
         public DateTimeExpression ColumnDataFormatExpression { get; set; }
 
         /// <summary>
+        ///     Gets or sets the column data format as version-1 files store it: a .NET format string or a
+        ///     serialized version-1 date/time expression (DateTimeExpressionExtensions).
+        /// </summary>
+        public string ColumnDataFormatString { get; set; }
+
+        /// <summary>
         /// Shows the format choices only for DateTime columns; a null ColumnDataType throws here.
         /// </summary>
         public Visibility HasFormatsVisibility =>

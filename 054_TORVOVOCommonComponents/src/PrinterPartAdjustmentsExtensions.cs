@@ -1,12 +1,13 @@
-// Written for the build: gives a label file's part the printer adjustments (size, margins, gaps per
-// printer driver) that the parts database now holds for it, so that a file saved before an
-// adjustment changed prints with the current one. Parts the database does not know keep their own.
+// Written for the build: the printer adjustments (size, margins, gaps per printer driver) that the
+// parts database holds per part, indexed by part id when an app starts (batch print, manage parts);
+// gives a label file's part the current ones, so that a file saved before an adjustment changed
+// prints with the current one. Parts the database does not know keep their own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using PrintEngine.LabelPartsDB;
 
-namespace TORVOVO.BatchPrint.App
+namespace TORVOVO.Common.Components
 {
     public class PrinterPartAdjustmentsExtensions
     {
