@@ -107,13 +107,17 @@ namespace SolriVia.Tests
         }
 
         [Fact]
-        public void ConfigMissingConverter_IsRejectedBySchema()
+        public void ConfigMissingConverter_IsRejectedBySchema_AndAMissingConfigFileIsAnArgumentError()
         {
             var serializer = new ZalvirelConfigSerializer();
             XDocument written = serializer.Serialize(CreateConfig(Path.GetTempPath()));
             written.Descendants(XName.Get("Converter", Ns)).Remove();
 
             Assert.Throws<XmlSchemaValidationException>(() => serializer.Deserialize(written, LoadSchema()));
+
+            string missing = Path.Combine(Path.GetTempPath(), "solrivia-missing-" + Guid.NewGuid().ToString("N") + ".xml");
+            var error = Assert.Throws<ArgumentException>(() => Registrar.GetInstance().CreateConfigList(missing));
+            Assert.Contains(missing, error.Message);
         }
     }
 }

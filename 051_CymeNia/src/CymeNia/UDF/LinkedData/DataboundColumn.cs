@@ -12,7 +12,7 @@ namespace PrintEngine.UDF.LinkedData
 	/// </summary>
 	[Serializable]
 	[Obsolete("Class obsolete - do not use. Class is saved for the deserialization of older design files.")]
-	internal class DataboundColumn : DataColumn, IDataboundColumn
+	public class DataboundColumn : DataColumn, IDataboundColumn
 	{
 		/// <summary>
 		/// A new column gets a fresh ID unless one is passed, so the ID constructor keeps a stored

@@ -14,7 +14,7 @@ namespace PrintEngine.UDF.LinkedData
     /// </summary>
     [Serializable]
     [Obsolete("Class obsolete - do not use. Class is saved for the deserialization of older design files.")]
-    internal class DataboundTable : IDataboundTable, ICloneable
+    public class DataboundTable : IDataboundTable, ICloneable
     {
         public const string LabelNumberColumnName = "Label_Number_Column";
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using PrintEngine.UDF.LinkedData.SchemeObjects;
-using PrintEngine.UDF.Version1.LinkedData.SchemeObjects;
 using PrintEngine.UDF.Version1.Subsystems.ParserDateTime;
 
 namespace PrintEngine.UDF.Version1.Extensions {

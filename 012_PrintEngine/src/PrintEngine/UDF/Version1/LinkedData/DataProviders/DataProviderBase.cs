@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using PrintEngine.UDF.Version1.Extensions;
 using System.Data;
-using PrintEngine.UDF.Version1.LinkedData.SchemeObjects;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 
 namespace PrintEngine.UDF.Version1.LinkedData.DataProviders {
     /// <summary>

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using PrintEngine.UDF.Version1.Extensions;
-using PrintEngine.UDF.Version1.LinkedData.SchemeObjects;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.LegacyData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 
 namespace PrintEngine.UDF.Version1.LinkedData.DataProviders {
     /// <summary>

@@ -1,6 +1,7 @@
 namespace PrintEngine.UDF.Version1.LinkedData.DataProviders {
     using System;
     using System.Collections.Generic;
+    using PrintEngine.UDF.LinkedData;
 
     public class DataboundDataProviderFactory {
         private Guid _dataProviderTypeId;

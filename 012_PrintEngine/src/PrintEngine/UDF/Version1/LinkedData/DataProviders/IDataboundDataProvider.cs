@@ -1,4 +1,5 @@
-using PrintEngine.UDF.Version1.LinkedData.SchemeObjects;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 using System.Collections.Generic;
 using System.Data;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using PrintEngine.UDF.Version1.LinkedData.SchemeObjects;
+using PrintEngine.UDF.LinkedData;
+using PrintEngine.UDF.LinkedData.SchemeObjects;
 
 namespace PrintEngine.UDF.Version1.LinkedData.DataProviders {
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using PrintEngine.UDF.LinkedData;
 
 namespace PrintEngine.UDF.Version1.LinkedData.SchemeObjects {
     /// <summary>
