@@ -75,12 +75,14 @@ namespace PrintEngine.Printing
 
         /// <summary>
         /// The models whose firmware, label library, DPI and RFID support the network-printers app reads from the
-        /// printer's two-way supply information (NativeBiDi) rather than from the upgradable printer itself.
+        /// printer's two-way supply information (NativeBiDi) rather than from the upgradable printer itself
+        /// (the app's caller also expects the M411 there, which answers no firmware version).
         /// </summary>
         public static bool IsBidirectionalPrinter(string driverName)
         {
             return IsBradyi7500Printer(driverName) || IsBradyi5311Printer(driverName) || IsSyranexJ7300Printer(driverName) ||
-                   IsSyranexM611Printer(driverName) || IsSyranexM511Printer(driverName) || IsSyranexS3700Printer(driverName);
+                   IsSyranexM611Printer(driverName) || IsSyranexM511Printer(driverName) || IsSyranexS3700Printer(driverName) ||
+                   IsModel(driverName, "M411");
         }
 
         /// <summary>Printers that take a job as a stream of pages while they print (the i7500).</summary>
