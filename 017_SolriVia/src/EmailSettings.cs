@@ -6,31 +6,11 @@ using System.Net.Mail;
 namespace SolriVia
 {
 	/// <summary>
-	/// The e-mail notification settings of the channels, and the sending of a notification by SMTP to
-	/// the server they name.
+	/// The e-mail notification settings of the channels (the shape of SolriVia.Config's EmailSettingsDto),
+	/// and the sending of a notification by SMTP to the server they name.
 	/// </summary>
-	public class EmailSettings
+	public class EmailSettings : SolriVia.Config.EmailSettingsDto
 	{
-		public EmailSettings()
-		{
-			SendErrorNotifications = true;
-			SendWarningNotifications = true;
-			SendInformationalNotifications = false;
-		}
-
-		public bool EmailNotificationsAreEnabled { get; set; }
-		public string EmailAddress { get; set; }
-		public string EmailPassword { get; set; }
-		public string SmtpAddress { get; set; }
-		public string EmailCcList { get; set; }
-		public string EmailDisplayName { get; set; }
-		public string EmailSubject { get; set; }
-		public bool UseSSL { get; set; }
-		public int PortNumber { get; set; }
-		public bool SendInformationalNotifications { get; set; }
-		public bool SendWarningNotifications { get; set; }
-		public bool SendErrorNotifications { get; set; }
-
 		/// <summary>
 		/// Sends the message from and to EmailAddress, with copies to the addresses of EmailCcList
 		/// (separated by ';' or ','). Returns the exception instead of throwing it.
