@@ -26,7 +26,7 @@ namespace Telralor.Tests
         public async Task Discovery_adds_the_listed_printer_and_job_commands_reach_it()
         {
             using (new TestDatabase())
-            using (var printer = new PiclPrinter("127.0.0.1", Printers.PiclPort, new Dictionary<string, string> { [Key(PropertyKeys.SerialNumberPropertyKey)] = "SN-STANDIN" }))
+            using (var printer = new PiclPrinter(Printers.PiclHost, Printers.PiclPort, new Dictionary<string, string> { [Key(PropertyKeys.SerialNumberPropertyKey)] = "SN-STANDIN" }))
             {
                 var aggregator = new EventAggregator();
                 // The Windows printer list and the network watchers (PrinterServicesWrapper) need
@@ -39,7 +39,7 @@ namespace Telralor.Tests
                 await Printers.WaitUntil(() => engine.SelectedPrinterInfo != null);
                 PrinterInfo found = engine.SelectedPrinterInfo;
                 Assert.Equal("Printer A", found.PrinterName);
-                Assert.Equal("127.0.0.1", found.PrinterListID);
+                Assert.Equal(Printers.PiclHost, found.PrinterListID);
                 Assert.Equal("Front desk", found.ModelButton.UserFriendlyPrinterName);
                 Assert.True(found.ModelButton.IsSelected);
                 // The PICL library's reader of the printer's state cannot load under Mono.

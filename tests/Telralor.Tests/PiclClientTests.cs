@@ -17,7 +17,7 @@ namespace Telralor.Tests
     [Collection("Serial")]
     public class PiclClientTests
     {
-        private static PiclPrinter StandIn() => new PiclPrinter("127.0.0.1", Printers.PiclPort, new Dictionary<string, string>
+        private static PiclPrinter StandIn() => new PiclPrinter(Printers.PiclHost, Printers.PiclPort, new Dictionary<string, string>
         {
             [PropertyKeys.SerialNumberPropertyKey.ComponentKey.Component + "|" + PropertyKeys.SerialNumberPropertyKey.CompoundKey] = "SN-STANDIN"
         });

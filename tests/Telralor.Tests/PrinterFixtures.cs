@@ -16,11 +16,13 @@ namespace Telralor.Tests
 {
     /// <summary>
     /// The PICL printers' TCP port (TcpPiclClient's); the stand-in printer listens there on
-    /// 127.0.0.1.
+    /// 127.0.0.2, a loopback address of this machine that no other test project's stand-in takes
+    /// (the projects' tests run side by side, and PrinterServices.Tests listens on 127.0.0.1:9102).
     /// </summary>
     internal static class Printers
     {
         public const int PiclPort = 9102;
+        public const string PiclHost = "127.0.0.2";
 
         /// <summary>
         /// A network printer object whose print method points at this machine.
@@ -53,7 +55,7 @@ namespace Telralor.Tests
     }
 
     /// <summary>
-    /// The print method of a network printer at 127.0.0.1 (a device detail that discovery fills
+    /// The print method of a network printer at Printers.PiclHost (a device detail that discovery fills
     /// in on a real machine).
     /// </summary>
     internal class NetworkPrintMethod : IPrintMethodInformation
@@ -70,7 +72,7 @@ namespace Telralor.Tests
         public Version DriverVersion => new Version(1, 0);
         public bool SupportsColor => true;
         public bool IsNetworkPrinter => true;
-        public string NetworkHost => "127.0.0.1";
+        public string NetworkHost => Printers.PiclHost;
         public int DeviceXUPI => 300;
         public int DeviceYUPI => 300;
         public void GetNetworkPrinterInfo(out string hostName, out int portNumber) { hostName = NetworkHost; portNumber = Printers.PiclPort; }
