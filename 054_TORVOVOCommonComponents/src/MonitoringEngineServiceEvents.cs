@@ -4,7 +4,6 @@
 // (StartMonitoringEngine, called by the manage-parts, network-printers and data-pipeline apps) starts the
 // engine, opens the default connection and raises them for each change the engine reports.
 using System;
-using System.IO;
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Commands;
 
@@ -29,13 +28,13 @@ namespace TORVOVO.Common.Components
         private static ApplicationNotificationManager _notificationManager;
 
         /// <summary>
-        /// Starts the monitoring engine from the MonitoringEngine folder under the shared components path
-        /// (logging to logsPath) and opens its default connection under the given names. Returns false,
-        /// with the engine's message, when the engine or the connection cannot be started.
+        /// Starts the monitoring engine from MonitoringEngine\ME.MonitoringEngine.&lt;N&gt; under the shared components
+        /// path (the base folder the loader takes; logging to logsPath) and opens its default connection under the
+        /// given names. Returns false, with the engine's message, when the engine or the connection cannot be started.
         /// </summary>
         public static bool StartMonitoringEngine(string sharedComponentsPath, string logsPath, string appName, string connectionName, out string message)
         {
-            if (!MonitoringEngineServiceClientFactory.StartTheMonitoringEngineService(Path.Combine(sharedComponentsPath, "MonitoringEngine"), logsPath, out message))
+            if (!MonitoringEngineServiceClientFactory.StartTheMonitoringEngineService(sharedComponentsPath, logsPath, out message))
             {
                 return false;
             }

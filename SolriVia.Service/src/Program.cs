@@ -44,8 +44,18 @@ namespace SolriVia.Service
             }
 
             List<uint> ids = registrar.CreateChannelIdList(configs);
-            registrar.StartChannels(ids);
-            Console.WriteLine("{0} channel(s) running; Ctrl+C stops them.", ids.Count);
+            try
+            {
+                registrar.StartChannels(ids);
+            }
+            catch (InvalidOperationException ex)
+            {
+                // The registrar tries every channel and then reports those whose start failed; the others run.
+                registrar.Log.Error(0, ex.Message);
+            }
+
+            // A channel that the registrar disabled (its configuration or its checks failed) is not started.
+            Console.WriteLine("{0} channel(s) running; Ctrl+C stops them.", ids.Count(id => registrar.GetChannelById(id).IsActive));
 
             var stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (sender, e) =>

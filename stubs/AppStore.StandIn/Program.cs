@@ -83,8 +83,9 @@ namespace AppStore.StandIn
             {
                 Write(context, new List<ComponentDto>());
             }
-            else if (path == "printerinfo/latestfirmware")
+            else if (path == "printerinfo/latestfirmware" || path == "printerinfo")
             {
+                // The shell's latest-firmware list and the apps' upgrade list (printerinfo?useDev=true or ?id=<type>).
                 Write(context, new List<PrinterUpgradeInfoDto>());
             }
             else if (path.EndsWith("/images"))

@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ME.MonitoringEngineShared;
+using ME.MonitoringEngineShared.Commands;
 using PiclNetworkPrinter;
+using TORVOVO.Common.Components;
 using Xunit;
 
 namespace MonitoringEngine.Tests
@@ -17,28 +19,31 @@ namespace MonitoringEngine.Tests
             var logsFolder = Path.Combine(Path.GetTempPath(), "MonitoringEngine.Tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(logsFolder);
 
-            using (var printer = PiclPrinter.FromSettings())
+            // The stand-in's table on the PICL port, at an address of its own: PrinterServices.Tests, run beside
+            // these tests, listens on 127.0.0.1:9102.
+            using (var printer = new PiclPrinter("127.0.0.3", 9102, PiclPrinter.FromSettings().Properties))
             using (var recordsAvailable = new ManualResetEvent(false))
             {
                 printer.Start();
-                string message;
-                Assert.True(MonitoringEngineServiceClientFactory.StartTheMonitoringEngineService(baseFolder, logsFolder, out message), message);
-
-                var notifications = new ApplicationNotificationManager { DeviceRecordsAvailableHandler = () => recordsAvailable.Set() };
-                Assert.True(MonitoringEngineServiceClientFactory.CreateDefaultMonitoringEngineServiceConnection("MonitoringEngine.Tests", "Network", notifications));
-                var connection = MonitoringEngineServiceClientFactory.MonitoringEngineServiceDefaultConnection;
+                CollectedDeviceRecords forRequest = null;
+                Action<CollectedDeviceRecords> onRecords = records =>
+                {
+                    forRequest = forRequest ?? records;
+                    recordsAvailable.Set();
+                };
+                MonitoringEngineServiceEvents.MonitoringEngineServiceDeviceRecordsAvailableEvent += onRecords;
                 try
                 {
+                    // As the apps start it: from their shared components folder, which holds
+                    // MonitoringEngine\ME.MonitoringEngine.<N> (laid out beside the tests as under the shell's AppData\Components).
+                    string message;
+                    Assert.True(MonitoringEngineServiceEvents.StartMonitoringEngine(baseFolder, logsFolder, "MonitoringEngine.Tests", "Network", out message), message);
+                    var connection = MonitoringEngineServiceClientFactory.MonitoringEngineServiceDefaultConnection;
+
                     ConnectionIdentifier connectionRequestId;
                     Assert.True(connection.StartMonitoringNetworkPrinter(printer.Host, printer.Port, out connectionRequestId));
 
                     Assert.True(recordsAvailable.WaitOne(TimeSpan.FromSeconds(20)), "no DeviceRecordsAvailableEvent");
-                    var connectionId = notifications.GetNextDeviceRecordsAvailableConnectionId(null);
-                    string serialNumber;
-                    ME.MonitoringEngineShared.Commands.CollectedDeviceRecords[] collected;
-                    Assert.True(connection.QueryCollectedDeviceRecords(connectionId, out serialNumber, out collected));
-
-                    var forRequest = Assert.Single(collected);
                     Assert.Equal(connectionRequestId, forRequest.ConnectionRequestId);
                     Assert.Equal(
                         printer.Properties.OrderBy(p => p.Key).Select(p => p.Key + "=" + p.Value),
@@ -46,6 +51,7 @@ namespace MonitoringEngine.Tests
                 }
                 finally
                 {
+                    MonitoringEngineServiceEvents.MonitoringEngineServiceDeviceRecordsAvailableEvent -= onRecords;
                     MonitoringEngineServiceClientFactory.ShutdownMonitoringEngine();
                 }
             }

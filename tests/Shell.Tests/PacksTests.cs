@@ -40,7 +40,7 @@ namespace Shell.Tests
             Directory.Delete(_root, true);
         }
 
-        private static ZipPack CreatePack(Action<ZipFile> addEntries)
+        internal static ZipPack CreatePack(Action<ZipFile> addEntries)
         {
             var stream = new MemoryStream();
             using (var zip = new ZipFile())
