@@ -19,6 +19,7 @@ using log4net;
 using TORVOVO.Common;
 using TORVOVO.Core;
 using TORVOVO.Presentation;
+using TORVOVO.Presentation.Base.Wpf;
 using TORVOVO.Shell.AppStore;
 using TORVOVO.Shell.Helpers;
 using TORVOVO.Shell.Packs;
@@ -686,6 +687,15 @@ namespace TORVOVO.Shell
             // Only the badge count is reset here; the cart items stay until the dialog closes so
             // they can still be downloaded.
             Dispatcher.Invoke(new Func<int>(() => shoppingCartCntrl.ItemCount = 0));
+        }
+
+        private void GetPricingClick(object sender, RoutedEventArgs e)
+        {
+            // Outside the US region the prices come from customer service.
+            new ModalDialogWindow(Properties.Resources.GetPricingUserControl_Title, new GetPricingUserControl())
+            {
+                Owner = Application.Current.MainWindow
+            }.ShowDialog();
         }
 
         private void SuitesClick(object sender, RoutedEventArgs e)

@@ -26,8 +26,8 @@ namespace TORVOVO.Shell
     /// <summary>
     /// The shell's main window, in its plainest form: a home screen listing the add-ins that the
     /// AddInManager discovers (a click launches one) with the recent files beside it, and the
-    /// launched add-in's UI in place of the home screen; Settings, Feedback and Notifications
-    /// buttons open their windows.
+    /// launched add-in's UI or the app store in place of the home screen; Settings, Feedback,
+    /// Notifications and licence-transfer buttons open their windows.
     /// </summary>
     public class MainWindow : Window
     {
@@ -39,6 +39,7 @@ namespace TORVOVO.Shell
         private readonly ContentControl _content = new ContentControl();
         private readonly Grid _homeScreen = new Grid();
         private readonly ListBox _addinsList = new ListBox();
+        private AppStorePage _appStorePage;
 
         public Button btnHome { get; private set; }
 
@@ -46,6 +47,7 @@ namespace TORVOVO.Shell
 
         public RecentFilesList recentFiles { get; private set; }
 
+        /// <summary>True while the apps (home or a launched app) are shown rather than the app store.</summary>
         public bool IsAppScreen { get; set; }
 
         public MainWindow(AddInManager addInManager)
@@ -82,11 +84,17 @@ namespace TORVOVO.Shell
                 new ModalDialogWindow("Settings", new SettingsControl(_addInManager.AllAppInfos)) { Owner = this }.ShowDialog();
             var notificationsButton = new Button { Content = "Notifications", Margin = new Thickness(4) };
             notificationsButton.Click += (s, e) => new NotificationCenterWindow { Owner = this }.Show();
+            var storeButton = new Button { Content = "Store", Margin = new Thickness(4) };
+            storeButton.Click += (s, e) => ShowAppStore();
+            var transferButton = new Button { Content = "Transfer licences", Margin = new Thickness(4) };
+            transferButton.Click += (s, e) => TransferLicenses();
             var toolbar = new StackPanel { Orientation = Orientation.Horizontal };
             toolbar.Children.Add(btnHome);
+            toolbar.Children.Add(storeButton);
             toolbar.Children.Add(settingsButton);
             toolbar.Children.Add(feedbackButton);
             toolbar.Children.Add(notificationsButton);
+            toolbar.Children.Add(transferButton);
 
             var root = new DockPanel();
             DockPanel.SetDock(toolbar, Dock.Top);
@@ -97,6 +105,7 @@ namespace TORVOVO.Shell
             Content = root;
 
             addInManager.Host.GetHostFileService().FileChanged += OnRecentFileChanged;
+            BWServiceLocator.Current.GetInstance<LicenseManager>().LicenseCheckCompleted += (s, e) => FilterAddin(e.AppName);
             SourceInitialized += (s, e) => addInManager.Host.MainWindowHandle = new WindowInteropHelper(this).Handle;
             Loaded += async (s, e) =>
             {
@@ -117,7 +126,7 @@ namespace TORVOVO.Shell
         {
             _addInManager.DiscoverAddins();
             FilterAllAddins();
-            IsAppScreen = false;
+            IsAppScreen = true;
             _content.Content = _homeScreen;
             if (App.Instance.IsEnterpriseEdition && !App.Instance.UserAccountManager.IsValidToken())
             {
@@ -126,9 +135,30 @@ namespace TORVOVO.Shell
             Activate();
         }
 
+        /// <summary>Shows the app store in place of the home screen; the page loads its catalogue when shown.</summary>
+        public void ShowAppStore()
+        {
+            if (_appStorePage == null)
+            {
+                _appStorePage = new AppStorePage { MainForm = this };
+            }
+            IsAppScreen = false;
+            _content.Content = _appStorePage;
+        }
+
+        /// <summary>Opens the licence transfer dialog for the discovered apps and their bundles.</summary>
+        public void TransferLicenses()
+        {
+            var licenseManager = BWServiceLocator.Current.GetInstance<LicenseManager>();
+            var apps = _addInManager.AllAppInfos;
+            licenseManager.TransferLicense(licenseManager.GetLicensesInformationForApps().ToList(),
+                apps.SelectMany(a => _addInManager.GetBundleInfo(a.Id)).Distinct().ToList(),
+                apps.ToDictionary(a => a.Id, a => a.Title), App.Instance.CurrentCulture);
+        }
+
         public void ShowWelcomeWindow()
         {
-            IsAppScreen = false;
+            IsAppScreen = true;
             _content.Content = new EnterpriseWelcomeWindow();
         }
 
@@ -153,13 +183,17 @@ namespace TORVOVO.Shell
         }
 
         /// <summary>
-        /// Checks the app's licence, activates it and shows its UI. False when the licence refuses
-        /// or the add-in does not load. bringToFront also activates the window.
+        /// Checks the app's licence, activates it and shows its UI. A refused app with a licence
+        /// gets the activation wizard (start or continue its trial, or activate), and is checked
+        /// again as a known app when the wizard returns true. False when the licence refuses or
+        /// the add-in does not load. bringToFront also activates the window.
         /// </summary>
         public bool LaunchApp(string appName, bool bringToFront = false)
         {
             var licenseManager = BWServiceLocator.Current.GetInstance<LicenseManager>();
-            if (!licenseManager.CheckLicense(appName, _licenseCheckedApps.ContainsKey(appName)).Item1)
+            var check = licenseManager.CheckLicense(appName, _licenseCheckedApps.ContainsKey(appName));
+            if (!check.Item1 && (check.Item2 == null || !licenseManager.DisplayActivationWizard(appName) ||
+                !licenseManager.CheckLicense(appName, true).Item1))
             {
                 return false;
             }
@@ -246,7 +280,10 @@ namespace TORVOVO.Shell
             }
             if (options.DownloadAndInstallAppFromId)
             {
-                var product = BWServiceLocator.Current.GetInstance<AppStoreManager>().GetAllAppsFromAppStore()
+                // The store's app list is otherwise filled only by the app store page.
+                var appStoreManager = BWServiceLocator.Current.GetInstance<AppStoreManager>();
+                appStoreManager.SetAllAppInfos(true);
+                var product = appStoreManager.GetAllAppsFromAppStore()
                     .FirstOrDefault(p => p.Id == options.AppIdToDownloadAndInstall);
                 if (product != null)
                 {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Shell.Tests
 {
-    public class LicensingTests : IDisposable
+    public partial class LicensingTests : IDisposable
     {
         private const string ManifestNamespace = "http://schemas.syranex.com/markware/packaging/2013/07/appmanifest.xsd";
 
