@@ -59,7 +59,7 @@ namespace PrintEngine.BuildUDF
             region.PageProperties.VerticalQty = 1;
             region.PageProperties.HorizontalGap = 0.0;
             region.PageProperties.VerticalGap = 0.0;
-            region.PageProperties.PageOrientation = PageOrientation.Portrait;
+            region.PageProperties.PageOrientation = PageOrientation.InvertedPortrait;
         }
 
         /// <summary>

@@ -1,11 +1,41 @@
-// Mono only (built by the test project with mcs, never compiled into the tests): Mono has no
+// Mono only (built by the test projects with mcs, never compiled into the tests): Mono has no
 // PresentationCore, yet every cell of a UdfDataTable is a RichTextDocument, whose font and
 // alignment fields are of PresentationCore types. This facade holds just those types so that the
-// documents can be created under Mono; nothing here draws. It carries PresentationCore's public
-// key (delay-signed), taken from Mono's WindowsBase, which shares it.
+// documents can be created under Mono; nothing here draws or decodes. UDF.Tests builds it twice, as
+// this and, with PRESENTATIONFRAMEWORK defined, as PresentationFramework, for the rest of the label
+// objects' WPF fields. It carries WPF's public key (delay-signed), taken from Mono's WindowsBase,
+// which shares it.
 using System.Reflection;
 [assembly: AssemblyVersion("4.0.0.0")]
 
+#if PRESENTATIONFRAMEWORK
+namespace System.Windows
+{
+    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
+
+    /// <summary>Pack URIs name WPF resources, which Mono cannot serve.</summary>
+    public class Application
+    {
+        public static Resources.StreamResourceInfo GetResourceStream(Uri uriResource)
+        {
+            throw new NotSupportedException("No WPF resources under Mono: " + uriResource);
+        }
+
+        public static Resources.StreamResourceInfo GetRemoteStream(Uri uriRemote)
+        {
+            throw new NotSupportedException("No WPF resources under Mono: " + uriRemote);
+        }
+    }
+}
+
+namespace System.Windows.Resources
+{
+    public class StreamResourceInfo
+    {
+        public IO.Stream Stream { get; private set; }
+    }
+}
+#else
 namespace System.Windows
 {
     public enum TextAlignment { Left, Right, Center, Justify }
@@ -60,5 +90,51 @@ namespace System.Windows.Media
         {
             get { return Color.FromArgb(255, 0, 0, 0); }
         }
+
+        public static Color White
+        {
+            get { return Color.FromArgb(255, 255, 255, 255); }
+        }
+
+        public static Color Transparent
+        {
+            get { return Color.FromArgb(0, 255, 255, 255); }
+        }
     }
 }
+
+namespace System.Windows.Media
+{
+    public abstract class ImageSource
+    {
+    }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public enum BitmapCacheOption { Default, OnLoad }
+
+    public abstract class BitmapSource : ImageSource
+    {
+    }
+
+    /// <summary>
+    /// Decodes nothing: EndInit throws NotSupportedException, as WPF does for an image it cannot
+    /// decode (Mono's WindowsBase would not freeze a decoded one either).
+    /// </summary>
+    public class BitmapImage : BitmapSource
+    {
+        public IO.Stream StreamSource { get; set; }
+        public BitmapCacheOption CacheOption { get; set; }
+
+        public void BeginInit()
+        {
+        }
+
+        public void EndInit()
+        {
+            throw new NotSupportedException("No WPF image decoder under Mono.");
+        }
+    }
+}
+#endif

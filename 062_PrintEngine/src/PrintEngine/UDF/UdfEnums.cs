@@ -59,6 +59,8 @@ namespace PrintEngine.UDF
         Landscape,
         /// <summary>Portrait, the labels following each other down a continuous tape (columns from the vertical quantity).</summary>
         Portrait_VertContinuous,
+        /// <summary>Portrait turned upside down (180 degrees); width and height are not swapped.</summary>
+        InvertedPortrait,
 
         /// <summary>Width and height swapped, as Landscape.</summary>
         EastWest = Landscape

@@ -82,14 +82,15 @@ namespace PrintEngine.UDF.LegacyData
         /// </summary>
         /// <param name="filePath">file location path of the datasource</param>
         /// <param name="delimiters">character collection when using text delimited files</param>
-        public BaseDataSource(string filePath, char[] delimiters)
+        /// <param name="isFirstRowHeader">whether the first row of a text file names the columns</param>
+        public BaseDataSource(string filePath, char[] delimiters, bool isFirstRowHeader = false)
         {
             // The constructor loads the table list at once through virtual members, so overrides
             // of ConnectionString, LoadTables, IsTableNameValid and GetQueryToRetrieveAllColumns
             // run before any derived constructor body. They must not rely on state set there.
             ExceptionHelper.EnsureArgumentNotNullOrEmpty(filePath, "filePath");
 
-            m_isFirstRowHeader = false;
+            m_isFirstRowHeader = isFirstRowHeader;
             m_SourcePath = filePath;
             m_delimiters = delimiters;
             m_InternalTable = null;

@@ -33,7 +33,7 @@ namespace PrintEngine.UDF.LegacyData
         }
 
         public DelimitedTextFileDataSource(string filePath, char[] delimiters, bool isFirstRowHeader)
-            : base(filePath, delimiters)
+            : base(filePath, delimiters, isFirstRowHeader)
         {
 
         }
@@ -85,10 +85,13 @@ namespace PrintEngine.UDF.LegacyData
                         // Lines are split only on CRLF, so a file with bare LF endings reads as
                         // one line.
                         string[] lines = inputReader.ReadToEnd().Split(new string[] { "\r\n" }, StringSplitOptions.None);
+                        // The header row, which names the columns, is skipped once.
+                        bool skipHeader = IsFirstRowHeader;
                         foreach (var readLine in lines)
                         {
-                            if (IsFirstRowHeader)
+                            if (skipHeader)
                             {
+                                skipHeader = false;
                                 continue;
                             }
                             // Skips blank lines, including the empty entry after a final CRLF.

@@ -18,6 +18,15 @@ namespace PrintEngine.UDF
         {
         }
 
+        /// <summary>
+        /// A null string is written as an empty one (length 0), which UdfBinaryReader.ReadString reads
+        /// back; BinaryWriter.Write(string) itself throws on null.
+        /// </summary>
+        public override void Write(string value)
+        {
+            base.Write(value ?? string.Empty);
+        }
+
         /// <summary>16 bytes, as Guid.ToByteArray gives them.</summary>
         public void Write(Guid value)
         {

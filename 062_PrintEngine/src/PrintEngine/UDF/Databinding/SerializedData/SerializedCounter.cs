@@ -152,15 +152,16 @@ namespace PrintEngine.UDF.Databinding.SerializedData
         {
             var clone = new SerializedCounter();
             clone.MaxLabels = MaxLabels;
+            clone.CustomBaseSequence = CustomBaseSequence;
+            // Set before the start and end values, so that they build their numeric values in the
+            // final base (a new counter's type is 0, which has no base). CustomBaseSequence must
+            // already be set for Custom types.
+            clone.BaseSequenceType = BaseSequenceType;
             clone.StartValue = StartValue;
             clone.StepValue = StepValue;
             clone.EndValue = EndValue;
             clone.CurrentValue = CurrentValue;
             clone.Priority = Priority;
-            clone.CustomBaseSequence = CustomBaseSequence;
-            // Set last so the cached numeric values reflect the final type. CustomBaseSequence
-            // must already be set for Custom types.
-            clone.BaseSequenceType = BaseSequenceType;
             return clone;
         }
 
@@ -170,16 +171,19 @@ namespace PrintEngine.UDF.Databinding.SerializedData
         public virtual void Deserialize(UdfBinaryReader reader, UdfSerializationContext context)
         {
             MaxLabels = reader.ReadInt32();
-            StartValue = reader.ReadString();
+            var startValue = reader.ReadString();
             StepValue = reader.ReadInt32();
-            EndValue = reader.ReadString();
+            var endValue = reader.ReadString();
             CurrentValue = reader.ReadString();
             Priority = reader.ReadInt32();
-            // Read into a local and assigned after CustomBaseSequence so a Custom type builds its
-            // numeric values with the right alphabet. This read order must match Serialize.
+            // The type is read into a local and assigned after CustomBaseSequence, and the start and
+            // end values after both, so that they build their numeric values with the right alphabet.
+            // This read order must match Serialize.
             var baseSequenceType=(BaseSequenceType) reader.ReadInt32();
             CustomBaseSequence = reader.ReadString();
             BaseSequenceType = baseSequenceType;
+            StartValue = startValue;
+            EndValue = endValue;
 
         }
 
