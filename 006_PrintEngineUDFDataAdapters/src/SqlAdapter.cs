@@ -25,6 +25,9 @@ namespace PrintEngine.UDF.DataAdapters
         }
         public override DriverAdapter CreateDriverAdapter()
         {
+            // PostgreSQL takes bare identifiers, as Oracle does, not [bracketed] ones.
+            if (DriverAdapter.IsPostGresSqlAdapter(ConnectionString))
+                Query.QueryNotation = FieldSQLQueryNotation.Oracle;
             return DriverAdapter.CreateBasedOnConnectionString(ConnectionString);
         }
 

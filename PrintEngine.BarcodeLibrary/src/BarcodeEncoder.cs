@@ -145,7 +145,10 @@ namespace PrintEngine.BarcodeLibrary
             BitMatrix matrix;
             try
             {
-                matrix = new MultiFormatWriter().encode(encoded, format, 0, 0, hints);
+                // GS1-128 separates a variable-length element string with FNC1, which ZXing's
+                // Code 128 writer takes as the character 0xF1 where the data holds the GS character.
+                string content = gs1 && format == BarcodeFormat.CODE_128 ? encoded.Replace('\u001D', '\u00F1') : encoded;
+                matrix = new MultiFormatWriter().encode(content, format, 0, 0, hints);
             }
             catch (ArgumentException ex)
             {
@@ -172,7 +175,7 @@ namespace PrintEngine.BarcodeLibrary
 
         /// <summary>
         /// Adds the check digits the symbology needs (EAN, UPC, ITF-14) or that were asked for
-        /// (modulo 10, modulo 43).
+        /// (modulo 10, modulo 43, the MSI kinds).
         /// </summary>
         private string PrepareData(BarcodeFormat format, string data, CheckDigitAlgorithm checkDigitAlgorithm, ref string checkDigit)
         {
@@ -223,15 +226,56 @@ namespace PrintEngine.BarcodeLibrary
                     return data;
                 case BarcodeFormat.MSI:
                     RequireDigits(data);
-                    if (checkDigitAlgorithm == CheckDigitAlgorithm.MOD10)
-                    {
-                        checkDigit = Mod10CheckDigit(data).ToString();
-                        data += checkDigit;
-                    }
-                    return data;
+                    checkDigit = MsiCheckDigits(data, checkDigitAlgorithm);
+                    return data + checkDigit;
                 default:
                     return data;
             }
+        }
+
+        /// <summary>
+        /// The MSI check digits of the kind asked for: modulo 10 is the Luhn sum, modulo 11 weighs
+        /// the digits 2 to 7 from the right (a 10 is written as "10"), and the two-digit kinds
+        /// (10/10, 11/10) add a modulo 10 digit over the data and the first check digit.
+        /// </summary>
+        private static string MsiCheckDigits(string data, CheckDigitAlgorithm checkDigitAlgorithm)
+        {
+            switch (checkDigitAlgorithm)
+            {
+                case CheckDigitAlgorithm.None:
+                    return string.Empty;
+                case CheckDigitAlgorithm.MOD10:
+                case CheckDigitAlgorithm.MOD10IBM:
+                    return LuhnCheckDigit(data).ToString();
+                case CheckDigitAlgorithm.BIMOD10IBM:
+                    return LuhnCheckDigit(data).ToString() + LuhnCheckDigit(data + LuhnCheckDigit(data));
+                case CheckDigitAlgorithm.MOD11:
+                case CheckDigitAlgorithm.MOD11IBM:
+                    return Mod11CheckDigits(data);
+                case CheckDigitAlgorithm.MOD1110IBM:
+                    return Mod11CheckDigits(data) + LuhnCheckDigit(data + Mod11CheckDigits(data));
+                default:
+                    throw new EncodingException(string.Format("MSI takes no {0} check digit.", checkDigitAlgorithm));
+            }
+        }
+
+        private static int LuhnCheckDigit(string digits)
+        {
+            int sum = 0;
+            for (int i = 0; i < digits.Length; i++)
+            {
+                int value = (digits[digits.Length - 1 - i] - '0') * (i % 2 == 0 ? 2 : 1);
+                sum += value / 10 + value % 10;
+            }
+            return (10 - sum % 10) % 10;
+        }
+
+        private static string Mod11CheckDigits(string digits)
+        {
+            int sum = 0;
+            for (int i = 0; i < digits.Length; i++)
+                sum += (digits[digits.Length - 1 - i] - '0') * (2 + i % 6);
+            return ((11 - sum % 11) % 11).ToString();
         }
 
         private static void RequireDigits(string data)

@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using System.Data.Odbc;
 using System.Linq;
+using System.Runtime.Serialization;
+using PrintEngine.UDF;
 using PrintEngine.UDF.DataAdapters;
 using Xunit;
 
@@ -81,6 +83,44 @@ namespace DataSources.Tests
                 }
                 connection.Close();
             }
+        }
+
+        /// <summary>
+        /// A filter and sort as SqlAdapter builds them for its PostgreSQL driver: with bare column names,
+        /// which PostgreSQL takes ([bracketed] names are a syntax error there).
+        /// </summary>
+        [Fact]
+        public void SqlAdapterFiltersAndSortsPostgreSqlRows()
+        {
+            Execute($"INSERT INTO {_table} (code, quantity, shipped) VALUES ('P-3', 9, '2021-07-08')");
+            var source = new SqlAdapter { ConnectionString = $"Provider=MSDASQL.1;Extended Properties=\"{_odbc}\"" };
+            source.Query.FilterCriteria.Add(new FilterCriteria { Field = "quantity", FieldType = typeof(long), Operator = FilterOperator.GreaterThan, Value = "6" });
+            source.Query.SortCriteria.Add(new SortCriteria { Field = "code", SortOrder = FieldSortOrder.Descending });
+
+            DriverAdapter driver;
+            try
+            {
+                driver = source.CreateDriverAdapter();
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no OleDbConnectionStringBuilder (see above): the same driver over the ODBC string it would make.
+                driver = (PostGresSqlAdapter)FormatterServices.GetUninitializedObject(typeof(PostGresSqlAdapter));
+                typeof(DriverAdapter).GetProperty(nameof(DriverAdapter.ConnectionString)).SetValue(driver, _odbc);
+            }
+
+            var table = new DataTable();
+            using (var connection = driver.CreateConnection())
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = source.Query.GetSqlSelectStatement(_table, "public", new[] { "code" }, driver);
+                connection.Open();
+                using (var reader = command.ExecuteReader())
+                {
+                    table.Load(reader);
+                }
+            }
+            Assert.Equal(new[] { "P-3", "P-2" }, table.Rows.Cast<DataRow>().Select(r => (string)r[0]));
         }
     }
 }
