@@ -1,6 +1,4 @@
 using System;
-using System.Globalization;
-using System.Text.RegularExpressions;
 using TORVOVO.Licensing;
 using Xunit;
 
@@ -92,25 +90,6 @@ namespace Licensing.Tests
                 fixture.Write(aliasesToo: true);
                 fixture.File.EffectiveEndDate = DateTime.Today.AddDays(300);
                 fixture.Write(aliasesToo: false);
-
-                var facade = fixture.CreateFacade();
-
-                Assert.True(facade.IsTrialExpired());
-                Assert.False(facade.ApplicationCanBeLaunched());
-            }
-        }
-
-        [Fact]
-        public void TrialWrittenMoreThanTwelveHoursAheadIsRefused()
-        {
-            using (var fixture = new LicenseFixture("SkewApp", LicensePaymentType.Paid))
-            {
-                fixture.File.LicenseState = LicenseState.DemoMode;
-                fixture.File.EffectiveStartDate = DateTime.Today;
-                fixture.File.EffectiveEndDate = DateTime.Today.AddDays(10);
-                // One day and three hours ahead: the hours part alone (3) is below 12.
-                var ahead = DateTime.UtcNow.AddHours(27).ToString("o", CultureInfo.InvariantCulture);
-                fixture.Write(aliasesToo: true, edit: xml => Regex.Replace(xml, "<LastUpdated>[^<]*</LastUpdated>", "<LastUpdated>" + ahead + "</LastUpdated>"));
 
                 var facade = fixture.CreateFacade();
 

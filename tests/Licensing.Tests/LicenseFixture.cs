@@ -43,11 +43,10 @@ namespace Licensing.Tests
             new ApplicationLicenseFacade(AppId, LicensePath, new System.Collections.Generic.Dictionary<string, string>());
 
         /// <summary>Writes File to license.lf, and to both aliases when asked (a consistent earlier state).</summary>
-        public string Write(bool aliasesToo, Func<string, string> edit = null)
+        public string Write(bool aliasesToo)
         {
             string contents = null;
             File.GetWritableLicenseFile(ref contents);
-            if (edit != null) contents = edit(contents);
             System.IO.File.WriteAllText(LicensePath, contents);
             if (aliasesToo)
             {

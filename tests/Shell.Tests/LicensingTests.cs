@@ -28,9 +28,10 @@ namespace Shell.Tests
             Directory.Delete(_root, true);
         }
 
-        private ApplicationInfo InstallApp(string appId, LicensePaymentType paymentType)
+        /// <summary>An app folder under root with its manifest and the license.lf written by the licensing code.</summary>
+        internal static ApplicationInfo InstallApp(string root, string appId, LicensePaymentType paymentType)
         {
-            var folder = Path.Combine(_root, appId);
+            var folder = Path.Combine(root, appId);
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, ApplicationInfo.ApplicationManifestFileName),
                 "<application manifestVersion='1' xmlns='" + ManifestNamespace + "'><id>" + appId + "</id><version>1.0</version>" +
@@ -60,8 +61,8 @@ namespace Shell.Tests
             var manager = new LicenseManager(appId => new SoftwareUrls());
             manager.InitLicenses(new Dictionary<ApplicationInfo, IEnumerable<BundleInfo>>
             {
-                { InstallApp("FreeApp", LicensePaymentType.Free), new BundleInfo[0] },
-                { InstallApp("PaidApp", LicensePaymentType.Paid), new BundleInfo[0] }
+                { InstallApp(_root, "FreeApp", LicensePaymentType.Free), new BundleInfo[0] },
+                { InstallApp(_root, "PaidApp", LicensePaymentType.Paid), new BundleInfo[0] }
             });
             var completed = new List<string>();
             manager.LicenseCheckCompleted += (s, e) => completed.Add(e.AppName + "=" + e.IsActivated);
@@ -83,8 +84,8 @@ namespace Shell.Tests
             var manager = new LicenseManager(appId => new SoftwareUrls());
             manager.InitLicenses(new Dictionary<ApplicationInfo, IEnumerable<BundleInfo>>
             {
-                { InstallApp("FreeApp", LicensePaymentType.Free), new BundleInfo[0] },
-                { InstallApp("PaidApp", LicensePaymentType.Paid), new BundleInfo[0] }
+                { InstallApp(_root, "FreeApp", LicensePaymentType.Free), new BundleInfo[0] },
+                { InstallApp(_root, "PaidApp", LicensePaymentType.Paid), new BundleInfo[0] }
             });
 
             Assert.False(manager.ShouldFilterApp("FreeApp"));

@@ -708,7 +708,19 @@ namespace TORVOVO.Shell.Licensing
                 return false;
             }
 
-            applicationLicense.ReloadLicenseFile();
+            try
+            {
+                applicationLicense.ReloadLicenseFile();
+            }
+            catch (Exception exception)
+            {
+                // A licence file that no longer loads (damaged, or changed since it was written) is
+                // refused as at its first load, and its facade leaves the cache.
+                _logger.Error("Error occurred while loading application license file", exception);
+                _loadedFacades.Remove(applicationLicense);
+                return false;
+            }
+
             if (applicationLicense.ApplicationDoesNotRequireActivation())
             {
                 _logger.Info($"Check license for {applicationId} ends - License is activated.");

@@ -1,10 +1,14 @@
 // Stand-in for com.softwarekey.Client.Licensing.License: the licence document (ids, product,
 // effective dates, trigger code, user-defined fields, the identifiers it is bound to) with its
-// aliases, read from and written to plain XML.
+// aliases, read from and written to XML. A document is written with a seal (an HMAC-SHA256 of the
+// rest of it, keyed by this build's SealKey) and loads only while the seal matches: a document
+// changed since it was written, or not written by this SDK, is refused as an invalid licence.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml;
 using com.softwarekey.Client.Utils.Xml;
 
@@ -23,6 +27,7 @@ namespace com.softwarekey.Client.Licensing
     public class License
     {
         private const string RootElement = "License";
+        private const string SealElement = "Seal";
 
         public int LicenseID { get; set; }
 
@@ -92,7 +97,7 @@ namespace com.softwarekey.Client.Licensing
             return Load(File.ReadAllText(path));
         }
 
-        /// <summary>Replaces every field with the ones of the given licence document.</summary>
+        /// <summary>Replaces every field with the ones of the given licence document, if its seal matches.</summary>
         public bool Load(string contents)
         {
             XmlElement root;
@@ -110,6 +115,11 @@ namespace com.softwarekey.Client.Licensing
             if (root == null || root.Name != RootElement)
             {
                 LastError = new LicenseError(LicenseErrorNumbers.FileInvalid, "The document is not a licence.");
+                return false;
+            }
+            if (!RemoveSeal(root))
+            {
+                LastError = new LicenseError(LicenseErrorNumbers.FileInvalid, "The licence has been changed since it was written.");
                 return false;
             }
 
@@ -150,7 +160,7 @@ namespace com.softwarekey.Client.Licensing
             return true;
         }
 
-        /// <summary>The licence as a document to store; stamps LastUpdated with the current time.</summary>
+        /// <summary>The licence as a sealed document to store; stamps LastUpdated with the current time.</summary>
         public bool GetWritableLicenseFile(ref string contents)
         {
             LastUpdated = DateTime.UtcNow;
@@ -186,8 +196,24 @@ namespace com.softwarekey.Client.Licensing
             foreach (var identifier in AuthorizedIdentifiers ?? Enumerable.Empty<SystemIdentifier>())
                 XmlValues.Write(identifiers, "Identifier", identifier.ToString());
 
+            XmlValues.Write(root, SealElement, Seal(document.OuterXml));
             contents = document.OuterXml;
             return true;
+        }
+
+        /// <summary>Takes the seal off a loaded document; true when it is the seal of the rest.</summary>
+        private static bool RemoveSeal(XmlElement root)
+        {
+            var seal = root.SelectSingleNode(SealElement);
+            if (seal == null) return false;
+            root.RemoveChild(seal);
+            return seal.InnerText == Seal(root.OwnerDocument.OuterXml);
+        }
+
+        private static string Seal(string document)
+        {
+            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(SealKey.Value)))
+                return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(document)));
         }
     }
 }
