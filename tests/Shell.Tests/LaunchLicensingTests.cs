@@ -22,7 +22,7 @@ namespace Shell.Tests
             var manager = new LicenseManager(appId => new SoftwareUrls());
             manager.InitLicenses(new Dictionary<ApplicationInfo, IEnumerable<BundleInfo>>
             {
-                { InstallApp("TrialApp", LicensePaymentType.Paid), new BundleInfo[0] }
+                { InstallApp(_root, "TrialApp", LicensePaymentType.Paid), new BundleInfo[0] }
             });
 
             var refused = manager.CheckLicense("TrialApp", false);

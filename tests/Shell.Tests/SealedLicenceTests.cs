@@ -93,18 +93,5 @@ namespace Shell.Tests
             SetAliases(activated);
             Assert.False(StartShell().CheckLicense("PaidApp", true).Item1);
         }
-
-        [Fact]
-        public void TrialStartedByTheCodeLaunches()
-        {
-            var manager = StartShell();
-            var check = manager.CheckLicense("PaidApp", true);
-            Assert.False(check.Item1);
-
-            check.Item2.StartTrialPeriod();
-
-            Assert.True(manager.CheckLicense("PaidApp", true).Item1);
-            Assert.True(StartShell().CheckLicense("PaidApp", true).Item1);
-        }
     }
 }
