@@ -9,7 +9,7 @@ namespace TORVOVO.BatchPrint.App
     public partial class AboutView : UserControl
     {
         /// <summary>
-        /// Empty view; it only loads its XAML.
+        /// It shows the view model's AboutControl; it only loads its XAML.
         /// </summary>
         public AboutView()
         {

@@ -68,8 +68,9 @@ namespace TORVOVO.BatchPrint.App
         }
 
         /// <summary>
-        /// The event is marked handled so the Browse tab is never selected. The dialog closes only
-        /// when BrowseFile returns true.
+        /// The mouse press has already selected the Browse tab (CurrentFileView Browse, which
+        /// BrowseFile shows the chosen files in); a cancelled browse goes back to Recent. The
+        /// dialog closes only when BrowseFile returns true.
         /// </summary>
         private void PreviewMouseUpOnBrowse(object sender, MouseButtonEventArgs e)
         {

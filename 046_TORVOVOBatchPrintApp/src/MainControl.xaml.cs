@@ -139,5 +139,8 @@ namespace TORVOVO.BatchPrint.App
         private void OnCloseMenuClick(object sender, RoutedEventArgs e) => HideMenu();
 
         private void OnNewJobClick(object sender, RoutedEventArgs e) => JobContainerViewModel.AddNewJob();
+
+        /// <summary>Closes the selected job tab as its own close command does (asking to save what is unsaved).</summary>
+        private void OnCloseJobClick(object sender, RoutedEventArgs e) => JobContainerViewModel.CurrentJob?.CloseCommand.Execute();
     }
 }

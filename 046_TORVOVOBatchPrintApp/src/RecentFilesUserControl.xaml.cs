@@ -1,4 +1,4 @@
-// Written for the build: the add-files page's list of recent label files.
+// Written for the build: the list of recent label files (add-files page) or job packages (open and delete pages).
 using System.Windows.Controls;
 
 namespace TORVOVO.BatchPrint.App

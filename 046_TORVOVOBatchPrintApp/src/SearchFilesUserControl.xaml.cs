@@ -1,4 +1,4 @@
-// Written for the build: the add-files page's search for label files.
+// Written for the build: the search for label files (add-files page) or job packages (open and delete pages).
 using System.Windows.Controls;
 
 namespace TORVOVO.BatchPrint.App

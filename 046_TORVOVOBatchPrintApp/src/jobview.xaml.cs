@@ -339,6 +339,24 @@ namespace TORVOVO.BatchPrint.App
             }
         }
 
+        /// <summary>A file's copies, once typed, become its label copies.</summary>
+        private void QuantityLostFocus(object sender, RoutedEventArgs e)
+        {
+            JobCommands.PrintQuantityChanged.Execute(((FrameworkElement)sender).DataContext, this);
+        }
+
+        private void AllQuantityLostFocus(object sender, RoutedEventArgs e)
+        {
+            JobCommands.PrintQuantityForAllChanged.Execute(null, this);
+        }
+
+        /// <summary>Opens the advanced settings of the row's file; the button's Tag is the file's label part group.</summary>
+        private void FileSettingsClick(object sender, RoutedEventArgs e)
+        {
+            var button = (Button)sender;
+            ((LabelPartGroup)button.Tag).OnChangeFileSettings((JobFileItem)button.DataContext);
+        }
+
         private void RadioButtonOnChecked(object sender, RoutedEventArgs e)
         {
             var radioButton = sender as RadioButton;

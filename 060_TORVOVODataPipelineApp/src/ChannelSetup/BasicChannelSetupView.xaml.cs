@@ -14,4 +14,12 @@ public partial class BasicChannelSetupView : UserControl
 	{
 		this.InitializeComponent();
 	}
+
+	/// <summary>
+	/// A name typed in the box is checked and saved when the box loses focus.
+	/// </summary>
+	private void ConfigName_LostFocus(object sender, System.Windows.RoutedEventArgs e)
+	{
+		(DataContext as ChannelSetupViewModel)?.TextBoxLostFocusCommand.Execute(null);
+	}
 }

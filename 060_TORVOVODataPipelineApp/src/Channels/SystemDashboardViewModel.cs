@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
+using Newtonsoft.Json;
 using SolriVia;
 using SolriVia.Config;
 
@@ -460,12 +461,22 @@ namespace TORVOVO.DataPipeline.App.Channels
                     DateTimeOfPrint = reprintRequestInfo.DateTimeOfPrint
                 };
 
+                // The request goes to the channel's reprint watcher (ReprintsWatcherStep) as a *.json
+                // file, one new name per request, in the channel's ReprintRequests folder. The watcher
+                // is told of a file by a change of its creation time, which creating the file does not
+                // raise: the time is set once the request is written in full.
+                string requestsFolder = ReprintsWatcherStep.ChannelReprintRequestsFolderPath(reprintRequestDto.ChannelNumber);
+                Directory.CreateDirectory(requestsFolder);
+                string requestPath = Path.Combine(requestsFolder, Guid.NewGuid().ToString("N") + ".json");
+                File.WriteAllText(requestPath, JsonConvert.SerializeObject(reprintRequestDto));
+                File.SetCreationTime(requestPath, DateTime.Now);
+
                 // Track analytics event
                 BWServiceLocator.Current.GetAnalyticsService()?.TrackEvent("Print job is reprinted", "TRUE", null);
 
-                // The first item is false on both paths; the second holds the exception when one
+                // True once the request is handed on; the second item holds the exception when one
                 // was caught.
-                return new Tuple<bool, Exception>(false, null);
+                return new Tuple<bool, Exception>(true, null);
             }
             catch (Exception exc)
             {
