@@ -399,6 +399,8 @@ namespace TORVOVO.ManageFiles.App
         {
             // The timer is stopped on the first tick so the popup opens once per hover.
             _fileThumbnailHoverTimer.Stop();
+            // The thumbnail is read from the file's header the first time the file is hovered.
+            (ViewModel.HoverPopupFileEntry?.FileMetadata as FileMetadata)?.SetLabelThumbnail();
             FileThumbnailPopup.IsOpen = true;
         }
 

@@ -1,4 +1,6 @@
-// Written for the build: the help popup; its button opens the help file through the menu control.
+// Written for the build: the help popup; its buttons open the help file through the menu control, and
+// the about box.
+using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using TORVOVO.Common.Components.Commands;
@@ -28,6 +30,15 @@ namespace TORVOVO.NetworkPrinters.App
                 IsOpen = false;
                 menu.OnHelpClick(menu, null);
             });
+        }
+
+        /// <summary>Closes the popup and shows the app's version and release date.</summary>
+        private void OnAboutClick(object sender, RoutedEventArgs e)
+        {
+            IsOpen = false;
+            var about = new AboutWindow();
+            ModalDialogHelper.InitializeOwner(about);
+            about.ShowDialog();
         }
     }
 }

@@ -5,7 +5,6 @@ namespace TORVOVO.ManageParts.App.EventAggregatorMessages { }
 namespace TORVOVO.ManageParts.App.Extensions { }
 namespace TORVOVO.ManageParts.App.Helpers { }
 namespace TORVOVO.ManageParts.App.Model { }
-namespace TORVOVO.ManageParts.App.Views { }
 namespace PrintEngine.LabelPartsDB.InformationServices { }
 namespace TORVOVO.Common.Systems { }
 namespace TORVOVO.Common.Contracts { }

@@ -17,7 +17,9 @@ namespace TORVOVO.ManageParts.App
         public LabelEditor(CreatePartViewModel viewModel)
         {
             ViewModel = viewModel;
-            Content = new CreatePartView { ViewModel = viewModel };
+            var view = new CreatePartView { ViewModel = viewModel };
+            view.ShowEditor();
+            Content = view;
             _name = viewModel.DataViewModel?.PartName;
         }
 

@@ -102,8 +102,14 @@ namespace TORVOVO.ManageParts.App.SharedControls
             return OpenEditor(new CreatePartViewModel(CustomParts, clone));
         }
 
+        /// <summary>
+        /// The editor saves through the create page's Save (the active tab's part), and adds and
+        /// removes parts in the menu's list of existing parts, which the adjustments page offers.
+        /// </summary>
         private WorkspaceItem OpenEditor(CreatePartViewModel viewModel)
         {
+            viewModel.SaveCommand = CreatePart.SaveCommand;
+            viewModel.ExistingPart = CreatePart.ExistingPart;
             var workspace = ManagePartsApp.Current.WorkspaceService;
             var item = workspace.Add(new LabelEditor(viewModel));
             HasOpenedTab = true;

@@ -622,8 +622,8 @@ namespace TORVOVO.ManageParts.App.ViewModels
         }
 
         /// <summary>
-        /// This yields exactly one entry per requested id, in the order requested, looked up among
-        /// the supported printers.
+        /// This yields the requested ids found among the supported printers, in the order
+        /// requested; an id that no listed printer has is left out, as for an existing part.
         /// </summary>
         private List<PrinterComboBoxModel> GetRfidPrinters(List<Guid> printerIds)
         {
@@ -633,7 +633,11 @@ namespace TORVOVO.ManageParts.App.ViewModels
 
             foreach (var printerId in printerIds)
             {
-               result.Add(supportedPrinters.FirstOrDefault(p => p.PrinterId == printerId));
+               var printer = supportedPrinters.FirstOrDefault(p => p.PrinterId == printerId);
+               if (printer != null)
+               {
+                   result.Add(printer);
+               }
             }
 
             return result;
@@ -684,6 +688,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
                 InstalledPartSupply,
                 BlankPart
             };
+            RaisePropertyChanged(nameof(Options));
 
             SelectedSection = Options.First();
             SelectedSection.IsSelected = true;

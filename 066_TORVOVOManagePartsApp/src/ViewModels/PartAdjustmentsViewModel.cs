@@ -100,9 +100,13 @@ namespace TORVOVO.ManageParts.App.ViewModels
             Initialize();
         }
 
+        /// <summary>
+        /// Every row, loaded or added from the parts dialog, gets its delete and test print commands.
+        /// </summary>
         private void SetCommands(PartAdjustmentViewModel item)
         {
             SetDeleteCommand(item);
+            item.TestPrintPartCommand = new RelayCommand<PartAdjustmentViewModel>(DoPrint, model => model.CanPrint());
         }
 
         public void Commit()
@@ -458,13 +462,6 @@ namespace TORVOVO.ManageParts.App.ViewModels
             }
 
             FillPrinterModels(result);
-
-            foreach (var item in result)
-            {
-                // The test print command is attached after the printer models are filled, so that
-                // CanPrint can see the chosen printer.
-                item.TestPrintPartCommand = new RelayCommand<PartAdjustmentViewModel>(DoPrint, model => model.CanPrint());
-            }
 
             // The final order is part name, then priority, which the priority renumbering sets up.
             KeepItemsSourceInOrder(result);

@@ -48,6 +48,12 @@ namespace TORVOVO.ManageParts.App.ViewModels
       SetupPartTypesForBlankSourceLabel();
       SetupSensorTypesForBlankSourceLabel();
       SetDefaultDescriptionText();
+      SensorTypesExamplesCommand = new Prism.Commands.DelegateCommand(() =>
+      {
+        var dialog = CreateDialog<SensorTypesExamples>();
+        dialog.Title = dialog.DialogContent.Title;
+        ((TORVOVO.Presentation.IModalDialog)dialog).ShowDialog();
+      });
     }
 
     public void SetDefaultDescriptionText()
