@@ -1,13 +1,16 @@
 // Written for the build: the Manage Files add-in's entry class, which the shell activates through the
 // add-in contract (AddInManager finds it by the id of its MWApp.xml).
+using System;
 using System.AddIn;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Windows;
 using CommonServiceLocator.NinjectAdapter;
 using log4net;
 using Ninject;
 using PrintEngine.LabelPartsDB;
+using PrintEngine.UDF.Databinding;
 using TORVOVO.Common.Components;
 using TORVOVO.Common.Components.Schemes;
 using TORVOVO.Core;
@@ -66,6 +69,11 @@ namespace TORVOVO.ManageFiles.App
             kernel.Bind<IApplicationManagementService>().ToConstant(Host.GetIApplicationManagementService());
             kernel.Bind<FileMetadataManager>().ToConstant(new FileMetadataManager(
                 Environment.DocumentsPath, Environment.DataPath, Environment.AddinsCommonDataPath, APPLICATION_ID));
+
+            // Labels with data schemes are opened here too (keywords and category are saved into the file),
+            // so the data adapters are looked up in the catalogue beside the add-in, as Batch Print does.
+            string directoryName = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+            DataBindingFactory.DataAdapterConfigPath = ((directoryName == null) ? "Databinding\\DataAdapters.xml" : Path.Combine(directoryName, "Databinding\\DataAdapters.xml"));
 
             _mainControl = new MWManageFilesApp();
             // The file tabs are the one item of the app's workspace.

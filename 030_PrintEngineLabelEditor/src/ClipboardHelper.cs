@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows;
 using PrintEngine.Logging;
@@ -17,6 +18,10 @@ namespace PrintEngine.LabelEditor
     public static class ClipboardHelper
     {
         static private int CLIPBOARD_ERROR_RETRY_COUNT = 3;
+
+        // The context of BinarySerializer's formatter, under which the label objects' surrogates are
+        // registered (their colours are WPF Colors, which are not serializable themselves).
+        private static readonly StreamingContext FormatterContext = new StreamingContext(StreamingContextStates.All);
 
         /// <summary>
         /// Gets the type of the content in clipboard.
@@ -190,24 +195,24 @@ namespace PrintEngine.LabelEditor
             return string.Format(CultureInfo.InvariantCulture, "{0}.{1}", type.GetType().ToString(), type.ToString("G"));
         }
 
-        private static Byte[] SerializeData(Object data)
+        internal static Byte[] SerializeData(Object data)
         {
             Byte[] byteInfo;
             using (var outputStream = new MemoryStream())
             {
-                BinarySerializer.Serialize(outputStream, data, (Dictionary<string, string>)null);
+                BinarySerializer.Serialize(outputStream, data, (Dictionary<string, string>)null, LabelObjectSurrogates.CreateSelector(FormatterContext));
                 byteInfo = outputStream.ToArray();
             }
             return byteInfo;
         }
 
-        private static Object DeserializeData(Byte[] data)
+        internal static Object DeserializeData(Byte[] data)
         {
             Object outputData;
             using (var inputStream = new MemoryStream(data))
             {
                 Dictionary<string, string> metadata;
-                outputData = BinarySerializer.Deserialize(inputStream, out metadata);
+                outputData = BinarySerializer.Deserialize(inputStream, out metadata, LabelObjectSurrogates.CreateSelector(FormatterContext));
             }
             return outputData;
         }

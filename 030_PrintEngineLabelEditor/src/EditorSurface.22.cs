@@ -310,16 +310,13 @@ namespace PrintEngine.LabelEditor
 
         /// <summary>
         /// The formatter the history items expect: its context holds this surface and the design,
-        /// and font and rich text properties go through their surrogates (which reattach them to
-        /// this surface's selection properties).
+        /// and the label objects' surrogates (LabelObjectSurrogates) reattach font and rich text
+        /// properties to this surface's selection properties.
         /// </summary>
         private BinaryFormatter CreateHostFormatter()
         {
             var context = new StreamingContext(StreamingContextStates.All, new object[] { this, LabelDesign });
-            var selector = new SurrogateSelector();
-            selector.AddSurrogate(typeof(FontProperties), context, new FontPropertiesSerializationSurrogate());
-            selector.AddSurrogate(typeof(RichTextProperties), context, new RichTextPropertiesSerializationSurrogate());
-            return new BinaryFormatter(selector, context);
+            return new BinaryFormatter(LabelObjectSurrogates.CreateSelector(context), context);
         }
 
         private byte[] SerializeForHost(object graph)

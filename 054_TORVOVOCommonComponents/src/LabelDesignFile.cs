@@ -31,6 +31,9 @@ using PrintEngine.UDF.Databinding;
 using PrintEngine.UDF.Databinding.SerializedData;
 using PrintEngine.UDF.Logic;
 using SolriVia;
+using Syranex.GS1.Models;
+using TORVOVO.Common.Components.ErrorProcessing;
+using TORVOVO.CommonData;
 
 namespace TORVOVO.Common.Components
 {
@@ -141,6 +144,15 @@ namespace TORVOVO.Common.Components
 		private PrintEngine.UDF.Design _udfDesign;
 
 		private bool _convertToLatestDesign;
+
+		// Version-1 files and files with legacy data sections deserialize only once legacy data
+		// support is registered.
+		static LabelDesignFile()
+		{
+#pragma warning disable 618
+			PrintEngine.UDF.LegacyData.LegacyDataInitializer.InitializeLegacyDataSupport();
+#pragma warning restore 618
+		}
 
 		public bool IsAutoSizeLabel
 		{
@@ -1059,6 +1071,9 @@ namespace TORVOVO.Common.Components
 			stream.Seek(0L, SeekOrigin.Begin);
 			Dictionary<string, string> header = new Dictionary<string, string>();
 			UDFDesign = udfSerializer.Deserialize(stream, out header);
+			// The recombine callback of GS1 rows is not saved: each adapter gets it back here, so that
+			// refreshing the data rebuilds the rows from their sources.
+			UDFDesign.RehookGs1GeneratedAdapters(RecombineGs1Row);
 			// A design with no header entries is treated as an unreadable file, not as an empty
 			// label.
 			if (header == null || header.Count <= 0)
@@ -1088,6 +1103,26 @@ namespace TORVOVO.Common.Components
 			{
 				AllowFreeFormText = !UDFDesign.Regions.SelectMany((Region x) => x.LabelEntities).OfType<ZoneContainerEntity>().Any();
 			}
+		}
+
+		/// <summary>
+		/// The recombine callback of a GS1 adapter: a row's element strings are built into the data of
+		/// the barcode bound to the adapter's scheme, as the GS1 builder builds it. Without such a
+		/// barcode, or when the elements build no GS1 string, the rows stay as saved.
+		/// </summary>
+		private Func<IEnumerable<Gs1ResolvedElementString>, string> RecombineGs1Row(Gs1GeneratedDataAdapter adapter)
+		{
+			Guid schemeId = UDFDesign.GetDataSchemes((UdfDataScheme x) => x.DataAdapter == adapter).First().SchemeId;
+			BarcodeEntity barcode = UDFDesign.Regions.Concat(UDFDesign.TemplateRegions).SelectMany((Region x) => x.GetDataAllBoundEntites(schemeId)).OfType<BarcodeEntity>().FirstOrDefault();
+			if (barcode == null)
+			{
+				return null;
+			}
+			return delegate(IEnumerable<Gs1ResolvedElementString> elements)
+			{
+				string data = SyranexGS1Service.BuildGs1BarcodeString(barcode, elements.Select((Gs1ResolvedElementString x) => new Gs1ElementStringData(SyranexGS1Service.GetElementStringFromAI(x.ApplicationIdentifier), x.Value ?? string.Empty)).ToList());
+				return string.IsNullOrEmpty(data) ? null : data;
+			};
 		}
 
 		/// <summary>

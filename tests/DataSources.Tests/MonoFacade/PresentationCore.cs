@@ -2,7 +2,9 @@
 // PresentationCore, yet every cell of a UdfDataTable is a RichTextDocument, whose font and
 // alignment fields are of PresentationCore types. This facade holds just those types so that the
 // documents can be created under Mono; nothing here draws. It carries PresentationCore's public
-// key (delay-signed), taken from Mono's WindowsBase, which shares it.
+// key (delay-signed), taken from Mono's WindowsBase, which shares it. The label editor's and the
+// common components' tests use it too (label objects, whose colours are Colors); as WPF's, Color is
+// not serializable.
 using System.Reflection;
 [assembly: AssemblyVersion("4.0.0.0")]
 
@@ -15,7 +17,6 @@ namespace System.Windows
 
 namespace System.Windows.Media
 {
-    [Serializable]
     public struct Color : IEquatable<Color>
     {
         public byte A { get; set; }
@@ -60,5 +61,22 @@ namespace System.Windows.Media
         {
             get { return Color.FromArgb(255, 0, 0, 0); }
         }
+
+        public static Color Transparent
+        {
+            get { return Color.FromArgb(0, 255, 255, 255); }
+        }
+
+        public static Color White
+        {
+            get { return Color.FromArgb(255, 255, 255, 255); }
+        }
+    }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public class BitmapImage
+    {
     }
 }

@@ -2,7 +2,10 @@
 // tests): Mono has no WPF, and the add-in discovery reads App.Instance, whose class derives from
 // WPF's Application and holds the main window (a Window). This facade holds just those base types (and the two
 // methods App overrides) so that the class loads; App.Instance stays null (no App is started in the tests) and nothing here runs. It carries WPF's public key
-// (delay-signed), taken from Mono's WindowsBase, which shares it.
+// (delay-signed), taken from Mono's WindowsBase, which shares it. The label editor's and the common
+// components' tests use it too: for the alignment that text objects and their clipboard copies hold,
+// and the resource streams that the editor's configuration reader would open for a pack URI (here
+// the configuration is a plain file).
 using System.Reflection;
 [assembly: AssemblyVersion("4.0.0.0")]
 
@@ -17,6 +20,16 @@ namespace System.Windows
         protected virtual void OnExit(ExitEventArgs e)
         {
         }
+
+        public static System.Windows.Resources.StreamResourceInfo GetResourceStream(Uri uriResource)
+        {
+            return null;
+        }
+
+        public static System.Windows.Resources.StreamResourceInfo GetRemoteStream(Uri uriRemote)
+        {
+            return null;
+        }
     }
 
     public class StartupEventArgs : EventArgs
@@ -29,5 +42,15 @@ namespace System.Windows
 
     public class Window
     {
+    }
+
+    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
+}
+
+namespace System.Windows.Resources
+{
+    public class StreamResourceInfo
+    {
+        public System.IO.Stream Stream { get; private set; }
     }
 }
