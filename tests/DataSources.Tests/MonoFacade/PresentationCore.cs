@@ -1,41 +1,13 @@
 // Mono only (built by the test projects with mcs, never compiled into the tests): Mono has no
 // PresentationCore, yet every cell of a UdfDataTable is a RichTextDocument, whose font and
 // alignment fields are of PresentationCore types. This facade holds just those types so that the
-// documents can be created under Mono; nothing here draws or decodes. UDF.Tests builds it twice, as
-// this and, with PRESENTATIONFRAMEWORK defined, as PresentationFramework, for the rest of the label
-// objects' WPF fields. It carries WPF's public key (delay-signed), taken from Mono's WindowsBase,
-// which shares it.
+// documents can be created under Mono; nothing here draws or decodes. It carries WPF's public key
+// (delay-signed), taken from Mono's WindowsBase, which shares it. The label editor's, the common
+// components' and the UDF tests use it too (label objects, whose colours are Colors); as WPF's,
+// Color is not serializable.
 using System.Reflection;
 [assembly: AssemblyVersion("4.0.0.0")]
 
-#if PRESENTATIONFRAMEWORK
-namespace System.Windows
-{
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-
-    /// <summary>Pack URIs name WPF resources, which Mono cannot serve.</summary>
-    public class Application
-    {
-        public static Resources.StreamResourceInfo GetResourceStream(Uri uriResource)
-        {
-            throw new NotSupportedException("No WPF resources under Mono: " + uriResource);
-        }
-
-        public static Resources.StreamResourceInfo GetRemoteStream(Uri uriRemote)
-        {
-            throw new NotSupportedException("No WPF resources under Mono: " + uriRemote);
-        }
-    }
-}
-
-namespace System.Windows.Resources
-{
-    public class StreamResourceInfo
-    {
-        public IO.Stream Stream { get; private set; }
-    }
-}
-#else
 namespace System.Windows
 {
     public enum TextAlignment { Left, Right, Center, Justify }
@@ -45,7 +17,6 @@ namespace System.Windows
 
 namespace System.Windows.Media
 {
-    [Serializable]
     public struct Color : IEquatable<Color>
     {
         public byte A { get; set; }
@@ -137,4 +108,3 @@ namespace System.Windows.Media.Imaging
         }
     }
 }
-#endif
