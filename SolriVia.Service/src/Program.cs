@@ -23,7 +23,9 @@ namespace SolriVia.Service
 
             if (args.Length == 0)
             {
-                args = new[] { Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Syranex Corp", "Data Pipeline") };
+                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Syranex Corp", "Data Pipeline");
+                // The add-in makes the folder with its first saved configuration.
+                args = Directory.Exists(folder) ? new[] { folder } : new string[0];
             }
 
             var configs = new List<ChannelConfig>();
