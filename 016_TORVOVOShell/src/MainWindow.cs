@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using AppStoreServiceDtos;
 using TORVOVO.Core;
+using TORVOVO.Presentation;
 using TORVOVO.Presentation.Base.Wpf;
 using TORVOVO.Shell.Addins;
 using TORVOVO.Shell.AppStore;
@@ -105,10 +106,22 @@ namespace TORVOVO.Shell
             Content = root;
 
             addInManager.Host.GetHostFileService().FileChanged += OnRecentFileChanged;
-            BWServiceLocator.Current.GetInstance<LicenseManager>().LicenseCheckCompleted += (s, e) => FilterAddin(e.AppName);
+            var licenseManager = BWServiceLocator.Current.GetInstance<LicenseManager>();
+            licenseManager.LicenseCheckCompleted += (s, e) => FilterAddin(e.AppName);
+            // The list follows each licence change; after a transfer the licence manager then re-filters each app
+            // (NotifyLicensesChanged, which does so only while the event has a subscriber).
+            licenseManager.LicensesChanged += (s, e) => RefreshAddinsList();
+            addInManager.GateServicesByLicense(licenseManager, _licenseCheckedApps);
+            // An install (app store, command line or another instance) adds its apps; the running ones keep their proxies.
+            BWServiceLocator.Current.GetInstance<PackManager>().InstallationCompleted += (s, e) => Dispatcher.Invoke(() =>
+            {
+                addInManager.DiscoverAddinsAfterInstallation();
+                FilterAllAddins();
+            });
             SourceInitialized += (s, e) => addInManager.Host.MainWindowHandle = new WindowInteropHelper(this).Handle;
             Loaded += async (s, e) =>
             {
+                addInManager.DiscoverAddins();
                 ShowMainWindow();
                 // The notifications load in the background; an unseen first-priority one opens the notification center.
                 var notificationService = BWServiceLocator.Current.GetInstance<NotificationService>();
@@ -121,10 +134,9 @@ namespace TORVOVO.Shell
             Closing += (s, e) => e.Cancel = !addInManager.CloseAllGroups();
         }
 
-        /// <summary>Discovers the add-ins, drops the ones their licence hides and lists the rest.</summary>
+        /// <summary>Shows the home screen: drops the add-ins their licence hides and lists the rest.</summary>
         public void ShowMainWindow()
         {
-            _addInManager.DiscoverAddins();
             FilterAllAddins();
             IsAppScreen = true;
             _content.Content = _homeScreen;
@@ -202,6 +214,7 @@ namespace TORVOVO.Shell
             var ui = _addInManager.GetAddinUiControl(appName);
             if (ui == null)
             {
+                BWServiceLocator.Current.GetInstance<MessageService>().ShowError(this, Properties.Resources.Error_LaunchApp);
                 return false;
             }
             _addInManager.ActivateAddin(appName);

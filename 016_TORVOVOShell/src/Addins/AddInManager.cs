@@ -1206,6 +1206,15 @@ namespace TORVOVO.Shell.Addins
         }
 
         /// <summary>
+        /// Gates GetApplicationService with the licence check a launch makes: an app in launchedApps (launched in
+        /// this session) is checked as a known app.
+        /// </summary>
+        public void GateServicesByLicense(LicenseManager licenseManager, IDictionary<string, bool> launchedApps)
+        {
+            CanGetProxyFromOtherAppFunc = appId => licenseManager.CheckLicense(appId, launchedApps.ContainsKey(appId)).Item1;
+        }
+
+        /// <summary>
         /// A group id resolves to the group's active app, or to the id itself when none is active.
         /// If that gives no proxy, the group's main app is tried. Each candidate must pass
         /// CanGetProxyFromOtherAppFunc when it is set. Proxies are fetched without a splash screen.

@@ -465,9 +465,12 @@ namespace TORVOVO.Shell.Licensing
         public bool DisplayActivationWizard(string applicationId, Action action = null)
         {
             var license = GetApplicationLicenseFacade(applicationId, out var appInfo, out var bundleInfos);
+            // An unknown app, or one whose licence no longer loads, gets no wizard.
+            if (license == null)
+            {
+                return false;
+            }
             var shouldShowMessage = DisplayActivationWizard(license, appInfo, bundleInfos, true, action);
-            // license is not null-checked. For an unknown app the wizard overload catches its own
-            // failure, but this line dereferences null.
             if (!license.IsFreeApplication() && !license.IsApplicationActivated() && !license.PersonalLicense.IsNonStarted() && !license.IsTrialExpired())
             {
                 var timeSpan = license.GetTrialPeriodDaysLeft();
@@ -502,9 +505,9 @@ namespace TORVOVO.Shell.Licensing
 
                 activationWizard = new ActivationWizard();
                 activationWizard.SetupApplicationBundleConnection(applicationInfo, bundleInfos, _discoveredApps.ToDictionary(pair => pair.Key, pair => pair.Value.AsEnumerable()));
-                // The store URLs are fetched only when the host answers within 3000 ms. Otherwise
-                // IsOnInternet keeps its default and the wizard works without them.
-                if (PingHelper.PingHost("appstoreapi.example", 3000))
+                // The store URLs are fetched only when the configured app store answers within 3000 ms.
+                // Otherwise IsOnInternet keeps its default and the wizard works without them.
+                if (PingHelper.PingHost(_productEnvironment.AppSettings.AppStoreServerUrl, 3000))
                 {
                     var softwareUrls = GetSoftwareUrlsFromDictionary(applicationInfo.Id);
                     activationWizard.InstalledBundles = softwareUrls.InstalledBundles;

@@ -1,7 +1,7 @@
 // Mono only (built by the test project with mcs as PresentationFramework, never compiled into the
 // tests): Mono has no WPF, and the add-in discovery reads App.Instance, whose class derives from
 // WPF's Application and holds the main window (a Window). This facade holds just those base types (and the two
-// methods App overrides) so that the class loads; App.Instance stays null (no App is started in the tests) and nothing here runs. It carries WPF's public key
+// methods App overrides) so that the class loads, and the FrameworkElement a running add-in's UI is; no App is started in the tests (a test may set App.Instance) and nothing here runs. It carries WPF's public key
 // (delay-signed), taken from Mono's WindowsBase, which shares it. The label editor's and the common
 // components' and the UDF tests use it too: for the alignment that text objects and their clipboard copies hold,
 // and the resource streams that the editor's configuration reader would open for a pack URI (here
@@ -41,6 +41,10 @@ namespace System.Windows
     }
 
     public class Window
+    {
+    }
+
+    public class FrameworkElement
     {
     }
 
