@@ -1,7 +1,9 @@
 // Stand-in for the App Store service that the shell's AppStoreManager asks (AppSettings'
-// AppStoreServerUrl, e.g. http://127.0.0.1:8737/). It lists every zip pack of a folder as an
-// unpaid, visible product (its pack.xml's first Application item gives id and version), offers no
-// layout packs, bundles, components or firmware, and serves the packs' files for download.
+// AppStoreServerUrl, e.g. http://127.0.0.1:8737/). It lists every zip pack of a folder, unpaid and
+// visible, under the kind its pack.xml gives: a pack with a Bundle item is a bundle, else one with an
+// Application item a product, else one with a Layout item a layout pack, else one with a Component
+// item a component; that item's Name and Version give id and version. It offers no firmware, and
+// serves the packs' files for download.
 // Usage: AppStore.StandIn.exe <packs folder> [port]
 using System;
 using System.Collections.Generic;
@@ -73,15 +75,25 @@ namespace AppStore.StandIn
             }
             else if (path == "layoutpacks")
             {
-                Write(context, new List<LayoutPackDto>());
+                Write(context, ListPacks("Layout").Select((p, i) => new LayoutPackDto
+                {
+                    Id = i + 1, PackageId = p.Name, DisplayName = p.Name, Version = p.Version, PackageDataSize = p.Size, PackageDataUrl = p.Url
+                }).ToList());
             }
             else if (path == "bundles")
             {
-                Write(context, new List<BundleDto>());
+                Write(context, ListPacks("Bundle").Select((p, i) => new BundleDto
+                {
+                    Id = i + 1, PackageId = p.Name, TitleString = p.Name, Version = p.Version, ApplicationIds = p.ApplicationIds,
+                    PackageDataSize = p.Size, PackageDataUrl = p.Url
+                }).ToList());
             }
             else if (path == "components")
             {
-                Write(context, new List<ComponentDto>());
+                Write(context, ListPacks("Component").Select((p, i) => new ComponentDto
+                {
+                    Id = i + 1, ComponentId = p.Name, Name = p.Name, Version = p.Version, PackageDataSize = p.Size, PackageDataUrl = p.Url
+                }).ToList());
             }
             else if (path == "printerinfo/latestfirmware" || path == "printerinfo")
             {
@@ -113,44 +125,63 @@ namespace AppStore.StandIn
 
         private static List<ProductDto> ListProducts()
         {
-            var products = new List<ProductDto>();
-            int id = 1;
+            return ListPacks("Application").Select((p, i) => new ProductDto
+            {
+                Id = i + 1,
+                ProductId = p.Name,
+                Name = p.Name,
+                TitleString = p.Name,
+                Version = p.Version,
+                IsHidden = false,
+                PackageDataSize = p.Size,
+                PackageDataUrl = p.Url
+            }).ToList();
+        }
+
+        private sealed class Pack
+        {
+            public string Name;
+            public string Version;
+            public string[] ApplicationIds;
+            public long Size;
+            public string Url;
+        }
+
+        /// <summary>The packs of the folder of the given kind (see the top of this file), in file name order.</summary>
+        private static IEnumerable<Pack> ListPacks(string kind)
+        {
             foreach (var file in Directory.GetFiles(_packsFolder, "*.zip").OrderBy(f => f))
             {
-                var item = ReadFirstApplicationItem(file);
-                if (item == null)
+                var items = ReadItems(file);
+                var item = new[] { "Bundle", "Application", "Layout", "Component" }
+                    .Select(type => items.FirstOrDefault(e => (string)e.Attribute("Type") == type)).FirstOrDefault(e => e != null);
+                if (item == null || (string)item.Attribute("Type") != kind)
                 {
                     continue;
                 }
-                string name = (string)item.Attribute("Name");
-                products.Add(new ProductDto
+                yield return new Pack
                 {
-                    Id = id++,
-                    ProductId = name,
-                    Name = name,
-                    TitleString = name,
+                    Name = (string)item.Attribute("Name"),
                     Version = (string)item.Attribute("Version"),
-                    IsHidden = false,
-                    PackageDataSize = new FileInfo(file).Length,
-                    PackageDataUrl = _baseUrl + "packages/" + Path.GetFileName(file)
-                });
+                    ApplicationIds = items.Where(e => (string)e.Attribute("Type") == "Application").Select(e => (string)e.Attribute("Name")).ToArray(),
+                    Size = new FileInfo(file).Length,
+                    Url = _baseUrl + "packages/" + Path.GetFileName(file)
+                };
             }
-            return products;
         }
 
-        private static XElement ReadFirstApplicationItem(string zipFile)
+        private static List<XElement> ReadItems(string zipFile)
         {
             using (var archive = ZipFile.OpenRead(zipFile))
             {
                 var entry = archive.Entries.FirstOrDefault(e => string.Equals(e.FullName, "pack.xml", StringComparison.OrdinalIgnoreCase));
                 if (entry == null)
                 {
-                    return null;
+                    return new List<XElement>();
                 }
                 using (var stream = entry.Open())
                 {
-                    return XDocument.Load(stream).Root.Elements("Item")
-                        .FirstOrDefault(e => (string)e.Attribute("Type") == "Application");
+                    return XDocument.Load(stream).Root.Elements("Item").ToList();
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -7,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using Ionic.Zip;
 using TORVOVO.Common.CommandLine;
+using TORVOVO.Core.Layouts;
 using TORVOVO.Shell;
 using TORVOVO.Shell.AppStore;
 using TORVOVO.Shell.CommandLine;
@@ -15,8 +17,9 @@ using Xunit;
 namespace Shell.Tests
 {
     /// <summary>
-    /// "-download &lt;appId&gt;" as MainWindow.RunCommandLine carries it out, against the stand-in app store
-    /// (stubs/AppStore.StandIn) serving a folder with one pack.
+    /// "-download &lt;appId&gt;" as MainWindow.RunCommandLine carries it out, and the layout packs as the store
+    /// page asks them, against the stand-in app store (stubs/AppStore.StandIn) serving a folder with an app
+    /// pack and a layout pack.
     /// </summary>
     public class CommandLineDownloadTests : IDisposable
     {
@@ -32,6 +35,11 @@ namespace Shell.Tests
             {
                 zip.AddEntry("pack.xml", "<Pack><Item Type='Application' Name='TextLabels' Entry='TextLabels' Version='2.0' /></Pack>");
                 zip.Save(Path.Combine(_packs, "textlabels.zip"));
+            }
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("pack.xml", "<Pack><Item Type='Layout' Name='Signs' Entry='Signs' Version='1.0' /></Pack>");
+                zip.Save(Path.Combine(_packs, "signs.zip"));
             }
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -79,6 +87,21 @@ namespace Shell.Tests
             Assert.Equal("TextLabels", product.ProductId);
             Assert.Equal("2.0", product.Version);
             Assert.EndsWith("/packages/textlabels.zip", product.PackageDataUrl);
+        }
+
+        [Fact]
+        public void TheStoreOffersItsLayoutPackToInstall()
+        {
+            var appStoreManager = new AppStoreManager();
+
+            // As AppStorePage.InitControl asks, with no layout pack installed.
+            appStoreManager.GetLayoutInformation(new List<InstalledLayoutPack>());
+
+            var layoutPack = Assert.Single(appStoreManager.GetAllLayoutsFromAppStore());
+            Assert.Equal("Signs", layoutPack.PackageId);
+            Assert.Equal("1.0", layoutPack.Version);
+            Assert.EndsWith("/packages/signs.zip", layoutPack.PackageDataUrl);
+            Assert.Equal("Signs", Assert.Single(appStoreManager.GetLayoutsAvailableForDownload()).PackageId);
         }
     }
 }

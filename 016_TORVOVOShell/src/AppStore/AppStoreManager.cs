@@ -396,11 +396,12 @@ namespace TORVOVO.Shell.AppStore
         {
             lock (_threadLock)
             {
+                // Fills _layouts from the store first, as GetAppInformation and
+                // GetBundleInformationFromAppStore fetch their lists.
+                SetAllLayoutInfos();
                 _layoutsAvailableToDownload.Clear();
                 _layoutPacksThatNeedUpdating.Clear();
 
-                // Works on _layouts as last set by SetAllLayoutInfos. Before that, both result
-                // lists stay empty.
                 foreach (var layout in _layouts)
                 {
                     // SingleOrDefault throws if two installed layout packs share a LayoutPackId.
