@@ -26,6 +26,29 @@ namespace TORVOVO.BatchPrint.App
             DataContext = advancedSettingsViewModel;
 
             InitializeComponent();
+
+            // The page of the printer kind and part, as SetView picks it, and again whenever another
+            // printer changes it; a printer picked in the list becomes the view model's selection.
+            ShowAdvancedSettingsType(advancedSettingsViewModel.AdvancedSettingsType);
+            advancedSettingsViewModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "AdvancedSettingsType") ShowAdvancedSettingsType(advancedSettingsViewModel.AdvancedSettingsType);
+            };
+            AddHandler(SelectPrinterControl.SelectedPrinterStateChangedEvent, new RoutedEventHandler((s, e) =>
+                advancedSettingsViewModel.PrinterSelectionStatus = new PrinterSelectionStatus(((PrinterStateChangedEventArgs)e).Printer, StateChangeAction.EditStateOfCurrentLoadedJob)));
+        }
+
+        private void ShowAdvancedSettingsType(AdvancedSettingsType advancedSettingsType)
+        {
+            switch (advancedSettingsType)
+            {
+                case AdvancedSettingsType.DirectDieCutFullColor: mainContent.Content = new BPDirectDieCutFullColorUserControl(); break;
+                case AdvancedSettingsType.DirectDieCutSpotAndMonoColor: mainContent.Content = new BPDirectDieCutSpotAndMonoColorUserControl(); break;
+                case AdvancedSettingsType.DirectContinuousFullColor: mainContent.Content = new BPDirectContinuousFullColorUserControl(); break;
+                case AdvancedSettingsType.DirectContinuousSpotAndMonoColor: mainContent.Content = new BPDirectContinuousSpotAndMonoColorUserControl(); break;
+                case AdvancedSettingsType.DriverDieCut: mainContent.Content = new BPDriverDieCutUserControl(); break;
+                case AdvancedSettingsType.DriverContinuous: mainContent.Content = new BPDriverContinuousUserControl(); break;
+            }
         }
 
         /// <summary>

@@ -136,7 +136,8 @@ namespace TORVOVO.BatchPrint.App
 
         /// <summary>
         /// Opens the advanced settings of one file; when they are saved the file takes the new options
-        /// and range, and the job reloads and previews the group.
+        /// and range, it is mapped to the printer shown there, and the job regroups its files by their
+        /// mapped printer and previews the group.
         /// </summary>
         public void OnChangeFileSettings(JobFileItem jobFileItem)
         {
@@ -161,6 +162,7 @@ namespace TORVOVO.BatchPrint.App
                 }
 
                 jobFileItem.PrintOptions = model.PrintOptions;
+                PrinterMappingExtensions.UpdatePrinterMapping(jobFileItem.LabelDesignFile, model.PrinterName, model.DriverName);
                 jobFileItem.PrintRange = viewModel.PrintRange;
                 if (viewModel.SelectedPrintModeOption != null)
                 {
