@@ -69,6 +69,13 @@ namespace TORVOVO.DataPipeline.App.DataMapping
 			_labelFile = new LabelDesignFile();
 			TemplatePreviewEditor = new EditorControl();
 			_dragAndDropVisualHelper = new DragDropEditorSurfaceVisualHelper(TemplatePreviewEditor, true, OnDragDrop);
+			// The zoom buttons step the preview by 5 within the surface's limits; each zoom change
+			// (from them, the slider or zoom-to-fit) re-enables or disables them.
+			var zoomOut = new DelegateCommand(ZoomOutExecute, CanZoomOut);
+			var zoomIn = new DelegateCommand(ZoomInExecute, CanZoomIn);
+			ZoomOutCommand = zoomOut;
+			ZoomInCommand = zoomIn;
+			TemplatePreviewEditor.EditorSurface.ZoomFactorChanged += (s, e) => { zoomOut.RaiseCanExecuteChanged(); zoomIn.RaiseCanExecuteChanged(); };
 
 			LoadFromConfig(config);
 
