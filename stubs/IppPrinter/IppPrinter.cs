@@ -48,6 +48,9 @@ namespace IppPrinter
 
         public int Port { get; private set; }
 
+        /// <summary>Told of each request answered.</summary>
+        public Action<string> Log = delegate { };
+
         /// <summary>Requests answered so far.</summary>
         public IList<IppJob> Jobs
         {
@@ -101,6 +104,9 @@ namespace IppPrinter
                     job.StatusCode = Parse(body, job);
                     lock (_jobs) _jobs.Add(job);
                     Answer(stream, job);
+                    string name;
+                    job.Attributes.TryGetValue("job-name", out name);
+                    Log(string.Format("IPP operation 0x{0:X4}, job \"{1}\", {2} document bytes: answered 0x{3:X4}", job.Operation, name, job.Document?.Length ?? 0, job.StatusCode));
                 }
                 catch (IOException) { }
             }

@@ -9,6 +9,7 @@ namespace IppPrinter
         {
             using (var printer = IppPrinter.FromSettings())
             {
+                printer.Log = Console.WriteLine;
                 printer.Start();
                 Console.WriteLine("IPP printer stand-in listening on {0}:{1}; Enter stops it.", printer.Host, printer.Port);
                 Console.ReadLine();

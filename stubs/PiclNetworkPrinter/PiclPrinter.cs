@@ -3,6 +3,9 @@
 // GetAllProperties / SubscribeAllCurrentAndNewProperties get the whole table once. Property sets
 // change the table (a subscribed client is sent the new values), and directory browse requests
 // (file-transfer frames) list a folder under the files folder, printer paths mapped onto it.
+// Where a data port and a lock port are set, it also takes print jobs as a raw-socket printer does:
+// each connection's bytes to the data port are one job, kept as a file in the files folder; the lock
+// port answers the lock command with the command and a status (0: granted, 1: busy taking a job).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -20,20 +23,33 @@ namespace PiclNetworkPrinter
     {
         private readonly Dictionary<string, string> _properties;
         private readonly string _filesFolder;
+        private static readonly byte[] LockCommand = { 0x1B, 0x42, 0x02, 0x00, 0x00, 0x00, 0x17, 0x10 };
         private readonly List<Socket> _clients = new List<Socket>();
-        private TcpListener _listener;
+        private readonly List<TcpListener> _listeners = new List<TcpListener>();
+        private int _jobsReceiving;
+        private int _jobCount;
 
-        public PiclPrinter(string host, int port, IEnumerable<KeyValuePair<string, string>> properties, string filesFolder = null)
+        public PiclPrinter(string host, int port, IEnumerable<KeyValuePair<string, string>> properties, string filesFolder = null, int dataPort = 0, int lockPort = 0)
         {
             Host = host;
             Port = port;
             _properties = properties.ToDictionary(p => p.Key, p => p.Value);
             _filesFolder = filesFolder;
+            DataPort = dataPort;
+            LockPort = lockPort;
         }
 
         public string Host { get; private set; }
 
         public int Port { get; private set; }
+
+        /// <summary>Where print jobs are taken, and where the lock is asked for; 0: not listened on.</summary>
+        public int DataPort { get; private set; }
+
+        public int LockPort { get; private set; }
+
+        /// <summary>Told of each lock answer and each job kept.</summary>
+        public Action<string> Log = delegate { };
 
         /// <summary>
         /// Property table keyed by "component|guid".
@@ -41,7 +57,7 @@ namespace PiclNetworkPrinter
         public IDictionary<string, string> Properties { get { return _properties; } }
 
         /// <summary>
-        /// Reads Host, Port, the property table file and the files folder from this assembly's App.config.
+        /// Reads Host, the ports, the property table file and the files folder from this assembly's App.config.
         /// </summary>
         public static PiclPrinter FromSettings()
         {
@@ -49,7 +65,7 @@ namespace PiclNetworkPrinter
             var settings = ConfigurationManager.OpenExeConfiguration(exePath).AppSettings.Settings;
             var folder = Path.GetDirectoryName(exePath);
             return new PiclPrinter(settings["Host"].Value, int.Parse(settings["Port"].Value), ReadTable(Path.Combine(folder, settings["PropertiesFile"].Value)),
-                Path.Combine(folder, settings["FilesFolder"].Value));
+                Path.Combine(folder, settings["FilesFolder"].Value), int.Parse(settings["DataPort"].Value), int.Parse(settings["LockPort"].Value));
         }
 
         public static IEnumerable<KeyValuePair<string, string>> ReadTable(string path)
@@ -64,14 +80,14 @@ namespace PiclNetworkPrinter
 
         public void Start()
         {
-            _listener = new TcpListener(IPAddress.Parse(Host), Port);
-            _listener.Start();
-            new Thread(AcceptClients) { IsBackground = true }.Start();
+            Listen(Port, Serve);
+            if (DataPort > 0) Listen(DataPort, TakeJob);
+            if (LockPort > 0) Listen(LockPort, AnswerLock);
         }
 
         public void Dispose()
         {
-            _listener?.Stop();
+            foreach (var listener in _listeners) listener.Stop();
             lock (_clients)
             {
                 foreach (var client in _clients) client.Close();
@@ -79,19 +95,76 @@ namespace PiclNetworkPrinter
             }
         }
 
-        private void AcceptClients()
+        private void Listen(int port, Action<Socket> serve)
+        {
+            var listener = new TcpListener(IPAddress.Parse(Host), port);
+            listener.Start();
+            _listeners.Add(listener);
+            new Thread(() => AcceptClients(listener, serve)) { IsBackground = true }.Start();
+        }
+
+        private void AcceptClients(TcpListener listener, Action<Socket> serve)
         {
             try
             {
                 while (true)
                 {
-                    var client = _listener.AcceptSocket();
+                    var client = listener.AcceptSocket();
                     lock (_clients) _clients.Add(client);
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                    new Thread(() =>
+                    {
+                        try { serve(client); }
+                        catch (SocketException) { }
+                        catch (ObjectDisposedException) { }
+                        catch (EndOfStreamException) { }
+                        finally
+                        {
+                            lock (_clients) _clients.Remove(client);
+                            client.Close();
+                        }
+                    }) { IsBackground = true }.Start();
                 }
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
+        }
+
+        /// <summary>
+        /// The bytes of one connection, up to its close, are one job: kept as job-(time)-(n).prn in the files folder.
+        /// </summary>
+        private void TakeJob(Socket client)
+        {
+            var job = new MemoryStream();
+            Interlocked.Increment(ref _jobsReceiving);
+            try
+            {
+                var buffer = new byte[65536];
+                int received;
+                while ((received = client.Receive(buffer)) > 0) job.Write(buffer, 0, received);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _jobsReceiving);
+            }
+            if (job.Length == 0) return;
+            Directory.CreateDirectory(_filesFolder);
+            var path = Path.Combine(_filesFolder, string.Format("job-{0:yyyyMMdd-HHmmss}-{1}.prn", DateTime.Now, Interlocked.Increment(ref _jobCount)));
+            File.WriteAllBytes(path, job.ToArray());
+            Log(string.Format("Job of {0} bytes kept as {1}", job.Length, path));
+        }
+
+        /// <summary>
+        /// Answers each lock command with the command and two status bytes: 0 grants the lock, 1 says that
+        /// the printer is busy taking a job. Anything else ends the connection.
+        /// </summary>
+        private void AnswerLock(Socket client)
+        {
+            while (Receive(client, new byte[LockCommand.Length], 0, LockCommand.Length).SequenceEqual(LockCommand))
+            {
+                var answer = LockCommand.Concat(new byte[] { (byte)(_jobsReceiving > 0 ? 1 : 0), 0 }).ToArray();
+                client.Send(answer);
+                Log(string.Format("Lock {0} to {1}", answer[8] == 0 ? "granted" : "refused (busy)", client.RemoteEndPoint));
+            }
         }
 
         private void Serve(Socket client)
@@ -127,11 +200,6 @@ namespace PiclNetworkPrinter
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
             catch (EndOfStreamException) { }
-            finally
-            {
-                lock (_clients) _clients.Remove(client);
-                client.Close();
-            }
         }
 
         private PiclObject Answer(PiclObject request, bool subscribed)

@@ -9,8 +9,10 @@ namespace PiclNetworkPrinter
         {
             using (var printer = PiclPrinter.FromSettings())
             {
+                printer.Log = Console.WriteLine;
                 printer.Start();
-                Console.WriteLine("PICL printer stand-in listening on {0}:{1}; Enter stops it.", printer.Host, printer.Port);
+                Console.WriteLine("PICL printer stand-in listening on {0}:{1} (PICL), {2} (print data), {3} (lock); Enter stops it.",
+                    printer.Host, printer.Port, printer.DataPort, printer.LockPort);
                 Console.ReadLine();
             }
         }

@@ -4,7 +4,8 @@
 // documents can be created under Mono; nothing here draws or decodes. It carries WPF's public key
 // (delay-signed), taken from Mono's WindowsBase, which shares it. The label editor's, the common
 // components' and the UDF tests use it too (label objects, whose colours are Colors); as WPF's,
-// Color is not serializable.
+// Color is not serializable. The printing tests use it for the direct print processor (its render
+// data holds a RenderTargetBitmap).
 using System.Reflection;
 [assembly: AssemblyVersion("4.0.0.0")]
 
@@ -86,6 +87,10 @@ namespace System.Windows.Media.Imaging
     public enum BitmapCacheOption { Default, OnLoad }
 
     public abstract class BitmapSource : ImageSource
+    {
+    }
+
+    public class RenderTargetBitmap : BitmapSource
     {
     }
 
