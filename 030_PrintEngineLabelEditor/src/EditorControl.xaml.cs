@@ -72,14 +72,14 @@ namespace PrintEngine.LabelEditor
             {
                 if (m_editorSurface == null)
                 {
-                    // The surface is created by the items panel template, so it can only be found
-                    // by walking the visual tree once that tree exists. The result is cached, and
-                    // the lookup repeats only while it is still null.
+                    // The surface is created by the items panel template. GetEditorSurface applies
+                    // the templates on its way down the visual tree, so the surface is found before
+                    // the first layout pass. The result is cached.
                     this.m_editorSurface = GetEditorSurface(this.EditorSurfaceItemsControl);
                     // Rulers are shown only for the single-label view. Setting this property runs
                     // OnIsRulerVisibleChanged, which reads EditorSurface again; the field is
                     // already assigned by then, so the lookup is not repeated.
-                    IsRulerVisible = (EditorSurface.ViewType == EditorSurfaceViewType.Single);
+                    IsRulerVisible = (this.m_editorSurface.ViewType == EditorSurfaceViewType.Single);
                 }
 
                 return this.m_editorSurface;
@@ -698,6 +698,7 @@ namespace PrintEngine.LabelEditor
         {
             this.InitializeComponent();
 
+            SetEditorSurface(typeof(EditorSurface));
             CompleteCreatingEditorControl();
         }
 
@@ -707,7 +708,7 @@ namespace PrintEngine.LabelEditor
 
             // The custom surface templates must be installed before CompleteCreatingEditorControl,
             // which reads EditorSurface.
-            SetEditorSurface(surface);
+            SetEditorSurface(surface.GetType());
             CompleteCreatingEditorControl();
         }
 
@@ -743,13 +744,13 @@ namespace PrintEngine.LabelEditor
             }
         }
 
-        private void SetEditorSurface(EditorSurface surface)
+        private void SetEditorSurface(Type surfaceType)
         {
             System.Windows.Controls.ItemsPanelTemplate itemsPanelTemplate = new System.Windows.Controls.ItemsPanelTemplate();
 
             // The panel type comes from the given surface, so subclasses of EditorSurface become
             // the items host. GetEditorSurface finds it through IsItemsHost.
-            System.Windows.FrameworkElementFactory editorSurfaceFactory = new FrameworkElementFactory(surface.GetType());
+            System.Windows.FrameworkElementFactory editorSurfaceFactory = new FrameworkElementFactory(surfaceType);
             editorSurfaceFactory.SetValue(FrameworkElement.NameProperty, "Editor");
             // NaN sizes with Left/Top alignment make the panel size to its content, which lets the
             // ScrollViewer scroll it.
@@ -800,11 +801,11 @@ namespace PrintEngine.LabelEditor
         private EditorSurface GetEditorSurface(DependencyObject itemsControl)
         {
             DependencyObject grid = VisualHelper.FindVisualElement(this.PART_MainGrid, "Editor");
+            (itemsControl as FrameworkElement)?.ApplyTemplate();
             for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(itemsControl); i++)
             {
                 EditorSurface surface = System.Windows.Media.VisualTreeHelper.GetChild(itemsControl, i) as EditorSurface;
-                // The first EditorSurface that is an items host wins, searched depth-first. Null
-                // is returned when the template has not produced one yet.
+                // The first EditorSurface that is an items host wins, searched depth-first.
                 if (surface != null && surface.IsItemsHost)
                 {
                     return surface;
