@@ -444,7 +444,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             if (!IsValidSampleFilePath())
                 return;
 
-            Scheme = new DataImportScheme(ApplicationConstants.DATA_AUTOMATION);
+            Scheme = new DataImportScheme(ApplicationConstants.DATA_AUTOMATION) { Delimiter = CalculatedDelimiter.ToString() };
             var foo = Scheme.UdfDataScheme.DataAdapter.TypeId;
 
             // The existing spreadsheet view model is reused if there is one, and a new one is

@@ -50,6 +50,8 @@ namespace TORVOVO.DataPipeline.App.DataMapping
 			_mappings = new ObservableCollection<MappedPairViewModel>();
 			_controlVariableMappings = new ObservableCollection<MappedPairViewModel>();
 			_isColumnMapped = new ObservableCollection<bool?>();
+			_cachedBarcodeTemplates = new List<KeyValuePair<string, string>>();
+			Results = new EditMappingsResult();
 			_labelPartNumbers = new HashSet<string>();
 			_templateOverrideViewModels = new ObservableCollection<TemplateOverrideViewModel>();
 			_templateOverrideViewModels.CollectionChanged += TemplateOverrideViewModels_CollectionChanged;

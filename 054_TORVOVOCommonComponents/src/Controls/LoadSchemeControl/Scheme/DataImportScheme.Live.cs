@@ -187,12 +187,24 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
             return clone;
         }
 
-        private void SetData<T>(ref T field, T value)
+        private bool SetData<T>(ref T field, T value)
         {
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {
                 field = value;
                 RaiseChanged();
+                return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>The selected table read from the source again, so that its columns follow the delimiter and header row.</summary>
+        private void ReadSelectedTableAgain()
+        {
+            if (SelectedTable != null)
+            {
+                SelectedTable = AvailableTablesInformation.FirstOrDefault(t => t.Name == SelectedTable.Name && t.Schema == SelectedTable.Schema);
             }
         }
 

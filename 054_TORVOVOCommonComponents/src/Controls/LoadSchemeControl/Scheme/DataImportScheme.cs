@@ -42,8 +42,8 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
         public DatabaseType DataSourceType { get => _dataSourceType; set => SetData(ref _dataSourceType, value); }
         public string ConnectionString { get; set; }
         public string Database { get => _database; set => SetData(ref _database, value); }
-        public string Delimiter { get => _delimiter; set => SetData(ref _delimiter, value); }
-        public bool IsFirstRowHeader { get => _isFirstRowHeader; set => SetData(ref _isFirstRowHeader, value); }
+        public string Delimiter { get => _delimiter; set { if (SetData(ref _delimiter, value)) ReadSelectedTableAgain(); } }
+        public bool IsFirstRowHeader { get => _isFirstRowHeader; set { if (SetData(ref _isFirstRowHeader, value)) ReadSelectedTableAgain(); } }
 
         /// <summary>
         /// Whether the loaded file stated IsFirstRowHeader (older files do not).
