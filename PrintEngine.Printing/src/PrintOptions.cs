@@ -49,8 +49,8 @@ namespace PrintEngine.Printing
         private int _labelCopies = 1;
         private LabelPartInfo _labelPartInfo;
         private int _labelQuantity = 1;
-        private int _labelSaverCol;
-        private int _labelSaverRow;
+        private int _labelSaverCol = 1;
+        private int _labelSaverRow = 1;
         private LabelsToPrint _labelsToPrint;
         private bool _lockPageLayout;
         private bool _lockPrintCopies;

@@ -79,6 +79,7 @@ namespace PrinterServices.Tests
                 TestDirectDiscovery.Known.Add(new TestNetworkPrinter("Label printer 2", "J4000", "127.0.0.1", PiclSupportType.NONE));
 
                 printers.RefreshInstalledPrinters(new Dictionary<string, object>());
+                Assert.IsType<WindowsDriverMethodDiscovery>(printers.GetPrintMethodDiscovery("WINDOWS_DRIVER"));
                 Assert.Equal(new[] { "Label printer 1", "Label printer 2" }, printers.GetDiscoveredPrinterNames("DIRECT_PRINT"));
                 Assert.Empty(printers.GetDiscoveredPrinterNames("WINDOWS_DRIVER"));
                 Assert.Equal("J4000", printers.GetPrintDriverName("Label printer 2"));

@@ -1,5 +1,6 @@
 // Written for the build: the Windows spooler bidirectional-communication COM interfaces (bidispl.h), the
-// schemas of the printer driver's bidi channel used by BidiCommands, and the winspool calls of PrinterDriverInfo.
+// schemas of the printer driver's bidi channel used by BidiCommands, and the winspool calls of PrinterDriverInfo
+// and of the WINDOWS_DRIVER discovery.
 // Windows only; they compile everywhere.
 using System;
 using System.Diagnostics;
@@ -102,6 +103,22 @@ namespace PrintEngine.PrinterServices
 
         [DllImport("winspool.drv", SetLastError = true)]
         internal static extern bool ClosePrinter(IntPtr hPrinter);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        internal struct PRINTER_INFO_2
+        {
+            public string pServerName, pPrinterName, pShareName, pPortName, pDriverName, pComment, pLocation;
+            public IntPtr pDevMode;
+            public string pSepFile, pPrintProcessor, pDatatype, pParameters;
+            public IntPtr pSecurityDescriptor;
+            public uint Attributes, Priority, DefaultPriority, StartTime, UntilTime, Status, cJobs, AveragePPM;
+        }
+
+        [DllImport("winspool.drv", CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern bool EnumPrinters(uint flags, string name, uint level, IntPtr pPrinterEnum, uint cbBuf, out uint pcbNeeded, out uint pcReturned);
+
+        [DllImport("winspool.drv", CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern bool GetDefaultPrinter(System.Text.StringBuilder pszBuffer, ref int pcchBuffer);
     }
 
     /// <summary>One file of a printer driver: its path, whether it exists, and its file version.</summary>

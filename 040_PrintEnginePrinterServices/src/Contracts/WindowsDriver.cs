@@ -1,7 +1,14 @@
 // Written for the build: what the Windows-driver discovery (WINDOWS_DRIVER in PrinterData.xml) keeps for a
-// printer, and the driver-name lookup through the spooler. Windows only: elsewhere the lookup finds nothing.
+// printer, the printer's information read through the spooler, and its interaction (printed through the WPF
+// print processor). Windows only: elsewhere the lookup finds nothing.
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
+using System.Windows;
+using PrintEngine.Common.Framework;
+using PrintEngine.Common.Framework.DiscoveryAndCommunication;
+using PrintEngine.UDF;
 
 namespace PrintEngine.PrinterServices
 {
@@ -21,8 +28,48 @@ namespace PrintEngine.PrinterServices
     }
 
     /// <summary>Reads a Windows printer's driver through the spooler.</summary>
-    public class WindowsDriverMethodInformation
+    public class WindowsDriverMethodInformation : IPrintMethodInformation
     {
+        /// <summary>False when the spooler does not know the printer.</summary>
+        public bool Initialize(string printerName, string serialNumber = "")
+        {
+            PrinterName = printerName;
+            DriverName = GetDriverName(printerName);
+            return DriverName.Length > 0;
+        }
+
+        public PrintMethodType PrintMethodType => PrintMethodType.WindowsDriver;
+
+        public Collection<Size> SupportedPageSizes { get; } = new Collection<Size>();
+
+        public string PrinterName { get; private set; }
+
+        public string UserDefinedPrinterName => string.Empty;
+
+        public PrinterStatus Status => PrinterStatus.NotAvailable;
+
+        public string Location => string.Empty;
+
+        public string Comment => string.Empty;
+
+        public string DriverName { get; private set; }
+
+        public Version DriverVersion => null;
+
+        public bool SupportsColor => false;
+
+        public bool IsNetworkPrinter => false;
+
+        public string NetworkHost => string.Empty;
+
+        public int DeviceXUPI => 0;
+
+        public int DeviceYUPI => 0;
+
+        public void GetNetworkPrinterInfo(out string hostName, out int portNumber) => throw new NotSupportedException();
+
+        public void GetUsbPrinterInfo(out string devicePath, out string serialNumber, out string port, out uint vid, out uint pid, out bool isPiclLitePrinter, out bool isBcsUsbPrinter) => throw new NotSupportedException();
+
         /// <summary>The driver of the named printer, or an empty string when the spooler does not know it.</summary>
         public string GetDriverName(string printerName)
         {
@@ -69,5 +116,26 @@ namespace PrintEngine.PrinterServices
                 NativeMethods.ClosePrinter(hPrinter);
             }
         }
+    }
+
+    /// <summary>The Windows-driver print method's interaction: its printers print through the WPF print processor.</summary>
+    public class WindowsDriverMethodInteraction : IPrintMethodInteraction, IPrintProcessorSelector
+    {
+        public void InitPrinterQueryForBidiVglData(IPrinter printer)
+        {
+        }
+
+        public void TerminatePrinterQueryForBidiVglData(IPrinter printer)
+        {
+        }
+
+        public void QueryPrinterForBidiVglData(IPrinter printer, out byte[] buffer, List<PrinterCommunicationError> printerCommunicationErrors) => throw new NotSupportedException();
+
+        public void QueryPrinterForBidiDataBasedOnPrinterType<T>(IPrinter printer, out T bidiData, List<PrinterCommunicationError> printerCommunicationErrors)
+            where T : class => throw new NotSupportedException();
+
+        public IPrintProcessorSelector GetPrintProcessorSelector() => this;
+
+        public Guid GetPrintProcessorID(Region printRegion, IPrinter printer) => Constants.WpfPrintProcessorID;
     }
 }
