@@ -73,8 +73,10 @@ namespace PrintEngine.LabelEditor
                 if (m_editorSurface == null)
                 {
                     // The surface is created by the items panel template. GetEditorSurface applies
-                    // the templates on its way down the visual tree, so the surface is found before
-                    // the first layout pass. The result is cached.
+                    // the templates on its way down the visual tree (ItemsControl, ScrollViewer,
+                    // EditorSurfaceView, ItemsPresenter); EditorSurfaceView's theme template
+                    // (Themes/Generic.xaml) presents its Content, the ItemsPresenter, so the surface
+                    // is found before the first layout pass. The result is cached.
                     this.m_editorSurface = GetEditorSurface(this.EditorSurfaceItemsControl);
                     // Rulers are shown only for the single-label view. Setting this property runs
                     // OnIsRulerVisibleChanged, which reads EditorSurface again; the field is
