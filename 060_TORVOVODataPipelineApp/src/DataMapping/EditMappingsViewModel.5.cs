@@ -434,6 +434,8 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     _userDefinedDelimiter = Convert.ToString(delimiter);
                     break;
             }
+            // The field is set directly, so the Other radio button is told which option is now used.
+            OnPropertyChanged(() => SelectedDelimiter);
             DelimiterSelectionForData(_selectedDelimiter);
         }
 
