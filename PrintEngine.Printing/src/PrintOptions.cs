@@ -28,7 +28,7 @@ namespace PrintEngine.Printing
         private double _defaultPrinterPartAdjustmentHorizontal;
         private double _defaultPrinterPartAdjustmentVertical;
         private double _defaultPrinterPartAdjustmentRotation;
-        private string _documentName;
+        private string _documentName = string.Empty;
         private DrawMode _drawMode;
         private bool _duplicateDataOnSecondSide;
         private EndOfJobCutOption _endOfJobCutOption;

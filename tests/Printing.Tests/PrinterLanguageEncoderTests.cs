@@ -2,6 +2,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using PrintEngine.Common;
+using PrintEngine.LabelPartsDB;
+using PrintEngine.Printing;
 using PrintEngine.Printing.Direct;
 using Xunit;
 
@@ -71,6 +73,20 @@ namespace Printing.Tests
                 .Concat(new byte[] { 128, 2, 1, 2 })
                 .Concat(new byte[] { 0, 0, 0xFF, 7 }), header);
             Assert.Equal(new byte[] { 2, 77, 1 }, Bytes(s => VglStxCommands.SendStxM(s, EndOfJobCutOption.None)));
+        }
+
+        [Fact]
+        public void ADefaultJobHasNoJobName()
+        {
+            var generator = new VglRlePrintDataGenerator5();
+            byte[] job = Bytes(s =>
+            {
+                var renderData = new DirectRenderData { Options = new PrintOptions { LabelPartInfo = new LabelPartInfo { Name = "M6-1-342" } }, PrintJobOutputStream = s };
+                generator.PrintJobStart(renderData, false);
+                generator.PrintJobEnd(renderData);
+            });
+
+            Assert.Empty(job);
         }
     }
 }
