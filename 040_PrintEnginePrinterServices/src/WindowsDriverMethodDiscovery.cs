@@ -13,7 +13,7 @@ namespace PrintEngine.PrinterServices
     /// <summary>Discovery of the printers installed with a Windows driver.</summary>
     public class WindowsDriverMethodDiscovery : IPrintMethodDiscovery
     {
-        private const uint PrinterEnumLocal = 2, PrinterEnumConnections = 4, PrinterAttributeWorkOffline = 0x400, PrinterStatusOffline = 0x80;
+        private const uint PrinterEnumLocal = 2, PrinterEnumConnections = 4, PrinterAttributeWorkOffline = 0x400, PrinterStatusOffline = 0x80, PrinterStatusError = 0x2;
 
         public PrinterListUpdated PrinterListUpdated { get; set; }
 
@@ -39,8 +39,9 @@ namespace PrintEngine.PrinterServices
                 }
 
                 bool online = (info.Attributes & PrinterAttributeWorkOffline) == 0 && (info.Status & PrinterStatusOffline) == 0;
+                PrinterStatus status = !online ? PrinterStatus.Offline : (info.Status & PrinterStatusError) != 0 ? PrinterStatus.Error : PrinterStatus.NotAvailable;
                 printers.Add(new PrinterNameWithDriverContext(info.pPrinterName,
-                    new DriverPrinterData { PrinterName = info.pPrinterName, DriverName = info.pDriverName, Location = info.pPortName, IsOnline = online }));
+                    new DriverPrinterData { PrinterName = info.pPrinterName, DriverName = info.pDriverName, Location = info.pPortName, IsOnline = online, Status = status }));
             }
 
             InstalledPrinters = printers;
@@ -64,12 +65,13 @@ namespace PrintEngine.PrinterServices
 
         /// <summary>
         /// A printer the spooler no longer knows gives an information with no driver name, which
-        /// Printers.GetDirectPrinterWithContext reads as disconnected.
+        /// Printers.GetDirectPrinterWithContext reads as disconnected. The status is the one the last refresh read.
         /// </summary>
         public PrinterInformation CreatePrinterInformation(string printerName, string serialNumber)
         {
             PrinterInformation printerInformation = new PrinterInformation();
-            printerInformation.LoadPrinterInformation(printerName, serialNumber, new WindowsDriverMethodInformation());
+            var data = InstalledPrinters.Find(p => string.Equals(p.PrinterName, printerName, StringComparison.OrdinalIgnoreCase))?.Context as DriverPrinterData;
+            printerInformation.LoadPrinterInformation(printerName, serialNumber, new WindowsDriverMethodInformation { Status = data?.Status ?? PrinterStatus.NotAvailable });
             return printerInformation;
         }
 

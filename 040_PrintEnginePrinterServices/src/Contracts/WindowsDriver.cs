@@ -24,6 +24,9 @@ namespace PrintEngine.PrinterServices
 
         public bool IsOnline { get; set; }
 
+        /// <summary>Offline, Error or NotAvailable, from the spooler's status and attributes.</summary>
+        public PrinterStatus Status { get; set; }
+
         public string SerialNumber { get; set; }
     }
 
@@ -46,7 +49,8 @@ namespace PrintEngine.PrinterServices
 
         public string UserDefinedPrinterName => string.Empty;
 
-        public PrinterStatus Status => PrinterStatus.NotAvailable;
+        /// <summary>The status the discovery read for the printer; NotAvailable unless it gives one.</summary>
+        public PrinterStatus Status { get; set; }
 
         public string Location => string.Empty;
 
