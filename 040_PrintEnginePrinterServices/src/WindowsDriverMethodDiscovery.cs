@@ -70,7 +70,7 @@ namespace PrintEngine.PrinterServices
         public PrinterInformation CreatePrinterInformation(string printerName, string serialNumber)
         {
             PrinterInformation printerInformation = new PrinterInformation();
-            var data = InstalledPrinters.Find(p => string.Equals(p.PrinterName, printerName, StringComparison.OrdinalIgnoreCase))?.Context as DriverPrinterData;
+            var data = InstalledPrinters.Find(PrinterNameWithContext.CreatePrinterNameWithContextForSearch(printerName).Equals)?.Context as DriverPrinterData;
             printerInformation.LoadPrinterInformation(printerName, serialNumber, new WindowsDriverMethodInformation { Status = data?.Status ?? PrinterStatus.NotAvailable });
             return printerInformation;
         }
