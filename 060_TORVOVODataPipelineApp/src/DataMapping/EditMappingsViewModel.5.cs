@@ -434,8 +434,9 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     _userDefinedDelimiter = Convert.ToString(delimiter);
                     break;
             }
-            // The field is set directly, so the Other radio button is told which option is now used.
+            // The fields are set directly, so the Other radio button and box are told which option and text are now used.
             OnPropertyChanged(() => SelectedDelimiter);
+            OnPropertyChanged(() => UserDefinedDelimiter);
             DelimiterSelectionForData(_selectedDelimiter);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows;
 using PrintEngine.LabelEditor;
 using TORVOVO.Common.Components;
 using TORVOVO.DataPipeline.App.Channels;
@@ -19,7 +20,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
 		/// <summary>
 		/// Opens the mapping editor on a channel configuration: the commands, the delimiter choices and
 		/// the template preview are set up, then the saved sample file, template and mappings are
-		/// loaded. A sample file passed in replaces the saved one and is read at once.
+		/// loaded when the dialog shows the preview. A sample file passed in then replaces the saved one and is read.
 		/// </summary>
 		public EditMappingsViewModel(ChannelConfigExDto config, bool enableTemplateOverrideByRow, string sampleFileFullPath, bool isIPAddressRoute, TemplateOverrideMode templateOverrideMode, DefaultTemplateSelectionMode defaultTemplateSelectionMode)
 		{
@@ -79,13 +80,22 @@ namespace TORVOVO.DataPipeline.App.DataMapping
 			ZoomInCommand = zoomIn;
 			TemplatePreviewEditor.EditorSurface.ZoomFactorChanged += (s, e) => { zoomOut.RaiseCanExecuteChanged(); zoomIn.RaiseCanExecuteChanged(); };
 
-			LoadFromConfig(config);
-
-			if (!string.IsNullOrEmpty(sampleFileFullPath))
+			// The saved configuration is restored once, when the preview editor is first laid out
+			// in the dialog: its surface realizes a template's labels only after a first measure,
+			// as when a template is picked there.
+			RoutedEventHandler restore = null;
+			restore = (sender, e) =>
 			{
-				SampleFileFullPath = sampleFileFullPath;
-				OnReadSampleFile(null);
-			}
+				TemplatePreviewEditor.Loaded -= restore;
+				LoadFromConfig(config);
+
+				if (!string.IsNullOrEmpty(sampleFileFullPath))
+				{
+					SampleFileFullPath = sampleFileFullPath;
+					OnReadSampleFile(null);
+				}
+			};
+			TemplatePreviewEditor.Loaded += restore;
 		}
 	}
 }
