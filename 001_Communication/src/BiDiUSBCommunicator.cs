@@ -54,8 +54,8 @@ namespace Communication
                                     // A fresh, unsignalled event per chunk stops an earlier
                                     // chunk's completion from releasing this wait.
                                     _manualTimeTo = new ManualResetEvent(false);
-                                    _currentUSBDevice.OutPipe.BeginWrite(data, 0, data.Length, WrittenSuccessfully, null);
-                                    _dataWrittenSuccessfully = WaitForExecution(timeOutValue);
+                                    IAsyncResult writeResult = _currentUSBDevice.OutPipe.BeginWrite(data, 0, data.Length, WrittenSuccessfully, null);
+                                    _dataWrittenSuccessfully = WaitForExecution(timeOutValue) && EndWrite(writeResult);
                                     if (!_dataWrittenSuccessfully)
                                     {
                                         string reason = Resources.PrintEngineReadWriteErrorReasonUnknown;
@@ -75,8 +75,8 @@ namespace Communication
                             else
                             {
                                 _manualTimeTo = new ManualResetEvent(false);
-                                _currentUSBDevice.OutPipe.BeginWrite(dataToWrite, 0, dataToWrite.Length, WrittenSuccessfully, null);
-                                _dataWrittenSuccessfully = WaitForExecution(timeOutValue);
+                                IAsyncResult writeResult = _currentUSBDevice.OutPipe.BeginWrite(dataToWrite, 0, dataToWrite.Length, WrittenSuccessfully, null);
+                                _dataWrittenSuccessfully = WaitForExecution(timeOutValue) && EndWrite(writeResult);
                                 if (!_dataWrittenSuccessfully)
                                 {
                                     string reason = Resources.PrintEngineReadWriteErrorReasonUnknown;
@@ -256,6 +256,21 @@ namespace Communication
             {
                 string reason = Resources.PrintEngineReadWriteErrorReasonException;
                 printerCommunicationErrors.AddReadError(reason, ex);
+                ProxyLogger.Instance.Error(ex);
+                return false;
+            }
+        }
+
+        /// <summary>Ends a write that signalled; a failed transfer is logged and reported as not written.</summary>
+        private bool EndWrite(IAsyncResult writeResult)
+        {
+            try
+            {
+                _currentUSBDevice.OutPipe.EndWrite(writeResult);
+                return true;
+            }
+            catch (USBException ex)
+            {
                 ProxyLogger.Instance.Error(ex);
                 return false;
             }

@@ -52,6 +52,11 @@ namespace WinUSBNet
             throw new IOException("WinUSB pipe is not open");
         }
 
+        public void EndWrite(IAsyncResult asyncResult)
+        {
+            throw new IOException("WinUSB pipe is not open");
+        }
+
         public IAsyncResult BeginRead(byte[] buffer, int offset, int length, AsyncCallback userCallback, object stateObject)
         {
             throw new IOException("WinUSB pipe is not open");
