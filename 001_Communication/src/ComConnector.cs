@@ -270,11 +270,9 @@ namespace Communication
             }
             finally
             {
+                _isFromLock = false;
                 this.Close(5000);
             }
-            // Skipped when an exception is rethrown, so the flag stays set after a failed lock
-            // attempt.
-            _isFromLock = false;
             return lockAcquired;
         }
 
