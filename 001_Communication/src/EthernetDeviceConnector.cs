@@ -47,7 +47,11 @@ namespace Communication
                 IPEndPoint remoteEP = new IPEndPoint(deviceIPAddress, portNumber);
                 try
                 {
-                    _currentEthernetDevice.Connect(remoteEP);
+                    IAsyncResult connectResult = _currentEthernetDevice.BeginConnect(remoteEP, null, null);
+                    if (connectResult.AsyncWaitHandle.WaitOne(timeOutValue))
+                    {
+                        _currentEthernetDevice.EndConnect(connectResult);
+                    }
 
                 }
                 catch (Exception ex)
