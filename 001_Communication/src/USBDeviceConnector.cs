@@ -38,11 +38,17 @@ namespace Communication
                 switch (DeviceType)
                 {
                     case ComConnector.PrinterType.WinUSBPrinter:
-                        // A new WinUSB device is opened only when the path changed and nothing is
-                        // selected; otherwise the existing interface is reused and true is still
-                        // returned.
-                        if (this._devicePath != devicePath && SelectedDevice == null)
+                        // A new WinUSB device is opened when the path changed or nothing is
+                        // selected, releasing any previous device; otherwise the existing interface
+                        // is reused and true is still returned.
+                        if (this._devicePath != devicePath || SelectedDevice == null)
                         {
+                            if (_winUSBDevice != null)
+                            {
+                                _winUSBDevice.Dispose();
+                                _winUSBDevice = null;
+                            }
+                            SelectedDevice = null;
                             this._devicePath = devicePath;
                             _winUSBDevice = new WinUSBNet.USBDevice(devicePath, true);
                             // Only the first interface of the WinUSB device is used for exchange.
