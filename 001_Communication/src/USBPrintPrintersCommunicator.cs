@@ -124,9 +124,11 @@ namespace Communication
 
                     if (isSuccess)
                     {
-                        // On synchronous success the whole buffer length is reported as read, not
-                        // a count from the driver.
-                        bytesRead = dataToRead.Length;
+                        // On synchronous success the count is taken from the driver, since it may
+                        // return fewer bytes than the buffer holds.
+                        uint syncBytesRead = 0;
+                        NativeWin32.GetOverlappedResult(printPrinterDevice, pOverlapped, &syncBytesRead, true);
+                        bytesRead = (int)syncBytesRead;
                         return true;
                     }
                     else if (lastErrorNumber != ErrorIoPending)
