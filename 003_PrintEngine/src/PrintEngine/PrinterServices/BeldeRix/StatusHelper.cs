@@ -91,7 +91,7 @@ namespace PrintEngine.PrinterServices.BeldeRix
 
             if (xdoc != null)
             {
-                var productSettingsNode = xdoc.Root.Element(dd + "TorlafenStatus");
+                var productSettingsNode = xdoc.Root.Descendants(dd + "TorlafenStatus").FirstOrDefault();
                 if (productSettingsNode != null)
                      statusFromPrinter = productSettingsNode.Value;
             }
