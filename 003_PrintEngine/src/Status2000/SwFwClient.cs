@@ -186,7 +186,7 @@ namespace Status2000
             bool bStatus = false;
             xDoc = null;
 
-            string xmlFilePath = _tempPath + _printerName + "-" + xmlFile;
+            string xmlFilePath = _tempPath + SafeFileName(_printerName) + "-" + xmlFile;
             if (MyFile.Delete(xmlFilePath))
             {
                 if (PerformOp("GET", "/DevMgmt/" + uriFile, xmlFilePath))
@@ -225,7 +225,7 @@ namespace Status2000
             bool bStatus = false;
             xDoc = null;
 
-            string xmlFilePath = _tempPath + _printerName + "-" + xmlFile;
+            string xmlFilePath = _tempPath + SafeFileName(_printerName) + "-" + xmlFile;
             if (MyFile.Delete(xmlFilePath))
             {
                 if (PerformOp("GET", "/IoMgmt/Adapters", xmlFilePath))
@@ -340,6 +340,16 @@ namespace Status2000
             builder.Append('\\', backslashes * 2);
             builder.Append('"');
             return builder.ToString();
+        }
+
+        /// <summary>
+        /// Replaces characters not allowed in a file name, such as path separators, with '_'.
+        /// </summary>
+        private static string SafeFileName(string name)
+        {
+            if (name == null)
+                return null;
+            return string.Join("_", name.Split(Path.GetInvalidFileNameChars()));
         }
     }
 }
