@@ -318,7 +318,7 @@ namespace PrintEngine.PrinterServices.PICL
             dto.OperationResult = "Invalid";
 
             // note: additional logic to deal with the different file combos we support for downloading the upgrade to the printer...
-            if (dto.FilePathOne.Trim().ToUpper().Contains("JSON") || dto.FilePathOne.Trim().ToUpper().Contains("PLL"))
+            if (Path.GetFileName(dto.FilePathOne.Trim()).ToUpper().Contains("JSON") || Path.GetFileName(dto.FilePathOne.Trim()).ToUpper().Contains("PLL"))
             {
                 dto.PiclPrinterPropertyOperation = PiclPrinterPropertyOperation.PllJsonPackage;
             }
@@ -332,7 +332,7 @@ namespace PrintEngine.PrinterServices.PICL
             }
 
             // note: ONLY FOR I7500, if this is *truely* a PLL json package upgrade, do not subscribe and do not get properties and act like a YB package downloader....
-            bool subUnsubLater = printerName.Contains(I7500DriverName) && dto.PiclPrinterPropertyOperation == PiclPrinterPropertyOperation.PllJsonPackage && dto.FilePathTwo.ToUpper().Contains("JSON");
+            bool subUnsubLater = printerName.Contains(I7500DriverName) && dto.PiclPrinterPropertyOperation == PiclPrinterPropertyOperation.PllJsonPackage && Path.GetFileName(dto.FilePathTwo).ToUpper().Contains("JSON");
             if (subUnsubLater)
             {
                 dto.GetAllProperties = false;
@@ -397,7 +397,7 @@ namespace PrintEngine.PrinterServices.PICL
             long fileSizeInByte = 0;
             // A JSON first file, or a single file, is sized on its own. Only the BIN+CSV pair is
             // summed: a 3,000,000-byte BIN plus a 200,000-byte CSV needs 3,200,000 bytes free.
-            if (filePathTwo == null || filePathOne.Trim().ToUpper().Contains("JSON"))
+            if (filePathTwo == null || Path.GetFileName(filePathOne.Trim()).ToUpper().Contains("JSON"))
             {
                 FileInfo fileInfo = new FileInfo(filePathOne);
                 fileSizeInByte = fileInfo.Length;
@@ -498,7 +498,7 @@ namespace PrintEngine.PrinterServices.PICL
             }
 
             // note: a json file is enough, otherwise both files are expected to exist
-            if (filePathOne.Trim().ToUpper().Contains("JSON"))
+            if (Path.GetFileName(filePathOne.Trim()).ToUpper().Contains("JSON"))
             {
                 if (filePathOne != string.Empty)
                 {
