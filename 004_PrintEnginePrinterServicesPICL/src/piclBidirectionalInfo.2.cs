@@ -2172,10 +2172,10 @@ namespace PrintEngine.PrinterServices.PICL
             for (var i = 0; i < 4; i++)
             {
                 // Positions follow the request order, where widths come first and heights second.
-                // So index i reads the area i width into Height, and index i + 4 reads the height
-                // into Width.
-                substrateValues.areas[i].Height = int.Parse(piclLiteObject.PropertyGetResponses[i].Value);
-                substrateValues.areas[i].Width = int.Parse(piclLiteObject.PropertyGetResponses[i + numOfProperties].Value);
+                // So index i reads the area i width into Width, and index i + 4 reads the height
+                // into Height.
+                substrateValues.areas[i].Width = int.Parse(piclLiteObject.PropertyGetResponses[i].Value);
+                substrateValues.areas[i].Height = int.Parse(piclLiteObject.PropertyGetResponses[i + numOfProperties].Value);
                 substrateValues.areas[i].HorizontalOffset = int.Parse(piclLiteObject.PropertyGetResponses[i + 2 * numOfProperties].Value);
                 substrateValues.areas[i].VerticalOffset = int.Parse(piclLiteObject.PropertyGetResponses[i + 3 * numOfProperties].Value);
                 // Index 17 is the second area's shape and index 18 its rotation, following the
