@@ -334,7 +334,7 @@ namespace PrintEngine.UDF.DataAdapters
                     {
                         retVal.DefaultView.RowFilter = Query.FilterCriteriaString;
                     }
-                    catch (EvaluateException ex)
+                    catch (InvalidExpressionException ex)
                     {
                         ProxyLogger.Instance.Error(ex);
                         retVal.DefaultView.RowFilter = null;
