@@ -274,9 +274,8 @@ public class DelimitedTextFileAdapter : DatabaseAdapterBase
 
                         if (!DisableDateTimeFormatting)
                         {
-                            // The result of the last sample wins, so the column is DateTime only
-                            // if the second sampled token parses; a missing second sample makes it
-                            // string.
+                            // The column is DateTime only if every sampled token parses; a missing
+                            // second sample makes it string.
                             for (int j = 0; j <= 1; j++)
                             {
                                 string token = firstSecondToken[i, j];
@@ -303,6 +302,8 @@ public class DelimitedTextFileAdapter : DatabaseAdapterBase
                                 {
                                     infertoDateTime = false;
                                 }
+
+                                if (!infertoDateTime) break;
                             }
                         }
 
@@ -605,8 +606,9 @@ public class DelimitedTextFileAdapter : DatabaseAdapterBase
         DelimitedTextFileAdapter clone = new DelimitedTextFileAdapter();
         clone.ConnectionString = ConnectionString;
         clone.DatabaseFile = DatabaseFile;
-        // Encapsulator, DisableDateTimeFormatting and PreProcessFile are not copied, so a clone
-        // falls back to constructor defaults for them.
+        clone.Encapsulator = Encapsulator;
+        clone.DisableDateTimeFormatting = DisableDateTimeFormatting;
+        clone.PreProcessFile = PreProcessFile;
         clone.Delimiters = Delimiters;
         clone.IsFirstRowHeader = IsFirstRowHeader;
         clone.Query = this.Query.Clone();

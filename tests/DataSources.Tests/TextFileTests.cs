@@ -92,5 +92,16 @@ namespace DataSources.Tests
                 TextFileDataParser.SplitDelimitedData("#x;y#;it's;\"q\"", ";", '#'));
             Assert.Empty(TextFileDataParser.SplitDelimitedData("  ", ","));
         }
+
+        [Fact]
+        public void ColumnWithANonDateSampleStaysTextAndKeepsItsValues()
+        {
+            File.WriteAllText(_file, "Name,Code\r\nCable,abc\r\nDuct,2021-05-06\r\n");
+            var adapter = new DelimitedTextFileAdapter { DatabaseFile = _file, IsFirstRowHeader = true, DisableDateTimeFormatting = false };
+
+            var table = adapter.GetTablesInformation(null).Single();
+            Assert.Equal(typeof(string).FullName, table.Columns[1].DataType);
+            Assert.Equal(new[] { "abc", "2021-05-06" }, Column(adapter.GetDataTable(table, null), 1));
+        }
     }
 }
