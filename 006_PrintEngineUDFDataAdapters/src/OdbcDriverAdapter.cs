@@ -39,6 +39,8 @@ public class OdbcDriverAdapter : DriverAdapter
 
         public const int LONGVARCHAR = -1;
 
+        public const int VARCHAR = 12;
+
         public const int BIGINT = -5;
 
         public const int INTEGER = 4;
@@ -123,6 +125,7 @@ public class OdbcDriverAdapter : DriverAdapter
                 case SqlDataType.WLONGVARCHAR:
                 case SqlDataType.WVARCHAR:
                 case SqlDataType.LONGVARCHAR:
+                case SqlDataType.VARCHAR:
                     tempCol.DataType = typeof(string).FullName;
                     break;
 
