@@ -38,6 +38,15 @@ namespace PrintEngine.UDF.DataAdapters
             this.odbcConnection.Close();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                this.odbcConnection?.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// The collection name argument is ignored; it always returns column rows from
         /// information_schema.columns, leaving out "pg_" system schemas and information_schema
