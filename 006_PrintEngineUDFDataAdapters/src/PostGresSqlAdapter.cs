@@ -120,6 +120,7 @@ namespace PrintEngine.UDF.DataAdapters
             Dictionary<string, string> providerParameters =
                 connString.Split(';').
                 Select(t => t.Split(new char[] { '=' }, 2)).
+                Where(t => t.Length == 2).
                 ToDictionary(t => t[0].Trim(), t => t[1].Trim(), StringComparer.InvariantCultureIgnoreCase);
             return providerParameters;
         }

@@ -122,5 +122,13 @@ namespace DataSources.Tests
             }
             Assert.Equal(new[] { "P-3", "P-2" }, table.Rows.Cast<DataRow>().Select(r => (string)r[0]));
         }
+
+        [Fact]
+        public void ConnectionStringEndingInSemicolonIsParsed()
+        {
+            var parameters = PostGresSqlAdapter.ParseConnectionString("Provider=MSDASQL.1;Data Source=Inventory;Extended Properties=\"DSN=Inventory;\"");
+            Assert.Equal("Inventory", parameters["Data Source"]);
+            Assert.Equal("MSDASQL.1", parameters["provider"]);
+        }
     }
 }
