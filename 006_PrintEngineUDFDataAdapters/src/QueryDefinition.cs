@@ -244,14 +244,14 @@ namespace PrintEngine.UDF.DataAdapters
                 {
                     if (iIndex == ColumnNames.Count() - 1)
                         builder.Append(
-                           " \'" +
+                           " `" +
                             ColumnNames.ElementAt(iIndex) +
-                            "\'");
+                            "`");
                     else
                         builder.Append(
-                            " \'" +
+                            " `" +
                             ColumnNames.ElementAt(iIndex) +
-                            "\' ,");
+                            "` ,");
                 }
             }
 

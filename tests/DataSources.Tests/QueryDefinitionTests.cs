@@ -16,7 +16,7 @@ namespace DataSources.Tests
             query.FilterCriteria.Add(new FilterCriteria { Field = "Code", FieldType = typeof(string), Operator = FilterOperator.In, Value = "('A','B')" });
             query.SortCriteria.Add(new SortCriteria { Field = "Code", SortOrder = FieldSortOrder.Descending });
 
-            Assert.Equal("SELECT DISTINCT  'Code' , 'Shipped' FROM `Sheet1$` WHERE ([Shipped] < #2021-03-04# OR [Shipped] IS NULL) OR [Code] IN ('A','B')  ORDER BY [Code] DESC",
+            Assert.Equal("SELECT DISTINCT  `Code` , `Shipped` FROM `Sheet1$` WHERE ([Shipped] < #2021-03-04# OR [Shipped] IS NULL) OR [Code] IN ('A','B')  ORDER BY [Code] DESC",
                 query.GetSqlSelectStatement("Sheet1$"));
         }
 
