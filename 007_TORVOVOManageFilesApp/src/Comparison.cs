@@ -31,9 +31,10 @@ namespace TORVOVO.ManageFiles.App
                 }
                 else
                 {
-                    // This fallback ignores SortDirection, so unparsable dates keep ascending
-                    // string order even when a descending sort is asked for.
-                    return string.Compare(fileEntryX.FileMetadata.CreateDate, fileEntryY.FileMetadata.CreateDate);
+                    // This fallback uses string order in the requested SortDirection.
+                    return SortDirection == ListSortDirection.Ascending
+                        ? string.Compare(fileEntryX.FileMetadata.CreateDate, fileEntryY.FileMetadata.CreateDate)
+                        : string.Compare(fileEntryY.FileMetadata.CreateDate, fileEntryX.FileMetadata.CreateDate);
                 }
             }
             else
@@ -46,7 +47,7 @@ namespace TORVOVO.ManageFiles.App
     }
 
     /// <summary>
-    /// Same as CreateDateComparison but on LastSaveDate; the string fallback likewise ignores
+    /// Same as CreateDateComparison but on LastSaveDate; the string fallback likewise honors
     /// SortDirection.
     /// </summary>
     public class SaveDateComparison : IComparer
@@ -71,7 +72,9 @@ namespace TORVOVO.ManageFiles.App
                 }
                 else
                 {
-                    return string.Compare(fileEntryX.FileMetadata.LastSaveDate, fileEntryY.FileMetadata.LastSaveDate);
+                    return SortDirection == ListSortDirection.Ascending
+                        ? string.Compare(fileEntryX.FileMetadata.LastSaveDate, fileEntryY.FileMetadata.LastSaveDate)
+                        : string.Compare(fileEntryY.FileMetadata.LastSaveDate, fileEntryX.FileMetadata.LastSaveDate);
                 }
             }
             else

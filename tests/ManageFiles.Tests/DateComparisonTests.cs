@@ -34,10 +34,10 @@ namespace ManageFiles.Tests
             Assert.Equal(new[] { "newer", "older" }, Sort(new SaveDateComparison { SortDirection = ListSortDirection.Ascending }, older, newer));
             Assert.Equal(new[] { "older", "newer" }, Sort(new SaveDateComparison { SortDirection = ListSortDirection.Descending }, newer, older));
 
-            // One unparsable date: the pair compares as text, in ascending text order whatever the direction.
+            // One unparsable date: the pair compares as text, in the asked direction.
             var broken = Entry("broken", "not a date", "not a date");
-            Assert.True(new CreateDateComparison { SortDirection = ListSortDirection.Descending }.Compare(broken, older) > 0);
-            Assert.True(new SaveDateComparison { SortDirection = ListSortDirection.Descending }.Compare(older, broken) < 0);
+            Assert.True(new CreateDateComparison { SortDirection = ListSortDirection.Descending }.Compare(broken, older) < 0);
+            Assert.True(new SaveDateComparison { SortDirection = ListSortDirection.Descending }.Compare(older, broken) > 0);
         }
     }
 }
