@@ -332,8 +332,8 @@ namespace TORVOVO.ManageFiles.App
                     _cloudMetadataManager.ReadClassificationsList.AddRange(readAccess);
 
                 // Recent cloud files load only when the access rights list at least one app.
-                var cloudLocations = userAccess.AccessRights.GetApps();
-                if (cloudLocations.Any())
+                var cloudLocations = userAccess?.AccessRights?.GetApps();
+                if (cloudLocations != null && cloudLocations.Any())
                     LoadCloudRecentFiles(cloudLocations);
             }
         }
