@@ -313,9 +313,9 @@ namespace TORVOVO.ManageFiles.App
             try
             {
 
-                 // The returned task is not awaited, so failures raised inside it do not reach
-                 // this catch; only synchronous exceptions are logged and rethrown.
-                 LabelClient.SoftDeleteAsync(UserProfile.Email, fileMetadata.LabelId);
+                 // The returned task is waited on, so failures raised inside it reach this
+                 // catch and are logged and rethrown.
+                 LabelClient.SoftDeleteAsync(UserProfile.Email, fileMetadata.LabelId).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -534,8 +534,9 @@ namespace TORVOVO.ManageFiles.App
             }
 
 
-            // Job metadata is appended on every call and never cleared here, so repeated loads add
+            // Job metadata is reloaded on every call, so the list is cleared first to avoid adding
             // the same jobs again.
+            _jobFileEntries.Clear();
             foreach (var jobs in _fileMetadataManager.JobMetadataList)
             {
                 _jobFileEntries.Add(jobs);
@@ -578,6 +579,7 @@ namespace TORVOVO.ManageFiles.App
                 }
             }
 
+            _jobFileEntries.Clear();
             foreach (var jobs in _fileMetadataManager.JobMetadataList)
             {
                 _jobFileEntries.Add(jobs);
