@@ -180,6 +180,10 @@ namespace PrintEngine.LabelEditor
             {
                 // Each child gets its own removal event, because AddContentShapes added each one
                 // to the label as a separate visual.
+                if (shape is GridShape)
+                {
+                    shape.ShapeRemovingFromLabel();
+                }
                 RaiseEvent(new RoutedEventArgs(VisualRemovingFromLabelEvent, shape));
             }
         }
