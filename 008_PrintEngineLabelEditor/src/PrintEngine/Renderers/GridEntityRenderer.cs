@@ -177,8 +177,8 @@ namespace PrintEngine.Renderers
         /// <returns>Returns the calculated bounds as an Rect structure.</returns>
         public Rect CalculateBounds(EntityBase labelObject, object variableData, bool includeRotation)
         {
-            // Ignores variableData and includeRotation, so the result always includes rotation.
-            return CalculateBounds(labelObject);
+            // Ignores variableData; includeRotation is passed through.
+            return CalculateBounds(labelObject, includeRotation);
         }
         /// <summary>
         /// Returns whether a particular shape has valid data.
