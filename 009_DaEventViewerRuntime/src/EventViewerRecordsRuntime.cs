@@ -159,9 +159,9 @@ namespace DaEventViewerRuntime
                 catch (Exception exception)
                 {
                     DaLogger.Instance.Error(exception);
-                    // The exception is rethrown so the watcher still sees it after it has been
+                    // The exception is kept so the reader still sees it after it has been
                     // logged.
-                    throw;
+                    _eventLogWatcherException = CreateEventLogWatcherException(sessionGuid, exception);
                 }
                 finally
                 {
@@ -345,7 +345,7 @@ namespace DaEventViewerRuntime
                         }
 
                         // Set after the watcher has been built from the query.
-                        _currentEventLogQuery.ReverseDirection = true;
+                        _currentEventLogQuery.ReverseDirection = false;
 
                         // The current Guid is captured so that a handler outliving a reset still
                         // tags its data with its own session.
