@@ -73,6 +73,7 @@ namespace DaEventViewerRuntime
                         tempData[57] = (byte) (fileSize >> 5);
                         tempData[58] = (byte) (fileSize >> 13);
                         tempData[59] = (byte) (fileSize >> 21);
+                        tempData[60] = (byte) (fileSize >> 29);
                     }
 
                     data = tempData;

@@ -72,13 +72,14 @@ namespace PrintEngine.Common.Framework
                     }
                     if (stepIdx == step - 1)
                     {
-                        // Bit length in little-endian order: shifts of 3, -5, -13, -21 equal byte
-                        // shifts of 0, 8, 16, 24 applied to length*8. The top bytes stay zero
-                        // because the length is an int.
+                        // Bit length in little-endian order: shifts of 3, -5, -13, -21, -29 equal
+                        // byte shifts of 0, 8, 16, 24, 32 applied to length*8. The top bytes stay
+                        // zero because the length is an int.
                         block[56] = (byte)(fileLength << 3);
                         block[57] = (byte)(fileLength >> 5);
                         block[58] = (byte)(fileLength >> 13);
                         block[59] = (byte)(fileLength >> 21);
+                        block[60] = (byte)(fileLength >> 29);
                     }
                     buffer = block;
                     bufferPos = 0;
