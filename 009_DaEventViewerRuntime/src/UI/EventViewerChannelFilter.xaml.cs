@@ -193,6 +193,7 @@ namespace DaEventViewerRuntime.UI
             }
 
             uint[] unknownChannelsToShow = ChannelFilterInformation.ChannelsToShow;
+            _allFilterChoice.IsChecked = AllChannelsAreSelected();
 
             if (AllChannelsAreSelected())
             {
@@ -277,8 +278,8 @@ namespace DaEventViewerRuntime.UI
                 }
             }
             
-            // The All mark is toggled independently, so it can disagree with the button text after
-            // single-channel clicks.
+            // The All mark is toggled here, and the update below sets it to match the actual
+            // selection.
             _allFilterChoice.IsChecked = !_allFilterChoice.IsChecked;
             UpdateChannelsToShowMenuItems(false);
         }
