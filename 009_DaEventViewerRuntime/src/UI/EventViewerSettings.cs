@@ -219,14 +219,14 @@ namespace DaEventViewerRuntime.UI
 
         /// <summary>
         /// The CLR wrapper is typed string while the registered property type is the
-        /// ApplicationStartupBehavior enum, so these casts and assignments go through that
-        /// mismatch.
+        /// ApplicationStartupBehavior enum, so the getter and setter convert between the enum
+        /// value and its name.
         /// </summary>
         public string ApplicationStartupBehavior
         {
-            get => (string)GetValue(ApplicationStartupBehaviorProperty);
+            get => GetValue(ApplicationStartupBehaviorProperty).ToString();
 
-            set => SetValue(ApplicationStartupBehaviorProperty, value);
+            set => SetValue(ApplicationStartupBehaviorProperty, Enum.Parse(typeof(DaEventViewerRuntime.UI.ApplicationStartupBehavior), value));
         }
 
         public EventViewerAboutViewModel AboutViewModel
