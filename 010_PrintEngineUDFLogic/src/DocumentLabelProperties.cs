@@ -5,6 +5,7 @@ using System.Xml;
 using System.Xml.XPath;
 using System.Windows;
 using System.IO;
+using System.Globalization;
 
 namespace PrintEngine.UDF.Logic
 {
@@ -93,10 +94,10 @@ namespace PrintEngine.UDF.Logic
 
                                 string value = childNav.GetAttribute("FontSize", string.Empty);
                                 // double.Parse uses the current culture, the same one ToXmlString
-                                // writes with. A string saved under a culture that uses "," as the
-                                // decimal separator may fail or misread under another culture,
-                                // e.g. "10,5" read where "." is the separator.
-                                props.FontSize = double.Parse(value);
+                                // writes with. Group separators are not accepted, so a string saved
+                                // under a culture that uses "," as the decimal separator fails under
+                                // another culture, e.g. "10,5" read where "." is the separator.
+                                props.FontSize = double.Parse(value, NumberStyles.Float);
 
                                 value = childNav.GetAttribute("IsAutoFit", string.Empty);
                                 // A missing attribute comes back as an empty string, which makes
@@ -110,7 +111,7 @@ namespace PrintEngine.UDF.Logic
                                 props.LineCount = int.Parse(value);
 
                                 value = childNav.GetAttribute("Rotation", string.Empty);
-                                props.Rotation = double.Parse(value);
+                                props.Rotation = double.Parse(value, NumberStyles.Float);
 
                                 value = childNav.GetAttribute("SideIndex", string.Empty);
                                 props.SideIndex = int.Parse(value);
