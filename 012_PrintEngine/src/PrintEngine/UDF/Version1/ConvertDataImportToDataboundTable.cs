@@ -36,9 +36,13 @@ namespace PrintEngine.UDF.Version1
                 {
                     //  we don't need a field to add but we want to check if we have already added the fieldname.
                     scheme = DataImportSchemes[dataProvider];
-                    // A column is appended to the shared scheme for this field even if an earlier
-                    // entity already added the same field.
-                    AddFieldToDataImportScheme(dataItem, scheme, out field);
+                    // A column is appended to the shared scheme only if no earlier entity already
+                    // added the same field.
+                    string existingField = dataItem is IDelimitedFileDataItem ? ((IDelimitedFileDataItem)dataItem).Field : dataItem is IDatabaseDataItem ? ((IDatabaseDataItem)dataItem).Field : null;
+                    if (existingField != null && scheme.SelectedTable.Columns.Cast<ColumnInfo>().Any(c => c.ColumnName == existingField))
+                        field = existingField;
+                    else
+                        AddFieldToDataImportScheme(dataItem, scheme, out field);
                 }
                 else
                 {
@@ -88,7 +92,8 @@ namespace PrintEngine.UDF.Version1
 
                 // Min throws when the entity has no label data and the column is still empty.
                 scheme.StartLabelNumber = databoundColumn.LabelNumbers.Min();
-                region.DataboundTables.Add(databoundTable);
+                if (region.DataboundTables.FindDataboundTableBySchemeID(scheme.SchemeId) == null)
+                    region.DataboundTables.Add(databoundTable);
                 entity.DataboundColumnID = databoundColumn.ColumnId;
                 entity.Name = field;
 
