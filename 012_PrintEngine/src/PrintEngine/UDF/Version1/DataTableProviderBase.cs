@@ -317,6 +317,8 @@ namespace PrintEngine.UDF.Version1
 				clone.DataQuery = DataQuery.Clone() as QueryDefinition;
 
 			clone.m_dependentDataEntities = this.m_dependentDataEntities.Clone();
+			clone.m_duplicateSide = this.m_duplicateSide;
+			clone.ProcessFrequency = this.ProcessFrequency;
 			clone.m_labelStep = this.m_labelStep;
 			clone.m_verticalLabelsDown = this.m_verticalLabelsDown;
 			clone.m_isDistinctData = this.m_isDistinctData;
