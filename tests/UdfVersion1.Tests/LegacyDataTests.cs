@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using PrintEngine.UDF.LegacyData;
+using PrintEngine.UDF.Version1;
+using PrintEngine.UDF.Version1.Subsystems.ParserDateTime;
 using PrintEngine.UDF.LinkedData.SchemeObjects;
 using Xunit;
 
@@ -28,6 +30,19 @@ namespace UdfVersion1.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void StoredDateFormatReadsBack()
+        {
+            var stored = new DateTimeExpression();
+            stored.Tokens.Add(new CommandToken { IsNumeric = true });
+            stored.Tokens.Add(new LiteralToken());
+
+            DateTimeExpression read;
+            Assert.True(DateTimeExpressionExtensions.TryParseSerializedFormatForDataImport(stored.GetSerializedFormatStringForDataImport(), out read));
+            Assert.True(((CommandToken)read.Tokens[0]).IsNumeric);
+            Assert.IsType<LiteralToken>(read.Tokens[1]);
         }
     }
 }

@@ -204,11 +204,12 @@ namespace PrintEngine.UDF.Version1
 				throw new SerializationException("Unexpected type in date/time format: " + typeName);
 			}
 
-			// Other types must be enums, primitives or value types from the core library; anything
-			// else is refused.
+			// Other types must be this namespace's expression and token types, enums, primitives or
+			// value types from the core library; anything else is refused.
 			Type type = Type.GetType(typeName + ", " + assemblyName, false);
 			if (type != null &&
-				(type.IsEnum || type.IsPrimitive || (type.IsValueType && type.Assembly == typeof(object).Assembly)))
+				(type == typeof(DateTimeExpression) || typeof(DateTimeToken).IsAssignableFrom(type) ||
+				type.IsEnum || type.IsPrimitive || (type.IsValueType && type.Assembly == typeof(object).Assembly)))
 			{
 				return type;
 			}
