@@ -29,9 +29,18 @@ namespace PrintEngine.UDF.Version1.Extensions
                     var spanRuns = s.Inlines.BreakIntoRuns();
                     foreach (var sr in spanRuns)
                     {
-                        // Child runs take on the span's text decorations, since the span that held
-                        // them is discarded.
-                        sr.SetValue(Inline.TextDecorationsProperty, s.TextDecorations);
+                        // Child runs take on the span's text decorations, in addition to their own,
+                        // since the span that held them is discarded.
+                        if (sr.TextDecorations == null || sr.TextDecorations.Count == 0)
+                        {
+                            sr.SetValue(Inline.TextDecorationsProperty, s.TextDecorations);
+                        }
+                        else if (s.TextDecorations != null && s.TextDecorations.Count > 0)
+                        {
+                            var merged = new TextDecorationCollection(s.TextDecorations);
+                            merged.Add(sr.TextDecorations);
+                            sr.SetValue(Inline.TextDecorationsProperty, merged);
+                        }
                     }
                     documentRuns.AddRange(spanRuns);
                 }
