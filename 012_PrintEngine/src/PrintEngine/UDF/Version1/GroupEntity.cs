@@ -40,10 +40,9 @@ namespace PrintEngine.UDF.Version1
 			}
 			set
 			{
-				// The offset is taken from the base position even in child-dependent mode, and
-				// every child is moved by it.
-				double deltaX = value.X - base.Position.X;
-				double deltaY = value.Y - base.Position.Y;
+				// The offset is taken from the current position, and every child is moved by it.
+				double deltaX = value.X - Position.X;
+				double deltaY = value.Y - Position.Y;
 
 				m_InternalEntityList.ForEach(lamItem => lamItem.Position = new Point(lamItem.Position.X + deltaX, lamItem.Position.Y + deltaY));
 
