@@ -293,7 +293,7 @@ namespace PrintEngine.UDF
             if (direction == LabelProcessingDirection.Vertical)
             {
                 // Get the start row and starting column
-                var startingCol = startingLabelNbr % (region.PageProperties.HorizontalQty * overrideVerticalLabelsPerPage);
+                var startingCol = startingLabelNbr % (region.PageProperties.HorizontalQty * (overrideVerticalLabelsPerPage > 1 ? overrideVerticalLabelsPerPage : region.PageProperties.VerticalQty));
 
                 // retrieve the number of rows multiplying it by the new label count
                 var adjustment = GetNormalizedLabelNumber(region, direction, startLabelPos, startingCol, overrideVerticalLabelsPerPage, 0);

@@ -193,7 +193,7 @@ namespace PrintEngine.UDF.Version1
         {
             if (direction == LabelProcessingDirection.Vertical)
             {
-                int newStartingLabelNbr = startingLabelNbr  % (region.PageProperties.HorizontalQty * overrideVerticalLabelsPerPage);
+                int newStartingLabelNbr = startingLabelNbr  % (region.PageProperties.HorizontalQty * (overrideVerticalLabelsPerPage > 1 ? overrideVerticalLabelsPerPage : region.PageProperties.VerticalQty));
                 int normalizedLabelNumber = GetNormalizedLabelNumber(region, direction, startLabelPos, newStartingLabelNbr, overrideVerticalLabelsPerPage, 0);
                 return (normalizedLabelNumber / region.PageProperties.HorizontalQty);
             }
