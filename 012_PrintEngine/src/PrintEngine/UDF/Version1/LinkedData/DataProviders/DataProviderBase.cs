@@ -69,7 +69,7 @@ namespace PrintEngine.UDF.Version1.LinkedData.DataProviders {
         public virtual void RefreshDataBoundTable(DataboundTable table, DataTable dataToRefresh)
         {
             // Samples are taken before the table is cleared, so new rows keep the existing
-            // formatting; this needs at least one row, because an empty table makes Rows[0] throw.
+            // formatting; an empty table gives no samples.
             var boundValueSamples = GetBoundValuesSamples(table);
             DataBoundTable = table;
             // Clearing happens before the null-scheme check, so a table without a scheme is left
@@ -84,8 +84,10 @@ namespace PrintEngine.UDF.Version1.LinkedData.DataProviders {
         private static Dictionary<string, RichTextDocument> GetBoundValuesSamples(DataboundTable dataBoundTable)
         {
             // Only the first row's documents are used as formatting templates.
-            var row = dataBoundTable.Table.Rows[0];
             var boundValueSamples = new Dictionary<string, RichTextDocument>();
+            if (dataBoundTable.Table.Rows.Count == 0)
+                return boundValueSamples;
+            var row = dataBoundTable.Table.Rows[0];
             foreach (DataColumn column in dataBoundTable.Table.Columns)
             {
                 if (column.DataType != typeof(RichTextDocument))
