@@ -194,9 +194,9 @@ namespace PrintEngine.UDF.Version1 {
             queryDefinitionCopy.IsDistinct = IsDistinct;
             queryDefinitionCopy.QueryNotation = QueryNotation;
             if (FilterCriteria != null)
-                queryDefinitionCopy.FilterCriteria = FilterCriteria;
+                queryDefinitionCopy.FilterCriteria = FilterCriteria.Select(item => (FilterCriteria)item.Clone()).ToList();
             if (SortCriteria != null)
-                queryDefinitionCopy.SortCriteria = SortCriteria;
+                queryDefinitionCopy.SortCriteria = SortCriteria.Select(item => (SortCriteria)item.Clone()).ToList();
             return queryDefinitionCopy;
         }
 
