@@ -118,5 +118,21 @@ namespace GS1.Tests
             Assert.Equal("11001231", result.Data);
             Assert.Contains(result.Errors, e => e.ErrorCode == Gs1ElementValidationErrorCode.LengthTooShort);
         }
+
+        [Fact]
+        public void BuildString_DataBarExpanded_SeparatesVariableFieldsAndRoundTrips()
+        {
+            var service = new Gs1BuilderService();
+            var elements = new List<Gs1ElementStringData>
+            {
+                new Gs1ElementStringData(Ai("10"), "LOT-A"),
+                new Gs1ElementStringData(Ai("21"), "SN001"),
+            };
+
+            var result = service.BuildString(elements, Gs1BarcodeType.Gs1DataBarExpanded, Gs1StringBuildMode.BarcodeData);
+
+            Assert.Equal("10LOT-A" + Gs + "21SN001", result.Data);
+            Assert.Equal(new[] { "10=LOT-A", "21=SN001" }, Pairs(service.ParseString(result.Data)));
+        }
     }
 }

@@ -662,11 +662,9 @@ namespace Syranex.GS1.Services
                 // Insert GS separator after variable-length element strings (except in GS1 DataBar)
                 if (i < elementStrings.Count - 1 && es.IsVariableLength)
                 {
-                    // This branch is reached for DataBar Expanded only; plain DataBar returns
-                    // earlier in BuildString. Both are excluded, so DataBar Expanded output never
-                    // contains a group separator.
-                    if (barcodeType != Gs1BarcodeType.Gs1DataBar &&
-                        barcodeType != Gs1BarcodeType.Gs1DataBarExpanded)
+                    // Plain DataBar returns earlier in BuildString and never carries a group
+                    // separator; DataBar Expanded uses one like the other symbologies.
+                    if (barcodeType != Gs1BarcodeType.Gs1DataBar)
                     {
                         sb.Append(GroupSeparator);
                     }
