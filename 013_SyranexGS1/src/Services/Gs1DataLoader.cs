@@ -252,7 +252,7 @@ namespace Syranex.GS1.Services
                     // exception reaches the caller.
                     var satelliteAssembly = _gs1Assembly.GetSatelliteAssembly(bestCulture);
                     // ResourceManager looks for "ClassName.cultureName.resources"
-                    var resourceStreamName = $"Syranex.GS1.Resources.Gs1AiDescriptions.resources";
+                    var resourceStreamName = $"Syranex.GS1.Resources.Gs1AiDescriptions.{bestCulture.Name}.resources";
                     // The stream is disposed when this block ends, after the ResourceSet has been
                     // built from it.
                     using (var resourceStream = satelliteAssembly.GetManifestResourceStream(resourceStreamName))
