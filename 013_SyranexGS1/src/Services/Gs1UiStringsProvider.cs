@@ -106,7 +106,7 @@ namespace Syranex.GS1.Services
                     // Only missing or unloadable assembly errors are swallowed; any other
                     // exception propagates and leaves no cache entry.
                     var satellite = _assembly.GetSatelliteAssembly(culture);
-                    using (var stream = satellite.GetManifestResourceStream(ResourceBaseName + ".resources"))
+                    using (var stream = satellite.GetManifestResourceStream(ResourceBaseName + "." + culture.Name + ".resources"))
                     {
                         if (stream != null)
                         {
