@@ -10,13 +10,13 @@ namespace TORVOVO.Enterprise.Client {
     #region Map to gateway objects
 
     /// <summary>
-    /// Converts by member name, then casts by number, parsing against the local enum type. Both
-    /// enums must match in names and in numeric values.
+    /// Converts by member name, parsing against the gateway enum type, so both enums must keep
+    /// identical member names.
     /// </summary>
     internal static Syranex.Enterprise.Gateway.Contracts.LabelAction MapToLabelAction(
       this TORVOVO.Enterprise.Contracts.LabelAction localObj) {
       return (Syranex.Enterprise.Gateway.Contracts.LabelAction)Enum.Parse(
-            enumType: typeof(TORVOVO.Enterprise.Contracts.LabelAction),
+            enumType: typeof(Syranex.Enterprise.Gateway.Contracts.LabelAction),
             value: localObj.ToString(), ignoreCase: false);
     }
 

@@ -165,20 +165,20 @@ namespace TORVOVO.Enterprise.Client {
       return new TORVOVO.Enterprise.Contracts.LabelHistoryItem {
         Version = remoteObj.Version,
         Action = (TORVOVO.Enterprise.Contracts.LabelAction)Enum.Parse(
-            enumType: typeof(Syranex.Enterprise.Gateway.Contracts.LabelAction),
+            enumType: typeof(TORVOVO.Enterprise.Contracts.LabelAction),
             value: remoteObj.Action.ToString(), ignoreCase: false),
         Metadata = remoteObj.LabelData?.MapToLabelMetadata()
       };
     }
 
     /// <summary>
-    /// Same name-then-value conversion as in MapToLabelHistoryItem. A gateway member with no
+    /// Same name-based conversion as in MapToLabelHistoryItem. A gateway member with no
     /// counterpart of the same name makes Enum.Parse throw ArgumentException.
     /// </summary>
     internal static TORVOVO.Enterprise.Contracts.LabelAction MapToLabelAction(
       this Syranex.Enterprise.Gateway.Contracts.LabelAction remoteObj) {
       return (TORVOVO.Enterprise.Contracts.LabelAction)Enum.Parse(
-            enumType: typeof(Syranex.Enterprise.Gateway.Contracts.LabelAction),
+            enumType: typeof(TORVOVO.Enterprise.Contracts.LabelAction),
             value: remoteObj.ToString(), ignoreCase: false);
     }
 
