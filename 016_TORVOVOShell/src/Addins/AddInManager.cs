@@ -196,6 +196,7 @@ namespace TORVOVO.Shell.Addins
                         {
                             var applicationContainer = new ApplicationContainer(appInfo);
                             currentApps.RemoveAll(x => x.Id == app.Id);
+                            _allAppGroups.ForEach(g => g.Extensions.RemoveAll(e => e.Id == app.Id));
                             currentApps.Add(applicationContainer);
                             AddApplicationToGroup(applicationContainer);
                             exists = true;
@@ -842,7 +843,10 @@ namespace TORVOVO.Shell.Addins
             }
             UpdateParentApplicationInformation(addinName, previousAppInfo);            
             ApplicationGroup applicationGroup = GetApplicationGroupByName(addinName, previousAppInfo);
-            applicationGroup.ActiveAppId = addinName;
+            if (applicationGroup != null)
+            {
+                applicationGroup.ActiveAppId = addinName;
+            }
         }
 
         /// <summary>
@@ -905,7 +909,7 @@ namespace TORVOVO.Shell.Addins
                 }
                 // Coming from an extension, every other extension bound to this group's main app
                 // is unbound, so only the app being opened keeps the link.
-                if (previousAppInfo.ApplicationType == "Extension")
+                if (previousAppInfo.ApplicationType == "Extension" && group != null)
                 {
                     foreach (var ext in group.Extensions)
                     {
@@ -1190,13 +1194,16 @@ namespace TORVOVO.Shell.Addins
             // leave it set.
             ForceCloseApplications = true;
 
-            group.MainApplication.ApplicationProxy.Application.Close();
-            var controller1 = AddInController.GetAddInController(@group.MainApplication.ApplicationProxy.Application);
+            if (group.MainApplication != null && group.MainApplication.IsLoaded)
+            {
+                group.MainApplication.ApplicationProxy.Application.Close();
+                var controller1 = AddInController.GetAddInController(@group.MainApplication.ApplicationProxy.Application);
 
-            controller1.Shutdown();
+                controller1.Shutdown();
 
-            var appContainer1 = _allApps.Single(a => a.Id == @group.MainApplication.ApplicationProxy.ApplicationName);
-            appContainer1.ApplicationProxy = null;
+                var appContainer1 = _allApps.Single(a => a.Id == @group.MainApplication.ApplicationProxy.ApplicationName);
+                appContainer1.ApplicationProxy = null;
+            }
 
             group.ActiveAppId = null;
 
@@ -1232,7 +1239,7 @@ namespace TORVOVO.Shell.Addins
                 }
                 
                 a = this.GetApplicationProxy(appGroupActiveAppId, false);
-                if (a == null)
+                if (a == null && this.GetApplicationGroupByExtensibility(applicationName).MainApplication != null)
                 {
                     appGroupActiveAppId = this.GetApplicationGroupByExtensibility(applicationName).MainApplication.Id;
                     if (CanGetProxyFromOtherAppFunc != null && !CanGetProxyFromOtherAppFunc.Invoke(appGroupActiveAppId))
