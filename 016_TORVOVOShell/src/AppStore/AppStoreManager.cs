@@ -629,7 +629,10 @@ namespace TORVOVO.Shell.AppStore
                         // Recursion passes isUseCache false so the next call takes the server
                         // branch whenever the app store is enabled. The nested lock is allowed
                         // because Monitor locks are re-entrant on the same thread.
-                        products = GetAllAppInfo(appStoreCacheGuid, localCacheGuid, false);
+                        if (isUseCache)
+                        {
+                            products = GetAllAppInfo(appStoreCacheGuid, localCacheGuid, false);
+                        }
                     }
                 }
             }
