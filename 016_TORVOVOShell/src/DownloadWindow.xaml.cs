@@ -300,6 +300,11 @@ namespace TORVOVO.Shell
                     throw e.Error;
                 }
 
+                if (e.Cancelled)
+                {
+                    return;
+                }
+
                 using (Stream stream = new MemoryStream(e.Result))
                 {
                     IEnumerable<byte[]> streamsRawData = (IEnumerable<byte[]>)new DataContractSerializer(typeof(IEnumerable<byte[]>)).ReadObject(stream);
