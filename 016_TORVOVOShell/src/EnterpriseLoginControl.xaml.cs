@@ -259,7 +259,7 @@ namespace TORVOVO.Shell
                                                             logger);
           
           // Make the client accessible through the service locator.
-          (BWServiceLocator.Current as NinjectServiceLocator).Kernel.Bind<IEnterpriseUserAccessClient>().ToConstant(_accessClient);
+          (BWServiceLocator.Current as NinjectServiceLocator).Kernel.Rebind<IEnterpriseUserAccessClient>().ToConstant(_accessClient);
 
           _accessClient.DeleteUserByEmail(App.Instance.UserAccountManager.Email);
           userProfile = await _accessClient.GetUserByEmailAsync(App.Instance.UserAccountManager.Email, true);
