@@ -161,7 +161,7 @@ namespace TORVOVO.Shell.FileManagement
                     else
                     {
                         var headerData = new Dictionary<string, string>();
-                        using (FileStream fs = new FileStream(filePath, FileMode.Open))
+                        using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                         {
                             var udfSerializer = new UdfSerializer();
                             fs.Seek(0, SeekOrigin.Begin);
@@ -383,10 +383,10 @@ namespace TORVOVO.Shell.FileManagement
 
             if (fileInfo.Extension.ToLower() == _jobExtension)
             {
-                ZipEntry ze = new ZipFile(filePath)[_jobMetadataFile];
-
+                using (ZipFile zip = new ZipFile(filePath))
                 using (MemoryStream ms = new MemoryStream())
                 {
+                    ZipEntry ze = zip[_jobMetadataFile];
                     ze.Extract(ms);
 
                     ms.Position = 0;
