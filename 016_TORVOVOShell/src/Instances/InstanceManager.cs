@@ -323,7 +323,7 @@ namespace TORVOVO.Shell.Instances
             {
                 if (ComponentDispatcher.IsThreadModal)
                 {
-                    return;
+                    throw new FaultException("A modal dialog is open; the package cannot be installed now.");
                 }
 
                 TORVOVO.Shell.Packs.PackManager packManager = BWServiceLocator.Current.GetInstance<TORVOVO.Shell.Packs.PackManager>();
