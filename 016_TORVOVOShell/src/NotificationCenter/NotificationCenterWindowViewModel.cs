@@ -36,9 +36,11 @@ namespace TORVOVO.Shell.NotificationCenter
             set
             {
                 SetProperty(ref _currentNotification, value);
-                // Every assignment tracks a view event using the element's Uid, and dereferences
-                // the value, so null or an empty notice list throws here.
-                _analyticService.TrackEvent("Notification_Viewed", _currentNotification.Uid);
+                // Every non-null assignment tracks a view event using the element's Uid.
+                if (_currentNotification != null)
+                {
+                    _analyticService.TrackEvent("Notification_Viewed", _currentNotification.Uid);
+                }
             }
         }
 
