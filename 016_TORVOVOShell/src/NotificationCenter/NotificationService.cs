@@ -277,6 +277,12 @@ namespace TORVOVO.Shell.NotificationCenter
                     var client = new HttpClient();
                     var uriBuilder = new UriBuilder(notification.XamlFileUrl);
                     var uri = uriBuilder.ToString();
+                    if (!Uri.TryCreate(uri, UriKind.Absolute, out var xamlUri) ||
+                        !xamlUri.AbsoluteUri.StartsWith(VelmenixNotificationsBlobEndPoint, StringComparison.OrdinalIgnoreCase))
+                    {
+                        Log.Warn("Notification XAML location is outside the notifications storage endpoint; skipping: " + notification.Name);
+                        return null;
+                    }
                     using (var stream = await (await client.GetAsync(uri)).Content.ReadAsStreamAsync())
                     {
                         notificationUIElement = (System.Windows.UIElement)XamlReader.Load(stream, parseContext);
