@@ -58,11 +58,10 @@ namespace TORVOVO.Shell.Services.Host
             IdentityToken = auth.IdentityToken;
             AccessToken = auth.AccessToken;
 
-            // Outside a debugger, expiry is 90000 s earlier than the server's ExpiresIn, e.g.
-            // ExpiresIn 93600 gives one hour; when ExpiresIn is 90000 or less the token is already
-            // expired. Under a debugger, expiry is a fixed 90000 s (25 h).
+            // Outside a debugger, expiry follows the server's ExpiresIn.
+            // Under a debugger, expiry is a fixed 90000 s (25 h).
             if (!Debugger.IsAttached)
-                TokenExpiryUtc = DateTime.UtcNow.AddSeconds(auth.ExpiresIn - DebugTokenExpirySecs);
+                TokenExpiryUtc = DateTime.UtcNow.AddSeconds(auth.ExpiresIn);
             else
                 TokenExpiryUtc = DateTime.UtcNow.AddSeconds(DebugTokenExpirySecs);
         }
