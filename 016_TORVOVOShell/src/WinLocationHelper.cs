@@ -79,7 +79,10 @@ namespace TORVOVO.Shell
         /// <returns>True if us region, false if not.</returns>
         public static bool IsUSRegion()
         {
-            return GetGeoFriendlyName() == US;
+            var iso2 = new StringBuilder(50);
+            GetGeoInfo(GetUserGeoID(GEOCLASS_NATION), GEO_ISO2, iso2, iso2.Capacity, 0);
+
+            return iso2.ToString() == "US";
         }
 
         /// <summary><para>Gets the current location async.</para></summary>
