@@ -43,13 +43,15 @@ namespace mshtml
     /// The Guid must match the native COM interface, or casting the browser's document object to
     /// this type fails. ComImport with TypeIdentifier lets this local declaration stand in as the
     /// equivalent of the interop type. Declaration order sets the vtable slots used for early-bound
-    /// calls, so members must not be reordered or inserted between.
+    /// calls, so members must not be reordered; a _VtblGap member holds the slots of the native
+    /// members not declared here.
     /// </summary>
     [Guid("3050F485-98B5-11CF-BB82-00AA00BDCE0B")]
     [ComImport]
     [TypeIdentifier]
     public interface IHTMLDocument3
     {
+        void _VtblGap1_39();
         //
         // Summary:
         //     Retrieves the element object that has a specified ID.
@@ -94,6 +96,7 @@ namespace mshtml
     [TypeIdentifier]
     public interface IHTMLElement
     {
+        void _VtblGap1_1();
         //
         // Summary:
         //     Retrieves the value of a given attribute.
