@@ -111,7 +111,16 @@ namespace SolriVia
                 }
                 else if (isInputDataFilePath)
                 {
-                    return ProcessWatchFolderData(incomingItem, inputDataPath, reprintGuid, reprintCode, counterDictionary, labelCountColumnNameCache, printerColumnNameCache, templateColumnNameCache);
+                    try
+                    {
+                        return ProcessWatchFolderData(incomingItem, inputDataPath, reprintGuid, reprintCode, counterDictionary, labelCountColumnNameCache, printerColumnNameCache, templateColumnNameCache);
+                    }
+                    finally
+                    {
+                        _labelCountColumnName = labelCountColumnNameCache;
+                        _printerColumnName = printerColumnNameCache;
+                        _templateColumnName = templateColumnNameCache;
+                    }
                 }
                 else if (isEplanData)
                 {
@@ -321,18 +330,19 @@ namespace SolriVia
 
                     DataTable childProcessedTable = CreateChildDataTable(table, _printerColumnName, printerName);
 
-                    csvPath = WriteToTempFileForDataProcessing(csvPath, childProcessedTable);
+                    string localizedCsvPath = String.Format(csvPath, iFileCounter++);
+                    localizedCsvPath = WriteToTempFileForDataProcessing(localizedCsvPath, childProcessedTable);
 
                     if (_shouldGenerateReprints)
                     {
-                        string writtenFile = File.ReadAllText(csvPath);
+                        string writtenFile = File.ReadAllText(localizedCsvPath);
                         temporaryFilesForReprintPurposes.Add(writtenFile);
                     }
 
                     WorkItem childWorkItem = CreateChildWorkItem(
                       printerName,
                       incomingItem,
-                      csvPath,
+                      localizedCsvPath,
                       reprintGuid,
                       reprintIndex,
                       reprintCode

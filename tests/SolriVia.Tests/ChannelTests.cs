@@ -265,5 +265,39 @@ namespace SolriVia.Tests
                 step.CleanupAfterRun();
             }
         }
+
+        [Fact]
+        public void ApplyControlVariables_WithATemplateColumn_GivesEachPrinterItsOwnRows()
+        {
+            string root = NewFolder();
+            var config = PrintConfig(3103, root);
+            config.ShouldGenerateReprints = false;
+            config.TemplateColumnName = "Template";
+            Directory.CreateDirectory(config.InternalWorkFolderPath);
+            var input = new WorkQueue();
+            var output = new WorkQueue();
+            var apply = new ApplyControlVariablesStep("ApplyControlVariables", input, output);
+            apply.Init(config);
+            string csv = Path.Combine(root, "parts.csv");
+            // Empty template cells take the channel's template.
+            File.WriteAllText(csv, "Part,Printer,Copies,Template\r\nA,P1,1,\r\nB,P2,1,\r\nC,P1,1,\r\n");
+            var item = new WorkItem();
+            item.SetField("InputDataFilePath", csv);
+            input.Put(item);
+            var cts = new CancellationTokenSource();
+            try
+            {
+                apply.RunAsync(cts.Token);
+
+                Assert.True(WaitFor(() => output.Count == 2));
+                var children = new[] { output.Get(), output.Get() }.OrderBy(w => w.GetField<string>("ChildWorkItemPrinterName")).ToArray();
+                Assert.Equal(new[] { "A", "C" }, File.ReadAllLines(children[0].GetField<string>("InputDataFilePath")).Skip(1).Select(r => r.Split(',')[0]));
+                Assert.Equal(new[] { "B" }, File.ReadAllLines(children[1].GetField<string>("InputDataFilePath")).Skip(1).Select(r => r.Split(',')[0]));
+            }
+            finally
+            {
+                cts.Cancel();
+            }
+        }
     }
 }
