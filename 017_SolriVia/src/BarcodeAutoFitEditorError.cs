@@ -164,7 +164,7 @@ namespace SolriVia
             }
             else if(bounds.Top<zoneBounds.Top && bounds.Height<zoneBounds.Height)
             {
-              var diff=bounds.Top+zoneBounds.Top;
+              var diff=bounds.Top-zoneBounds.Top;
               if(diff<=0)
                 diff*=-1;
               barcode.Position=new Point(barcode.Position.X,barcode.Position.Y+diff.DotsToInches());
@@ -173,7 +173,7 @@ namespace SolriVia
             else if(bounds.Top<zoneBounds.Top && bounds.Height>zoneBounds.Height)
             {
               barcode.Height=zoneBounds.Height.DotsToInches();
-              barcode.Position=new Point(barcode.Position.X, 0);
+              barcode.Position=new Point(barcode.Position.X, zoneBounds.TopLeft.Y.DotsToInches());
               bounds=renderer.CalculateBounds(barcode);
             }
           
@@ -186,7 +186,7 @@ namespace SolriVia
             }
             else if(bounds.Left<zoneBounds.Left && bounds.Width<zoneBounds.Width)
             {
-              var diff=bounds.Left+zoneBounds.Left;
+              var diff=bounds.Left-zoneBounds.Left;
               if(diff<=0)
                 diff*=-1;
               barcode.Position=new Point(barcode.Position.X+diff.DotsToInches(),barcode.Position.Y);

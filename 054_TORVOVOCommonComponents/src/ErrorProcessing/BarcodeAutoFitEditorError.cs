@@ -204,7 +204,7 @@ namespace TORVOVO.Common.Components.ErrorProcessing
                         {
                             // The sign is forced to positive so the barcode is always pushed
                             // downward into the zone.
-                            double moveToTop = barcodeBounds.Top + zoneBounds.Top;
+                            double moveToTop = barcodeBounds.Top - zoneBounds.Top;
                             if (moveToTop <= 0)
                                 moveToTop *= -1;
 
@@ -215,8 +215,7 @@ namespace TORVOVO.Common.Components.ErrorProcessing
                         else if (barcodeBounds.Top < zoneBounds.Top && barcodeBounds.Height > zoneBounds.Height)
                         {
                             barcode.Height = zoneBounds.Height.DotsToInches();
-                            // The Y position is set to 0, not to the zone top.
-                            barcode.Position = new Point(barcode.Position.X, 0);
+                            barcode.Position = new Point(barcode.Position.X, zoneBounds.TopLeft.Y.DotsToInches());
                             barcodeBounds = renderer.CalculateBounds(barcode);
                         }
 
@@ -230,7 +229,7 @@ namespace TORVOVO.Common.Components.ErrorProcessing
                         // Move an entity that is out of a zone print left
                         else if (barcodeBounds.Left < zoneBounds.Left && barcodeBounds.Width < zoneBounds.Width)
                         {
-                            double moveToLeft = barcodeBounds.Left + zoneBounds.Left;
+                            double moveToLeft = barcodeBounds.Left - zoneBounds.Left;
                             if (moveToLeft <= 0)
                                 moveToLeft *= -1;
                             
