@@ -64,6 +64,7 @@ namespace SolriVia
             };
 
             process.Start();
+            var outputTask = process.StandardOutput.ReadToEndAsync();
 
             // A converter still running after the timeout is killed. Its exit code is then
             // non-zero, so the input goes to the error folder.
@@ -72,9 +73,9 @@ namespace SolriVia
                 process.Kill();
             }
 
-            // Output is read only after the process exits. A converter that fills the redirected
-            // output pipe blocks until the timeout kills it.
-            string procOutput = process.StandardOutput.ReadToEnd();
+            // Output is read while the process runs, so a converter that fills the redirected
+            // output pipe does not block.
+            string procOutput = outputTask.Result;
 
             if (process.ExitCode == 0)
             {
