@@ -208,6 +208,13 @@ namespace SolriVia.Configuration
       return new XElement(this.Namespace.GetName("SuccessFolder"), (object) new XAttribute((XName) "path", (object) config.SuccessFolderPath));
     }
 
+    protected XElement WriteWorkFolder(ChannelConfig config)
+    {
+      if (string.IsNullOrWhiteSpace(config.InternalWorkFolderPath))
+        return (XElement) null;
+      return new XElement(this.Namespace.GetName("WorkFolder"), (object) new XAttribute((XName) "path", (object) config.InternalWorkFolderPath));
+    }
+
     protected static string ResolveFolderPath(string path, string parentPath)
     {
       path = !Path.IsPathRooted(path) ? Path.Combine(parentPath, path) : path;

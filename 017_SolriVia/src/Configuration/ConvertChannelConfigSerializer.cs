@@ -35,8 +35,7 @@ namespace SolriVia.Configuration
     public override XElement Serialize(ChannelConfig config)
     {
       ThrowIf.Argument.IsNull((object) config, nameof (config));
-      // The work folder is read but never written, so it is lost on a save and load round trip.
-      return this.WriteConfig(config, new Func<ChannelConfig, object>(this.WriteWatchFolder), new Func<ChannelConfig, object>(this.WriteErrorFolder), new Func<ChannelConfig, object>(this.WriteSuccessFolder), new Func<ChannelConfig, object>(this.WriteConverter));
+      return this.WriteConfig(config, new Func<ChannelConfig, object>(this.WriteWatchFolder), new Func<ChannelConfig, object>(this.WriteErrorFolder), new Func<ChannelConfig, object>(this.WriteSuccessFolder), new Func<ChannelConfig, object>(this.WriteWorkFolder), new Func<ChannelConfig, object>(this.WriteConverter));
     }
 
     private void ReadConverter(XElement element, ChannelConfig config)

@@ -65,6 +65,7 @@ namespace SolriVia.Configuration
                 WriteWatchFolder,
                 WriteErrorFolder,
                 WriteSuccessFolder,
+                WriteWorkFolder,
                 WriteDefaults,
                 WriteControlVariables,
                 WriteAdapterSettings,
