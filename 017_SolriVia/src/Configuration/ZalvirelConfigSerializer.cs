@@ -26,8 +26,8 @@ namespace SolriVia.Configuration
         {
             using (var stream = File.Open(configPath, FileMode.Open, FileAccess.Read))
             {
-                // The schema argument is not passed on, so this path never validates.
-                return Deserialize(stream);
+                // The schema argument is passed on, so this path validates when one is given.
+                return Deserialize(stream, schema);
             }
         }
 
@@ -46,7 +46,7 @@ namespace SolriVia.Configuration
             {
                 document = XDocument.Load(reader);
             }
-            return Deserialize(document);
+            return Deserialize(document, schema);
         }
 
         public ZalvirelConfig Deserialize(XDocument document, XmlSchema schema = null, bool upgradedCustomer = false)
