@@ -195,10 +195,10 @@ namespace SolriVia
                     var path = Path.Combine(commonDataFolderPath, counterScheme.SchemeId.ToString() + ApplicationConstants.COUNTER_FILE_NAME);
                     CounterInTemplateXML = new CounterInTemplateXML();
                     // The result is not checked. If loading fails, Counters stays empty and the
-                    // indexing below throws once the template has any counters.
+                    // loop below leaves the template values as they are.
                     CounterInTemplateXML.LoadFromFile(path);
                     // This is what resets the counters on the template
-                    for (int counterIndex = 0; counterIndex < counterDataAdapter.Counters.Count; counterIndex++)
+                    for (int counterIndex = 0; counterIndex < counterDataAdapter.Counters.Count && counterIndex < CounterInTemplateXML.UdfDataSchemeXML.Counters.Count; counterIndex++)
                     {
                         counterDataAdapter.Counters[counterIndex].CurrentValue = 
                             CounterInTemplateXML.UdfDataSchemeXML.Counters[counterIndex].CurrentValue;
@@ -235,12 +235,12 @@ namespace SolriVia
                 var sucess = counterInTemplateXML.LoadFromFile(path);
                 if(!sucess)
                 {
-                    // This returns rather than continuing, so a missing or unreadable file for one
-                    // scheme also skips every scheme after it.
-                    return;
+                    // A missing or unreadable file skips only this scheme; later schemes are
+                    // still restored.
+                    continue;
                 }
 
-                for (int counterIndex = 0; counterIndex < counterDataAdapter.Counters.Count; counterIndex++)
+                for (int counterIndex = 0; counterIndex < counterDataAdapter.Counters.Count && counterIndex < counterInTemplateXML.UdfDataSchemeXML.Counters.Count; counterIndex++)
                 {
                     counterDataAdapter.Counters[counterIndex].CurrentValue =
                         counterInTemplateXML.UdfDataSchemeXML.Counters[counterIndex].CurrentValue;

@@ -685,11 +685,10 @@ namespace SolriVia
                     return;
                 }
 
-                // Values from the file are copied by position. The file must hold at least as many
-                // counters as the adapter.
+                // Values from the file are copied by position, as far as the file holds counters.
                 if (!isReprint) // On reprint, do NOT reset counter values and leave them at where they are. 
                 {
-                    for (int i = 0; i < counterAdapter.Counters.Count; i++)
+                    for (int i = 0; i < counterAdapter.Counters.Count && i < this._counterInTemplate.UdfDataSchemeXML.Counters.Count; i++)
                     {
                         counterAdapter.Counters[i].CurrentValue =
                         this._counterInTemplate.UdfDataSchemeXML.Counters[i].CurrentValue;

@@ -236,9 +236,8 @@ namespace TORVOVO.Common.Components
                     counterInTemplateFileXML = new CounterInTemplateXML();
                     counterInTemplateFileXML.LoadFromFile(filePath);
 
-                    // Values are copied by position. The saved file must hold at least as many
-                    // counters as the adapter.
-                    for (int i = 0; i < dataAdapter.Counters.Count; i++)
+                    // Values are copied by position, as far as the saved file holds counters.
+                    for (int i = 0; i < dataAdapter.Counters.Count && i < counterInTemplateFileXML.UdfDataSchemeXML.Counters.Count; i++)
                     {
                         dataAdapter.Counters[i].CurrentValue = counterInTemplateFileXML.UdfDataSchemeXML.Counters[i].CurrentValue;
                     }
@@ -277,12 +276,11 @@ namespace TORVOVO.Common.Components
                 CounterInTemplateXML existingXML = new CounterInTemplateXML();
                 if (!existingXML.LoadFromFile(filePath))
                 {
-                    // A missing or unreadable file stops processing of all remaining schemes, not
-                    // just this one.
-                    return;
+                    // A missing or unreadable file skips only this scheme.
+                    continue;
                 }
 
-                for (int i = 0; i < dataAdapter.Counters.Count; i++)
+                for (int i = 0; i < dataAdapter.Counters.Count && i < existingXML.UdfDataSchemeXML.Counters.Count; i++)
                 {
                     dataAdapter.Counters[i].CurrentValue = existingXML.UdfDataSchemeXML.Counters[i].CurrentValue;
                 }
