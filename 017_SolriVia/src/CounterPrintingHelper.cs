@@ -83,9 +83,9 @@ namespace SolriVia
           while (currentCount < numberOfLabels)
           {
             // One trip round the outer while loop runs the factor passes, so the while condition
-            // is only tested again after all passes finish. The break below leaves only the
-            // innermost loop, and the remaining passes keep copying.
-            for (int x = 0; x < factor; x++)
+            // is only tested again after all passes finish. The break below leaves the innermost
+            // loop, and the pass loop also stops once numberOfLabels is reached.
+            for (int x = 0; x < factor && currentCount < numberOfLabels; x++)
             {
               for (int i = 0; i < originalNumberOfLabels; i++)
               {
@@ -117,9 +117,9 @@ namespace SolriVia
                 }
 
                 currentCount++;
-                // This is true only once currentCount has gone past numberOfLabels, so the copy
-                // numbered numberOfLabels - 1 does not stop the pass.
-                if (currentCount > numberOfLabels)
+                // This is true once currentCount reaches numberOfLabels, so the pass stops after
+                // the copy numbered numberOfLabels - 1.
+                if (currentCount >= numberOfLabels)
                 {
                   break;
                 }
@@ -872,7 +872,7 @@ namespace SolriVia
               else
               {
                 // Other children use the text in the first row of their result table.
-                var currentValue = currentRow.GetData(0).Text;
+                var currentValue = currentRow?.GetData(0).Text;
                 stringBuilder.Append(currentValue);
               }
             }

@@ -72,7 +72,7 @@ namespace TORVOVO.Common.Components
                         region.GenerateEmptyLabelContents = false;
                         while (i < numberOfLabels)
                         {
-                            for (int k = 0; k < maximumIterationsPerLabel; k++)
+                            for (int k = 0; k < maximumIterationsPerLabel && i < numberOfLabels; k++)
                             {
                                 for (int j = 0; j < originalNumberOfLabels; j++)
                                 {
@@ -104,11 +104,10 @@ namespace TORVOVO.Common.Components
                                     }
 
                                     ++i;
-                                    // i has already been incremented, so this break fires only
-                                    // once i passes numberOfLabels; the outer while loop also
-                                    // stops when i reaches numberOfLabels, but the k and j loops
-                                    // can still run past it until the break.
-                                    if (i > numberOfLabels)
+                                    // i has already been incremented, so this break fires once
+                                    // the label numbered numberOfLabels - 1 is added; the k loop
+                                    // then stops too.
+                                    if (i >= numberOfLabels)
                                     {
                                         break;
                                     }
