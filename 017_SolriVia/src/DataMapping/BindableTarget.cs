@@ -44,9 +44,9 @@ namespace SolriVia.DataMapping
 
         public override int GetHashCode()
         {
-            // The hash uses the case-sensitive string hash while Equals ignores case, so equal
-            // keys differing in case can hash differently in dictionaries or sets.
-            return Key == null ? 0 : Key.GetHashCode();
+            // The hash ignores case like Equals, so equal keys differing in case hash alike in
+            // dictionaries or sets.
+            return Key == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode( Key );
         }
 
         public static bool operator ==( BindableTarget x , BindableTarget y )

@@ -30,9 +30,8 @@ namespace SolriVia.DataMapping
         {
             unchecked
             {
-                // Name hashing is case-sensitive while Equals ignores case, so "Qty"/0 and "qty"/0
-                // are equal yet may hash apart.
-                return ( ( Name != null ? Name.GetHashCode() : 0 ) * 397 ) ^ Index;
+                // Name hashing ignores case like Equals, so "Qty"/0 and "qty"/0 hash alike.
+                return ( ( Name != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode( Name ) : 0 ) * 397 ) ^ Index;
             }
         }
 
