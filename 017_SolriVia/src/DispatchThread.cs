@@ -51,8 +51,14 @@ namespace SolriVia
                 return;
             }
             // Right after Start the dispatcher may not exist yet, so FromThread can return null;
-            // in that case only the reference is dropped.
+            // in that case wait for it while the thread is still alive.
             var dispatcher = Dispatcher.FromThread(_thread);
+            var spin = new SpinWait();
+            while (dispatcher == null && _thread.IsAlive)
+            {
+                spin.SpinOnce();
+                dispatcher = Dispatcher.FromThread(_thread);
+            }
             if (dispatcher != null)
             {
                 dispatcher.InvokeShutdown();
