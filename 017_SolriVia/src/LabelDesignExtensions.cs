@@ -1098,10 +1098,9 @@ namespace SolriVia
                 {
                     if (zoneContainerEntity.IsWiremarked)
                     {
-                        // This reads the zone at labelNumber, the source label, not
-                        // labelNumberToInsert. If the insert moved labels, that may be a different
-                        // zone than the one just copied into.
-                        var zone = region.GetZoneContainer(zoneContainerEntity.ZoneId, labelNumber, true);
+                        // This reads the zone at labelNumberToInsert, the newly inserted label
+                        // that the entities were just copied into.
+                        var zone = region.GetZoneContainer(zoneContainerEntity.ZoneId, labelNumberToInsert, true);
                         zone.IsWiremarked = true;
                         zone.LineNumberOfLastOriginalText = zoneContainerEntity.LineNumberOfLastOriginalText;
                     }
@@ -1307,10 +1306,10 @@ namespace SolriVia
                     foreach (EntityBase entityParentBase in region.LabelEntities)
                     {
                         var entityParent = entityParentBase as ZoneContainerEntity;
-                        if (entityParent != null)
+                        if (entityParent != null && dataBoundEntity == null)
                         {
-                            // Each zone container overwrites the match from the one before, so the
-                            // first entity found comes from the last zone, which may be null.
+                            // Zone containers are searched until one holds a match, so the
+                            // entity found comes from the first zone that has one.
                             dataBoundEntity = entityParent.LabelEntities.FirstOrDefault(
                                 e => e is IDataBoundEntity && ((IDataBoundEntity)e).DataSchemeId == dataSchemeId);
                         }

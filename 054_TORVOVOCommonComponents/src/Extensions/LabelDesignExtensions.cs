@@ -1571,7 +1571,7 @@ namespace TORVOVO.Common.Components.Extensions
                     foreach (EntityBase eb in region.LabelEntities)
                     {
                         ZoneContainerEntity z = eb as ZoneContainerEntity;
-                        if (z != null)
+                        if (z != null && firstDataBoundEntity == null)
                         {
                             firstDataBoundEntity = z.LabelEntities.FirstOrDefault(e => e is IDataBoundEntity && (e as IDataBoundEntity).DataSchemeId == dataSchemeId);
                         }
