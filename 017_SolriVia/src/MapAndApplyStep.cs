@@ -406,11 +406,9 @@ namespace SolriVia
                          }
 
 
-                         // The value is read and the counter advanced for every bound entity. So
-                         // two entities bound to the same counter on one label get consecutive
-                         // values, and the tracking list has no effect here.
+                         // Every entity bound to the same counter on one label shows the current
+                         // value. The counter is only advanced once the label is finished.
                          var counterValue = ((SerializedCounterDataAdapter)scheme.DataAdapter).GetCurrentValue();
-                         ((SerializedCounterDataAdapter)scheme.DataAdapter).AddNextValue();
 
                          // update label values (due to template served as template, data not recorded) so the label value is still with counter value
                          if (label is RichTextEntity)
@@ -442,6 +440,11 @@ namespace SolriVia
                              barcodeEntity.Value = counterValue;
                              BarcodeHumanReadableEntitiesHelper.UpdateValueForHumanReadableEntities(barcodeEntity);
                          }
+                     }
+
+                     foreach (var counter in counters.Where(x => countersUpdatedForThisLabel.Contains(x.SchemeId)))
+                     {
+                         ((SerializedCounterDataAdapter)counter.DataAdapter).AddNextValue();
                      }
                  }
              }
@@ -678,11 +681,11 @@ namespace SolriVia
                 // A new reader is created for each scheme, and the field is overwritten, so later
                 // checks use the last reader.
                 this._counterInTemplate = new CounterInTemplateXML();
-                // If any counter file fails to load, the method returns, and the schemes after it
-                // keep their design values.
+                // If a counter file fails to load, that scheme is skipped and keeps its design
+                // values.
                 if (!this._counterInTemplate.LoadFromFile(CounterFilePath))
                 {
-                    return;
+                    continue;
                 }
 
                 // Values from the file are copied by position, as far as the file holds counters.
@@ -914,7 +917,7 @@ namespace SolriVia
                     // Repeated keys step through 0, 1, 2, and so on.
                     var srcLabelContent = region.LabelContents.Find(templateCounter[dataSet.Key]);
                     region.LabelContents.CreateLabelContent(labelIndex);
-                    foreach (var entity in region.LabelEntities)
+                    foreach (var entity in srcLabelContent?.LabelEntities ?? Enumerable.Empty<EntityBase>())
                     {
                         var clonedEntity = entity.Clone();
 
