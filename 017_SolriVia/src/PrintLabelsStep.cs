@@ -201,7 +201,7 @@ namespace SolriVia
                         // If we are in the printing situation, let's assume that the failure to check on on the printer
                         // is transient and just let the dispatch attempt detect a more actionable problem.
                         if (mode == NotificationStatusUpdateMode.Printing)
-                            throw;
+                            continue;
                     }
                 }
             }
