@@ -175,7 +175,13 @@ namespace SolriVia
             var buffer = new byte[8192];
             while (socket.State == WebSocketState.Open && !token.IsCancellationRequested)
             {
-                var result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), token);
+                WebSocketReceiveResult result;
+                var messageStream = new MemoryStream();
+                do
+                {
+                    result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), token);
+                    messageStream.Write(buffer, 0, result.Count);
+                } while (!result.EndOfMessage && result.MessageType != WebSocketMessageType.Close);
 
                 if (result.MessageType == WebSocketMessageType.Close)
                 {
@@ -184,8 +190,8 @@ namespace SolriVia
                     continue;
                 }
 
-                string message = Encoding.UTF8.GetString(buffer, 0, result.Count);
-                Registrar.GetInstance().Log.InfoFormat(0, "Received message: {0} bytes", result.Count);
+                string message = Encoding.UTF8.GetString(messageStream.ToArray());
+                Registrar.GetInstance().Log.InfoFormat(0, "Received message: {0} bytes", messageStream.Length);
                 if (IsValidJson(message))
                 {
                     if (this._eplanCategory == EPlanSampleCategory.Connections && this._shouldPrintTwoLabels)
