@@ -56,5 +56,27 @@ namespace MonitoringEngine.Tests
                 }
             }
         }
+
+        // An app shuts the engine down when it closes, and connects to it again when it is opened anew.
+        [Fact]
+        public void EngineStartsAgainAfterAShutdown()
+        {
+            var baseFolder = Path.GetDirectoryName(new Uri(typeof(MonitoringEngineTests).Assembly.CodeBase).LocalPath);
+            var logsFolder = Path.Combine(Path.GetTempPath(), "MonitoringEngine.Tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(logsFolder);
+            string message;
+            try
+            {
+                Assert.True(MonitoringEngineServiceEvents.StartMonitoringEngine(baseFolder, logsFolder, "MonitoringEngine.Tests", "Network", out message), message);
+                MonitoringEngineServiceClientFactory.ShutdownMonitoringEngine();
+
+                Assert.True(MonitoringEngineServiceEvents.StartMonitoringEngine(baseFolder, logsFolder, "MonitoringEngine.Tests", "Network", out message), message);
+                Assert.NotNull(MonitoringEngineServiceClientFactory.MonitoringEngineServiceDefaultConnection);
+            }
+            finally
+            {
+                MonitoringEngineServiceClientFactory.ShutdownMonitoringEngine();
+            }
+        }
     }
 }

@@ -218,6 +218,8 @@ namespace ME.MonitoringEngineShared
             }
 
             MonitoringEngineServiceLoader.ShutDownMonitoringEngine();
+            _monitoringEngineInterface = null;
+            _monitoringEngineServiceVersion = null;
         }
 
         /// <summary>
