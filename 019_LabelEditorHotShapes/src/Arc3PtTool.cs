@@ -249,14 +249,14 @@ namespace LabelEditor.HotShapes
             double radius;
             IList<Point> list;
 
-            // A nonzero result falls back to the raw input points. Those are in dots, whereas a
-            // successful result is in inches.
+            // A nonzero result leaves no list, and falls back to the input points, converted from
+            // dots to inches like a successful result.
             if (PolyLineHelper.ArcFrom3Points(start, mid, end, out center, out radius, out list) != 0)
             {
-                list.Clear();
+                list = new List<Point>();
                 foreach (Point point in points)
                 {
-                    list.Add(point);
+                    list.Add(point.DotsToInches());
                 }
             }
 
