@@ -46,6 +46,7 @@ namespace LabelEditor.HotShapes
             double newHeight = pointRotating.Y - anchorRotating.Y;
 
             double x, y;
+            double sign = newWidth * newHeight < 0 ? -1 : 1;
 
             Rect labelBounds = new Rect(0, 0, actulLabelWidth, actualLabelHeight);
             // The derived coordinate comes from the other axis delta; if that leaves the label
@@ -54,23 +55,23 @@ namespace LabelEditor.HotShapes
             if (newWidth < newHeight) // get X from Y coordinate.
             {
                 x = pointRotating.X;
-                y = anchorRotating.Y + newWidth * HeightRatio/WidthRatio;
+                y = anchorRotating.Y + sign * newWidth * HeightRatio/WidthRatio;
 
                 if (!labelBounds.Contains(new Point(x, y)))
                 {
                     y = pointRotating.Y;
-                    x = anchorRotating.X + newHeight * WidthRatio / HeightRatio;
+                    x = anchorRotating.X + sign * newHeight * WidthRatio / HeightRatio;
                 }
             }
             else // get Y from X coordinate.
             {
                 y = pointRotating.Y;
-                x = anchorRotating.X + newHeight * WidthRatio / HeightRatio;
+                x = anchorRotating.X + sign * newHeight * WidthRatio / HeightRatio;
 
                 if (!labelBounds.Contains(new Point(x, y)))
                 {
                     x = pointRotating.X;
-                    y = anchorRotating.Y + newWidth * HeightRatio / WidthRatio;
+                    y = anchorRotating.Y + sign * newWidth * HeightRatio / WidthRatio;
                 }
             }
 
