@@ -69,10 +69,10 @@ namespace ExportUDF
 
                     if (entryInfo == null) return null;
 
-                    // The guard reads RendererInfo while the instance is built from the
+                    // The guard reads, and the instance is built from, the
                     // "BitmapRenderer" info's Assembly and ClassName; when the guard fails, null
                     // is returned and nothing is cached.
-                    if (!String.IsNullOrEmpty(configEntry.RendererInfo.Assembly) && !String.IsNullOrEmpty(configEntry.RendererInfo.ClassName))
+                    if (!String.IsNullOrEmpty(entryInfo.Assembly) && !String.IsNullOrEmpty(entryInfo.ClassName))
                     {
                         renderer = GetRendererObject(entryInfo.Assembly, entryInfo.ClassName);
                         _renderers.Add(toolTypeId, renderer);

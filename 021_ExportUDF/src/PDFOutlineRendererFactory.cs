@@ -52,9 +52,9 @@ namespace ExportUDF
 
                     if (entryInfo == null) return null;
                     
-                    // The guard checks RendererInfo while the instance comes from the outline
-                    // info; when it fails, null is returned and nothing is cached.
-                    if (!String.IsNullOrEmpty(configEntry.RendererInfo.Assembly) && !String.IsNullOrEmpty(configEntry.RendererInfo.ClassName))
+                    // The guard checks the outline info the instance comes from; when it fails,
+                    // null is returned and nothing is cached.
+                    if (!String.IsNullOrEmpty(entryInfo.Assembly) && !String.IsNullOrEmpty(entryInfo.ClassName))
                     {
                         renderer = GetRendererObject(entryInfo.Assembly, entryInfo.ClassName);
                         _renderers.Add(toolTypeId, renderer);
