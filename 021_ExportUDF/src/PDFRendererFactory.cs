@@ -64,10 +64,10 @@ namespace ExportUDF
                     {
                         return null;
                     }
-                    // The emptiness check reads item.RendererInfo while the instance is built from
-                    // rendererInfo; when the check fails, renderer is still null from TryGetValue
-                    // and null is returned uncached.
-                    if (!String.IsNullOrEmpty(item.RendererInfo.Assembly) && !String.IsNullOrEmpty(item.RendererInfo.ClassName))
+                    // The emptiness check reads the same rendererInfo the instance is built from;
+                    // when the check fails, renderer is still null from TryGetValue and null is
+                    // returned uncached.
+                    if (!String.IsNullOrEmpty(rendererInfo.Assembly) && !String.IsNullOrEmpty(rendererInfo.ClassName))
                     {
                         renderer = GetRendererObject(rendererInfo.Assembly, rendererInfo.ClassName);
                         _renderers.Add(toolTypeId, renderer);
