@@ -195,7 +195,7 @@ namespace PrintEngine.BuildUDF
 				}
 			}
 
-            sourceEntityWithProperties.SetProperty("ObjectCopiedSetIdKey", Guid.NewGuid().ToString());
+            sourceEntityWithProperties.SetProperty("ObjectCopiedSetIdKey", newCopiedSetId.ToString());
             sourceEntityWithProperties.SetProperty("ObjectCopyLayoutType", layoutType.ToString());
 			Region parentRegion = sourceEntity.ParentRegion;
 			foreach (int labelNumber in TargetLabelNumbers)
@@ -541,8 +541,8 @@ namespace PrintEngine.BuildUDF
                         h.RemoveStringProperty("ObjectCopiedSetIdKey");
                         h.RemoveStringProperty("ObjectCopyLayoutType");
 						labelNumbers.Add(h.Contents.First().LabelNumber);
+						schemes.Add(null);
 					}
-					schemes.Add(null);
 					processedSourceEntities.AddRange(humanReadableentities);
 					HREntities.AddRange(humanReadableentities);
 				}
