@@ -143,9 +143,9 @@ namespace PrintEngine.Printing.Direct
                 // Copied into a new Bitmap because an image loaded from a stream needs that stream
                 // kept open, and this one is disposed on return.
                 var bitmap = new Bitmap(Image.FromStream(ms) as Bitmap);
-                // SetResolution takes horizontal then vertical, so yUPI is passed as x and xUPI as
-                // y.
-                bitmap.SetResolution(renderData.yUPI, renderData.xUPI);
+                // SetResolution takes horizontal then vertical. A landscape band has the raster
+                // line (xUPI) as its height, as CalculateDimensions lays it out, so the two swap.
+                bitmap.SetResolution(renderData.bLandscape ? renderData.yUPI : renderData.xUPI, renderData.bLandscape ? renderData.xUPI : renderData.yUPI);
                 return bitmap;
             }
         }
