@@ -8,15 +8,16 @@ namespace PrintEngine.Printing.Direct
     public class DirectGroupEntityRenderer : IDirectLabelObjectRenderer
     {
         /// <summary>
-        /// Sets the group rotation on renderData for its children, then resets it, so nested groups
-        /// do not stack rotations.
+        /// Sets the group rotation on renderData for its children, then restores the previous one, so
+        /// nested groups do not stack rotations.
         /// </summary>
         public void Render(EntityBase labelEntity, DirectRenderData renderData)
         {
             if (labelEntity == null) throw new ArgumentNullException("LabelObject", "LabelObject cannot be null.");
             if (labelEntity.TypeId != SupportedTypeId) throw new NotSupportedException();
             GroupEntity groupEntity = (GroupEntity)labelEntity;
-
+            var previousRotationAnchor = renderData.groupEntityRotationAnchor;
+            var previousRotationAngle = renderData.groupEntityRotationAngle;
 
             if (groupEntity.Rotation != 0.0)
             {
@@ -40,8 +41,8 @@ namespace PrintEngine.Printing.Direct
 
             if (groupEntity.Rotation != 0.0)
             {
-                renderData.groupEntityRotationAnchor = new Point(0, 0);
-                renderData.groupEntityRotationAngle = 0.0;
+                renderData.groupEntityRotationAnchor = previousRotationAnchor;
+                renderData.groupEntityRotationAngle = previousRotationAngle;
             }
         }
         private void RenderGroupEntityElement(EntityBase groupEntityElement, DirectRenderData renderData)
