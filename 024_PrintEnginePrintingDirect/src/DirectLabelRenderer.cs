@@ -132,7 +132,7 @@ namespace PrintEngine.Printing.Direct
                     renderData.DrawContext.PushTransform(new TranslateTransform(nX, nY));
 
                     // Render background
-                    DrawLabelBackground(renderData, region, driverName, partInfo, new Point(nX, nY));
+                    DrawLabelBackground(renderData, region, driverName, partInfo, new Point(0, 0));
 
                     foreach (var entity in labelContent.LabelEntities)
                     {
