@@ -310,7 +310,7 @@ namespace PrintEngine.Printing.Direct
 				{
 					// Differs from candidate last duplicate data,
 					// so remember this line instead
-					Array.Copy(lineData, _previousLineData, lineData.Length);
+					_previousLineData = (byte[])lineData.Clone();
 				}
 			}
 
