@@ -134,9 +134,9 @@ namespace PrintEngine.Printing.Direct
         {
             if (ClipLine.Clip(ref startPoint, ref endPoint, clipTopLeft, clipBottomRight))
             {
-                // A move is sent only when the clipped start is not where the cutter already is,
-                // so touching segments join into one cut.
-                if (_currentCutterPos.X != startPoint.X || _currentCutterPos.Y != startPoint.Y)
+                // A move is sent when the current cut is empty or the clipped start is not where
+                // the cutter already is, so touching segments join into one cut.
+                if (_currentCut.Count == 0 || _currentCutterPos.X != startPoint.X || _currentCutterPos.Y != startPoint.Y)
                 {
                     Point pointToSend = startPoint;
                     ConstructPoint(ref pointToSend, false);

@@ -88,5 +88,18 @@ namespace Printing.Tests
 
             Assert.Empty(job);
         }
+
+        [Fact]
+        public void ACutFromTheOriginStartsWithItsAbsolutePoint()
+        {
+            var generator = new JSONCutDataGenerator1();
+            var renderData = new DirectRenderData { xUPI = 300, yUPI = 300, fPageWidth = 2, fPageHeight = 1 };
+            generator.CutPageStart(renderData);
+            generator.CutPath(renderData, new[] { new System.Drawing.Point(150, 150), new System.Drawing.Point(200, 150) }, 2, false);
+            generator.CutPath(renderData, new[] { new System.Drawing.Point(0, 0), new System.Drawing.Point(100, 0), new System.Drawing.Point(100, 100) }, 3, false);
+
+            Assert.Equal(new short[] { 150, 150, 50, 0 }, generator.XYCuts[0]);
+            Assert.Equal(new short[] { 0, 0, 100, 0, 0, 100 }, generator.XYCuts[1]);
+        }
     }
 }
