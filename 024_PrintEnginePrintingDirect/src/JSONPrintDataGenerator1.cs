@@ -687,12 +687,41 @@ namespace PrintEngine.Printing.Direct
             {
                 case RfidInputDataType.Text:
                     return Encoding.ASCII.GetBytes(data);
-                // Decimal input goes through the hex parser the same way as Hexadecimal.
+                // Decimal input is read as a base-10 number and written as big-endian bytes.
                 case RfidInputDataType.Decimal:
+                    return DecimalStringToByteArray(data);
                 case RfidInputDataType.Hexadecimal:
                 default:
                     return HexStringToByteArray(data);
             }
+        }
+
+        private static byte[] DecimalStringToByteArray(string dec)
+        {
+            var bytes = new List<byte> { 0 };
+            foreach (char c in dec)
+            {
+                if (c < '0' || c > '9')
+                {
+                    throw new FormatException("Invalid decimal RFID data.");
+                }
+
+                int carry = c - '0';
+                for (int i = bytes.Count - 1; i >= 0; i--)
+                {
+                    int v = bytes[i] * 10 + carry;
+                    bytes[i] = (byte)(v & 0xFF);
+                    carry = v >> 8;
+                }
+
+                while (carry > 0)
+                {
+                    bytes.Insert(0, (byte)(carry & 0xFF));
+                    carry >>= 8;
+                }
+            }
+
+            return bytes.ToArray();
         }
 
         private byte[] HexStringToByteArray(string hex)
