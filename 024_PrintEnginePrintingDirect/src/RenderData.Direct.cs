@@ -397,6 +397,7 @@ using System.Windows.Media.Imaging;
             }
 
             direcRenderData.bPrintEmptyPages = this.bPrintEmptyPages;
+            direcRenderData.bCanDoXYCutting = this.bCanDoXYCutting;
             direcRenderData.currentPagePrinting = this.currentPagePrinting;
             direcRenderData.printJobPageCount = this.printJobPageCount;
             direcRenderData.substrateTapePartName = this.substrateTapePartName;
