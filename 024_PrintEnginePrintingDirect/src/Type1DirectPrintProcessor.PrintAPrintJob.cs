@@ -483,10 +483,9 @@ namespace PrintEngine.Printing.Direct
         private async Task StreamThePrintPagesAsync(List<DirectPrintPageData> directPrintPageDataList)
         {
             // Create dataflow block for printing
-            m_streamPrintJobBlock = new StreamPrintJobBlock(ProcessTheCurrentPage)
+            m_streamPrintJobBlock = new StreamPrintJobBlock(ProcessTheCurrentPage, m_options.SelectedPrinter.PrinterInfo.DriverName)
             {
                 PrinterName = m_options.SelectedPrinter.PrinterInfo.Name,
-                DriverName = m_options.SelectedPrinter.PrinterInfo.DriverName,
                 DirectPrinterInterface = (m_options.SelectedPrinter.PrinterInfo.PMInformation as DirectPrintMethodInformation).DirectPrintInterface,
                 FlowControlResetTimeoutSeconds = m_options.FlowControlResetTimeoutSeconds
             };

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks.Dataflow;
 using PiclNetworkPrinter;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.PrinterServices;
@@ -10,6 +11,7 @@ using PrintEngine.PrinterServices.DirectPrint;
 using PrintEngine.PrinterServices.PICL;
 using PrintEngine.Printing;
 using PrintEngine.Printing.Direct;
+using PrintEngine.Printing.Direct.Streaming;
 using Xunit;
 
 namespace Printing.Tests
@@ -68,6 +70,32 @@ namespace Printing.Tests
                 Assert.True(log.TryTake(out string kept, 5000));
                 byte[] job = File.ReadAllBytes(kept.Substring(kept.IndexOf(" kept as ") + 9));
                 Assert.Equal(new byte[] { 3, 0, 0, 0, 1, 2, 3 }, job.Skip(job.Length - 7));
+            }
+        }
+
+        [Fact]
+        public void AStreamedPageThatIsNotWholeChunksReachesThePrinterOnce()
+        {
+            var log = new BlockingCollection<string>();
+            using (var standIn = new PiclPrinter(Host, 9102, new Dictionary<string, string>(), Path.Combine(Path.GetTempPath(), "Printing.Tests." + Guid.NewGuid().ToString("N")), 9100, 9101) { Log = log.Add })
+            {
+                standIn.Start();
+                var m611 = _printers.GetPrinterInterface("Counter M611 - direct");
+                var directPrint = ((DirectPrintMethodInformation)m611.PrinterInfo.PMInformation).DirectPrintInterface;
+                directPrint.IsNewWifiChipPrinter = true;
+                var block = new StreamPrintJobBlock(page => true, m611.PrinterInfo.DriverName) { PrinterName = m611.PrinterInfo.Name, DirectPrinterInterface = directPrint };
+                Assert.True(block.OpenConnection());
+
+                // Written in chunks of 64 bytes: one whole chunk, then the 36 bytes left.
+                byte[] page = Enumerable.Range(0, 100).Select(i => (byte)i).ToArray();
+                block.Post(new PageToStream { RenderData = new DirectRenderData { m_nWritePortMaxBytecount = 64, PrintJobOutputStream = new MemoryStream(page) } });
+                block.Complete();
+                Assert.True(block.Completion.Wait(TimeSpan.FromSeconds(15)));
+                block.CloseConnection();
+
+                Assert.StartsWith("Lock granted", log.Take());
+                Assert.True(log.TryTake(out string kept, 5000));
+                Assert.Equal(page, File.ReadAllBytes(kept.Substring(kept.IndexOf(" kept as ") + 9)));
             }
         }
     }

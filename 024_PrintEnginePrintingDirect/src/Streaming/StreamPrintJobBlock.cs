@@ -96,16 +96,17 @@ namespace PrintEngine.Printing.Direct.Streaming
             }
         }
 
-        public StreamPrintJobBlock(Func<PageToStream, bool> processTheCurrentPage)
+        public StreamPrintJobBlock(Func<PageToStream, bool> processTheCurrentPage, string driverName)
         {
+            DriverName = driverName;
+
             #region Initialize blocks.
 
             // Pages render in parallel, but the TransformBlock still emits them in input order, so
             // the printer receives pages in sequence.
             int maxDegreeOfParallelism = Environment.ProcessorCount; //one for each core
 
-            // DriverName is read inside the constructor, before any object initializer or setter
-            // can assign it, so this check sees its value at construction time.
+            // DriverName comes with the constructor, because the block's options are fixed here.
             if (Common.IsBradyi7500Printer(DriverName))
             {
                 maxDegreeOfParallelism = 1;
@@ -352,16 +353,18 @@ namespace PrintEngine.Printing.Direct.Streaming
         {
             List<PrintEngine.Common.Framework.DiscoveryAndCommunication.PrinterCommunicationError> printerCommunicationErrors = new List<PrintEngine.Common.Framework.DiscoveryAndCommunication.PrinterCommunicationError>();
 
-            // The target is a full chunk when chunking is on; otherwise it is the caller's byte
-            // count.
-            bytesToWrite = writePortMaxByteCount > 0 ? writePortMaxByteCount : bytesToWrite;
+            // The target is the caller's byte count when one is given; otherwise it is a full
+            // chunk.
+            bytesToWrite = bytesToWrite > 0 ? bytesToWrite : writePortMaxByteCount;
 
             while (bytesWritten < bytesToWrite)
             {
 
-                // This overload takes no offset, so each pass hands the whole buffer to the
-                // printer again.
-                DirectPrinterInterface.Write(PrinterName, bytes, out bytesWritten, _overrideTimeOut, printerCommunicationErrors);
+                // This overload takes no offset, so each pass hands only the bytes not yet
+                // written to the printer.
+                int num;
+                DirectPrinterInterface.Write(PrinterName, bytesWritten == 0 ? bytes : bytes.Skip(bytesWritten).ToArray(), out num, _overrideTimeOut, printerCommunicationErrors);
+                bytesWritten += num;
                 // Any error reported by the interface aborts the page by throwing.
                 CheckPrintcommunicationError(printerCommunicationErrors);
                 // Without chunking, one write is counted as complete so the loop ends after a
@@ -373,7 +376,7 @@ namespace PrintEngine.Printing.Direct.Streaming
 
                 // After a partial write, waits 5 s before the next attempt to let the printer
                 // drain.
-                if (bytesWritten < writePortMaxByteCount)
+                if (bytesWritten < bytesToWrite)
                 {
                     await Task.Delay(TimeSpan.FromSeconds(5)).ConfigureAwait(false);
                 }
