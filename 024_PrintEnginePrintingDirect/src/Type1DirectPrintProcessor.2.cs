@@ -215,12 +215,9 @@ namespace PrintEngine.Printing.Direct
 
                 sourcePrintPageIndex += currentLabelsPerThread;
 
-                // The last section is only recorded when every planned task received pages. Its
-                // final cut-start state is the one handed back to the caller.
-                if (sourcePrintPagesSections.Count == tasksToRun)
-                {
-                    lastStartingIndex = currentStartingIndex;
-                }
+                // The most recently built section is recorded as the last one. Its final
+                // cut-start state is the one handed back to the caller.
+                lastStartingIndex = currentStartingIndex;
             }
 
             Dictionary<int, MemoryStream> sourceMemoryStreamSections = new Dictionary<int, MemoryStream>();
@@ -229,7 +226,7 @@ namespace PrintEngine.Printing.Direct
             options.MaxDegreeOfParallelism = tasksToRun;
             // Keeps the caller's value unless the last section finishes and reports its own.
             bool tempCutPageStart = bDoCutPageStart;
-            Parallel.ForEach(sourcePrintPagesSections, options, (keyValuePair, parallelLoopState) =>
+            ParallelLoopResult loopResult = Parallel.ForEach(sourcePrintPagesSections, options, (keyValuePair, parallelLoopState) =>
             {
 
                 if (parallelLoopState.ShouldExitCurrentIteration)
@@ -276,6 +273,7 @@ namespace PrintEngine.Printing.Direct
                 }
                 catch (Exception e)
                 {
+                    ProxyLogger.Instance.Info("Error processing print section: " + e.Message);
                     parallelLoopState.Stop();
                 }
                 
@@ -304,7 +302,7 @@ namespace PrintEngine.Printing.Direct
             GC.WaitForPendingFinalizers();
             GC.Collect();
             bDoCutPageStart = tempCutPageStart;
-            return true;
+            return loopResult.IsCompleted;
         }
 
         /// <summary>
