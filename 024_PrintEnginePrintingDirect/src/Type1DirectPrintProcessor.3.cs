@@ -312,6 +312,11 @@ namespace PrintEngine.Printing.Direct
                     }
                 }         //while (SrcDirectPrintPageDataList.Count > 0 && EndSupplySaverPageFormation == false)
 
+                if (DirectPageData.m_DirectPrintPageStackDataList.Count == 0)
+                {
+                    break;
+                }
+
                 DestDirectPrintPageDataList.Add(DirectPageData);
             }
 
@@ -760,8 +765,11 @@ namespace PrintEngine.Printing.Direct
                         {
                             firstNonContainerEntity = GetFirstNonGroupEntity(firstEntityAsGroup);
                         }
-                        Color printColor = firstNonContainerEntity.ForeColor.ToGdiColor();
-                        iColor = printColor.ToArgb();
+                        if (firstNonContainerEntity is not null)
+                        {
+                            Color printColor = firstNonContainerEntity.ForeColor.ToGdiColor();
+                            iColor = printColor.ToArgb();
+                        }
                     }
                 }
                 renderData.m_cColorPanels[0] = new ColorPanel(renderData, iColor, renderData.nRasterLinePixelCount, false, true);
