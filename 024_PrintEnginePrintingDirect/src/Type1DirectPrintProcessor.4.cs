@@ -214,8 +214,8 @@ namespace PrintEngine.Printing.Direct
             }
             else
             {
-                iccProfileFile = System.IO.Path.Combine(pathToDataFolders, defaultSettings.IccProfileFile ?? string.Empty);
-                if (string.IsNullOrEmpty(defaultSettings.IccProfileFile) == false && System.IO.File.Exists(iccProfileFile))
+                iccProfileFile = System.IO.Path.Combine(pathToDataFolders, defaultSettings?.IccProfileFile ?? string.Empty);
+                if (string.IsNullOrEmpty(defaultSettings?.IccProfileFile) == false && System.IO.File.Exists(iccProfileFile))
                 {
                     ipp.SetColorTransformLut(iccProfileFile);
                 }
@@ -232,8 +232,8 @@ namespace PrintEngine.Printing.Direct
             }
             else
             {
-                totalInkLimitingFile = System.IO.Path.Combine(pathToDataFolders, defaultSettings.TotalInkLimitingFile ?? string.Empty);
-                if (string.IsNullOrEmpty(defaultSettings.TotalInkLimitingFile) == false && System.IO.File.Exists(totalInkLimitingFile))
+                totalInkLimitingFile = System.IO.Path.Combine(pathToDataFolders, defaultSettings?.TotalInkLimitingFile ?? string.Empty);
+                if (string.IsNullOrEmpty(defaultSettings?.TotalInkLimitingFile) == false && System.IO.File.Exists(totalInkLimitingFile))
                 {
                     ipp.SetInkLimitParameters(totalInkLimitingFile);
                 }
@@ -250,8 +250,8 @@ namespace PrintEngine.Printing.Direct
             }
             else
             {
-                linearizationFile = System.IO.Path.Combine(pathToDataFolders, defaultSettings.LinearizationFile ?? string.Empty);
-                if (string.IsNullOrEmpty(defaultSettings.LinearizationFile) == false && System.IO.File.Exists(linearizationFile))
+                linearizationFile = System.IO.Path.Combine(pathToDataFolders, defaultSettings?.LinearizationFile ?? string.Empty);
+                if (string.IsNullOrEmpty(defaultSettings?.LinearizationFile) == false && System.IO.File.Exists(linearizationFile))
                 {
                     ipp.SetInkLinearizationLut(linearizationFile);
                 }
@@ -268,8 +268,8 @@ namespace PrintEngine.Printing.Direct
             }
             else
             {
-                halftoneThresholdFile = System.IO.Path.Combine(pathToDataFolders, defaultSettings.HalftoneThresholdFile ?? string.Empty);
-                if (string.IsNullOrEmpty(defaultSettings.HalftoneThresholdFile) == false && System.IO.File.Exists(halftoneThresholdFile))
+                halftoneThresholdFile = System.IO.Path.Combine(pathToDataFolders, defaultSettings?.HalftoneThresholdFile ?? string.Empty);
+                if (string.IsNullOrEmpty(defaultSettings?.HalftoneThresholdFile) == false && System.IO.File.Exists(halftoneThresholdFile))
                 {
                     ipp.SetHalftoneThresholdMatrix(halftoneThresholdFile);
                 }
@@ -368,7 +368,7 @@ namespace PrintEngine.Printing.Direct
                 var syranexDrawingVisual = renderData.IsDirect2dBeingUsed ? null : new PrintEngine.Common.Framework.SyranexDrawingVisual();
                 if (m_options.ColorType == ColorType.Color)
                 {
-                    syranexDrawingVisual.SetVisualBitmapScalingMode(System.Windows.Media.BitmapScalingMode.NearestNeighbor);
+                    syranexDrawingVisual?.SetVisualBitmapScalingMode(System.Windows.Media.BitmapScalingMode.NearestNeighbor);
                 }
 
                 PrintEngine.Common.Framework.Renderers.SyranexDrawingContext syranexDrawingContext =
@@ -638,9 +638,12 @@ namespace PrintEngine.Printing.Direct
                     graphics.DrawImage(combinedBitmaps, 0, 0);
                     graphics.DrawImage(currentBandBitmap, combinedBitmaps.Width, 0);
                 }
+                combinedBitmaps.Dispose();
+                currentBandBitmap.Dispose();
                 return newCombined;
             }
 
+            currentBandBitmap.Dispose();
             return combinedBitmaps;
         }
 
@@ -669,10 +672,13 @@ namespace PrintEngine.Printing.Direct
                         graphics.DrawImage(renderDataBand, combinedBand.Width, 0);
                     }
                     newCombined.Add(combined);
+                    renderDataBand.Dispose();
+                    combinedBand.Dispose();
                 }
                 return newCombined;
             }
 
+            currentBandBitmaps.ForEach(bitmap => bitmap.Dispose());
             return combinedBitmaps;
         }
         #endregion
