@@ -1106,8 +1106,8 @@ namespace PrintEngine.Printing.Direct
                         // following run.
                         int index1 = previousRegion0.Index1;
 
-                        int rowOfColors0 = addSpotColorOverlapsToColumns ? index1 - 3 + 1 : outerLoop;
-                        int columnOfColors = addSpotColorOverlapsToColumns ? outerLoop : index1 - 3 + 1;
+                        int rowOfColors0 = addSpotColorOverlapsToColumns ? index1 - Math.Min(3, previousRegion0.Count / 2) + 1 : outerLoop;
+                        int columnOfColors = addSpotColorOverlapsToColumns ? outerLoop : index1 - Math.Min(3, previousRegion0.Count / 2) + 1;
                         int rowcountOfColors = addSpotColorOverlapsToColumns ? 3 : 1;
                         int colcountOfColors = addSpotColorOverlapsToColumns ? 1 : 3;
 
