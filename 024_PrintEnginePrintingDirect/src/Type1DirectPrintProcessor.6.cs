@@ -378,8 +378,8 @@ namespace PrintEngine.Printing.Direct
 
         /// <summary>
         /// Spools one page. When process panels exist, panels 0..2 must each succeed in turn before
-        /// anything more is sent. With 4 process panels, the method returns true after K, without
-        /// checking K's result and without spooling the spot colour panels.
+        /// anything more is sent. With 4 process panels, the method returns K's result without
+        /// spooling the spot colour panels.
         /// </summary>
         bool SendThePrintPage(bool bLastPage, DirectRenderData renderData)
         {
@@ -412,10 +412,10 @@ namespace PrintEngine.Printing.Direct
                         // Check for 4-color process
                         if (renderData.m_cProcessColorPanels.Count() == 4)
                         {
-                            renderData.m_cProcessColorPanels[3].SpoolPanel(renderData, false, nPagesToPrint, true, bSwap, bOverPrint, bSendLayerDefinition, ref bHasM511SplColors);
+                            bRetVal = renderData.m_cProcessColorPanels[3].SpoolPanel(renderData, false, nPagesToPrint, true, bSwap, bOverPrint, bSendLayerDefinition, ref bHasM511SplColors);
 
                             // We are done here
-                            return true;
+                            return bRetVal;
                         }
                         else
                         {
