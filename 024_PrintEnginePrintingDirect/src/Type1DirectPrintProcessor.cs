@@ -43,6 +43,7 @@ namespace PrintEngine.Printing.Direct
         private Region m_region = null;
         private PrintOptions m_options = null;
         private DirectInternalPrintData m_internalOptions = null;
+        private (PrintOptions options, double horizontal, double vertical) m_orgPartAdjustment;
         private DirectRenderData m_renderData = null;
         private IBidirectionalInformation m_bidiInfo = null;
         private bool m_bidiInfo_jobPrintingComplete = false;
@@ -281,11 +282,14 @@ namespace PrintEngine.Printing.Direct
                 {
                     ProxyLogger.Instance.Error("Write to printer failed exception.", ex);
                 }
+                catch (Exception ex)
+                {
+                    ProxyLogger.Instance.Error("Printing the job failed.", ex);
+                }
                 finally
                 {
                     // The Direct2D context is closed whether the stream or print succeeds or
-                    // throws. Only WriteToPrinterFailedException is caught, so any other exception
-                    // escapes this async void method and skips the reset below.
+                    // throws. Exceptions are caught and logged, so the reset below still runs.
                     if ((m_renderData?.IsDirect2dBeingUsed) == true)
                     {
                         m_renderData.direct2dRenderContext.Close();
@@ -467,6 +471,11 @@ namespace PrintEngine.Printing.Direct
                             this.PrintTheJob(this.m_DirectPrintPageDataList);
                         }
                     }
+                    catch
+                    {
+                        this.IsPrinting = false;
+                        throw;
+                    }
                     finally
                     {
                         if (this.m_renderData.IsDirect2dBeingUsed)
@@ -514,6 +523,11 @@ namespace PrintEngine.Printing.Direct
                                 {
                                     this.PrintTheJob(SubDirectPrintPageDataList);
                                 }
+                            }
+                            catch
+                            {
+                                this.IsPrinting = false;
+                                throw;
                             }
                             finally
                             {
@@ -702,7 +716,9 @@ namespace PrintEngine.Printing.Direct
 
             // The order matters. Printer adjustments run first because the i7500 step can add to
             // the default part adjustment, and AdjustforDefaultPrinterPartAdjustment then applies
-            // it.
+            // it. The caller's values are put back by CleanupAfterPrintJobGeneration, after the job
+            // has been rendered with them.
+            this.m_orgPartAdjustment = (options, options.DefaultPrinterPartAdjustmentHorizontal, options.DefaultPrinterPartAdjustmentVertical);
             this.AdjustForPrinter();
             this.AdjustforDefaultPrinterPartAdjustment();
 
@@ -768,6 +784,12 @@ namespace PrintEngine.Printing.Direct
             if (this.m_options?.LabelPartInfo != null && this.m_region != null)
             {
                 this.m_options.LabelPartInfo.UpdateRegionFromPartInfo(this.m_region, createThumbnail: false);
+            }
+            if (this.m_orgPartAdjustment.options != null)
+            {
+                this.m_orgPartAdjustment.options.DefaultPrinterPartAdjustmentHorizontal = this.m_orgPartAdjustment.horizontal;
+                this.m_orgPartAdjustment.options.DefaultPrinterPartAdjustmentVertical = this.m_orgPartAdjustment.vertical;
+                this.m_orgPartAdjustment = default;
             }
 
             this.m_renderData = null;
@@ -840,9 +862,9 @@ namespace PrintEngine.Printing.Direct
         {
             fPrintJobWidth = 0.0;
             fPrintJobLength = 0.0;
-            if (this.m_DirectPrintPageDataList != null)
+            if (this.m_DirectPrintPageDataList != null && this.m_DirectPrintPageDataList.Count != 0)
             {
-                // The width is taken from the first page. An empty but non-null list throws here.
+                // The width is taken from the first page. An empty list leaves both sizes at zero.
                 fPrintJobWidth = this.m_DirectPrintPageDataList[0].m_OverallPageWidth;
                 for (int i = 0; i < this.m_DirectPrintPageDataList.Count; i++)
                 {
