@@ -140,7 +140,7 @@ namespace PrintEngine.Printing.Direct
             // The Printer SHOULD always print trailer white space unless otherwise commanded
             // by the user or if in Wraptor Mode and this ProjectLabel says not to 
             // ('Tie it directly onto the Cable', eg. - 'Pill')...
-            if (DontPrintTrailer != null && DontPrintTrailer.Value)//If DontPrintTrailer has Value and that is true 
+            if (DontPrintTrailer ?? (renderData.Options.LabelPartInfo.DontPrintTrailer == true))//DontPrintTrailer if it has a Value, else the label part setting
             {
                 VglStxCommands.SendStxW(renderData.PrintJobOutputStream, false);
             }
