@@ -155,6 +155,7 @@ namespace PrintEngine.DirectPrintInterface
                 return;
             }
 
+            Array.Resize(ref printerStatus, Math.Min(bytesRead, printerStatus.Length));
             printerStatusBuffer = printerStatus;
         }
 
@@ -202,7 +203,8 @@ namespace PrintEngine.DirectPrintInterface
                 return;
             }
 
-            // printerBidi containes all 118 bytes that we requested.
+            // Only the bytes actually received are returned.
+            Array.Resize(ref printerBidi, Math.Min(bytesRead, printerBidi.Length));
             bidiData = printerBidi;
         }
 
