@@ -777,7 +777,7 @@ namespace PrintEngine.DirectPrintInterface
             }
 
             byte[] buffer;
-            QueryPrinter(printerName, out buffer, nRetryCount ?? 1, printerCommunicationErrors, "");
+            QueryPrinter(printerName, out buffer, nRetryCount ?? 1, printerCommunicationErrors, dpd.DriverName);
             bidiDataAsObject = buffer;
         }
 
@@ -844,7 +844,7 @@ namespace PrintEngine.DirectPrintInterface
                         break;
                     }
                 }
-                else if(p_pnwc.PrinterName.Contains(printerName))
+                else if(p_pnwc.PrinterName == printerName)
                 {
                     printerNameWithContext = p_pnwc;
                     break;
@@ -969,6 +969,19 @@ namespace PrintEngine.DirectPrintInterface
                         // after this open returns data from this printer only.
                         m_nReadBufferByteCount = 0;
                         m_nReadBufferPos = 0;
+                    }
+
+                    if (ret != ErrorMessage.ConnectionOpened)
+                    {
+                        try
+                        {
+                            m_current_comConnector.Close(5000);
+                        }
+                        catch (Exception e)
+                        {
+                            ProxyLogger.Instance.Error(e);
+                        }
+                        m_current_comConnector = null;
                     }
                 }
             }

@@ -59,6 +59,11 @@ namespace Connectivity.Tests
 
                 Assert.NotEqual(Interface.ErrorMessage.ConnectionOpened, directPrint.OpenUniDiConnection(PrinterName, new List<PrinterCommunicationError>()));
                 Assert.Equal(0, data.Connections);
+
+                // The refused try keeps no connector: the next try opens once the lock is granted.
+                bidi.Reply(LockCommand, LockGranted);
+                Assert.Equal(Interface.ErrorMessage.ConnectionOpened, directPrint.OpenUniDiConnection(PrinterName, new List<PrinterCommunicationError>()));
+                Assert.Equal(Interface.ErrorMessage.ConnectionClosed, directPrint.CloseConnection(PrinterName));
             }
         }
 
