@@ -72,7 +72,7 @@ namespace LabelPreview
             // requested.
             if (Double.IsInfinity(availableSize.Height) || Double.IsInfinity(availableSize.Width))
             {
-                if (!LabelSize.IsEmpty)
+                if (this.CurrentLabelContent != null && !LabelSize.IsEmpty)
                     return LabelSize;
                 else
                     return base.MeasureOverride(availableSize);

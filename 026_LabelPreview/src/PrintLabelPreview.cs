@@ -210,7 +210,7 @@ namespace LabelPreview
             // the label's natural size in dots.
             if (Double.IsInfinity(availableSize.Height) || Double.IsInfinity(availableSize.Width))
             {
-                if (!LabelSize.IsEmpty)
+                if (CurrentLabelContent != null && !LabelSize.IsEmpty)
                     return LabelSize;
                 return base.MeasureOverride(availableSize);
             }
