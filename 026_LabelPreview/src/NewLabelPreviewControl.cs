@@ -357,6 +357,7 @@ namespace LabelPreview
             
             this._designLabelPreviews.Clear();
             this._labelPreviews.Clear();
+            this.InvalidateMeasure();
       
             this.InvalidateVisual();
         }
@@ -389,12 +390,12 @@ namespace LabelPreview
                 
                 if (_viewport.Width != 0 && labelsRegion.Width != 0 && !double.IsInfinity(_viewport.Width))
                 {
-                    zoomHorizontal = (int)((_viewport.Width / labelsRegion.Width) * 100);
+                    zoomHorizontal = (int)((_viewport.Width / labelsRegion.Width) * 100 * GetScaleRatio());
                 }
 
                 if (_viewport.Height != 0 && labelsRegion.Height != 0 && !double.IsInfinity(_viewport.Height))
                 {
-                    zoomVertical = (int)((_viewport.Height / labelsRegion.Height) * 100);
+                    zoomVertical = (int)((_viewport.Height / labelsRegion.Height) * 100 * GetScaleRatio());
                 }
 
                 // Clamped to the zoom limits because assigning a value outside them throws in
@@ -813,7 +814,7 @@ namespace LabelPreview
                         // The candidate range is trimmed to the shown count. Every candidate is
                         // still tested with IntersectsWith, so the bounds only limit work.
                         int startIndex = startRowIndex * PartInfo.ColumnsPerSheet;
-                        int endIndex = Math.Min((endRowIndex + 1) * PartInfo.RowsPerSheet, this._labelPreviews.Count);
+                        int endIndex = Math.Min((endRowIndex + 1) * PartInfo.ColumnsPerSheet, this._labelPreviews.Count);
                         if (PartInfo.IsContinuous)
                         {
                             startIndex = 0;
@@ -841,7 +842,7 @@ namespace LabelPreview
                         {
                             // For example, with bottom 450 and row size 100, ceil(4.5) - 1 = 4,
                             // the last row reaching into view.
-                            endRowIndex = Convert.ToInt32(Math.Ceiling(logicalViewport.Bottom / virtualSize)) - 1;
+                            endRowIndex = Convert.ToInt32(Math.Ceiling((logicalViewport.Bottom + this.VerticalOffset) / virtualSize)) - 1;
                         }
 
                         int startIndex = startRowIndex * PartInfo.RowsPerSheet;
@@ -1014,7 +1015,7 @@ namespace LabelPreview
                 {
                     for (int i = 0; i < index; i++)
                     {
-                        y = y + this._designLabelPreviews[i].LabelSize.Width;
+                        y = y + this._designLabelPreviews[i].LabelSize.Height;
                     }
                 }
                 else
@@ -1058,6 +1059,7 @@ namespace LabelPreview
                 }
 
                 Size newExtent = CalculateExtent();
+                newExtent = new Size(newExtent.Width * scaleRatio, newExtent.Height * scaleRatio);
                 if (newExtent != this._extent)
                 {
                     this._extent = newExtent;
