@@ -379,14 +379,14 @@ namespace LabelPreview
             {
                
                 
-                // The shadow margin is taken back off the desired height and the result is kept at
-                // 0 or more; a width of 0 is passed for the label.
+                // The shadow margin is taken back off the desired height and width and each result
+                // is kept at 0 or more.
                 double CurrentLabelHeight = CurrentLabel.DesiredSize.Height - dropShadowOffset.Y;
                 if (CurrentLabelHeight < 0)
                 {
                     CurrentLabelHeight = 0;
                 }
-                Size currentLabelSize = new Size(0, CurrentLabelHeight);
+                Size currentLabelSize = new Size(Math.Max(0, CurrentLabel.DesiredSize.Width - dropShadowOffset.X), CurrentLabelHeight);
                 CurrentLabel.Arrange(new Rect { Location = location, Size = currentLabelSize });
             }
 
