@@ -149,7 +149,7 @@ namespace PrintEngine.LabelEditor
 
             retVal += ",<ForeColor> " + stackedText.ForeColor.ToString();
 
-            retVal += ",<BackColor> " + stackedText.ForeColor.ToString(); //might changes later if needed.
+            retVal += ",<BackColor> " + stackedText.BackColor.ToString(); //might changes later if needed.
 
             retVal += ",<Rotation> " + stackedText.Rotation.ToString();
 

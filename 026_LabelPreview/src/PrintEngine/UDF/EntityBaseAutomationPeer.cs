@@ -157,7 +157,7 @@ namespace PrintEngine.UDF
                 _strbuilder.Append(",<ForeColor> ");
                 _strbuilder.Append(Entity.ForeColor.ToString());
                 _strbuilder.Append(",<BackColor> ");
-                _strbuilder.Append(Entity.ForeColor.ToString());
+                _strbuilder.Append(Entity.BackColor.ToString());
                 _item = _strbuilder.ToString();
             }
             catch (Exception)
