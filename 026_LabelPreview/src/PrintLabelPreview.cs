@@ -215,7 +215,7 @@ namespace LabelPreview
                 return base.MeasureOverride(availableSize);
             }
 
-            if (CurrentLabelContent == null)
+            if (CurrentLabelContent == null || LabelSize.IsEmpty)
                 return availableSize;
 
             // Scales uniformly so the larger overflow decides the fit. Example: label 400x200 in
@@ -691,7 +691,8 @@ namespace LabelPreview
 		{
 			m_PrintLabelPreview = owner;
 			// Read once at peer creation; LabelNumber is shown as a 1-based number.
-			m_labelNumber = m_PrintLabelPreview.CurrentLabelContent.LabelNumber + 1;
+			if (m_PrintLabelPreview.CurrentLabelContent != null)
+				m_labelNumber = m_PrintLabelPreview.CurrentLabelContent.LabelNumber + 1;
 		}
 		protected override string GetAutomationIdCore()
 		{
@@ -705,7 +706,7 @@ namespace LabelPreview
 		protected override List<AutomationPeer> GetChildrenCore()
 		{
 			List<AutomationPeer> childrenList = new List<AutomationPeer>();
-			if (m_PrintLabelPreview != null)
+			if (m_PrintLabelPreview != null && m_PrintLabelPreview.CurrentLabelContent != null)
 			{
                 // Generates EntityBaseAutomationPeer
                 EntityCollection labelEntities = m_PrintLabelPreview.CurrentLabelContent.LabelEntities;
