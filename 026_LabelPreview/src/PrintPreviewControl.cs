@@ -1069,6 +1069,7 @@ namespace LabelPreview
                 {
                     PrintLabelPreview clonedLabelPreview = new PrintLabelPreview(originalLabelPreview.CurrentLabelContent,
                     originalLabelPreview.CurrentRegion, originalLabelPreview.PartInfo, _originalOutputOrientation);
+                    clonedLabelPreview.IsLayoutAcrossTerminalStripZones = originalLabelPreview.IsLayoutAcrossTerminalStripZones;
                     _labelPreviews.Add(clonedLabelPreview);
                 }
             }
@@ -1124,14 +1125,14 @@ namespace LabelPreview
                 if (_viewport.Width != 0 && extentInPreviewSpace.Width != 0 && !Double.IsInfinity(_viewport.Width))
                 {
                     // convert to int
-                    intZoomWidth = (int)((_viewport.Width / extentInPreviewSpace.Width) * 100);
+                    intZoomWidth = (int)((_viewport.Width / extentInPreviewSpace.Width) * GetScaleRatio() * 100);
                 }
 
                 // Check height
                 if (_viewport.Height != 0 && extentInPreviewSpace.Height != 0 && !Double.IsInfinity(_viewport.Height))
                 {
                     // convert to int
-                    intZoomHeight = (int)((_viewport.Height / extentInPreviewSpace.Height) * 100);
+                    intZoomHeight = (int)((_viewport.Height / extentInPreviewSpace.Height) * GetScaleRatio() * 100);
                 }
 
                 // check the ZoomWidth boundaries
@@ -1700,7 +1701,7 @@ namespace LabelPreview
 
                         int lastRow = 10000 / PartInfo.RowsPerSheet;
                         if (!double.IsInfinity(logicalViewport.Bottom))
-                            lastRow = Convert.ToInt32(Math.Ceiling((logicalViewport.Bottom / scaleRatio + VerticalOffset) / labelBounds.Height));
+                            lastRow = Convert.ToInt32(Math.Ceiling((logicalViewport.Bottom + VerticalOffset) / labelBounds.Height));
 
                         int labelRangeBegin = firstRow * PartInfo.RowsPerSheet;
 
