@@ -81,14 +81,14 @@ namespace LabelPreview
         }
 
         /// <summary>
-        /// This returns the full extent, not the viewport share the Scroll pattern's view size
-        /// normally means.
+        /// This returns the viewport's share of the extent as a percentage, as the Scroll pattern's
+        /// view size means.
         /// </summary>
         public double HorizontalViewSize
         {
             get
             {
-                return PrintPreviewControl.ExtentWidth;
+                return HorizontallyScrollable ? PrintPreviewControl.ViewportWidth / PrintPreviewControl.ExtentWidth * 100 : 100;
             }
         }
 
@@ -96,7 +96,7 @@ namespace LabelPreview
         {
             get
             {
-                return PrintPreviewControl.ExtentHeight;
+                return VerticallyScrollable ? PrintPreviewControl.ViewportHeight / PrintPreviewControl.ExtentHeight * 100 : 100;
             }
         }
 
@@ -126,9 +126,9 @@ namespace LabelPreview
                 if (peer != null && peer is PrintPreviewControlAutomationPeer)
                 {
                     peer.EventsSource = this;
-                    // The percent is offset over scrollable range times 100. When extent equals
-                    // viewport the divisor is zero, giving NaN or infinity.
-                    SetScrollPercentAmounts(PrintPreviewControl.HorizontalOffset / (PrintPreviewControl.ExtentWidth - PrintPreviewControl.ViewportWidth) * 100, PrintPreviewControl.VerticalOffset / (PrintPreviewControl.ExtentHeight - PrintPreviewControl.ViewportHeight) * 100);
+                    // The percent is offset over scrollable range times 100. When extent does not
+                    // exceed viewport the axis reports the no-scroll value.
+                    SetScrollPercentAmounts(ScrollPercentOf(PrintPreviewControl.HorizontalOffset, PrintPreviewControl.ExtentWidth, PrintPreviewControl.ViewportWidth), ScrollPercentOf(PrintPreviewControl.VerticalOffset, PrintPreviewControl.ExtentHeight, PrintPreviewControl.ViewportHeight));
                     return peer;
                 }
             }
@@ -175,7 +175,12 @@ namespace LabelPreview
                 default:
                     break;
             }
-            SetScrollPercentAmounts(PrintPreviewControl.HorizontalOffset / (PrintPreviewControl.ExtentWidth - PrintPreviewControl.ViewportWidth) * 100, PrintPreviewControl.VerticalOffset / (PrintPreviewControl.ExtentHeight - PrintPreviewControl.ViewportHeight) * 100);
+            SetScrollPercentAmounts(ScrollPercentOf(PrintPreviewControl.HorizontalOffset, PrintPreviewControl.ExtentWidth, PrintPreviewControl.ViewportWidth), ScrollPercentOf(PrintPreviewControl.VerticalOffset, PrintPreviewControl.ExtentHeight, PrintPreviewControl.ViewportHeight));
+        }
+
+        private double ScrollPercentOf(double offset, double extent, double viewport)
+        {
+            return extent > viewport ? offset / (extent - viewport) * 100 : ScrollPatternIdentifiers.NoScroll;
         }
 
         private void SetScrollPercentAmounts(double horizontalPercent, double verticalPercent)
@@ -190,7 +195,7 @@ namespace LabelPreview
             /// </summary>
             public void SetScrollPercent(double horizontalPercent, double verticalPercent)
         {
-            if (HorizontallyScrollable)
+            if (HorizontallyScrollable && horizontalPercent != ScrollPatternIdentifiers.NoScroll)
             {
                 // Clamping keeps the loops from chasing a value the offset can never reach.
                 horizontalPercent = LimitValueToPercentage(horizontalPercent);
@@ -207,7 +212,7 @@ namespace LabelPreview
 
             }
 
-            if (VerticallyScrollable)
+            if (VerticallyScrollable && verticalPercent != ScrollPatternIdentifiers.NoScroll)
             {
                 verticalPercent = LimitValueToPercentage(verticalPercent);
 

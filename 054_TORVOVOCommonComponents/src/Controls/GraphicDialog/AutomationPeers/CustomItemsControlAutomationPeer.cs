@@ -41,12 +41,12 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog.AutomationPeers
 
         public double HorizontalViewSize
         {
-            get { return GraphicPreviewControl.ExtentWidth; }
+            get { return 100; }
         }
 
         public double VerticalViewSize
         {
-            get { return GraphicPreviewControl.ExtentHeight; }
+            get { return VerticallyScrollable ? GraphicPreviewControl.ViewportHeight / GraphicPreviewControl.ExtentHeight * 100 : 100; }
         }
 
         public bool HorizontallyScrollable
@@ -124,7 +124,7 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog.AutomationPeers
                         cp.EventsSource = this;
                         // Percent = VerticalOffset / (ExtentHeight - ViewportHeight) * 100. For
                         // example, offset 150, extent 1000 and viewport 400 give 25.
-                        SetScrollPercent(HorizontalScrollPercent, GraphicPreviewControl.VerticalOffset / (GraphicPreviewControl.ExtentHeight - GraphicPreviewControl.ViewportHeight) *100);
+                        SetScrollPercent(HorizontalScrollPercent, VerticallyScrollable ? GraphicPreviewControl.VerticalOffset / (GraphicPreviewControl.ExtentHeight - GraphicPreviewControl.ViewportHeight) *100 : ScrollPatternIdentifiers.NoScroll);
                         return cp;
                     }
                 }
@@ -157,7 +157,7 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog.AutomationPeers
             }
             // The stored percent is refreshed after the move, using the same formula as
             // GetPattern.
-            SetScrollPercent(HorizontalScrollPercent, GraphicPreviewControl.VerticalOffset / (GraphicPreviewControl.ExtentHeight - GraphicPreviewControl.ViewportHeight) * 100);
+            SetScrollPercent(HorizontalScrollPercent, VerticallyScrollable ? GraphicPreviewControl.VerticalOffset / (GraphicPreviewControl.ExtentHeight - GraphicPreviewControl.ViewportHeight) * 100 : ScrollPatternIdentifiers.NoScroll);
         }
 
         /// <summary>
