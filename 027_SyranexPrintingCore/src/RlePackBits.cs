@@ -25,7 +25,7 @@ internal static class RlePackBits
     {
         // With an explicit height, any bytes after the last row are ignored and the padded-stride
         // check is skipped.
-        return CompressBand(rawImage, width, 0, height, stride);
+        return CompressBand(rawImage, width, 0, height, stride > 0 ? stride : width * 3);
     }
 
     /// <summary>
@@ -51,6 +51,7 @@ internal static class RlePackBits
         // Packed bytes per row. Only these bytes are compared and encoded, so any stride padding
         // is never written to the output.
         int bufferStride = width * 3;
+        bool strideGiven = stride > 0;
         if (stride <= 0)
         {
             stride = bufferStride;
@@ -89,7 +90,7 @@ internal static class RlePackBits
 
         // reject data that appears to use a padded stride when none was given - padding is not handled here.
         // if there is enough extra slack at the end of the buffer to hold padded rows, we error.
-        if (stride == bufferStride && bandStartRow == 0 && rawImage.Length > maxRequiredLength)
+        if (!strideGiven && bandStartRow == 0 && rawImage.Length > maxRequiredLength)
         {
             // Row size rounded up to 4 bytes. Width 5 gives 15 bytes packed and 16 padded.
             int paddedStride = ((width * 24 + 31) & ~31) >> 3;

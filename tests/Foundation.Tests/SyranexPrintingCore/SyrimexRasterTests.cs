@@ -48,5 +48,19 @@ namespace Foundation.Tests.SyranexPrintingCore
 
             Assert.Equal(new byte[] { 1, 2, 255, 0, 0, 0, 0, 0, 255 }, packed);
         }
+
+        [Fact]
+        public void CompressWithExplicitHeightIgnoresRowsAfterIt()
+        {
+            // Three rows of 4 pixels, of which only the first two are compressed.
+            byte[] row = { 255, 0, 0, 255, 0, 0, 255, 0, 0, 0, 0, 255 };
+            var raw = new byte[row.Length * 3];
+            for (int i = 0; i < 3; i++)
+                Buffer.BlockCopy(row, 0, raw, i * row.Length, row.Length);
+
+            var packed = RlePackBits.Compress(raw, 4, 2);
+
+            Assert.Equal(new byte[] { 1, 2, 255, 0, 0, 0, 0, 0, 255 }, packed);
+        }
     }
 }
