@@ -129,6 +129,7 @@ namespace GraphicManager
             {
                 if (!Convert.ToBoolean(subcategory.IsHidden))
                 {
+                    CreateGraphicKeywordList(subcategory);
                     fileList = GetGraphicFilesList(subcategory, standard, searchValue, doOrderFiles);
                 }
             }

@@ -76,5 +76,13 @@ namespace Imaging.Tests
             ManageGraphics.GetCategoryAndSubCategoryFromFileName("fire_extinguisher.dwg", german.CurrentGraphicFileBase, out category, out subCategory);
             Assert.Equal(new[] { "safety", "fire" }, new[] { category, subCategory });
         }
+
+        [Fact]
+        public void GetFiles_WithSearchValue_RightAfterLoading_FindsTheKeywordMatches()
+        {
+            var graphics = LoadShippedCatalogue(CultureInfo.InvariantCulture);
+
+            Assert.Equal(new[] { "warning_electrical.dwg" }, graphics.GetFiles(GraphicType.MonochromeTypeName, Safety, Warning, null, "Voltage"));
+        }
     }
 }
