@@ -269,7 +269,8 @@ namespace TORVOVO.Licensing.Presentation
                 catch (Exception e)
                 {
                     //if the local cache fails to load, then grab it from the server and try it again
-                    appsAll = GetAllAppInfo(appStoreCacheGuid, localCacheGuid, false);
+                    if (!AppSettings.IsAppStoreDisabled)
+                        appsAll = GetAllAppInfo(appStoreCacheGuid, localCacheGuid, false);
                 }
             }
 
