@@ -99,7 +99,7 @@ namespace TORVOVO.Licensing.Presentation
                 string fileNamePrefix = packEntry + EntrySeparator;
 
                 // ToDictionary throws on two entries that are equal after the prefix is removed;
-                // the outer catch swallows it and nothing is written.
+                // the outer catch logs it and passes it on to the caller, and nothing is written.
                 var extractedFiles = this._packageFile.Where(e => e.FileName.StartsWith(fileNamePrefix, StringComparison.OrdinalIgnoreCase)).ToDictionary(e => e.FileName.Substring(fileNamePrefix.Length), e => e);
 
                 // With no matching entries the destination is not created, though it may already
@@ -144,9 +144,10 @@ namespace TORVOVO.Licensing.Presentation
             }
             catch (Exception ex)
             {
-                // Every failure is logged at Debug level and swallowed, so callers cannot tell a
-                // partial or failed extraction from success.
-                _log.Debug(ex);
+                // Every failure is logged and passed on, so callers can tell a partial or failed
+                // extraction from success.
+                _log.Error(ex);
+                throw;
             }
         }
 
