@@ -46,7 +46,7 @@ namespace PrintEngine.LabelEditor
         {
             // Setting DialogResult closes the modal window; this runs after the job finishes, even
             // if it threw.
-            this.DialogResult = true;
+            this.DialogResult = e.Error == null;
         }
     }
 }
