@@ -1561,15 +1561,15 @@ namespace PrintEngine.LabelEditor
             try
             {
                 // AdjustData may change both the check-digit algorithm and the mask through ref,
-                // and the adjusted mask is what is applied below. Encoding, however, uses the
-                // entity's original CheckDigitAlgorithm.
+                // and the adjusted mask is what is applied below. Encoding uses the adjusted
+                // check-digit algorithm as well.
                 string data = PrintEngine.BarcodeLibrary.BarcodeProperties.AdjustData(barcodeEntity.BarcodeType, ref checkDigitAlgorithm, barcodeEntity.Value, ref textMask);
                 if(TryGetFormattedGs1HriText(barcodeEntity, data, out string gs1HumanReadableText))
                 {
                     return gs1HumanReadableText;
                 }
 
-                BarcodeModel barcodeModel = BarcodeEncoder.GetEncoder(barcodeEntity.BarcodeType).Encode(data, barcodeEntity.CheckDigitAlgorithm);
+                BarcodeModel barcodeModel = BarcodeEncoder.GetEncoder(barcodeEntity.BarcodeType).Encode(data, checkDigitAlgorithm);
                 return GetMaskedTextToDisplay(textMask, textRenderer, barcodeModel);
             }
             catch
