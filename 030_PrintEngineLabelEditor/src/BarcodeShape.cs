@@ -225,6 +225,7 @@ namespace PrintEngine.LabelEditor
             if ((m_SavedVisual == null) || (inBounds != m_PrevInBounds) || (OwnerLabelNumber != m_PrevOwnerLabelNumber))
             {
                 m_SavedVisual = new SyranexDrawingVisual();
+                var builtVisual = m_SavedVisual;
 
                 double rotation = UdfBarcode.Rotation;
                 SyranexDrawingContext dc = SyranexDrawingContext.Create(m_SavedVisual.RenderOpen(), SyranexDrawingContext.AutoClose.RenderOpen, SyranexDrawingContext.MonochromizeMode.Default, null, null, false);
@@ -276,7 +277,7 @@ namespace PrintEngine.LabelEditor
                     {
                         // Restoring Rotation raises PropertyChanged again and would clear the
                         // cache, so the reference is saved and put back around it.
-                        var oldVisual = m_SavedVisual;
+                        var oldVisual = builtVisual;
                         UdfBarcode.Rotation = rotation;
                         MoveAndDrawHandles();
                         m_SavedVisual = oldVisual;
