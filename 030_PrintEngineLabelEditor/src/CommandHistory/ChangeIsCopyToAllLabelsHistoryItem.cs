@@ -126,8 +126,13 @@ namespace PrintEngine.LabelEditor.CommandHistory
 
         private void removeContentsLineMode()
         {
-            foreach (var content in _region.LabelContents)
+            var entityKey = _labelEntity.ContainsStringPropertyKey("AcrossZonesObjectCopyIdKey") ? 0 : _selectedLabelNumber;
+            foreach (LabelContent content in _region.LabelContents)
             {
+                if (content.LabelNumber == entityKey)
+                {
+                    continue;
+                }
                 // Only containers whose zone id matches are touched; other zones on the same label
                 // keep the entity.
                 foreach (var containerEntity in content.LabelEntities.Where(x => x is ZoneContainerEntity container && container.ZoneId == _zoneId))
