@@ -95,8 +95,8 @@ namespace PrintEngine.LabelEditor.CommandHistory
         {
             foreach (var pair in dictionary)
             {
-                // The stored value only chooses the direction: a higher target pulls the entity to
-                // the front, anything else drops it to the back. The exact number is not assigned.
+                // The stored value chooses the direction: a higher target pulls the entity to
+                // the front, anything else drops it to the back. The exact number is then assigned.
                 EntityBase entity = this.region.LabelEntities.SingleOrDefault(x => x.ID == pair.Key);
                 if (entity.ZOrder < pair.Value)
                 {
@@ -106,6 +106,8 @@ namespace PrintEngine.LabelEditor.CommandHistory
                 {
                     this.region.LabelContents.DropToBack(entity);
                 }
+
+                entity.ZOrder = pair.Value;
             }
 
             // The final sort puts the region's entities in order once all moves are done.
