@@ -102,7 +102,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
             {
                 var tmp = CurrentHistoryItem;
                 CurrentHistoryItem = null;
-                if (tmp.Count > 0)
+                if (tmp != null && tmp.Count > 0)
                 {
                     // CurrentHistoryItem is already null here, so this Push goes to the base
                     // history rather than back into the block.
