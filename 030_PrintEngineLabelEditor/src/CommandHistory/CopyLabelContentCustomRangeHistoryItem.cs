@@ -90,6 +90,10 @@ namespace PrintEngine.LabelEditor.CommandHistory
                 {
                     _region.AddLabelContent(_labelEntity, _labelNumbers);
                 }
+                else
+                {
+                    _region.AddLabelContent(_labelEntity, _region.LabelContents.Select(lc => lc.LabelNumber).ToArray());
+                }
             }
             // Runs after either add path so repeated redo does not leave the same line twice.
             LabelContentHelper.DeleteDuplicateLines(_region, new[] { _labelEntity });
