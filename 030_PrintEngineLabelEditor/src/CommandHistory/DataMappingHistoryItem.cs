@@ -123,10 +123,12 @@ namespace PrintEngine.LabelEditor.CommandHistory
             if (dataBound != null)
             {
                 // Any existing binding is cleared before the entity is rebound to the scheme and
-                // column. With a null _oldUdfDataScheme this line throws, since the null check
-                // only comes below.
+                // column. The scheme id is only set when a scheme is known.
                 dataBound.Unbind();
-                dataBound.DataSchemeId = _oldUdfDataScheme.SchemeId;
+                if (_oldUdfDataScheme != null)
+                {
+                    dataBound.DataSchemeId = _oldUdfDataScheme.SchemeId;
+                }
                 dataBound.DataColumn = _columnNumber;
             }
 
