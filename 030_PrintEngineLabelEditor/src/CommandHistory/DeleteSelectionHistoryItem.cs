@@ -163,7 +163,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
             UdfDataScheme ds = dbEntity.ParentRegion.OwnerDesign.GetDataScheme(dbEntity.DataSchemeId);
             // Unlike removal, the column index is not checked here, so an index outside the table
             // throws.
-            if(ds != null && ds.Columns.Count() > 1)
+            if(ds != null && ds.Columns.Count() >= 1)
             {
                 DataSourceColumnMetadata col = ds.TableToUse.Columns[dbEntity.DataColumn];
                 ds.AddUdfDataColumnInfo(col);
