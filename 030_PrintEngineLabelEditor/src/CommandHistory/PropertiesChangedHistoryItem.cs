@@ -149,7 +149,11 @@ namespace PrintEngine.LabelEditor.CommandHistory
         {
             var modifiedEntities = new List<EntityBase>();
             var allEntities = GetAllEntities().ToDictionary(x => x.ID);
-            // Same steps as Undo, applying the new state. No mirror path is taken here.
+            // Same steps as Undo, applying the new state, with the mirror path taken first.
+            if (ApplyMirrorEntities(_newState))
+            {
+                return;
+            }
             foreach (var previousState in _newState)
             {
                 var properties = previousState.Value;
@@ -210,21 +214,26 @@ namespace PrintEngine.LabelEditor.CommandHistory
 
         private bool UndoMirrorEntities()
         {
+            return ApplyMirrorEntities(_previousState);
+        }
+
+        private bool ApplyMirrorEntities(IDictionary<Guid, IEntityProperties> state)
+        {
             if (_editorSurface != null)
             {
                 if (_editorSurface.IsLineMode && _editorSurface.IsDuplicateEnds)
                 {
                     EntityBase[] entities = GetAllEntities();
-                    // Undo the linked entities that are not part of this item first, then the entity itself
+                    // Apply to the linked entities that are not part of this item first, then the entity itself
                     foreach (var entity in entities)
                     {
                         var linkedEntities = _editorSurface.ActiveRegion.GetAllMirrorLinkedEntities(entity);
                         IEntityProperties property = null;
-                        _previousState.TryGetValue(entity.ID, out property);
+                        state.TryGetValue(entity.ID, out property);
                         var updateNeeded = false;
                         foreach (var linkedEntity in linkedEntities)
                         {
-                            // A partner takes the primary's previous state, so both ends end up
+                            // A partner takes the primary's state, so both ends end up
                             // the same.
                             if (!entities.Contains(linkedEntity) && property != null)
                             {
