@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 using PrintEngine.DataProviders;
 using PrintEngine.UDF;
@@ -76,9 +77,9 @@ namespace PrintEngine.LabelEditor.CommandHistory
             }
             else
             {
-                // With no zone and no label numbers, nothing is re-added, and the duplicate
+                // With no zone and no label numbers, the content is re-added to every label, and the duplicate
                 // cleanup below still runs.
-                Console.WriteLine("RemoveCopyLabelContentsHistoryItem: There are no labels numbers to add contents to ");
+                _region.AddLabelContent(_labelEntity, _region.LabelContents.Select(lc => lc.LabelNumber).ToArray());
             }
 
             // Remove labels content that was added by this history item. These label numbers are not requred to be in the data source.
