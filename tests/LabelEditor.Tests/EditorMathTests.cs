@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using PrintEngine.LabelEditor;
+using PrintEngine.LabelEditor.CommandHistory;
 using PrintEngine.LabelPartsDB;
+using PrintEngine.UDF;
 using Xunit;
 
 namespace LabelEditor.Tests
@@ -59,6 +61,23 @@ namespace LabelEditor.Tests
         public void GetVerticalString_PutsEachCharacterOnItsOwnLine()
         {
             Assert.Equal("A" + Environment.NewLine + "B", EntityTextSearch.GetVerticalString("AB"));
+        }
+
+        [Fact]
+        public void RotatedGroupUndo_AfterTheZoneWasReplaced_TurnsTheReplacementBack()
+        {
+            var region = new Region();
+            var zone = new ZoneContainerEntity { ZoneId = Guid.NewGuid(), Width = 2, Height = 1 };
+            region.AddLabelEntity(zone, 0);
+            var rotation = new RotatedGroupHistoryItem(zone, 0, 90);
+            var replacement = (ZoneContainerEntity)zone.Clone();
+            region.RemoveLabelEntity(zone);
+            region.AddLabelEntity(replacement, 0);
+
+            rotation.Redo();
+            rotation.Undo();
+
+            Assert.Equal(0, replacement.Rotation);
         }
     }
 }

@@ -38,16 +38,18 @@ namespace PrintEngine.LabelEditor.CommandHistory
     }
 
     /// <summary>
-    /// Undo always acts on the captured container, not on one looked up again by ID.
+    /// Undo acts on the container looked up again by ID, falling back to the captured container.
     /// </summary>
     public void Undo()
     {
-      _zoneEntity.Rotation = _previousRotation;
+      var labelContent = _zoneEntity.ParentRegion.LabelContents.FirstOrDefault(lc => lc.LabelNumber == _labelNumber);
+      var zoneEntity = labelContent?.LabelEntities.FirstOrDefault(ent => ent is ZoneContainerEntity && ((ZoneContainerEntity)ent).ZoneId == _zoneId) as ZoneContainerEntity ?? _zoneEntity;
+      zoneEntity.Rotation = _previousRotation;
       // These steps run in this order after every rotation change: add or remove lines, adjust
       // entities, then arrange text.
-      _zoneEntity.AddRemoveLinesToStackedText(true);
-      _zoneEntity.AdjustEntitiesBasedOnRotation();
-      _zoneEntity.ArrangeTextItems();
+      zoneEntity.AddRemoveLinesToStackedText(true);
+      zoneEntity.AdjustEntitiesBasedOnRotation();
+      zoneEntity.ArrangeTextItems();
     }
 
     public void Redo()
