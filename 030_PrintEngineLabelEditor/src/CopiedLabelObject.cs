@@ -107,6 +107,7 @@ namespace PrintEngine.LabelEditor
             destination.LabelRange = this.LabelRange.Clone();
             destination.OriginalEntityID = this.OriginalEntityID;
             destination.PrintZone = this.PrintZone;
+            destination.ZoneId = this.ZoneId;
             destination.IsWiremarked = this.IsWiremarked;
             destination.LineNumberOfLastOriginalText = this.LineNumberOfLastOriginalText;
             destination.Rotation = this.Rotation;
