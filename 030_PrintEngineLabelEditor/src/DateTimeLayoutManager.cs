@@ -371,7 +371,7 @@ namespace PrintEngine.LabelEditor
                                 ((EntityWithDynamicProperties)entityBase).SetProperty("MirrorLinksToEntities", mirrorLink);
                             }
                             //replacing the old entity with the new one
-                            zce.LabelEntities[(int)columnFormat.LineNumber] = entityBase;
+                            zce.LabelEntities[targetLineNumber] = entityBase;
                             if (zce.IsWiremarked)
                             {
                                 zce.UpdateWiremarkLinkedEntitiesText(entityBase as RichTextEntity);
@@ -463,7 +463,12 @@ namespace PrintEngine.LabelEditor
         /// </summary>
         private EntityBase SetupPrototype(ColumnFormat columnFormat, Design design)
         {
-            EntityBase prototypeEntity = GetDefaultEntityProtoType();
+            EntityBase prototypeEntity = GetDefaultEntityProtoType()?.Clone();
+            if (prototypeEntity != null)
+            {
+                // The clone keeps the prototype's zone, which FormatParentZoneContainer reads.
+                prototypeEntity.Parent = GetDefaultEntityProtoType().Parent;
+            }
 
             if (prototypeEntity == null)
             {
