@@ -119,6 +119,10 @@ namespace PrintEngine.LabelEditor
             if (!returnValue)
             {
                 labelSurface = GetLabelSurfaceFromLabelNumberInternal(lowLabelSurfaceNum);
+                if (labelSurface == null)
+                {
+                    return returnValue;
+                }
                 // first, find the selected label
                 for (int i = 0; i < labelSurface.Labels.Count; i++)
                 {
@@ -140,7 +144,7 @@ namespace PrintEngine.LabelEditor
                     }
 
                     // Reached with a null label when no label on the sheet is selected.
-                    returnValue = label.CanMoveToPreviousElement(shape);
+                    returnValue = label != null && label.CanMoveToPreviousElement(shape);
                 }
             }
 
@@ -178,11 +182,11 @@ namespace PrintEngine.LabelEditor
                 shape = label.SelectionGroup.Shapes[label.SelectionGroup.Shapes.Count - 1];
             }
 
-            var returnValue = label.MoveToPreviousElement(shape);
+            var returnValue = label != null && label.MoveToPreviousElement(shape);
 
             if (!returnValue)
             {
-                returnValue = label.ParentLabelSurface.MoveToPreviousElement(label);
+                returnValue = labelSurface.MoveToPreviousElement(label);
             }
 
             // Neither the label nor its sheet could move, so the selection wraps to the last label
@@ -191,7 +195,7 @@ namespace PrintEngine.LabelEditor
             if (!returnValue)
             {
                 // previous label surface
-                int labelSurfaceNum = label.ParentLabelSurface.LabelSurfaceNumber - 1;
+                int labelSurfaceNum = labelSurface.LabelSurfaceNumber - 1;
 
                 LabelSurface nextLabelSurface = GetLabelSurfaceFromLabelNumberInternal(labelSurfaceNum);
                 if (nextLabelSurface == null)
@@ -241,6 +245,10 @@ namespace PrintEngine.LabelEditor
             if (!returnValue)
             {
                 labelSurface = GetLabelSurfaceFromLabelNumberInternal(highLabelSurfaceNum);
+                if (labelSurface == null)
+                {
+                    return returnValue;
+                }
                 // first, find the selected label
                 for (int i = labelSurface.Labels.Count - 1; i >= 0; i--)
                 {
@@ -261,7 +269,7 @@ namespace PrintEngine.LabelEditor
                         shape = label.SelectionGroup.Shapes[label.SelectionGroup.Shapes.Count - 1];
                     }
 
-                    returnValue = label.CanMoveToNextElement(shape);
+                    returnValue = label != null && label.CanMoveToNextElement(shape);
                 }
             }
 
@@ -281,6 +289,10 @@ namespace PrintEngine.LabelEditor
             }
 
             labelSurface = GetLabelSurfaceFromLabelNumberInternal(highLabelSurfaceNum);
+            if (labelSurface == null)
+            {
+                return;
+            }
             // first, find the selected label
             for (int i = labelSurface.Labels.Count - 1; i >= 0; i--)
             {
@@ -297,7 +309,7 @@ namespace PrintEngine.LabelEditor
                 shape = label.SelectionGroup.Shapes[label.SelectionGroup.Shapes.Count - 1];
             }
 
-            var returnValue = label.MoveToNextElement(shape);
+            var returnValue = label != null && label.MoveToNextElement(shape);
 
             if (!returnValue)
             {
@@ -623,11 +635,11 @@ namespace PrintEngine.LabelEditor
                             SelectLabelSurface(newLabelSurface);
 
                             // The shape is selected in the label that has the same region on the
-                            // neighbouring sheet. This reads label.Region, so it relies on a label
-                            // having been found on the starting sheet.
+                            // neighbouring sheet. Nothing matches when no label was found on the
+                            // starting sheet.
                             foreach (Label t in newLabelSurface.Labels)
                             {
-                                if (t.Region == label.Region)
+                                if (label != null && t.Region == label.Region)
                                 {
                                     t.SelectTheShape(ShapeDirection.Right);
                                     handled = true;
@@ -733,7 +745,7 @@ namespace PrintEngine.LabelEditor
                         {
                             foreach (Label l in newLabelSurface.Labels)
                             {
-                                if (l.Region == label.Region)
+                                if (label != null && l.Region == label.Region)
                                 {
                                     l.SelectTheShape(ShapeDirection.Left);
                                     handled = true;
@@ -745,7 +757,7 @@ namespace PrintEngine.LabelEditor
                         {
                             foreach (Label l in newLabelSurface.Labels)
                             {
-                                if (l.Region == label.Region)
+                                if (label != null && l.Region == label.Region)
                                 {
                                     IShape s = l.SelectionGroup.Shapes.FirstOrDefault();
                                     if (s != null && s.LabelEntity.IsTemplate && s is IRichTextShape)
