@@ -617,10 +617,10 @@ namespace PrintEngine.LabelEditor
                     // otherwise wiremarking won't be rotated
                     var boundEntities = (from x in SelectionManager.GetSelectedEntities(ActiveRegion) where x is RichTextEntity select (RichTextEntity)x).ToList();
                     // The data-bound lookup indexes boundEntities[0]; when the container is
-                    // wiremarked but nothing is selected this list is empty and the index throws.
+                    // wiremarked but nothing is selected this list is empty and the lookup is skipped.
                     if (boundEntities.Count == 1 || container.IsWiremarked)
                     {
-                        if (boundEntities[0].DataSchemeId != Guid.Empty)
+                        if (boundEntities.Count > 0 && boundEntities[0].DataSchemeId != Guid.Empty)
                         {
                             foreach (var entity in ActiveRegion.GetDataAllBoundEntites(boundEntities[0].DataSchemeId))
                             {
