@@ -290,6 +290,10 @@ namespace PrintEngine.LabelEditor
             if (!entity.Width.IsEqualTo(newWidth) || !entity.Height.IsEqualTo(newHeight))
             {
                 entity.Position = entityBounds.Location;
+                foreach (var entityItem in Region.GetAllRelatedDataBoundEntites(ActiveRegion.GetEntitiesByLabelNumber(), new[] { entity }))
+                {
+                    entityItem.Position = entityBounds.Location;
+                }
                 if (groupEntity == null)
                 {
                     entity.Width = entityBounds.Width;
@@ -408,6 +412,10 @@ namespace PrintEngine.LabelEditor
             if (!entity.Width.IsEqualTo(newWidth) || !entity.Height.IsEqualTo(newHeight))
             {
                 entity.Position = entityBounds.Location;
+                foreach (var entityItem in Region.GetAllRelatedDataBoundEntites(ActiveRegion.GetEntitiesByLabelNumber(), new[] { entity }))
+                {
+                    entityItem.Position = entityBounds.Location;
+                }
                 if (groupEntity == null)
                 {
                     entity.Width = entityBounds.Width;
