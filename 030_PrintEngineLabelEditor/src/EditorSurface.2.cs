@@ -246,6 +246,11 @@ namespace PrintEngine.LabelEditor
                     {
                         // The LayoutIndex recorded at copy time is used as an index into Labels,
                         // so the target surface needs at least as many labels as the source had.
+                        if (itemGroup.Key >= selectedLabelSurface.Labels.Count())
+                        {
+                            return true;
+                        }
+
                         var label = selectedLabelSurface.Labels[itemGroup.Key];
 
                         foreach (var labelObject in itemGroup)
@@ -322,13 +327,17 @@ namespace PrintEngine.LabelEditor
                 return false;
             }
 
-            // clipboardType is reset to LabelObjects for every label that has a selection. Only a
-            // placeholder or pick-list object on that same label raises it to TemplateObjects.
+            // clipboardType is set to LabelObjects for a label that has a selection, unless an
+            // earlier label already raised it. A placeholder or pick-list object raises it to TemplateObjects.
             foreach (var label in activeLabelSurface.Labels)
             {
                 if (label.SelectionGroup.Shapes.Count > 0)
                 {
-                    clipboardType = ClipboardTypes.LabelObjects;
+                    if (clipboardType != ClipboardTypes.TemplateObjects)
+                    {
+                        clipboardType = ClipboardTypes.LabelObjects;
+                    }
+
                     foreach (var shape in label.SelectionGroup.Shapes)
                     {
                         // One placeholder or pick-list object is enough to make the whole
@@ -674,7 +683,7 @@ namespace PrintEngine.LabelEditor
                                     ent.Height = e.TextEntity.Height;
                                 }
                                 var zoneContainer = (ZoneContainerEntity)ent.Parent;
-                                var stackedTextShape = shape.GetParentStackedTextShape();
+                                var stackedTextShape = shape?.GetParentStackedTextShape();
                                 // The zone's lines are recomputed and rearranged after the text
                                 // change, because the new height can move the other lines.
                                 zoneContainer.AddRemoveLinesToStackedText(false);
