@@ -130,9 +130,9 @@ namespace PrintEngine.LabelEditor
                         // After the general property update, rich text copies also take the
                         // document (cloned, so they do not share one instance) and the size,
                         // rotation, print/cut, lock and text-fit settings of the source.
-                        // base_entity is null when the first dependent entity is not rich text;
-                        // the loop dereferences it for every rich text copy.
-                        foreach (var entity in groupedEntites.OfType<RichTextEntity>())
+                        // This copy runs only when the first dependent entity is rich text, since
+                        // base_entity is null otherwise.
+                        foreach (var entity in groupedEntites.OfType<RichTextEntity>().Where(x => base_entity != null))
                         {
                             var doc = base_entity.Value.Clone();
                             entity.Value = doc;
@@ -166,9 +166,9 @@ namespace PrintEngine.LabelEditor
                 List<EntityWithDynamicProperties> mirrorEntitiesWithRelatedEntities = new List<EntityWithDynamicProperties>(mirrorEntities);
 
                 // With duplicate ends, a change in vertical alignment may add entities to the list
-                // passed by ref. mirrorEntities can be empty here, and then the state dictionaries
-                // are indexed with a null key.
-                if (this.IsDuplicateEnds)
+                // passed by ref. The check is skipped when mirrorEntities is empty, as there is
+                // then no entity whose state can be read.
+                if (this.IsDuplicateEnds && mirrorEntities.Count > 0)
                 {
                     this.CheckPropertiesForVerticalAlignmentChange(ref mirrorEntitiesWithRelatedEntities,
                         e.PreviousState[mirrorEntities.FirstOrDefault()],
@@ -216,7 +216,7 @@ namespace PrintEngine.LabelEditor
 
         /// <summary>
         /// Returns true only when both sides have rich text properties, ExpandCondensePercentage
-        /// differs, and the reflection loop finds no other property counted as unchanged.
+        /// differs, and the reflection loop finds no other property that differs.
         /// </summary>
         public bool OnlyDifferenceIsExpandCondense(CompositeLabelEntityProperties previousCLEP, CompositeLabelEntityProperties newCLEP)
         {
@@ -238,10 +238,9 @@ namespace PrintEngine.LabelEditor
             {
                 object previousValue = info.GetValue(previous, null);
                 object newValue = info.GetValue(newP, null);
-                // == compares object references, so boxed value types (for example two boxed 5.0
-                // doubles) never compare equal; only the same reference, or both null, counts as
-                // equal here.
-                if (previousValue == newValue && !info.Name.Equals("ExpandCondensePercentage"))
+                // object.Equals compares boxed value types by value, so two boxed 5.0 doubles
+                // count as equal, and so do two nulls.
+                if (!object.Equals(previousValue, newValue) && !info.Name.Equals("ExpandCondensePercentage"))
                 {
                     // Both values null counts as "not a difference" and does not end the check.
                     if (previousValue != null || newValue != null)
