@@ -419,7 +419,7 @@ namespace PrintEngine.LabelEditor
 
             foreach (var region in LabelDesign.Regions)
             {
-                maxNumLabels = region.LabelContents.Count();
+                maxNumLabels = Math.Max(maxNumLabels, region.LabelContents.Count());
             }
 
             // This only ever adds labels. A design with fewer labels than the surface shows
@@ -835,7 +835,7 @@ namespace PrintEngine.LabelEditor
                             {
                                 // The wiremark flag and last-line number are copied from the
                                 // source zone container.
-                                var newRegionContainer = region.GetZoneContainer(zoneContainerEntity.ZoneId, labelNumber, true);
+                                var newRegionContainer = region.GetZoneContainer(zoneContainerEntity.ZoneId, labelNumberToInsert, true);
                                 newRegionContainer.IsWiremarked = true;
                                 newRegionContainer.LineNumberOfLastOriginalText = zoneContainerEntity.LineNumberOfLastOriginalText;
 
