@@ -125,7 +125,7 @@ namespace PrintEngine.LabelEditor
                     }
 
                     // A label inserted at or before the source label moves the source label down
-                    if (labelNumber <= sourceLabelSurfaceNumber)
+                    if (createNewLabels && labelNumber <= sourceLabelSurfaceNumber)
                         sourceLabelSurfaceNumber++;
                 }
 
@@ -314,10 +314,10 @@ namespace PrintEngine.LabelEditor
                         {
                             foreach (ZoneContainerEntity item in sourceLabelContent.LabelEntities.OfType<ZoneContainerEntity>())
                             {
-                                // The zone container is looked up with the source label number,
-                                // not newLabelNum. The two numbers differ whenever the selection
+                                // The zone container is looked up with newLabelNum, not the
+                                // source label number. The two numbers differ whenever the selection
                                 // does not start at 0 or has gaps.
-                                var container = targetRegion.GetZoneContainer(item.ZoneId, label.LabelNumber, true);
+                                var container = targetRegion.GetZoneContainer(item.ZoneId, newLabelNum, true);
                                 if (container != null)
                                 {
                                     container.VerticalAlignment = item.VerticalAlignment;
@@ -386,10 +386,10 @@ namespace PrintEngine.LabelEditor
                 this.DeselectAllLabelSurfaces();
                 foreach (int selectedLabelNumber in selectedLabelNumbers)
                 {
-                    // Each index is shifted by the selection count, so that with {1,3,5} and 3
-                    // copies the selection becomes {4,6,8}. This relies on the numbering that
+                    // The originals keep their numbers, so that with {1,3,5} and 3
+                    // copies the selection becomes {1,3,5} again. This relies on the numbering that
                     // CopyLabelTo leaves behind.
-                    this.SelectLabelSurface(selectedLabelNumber + selectedLabelNumbers.Count);
+                    this.SelectLabelSurface(selectedLabelNumber);
                 }
             }
         }
