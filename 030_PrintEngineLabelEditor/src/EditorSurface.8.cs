@@ -87,7 +87,7 @@ namespace PrintEngine.LabelEditor
                         Guid? zoneId = null;
                         if (IsLineMode)
                         {
-                            zoneId = udfRegion.LabelContents.FindZoneIdByLabelEntity(currClonedEntity);
+                            zoneId = udfRegion.LabelContents.FindZoneIdByLabelEntity(clonedEntity);
                         }
 
                         if (zoneId.HasValue)
@@ -282,13 +282,16 @@ namespace PrintEngine.LabelEditor
                 }
             }
 
+            if (userSelectedLabelSurface == null)
+                return;
+
             CloseOpenShapes();
 
             using (DeclareChangeBlock())
             {
                 var wiremarkByLabel = new Dictionary<Label, List<IStackedTextShape>>();
-                // If no selected label surface has a selected shape, userSelectedLabelSurface is
-                // still null here and this line throws.
+                // The method returned above when no selected label surface has a selected shape,
+                // so userSelectedLabelSurface is set here.
                 foreach (var label in userSelectedLabelSurface.Labels)
                 {
                     var wireMarksForLabel = new List<IStackedTextShape>();
