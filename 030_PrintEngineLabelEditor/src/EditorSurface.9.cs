@@ -120,9 +120,12 @@ namespace PrintEngine.LabelEditor
                     }
                 }
 
-                // Min and Max of the selected label numbers span every label touched. This throws
-                // if no label surface is selected.
-                UpdateLabelsToUdf(SelectedLabelSurfaceNumbers.Min(), SelectedLabelSurfaceNumbers.Max());
+                // Min and Max of the selected label numbers span every label touched. Nothing is
+                // written if no label surface is selected.
+                if (SelectedLabelSurfaceNumbers.Count > 0)
+                {
+                    UpdateLabelsToUdf(SelectedLabelSurfaceNumbers.Min(), SelectedLabelSurfaceNumbers.Max());
+                }
             }
         }
 
