@@ -129,6 +129,7 @@ namespace PrintEngine.LabelEditor
 
                 // Only labels in the active region are copied from; other regions only received
                 // content above.
+                if (surface != null)
                 foreach (Label label in surface.Labels)
                 {
                     if (label.Region == this.ActiveRegion)
@@ -448,13 +449,13 @@ namespace PrintEngine.LabelEditor
             if (IsLineMode)
             {
                 // In line mode a blank clone takes the removed text's place so the zone keeps its
-                // line slots; non-text entities return before any undo item is pushed.
+                // line slots; non-text entities get no clone.
                 var cloneText = entity.Clone() as RichTextEntity;
-                if (cloneText == null)
-                    return;
-
-                cloneText.Value.Text = string.Empty;
-                AddEntityToZoneContainer(cloneText, labelNumbers);
+                if (cloneText != null)
+                {
+                    cloneText.Value.Text = string.Empty;
+                    AddEntityToZoneContainer(cloneText, labelNumbers);
+                }
             }
 
             PushUndoItem(new RemoveObjectsCustomRangeHistoryItem(region, entity, labelNumbers.ToArray()));
