@@ -63,8 +63,12 @@ namespace PrintEngine.LabelEditor
                 }
             }
 
-            // If newProps is null here, IsLineSpacingChanging and the newProps.ApplyTo call below
-            // will throw when they dereference it.
+            // Without new composite properties there is nothing to preview.
+            if (newProps == null)
+            {
+                return;
+            }
+
             bool previewTextOverflowed = false;
             // #6016 Line modes check if any of the other entities on a monogram line have overflow
             // by temporarily moving the reference line below the line
@@ -178,17 +182,17 @@ namespace PrintEngine.LabelEditor
 
         /// <summary>
         /// Returns true only when both states carry RichTextProperties and their LineSpacing values
-        /// differ. Both arguments must be non-null, because they are dereferenced without a check.
+        /// differ. A null argument yields false.
         /// </summary>
         private bool IsLineSpacingChanging(CompositeLabelEntityProperties prevClep, CompositeLabelEntityProperties newClep)
         {
-            var newRt = newClep.Get(typeof(RichTextProperties)) as RichTextProperties;
+            var newRt = newClep?.Get(typeof(RichTextProperties)) as RichTextProperties;
 
             if (newRt == null)
             {
                 return false;
             }
-            var prevRt = prevClep.Get(typeof(RichTextProperties)) as RichTextProperties;
+            var prevRt = prevClep?.Get(typeof(RichTextProperties)) as RichTextProperties;
 
             if (prevRt == null)
             {
@@ -651,13 +655,13 @@ namespace PrintEngine.LabelEditor
                                     copyToContainer.StartWireMark();
                                 }
                             }
-                            // copyToContainer may be null here, and the ZoneId lambda would then
-                            // throw when it is evaluated.
+                            // The mirrored container is the zone whose id differs from the
+                            // edited zone, whether or not copyToContainer was found.
                             if (ActiveRegion.HasMirrorLinkedEntities)
                             {
                                 var copyToMirroredContainer = copyToLabelContent.LabelEntities
                                                                  .OfType<ZoneContainerEntity>()
-                                                                 .Where(z => z.ZoneId != copyToContainer.ZoneId)
+                                                                 .Where(z => z.ZoneId != zoneContainerEntity.ZoneId)
                                                                  .FirstOrDefault();
 
                                 if (copyToMirroredContainer != null)
