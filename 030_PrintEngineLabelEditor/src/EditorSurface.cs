@@ -750,11 +750,11 @@ namespace PrintEngine.LabelEditor
                 else
                 {
                     // The label part for the copied label(s) needs to be a subset of the label part for the existing file.
-                    int copiedLabelCount = indexGroups.Count();
+                    int copiedLabelCount = indexGroups.Max(g => g.Key) + 1;
                     int selectedLabelCount = selectedLabelSurface.Labels.Count;
                     // Each LayoutIndex group is pasted into the label at that index on this
-                    // surface. More groups than labels would index past the end, so the paste is
-                    // refused instead.
+                    // surface. A LayoutIndex past the last label would index past the end, so the
+                    // paste is refused instead.
                     if (copiedLabelCount > selectedLabelCount)
                     {
                         throw new LabelPartMismatchException("The label part for the copied label(s) does not match the label part for the existing file.");
