@@ -105,10 +105,9 @@ namespace PrintEngine.LabelEditor
             // leaves the object's Y at 0.
             if ((angle >= 0 && angle < 90) || (angle >= 180 && angle < 270))
             {
-                // This uses the unrotated Height of the top object, not its rotated bounds, so it
-                // matches upBounds.Bottom only when the top object's box is not turned on its
-                // side.
-                firstY = upEntity.Position.Y + upEntity.Height + spacing;
+                // This uses the rotated bounds of the top object, so the gap starts at its visible
+                // bottom edge.
+                firstY = upBounds.Bottom + spacing;
                 currentTop = firstY + distributionList[0].GetRotatedBounds().Height;
             }
             else if ((angle >= 90 && angle < 180) || (angle >= 270))
@@ -579,10 +578,9 @@ namespace PrintEngine.LabelEditor
                                             modifiedEntityTuples.Add(new Tuple<EntityBase, Point>(entity, tmpPoint));
                                         }
 
-                                        // The CreateShapeHistoryItem is built from the whole tuple
-                                        // list, which also holds members from groups handled
-                                        // earlier in this call.
-                                        PushUndoItem(new CreateShapeHistoryItem(IsLineMode, modifiedEntityTuples.Select(e => new CreatedEntity(region, e.Item1, selectedLabel))));
+                                        // The CreateShapeHistoryItem is built from this group's
+                                        // members only.
+                                        PushUndoItem(new CreateShapeHistoryItem(IsLineMode, groupEnt.EntityList.Select(e => new CreatedEntity(region, e, selectedLabel)).ToList()));
 
                                         // A group shown on several labels has its released members
                                         // copied to those labels afterwards.
@@ -672,14 +670,26 @@ namespace PrintEngine.LabelEditor
                         modifiedEntityTuples.Add(new Tuple<EntityBase, Point>(entity, tmpPoint));
                     }
 
-                    // The list grows across groups, so each history item also covers members of
-                    // earlier groups in the same call.
-                    PushUndoItem(new CreateShapeHistoryItem(IsLineMode, modifiedEntityTuples.Select(e => new CreatedEntity(groupEnt.ParentRegion, e.Item1, labelContentNumber))));
+                    // Each history item covers only the members of this group.
+                    PushUndoItem(new CreateShapeHistoryItem(IsLineMode, groupEnt.EntityList.Select(e => new CreatedEntity(groupEnt.ParentRegion, e, labelContentNumber)).ToList()));
 
                     groupEnt.ParentRegion.RemoveLabelEntity(groupEnt);
 
                     PushUndoItem(new DeleteSelectionHistoryItem(new DeletedEntity(groupEnt, groupEnt.ParentRegion, labelContentNumber)));
 
+                }
+
+                // Shapes must exist for the new entities before GetShapesForEntity is called.
+                UpdateLabelsToUdf();
+
+                foreach (Tuple<EntityBase, Point> tuple in modifiedEntityTuples)
+                {
+                    var shape = GetShapesForEntity(tuple.Item1).FirstOrDefault();
+
+                    if (shape != null)
+                    {
+                        shape.MoveShape(tuple.Item2, false);
+                    }
                 }
             }
         }
