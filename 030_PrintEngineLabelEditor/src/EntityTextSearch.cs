@@ -126,14 +126,13 @@ namespace PrintEngine.LabelEditor
                                 else
                                 {
                                     // Without case matching, the replace goes through Regex so
-                                    // that case is ignored; the replacement string is passed as a
-                                    // Regex replacement, so any "$" in it is read as a
-                                    // substitution token.
+                                    // that case is ignored; any "$" in the replacement string is
+                                    // doubled so it is kept as a literal character.
                                     replaceCount += Regex.Matches(richTextEntity.Value.Text, pattern, RegexOptions.IgnoreCase).Count;
                                     richTextEntity.Value.Text = Regex.Replace(
                                         richTextEntity.Value.Text,
                                         pattern,
-                                        stringToReplaceWith,
+                                        stringToReplaceWith.Replace("$", "$$"),
                                         RegexOptions.IgnoreCase);
                                 }
                                 
@@ -912,6 +911,14 @@ namespace PrintEngine.LabelEditor
                     }
 
                     counter += runLength;
+                }
+
+                // The range text puts a line break between paragraphs, so the offset and the
+                // characters left to remove count it too.
+                counter += RichTextDocument.NewLine.Length;
+                if (replaced)
+                {
+                    length = Math.Max(length - RichTextDocument.NewLine.Length, 0);
                 }
 
                 if (!originallyEmpty && !paragraph.Runs.Any(run => !string.IsNullOrEmpty(run.Text)))
