@@ -31,7 +31,7 @@ namespace PrintEngine.LabelEditor
         public override object GetPattern(PatternInterface patternInterface)
         {
             if (patternInterface == PatternInterface.Value)
-                return this;
+                return null;
             else
                 return base.GetPattern(patternInterface);
         }
