@@ -113,7 +113,7 @@ namespace PrintEngine.LabelEditor
             var horizontalScroll = 0.0;
             var viewportRight = 0.0;
 
-            if (this.HorizontalRuler.LabelSurface != null)
+            if (this.HorizontalRuler.LabelSurface != null && this.HorizontalRuler.LabelSurface.EditorSurfaceProperties != null)
             {
                 totalSurfaceWidth = this.HorizontalRuler.LabelSurface.ActualWidth;
                 // Offsets are multiplied by ScaleFactor to bring screen pixels into surface units.

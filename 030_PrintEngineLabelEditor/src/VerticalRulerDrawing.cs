@@ -122,7 +122,7 @@ namespace PrintEngine.LabelEditor
 
             // OnRender reads VerticalRuler without a null check, so it expects this element to
             // already sit inside a VerticalRuler when it renders.
-            if (this.VerticalRuler.LabelSurface != null)
+            if (this.VerticalRuler.LabelSurface != null && this.VerticalRuler.LabelSurface.EditorSurfaceProperties != null)
             {
                 labelSurfaceActualHeight = this.VerticalRuler.LabelSurface.ActualHeight;
                 topScrollOffset = this.VerticalRuler.LabelSurface.EditorSurfaceProperties.VerticalOffset * this.ScaleFactor;
