@@ -442,6 +442,10 @@ namespace PrintEngine.LabelEditor
         {
             // renderer controls what size we will be.
             var renderer = RendererFactory.GetRenderer(textEntity.TypeId);
+            if (defaultProperties.FontProperties?.FontSize != null)
+            {
+                defaultProperties.Apply(textEntity);
+            }
             var textBounds = renderer.CalculateBounds(textEntity);
             var textHeight = textBounds.Height.DotsToInches();
 
