@@ -325,10 +325,10 @@ namespace PrintEngine.LabelEditor
                 // preview points.
                 var point1 = lineShape.Point1.InchesToDots();
                 var point2 = lineShape.Point2.InchesToDots();
-                // The offset subtracts the bounds in inches from points that have already been
+                // The offset subtracts the bounds in dots from points that have already been
                 // converted to dots.
-                point1.Offset(-CurrentDrawObject.BoundsInInches.X, -CurrentDrawObject.BoundsInInches.Y);
-                point2.Offset(-CurrentDrawObject.BoundsInInches.X, -CurrentDrawObject.BoundsInInches.Y);
+                point1.Offset(-CurrentDrawObject.BoundsInDots.X, -CurrentDrawObject.BoundsInDots.Y);
+                point2.Offset(-CurrentDrawObject.BoundsInDots.X, -CurrentDrawObject.BoundsInDots.Y);
                 this.ShapePreview.Points.Clear();
                 this.ShapePreview.Points.Add(point1);
                 this.ShapePreview.Points.Add(point2);
