@@ -152,7 +152,10 @@ namespace PrintEngine.LabelEditor
             base.SetInitialState(position, width, height);
 
             // Used when editing
-            CreatePointsFromEntity();
+            if (LabelEntity != null)
+            {
+                CreatePointsFromEntity();
+            }
         }
         
         /// <summary>
