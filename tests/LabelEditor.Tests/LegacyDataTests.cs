@@ -74,5 +74,11 @@ namespace LabelEditor.Tests
             File.WriteAllText(path, text);
             return path;
         }
+
+        [Fact]
+        public void SplitDelimitedData_KeepsAQuoteThatDoesNotOpenTheField()
+        {
+            Assert.Equal(new[] { "Pipe", "12\" long" }, TextFileDataParser.SplitDelimitedData("Pipe;12\" long", new[] { ';' }));
+        }
     }
 }

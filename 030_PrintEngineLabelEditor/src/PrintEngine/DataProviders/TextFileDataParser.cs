@@ -132,11 +132,11 @@ namespace PrintEngine.DataProviders
             // put back because no closing quote was found.
             if (!string.IsNullOrEmpty(currentData))
             {
-                if(apostropheStarted)
+                if(apostropheStarted && quoteStarted)
                 {
                     currentData = @"'" + currentData;
                 }
-                if(doubleQuoteStarted)
+                if(doubleQuoteStarted && quoteStarted)
                 {
                     currentData = @"""" + currentData;
                 }

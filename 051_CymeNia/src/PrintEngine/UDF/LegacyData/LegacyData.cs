@@ -136,9 +136,9 @@ namespace PrintEngine.UDF.LegacyData
       //Some files do not have a last field preceded by a delimiter, so we must account for this case here.
       if (!String.IsNullOrEmpty(field))
       {
-        if(openSingle)
+        if(openSingle && quotedData)
           field = "'" + field;
-        if(openQuote)
+        if(openQuote && quotedData)
           field = "\"" + field;
 
         lineItems.Add(field);
