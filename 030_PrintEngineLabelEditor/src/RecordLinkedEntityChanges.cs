@@ -143,6 +143,8 @@ namespace PrintEngine.LabelEditor
                         {
                             this.RelinkEntity(originalTextObject, splitInfo);
 
+                            kvPair.Value.Remove(splitInfo);
+
                             if (!changedLabelNumbers.Contains(splitInfo.LabelNumber))
                             {
                                 changedLabelNumbers.Add(splitInfo.LabelNumber);
@@ -175,16 +177,18 @@ namespace PrintEngine.LabelEditor
         /// </summary>
         private void RelinkEntity(RichTextEntity originalTextObject, LinkData splitInfo)
         {
+            // The zone id is looked up before the piece is removed from the region, so the undo
+            // item records where the piece was.
+            var splitZoneId = splitInfo.Region.LabelContents.FindZoneIdByLabelEntity(splitInfo.RichText);
+
             splitInfo.Region.RemoveLabelEntity(splitInfo.RichText);
             splitInfo.Region.AddLabelEntity(originalTextObject, splitInfo.LabelNumber);
 
-            // The zone id is looked up after the piece was removed from the region, so the lookup
-            // runs against the updated contents.
             this.EditorSurface.PushUndoItem(new DeleteSelectionHistoryItem(
                 splitInfo.RichText,
                 splitInfo.Region,
                 splitInfo.LabelNumber,
-                splitInfo.Region.LabelContents.FindZoneIdByLabelEntity(splitInfo.RichText),
+                splitZoneId,
                 null,
                 true));
 
