@@ -125,12 +125,12 @@ namespace LabelEditor.HotShapes
                 double newWidth = pointerPoint.X - AnchorPoint.X;
                 double newHeight = pointerPoint.Y - AnchorPoint.Y;
 
-                // Shift forces equal sides using the larger signed delta, so the square follows
-                // whichever axis moved further in the positive direction.
-                if (newWidth > newHeight)
-                    pointerPoint.Y = AnchorPoint.Y + newWidth;
+                // Shift forces equal sides using the larger offset, on the side of the anchor
+                // the pointer is on.
+                if (Math.Abs(newWidth) > Math.Abs(newHeight))
+                    pointerPoint.Y = AnchorPoint.Y + (newHeight < 0 ? -1 : 1) * Math.Abs(newWidth);
                 else
-                    pointerPoint.X = AnchorPoint.X + newHeight;
+                    pointerPoint.X = AnchorPoint.X + (newWidth < 0 ? -1 : 1) * Math.Abs(newHeight);
             }
 
             // Ensure that the point is contained within the label.

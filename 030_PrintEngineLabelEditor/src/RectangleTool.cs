@@ -81,13 +81,13 @@ namespace PrintEngine.LabelEditor
                 {
                     var deltaX = pos.X - AnchorPoint.X;
                     var deltaY = pos.Y - AnchorPoint.Y;
-                    if (deltaX > deltaY)
+                    if (Math.Abs(deltaX) > Math.Abs(deltaY))
                     {
-                        pos.Y = AnchorPoint.Y + deltaX;
+                        pos.Y = AnchorPoint.Y + (deltaY < 0 ? -1 : 1) * Math.Abs(deltaX);
                     }
                     else
                     {
-                        pos.X = AnchorPoint.X + deltaY;
+                        pos.X = AnchorPoint.X + (deltaX < 0 ? -1 : 1) * Math.Abs(deltaY);
                     }
                 }
 

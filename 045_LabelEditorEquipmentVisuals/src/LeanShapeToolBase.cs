@@ -107,10 +107,10 @@ namespace LabelEditor.EquipmentVisuals
                 {
                     double diffX = pt.X - this.AnchorPoint.X;
                     double diffY = pt.Y - this.AnchorPoint.Y;
-                    if (diffX > diffY)
-                        pt.Y = this.AnchorPoint.Y + diffX;
+                    if (Math.Abs(diffX) > Math.Abs(diffY))
+                        pt.Y = this.AnchorPoint.Y + (diffY < 0 ? -1 : 1) * Math.Abs(diffX);
                     else
-                        pt.X = this.AnchorPoint.X + diffY;
+                        pt.X = this.AnchorPoint.X + (diffX < 0 ? -1 : 1) * Math.Abs(diffY);
                 }
 
                 // The label constraint runs before the shape-specific one, so a subclass sees a

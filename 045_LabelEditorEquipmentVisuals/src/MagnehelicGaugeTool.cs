@@ -82,13 +82,13 @@ namespace LabelEditor.EquipmentVisuals
                 {
                     double num = p.X - base.AnchorPoint.X;
                     double num2 = p.Y - base.AnchorPoint.Y;
-                    if (num > num2)
+                    if (Math.Abs(num) > Math.Abs(num2))
                     {
-                        p.Y = base.AnchorPoint.Y + num;
+                        p.Y = base.AnchorPoint.Y + (num2 < 0 ? -1 : 1) * Math.Abs(num);
                     }
                     else
                     {
-                        p.X = base.AnchorPoint.X + num2;
+                        p.X = base.AnchorPoint.X + (num < 0 ? -1 : 1) * Math.Abs(num2);
                     }
                 }
                 p = ToolBase.CurrentLabel.ConstrainPointToLabel(p);
