@@ -543,7 +543,7 @@ namespace PrintEngine.LabelEditor
                             var relatedEntities = ObjectCopiesHelper.GetRelatedEntities(entity);
                             foreach (var relatedEntity in relatedEntities)
                             {
-                                richTextEntity = entity as RichTextEntity;
+                                richTextEntity = relatedEntity as RichTextEntity;
 
                                 if (!texts.ContainsKey(relatedEntity))
                                 {
@@ -567,7 +567,7 @@ namespace PrintEngine.LabelEditor
                     var relatedEntities = ObjectCopiesHelper.GetRelatedEntities(entity);
                     foreach (var relatedEntity in relatedEntities)
                     {
-                        richTextEntity = entity as RichTextEntity;
+                        richTextEntity = relatedEntity as RichTextEntity;
 
                         if (!texts.ContainsKey(relatedEntity))
                         {
