@@ -374,18 +374,17 @@ namespace PrintEngine.LabelEditor
         {
             TextRange text = new TextRange(Document.ContentStart, Document.ContentEnd);
             int i = 1;
-            int n = 1;
             for (int x = 0; x < Document.Blocks.OfType<Paragraph>().Count(); x++)
             {
                 Block paragraph = Document.Blocks.ElementAt(x);
                 TextRange paraText = new TextRange(paragraph.ContentStart, paragraph.ContentEnd);
-                if (paraText.Text != string.Empty && !paraText.Text.StartsWith(((n).ToString()) + ". "))
+                if (paraText.Text != string.Empty && !paraText.Text.StartsWith(((i).ToString()) + ". "))
                 {
                     paraText.Text = i.ToString() + ". " + paraText.Text;
                     i++;
                 }
                 else if (paraText.Text != string.Empty)
-                    n++;
+                    i++;
             }
         }
 
@@ -1165,9 +1164,8 @@ namespace PrintEngine.LabelEditor
         #region OnSelectionChanged
         protected override void OnSelectionChanged(RoutedEventArgs e)
         {
-            // Skips the event when the selection object is already the one cached at the end of
-            // the previous call.
-            if (Selection == TextSelectionItem)
+            // Skips the event when there is no selection object.
+            if (Selection == null)
                 return;
 
             base.OnSelectionChanged(e);
