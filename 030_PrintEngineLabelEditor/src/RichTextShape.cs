@@ -806,6 +806,12 @@ namespace PrintEngine.LabelEditor
                 return;
             }
 
+            if (this.RichTextEditBox == null)
+            {
+                base.CloseEditing(commitChanges);
+                return;
+            }
+
             Label editorLabel = this.RichTextEditBox.ParentLabel;
 
             if (editorLabel == null)
