@@ -111,6 +111,10 @@ namespace PrintEngine.LabelEditor
         public virtual void Draw(SyranexDrawingContext drawingContext)
         {
             Point rect = Bounds.GetCenter();
+            if (LabelEntity != null && LabelEntity.RotationAnchor == PositionPoint.UpperLeft)
+            {
+                rect = Bounds.TopLeft;
+            }
             drawingContext.PushTransform(new RotateTransform(Rotation, rect.X, rect.Y));
 
             drawingContext.DrawRectangle(Brushes.Transparent,
