@@ -776,10 +776,10 @@ namespace PrintEngine.LabelEditor
                     if (zoneContainerEntity.IsWiremarked && !movedToNewLabel)
                     {
                         RichTextEntity theNewLine = zoneContainerEntity.AppendLineForWireMarkMode();
-                        ResetAllShapesInStackedText(zoneContainerEntity);
+                        shapeToOpen.ResetAllShapesInStackedText(zoneContainerEntity);
                         if (theNewLine != null)
                         {
-                            OpenLineForEditing(theNewLine.LineNumber, new Point(0, 0), true);
+                            shapeToOpen.OpenLineForEditing(theNewLine.LineNumber, new Point(0, 0), true);
 
                             // Value from copy line will be removed after first edit
                             if (theNewLine != null && theNewLine.IsEntityObjectCopied())
