@@ -169,9 +169,8 @@ namespace PrintEngine.LabelEditor
                 // from Convert.ToInt32.
                 var children = GetChildrenCore().OfType<StackedTextShapeItemAutomationPeer>().FirstOrDefault(x=>x.LineNumber == Convert.ToInt32(value));
 
-                // When no line matches, children is null and it is passed to ProviderFromPeer as
-                // it is.
-                return ProviderFromPeer(children);
+                // When no line matches, children is null and null is returned.
+                return children != null ? ProviderFromPeer(children) : null;
             }
             return null;
         }
