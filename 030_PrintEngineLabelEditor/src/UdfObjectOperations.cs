@@ -687,7 +687,7 @@ namespace PrintEngine.LabelEditor
                 var maxHeight = entity.Height.InchesToDots().Round(3);
                 if (entity.TrimVerticalMargins && entity.IsTemplate)
                 {
-                    maxHeight = textRenderer.CalculateBounds(entity).Height.DotsToInches().Round(3);
+                    maxHeight = textRenderer.CalculateBounds(entity).Height.Round(3);
                 }
 
                 bool isOutOfTextBounds = false;
