@@ -560,6 +560,7 @@ namespace PrintEngine.LabelEditor.Utility_Classes
 			var trackWireMarkValues = new List<Tuple<Guid, int>>();
 			foreach (var zoneContainer in zoneContainers)
 			{
+				var alreadyMatches = zoneContainer.IsWiremarked == turnWireMarkOn;
 				if (turnWireMarkOn)
 				{
 					zoneContainer.StartWireMark();
@@ -573,7 +574,10 @@ namespace PrintEngine.LabelEditor.Utility_Classes
 				// A container is identified for undo by its zone id and the position of its
 				// region, not by the object itself. Distinct() below then pushes only one history
 				// item for each zone id and region pair.
-				trackWireMarkValues.Add(new Tuple<Guid, int>(zoneContainer.ZoneId, regionPosition));
+				if (!alreadyMatches)
+				{
+					trackWireMarkValues.Add(new Tuple<Guid, int>(zoneContainer.ZoneId, regionPosition));
+				}
 			}
 
 			foreach (var wireMarkValue in trackWireMarkValues.Distinct())
