@@ -59,6 +59,15 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog.AutomationPeers
             get { return this.GraphicPreviewControl.ExtentHeight > this.GraphicPreviewControl.ViewportHeight; }
         }
 
+        /// <summary>
+        /// VerticalOffset / (ExtentHeight - ViewportHeight) * 100. For example, offset 150, extent
+        /// 1000 and viewport 400 give 25. A list that cannot scroll gives the no-scroll value.
+        /// </summary>
+        private double CurrentVerticalScrollPercent
+        {
+            get { return VerticallyScrollable ? GraphicPreviewControl.VerticalOffset / (GraphicPreviewControl.ExtentHeight - GraphicPreviewControl.ViewportHeight) * 100 : ScrollPatternIdentifiers.NoScroll; }
+        }
+
         public CustomItemsControlAutomationPeer(System.Windows.UIElement owner) : base(owner)
         {
             var customItemControl = owner as CustomItemsControl;
@@ -122,9 +131,7 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog.AutomationPeers
                     if (cp != null && cp is CustomItemsControlAutomationPeer)
                     {
                         cp.EventsSource = this;
-                        // Percent = VerticalOffset / (ExtentHeight - ViewportHeight) * 100. For
-                        // example, offset 150, extent 1000 and viewport 400 give 25.
-                        SetScrollPercent(HorizontalScrollPercent, VerticallyScrollable ? GraphicPreviewControl.VerticalOffset / (GraphicPreviewControl.ExtentHeight - GraphicPreviewControl.ViewportHeight) *100 : ScrollPatternIdentifiers.NoScroll);
+                        SetScrollPercent(HorizontalScrollPercent, CurrentVerticalScrollPercent);
                         return cp;
                     }
                 }
@@ -155,9 +162,8 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog.AutomationPeers
                     GraphicPreviewControl.PageDown();
                     break;
             }
-            // The stored percent is refreshed after the move, using the same formula as
-            // GetPattern.
-            SetScrollPercent(HorizontalScrollPercent, VerticallyScrollable ? GraphicPreviewControl.VerticalOffset / (GraphicPreviewControl.ExtentHeight - GraphicPreviewControl.ViewportHeight) * 100 : ScrollPatternIdentifiers.NoScroll);
+            // The stored percent is refreshed after the move, as in GetPattern.
+            SetScrollPercent(HorizontalScrollPercent, CurrentVerticalScrollPercent);
         }
 
         /// <summary>
