@@ -25,6 +25,7 @@ namespace PrintEngine.LabelEditor.Utility_Classes
         private BackgroundWorker _worker;
         private Window _waitDialogWindow;
         private AutoResetEvent _jobDoneEvent = new AutoResetEvent(false);
+        private Exception _jobError;
         #endregion
 
         #region Constructors
@@ -43,7 +44,14 @@ namespace PrintEngine.LabelEditor.Utility_Classes
             {
                 // The job gets a new DoWorkEventArgs with no argument, so any result it sets there
                 // is not passed on.
-                _job(this, new DoWorkEventArgs(null));
+                try
+                {
+                    _job(this, new DoWorkEventArgs(null));
+                }
+                catch (Exception ex)
+                {
+                    _jobError = ex;
+                }
                 // The event is set on the worker thread to release Execute's wait early.
                 _jobDoneEvent.Set();
             };
@@ -77,6 +85,7 @@ namespace PrintEngine.LabelEditor.Utility_Classes
         {
             // Execute blocks its caller for up to the delay, then inside ShowDialog until the
             // worker's completion closes the dialog.
+            _jobError = null;
             _worker.RunWorkerAsync();
             if (_jobDoneEvent.WaitOne(_delayBeforeWaitDialogWindowShownInMilliseconds) == false //worker is not done in 'x' milliseconds.
                 && _worker.IsBusy                                                               //worker is still busy. (safety check)
@@ -85,6 +94,10 @@ namespace PrintEngine.LabelEditor.Utility_Classes
                 // ShowDialog keeps the UI message loop running, so RunWorkerCompleted can still be
                 // raised to close it.
                 _waitDialogWindow.ShowDialog();
+            }
+            if (_jobError != null)
+            {
+                throw new System.Reflection.TargetInvocationException(_jobError);
             }
 
         }
