@@ -218,7 +218,7 @@ namespace PrintEngine.LabelEditor
                 else
                 {
                     backgroundStart = backgroundWidthTotal - PrintEngine.Common.Framework.Extensions.DoubleExtensions.InchesToDots(this.HorizontalRuler.PartInfo.LabelPageWidth);
-                    verticalLineOffset = PrintEngine.Common.Framework.Extensions.DoubleExtensions.InchesToDots(this.HorizontalRuler.PartInfo.LabelPageWidth);
+                    verticalLineOffset = PrintEngine.Common.Framework.Extensions.DoubleExtensions.InchesToDots(this.HorizontalRuler.PartInfo.LabelPageWidth) + this.LabelSurfaceLeftOffset;
                 }
                 // Nothing is drawn when any dimension is zero or negative, which avoids an invalid
                 // Rect.

@@ -210,9 +210,9 @@ namespace PrintEngine.LabelEditor
                 {
                     //Calculating the required print position.
                     unprintableStartOffset = totalHeightPlusTopMargin - this.VerticalRuler.LabelSurface.PartInfo.LabelPageWidth.InchesToDots();
-                    // In the die-cut branch, labelHeight leaves out LabelSurfaceTopOffset, unlike
+                    // In the die-cut branch, labelHeight includes LabelSurfaceTopOffset, like
                     // the other branches.
-                    labelHeight = (this.VerticalRuler.LabelSurface.PartInfo.LabelPageWidth.InchesToDots());
+                    labelHeight = (this.VerticalRuler.LabelSurface.PartInfo.LabelPageWidth.InchesToDots() + LabelSurfaceTopOffset);
                 }
 
                 // The length is clamped at zero, because Rect rejects a negative height when the
