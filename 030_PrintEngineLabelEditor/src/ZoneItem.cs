@@ -125,9 +125,12 @@ namespace PrintEngine.LabelEditor
 
             Id = info.Id;
             
-            // The shape is only created once; later updates resize it but do not change its type.
-            if (DrawShape == null)
+            // The shape is created again only when the zone shape needs a different kind of shape;
+            // otherwise later updates resize it.
+            if (DrawShape == null || (DrawShape is Ellipse) != (info.Shape == ZoneShape.Ellipse))
             {
+                // A remade shape keeps the fill the caller gave the old one.
+                var oldFill = DrawShape?.Fill;
                 switch (info.Shape)
                 {
                     case ZoneShape.Rectangle:
@@ -140,13 +143,16 @@ namespace PrintEngine.LabelEditor
                         DrawShape = new System.Windows.Shapes.Rectangle();
                         break;
                 }
+                if (oldFill != null)
+                {
+                    DrawShape.Fill = oldFill;
+                }
             }
 
-            // Needs DrawShape to be a Rectangle; a shape first made as an Ellipse would make this
-            // cast throw.
-            if (info.Shape == ZoneShape.RoundRectangle)
+            // A rectangle gets its corner radius here, zero unless the zone is a rounded rectangle.
+            if (DrawShape is Rectangle)
             {
-                var radius = (info.CornerRadius / 10000.0).InchesToDots();
+                var radius = info.Shape == ZoneShape.RoundRectangle ? (info.CornerRadius / 10000.0).InchesToDots() : 0;
                 ((Rectangle)DrawShape).RadiusX = radius;
                 ((Rectangle)DrawShape).RadiusY = radius;
             }
