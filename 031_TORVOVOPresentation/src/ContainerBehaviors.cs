@@ -215,10 +215,14 @@ namespace TORVOVO.Presentation
 
                 int i = 0;
                 // Containers are looked up by index in ItemsSource order; the cast requires
-                // ListViewItem containers, and unrealised containers come back null.
+                // ListViewItem containers, and unrealised containers come back null and are skipped.
                 foreach (var item in itemsControl.ItemsSource)
                 {
-                    children.Add((ListViewItem)itemsControl.ItemContainerGenerator.ContainerFromIndex(i));
+                    var itemContainer = (ListViewItem)itemsControl.ItemContainerGenerator.ContainerFromIndex(i);
+                    if (itemContainer != null)
+                    {
+                        children.Add(itemContainer);
+                    }
                     i++;
                 }
 
