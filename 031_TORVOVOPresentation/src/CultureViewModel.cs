@@ -25,9 +25,9 @@ namespace TORVOVO.Presentation
 	    // Overridden Methods //
 		public override bool Equals(object obj)
 		{
-			// The cast throws InvalidCastException for other types, and a null argument throws
-			// NullReferenceException.
-			return CultureInfo.Equals(((CultureViewModel)obj).CultureInfo);
+			// Null or objects of other types compare as unequal.
+			var other = obj as CultureViewModel;
+			return other != null && CultureInfo.Equals(other.CultureInfo);
 		}
 
 		public override int GetHashCode()
