@@ -197,6 +197,10 @@ namespace TORVOVO.Presentation.Helpers
 
                         Dispatcher.Run();
                     }
+                    else
+                    {
+                        Dispatcher.Run();
+                    }
                 }
             }
             else
