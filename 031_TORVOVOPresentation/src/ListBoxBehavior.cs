@@ -27,10 +27,10 @@ namespace TORVOVO.Presentation
                 var listBox = s as ListBox;
                 bool enabled = (bool)e.NewValue;
 
-                // A new lambda is created on each change, so the removals below never match an
-                // earlier instance: turning the property off does not detach the handler, and
-                // setting it true twice adds two.
-                SelectionChangedEventHandler EvHandler = (s1, e2) => OnAutoScrollToCurrentItem(listBox, listBox.Items.CurrentPosition);
+                // The same static handler is used on each change, so the removals below match an
+                // earlier subscription: turning the property off detaches the handler, and
+                // setting it true twice adds only one.
+                SelectionChangedEventHandler EvHandler = OnListBoxSelectionChanged;
 
                 if (enabled)
                 {
@@ -41,6 +41,13 @@ namespace TORVOVO.Presentation
                     listBox.SelectionChanged -= EvHandler;
             }
 
+        }
+
+        private static void OnListBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var listBox = sender as ListBox;
+            if (listBox != null)
+                OnAutoScrollToCurrentItem(listBox, listBox.Items.CurrentPosition);
         }
 
         /// <summary>
