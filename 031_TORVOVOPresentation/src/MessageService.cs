@@ -121,9 +121,15 @@ namespace TORVOVO.Presentation
 
 				case MessageBoxResult.Cancel:
 					return false;
+
+				case MessageBoxResult.Yes:
+					return true;
+
+				case MessageBoxResult.No:
+					return false;
 			}
 
-			// With YesNo buttons neither case matches, so the result is always null.
+			// Any other result, such as a closed window, maps to null.
 			return null;
 		}
 
