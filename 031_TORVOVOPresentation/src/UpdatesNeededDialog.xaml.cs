@@ -101,7 +101,7 @@ namespace TORVOVO.Presentation
                 }
             }
 
-            if(Application.Current != null && Application.Current.MainWindow != null)
+            if(Application.Current != null && Application.Current.MainWindow != null && Application.Current.MainWindow != this)
             {
                 this.Owner = Application.Current.MainWindow;
             }
