@@ -327,7 +327,7 @@ namespace PrintEngine.UDF
         public GridCell Clone(GridStructure parent)
         {
             // The border colours are copied into the clone's own BorderColor instance, so the two
-            // cells do not share colours. BorderThickness is assigned as the same object.
+            // cells do not share colours. The border thickness sides are copied the same way.
             GridCell clonedCell = new GridCell
             {
                 Parent = parent,
@@ -342,7 +342,13 @@ namespace PrintEngine.UDF
                     Right = BorderColor.Right,
                     Bottom = BorderColor.Bottom
                 },
-                _borderThickness = BorderThickness
+                _borderThickness =
+                {
+                    Left = BorderThickness.Left,
+                    Top = BorderThickness.Top,
+                    Right = BorderThickness.Right,
+                    Bottom = BorderThickness.Bottom
+                }
             };
             if (LabelEntity != null)
             {
