@@ -115,7 +115,10 @@ namespace PrintEngine.UDF
 				// top of it.
 				if (structure[col, row].IsParentCell)
 				{
-					RenderGridBackground(gridOutline, position, structure[col, row].Structure);
+					RenderGridBackground(gridOutline, new Point(structure[col, row].Parent.ParentEntity.Position.X
+					                                + structure[col, row].Bounds.Left,
+						structure[col, row].Parent.ParentEntity.Position.Y + structure[col, row].Bounds.Top),
+						structure[col, row].Structure);
 				}
 			}
 
@@ -145,7 +148,10 @@ namespace PrintEngine.UDF
 
 				if (mergeGroup.RootCell.IsParentCell)
 				{
-					RenderGridBackground(gridOutline, position, mergeGroup.RootCell.Structure);
+					RenderGridBackground(gridOutline, new Point(mergeGroup.RootCell.Parent.ParentEntity.Position.X
+					                                + mergeGroup.RootCell.Bounds.Left,
+						mergeGroup.RootCell.Parent.ParentEntity.Position.Y + mergeGroup.RootCell.Bounds.Top),
+						mergeGroup.RootCell.Structure);
 				}
 			}
 		}
