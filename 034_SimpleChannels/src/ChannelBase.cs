@@ -395,11 +395,24 @@ namespace SimpleChannels
                 {
                     if (CancelToken.IsCancellationRequested)
                     {
-                        // On a pause, every step is marked Done and cleaned up, including steps
-                        // whose task is still running.
+                        // On a pause, every step is marked Done, all step tasks are allowed to
+                        // finish, and then every step is cleaned up.
                         foreach (var step in Steps)
                         {
                             step.Done = true;
+                        }
+
+                        try
+                        {
+                            Task.WaitAll(StepTasks.Values.ToArray());
+                        }
+                        catch (AggregateException)
+                        {
+                            // Faulted or cancelled step tasks still count as finished here.
+                        }
+
+                        foreach (var step in Steps)
+                        {
                             step.CleanupAfterRun();
                         }
 
