@@ -313,9 +313,9 @@ namespace SimpleChannels
                     throw new InvalidOperationException(string.Format(Properties.Resources.ChannelCreateFormat, configBase.ChannelName));
                 }
 
-                // This registers on the singleton from GetInstance, not on this instance. The two
-                // are different objects if this registrar was constructed directly.
-                RegisterChannel(channel);
+                // This registers on this instance, whether or not it is the singleton from
+                // GetInstance.
+                AddChannel(channel);
             }
             catch (Exception ex)
             {

@@ -130,5 +130,23 @@ namespace Foundation.Tests.SimpleChannels
                 registrar.ClearChannels();
             }
         }
+
+        [Fact]
+        public void Registrar_MadeDirectly_KeepsTheChannelsItCreates()
+        {
+            var registrar = new ChannelRegistrar();
+            registrar.CreateChannelHandler = config =>
+            {
+                var ch = new TestChannel();
+                ch.Init(config);
+                return ch;
+            };
+
+            var ids = registrar.CreateChannelIdList(new[] { new TestConfig { ChannelName = "own", ChannelId = 41 } });
+
+            Assert.Equal(new uint[] { 41 }, ids.ToArray());
+            Assert.NotNull(registrar.GetChannelById(41));
+            Assert.Single(registrar.Channels);
+        }
     }
 }
