@@ -167,6 +167,8 @@ namespace TemplateShapes
                 {
                     Prompt = TemplateObjectHelper.GetTemplatePrompt(entity);
                     DefaultImagePath = TemplateObjectHelper.GetDefaultImagePath(entity);
+                    CenterImageInBoundingBox = entity.IsImageCentered();
+                    MaintainImageAspectRatioLoadingIntoBoundingBox = TemplateObjectHelper.GetMainRatioImageFlag(entity);
                 }
             }
         }
@@ -184,7 +186,7 @@ namespace TemplateShapes
 
         public void ApplyPropertiesToEntities()
         {
-            if (_imageEntities != null)
+            if (_imageEntities != null && _imageEntities.Count() == 1)
             {
                 foreach (var entity in _imageEntities)
                 {
