@@ -109,13 +109,13 @@ namespace PrintersDiscovery
                     MinimumTimeBetweenRefreshes = 1000;
 
                     // modify the defaults because that's what the calling program said...
-                    int? rediscoveryTimeout = defaultDiscoveryServiceArguments.IntegerArgument("RediscoveryTimeout");
+                    int? rediscoveryTimeout = defaultDiscoveryServiceArguments != null ? defaultDiscoveryServiceArguments.IntegerArgument("RediscoveryTimeout") : null;
                     if (rediscoveryTimeout != null)
                     {
                         RediscoveryTimeout = rediscoveryTimeout.Value;
                     }
 
-                    int? minimumTimeBetweenRefreshes = defaultDiscoveryServiceArguments.IntegerArgument("MinimumTimeBetweenRefreshes");
+                    int? minimumTimeBetweenRefreshes = defaultDiscoveryServiceArguments != null ? defaultDiscoveryServiceArguments.IntegerArgument("MinimumTimeBetweenRefreshes") : null;
                     if (minimumTimeBetweenRefreshes != null)
                     {
                         MinimumTimeBetweenRefreshes = minimumTimeBetweenRefreshes.Value;
@@ -889,11 +889,14 @@ namespace PrintersDiscovery
 
                         // A lost service is matched on ServiceName, while ServiceResolved adds and
                         // matches records by PrinterName.
-                        DiscoveredBonjourDeviceRecord discoveredBonjourDevice = _discoveredBonjourPrinters.FirstOrDefault(o => o.ServiceName == serviceName);
-                        if (discoveredBonjourDevice != null)
+                        lock (_lockObject)
                         {
-                            _discoveredBonjourPrinters.Remove(discoveredBonjourDevice);
-                            TriggerEnumerationEvent();
+                            DiscoveredBonjourDeviceRecord discoveredBonjourDevice = _discoveredBonjourPrinters.FirstOrDefault(o => o.ServiceName == serviceName);
+                            if (discoveredBonjourDevice != null)
+                            {
+                                _discoveredBonjourPrinters.Remove(discoveredBonjourDevice);
+                                TriggerEnumerationEvent();
+                            }
                         }
                     });
 
@@ -967,8 +970,11 @@ namespace PrintersDiscovery
                         {
                             // ...if we got called back, we tested ok in the direct print provider world
                             ProxyLogger.Instance.Debug(string.Format("BonjourDeviceWatcher: Adding Resolved Direct Print Printer = [{0}]", printerName));
-                            _discoveredBonjourPrinters.Add(discoveredBonjourPrinter);
-                            TriggerEnumerationEvent();
+                            lock (_lockObject)
+                            {
+                                _discoveredBonjourPrinters.Add(discoveredBonjourPrinter);
+                                TriggerEnumerationEvent();
+                            }
                         }
                         else
                         {
