@@ -196,6 +196,7 @@ namespace PrintersDiscovery
 
                 _manualPrinters = new List<ManualPrinterInfo>();
                 _metadataPrinters = new List<DirectPrinterData>();
+                _xmlCache = null;
 
                 _fileWatcher = new FileSystemWatcher();
                 _fileWatcher.Path = Path.GetDirectoryName(ManualPrintersXmlPath());
@@ -652,9 +653,13 @@ namespace PrintersDiscovery
             {
                 lock (_lockObject)
                 {
-                    _printerXmlSectionUpdated = LoadPrintersFromManualPrintersXMLFile();
+                    XmlSectionUpdated sectionUpdated = LoadPrintersFromManualPrintersXMLFile();
+                    if (_printerXmlSectionUpdated == XmlSectionUpdated.None)
+                        _printerXmlSectionUpdated = sectionUpdated;
+                    else if (sectionUpdated != XmlSectionUpdated.None && sectionUpdated != _printerXmlSectionUpdated)
+                        _printerXmlSectionUpdated = XmlSectionUpdated.Both;
 
-                    if (_printerXmlSectionUpdated != XmlSectionUpdated.None)
+                    if (sectionUpdated != XmlSectionUpdated.None)
                         if (_checkAvailability)
                         {
                             // A change in either section starts a refresh, and the metadata
