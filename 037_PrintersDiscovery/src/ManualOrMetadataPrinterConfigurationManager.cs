@@ -94,8 +94,7 @@ namespace PrintersDiscovery
 			// print metadata entries
 			XElement metaEntries = null;
 			// This overwrites isAdded from the manual loop, so a failed manual entry is not
-			// reported once metadata serialization succeeds; when the target file does not exist
-			// yet, no metadata section is written and false is returned.
+			// reported once metadata serialization succeeds.
 			metaEntries = AddMetadataEntries(path, newMetadataEntries, out isAdded);
 			if (null != metaEntries)
 				brothersManualPrinterInformationElement.Add(metaEntries);
@@ -201,8 +200,7 @@ namespace PrintersDiscovery
 				{
 					metadataList = new List<DirectPrinterData>();
 				}
-				ManualOrMetadataPrinterConfigurationManager.Save(path, list, metadataList);
-				return true;
+				return ManualOrMetadataPrinterConfigurationManager.Save(path, list, metadataList);
 			}
 		}
 
@@ -241,8 +239,7 @@ namespace PrintersDiscovery
 				{
 					manualList = new List<ManualPrinterDiscoveryData>();
 				}
-				ManualOrMetadataPrinterConfigurationManager.Save(path, manualList, list);
-				return true;
+				return ManualOrMetadataPrinterConfigurationManager.Save(path, manualList, list);
 			}
 		}
 		#endregion
@@ -593,8 +590,7 @@ namespace PrintersDiscovery
 				var metaListOld = GetMetadataEntries(pathSource, out valid);
 				try
 				{
-					ManualOrMetadataPrinterConfigurationManager.Save(pathDestination, manualListOld, metaListOld);
-					return true;
+					return ManualOrMetadataPrinterConfigurationManager.Save(pathDestination, manualListOld, metaListOld);
 				}
 				catch (Exception e)
 				{
@@ -721,9 +717,8 @@ namespace PrintersDiscovery
 			isAdded = true;
 			try
 			{
-				// Metadata is only written when the target file already exists, so the very first
-				// save of a new file contains manual entries only.
-				if (!File.Exists(fileLocation))
+				// Metadata is written whether or not the target file already exists.
+				if (null == metadataEntries)
 				{
 					isAdded = false;
 					return null;

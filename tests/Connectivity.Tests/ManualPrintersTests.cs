@@ -30,5 +30,18 @@ namespace Connectivity.Tests
             Assert.Equal(StandInPrinter.Address, (string)entry.Attribute("HostNameOrIpAddress"));
             Assert.Equal("BBP12", (string)entry.Attribute("DriverName"));
         }
+
+        [Fact]
+        public void MetadataEntryIsWrittenToANewFile()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(ManualPrintersTests).Assembly.CodeBase).LocalPath), "Syranex.ManualPrinters.xml");
+            File.Delete(file);
+
+            Assert.True(ManualDeviceWatcher.AddOrUpdateMetadataPrinterEntry(new DirectPrinterData("METADATA") { PrinterName = "Lab printer" }));
+
+            XElement metadata = XElement.Load(file).Element("MetadataPrinterEntries");
+            Assert.NotNull(metadata);
+            Assert.Single(metadata.Elements());
+        }
     }
 }
