@@ -42,9 +42,9 @@ namespace PrintersDiscovery
 
          dpd.InternalPrinterName = InternalName;
          dpd.DriverName = DriverName;
-         // Prefix is prepended to the raw port, e.g. port "1" gives "USB001"; a two-digit port
-         // "12" gives "USB0012".
-         dpd.UsbPortNumber = "USB00" + portNumber;
+         // Prefix is prepended to the port padded to three digits, e.g. port "1" gives "USB001"; a two-digit port
+         // "12" gives "USB012".
+         dpd.UsbPortNumber = "USB" + portNumber.PadLeft(3, '0');
          dpd.IsAeppPrinter = IsAeppPrinter;
          // Shown on the USB path only; the network path leaves this flag as it was.
          dpd.NeedsShortPacket = true;
