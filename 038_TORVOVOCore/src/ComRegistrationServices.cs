@@ -437,6 +437,7 @@ namespace TORVOVO.Core {
 									if (versionKey != null) {
 										versionKey.DeleteValue("Assembly", false);
 										versionKey.DeleteValue("Class", false);
+										versionKey.DeleteValue("RuntimeVersion", false);
 										versionKey.DeleteValue("CodeBase", false);
 
 										// Parent keys are deleted only when empty, so data from
