@@ -299,7 +299,7 @@ namespace TORVOVO.Core.Layouts
             if (root != null)
             {
                 // Select the Layouts nodes
-                XmlNodeList layoutNodes = root.SelectNodes("//Layouts/Layout");
+                List<XmlNode> layoutNodes = root.SelectNodes("//Layouts/Layout").Cast<XmlNode>().ToList();
 
                 foreach (var layout in deletedLayouts)
                 {
