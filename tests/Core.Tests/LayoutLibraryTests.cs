@@ -131,5 +131,18 @@ namespace Core.Tests
             Assert.Equal("2.1", read.Version);
             Assert.Equal(pack.ReleaseDate, read.ReleaseDate);
         }
+
+        [Fact]
+        public void MovingAnObjectWithoutTextInItsOldLanguageKeepsItsOtherText()
+        {
+            var model = new LayoutTranslationsModel(System.Guid.NewGuid());
+            model.ChangeLanguageQuantity(2);
+            model.GroupNumberStartingLanguages[2] = "de-DE";
+            model.TranslatableEntityEntries.Add("Title", new System.Collections.Generic.Dictionary<string, string> { { "de-DE", "Hallo" } });
+
+            Assert.True(model.SyncEntityLanguagesWithGroupNumber("Title", 1, 2));
+
+            Assert.Equal("Hallo", model.TranslatableEntityEntries["Title"]["de-DE"]);
+        }
     }
 }

@@ -70,7 +70,7 @@ namespace TORVOVO.Core.Layouts
         {
             // Objects named with a prefix "L1-" to "L5-" go to that group, so the group count
             // grows to the highest prefix seen. For example "L3-Title" raises the count to 3.
-            var maxLanguagesOccupied = 1;
+            var maxLanguagesOccupied = NumberOfLanguagesOnLabel;
             var groupPrefixRegEx = new Regex( "^L[1-5]-" );
 
             foreach ( var entity in entities )
@@ -137,9 +137,9 @@ namespace TORVOVO.Core.Layouts
                 // remove old entity value and add a new one for the new culture ID
                 var existingDictionary = TranslatableEntityEntries[ entityName ];
                 var actualValue = string.Empty;
-                // When no value exists under the old language, actualValue ends up null, and that
-                // null overwrites or adds the new language entry.
+                // When no value exists under the old language, nothing is moved.
                 if ( existingDictionary.TryGetValue( oldLanguageID, out actualValue ) ) existingDictionary.Remove( oldLanguageID );
+                else return true;
                 if ( !existingDictionary.ContainsKey( newLanguageID ) ) existingDictionary.Add( newLanguageID, actualValue );
                 else existingDictionary[ newLanguageID ] = actualValue;
             }
@@ -443,7 +443,7 @@ namespace TORVOVO.Core.Layouts
             {
                 // The count is taken again on each pass. After the first duplicate is renamed, the
                 // remaining one becomes unique and keeps its name.
-                var isUnique = entities.Count( e => e.Name.Equals( entity.Name, StringComparison.InvariantCultureIgnoreCase ) ) == 1
+                var isUnique = entities.Count( e => string.Equals( e.Name, entity.Name, StringComparison.InvariantCultureIgnoreCase ) ) == 1
                                && !string.IsNullOrWhiteSpace( entity.Name );
 
                 if ( isUnique ) continue;
