@@ -108,6 +108,7 @@ namespace TORVOVO.Core.Layouts
             }
             catch
             {
+                throw;
             }
         }
 
