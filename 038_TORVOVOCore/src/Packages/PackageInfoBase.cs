@@ -92,11 +92,10 @@ namespace TORVOVO.Core.Packages
             {
                 var tooltip = string.Empty;
 
-                // Only the culture check uses Tooltip; the fallback text comes from the
-                // Description dictionary.
+                // Falls back to the en-US tooltip when the current culture has none.
                 if (_manifest.Tooltip != null && !_manifest.Tooltip.TryGetValue(_cultureName, out tooltip))
                 {
-                    tooltip = _manifest.Description[Constants.DefaultLanguageCode];
+                    tooltip = _manifest.Tooltip[Constants.DefaultLanguageCode];
                 }
 
                 return tooltip;
@@ -109,11 +108,10 @@ namespace TORVOVO.Core.Packages
             {
                 var fullDescription = string.Empty;
 
-                // Only the culture check uses FullDescription; the fallback text comes from the
-                // Description dictionary.
+                // Falls back to the en-US full description when the current culture has none.
                 if (_manifest.FullDescription != null && !_manifest.FullDescription.TryGetValue(_cultureName, out fullDescription))
                 {
-                    fullDescription = _manifest.Description[Constants.DefaultLanguageCode];
+                    fullDescription = _manifest.FullDescription[Constants.DefaultLanguageCode];
                 }
 
                 return fullDescription;
