@@ -36,7 +36,7 @@ namespace TORVOVO.Core {
 					if (clsid != null) {
 						// When both views hold the key, the 64-bit view runs last and its value
 						// wins.
-						regVal = clsid.GetValue(string.Empty).ToString();
+						regVal = clsid.GetValue(string.Empty)?.ToString() ?? regVal;
 					}
 				}
 			});
