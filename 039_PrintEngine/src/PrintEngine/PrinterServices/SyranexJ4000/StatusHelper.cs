@@ -122,6 +122,9 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
                 if (!WaitMutex(mutex, 50))
 					return null;
 
+                try
+                {
+
                 J4000Status j4Status = new J4000Status();
 
                 int size = Marshal.SizeOf(j4Status);
@@ -189,6 +192,11 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
                 }
                 else
 					return null;
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
             }
         }
 
