@@ -67,7 +67,7 @@ namespace PrintEngine.PrinterServices
             if (szOutSchemaName.Length != 0)
             {
                 IntPtr ptrSchemaName = Marshal.StringToHGlobalUni(szOutSchemaName);
-                Marshal.FreeCoTaskMem(ptrSchemaName);
+                Marshal.FreeHGlobal(ptrSchemaName);
             }
 
             // A result of -1 means the printer returned no data.
@@ -115,7 +115,7 @@ namespace PrintEngine.PrinterServices
             if (szOutSchemaName.Length != 0)
             {
                 IntPtr ptrSchemaName = Marshal.StringToHGlobalUni(szOutSchemaName);
-                Marshal.FreeCoTaskMem(ptrSchemaName);
+                Marshal.FreeHGlobal(ptrSchemaName);
             }
             
             if (dataSize != 0)
@@ -185,7 +185,7 @@ namespace PrintEngine.PrinterServices
             if (szOutSchemaName.Length != 0)
             {
                 IntPtr ptrSchemaName = Marshal.StringToHGlobalUni(szOutSchemaName);
-                Marshal.FreeCoTaskMem(ptrSchemaName);
+                Marshal.FreeHGlobal(ptrSchemaName);
             }
 
             // An empty array, not null, comes back when nothing was read.
@@ -272,7 +272,7 @@ namespace PrintEngine.PrinterServices
             if (szOutSchemaName.Length != 0)
             {
                 IntPtr ptrSchemaName = Marshal.StringToHGlobalUni(szOutSchemaName);
-                Marshal.FreeCoTaskMem(ptrSchemaName);
+                Marshal.FreeHGlobal(ptrSchemaName);
             }
 
             Byte[] dataAsStringArray = null;
@@ -343,7 +343,7 @@ namespace PrintEngine.PrinterServices
             if (szOutSchemaName.Length != 0)
             {
                 IntPtr ptrSchemaName = Marshal.StringToHGlobalUni(szOutSchemaName);
-                Marshal.FreeCoTaskMem(ptrSchemaName);
+                Marshal.FreeHGlobal(ptrSchemaName);
             }
 
             Byte[] dataAsString = new Byte[0];
@@ -404,7 +404,7 @@ namespace PrintEngine.PrinterServices
             if (szOutSchemaName.Length != 0)
             {
                 IntPtr ptrSchemaName = Marshal.StringToHGlobalUni(szOutSchemaName);
-                Marshal.FreeCoTaskMem(ptrSchemaName);
+                Marshal.FreeHGlobal(ptrSchemaName);
             }
 
             int dataWritten = -1;
