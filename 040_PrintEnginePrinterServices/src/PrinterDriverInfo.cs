@@ -64,9 +64,9 @@ namespace PrintEngine.PrinterServices
                     Name = mo.Properties[@"Name"].Value as string;
                     string[] paths = mo.Properties[@"DependentFiles"].Value as string[];
                     DependentFiles = new List<PrinterDriverFileInfo>();
-                    // If the entry has no dependent files, the cast yields null and this loop
-                    // throws.
-                    foreach (string dependentFilePath in paths)
+                    // If the entry has no dependent files, the cast yields null and the list
+                    // stays empty.
+                    foreach (string dependentFilePath in paths ?? new string[0])
                     {
                         PrinterDriverFileInfo dependentDriverFile = new PrinterDriverFileInfo(dependentFilePath);
                         dependentDriverFile.Initialize();
