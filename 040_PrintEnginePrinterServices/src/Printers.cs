@@ -443,7 +443,7 @@ namespace PrintEngine.PrinterServices
                     return null;
                 }
 
-                if (string.IsNullOrWhiteSpace(printerInfo.DriverName))
+                if (printerInfo != null && string.IsNullOrWhiteSpace(printerInfo.DriverName))
                 {
                     isDisconnected = true;
                     return null;
@@ -711,7 +711,7 @@ namespace PrintEngine.PrinterServices
                     return null;
                 }
 
-                var foundTuple = driverPrinters.FirstOrDefault(x => x.Key.PrinterName.Contains(printerName));
+                var foundTuple = driverPrinters.FirstOrDefault(x => x.Key.PrinterName == printerName);
                 var foundPrinterKey = foundTuple.Key;
                 if (foundPrinterKey == null)
                 {
