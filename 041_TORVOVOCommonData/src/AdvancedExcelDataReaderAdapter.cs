@@ -271,9 +271,8 @@ namespace TORVOVO.CommonData
                     {
                         foreach (DataTable dt in DataAdaptersCommonHelper.GetFormattedDataSetFromReader(reader, IsFirstRowHeader).Tables)
                         {
-                            // Exact name comparison with no quote or '$' trimming, unlike
-                            // GetDataTable.
-                            if (dt.TableName == tableInfo.Name)
+                            // Same quote and '$' trimming as GetDataTable.
+                            if (dt.TableName == tableInfo.Name.Trim('\'').TrimEnd('$'))
                             {
                                 foreach (DataRow row in dt.Rows)
                                 {
@@ -405,11 +404,14 @@ namespace TORVOVO.CommonData
                 var rowValues = new object[reader.FieldCount];
                 for (var i = 0; i < reader.FieldCount; i++)
                 {
-                    // rowIndex only advances on non-blank rows. This means leading blank rows
-                    // would each try to add the columns again, and GetUniqueColumnName would give
-                    // them suffixed duplicate names.
+                    // rowIndex only advances on non-blank rows. Leading blank rows therefore
+                    // rebuild the columns, so the first non-blank row ends up naming them.
                     if (rowIndex == 0)
                     {
+                        if (i == 0)
+                        {
+                            dataTable.Columns.Clear();
+                        }
                         var columnName = GetFormattedName(reader, i);
                         // Duplicate header texts get a suffix to stay unique. For example, two
                         // "Qty" headers become "Qty" and "Qty_1". Caption keeps the original text.

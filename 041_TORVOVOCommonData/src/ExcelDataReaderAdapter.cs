@@ -227,7 +227,7 @@ namespace TORVOVO.CommonData
 
                         foreach (DataTable dt in reader.AsDataSet(excelConfig).Tables)
                         {
-                            if (dt.TableName == tableInfo.Name)
+                            if (dt.TableName == tableInfo.Name.Trim('\'').TrimEnd('$'))
                             {
                                 foreach (DataRow row in dt.Rows)
                                 {
