@@ -175,13 +175,14 @@ namespace TORVOVO.CommonData
 
         public override DatabaseAdapterBase Clone()
         {
-            // EplanJsonData is not copied, so a clone reads from DatabaseFile.
+            // EplanJsonData is copied, so a clone reads from the same source.
             return new EPlanJsonDataAdapter
             {
                 ConnectionString = this.ConnectionString,
                 DatabaseFile = this.DatabaseFile,
                 IsFirstRowHeader = this.IsFirstRowHeader,
-                Query = Query?.Clone()
+                Query = Query?.Clone(),
+                EplanJsonData = this.EplanJsonData
             };
         }
 
