@@ -263,9 +263,7 @@ namespace TORVOVO.CommonData
             try
             {
                 dataTable.TableInfo = tableInfo;
-                // Unlike GetDataTable, this opens without FileShare.ReadWrite, so a workbook
-                // locked by another process fails here and reports false.
-                using (var stream = File.OpenRead(DatabaseFile))
+                using (var stream = File.Open(DatabaseFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     using (var reader = ExcelReaderFactory.CreateReader(stream))
                     {

@@ -213,7 +213,7 @@ namespace TORVOVO.CommonData
             try
             {
                 dataTable.TableInfo = tableInfo;
-                using (var stream = File.OpenRead(FileLocation))
+                using (var stream = File.Open(FileLocation, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     using (var reader = ExcelReaderFactory.CreateReader(stream))
                     {
