@@ -12,7 +12,7 @@ namespace SolriVia.Config
         public ConfigMessagesDto Clone()
         {
             var clone = new ConfigMessagesDto();
-            clone.AddRange( this.Select(s => s.Clone() as string));
+            clone.AddRange( this.Select(s => s?.Clone() as string));
             return clone;
         }
 
