@@ -57,15 +57,18 @@ namespace PrintEngine.Common.Framework.Extensions
         /// <returns></returns>
         public static Bitmap ConvertBitmapSourceToBitmap(this BitmapSource bitmapSource)
         {
-            // The Bitmap is built from a stream that is disposed on return; GDI+ bitmaps generally
-            // expect their source stream to stay open for their lifetime.
+            // The returned Bitmap is a copy of one built from the stream, because the stream is
+            // disposed on return and GDI+ bitmaps expect their source stream to stay open.
             using (var memoryStrem = new MemoryStream())
             {
                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(bitmapSource));
                 encoder.Save(memoryStrem);
-                var image = new Bitmap(memoryStrem);
-                return image;
+                using (var streamImage = new Bitmap(memoryStrem))
+                {
+                    var image = new Bitmap(streamImage);
+                    return image;
+                }
             }
         }
 
