@@ -260,9 +260,7 @@ namespace PrintEngine.Common.Framework
         {
             var localMachSubKey = string.Format(LocalMachineRegistryPath, printerName);
             var localMachKey = Registry.LocalMachine.OpenSubKey(localMachSubKey);
-            // Throws NullReferenceException when the printer key is missing; there is no catch
-            // here.
-            var cutOptionValue = localMachKey.GetValue(CutOptionSubkey);
+            var cutOptionValue = localMachKey?.GetValue(CutOptionSubkey);
             var v = cutOptionValue as byte[];
             if (v != null)
             {
@@ -289,7 +287,7 @@ namespace PrintEngine.Common.Framework
                     break;
             }
 
-            localMachKey.Close();
+            localMachKey?.Close();
 
             return cutOption;
         }
@@ -315,7 +313,7 @@ namespace PrintEngine.Common.Framework
 
             var localMachSubKey = string.Format(LocalMachineRegistryPath, printerName);
             var localMachKey = Registry.LocalMachine.OpenSubKey(localMachSubKey);
-            var cutOptionValue = localMachKey.GetValue(CutOptionSubkey);
+            var cutOptionValue = localMachKey?.GetValue(CutOptionSubkey);
             var v = cutOptionValue as byte[];
             if (v != null)
             {
@@ -339,7 +337,7 @@ namespace PrintEngine.Common.Framework
                     break;
             }
 
-            localMachKey.Close();
+            localMachKey?.Close();
 
             return cutOption;
         }
@@ -384,7 +382,7 @@ namespace PrintEngine.Common.Framework
         {
             var localMachSubKey = string.Format(LocalMachineRegistryPath, printerName);
             var localMachKey = Registry.LocalMachine.OpenSubKey(localMachSubKey);
-            var mirroPrintValue = localMachKey.GetValue(MirrorPrintSubkey);
+            var mirroPrintValue = localMachKey?.GetValue(MirrorPrintSubkey);
             var v = mirroPrintValue as byte[];
             if (v != null)
             {
@@ -405,7 +403,7 @@ namespace PrintEngine.Common.Framework
                     break;
             }
 
-            localMachKey.Close();
+            localMachKey?.Close();
 
             return mirrorPrint;
         }

@@ -61,5 +61,13 @@ namespace CommonFramework.Tests
             Assert.Equal(0, RegistryHelper.GetAdditionalRotationSubkeyValue(_printer));
             Assert.Throws<ArgumentException>(() => RegistryHelper.GetEndOfJobCutOptionSubkeyValue("Syranex j7300 Printer"));
         }
+
+        [Fact]
+        public void MissingPrinterKeyGivesDefaultMirrorAndCutOption()
+        {
+            Assert.False(RegistryHelper.GetMirrorPrintSubkeyValue(_printer));
+            Assert.Equal(EndOfJobCutOption.CUT_AFTER_EACH_LABEL, RegistryHelper.GetEndOfJobCutOptionSubkeyValue(_printer));
+            Assert.Equal(EndOfJobCutOption.CUT_AFTER_EACH_LABEL, RegistryHelper.GetEndOfJobCutOptionForJ7300(_printer, false));
+        }
     }
 }
