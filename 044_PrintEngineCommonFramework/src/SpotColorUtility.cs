@@ -73,6 +73,8 @@ namespace PrintEngine.Common.Framework
             new Tuple<Color, Color>(Color.FromArgb(  0, 255, 100, 0), Color.FromArgb(255, 255, 100, 0)),
 
             new Tuple<Color, Color>(Color.FromArgb(  0, 255, 205, 0), Color.FromArgb(255, 255, 205, 0)),
+
+            new Tuple<Color, Color>(Color.FromArgb(  0, 0, 0, 0), Color.FromArgb(255, 0, 0, 0)),
         };
 
         /// <summary>
