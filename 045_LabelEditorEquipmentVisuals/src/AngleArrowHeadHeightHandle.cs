@@ -39,9 +39,9 @@ namespace LabelEditor.EquipmentVisuals
             if (shapePreview.LabelEntity.Rotation == 0)
             {
                 length = point.Y - shape.Bounds.Top;
-                // When the head would leave less than one stem width of the bounds, the length
+                // When the length would be less than one stem width, the length
                 // falls back to the stem width.
-                if (shape.Bounds.Bottom - length < shape._adapter.ArrowStemWidth.InchesToDots())
+                if (length < shape._adapter.ArrowStemWidth.InchesToDots())
                 {
                     length = shape._adapter.ArrowStemWidth.InchesToDots();
                 }
@@ -49,7 +49,7 @@ namespace LabelEditor.EquipmentVisuals
             else if (shapePreview.LabelEntity.Rotation == 90)
             {
                 length = shape.Bounds.Right - point.X;
-                if (shape.Bounds.Left + length < shape._adapter.ArrowStemWidth.InchesToDots())
+                if (length < shape._adapter.ArrowStemWidth.InchesToDots())
                 {
                     length = shape._adapter.ArrowStemWidth.InchesToDots();
                 }
@@ -57,7 +57,7 @@ namespace LabelEditor.EquipmentVisuals
             else if (shapePreview.LabelEntity.Rotation == 180)
             {
                 length = shape.Bounds.Bottom - point.Y;
-                if (shape.Bounds.Bottom - length < shape._adapter.ArrowStemWidth.InchesToDots())
+                if (length < shape._adapter.ArrowStemWidth.InchesToDots())
                 {
                     length = shape._adapter.ArrowStemWidth.InchesToDots();
                 }
@@ -65,7 +65,7 @@ namespace LabelEditor.EquipmentVisuals
             else if (shapePreview.LabelEntity.Rotation == 270)
             {
                 length = point.X - shape.Bounds.Left;
-                if (shape.Bounds.Left + length < shape._adapter.ArrowStemWidth.InchesToDots())
+                if (length < shape._adapter.ArrowStemWidth.InchesToDots())
                 {
                     length = shape._adapter.ArrowStemWidth.InchesToDots();
                 }
