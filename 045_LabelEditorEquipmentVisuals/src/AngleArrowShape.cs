@@ -272,13 +272,13 @@ namespace LabelEditor.EquipmentVisuals
             }
             else if (EntityAdapter.IsRightSidedArrow)
             {
-                // Here the head length is added to a dot coordinate without InchesToDots, unlike
-                // the two-sided branch.
-                stemWidthPoint = new Point(BoundsInDots.Left + EntityAdapter.ArrowHeadLength, BoundsInDots.Bottom - EntityAdapter.ArrowStemWidth.InchesToDots());
+                // Here the head length is converted to dots before being added, as in the
+                // two-sided branch.
+                stemWidthPoint = new Point(BoundsInDots.Left + EntityAdapter.ArrowHeadLength.InchesToDots(), BoundsInDots.Bottom - EntityAdapter.ArrowStemWidth.InchesToDots());
             }
             else
             {
-                stemWidthPoint = new Point(BoundsInDots.Right - EntityAdapter.ArrowHeadLength, BoundsInDots.Bottom - EntityAdapter.ArrowStemWidth.InchesToDots());
+                stemWidthPoint = new Point(BoundsInDots.Right - EntityAdapter.ArrowHeadLength.InchesToDots(), BoundsInDots.Bottom - EntityAdapter.ArrowStemWidth.InchesToDots());
             }
 
             stemWidthPoint = rotation.Transform(stemWidthPoint);
