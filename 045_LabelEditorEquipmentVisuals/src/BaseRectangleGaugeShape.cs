@@ -158,9 +158,9 @@ namespace LabelEditor.EquipmentVisuals
                 inRangeAreaRightMiddle = rotateTransform.Transform(inRangeAreaRect.GetMiddleRight());
             }
 
-            // The gauge end points are always the left and right middles, even for a vertical bar.
-            gaugeLeftMiddle = rotateTransform.Transform(BoundsInDots.GetMiddleLeft());
-            gaugeRightMiddle = rotateTransform.Transform(BoundsInDots.GetMiddleRight());
+            // The gauge end points are the top and bottom middles for a vertical bar, else the left and right middles.
+            gaugeLeftMiddle = rotateTransform.Transform(LabelEntity.Height > LabelEntity.Width ? BoundsInDots.GetMiddleTop() : BoundsInDots.GetMiddleLeft());
+            gaugeRightMiddle = rotateTransform.Transform(LabelEntity.Height > LabelEntity.Width ? BoundsInDots.GetMiddleBottom() : BoundsInDots.GetMiddleRight());
         }
     }
 }

@@ -175,8 +175,8 @@ namespace LabelEditor.EquipmentVisuals
                 inRangeAreaRightMiddle = transform.Transform(inRangeAreaRect.GetMiddleRight());
             }
 
-            gaugeLeftMiddle = transform.Transform(BoundsInDots.GetMiddleLeft());
-            gaugeRightMiddle = transform.Transform(BoundsInDots.GetMiddleRight());
+            gaugeLeftMiddle = transform.Transform(LabelEntity.Height > LabelEntity.Width ? BoundsInDots.GetMiddleTop() : BoundsInDots.GetMiddleLeft());
+            gaugeRightMiddle = transform.Transform(LabelEntity.Height > LabelEntity.Width ? BoundsInDots.GetMiddleBottom() : BoundsInDots.GetMiddleRight());
         }
 
         /// <summary>
