@@ -111,7 +111,7 @@ namespace LabelEditor.EquipmentVisuals
                                     builder.LabelEntity.FontSize = GradientScaleBuilder.FontInfo.GetFontHeight(lastMark.Value.Length, (builder.LabelEntity.Width - lastMark.X) * 2);
                                 break;
                             case Orientation.Vertical:
-                                if (lastMark.ValueX + GradientScaleBuilder.FontInfo.GetFontAreaHeight(builder.LabelEntity.FontSize) / 2 > builder.LabelEntity.Width)
+                                if (lastMark.X + GradientScaleBuilder.FontInfo.GetFontAreaHeight(builder.LabelEntity.FontSize) / 2 > builder.LabelEntity.Width)
                                     builder.LabelEntity.FontSize = GradientScaleBuilder.FontInfo.GetFontHeight((builder.LabelEntity.Width - lastMark.X) * 2);
                                 break;
                             default: throw new NotSupportedException();
