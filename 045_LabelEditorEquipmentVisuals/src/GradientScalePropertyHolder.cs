@@ -13,8 +13,8 @@ namespace LabelEditor.EquipmentVisuals
         GaugePropertyHolder<GradientScaleProperties, GradientScalePropertyAdapter>
     {
         /// <summary>
-        /// Never assigned in the shown constructor, so Width and Height dereference a null
-        /// reference unless it is set elsewhere before they are read.
+        /// Never assigned in the shown constructor, so Width and Height return null
+        /// while it is unset.
         /// </summary>
         private readonly EntityPropertyHolder _labelEntityPropertyHolder;
 
@@ -25,9 +25,9 @@ namespace LabelEditor.EquipmentVisuals
 
         #region Label Entity properties section
 
-        public double? Width => _labelEntityPropertyHolder.Width;
+        public double? Width => _labelEntityPropertyHolder?.Width;
 
-        public double? Height => _labelEntityPropertyHolder.Height;
+        public double? Height => _labelEntityPropertyHolder?.Height;
 
         #endregion
 
