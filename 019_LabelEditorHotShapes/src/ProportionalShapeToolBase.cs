@@ -52,7 +52,7 @@ namespace LabelEditor.HotShapes
             // The derived coordinate comes from the other axis delta; if that leaves the label
             // bounds, the other axis drives instead. With WidthRatio 1.14 and a height delta of
             // 100, x becomes anchor + 114.
-            if (newWidth < newHeight) // get X from Y coordinate.
+            if (Math.Abs(newWidth) < Math.Abs(newHeight)) // get X from Y coordinate.
             {
                 x = pointRotating.X;
                 y = anchorRotating.Y + sign * newWidth * HeightRatio/WidthRatio;

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.LabelEditor;
@@ -53,21 +54,21 @@ namespace LabelEditor.EquipmentVisuals
 
             // The axis with the smaller drag sets the size and the other follows the ratio; if the
             // result falls off the label, the other axis is tried.
-            if ( diffX < diffY ) {
+            if ( Math.Abs(diffX) < Math.Abs(diffY) ) {
                 x = rotatedPoint.X;
-                y = rotatedAnchorPoint.Y + diffX * HeightRatio / WidthRatio;
+                y = rotatedAnchorPoint.Y + Math.Sign(diffY) * Math.Abs(diffX) * HeightRatio / WidthRatio;
                 if ( !constrainedPoint.Contains(new Point(x, y)) ) {
                     y = rotatedPoint.Y;
-                    x = rotatedAnchorPoint.X + diffY * WidthRatio / HeightRatio;
+                    x = rotatedAnchorPoint.X + Math.Sign(diffX) * Math.Abs(diffY) * WidthRatio / HeightRatio;
                 }
             }
             else {
                 y = rotatedPoint.Y;
-                x = rotatedAnchorPoint.X + diffY * WidthRatio / HeightRatio;
+                x = rotatedAnchorPoint.X + Math.Sign(diffX) * Math.Abs(diffY) * WidthRatio / HeightRatio;
 
                 if ( !constrainedPoint.Contains(new Point(x, y)) ) {
                     x = rotatedPoint.X;
-                    y = rotatedAnchorPoint.Y + diffX * HeightRatio / WidthRatio;
+                    y = rotatedAnchorPoint.Y + Math.Sign(diffY) * Math.Abs(diffX) * HeightRatio / WidthRatio;
                 }
             }
 
