@@ -372,9 +372,9 @@ namespace TORVOVO.BatchPrint.App
 
         public override object GetService(string serviceName)
         {
-            // The compared name includes the leading space, so a caller must pass exactly that
-            // string.
-            if (serviceName == $" IBatchPrintService")
+            // The plain interface name is answered, and so is the name with a leading space under
+            // which the service was first offered.
+            if (serviceName == "IBatchPrintService" || serviceName == " IBatchPrintService")
             {
                 return _batchPrintService;
             }
