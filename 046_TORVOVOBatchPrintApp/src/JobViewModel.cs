@@ -904,7 +904,7 @@ namespace TORVOVO.BatchPrint.App
                     if (result == false || result == null) return;
                 }
 
-                foreach (LabelPartGroup labelPartGroup in groupsToPrint)
+                foreach (LabelPartGroup labelPartGroup in groupsToPrintArray)
                 {
                     var firstFile = labelPartGroup.Files.First();
                     currentPrinterName = firstFile.LabelDesignFile.GetMappedPrinterName();
@@ -2872,9 +2872,9 @@ namespace TORVOVO.BatchPrint.App
 
                 }
 
-                if (supplyInfo == null)
+                if (supplyInfo == null || supplyInfo.LabelPartInfo == null)
                 {
-                    // supplyInfo.LabelPartInfo is not null-checked before IsContinuous is read.
+                    // A reply without an installed part is treated the same as no reply.
                     throw new InvalidOperationException(CommonResources.PrintControl_CheckSupplySaver_NoPrinterError);
                 }
                 if (supplyInfo.LabelPartInfo.IsContinuous == false)
