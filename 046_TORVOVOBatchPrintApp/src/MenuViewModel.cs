@@ -32,8 +32,8 @@ namespace TORVOVO.BatchPrint.App
             { 
                 _currentJobMetadata = value;
                 RaisePropertyChanged("CurrentJobMetadata");
-                // HasOpenedTab depends on CurrentJobName, but it is announced here when the
-                // metadata changes.
+                // HasOpenedTab depends on CurrentJobName; it is announced here as well as when
+                // the name changes.
                 RaisePropertyChanged("HasOpenedTab");
             }
         }
@@ -45,6 +45,7 @@ namespace TORVOVO.BatchPrint.App
             {
                 _currentJobName = value;
                 RaisePropertyChanged("CurrentJobName");
+                RaisePropertyChanged("HasOpenedTab");
             }
         }
 
