@@ -111,11 +111,11 @@ namespace TORVOVO.BatchPrint.App
             }
             set
             {
+                System.Windows.Size givenSize = IsOppositeModeDisplay ? Size : new System.Windows.Size(Size.Height, Size.Width);
                 _displayMode = value;
-                // Assigning Size back to itself reruns the setter for the new mode. Because the
-                // stored value may already be swapped, each mode change can swap width and height
-                // again.
-                Size = new System.Windows.Size(Size.Width, Size.Height);
+                // Assigning the size as first given reruns the setter for the new mode, so the
+                // stored value is swapped only once for the current mode.
+                Size = givenSize;
                 SetTransforms();
             }
         }
@@ -227,14 +227,16 @@ namespace TORVOVO.BatchPrint.App
 
                 if (zoneInfo.Shape == ZoneShape.Ellipse)
                 {   
-                    // Ellipses use the raw zone values, swapped outside the opposite mode, instead
-                    // of the rotated zoneRectangle. The center is the offset plus half the size,
-                    // and the radii are half the width and height.
+                    // Ellipses use the raw zone values, swapped outside the opposite mode. A portrait
+                    // part in landscape mode takes its center from the rotated zoneRectangle. The
+                    // center is the offset plus half the size, and the radii are half the width and height.
                     int x = this.IsOppositeModeDisplay ? zoneInfo.OffsetX : zoneInfo.OffsetY;
                     int y = this.IsOppositeModeDisplay ? zoneInfo.OffsetY : zoneInfo.OffsetX;
                     int width = this.IsOppositeModeDisplay ? zoneInfo.Width : zoneInfo.Height;
                     int height = this.IsOppositeModeDisplay ? zoneInfo.Height : zoneInfo.Width;
                     System.Windows.Point p = new System.Windows.Point((width / 2 + x).PartDimensionInInches().InchesToDots(), (height / 2 + y).PartDimensionInInches().InchesToDots());
+                    if (this.DisplayMode != PreviewControlDisplayMode.Portrait && this.Orientation == LabelOutputOrientation.Portrait)
+                        p = new System.Windows.Point(zoneRectangle.X + zoneRectangle.Width / 2, zoneRectangle.Y + zoneRectangle.Height / 2);
                     drawingContext.DrawEllipse(labelBackground, new System.Windows.Media.Pen(), p, width.PartDimensionInInches().InchesToDots() / 2, height.PartDimensionInInches().InchesToDots() / 2);
                 }
                 else if (zoneInfo.Shape == ZoneShape.Rectangle)
