@@ -590,8 +590,8 @@ namespace TORVOVO.BatchPrint.App
 
         /// <summary>
         /// Returns an item's top-left in viewport coordinates at the current zoom. Groups before
-        /// the item's group add their width, then the offset inside the group is added, and the
-        /// scroll offset is taken off.
+        /// the item's group add their width (their height in portrait mode), then the offset
+        /// inside the group is added, and the scroll offset is taken off.
         /// </summary>
         private System.Windows.Point CalcItemOffset(PrintPreviewItem item)
         {
@@ -623,7 +623,10 @@ namespace TORVOVO.BatchPrint.App
                 else
                 {
                     var groupSize = GetGroupSize(group);
-                    firstItemOffset.X += groupSize.Width * _scaleRatio;
+                    if (DisplayMode == PreviewControlDisplayMode.Portrait)
+                        firstItemOffset.Y += groupSize.Height * _scaleRatio;
+                    else
+                        firstItemOffset.X += groupSize.Width * _scaleRatio;
                 }                
             }
 
