@@ -125,8 +125,8 @@ namespace TORVOVO.BatchPrint.App
             CommandBindings.Add(new CommandBinding(JobCommands.PrintQuantityChanged, ViewModel.PrintQuantityChanged));
             CommandBindings.Add(new CommandBinding(JobCommands.PrintQuantityForAllChanged, ViewModel.PrintQuantityForAllChanged));
            
-            // This subscribes to a static event and Dispose never unsubscribes, so the handler
-            // keeps this view alive for as long as the event source exists.
+            // This subscribes to a static event; Dispose unsubscribes so the handler does not
+            // keep this view alive after it closes.
             MonitoringEngineServiceEvents.MonitoringEngineServiceDeviceRecordsAvailableEvent += OnMonitoringEngineServiceDeviceRecordsAvailable;
         }
 
@@ -209,8 +209,14 @@ namespace TORVOVO.BatchPrint.App
                             {
                                 // Indicates User wants to Save
                                 MenuCommands.Save.Execute(null, this);
+                                // Save leaves IsModified set when it did not complete, so the close is
+                                // refused rather than losing the job.
+                                if (IsModified)
+                                {
+                                    return false;
+                                }
                             }
-                            // Yes saves and No discards; both continue closing, and only Cancel
+                            // Yes saves and No discards; both continue closing once done, and Cancel
                             // keeps the tab open.
                             if (response == MessageBoxResult.Cancel)
                             {
@@ -278,6 +284,7 @@ namespace TORVOVO.BatchPrint.App
         /// </summary>
         public void Dispose()
         {
+            MonitoringEngineServiceEvents.MonitoringEngineServiceDeviceRecordsAvailableEvent -= OnMonitoringEngineServiceDeviceRecordsAvailable;
             ViewModel.Dispose();
         }
 
