@@ -132,6 +132,7 @@ namespace LabelEditor.EquipmentVisuals
 				}
 				else
 				{
+					points.Add(new PlacedPoint(bounds.TopLeft));
 					points.Add(new PlacedPoint(bounds.Right, bounds.Top, PointPlacement.Right));
 				}
 			}
@@ -285,6 +286,7 @@ namespace LabelEditor.EquipmentVisuals
 				}
 				else
 				{
+					points.Add(new PlacedPoint(bounds.BottomRight));
 					points.Add(new PlacedPoint(bounds.Left, bounds.Bottom, PointPlacement.Left));
 				}
 			}
