@@ -197,11 +197,19 @@ namespace PrintEngine.LabelEditor
                     throw;
                 }
             }
+            else
+            {
+                m_InternalTable.Tables[0].DefaultView.RowFilter = string.Empty;
+            }
 
             if (queryDefinition.SortCriteria != null &&
                 queryDefinition.SortCriteria.Count > 0)
             {
                 m_InternalTable.Tables[0].DefaultView.Sort = queryDefinition.SortCriteriaString;
+            }
+            else
+            {
+                m_InternalTable.Tables[0].DefaultView.Sort = string.Empty;
             }
 
             DataSet dataset = new DataSet();
@@ -678,10 +686,18 @@ namespace PrintEngine.LabelEditor
                     throw ex;
                 }
             }
+            else
+            {
+                TableInMemory.Tables[0].DefaultView.RowFilter = string.Empty;
+            }
 
             if (queryDefinition.SortCriteria != null)
             {
                 TableInMemory.Tables[0].DefaultView.Sort = queryDefinition.SortCriteriaString;
+            }
+            else
+            {
+                TableInMemory.Tables[0].DefaultView.Sort = string.Empty;
             }
 
             var dataSet = new DataSet();

@@ -236,7 +236,7 @@ namespace PrintEngine.UDF.LegacyData
             }
 
             // When criteria are null or empty, the RowFilter left on the cached view by an earlier
-            // call stays in place.
+            // call is cleared.
             if (queryDefinition.FilterCriteria != null && queryDefinition.FilterCriteria.Count > 0)
             {
                 try
@@ -252,9 +252,13 @@ namespace PrintEngine.UDF.LegacyData
                     throw;
                 }
             }
+            else
+                m_InternalTable.Tables[0].DefaultView.RowFilter = string.Empty;
 
             if (queryDefinition.SortCriteria != null && queryDefinition.SortCriteria.Count > 0)
                 m_InternalTable.Tables[0].DefaultView.Sort = queryDefinition.SortCriteriaString;
+            else
+                m_InternalTable.Tables[0].DefaultView.Sort = string.Empty;
 
             DataSet returningTable = new DataSet();
             // Custom SQL decides its own column set, so every loaded column is returned and

@@ -179,9 +179,13 @@ namespace PrintEngine.UDF.LegacyData
                     throw evalEx;
                 }
             }
+            else
+                TableInMemory.Tables[0].DefaultView.RowFilter = string.Empty;
 
             if (queryDefinition.SortCriteria != null)
                 TableInMemory.Tables[0].DefaultView.Sort = queryDefinition.SortCriteriaString;
+            else
+                TableInMemory.Tables[0].DefaultView.Sort = string.Empty;
 
             DataSet returningTable = new DataSet();
             // Returns only table.ColumnNames with IsDistinct applied, and custom SQL is not
