@@ -271,8 +271,7 @@ namespace PrintEngine.UDF.LegacyData
 			//scheme info
 			var dataSourceType = GetDataSourceTypeByName(scheme.DataSource.DataSourceType);
 
-			// The "Text" name maps to a type above but has no adapter here, so such sources throw
-			// at this call.
+			// The "Text" name maps to the delimited text file adapter, like its longer name.
 			var adapter = GetDatabaseAdapterByName(scheme.DataSource.DataSourceType);
 			udfscheme.DataAdapter = adapter as IUdfDataAdapter;
 			adapter.ConnectionString = scheme.DataSource.ConnectionString;
@@ -372,6 +371,7 @@ namespace PrintEngine.UDF.LegacyData
 				case "LotusDataSource":
 					return new LotusAdapter();
 				case "DelimitedTextFileDataSource":
+				case "Text":
 					return new DelimitedTextFileAdapter();
 #pragma warning restore 618
 				default:
