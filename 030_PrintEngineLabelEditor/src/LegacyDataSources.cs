@@ -465,7 +465,7 @@ namespace PrintEngine.LabelEditor
                 String App = GetValueByKey(connectionStringBuilder, "app");
                 if (!String.IsNullOrEmpty(App))
                 {
-                    microsoftConnStr.Add("Initial Catalog", App);
+                    microsoftConnStr.Add("Application Name", App);
                 }
 
                 microsoftConnStr.Provider = "SQLOLEDB.1";

@@ -96,8 +96,8 @@ namespace PrintEngine.UDF.LegacyData
                 string applicationName = GetValueByKey(odbcConnStrBuilder, "app");
                 if (!string.IsNullOrEmpty(applicationName))
                 {
-                    // The APP value is written out as Initial Catalog.
-                    connectionStringBuilder.Add("Initial Catalog", applicationName);
+                    // The APP value is written out as Application Name.
+                    connectionStringBuilder.Add("Application Name", applicationName);
                 }
 
                 connectionStringBuilder.Provider = "SQLOLEDB.1";
