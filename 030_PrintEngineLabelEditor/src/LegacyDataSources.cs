@@ -997,10 +997,18 @@ namespace PrintEngine.LabelEditor
             {
                 Table.Tables[0].DefaultView.RowFilter = queryDefinition.FilterCriteriaString;
             }
+            else
+            {
+                Table.Tables[0].DefaultView.RowFilter = string.Empty;
+            }
 
             if (queryDefinition.SortCriteria != null)
             {
                 Table.Tables[0].DefaultView.Sort = queryDefinition.SortCriteriaString;
+            }
+            else
+            {
+                Table.Tables[0].DefaultView.Sort = string.Empty;
             }
 
             return new DataSet()
@@ -1075,7 +1083,8 @@ namespace PrintEngine.LabelEditor
 
                         using (OleDbCommand cmd = new OleDbCommand("Select * from [" + tableName.Replace("]", "]]") + "]", con))
                         {
-                            foreach (DataRow r in cmd.ExecuteReader().GetSchemaTable().Rows)
+                            using (OleDbDataReader reader = cmd.ExecuteReader())
+                            foreach (DataRow r in reader.GetSchemaTable().Rows)
                             {
                                 ColumnInfo col = new ColumnInfo();
 

@@ -72,9 +72,13 @@ namespace PrintEngine.UDF.LegacyData
             // Filter and sort are set whenever their criteria are not null, even when empty.
             if (queryDefinition.FilterCriteria != null)
                 Table.Tables[0].DefaultView.RowFilter = queryDefinition.FilterCriteriaString;
+            else
+                Table.Tables[0].DefaultView.RowFilter = string.Empty;
 
             if (queryDefinition.SortCriteria != null)
                 Table.Tables[0].DefaultView.Sort = queryDefinition.SortCriteriaString;
+            else
+                Table.Tables[0].DefaultView.Sort = string.Empty;
 
             DataSet returningTable = new DataSet();
             returningTable.Tables.Add(Table.Tables[0].DefaultView.ToTable(table.Name, queryDefinition.IsDistinct, table.ColumnNames.ToArray()));
@@ -181,7 +185,8 @@ namespace PrintEngine.UDF.LegacyData
                         {
                             // Unlike BaseDataSource, every column is kept, binary ones included,
                             // and columns are read even from tables with no rows.
-                            foreach (DataRow data in cmd.ExecuteReader().GetSchemaTable().Rows)
+                            using (OleDbDataReader reader = cmd.ExecuteReader())
+                            foreach (DataRow data in reader.GetSchemaTable().Rows)
                             {
                                 ColumnInfo colData = new ColumnInfo();
                                 colData.ColumnName = data[AppData_ColumnNameColumn].ToString();
