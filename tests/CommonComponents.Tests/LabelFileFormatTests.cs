@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows;
 using PrintEngine.LabelPartsDB;
 using PrintEngine.UDF;
+using PrintEngine.UDF.Obsolete;
 using TORVOVO.Common.Components;
 using Xunit;
 
@@ -44,6 +45,42 @@ namespace CommonComponents.Tests
                 var rectangle = Assert.IsType<RectangleEntity>(Assert.Single(file.UDFDesign.FirstSide.LabelEntities));
                 Assert.Equal(new Point(0.25, 0.5), rectangle.Position);
             }
+        }
+
+        private class LoadedSubWizardStore : SubWizardStore
+        {
+            public LoadedSubWizardStore(byte[] data)
+            {
+                StoreStream = new MemoryStream(data);
+            }
+        }
+
+        // A version-1 file's sub-wizard of a type this build does not read is stepped over by its length.
+        [Fact]
+        public void SubWizardOfUnknownTypeIsSteppedOver()
+        {
+            var first = new Region();
+            var second = new Region();
+            var design = new Design();
+            design.AddRegion(first);
+            design.AddRegion(second);
+            var stream = new MemoryStream();
+            var writer = new UdfBinaryWriter(stream);
+            writer.Write(0u);
+            foreach (var region in new[] { first, second })
+            {
+                writer.Write(region.ID);
+                writer.Write(3u);
+                writer.Write((uint)SubWizardType.Fusebox);
+                writer.Write(new byte[] { 1, 2, 3 });
+            }
+            writer.Seek(0, SeekOrigin.Begin);
+            writer.Write((uint)stream.Length);
+
+            new LoadedSubWizardStore(stream.ToArray()).BuildFromStore(new UdfSerializationContext { UdfSchemaVersion = 14 }, design);
+
+            Assert.Null(first.SubWizardInfo);
+            Assert.Null(second.SubWizardInfo);
         }
 
         // The current writer's stores behind the version-1 marker, with an empty legacy data store (the

@@ -85,11 +85,15 @@ namespace PrintEngine.UDF.Obsolete
                 }
 
                 // Unknown wizard types are skipped without reading their payload. dataLength is
-                // never used to step over it, so the stream position stays at the unread data.
+                // used to step over it, so the stream position moves to the next entry.
                 if (wizard != null)
                 {
                     wizard.Deserialize(reader, fileContext);
                     region.SubWizardInfo = wizard;
+                }
+                else
+                {
+                    reader.BaseStream.Seek(dataLength, SeekOrigin.Current);
                 }
             }
         }
