@@ -38,10 +38,9 @@ namespace PrintEngine.Common.Extensions
             // enumerated.
             var lastIndex = 0;
             
-            // An invalid source yields 0 first and then keeps going; the later IndexOf call throws
-            // if source is null.
+            // An invalid source yields no indices.
             if (!source.IsValid())
-                yield return 0;
+                yield break;
 
             if (!value.IsValid())
                 throw new ArgumentNullException(nameof(value));
