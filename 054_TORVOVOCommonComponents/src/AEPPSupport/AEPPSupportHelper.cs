@@ -424,6 +424,13 @@ public class AEPPSupportHelper
             return false;
         }
 
+        // An unknown printer reports no print engine, so the file is not sent and no
+        // unsupported-objects dialog is shown; the job takes the normal print path.
+        if (!selectedPrinter.IsPrintToFilePrinter() && printerServices.GetPrinterByName(selectedPrinter.PrinterName) == null)
+        {
+            return false;
+        }
+
         if (AreAllEntitiesAndFontsSupportedByPrintEngine(selectedPrinter, labelDesignFile, printerServices))
         {
             // File targets cannot report their firmware, so a one-time reminder is shown; the
@@ -626,8 +633,7 @@ public class AEPPSupportHelper
         else
         {
             var printer = printerServices.GetPrinterByName(selectedPrinter.PrinterName);
-            // An unknown printer leaves the version empty, which makes UpdatePEVersion throw
-            // further down.
+            // An unknown printer is treated as not supporting the design.
             if (printer != null)
             {
                 if (printer.BidirectionalInfo is IAeppPrintEngineInfo printerInfo)
@@ -639,6 +645,10 @@ public class AEPPSupportHelper
                 {
                     throw new Exception("ErrorGettingBidiInformation");
                 }
+            }
+            else
+            {
+                return false;
             }
         }
 
@@ -703,10 +713,9 @@ public class AEPPSupportHelper
             if (listCount > 0)
             {
                 var predecessor = _aeppFeatureVersions[0];
-                // The loop stops before the last entry, so a version above every entry but the
-                // last resolves to the second-to-last entry; with entries 1.0, 2.0, 3.0, a version
-                // of 2.5 gets 2.0's features and 3.5 also gets 2.0's, never 3.0's.
-                for (int i = 1; i < listCount - 1; i++)
+                // The loop walks every entry, so a version above every entry resolves to the last
+                // entry; with entries 1.0, 2.0, 3.0, a version of 3.5 gets 3.0's features.
+                for (int i = 1; i < listCount; i++)
                 {
                     // Features are sorted ascending, so the first entry at or above the version is
                     // returned; with entries 1.0, 2.0, 3.0 and version 0.5, the 1.0 entry is used.
@@ -870,9 +879,9 @@ public class AEPPSupportHelper
         }
 
         // Throws when the printer is known but reports no print engine info; an unknown printer
-        // yields an empty version, which GetSupportedVersionFeatures rejects by throwing.
+        // yields an empty version, which leaves no supported features.
         var currentPEVersion = GetPEVersionAndFonts(printerServices, selectedPrinter, out var peSupportedFonts);
-        var supportedFeatures = GetSupportedVersionFeatures(currentPEVersion);
+        var supportedFeatures = string.IsNullOrEmpty(currentPEVersion) ? null : GetSupportedVersionFeatures(currentPEVersion);
         var canPrinterStoreTemplates = PrintEngine.PrinterSpecificInfo.PrinterSpecificInfoDataBase.Instance.CanAccessStoredTemplate(selectedPrinter.DriverName);
 
         if (supportedFeatures == null)
