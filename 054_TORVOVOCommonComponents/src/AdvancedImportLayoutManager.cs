@@ -47,8 +47,8 @@ namespace TORVOVO.Common.Components
         public IEnumerable<DeletedEntity> Apply(UdfDataScheme udfDataScheme, Design design, int[] affectedLabelNumbers)
         {
             var deletedEntities = new List<DeletedEntity>();
-            // Callers must pass a non-empty list; its first number also picks the label whose zone
-            // decides wiremark handling in AddEntityToRegion.
+            // Callers must pass a non-empty list; its first number is kept as the starting label
+            // number.
             StartingLabelNumber = affectedLabelNumbers[0];
 
             foreach (var udfDataColumnInfo in udfDataScheme.Columns)
@@ -343,9 +343,10 @@ namespace TORVOVO.Common.Components
                 region.AddLabelEntity(entityBase, labelNumber, (Guid)columnFormat.ZoneId);
 
                 label = region.LabelContents.Find(labelNumber);
-                // Wiremark status is read from the starting label's zone, which must exist or this
-                // throws; restarting the mode makes it take in the new line.
-                if (region.LabelContents.Find(this.StartingLabelNumber).LabelEntities.FindZoneContainer((Guid)columnFormat.ZoneId).IsWiremarked)
+                // Wiremark status is read from the zone of the label just filled; restarting the
+                // mode makes it take in the new line.
+                var filledZone = label != null ? label.LabelEntities.FindZoneContainer((Guid)columnFormat.ZoneId) : null;
+                if (filledZone != null && filledZone.IsWiremarked)
                 {
                     PrintEngine.Renderers.StackedTextHelper.StopWiremarkMode(region, (Guid)columnFormat.ZoneId, labelNumber);
                     PrintEngine.Renderers.StackedTextHelper.StartWiremarkMode(region, (Guid)columnFormat.ZoneId, labelNumber);
