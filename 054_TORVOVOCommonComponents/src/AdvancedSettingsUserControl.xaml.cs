@@ -392,7 +392,7 @@ namespace TORVOVO.Common.Components
                 }
             }
 
-            if (ActiveViewModel.GetIsValid())
+            if (ActiveViewModel == null || ActiveViewModel.GetIsValid())
             {
                 Host.DialogResult = true;
             }
