@@ -845,10 +845,13 @@ namespace TORVOVO.Common.Components
             PostPrintModeOptionHeader =
                 Properties.Resources.PrintAdvancedSettingsControl_PostPrintOptionPerforationCutter;
             PostPrintModeOptions.Clear();
-            // Plain cut-at-end-of-job and cut-after-set are shown as the perforation-and-cut
-            // variants, because the perforation cutter has no plain cut entries. Neither stored
-            // value appears in the switch below, so no entry is selected for them.
-            if (Model.PrintOptions.EndOfJobCutOption == EndOfJobCutOption.CUT_END_OF_JOB ||
+            // The perforation-and-cut modes, and plain cut-at-end-of-job and cut-after-set, are
+            // shown as the perforation-and-cut variants, because the perforation cutter has no
+            // plain cut entries. The plain cut values do not appear in the switch below, so no
+            // entry is selected for them.
+            if (Model.PrintOptions.EndOfJobCutOption == EndOfJobCutOption.PERFCUT_END_OF_JOB ||
+                Model.PrintOptions.EndOfJobCutOption == EndOfJobCutOption.PERFCUT_AFTER_SET ||
+                Model.PrintOptions.EndOfJobCutOption == EndOfJobCutOption.CUT_END_OF_JOB ||
                 Model.PrintOptions.EndOfJobCutOption == EndOfJobCutOption.CUT_AFTER_SET)
             {
                 PostPrintModeOptions.Add(new PostPrintAccessoryOption(PostPrintOptionTags.PERFCUT_END_OF_JOB));
