@@ -1066,9 +1066,8 @@ namespace TORVOVO.Common.Components
                     // label side is measured against the profile's first region.
                     int profileRegionIndex = profileDesign.Regions.Count > 1 ? r : 0;
                     LabelContent profileLabelContent = profileDesign.Regions[profileRegionIndex].LabelContents.Find(i);
-                    // The entry check is an OR, but both contents are dereferenced below, as are
-                    // both zones when mapped. A map with no matching zone on either side would
-                    // throw.
+                    // The entry check is an OR, but both contents are dereferenced below. A map
+                    // with no matching zone on either side is skipped.
                     if (profileLabelContent != null || labelLabelContent != null)
                     {
                         // Create new zone lines map and any label file zones to the map
@@ -1085,7 +1084,7 @@ namespace TORVOVO.Common.Components
                             // checked for text on lines at or beyond the profile's count. For
                             // example, profile 2 and label 4 means text on line 2 or 3 blocks the
                             // profile.
-                            if (zone2.FixedLineCount != ZoneContainerEntity.LINECOUNT_VARIES)
+                            if (zone != null && zone2 != null && zone2.FixedLineCount != ZoneContainerEntity.LINECOUNT_VARIES)
                             {
                                 if (zone.FixedLineCount == ZoneContainerEntity.LINECOUNT_VARIES || zone.FixedLineCount > zone2.FixedLineCount)
                                     zoneLinesToVerify.Add(zone.ZoneId, zone2.FixedLineCount); // With variable line count lengths, count must be the same
