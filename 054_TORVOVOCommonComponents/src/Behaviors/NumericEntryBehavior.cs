@@ -197,15 +197,17 @@ namespace TORVOVO.Common.Components.Behaviors
             if (isValid && AllowMinMaxValues && !(newText.Equals(_negativeSign) || newText.Equals(DecimalSeparator) || newText.Equals(_positiveSign)))
             {
                 double newValue;
-                if (!double.TryParse(newText, out newValue))
+                if (!double.TryParse(newText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentUICulture, out newValue))
                 {
                     isValid = false;
                 }
                 else
                 {
-                    // Both bounds are inclusive. With the default MinValue and MaxValue of 0, only
-                    // zero passes once AllowMinMaxValues is on.
-                    if (MinValue > newValue || MaxValue < newValue)
+                    // Both bounds are inclusive. More digits only move a value away from zero, so
+                    // only the bound that further typing cannot come back from is checked. With the
+                    // default MinValue and MaxValue of 0, only zero passes once AllowMinMaxValues is on.
+                    bool isNegative = newText.StartsWith(_negativeSign, StringComparison.Ordinal);
+                    if (isNegative ? MinValue > newValue : MaxValue < newValue)
                     {
                         isValid = false;
                     }

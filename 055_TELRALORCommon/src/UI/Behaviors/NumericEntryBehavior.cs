@@ -179,15 +179,19 @@ namespace TELRALOR.Common.UI.Behaviors
 
             // A lone "-", "+" or separator matches the pattern but is not a number. It is let
             // through so a signed or fractional value can be started. The range is inclusive: with
-            // MinValue 0 and MaxValue 100, "100" passes and "101" is refused.
+            // MinValue 0 and MaxValue 100, "100" passes and "101" is refused. More digits only move
+            // a value away from zero, so only the bound that further typing cannot come back from
+            // is checked: with MinValue 10, "1" passes on the way to "15".
             if(isValid && AllowMinMaxValues && !rawEntry.Equals(_negativeSign) && !rawEntry.Equals(DecimalSeparator) && !rawEntry.Equals(_positiveSign))
             {
-                // Text the pattern accepts but double.TryParse cannot read is refused.
-                if(!double.TryParse(rawEntry, out double result))
+                // Text the pattern accepts but double.TryParse cannot read is refused. It is read
+                // with the culture whose separator the pattern uses.
+                if(!double.TryParse(rawEntry, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentUICulture, out double result))
                     isValid = false;
                 else
                 {
-                    if(MinValue > result || MaxValue < result)
+                    bool isNegative = rawEntry.StartsWith(_negativeSign, StringComparison.Ordinal);
+                    if(isNegative ? MinValue > result : MaxValue < result)
                         isValid = false;
                 }
             }
