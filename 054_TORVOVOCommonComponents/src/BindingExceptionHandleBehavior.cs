@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -89,7 +90,7 @@ namespace TORVOVO.Common.Components
         /// </summary>
         private static void HandleSourceUpdated(object sender, DataTransferEventArgs args)
         {
-            var validationErrors = Validation.GetErrors(args.TargetObject);
+            var validationErrors = new List<ValidationError>(Validation.GetErrors(args.TargetObject));
             var bindingExpression = BindingOperations.GetBindingExpression(args.TargetObject, args.Property);
             // Acts only when the target has validation errors and the updated property is
             // data-bound.
