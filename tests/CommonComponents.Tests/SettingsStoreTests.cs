@@ -33,6 +33,18 @@ namespace CommonComponents.Tests
         }
 
         [Fact]
+        public void RenamedDefaultCategoryIsFoundByItsEnglishName()
+        {
+            using (var folder = new TempFolder())
+            {
+                var repository = new CategoryRepository(folder.Path);
+                repository.Add(new CategoryMetadata { CategoryName = "Rohre", CategoryEnglishName = "Pipes", IsDefault = true });
+
+                Assert.Equal("Rohre", repository.GetCategoryNameByEnglishValue("Pipes"));
+            }
+        }
+
+        [Fact]
         public void PrinterIsRememberedPerLabelFile()
         {
             using (var folder = new TempFolder())

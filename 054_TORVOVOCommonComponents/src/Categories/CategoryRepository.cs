@@ -196,9 +196,8 @@ if (string.IsNullOrWhiteSpace(categoryMetadata.CategoryName)) return;
                 return a.xml != null && a.xml.Value == englishValue;
             }).Select(a =>
             {
-                // Returns the matched EnglishValue itself, not the Name attribute, so a hit gives
-                // back the input string; null when none match.
-                return a.xml.Value;
+                // Returns the Name attribute of the matched entry; null when none match.
+                return a.c.Attribute("Name") != null ? a.c.Attribute("Name").Value : null;
             });
             return xmlCollection.FirstOrDefault();
         }
