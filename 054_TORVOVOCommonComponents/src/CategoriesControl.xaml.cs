@@ -632,10 +632,15 @@ namespace TORVOVO.Common.Components
 
         private bool IsWaitForPopThumbnailsToCancelInBackground()
         {
-            if (_waitForPopThumbnailsToCancel == null ||
-                _waitForPopThumbnailsToCancel.Status == TaskStatus.RanToCompletion)
+            if (!GetThumbnailsTasks.Values.Any(t => !t.IsCompleted))
             {
                 return false;
+            }
+
+            if (_waitForPopThumbnailsToCancel != null &&
+                !_waitForPopThumbnailsToCancel.IsCompleted)
+            {
+                return true;
             }
 
             _waitForPopThumbnailsToCancel = WaitForPopThumbnailsToCancelAsync();
@@ -956,9 +961,9 @@ namespace TORVOVO.Common.Components
             {
                 LoggingUtilities.TraceMethodStarts(MethodInfo.GetCurrentMethod().Name);
 
-                // This returns false when no earlier cancel wait exists or it ran to completion.
-                // Otherwise it starts a new wait, which calls PopulateThumbnails again once
-                // cleanup ends.
+                // This returns false when no earlier load is still running. Otherwise it starts a
+                // new wait, unless one is already running, which calls PopulateThumbnails again
+                // once cleanup ends.
                 if (IsWaitForPopThumbnailsToCancelInBackground())
                 {
                     LoggingUtilities.TraceMethodEnds(MethodInfo.GetCurrentMethod().Name + " with " + "WaitForPopThumbnailsToCancelInBackground");
@@ -1174,6 +1179,7 @@ namespace TORVOVO.Common.Components
 
         private void LoadThumbnailItems(string category, int startIndex, List<IFileMetadata> metadataInThisLocation, CultureInfo ci)
         {
+            var cancelToken = _cancelTaskToken.Token;
             int index;
             try
             {
@@ -1210,7 +1216,7 @@ namespace TORVOVO.Common.Components
 
                     // Cancellation is checked after each item, so at most one more item is added
                     // after Cancel is called.
-                    if (_cancelTaskToken.Token.IsCancellationRequested)
+                    if (cancelToken.IsCancellationRequested)
                     {
                         break;
                     }
