@@ -16,18 +16,18 @@ namespace TORVOVO.Common.Components
 
         public ColorQualitySettingControl()
         {
-            InitializeComponent();
-
             ColorQualityList = new ObservableCollection<string>()
             {
                 Properties.Resources.ColorQuality_Standart,
                 Properties.Resources.ColorQuality_Highest,
             };
 
+            InitializeComponent();
+
             // Selects the first entry, Standard, so the ComboBox never starts with nothing
             // selected; this relies on the list having at least one item.
             this.colorsCB.SelectedIndex = 0;
-            this.colorsCB.SelectedItem = colorsCB.Items[0];
+            this.colorsCB.SelectedItem = ColorQualityList[0];
         }
     }
 }
