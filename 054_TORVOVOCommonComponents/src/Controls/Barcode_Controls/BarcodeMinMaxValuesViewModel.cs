@@ -53,6 +53,7 @@ namespace TORVOVO.Common.Components.Controls.Barcode_Controls
 				if (SetProperty(ref _isMetric, value))
 				{
 					NotifyPropertyChanged(nameof(CharsPerUnitLabel));
+					NotifyPropertyChanged(nameof(BarcodeWidthLabel));
 					NotifyPropertyChanged(nameof(XDimDigitsAfterDecimal));
 					NotifyPropertyChanged(nameof(WidthDigitsAfterDecimal));
 					NotifyPropertyChanged(nameof(MinXDimDisplay));
