@@ -1,4 +1,5 @@
 using System.Windows.Automation.Peers;
+using System.Windows.Automation.Provider;
 
 namespace TORVOVO.Common.Components.Controls.ChicletsControls
 {
@@ -6,7 +7,7 @@ namespace TORVOVO.Common.Components.Controls.ChicletsControls
     /// Peer for a combined-field chip. Its accessible name is the chip's shown text while a view
     /// model is attached; otherwise it is the base name.
     /// </summary>
-    internal class CombinedFieldsObjectControlAutomationPeer : FrameworkElementAutomationPeer
+    internal class CombinedFieldsObjectControlAutomationPeer : FrameworkElementAutomationPeer, IValueProvider
     {
         private CombineFieldObjectControl Control
         {
@@ -22,6 +23,21 @@ namespace TORVOVO.Common.Components.Controls.ChicletsControls
                 return this;
 
             return base.GetPattern(patternInterface);
+        }
+
+        public bool IsReadOnly
+        {
+            get { return true; }
+        }
+
+        public string Value
+        {
+            get { return Control?.ViewModel?.TextToShow ?? string.Empty; }
+        }
+
+        public void SetValue(string value)
+        {
+            throw new System.InvalidOperationException();
         }
 
         /// <summary>
