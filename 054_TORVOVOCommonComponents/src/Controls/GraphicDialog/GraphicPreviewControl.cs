@@ -198,7 +198,7 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog
 
             // Recycle (generate and add to the children collection) the visible
             // collection view groups
-            if (visibleGraphicCategories != null)
+            if (visibleGraphicCategories != null && GraphicControl != null)
             {
                 RealizeGraphicCategories(visibleGraphicCategories);
             }
@@ -635,7 +635,7 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog
                 foreach (var graphicFile in graphicSubCategory.FilesList)
                 {
                     if (graphicFile.KeywordsList.Contains(SearchValue)
-                        && graphicFile.Regulations == GraphicControl._graphicTranslationHelper.TranslateString(RegulatoryStandard.Name))
+                        && GraphicControl._graphicTranslationHelper.TranslateString(graphicFile.Regulations) == GraphicControl._graphicTranslationHelper.TranslateString(RegulatoryStandard.Name))
                     {
                         count++;
                     }
