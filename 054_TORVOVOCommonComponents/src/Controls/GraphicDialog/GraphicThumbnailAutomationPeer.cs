@@ -21,7 +21,7 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog
         public override object GetPattern(PatternInterface patternInterface)
         {
             if (patternInterface == PatternInterface.Value)
-                return this;
+                return null;
 
             return base.GetPattern(patternInterface);
         }
