@@ -434,6 +434,11 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
                 foreach (XmlNode columnNode in columnNodes)
                 {
                     string columnName = columnNode.ReadAttributeValue("Name");
+                    if (dataImportScheme.SelectedTable == null)
+                    {
+                        throw new DataImportSchemeSerializerException("File format is not valid. Table couldn't be found.");
+                    }
+
                     DataSourceColumnMetadata selectedDataSourceColumn = null;
                     if (dataImportScheme.WasSavedFirstRowHeader)
                     {
@@ -470,6 +475,12 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
                                 if (lineNumber != null)
                                 {
                                     columnFormat.LineNumber = int.Parse(lineNumber);
+                                }
+
+                                var columnOffset = columnFormatNode.ReadAttributeValue("ColumnOffset");
+                                if (!string.IsNullOrEmpty(columnOffset))
+                                {
+                                    columnFormat.LabelNumberOffset = int.Parse(columnOffset);
                                 }
 
                                 selectedDataSourceColumn.AddColumnFormat(columnFormat);
