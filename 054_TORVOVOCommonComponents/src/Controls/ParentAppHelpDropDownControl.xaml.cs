@@ -170,9 +170,8 @@ namespace TORVOVO.Common.Components.Controls
                 }
             }
 
-            // This swaps in a new collection without raising change notification, and the list is
-            // bound to this property by name.
-            this.AvailableHelpFiles = new ObservableCollection<HelpFileItem>(this.AvailableHelpFiles.OrderBy(x => x.ApplicationName));
+            // The list is bound to this property by name, so the existing collection is sorted in place.
+            this.SortAvailableHelpFiles();
         }
 
         /// <summary>
@@ -214,7 +213,19 @@ namespace TORVOVO.Common.Components.Controls
                 }
             }
 
-            this.AvailableHelpFiles = new ObservableCollection<HelpFileItem>(this.AvailableHelpFiles.OrderBy(x => x.ApplicationName));
+            this.SortAvailableHelpFiles();
+        }
+
+        /// <summary>
+        /// Sorts the available help files by application name in place.
+        /// </summary>
+        private void SortAvailableHelpFiles()
+        {
+            var sorted = this.AvailableHelpFiles.OrderBy(x => x.ApplicationName).ToList();
+            for (var i = 0; i < sorted.Count; i++)
+            {
+                this.AvailableHelpFiles.Move(this.AvailableHelpFiles.IndexOf(sorted[i]), i);
+            }
         }
 
         /// <summary>
