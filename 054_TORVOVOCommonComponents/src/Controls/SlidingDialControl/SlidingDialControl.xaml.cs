@@ -122,9 +122,10 @@ namespace TORVOVO.Common.Components.Controls.SlidingDialControl
         {                    // 并允许在代码中操作这些元素。没有这个方法，自定义组件或窗口将无法正确渲染。
             InitializeComponent();
             // The XAML bindings name no source, so they resolve against this control. A binding
-            // that a host puts on this control's own properties also resolves here unless it names
-            // a source.
-            DataContext = this;
+            // that a host puts on this control's own properties still resolves against the host's
+            // context, since only the content's context is set here.
+            if (Content is FrameworkElement root)
+                root.DataContext = this;
         }
 
         #region Private Methods
