@@ -666,7 +666,7 @@ namespace TORVOVO.Common.Components.CustomApp
             // Null when no tab is selected; the target then receives null properties.
             var context = GetContext();
 
-            if (commandValue != null)
+            if (commandValue != null && context != null)
                 context.Properties.Add("ExecuteCommandRequired", commandValue);
 
             // Tabs are closed here only after the target accepts the hand-off; on failure the user
