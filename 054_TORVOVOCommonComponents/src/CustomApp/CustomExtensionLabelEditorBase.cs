@@ -29,8 +29,8 @@ namespace TORVOVO.Common.Components.CustomApp
 		private ShapePropertiesController _shapePropertiesController;
 
 		/// <summary>
-		/// The parameterless constructor creates no shape properties controller, so Clear would
-		/// fail on a null controller for an editor built this way.
+		/// The parameterless constructor creates no shape properties controller, so Clear has
+		/// no controller to dispose for an editor built this way.
 		/// </summary>
 		public CustomExtensionLabelEditorBase()
 		{
@@ -84,7 +84,7 @@ namespace TORVOVO.Common.Components.CustomApp
 		{
 			// Disposed before the base clear so the controller stops watching the surface before
 			// the surface is torn down.
-			this._shapePropertiesController.Dispose();
+			this._shapePropertiesController?.Dispose();
 			base.Clear();
 		}
 
