@@ -146,6 +146,10 @@ namespace TORVOVO.Common.Components
                 // helpers check it for null.
                 IsDataBoundObjectEditingEnabled = !IsCounterAndCustomLite(ControlledShape) && AvailableDataBoundObjectEditorsList.Contains(CurrentEditor);
             }
+            else
+            {
+                IsDataBoundObjectEditingEnabled = false;
+            }
 
             // With no editor there is nothing to look up, so the button keeps its previous icon
             // and colours.
