@@ -226,6 +226,11 @@ namespace TORVOVO.Common.Components
         /// </summary>
         private void UpdateHeaderCheckbox()
         {
+            if (DataScheme == null || HeaderCheckbox == null)
+            {
+                return;
+            }
+
             var trueCounter = 0;
             for (int i = 0; i < ContentDataGrid.Items.Count; i++)
             {
