@@ -54,7 +54,7 @@ namespace TORVOVO.Common.Components
                 {
                     // The label that holds the barcode decides the label number; with such a label
                     // the text is placed at the right middle.
-                    var labelNumber = barcode.ParentRegion.LabelContents.FirstOrDefault(c => c.LabelEntities.Contains(barcode))?.LabelNumber;
+                    var labelNumber = barcode.ParentRegion?.LabelContents.FirstOrDefault(c => c.LabelEntities.Contains(barcode))?.LabelNumber;
                     if (labelNumber != null)
                     {
                         EntityBase createdBarcodeEntity = BarcodeHumanReadableEntitiesHelper.CreateFreeHumanReadableText(barcode, labelNumber.Value, Guid.NewGuid(), false, PositionPoint.RightMiddle);
@@ -139,14 +139,14 @@ namespace TORVOVO.Common.Components
                         // entity takes over its position and index.
                         if (replacedEntity != null && lineNumber.HasValue)
                         {
-                            EntityBase replacedEntity2 = targetLabelContentZoneContainer.LabelEntities[lineNumber.Value];
-
-                            richTextEntity.Position = replacedEntity2.Position;
-
                             // The index is checked against the list length because the entity at a
                             // line number is not guaranteed to sit at that same index.
                             if (targetLabelContentZoneContainer.LabelEntities != null && lineNumber.Value < targetLabelContentZoneContainer.LabelEntities.Count())
                             {
+                                EntityBase replacedEntity2 = targetLabelContentZoneContainer.LabelEntities[lineNumber.Value];
+
+                                richTextEntity.Position = replacedEntity2.Position;
+
                                 targetLabelContentZoneContainer.LabelEntities.RemoveAt(lineNumber.Value);
                                 targetLabelContentZoneContainer.LabelEntities.Insert(lineNumber.Value, richTextEntity);
                                 richTextEntity.SetRichTextWidthForZoneContainer(null, true);
