@@ -83,8 +83,8 @@ namespace TORVOVO.Common.Components
             // The extent is twice each entity's far edge. For example, X 0.5 with width 1.0 gives
             // 3.0. The larger of the horizontal and vertical extents is kept, capped at the
             // original height. With height 2.0 and extents 3.0 and 1.4, the result is 2.0.
-            double actualEntitiesSize = labelContent.LabelEntities.Max(le => le.Position.X + le.Width + le.Position.X + le.Width);
-            double actualEntitiesSizeHeight = labelContent.LabelEntities.Max(le => le.Position.Y + le.Height + le.Position.Y + le.Height);
+            double actualEntitiesSize = labelContent == null ? subLabelHeightInit : labelContent.LabelEntities.Select(le => le.Position.X + le.Width + le.Position.X + le.Width).DefaultIfEmpty(subLabelHeightInit).Max();
+            double actualEntitiesSizeHeight = labelContent == null ? subLabelHeightInit : labelContent.LabelEntities.Select(le => le.Position.Y + le.Height + le.Position.Y + le.Height).DefaultIfEmpty(subLabelHeightInit).Max();
             actualEntitiesSize = actualEntitiesSize > actualEntitiesSizeHeight ? actualEntitiesSize : actualEntitiesSizeHeight;
             actualEntitiesSize = subLabelHeightInit < actualEntitiesSize ? subLabelHeightInit : actualEntitiesSize;
             labelToReprintViewModel.Design.FirstSide.PageProperties.SubLabelHeight = actualEntitiesSize;
