@@ -167,6 +167,7 @@ namespace TORVOVO.Common.Components
                     // for every label the loop moves on to. This assumes every label of the part
                     // has the same zone layout.
                     var zoneItems = UdfObjectOperations.CreateZones(design.Regions[columnFormat.SideIndex], startingLabelNumber, this.PartInfo);
+                    var placementIndex = 0;
                     for (int iteration = 0; iteration < sequenceRepeats; iteration++)
                     {
                         // Iterate data rows
@@ -226,11 +227,12 @@ namespace TORVOVO.Common.Components
                             {
                                 var currentZoneId = columnFormat.ZoneId;
                                 // Zones are visited round-robin from the dropped zone: the index
-                                // is advanced by both row and copy, so with 4 zones, a start index
-                                // of 1, row 2 and copy 1, the zone index is (2+1+1)%4 = 0.
-                                // Consecutive rows and copies therefore fill consecutive zones and
+                                // advances by one for every placed copy across rows and repeats,
+                                // so with 4 zones, a start index of 1 and 3 earlier placements,
+                                // the zone index is (3+1)%4 = 0.
+                                // Consecutive placements therefore fill consecutive zones and
                                 // wrap around.
-                                var evaluateZoneIndex = ((row + c) + startIndex) % totalZones;
+                                var evaluateZoneIndex = (placementIndex++ + startIndex) % totalZones;
                                 var zoneItem = printableZonesToEvaluate[evaluateZoneIndex];
                                 // A column format with a zone id targets a specific zone. Its
                                 // ZoneId is swapped to the evaluated zone so that
