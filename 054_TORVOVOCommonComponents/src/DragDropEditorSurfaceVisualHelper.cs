@@ -303,7 +303,7 @@ namespace TORVOVO.Common.Components
                 }
 
                 // same behavior in all cases
-                e.Effects = DragDropEffects.Move;
+                e.Effects = IsRichTextNotAllowDrop(eventShape) ? DragDropEffects.None : DragDropEffects.Move;
             }
             else if (eventShape is BarcodeShape)
             {
@@ -371,7 +371,7 @@ namespace TORVOVO.Common.Components
                 {
                     // label update scenario
                     eventShape.AddDragDropDecorator(true);
-                    e.Effects = DragDropEffects.Move;
+                    e.Effects = IsImageNotAllowDrop(eventShape) ? DragDropEffects.None : DragDropEffects.Move;
                 }
             }
 
