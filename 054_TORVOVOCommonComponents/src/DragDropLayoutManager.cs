@@ -733,7 +733,7 @@ namespace TORVOVO.Common.Components
                 // Measures text that doesn't wrap, or a box with no size, with wrapping off. This
                 // lets the natural width set the box. Below 0.01 inch in both dimensions counts as
                 // no size.
-                if (textEntity.IsWrapText == false || (textEntity.Height <= 0.01 && textEntity.Width <= 0.01))
+                if (renderer != null && (textEntity.IsWrapText == false || (textEntity.Height <= 0.01 && textEntity.Width <= 0.01)))
                 {
                     bool wrapValue = textEntity.IsWrapText;
 
