@@ -409,7 +409,15 @@ namespace TORVOVO.Common.Components
 
                     //if we found the item, create a copy
                     if (templateItem != null)
+                    {
                         entityPrototype = templateItem.Clone();
+                    }
+                    else
+                    {
+                        //otherwise, create a default instance
+                        entityPrototype = EntityFactory.GetLabelObject(columnFormat.EntityTypeId);
+                        entityPrototype.Initialize();
+                    }
                     entityPrototype.TemplateObjectId = columnFormat.TemplateObjectId;
                 }
                 else
