@@ -51,6 +51,8 @@ namespace TORVOVO.Common.Components
             // are.
             bool sharedFileLocation = string.IsNullOrWhiteSpace(SharedFileLocation);
             WaitStateManager.StartWaitState();
+            try
+            {
 
             // Template items are copied to every affected label from min to max before placing.
             // This is skipped in the single-row mode.
@@ -115,7 +117,11 @@ namespace TORVOVO.Common.Components
                 region.LabelContents.RemoveEmptyContents();
             }
 
-            WaitStateManager.StopWaitState();
+            }
+            finally
+            {
+                WaitStateManager.StopWaitState();
+            }
             return deletedEntities;
         }
 
@@ -383,8 +389,7 @@ namespace TORVOVO.Common.Components
         {
             var deletedEntities = new List<DeletedEntity>();
 
-            // Line mode zones are refused for graphics. This throws from inside the placing loop,
-            // which leaves the wait state running.
+            // Line mode zones are refused for graphics. This throws from inside the placing loop.
             if (columnFormat.ZoneId != null)
             {
                 throw new InvalidOperationException("Graphics are not support in Line Mode.");
