@@ -294,6 +294,7 @@ namespace TORVOVO.Common.Components
             }
 
             ImageEntResult = imageEnt;
+            _cachedRGBValues = null;
             SelectedImageBitmap = imageEnt.GetOriginalBitmapImage();
             PopulateImage();
         }
