@@ -742,7 +742,7 @@ namespace TORVOVO.Common.Components
                                             (shapeBase as TORVOVO.Common.Components.Shapes.ManualEnterTemplateBarcodeShape)?.GetTemplateEntities();
 
                                         IEnumerable<SerializedCombinedField> combinedFields =
-                                            templateEntity == null ?
+                                            templateEntity == null || templateEntity.Count == 0 ?
                                                 multiAdapter.CombineFields?.Where(s => s.LabelEntityId == shapeBase.LabelEntity.ID) :
                                                 multiAdapter.CombineFields?.Where(s => templateEntity != null && s.LabelEntityId == templateEntity.FirstOrDefault().TemplateObjectId);
 
