@@ -35,11 +35,15 @@ namespace TORVOVO.Common.Components
 
             if (info == null)
             {
+                var icon = new byte[0];
+                BWServiceLocator.Current.GetInstance<IHost>()
+                                .GetIApplicationManagementService()
+                                .GetApplicationsIcons()
+                                .TryGetValue(editorId, out icon);
+
                 info = new EditorIndicatorInfo
                 {
-                    Icon = BWServiceLocator.Current.GetInstance<IHost>()
-                                           .GetIApplicationManagementService()
-                                           .GetApplicationsIcons()[editorId],
+                    Icon = icon,
                     ButtonBackground = Color.FromArgb(255, 0, 39, 118),
                     ButtonOverBackground = Color.FromArgb(255, 239, 189, 37),
                     ButtonPressedBackground = Color.FromArgb(255, 219, 169, 26)
