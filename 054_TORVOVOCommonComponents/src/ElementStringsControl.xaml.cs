@@ -617,7 +617,7 @@ namespace TORVOVO.Common.Components
                 else if (textBox != null)
                 {
                     //update GS1 Barcode Builder ViewModel for incompatible application identifiers
-                    ElementStringControl elmString = lbi.DataContext as ElementStringControl;
+                    ElementStringControl elmString = FindVisualParent<ElementStringControl>(hit.VisualHit);
                     if (elmString != null)
                     {
                         ViewModel.ApplicationIdentifierIndex = elmString.IndexTextBlock.Text;
