@@ -54,8 +54,7 @@ namespace TORVOVO.Common.Components
         /// </summary>
         public IEnumerable<DeletedEntity> Apply(UdfDataScheme udfDataScheme, Design design, int[] affectedLabelNumbers)
         {
-            // The first affected label is remembered so AddEntityToRegion can read the zone's
-            // wiremark state from that label for every label it fills.
+            // The first affected label is remembered.
             StartingLabelNumber = affectedLabelNumbers[0];
             var deletedEntities = new List<DeletedEntity>();
 
@@ -324,10 +323,9 @@ namespace TORVOVO.Common.Components
                 region.AddLabelEntity(entityBase, labelNumber, (Guid)columnFormat.ZoneId);
 
                 labelContent = region.LabelContents.Find(labelNumber);
-                // Wiremark state is read from the starting label's container, which must exist
-                // there. Wiremark mode is stopped and restarted so stacked text is rebuilt with
-                // the new line.
-                if (region.LabelContents.Find(StartingLabelNumber).LabelEntities.FindZoneContainer((Guid)columnFormat.ZoneId).IsWiremarked)
+                // Wiremark state is read from this label's container. Wiremark mode is stopped
+                // and restarted so stacked text is rebuilt with the new line.
+                if (labelContent?.LabelEntities.FindZoneContainer((Guid)columnFormat.ZoneId)?.IsWiremarked == true)
                 {
                     StackedTextHelper.StopWiremarkMode(region, (Guid)columnFormat.ZoneId, labelNumber);
                     StackedTextHelper.StartWiremarkMode(region, (Guid)columnFormat.ZoneId, labelNumber, null);
@@ -373,7 +371,7 @@ namespace TORVOVO.Common.Components
 
         EntityBase SetupPrototype(ColumnFormat columnFormat, Design design)
         {
-            var prototype = GetDefaultEntityProtoType();
+            var prototype = GetDefaultEntityProtoType()?.Clone();
 
             if (prototype == null)
             {

@@ -39,9 +39,7 @@ namespace TORVOVO.Common.Components
 
         public IEnumerable<DeletedEntity> Apply(UdfDataScheme udfDataScheme, Design design, int[] affectedLabelNumbers)
         {
-            // The first affected label is kept for the whole call, because the wiremark check in
-            // AddEntityToRegion reads the zone container from that label. An empty array throws
-            // here.
+            // The first affected label is kept for the whole call. An empty array throws here.
             StartingLabelNumber = affectedLabelNumbers[0];
             List<DeletedEntity> deletedEntities = new List<DeletedEntity>();
             // One size cache is shared by every column, format and row of this call, keyed by an
@@ -304,11 +302,10 @@ namespace TORVOVO.Common.Components
                 region.AddLabelEntity(entityBase, labelNumber, (Guid)columnFormat.ZoneId);
 
                 LabelContent newLabelContent = region.LabelContents.Find(labelNumber);
-                // Wiremark state is read from the zone on the first affected label, so that label
-                // must hold this zone. Mode is stopped and started again so it covers the newly
-                // added line.
-                var zce = region.LabelContents.Find(StartingLabelNumber).LabelEntities.FindZoneContainer(columnFormat.ZoneId.Value);
-                if (zce.IsWiremarked)
+                // Wiremark state is read from the zone on the label just filled. Mode is stopped
+                // and started again so it covers the newly added line.
+                var zce = newLabelContent?.LabelEntities.FindZoneContainer(columnFormat.ZoneId.Value);
+                if (zce?.IsWiremarked == true)
                 {
                     StackedTextHelper.StopWiremarkMode(region, columnFormat.ZoneId.Value, labelNumber);
                     StackedTextHelper.StartWiremarkMode(region, columnFormat.ZoneId.Value, labelNumber);
