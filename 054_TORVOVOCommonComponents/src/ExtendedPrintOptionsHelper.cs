@@ -27,12 +27,11 @@ namespace TORVOVO.Common.Components
             double labelLengthForCutOption = 0;
 
             // With fewer override rows than the interval, the average override length is scaled up
-            // to the interval. Average throws if the filtered list is empty, so callers must pass
-            // isAutoCalculate true only when at least one content has both an override and
-            // entities.
+            // to the interval. When no content has both an override and entities, the region
+            // height is used instead.
             if (labelContentsWithOverrideLabelLength.Count < cutAfterRowValue)
             {
-                if (isAutoCalculate)
+                if (isAutoCalculate && labelContentsWithOverrideLabelLength.Count > 0)
                     labelLengthForCutOption = (labelContentsWithOverrideLabelLength.Select(lc => lc.OverrideLabelLength.Value.FromPartUnits()).Average())
                         * cutAfterRowValue;
                 else
