@@ -94,7 +94,15 @@ namespace TORVOVO.Common.Components.Extensions
             {
                 // Blocks the calling thread; a faulted thumbnail task throws here as an
                 // AggregateException.
-                item.ThumbnailTask.Wait();
+                try
+                {
+                    item.ThumbnailTask.Wait();
+                }
+                catch (AggregateException)
+                {
+                    // Treated like a missing thumbnail; the label is left out.
+                    continue;
+                }
 
                 // Labels without a thumbnail are left out of the result entirely.
                 if (item.ThumbnailTask?.Result != null)
