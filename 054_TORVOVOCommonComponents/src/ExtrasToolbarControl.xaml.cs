@@ -11,7 +11,7 @@ using Link360.Common;
 
 namespace TORVOVO.Common.Components
 {
-    public partial class ExtrasToolbarControl : UserControl
+    public partial class ExtrasToolbarControl : UserControl, INotifyPropertyChanged
     {
         private bool _canShowCounterExtension = true;
         private bool _isTemplateShowOnlyCounterExtension;
