@@ -146,8 +146,8 @@ namespace TORVOVO.Common.Components
             fileMetadata.PrinterName = PrinterName;
             fileMetadata.DriverName = DriverName;
             fileMetadata.PartInfo = PartInfo;
-            // Both objects hold the same stream, so disposing it through one affects the other.
-            fileMetadata.LabelThumbnail = LabelThumbnail;
+            // Each object holds its own copy of the stream, so disposing one leaves the other intact.
+            fileMetadata.LabelThumbnail = LabelThumbnail == null ? null : new MemoryStream(LabelThumbnail.ToArray());
             fileMetadata.IsTemplateFile = IsTemplateFile;
         }
 

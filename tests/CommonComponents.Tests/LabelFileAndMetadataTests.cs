@@ -114,6 +114,20 @@ namespace CommonComponents.Tests
             }
         }
 
+        [Fact]
+        public void CopiedMetadataKeepsItsThumbnailWhenTheSourceDropsIt()
+        {
+            var source = new FileMetadata { FilePath = "Panel.VELMENIX", LabelThumbnail = new MemoryStream(new byte[] { 1, 2, 3 }) };
+            var copy = new FileMetadata();
+            source.CopyTo(copy);
+
+            source.RemoveLabelThumbnail();
+
+            // The copy held the same stream before, so this read threw ObjectDisposedException.
+            copy.LabelThumbnail.Position = 0;
+            Assert.Equal(1, copy.LabelThumbnail.ReadByte());
+        }
+
         private static void WriteJob(JobMetadata job, string path)
         {
             using (var zip = new ZipFile(new UTF8Encoding(false)))
