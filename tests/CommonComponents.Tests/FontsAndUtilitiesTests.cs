@@ -65,6 +65,23 @@ namespace CommonComponents.Tests
             Assert.Equal(EmbeddedFontType.Installable, Assert.Single(odd).EmbeddedFontType);
         }
 
+        [Fact]
+        public void CharactersOfARunWithoutItsOwnFontAreCollectedForTheDocumentFont()
+        {
+            // "AB" takes the document's font: its run and paragraph name none (a font written
+            // without a family reads back as "").
+            var value = new PrintEngine.UDF.RichTextDocument { Font = new PrintEngine.UDF.UdfFont("DejaVu Sans", 12) };
+            var paragraph = new PrintEngine.UDF.RichTextParagraph { Font = new PrintEngine.UDF.UdfFont(string.Empty, 12) };
+            paragraph.Runs.Add(new PrintEngine.UDF.RichTextRun { Font = new PrintEngine.UDF.UdfFont(string.Empty, 12), Text = "AB" });
+            value.Paragraphs.Add(paragraph);
+            var region = new PrintEngine.UDF.Region { Width = 2, Height = 1 };
+            var design = new PrintEngine.UDF.Design();
+            design.AddRegion(region);
+            region.AddLabelEntity(new PrintEngine.UDF.RichTextEntity { Value = value }, 0);
+
+            Assert.Equal(new[] { 'A', 'B' }, FontEmbeddingHelper.GetUsedCharactersForFont(design, "DejaVu Sans"));
+        }
+
         [Theory]
         [InlineData("3/4", 0.75)]
         [InlineData("1/64", 0.015625)]

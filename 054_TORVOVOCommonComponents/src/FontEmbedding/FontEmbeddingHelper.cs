@@ -62,6 +62,22 @@ namespace TORVOVO.Common.Components.FontEmbedding
             LogInfo("[FontEmbeddingHelper] Template fonts identified: {0}",
                 string.Join(", ", templateFontFamilies));
 
+            // A barcode's font is never subset either, since the characters a barcode prints are
+            // not collected; this also holds when a rich text using that font is met first.
+            foreach (var region in design.Regions)
+            {
+                foreach (var labelContent in region.LabelContents)
+                {
+                    foreach (var barcode in labelContent.LabelEntities.OfType<BarcodeEntity>())
+                    {
+                        if (barcode.Font != null && !string.IsNullOrEmpty(barcode.Font.FontFamily))
+                        {
+                            templateFontFamilies.Add(barcode.Font.FontFamily);
+                        }
+                    }
+                }
+            }
+
             // Collect from regions
             int regionIndex = 0;
             foreach (var region in design.Regions)
@@ -417,13 +433,10 @@ namespace TORVOVO.Common.Components.FontEmbedding
 
                                 if (fontType != EmbeddedFontType.Restricted)
                                 {
-                                    bool isTemplateFont = templateFontFamilies != null && templateFontFamilies.Contains(fontFamily);
-                                    // Same rule as for rich text: template fonts always get the
-                                    // full file, and all other fonts get a subset only when
-                                    // includeSubset is set.
-                                    string fontData = includeSubset && !isTemplateFont
-                                        ? ExtractFontAsBase64Subset(fontFamily, GetUsedCharactersForFont(design, fontFamily))
-                                        : ExtractFontAsBase64(fontFamily);
+                                    // Barcode fonts always get the full file, because the
+                                    // characters a barcode encodes are not collected for
+                                    // subsetting.
+                                    string fontData = ExtractFontAsBase64(fontFamily);
 
                                     if (!string.IsNullOrEmpty(fontData))
                                     {
@@ -755,10 +768,14 @@ namespace TORVOVO.Common.Components.FontEmbedding
             {
                 foreach (var run in para.Runs)
                 {
-                    // Only runs whose own font is set are counted. Text that uses the entity's or
-                    // paragraph's default font adds no characters, even though
-                    // GetFontFamiliesFromRichText lists those families.
-                    if (run.Font != null && run.Font.FontFamily.Equals(fontFamily, StringComparison.OrdinalIgnoreCase))
+                    // A run without its own font family uses the paragraph's font, and then the
+                    // entity's default font.
+                    string runFamily = run.Font != null && !string.IsNullOrEmpty(run.Font.FontFamily)
+                        ? run.Font.FontFamily
+                        : para.Font != null && !string.IsNullOrEmpty(para.Font.FontFamily)
+                            ? para.Font.FontFamily
+                            : richTextEntity.Value.Font?.FontFamily;
+                    if (string.Equals(runFamily, fontFamily, StringComparison.OrdinalIgnoreCase))
                     {
                         foreach (char c in run.Text)
                         {
