@@ -234,7 +234,7 @@ namespace TORVOVO.Common.Components
             {
                 Match match = Regex.Match(fraction.Trim(), patternSR);
                 // The entire input must be the match; anything extra, such as "3/4in", gives 0.
-                if (match.Success && match.Value.Length == fraction.Length)
+                if (match.Success && match.Value.Length == fraction.Trim().Length)
                 {
                     var userInputs = fraction.Trim().Split('/');
 
