@@ -529,7 +529,7 @@ namespace TORVOVO.Common.Components
         {
             // Unlike IsValidFraction, this allows a "/" with nothing after it, so "3/" can be
             // typed on the way to "3/4".
-            string possibleFractionalPattern = @"(?:[1-9][0-9]*|0)(?:\/([1-9][0-9]*)*)?";
+            string possibleFractionalPattern = @"^(?:[1-9][0-9]*|0)(?:\/([1-9][0-9]*)*)?$";
 
             string oldSelectedText = string.Empty;
 
@@ -728,7 +728,11 @@ namespace TORVOVO.Common.Components
                 }
                 else
                 {
-                    double decimalValue = System.Convert.ToDouble(text);
+                    double decimalValue;
+                    if (!double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentUICulture, out decimalValue))
+                    {
+                        return;
+                    }
 
                     if (Value == null || !Value.Value.Equals(decimalValue))
                     {
