@@ -93,7 +93,7 @@ namespace TORVOVO.Common.Components.Helpers
             }
 
             //DateTime objects only allow data binding when they have more than one content
-            if (controlledShape.IsDateTimeObject(controlledShape.LabelEntity.ParentRegion.OwnerDesign))
+            if (controlledShape.LabelEntity.ParentRegion != null && controlledShape.IsDateTimeObject(controlledShape.LabelEntity.ParentRegion.OwnerDesign))
             {
                 if (controlledShape.LabelEntity.Contents.Count() > 1)
                 {
