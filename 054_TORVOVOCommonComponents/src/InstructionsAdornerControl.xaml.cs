@@ -150,15 +150,15 @@ namespace TORVOVO.Common.Components
         /// </summary>
         private static void OnEditorControlChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (e.OldValue != null && e.OldValue is InstructionsAdornerControl)
+            if (e.OldValue != null && e.OldValue is EditorSurface)
             {
-                InstructionsAdornerControl oldDialog = (InstructionsAdornerControl)e.OldValue;
-                oldDialog.EditorSurface.ZoomFactorChanged -= oldDialog.EditorSurface_ZoomFactorChanged;
+                InstructionsAdornerControl oldDialog = (InstructionsAdornerControl)d;
+                ((EditorSurface)e.OldValue).ZoomFactorChanged -= oldDialog.EditorSurface_ZoomFactorChanged;
             }
 
-            if (e.NewValue != null && e.NewValue is InstructionsAdornerControl)
+            if (e.NewValue != null && e.NewValue is EditorSurface)
             {
-                InstructionsAdornerControl newDialog = (InstructionsAdornerControl)e.NewValue;
+                InstructionsAdornerControl newDialog = (InstructionsAdornerControl)d;
                 newDialog.EditorSurface.ZoomFactorChanged += newDialog.EditorSurface_ZoomFactorChanged;
             }
 
