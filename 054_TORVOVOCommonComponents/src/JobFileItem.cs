@@ -333,7 +333,7 @@ namespace TORVOVO.Common.Components
         {
             // A null item, or an item whose FileName is null, sorts before this one. Other names
             // are compared with the culture-sensitive string comparison.
-            return compareItem?.FileName != null ? FileName.CompareTo(compareItem.FileName) : 1; // if file is null, assume newer
+            return compareItem?.FileName != null ? string.Compare(FileName, compareItem.FileName) : 1; // if file is null, assume newer
         }
 
         /// <summary>
@@ -349,7 +349,7 @@ namespace TORVOVO.Common.Components
                 _printOptions.PrintRanges.CollectionChanged -= OnPrintRangesCollectionChanged;
             }
 
-            this.LabelDesignFile.Dispose();
+            this.LabelDesignFile?.Dispose();
         }
     }
 }
