@@ -264,24 +264,24 @@ namespace TORVOVO.Common.Components
                     // MoveToAttribute returns false and the existing value is kept.
                     if (reader.MoveToAttribute("PrintAdjustmentHorizontal"))
                     {
-                        file.PrintOptions.PrintAdjustmentHorizontal = Convert.ToDouble(reader.Value);
+                        file.PrintOptions.PrintAdjustmentHorizontal = ReadDouble(reader.Value);
                     }
                     if (reader.MoveToAttribute("PrintAdjustmentVertical"))
                     {
-                        file.PrintOptions.PrintAdjustmentVertical = Convert.ToDouble(reader.Value);
+                        file.PrintOptions.PrintAdjustmentVertical = ReadDouble(reader.Value);
                     }
 
                     if (reader.MoveToAttribute("DefaultPrinterPartAdjustmentHorizontal"))
                     {
-                        file.PrintOptions.DefaultPrinterPartAdjustmentHorizontal = Convert.ToDouble(reader.Value);
+                        file.PrintOptions.DefaultPrinterPartAdjustmentHorizontal = ReadDouble(reader.Value);
                     }
                     if (reader.MoveToAttribute("DefaultPrinterPartAdjustmentVertical"))
                     {
-                        file.PrintOptions.DefaultPrinterPartAdjustmentVertical = Convert.ToDouble(reader.Value);
+                        file.PrintOptions.DefaultPrinterPartAdjustmentVertical = ReadDouble(reader.Value);
                     }
                     if (reader.MoveToAttribute("DefaultPrinterPartAdjustmentRotation"))
                     {
-                        file.PrintOptions.DefaultPrinterPartAdjustmentRotation = Convert.ToDouble(reader.Value);
+                        file.PrintOptions.DefaultPrinterPartAdjustmentRotation = ReadDouble(reader.Value);
                     }
 
                     if (reader.MoveToAttribute("EndOfJobCutOption"))
@@ -328,7 +328,7 @@ namespace TORVOVO.Common.Components
                         file.PrintOptions.PostPrintPerfAfterRowValue = Convert.ToInt32(reader.Value.ToString());
                     }
 
-                    if (reader.MoveToAttribute("PostPrintUsePrinterSettings"))
+                    if (reader.MoveToAttribute("PostPrintUsePrinterSettings") || reader.MoveToAttribute("AdvancedSettingsUsePrinterSettings"))
                     {
                         file.PrintOptions.PostPrintUsePrinterSettings = Convert.ToBoolean(reader.Value.ToString());
                     }
@@ -376,10 +376,23 @@ namespace TORVOVO.Common.Components
                 Files.Add(file);
             }
             // </Files>
-            reader.Read();
+            if (reader.Name == "Files")
+            {
+                reader.Read();
+            }
 
             // </JobMetadata>
             // (done by JobMetadataSerializationProvider)
+        }
+
+        /// <summary>
+        /// Reads a number written with the invariant culture. Files written before that hold the
+        /// writer's culture ("0,5"), which the invariant parse refuses and the current culture reads.
+        /// </summary>
+        private static double ReadDouble(string value)
+        {
+            double result;
+            return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : Convert.ToDouble(value);
         }
 
         /// <summary>
@@ -480,10 +493,11 @@ namespace TORVOVO.Common.Components
                 writer.WriteAttributeString("LabelCopies", file.PrintOptions.LabelCopies.ToString());
                 writer.WriteAttributeString("StartLabel", file.PrintRange.StartLabel.ToString());
                 writer.WriteAttributeString("EndLabel", file.PrintRange.EndLabel.ToString());
-                writer.WriteAttributeString("PrintAdjustmentHorizontal", file.PrintOptions.PrintAdjustmentHorizontal.ToString());
-                writer.WriteAttributeString("PrintAdjustmentVertical", file.PrintOptions.PrintAdjustmentVertical.ToString());
-                writer.WriteAttributeString("DefaultPrinterPartAdjustmentHorizontal", file.PrintOptions.DefaultPrinterPartAdjustmentHorizontal.ToString());
-                writer.WriteAttributeString("DefaultPrinterPartAdjustmentVertical", file.PrintOptions.DefaultPrinterPartAdjustmentVertical.ToString());
+                writer.WriteAttributeString("PrintAdjustmentHorizontal", file.PrintOptions.PrintAdjustmentHorizontal.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("PrintAdjustmentVertical", file.PrintOptions.PrintAdjustmentVertical.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("DefaultPrinterPartAdjustmentHorizontal", file.PrintOptions.DefaultPrinterPartAdjustmentHorizontal.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("DefaultPrinterPartAdjustmentVertical", file.PrintOptions.DefaultPrinterPartAdjustmentVertical.ToString(CultureInfo.InvariantCulture));
+                writer.WriteAttributeString("DefaultPrinterPartAdjustmentRotation", file.PrintOptions.DefaultPrinterPartAdjustmentRotation.ToString(CultureInfo.InvariantCulture));
                 // Written as an integer, for example "2" for the member whose value is 2.
                 writer.WriteAttributeString("EndOfJobCutOption", ((int)file.PrintOptions.EndOfJobCutOption).ToString());
                 writer.WriteAttributeString("PostPrintEnergyValue", file.PrintOptions.PostPrintEnergyValue.ToString());

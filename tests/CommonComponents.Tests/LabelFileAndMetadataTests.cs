@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -126,6 +127,41 @@ namespace CommonComponents.Tests
             // The copy held the same stream before, so this read threw ObjectDisposedException.
             copy.LabelThumbnail.Position = 0;
             Assert.Equal(1, copy.LabelThumbnail.ReadByte());
+        }
+
+        [Fact]
+        public void JobFileOptionsAreReadBackAsSavedInAnotherCulture()
+        {
+            var job = new JobMetadata
+            {
+                FileName = "Panel A", FilePath = "Panel A.BWJ", Category = "Jobs",
+                Author = "Ann", Keywords = string.Empty, Application = "BatchPrint",
+            };
+            var file = new JobFileItem { FileName = "Panel A", OriginalFilePath = "Panel A.VELMENIX", ApplicationName = "app", Quantity = 1 };
+            file.PrintOptions.PrintAdjustmentHorizontal = 0.5;
+            file.PrintOptions.DefaultPrinterPartAdjustmentRotation = 90;
+            file.PrintOptions.PostPrintUsePrinterSettings = !file.PrintOptions.PostPrintUsePrinterSettings;
+            job.Files.Add(file);
+
+            // Saved on a machine that writes "0,5", opened on one that reads "0.5".
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            var stream = new MemoryStream();
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                new XmlSerializer(typeof(JobMetadata)).Serialize(stream, job);
+                CultureInfo.CurrentCulture = new CultureInfo("en-US");
+                stream.Position = 0;
+                JobFileItem read = Assert.Single(((JobMetadata)new XmlSerializer(typeof(JobMetadata)).Deserialize(stream)).Files);
+
+                Assert.Equal(0.5, read.PrintOptions.PrintAdjustmentHorizontal);
+                Assert.Equal(90, read.PrintOptions.DefaultPrinterPartAdjustmentRotation);
+                Assert.Equal(file.PrintOptions.PostPrintUsePrinterSettings, read.PrintOptions.PostPrintUsePrinterSettings);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         private static void WriteJob(JobMetadata job, string path)
