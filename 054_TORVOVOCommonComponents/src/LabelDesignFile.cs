@@ -283,12 +283,12 @@ namespace TORVOVO.Common.Components
 			{
 				return _udfDesign;
 			}
-			// When this file was built with convertToLatestDesign, every assignment runs the line
-			// conversion, including the assignment made while opening a file.
+			// When this file was built with convertToLatestDesign, every non-null assignment runs the
+			// line conversion, including the assignment made while opening a file.
 			set
 			{
 				_udfDesign = value;
-				if (_convertToLatestDesign)
+				if (_convertToLatestDesign && _udfDesign != null)
 				{
 					ConvertToLatestDesign();
 				}
