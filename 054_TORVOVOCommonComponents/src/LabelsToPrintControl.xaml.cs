@@ -377,7 +377,7 @@ namespace TORVOVO.Common.Components
         {
             var printControl = (DataContext as PrintControl);
             // The empty design has no regions, so PrintRegion is cleared to match it.
-            if (printControl is null) return;
+            if (printControl is null || printControl.UDFDesignBackup is not null) return;
             
             // Schemes are copied separately because the clone is made with false.
             printControl.UDFDesignBackup = printControl.UDFDesign.Clone(false) as Design;
