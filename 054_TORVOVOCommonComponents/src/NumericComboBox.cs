@@ -125,7 +125,7 @@ namespace TORVOVO.Common.Components
             // OnTextChanged and set Value again.
             numericComboBox.RemoveHandler(TextBoxBase.TextChangedEvent, new TextChangedEventHandler(numericComboBox.OnTextChanged));
 
-            if (value.ToString(CultureInfo.CurrentUICulture).Equals(numericComboBox.Text ?? string.Empty))
+            if (!double.TryParse(numericComboBox.Text, out var shownValue) || shownValue != value)
             {
                 numericComboBox.Text = value.ToString();
             }
