@@ -197,7 +197,7 @@ namespace TORVOVO.Common.Components
             MinValueProperty = DependencyProperty.Register("MinValue", typeof(double?), typeof(FractionalComboBox), new FrameworkPropertyMetadata());
             MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(double?), typeof(FractionalComboBox), new FrameworkPropertyMetadata());
             DecimalLimitProperty = DependencyProperty.Register("DecimalLimit", typeof(int), typeof(FractionalComboBox), new FrameworkPropertyMetadata());
-            MaxLengthProperty = DependencyProperty.Register("MaxLegth", typeof(int), typeof(FractionalComboBox), new FrameworkPropertyMetadata());
+            MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(FractionalComboBox), new FrameworkPropertyMetadata());
 
             // Text search is turned off so that typed digits are not auto-completed into a
             // matching list item.

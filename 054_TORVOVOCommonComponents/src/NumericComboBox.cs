@@ -326,10 +326,10 @@ namespace TORVOVO.Common.Components
         }
 
         /// <summary>
-        /// Separator checks follow the current UI culture, so a culture that uses "," expects ","
-        /// to be typed.
+        /// Separator checks follow the current culture, as the parsing does, so a culture that uses
+        /// "," expects "," to be typed.
         /// </summary>
-        private string DecimalSeparator => CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator;
+        private string DecimalSeparator => CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
         private void OnTextChanged(object sender, TextChangedEventArgs e)
         {

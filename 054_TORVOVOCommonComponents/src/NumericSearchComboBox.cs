@@ -106,7 +106,7 @@ namespace TORVOVO.Common.Components
 
             DecimalLimitProperty = DependencyProperty.Register("DecimalLimit", typeof(int), typeof(NumericSearchComboBox), new FrameworkPropertyMetadata());
 
-            MaxLengthProperty = DependencyProperty.Register("MaxLegth", typeof(int), typeof(NumericSearchComboBox), new FrameworkPropertyMetadata());
+            MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(NumericSearchComboBox), new FrameworkPropertyMetadata());
 
             var m = new FrameworkPropertyMetadata(false);
             IsTextSearchEnabledProperty.OverrideMetadata(typeof(NumericSearchComboBox), m);
@@ -343,7 +343,7 @@ namespace TORVOVO.Common.Components
             return result;
         }
 
-        private string DecimalSeparator => CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator;
+        private string DecimalSeparator => CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
         private void OnTextChanged(object sender, TextChangedEventArgs e)
         {
