@@ -28,7 +28,7 @@ namespace TORVOVO.Common.Components.Open
 
             // Slots are read without a length check, so the binding must supply the slot that
             // belongs to each tab name it can send.
-            string tabType = (string)values[0];
+            string tabType = values[0] as string;
             if (tabType == "Recent" && values[1] is FileMetadata)
             {
                 return true;
