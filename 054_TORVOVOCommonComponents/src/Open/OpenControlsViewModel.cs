@@ -408,17 +408,17 @@ namespace TORVOVO.Common.Components.Open
                 {
                     SearchResultText = string.Format(Resources.OpenFileSearchResultText, keyword, searchList.Count);
                 }
-                // When the scan already covered as many items as MetadataManager.FileMetadataList
-                // holds, there is nothing left for a background pass.
-                if (i >= MetadataManager.FileMetadataList.Count())
+                // When the scan already covered every item of the copied list, there is nothing
+                // left for a background pass.
+                if (i >= copyList.Count)
                 {
                     return searchList.Count;
                 }
                 // The thread is a background thread so a pending load never keeps the application
-                // from exiting. It resumes at index i of MetadataManager.FileMetadataList and
-                // appends further matches to the same list.
+                // from exiting. It resumes at index i of the copied list and appends further
+                // matches to the same list.
                 _asyncLoadThread = new Thread(LoadThumbnailItems) { IsBackground = true };
-                _asyncLoadThread.Start(new { Filter = keyword, StartIndex = i, Dispatcher = dispatcher, SearchList = searchList });
+                _asyncLoadThread.Start(new { Filter = keyword, StartIndex = i, Dispatcher = dispatcher, SearchList = searchList, SourceList = copyList });
 
             }
             return searchList.Count;
@@ -553,6 +553,8 @@ namespace TORVOVO.Common.Components.Open
                                 !_fileMetadataManager.CanOpenFileInCurrentApplication(selectedFile))
                             {
                                 _uiService.ShowError(string.Format(Resources.OpenFile_BrowseAppError, selectedFile.FileName));
+                                selectedFile = null;
+                                break;
                             }
 
                             if (_fileMetadataManager.AppIsUniversal() &&
@@ -1720,16 +1722,17 @@ namespace TORVOVO.Common.Components.Open
             try
             {
                 // The argument is the anonymous object built in SearchForFileAsync, so its members
-                // are read by reflection. The names Filter, StartIndex, Dispatcher and SearchList
-                // must match that object exactly.
+                // are read by reflection. The names Filter, StartIndex, Dispatcher, SearchList and
+                // SourceList must match that object exactly.
                 var keyword = arg.GetType().GetProperty("Filter").GetValue(arg).ToString();
                 var startIndex = Convert.ToInt32(arg.GetType().GetProperty("StartIndex").GetValue(arg));
                 var dispatcher = (System.Windows.Threading.Dispatcher)arg.GetType().GetProperty("Dispatcher").GetValue(arg);
                 var searchList = (ObservableCollection<IFileMetadata>)arg.GetType().GetProperty("SearchList").GetValue(arg);
+                var sourceList = (ObservableCollection<IFileMetadata>)arg.GetType().GetProperty("SourceList").GetValue(arg);
 
-                for (int i = startIndex; i < MetadataManager.FileMetadataList.Count; i++)
+                for (int i = startIndex; i < sourceList.Count; i++)
                 {
-                    FileMetadata file = MetadataManager.FileMetadataList[i];
+                    IFileMetadata file = sourceList[i];
                     if (IsProcedureContainsSubstring(file, keyword, StringComparison.InvariantCultureIgnoreCase) && MatchesFileExtension(file))
                     {
                         // The list is bound to the view, so items are added on the dispatcher
