@@ -89,8 +89,13 @@ namespace TORVOVO.Common.Components
         /// </summary>
         private OpenFileDialogViewModel _openDialog;
 
+        /// <summary>
+        /// The tab that built _openDialog: "Browse", "Labelmark" or "Import".
+        /// </summary>
+        private string _openDialogTab;
+
         private static readonly DependencyProperty ImportTabVisibilityProperty = DependencyProperty.Register(
-            nameof(ImportTabVisibilityProperty), typeof(Visibility), typeof(CategoriesControl),
+            nameof(ImportTabVisibility), typeof(Visibility), typeof(OpenFileControl),
             new UIPropertyMetadata(Visibility.Collapsed));
 
         public Visibility ImportTabVisibility
@@ -100,7 +105,7 @@ namespace TORVOVO.Common.Components
         }
 
         private static readonly DependencyProperty LMFileTabVisibilityProperty = DependencyProperty.Register(
-            nameof(LMFileTabVisibility), typeof(Visibility), typeof(CategoriesControl),
+            nameof(LMFileTabVisibility), typeof(Visibility), typeof(OpenFileControl),
             new FrameworkPropertyMetadata(Visibility.Collapsed));
 
         public Visibility LMFileTabVisibility
@@ -112,7 +117,7 @@ namespace TORVOVO.Common.Components
         public bool ShowLabelMarkExtensions { get; set; }
 
         private static readonly DependencyProperty IsTemplateEditorInstalledProperty = DependencyProperty.Register(
-           nameof(IsTemplateEditorInstalledProperty), typeof(bool), typeof(OpenFileControl),
+           nameof(IsTemplateEditorInstalled), typeof(bool), typeof(OpenFileControl),
            new UIPropertyMetadata(false));
 
         public bool IsTemplateEditorInstalled
@@ -299,9 +304,10 @@ namespace TORVOVO.Common.Components
             {
                 string selectedFilterExtensions = Properties.Resources.FileExtension_VELMENIX;
 
-                // The dialog is rebuilt only while nothing has been picked with it. After a pick,
-                // the same dialog is reused and starts in the folder of the last chosen file.
-                if (_openDialog == null || string.IsNullOrEmpty(_openDialog.FileName))
+                // The dialog is rebuilt while nothing has been picked with it or when another tab
+                // built it. After a pick, the same dialog is reused and starts in the folder of the
+                // last chosen file.
+                if (_openDialog == null || _openDialogTab != "Browse" || string.IsNullOrEmpty(_openDialog.FileName))
                 {
                     //default to workstation files and all files
                     string fileFilter;
@@ -351,6 +357,7 @@ namespace TORVOVO.Common.Components
 
 
                     _openDialog = new OpenFileDialogViewModel(fileFilter, selectedFilterExtensions);
+                    _openDialogTab = "Browse";
 
                     if (Directory.Exists(OpenControlsViewModel.DefaultLocation))
                     {
@@ -411,9 +418,10 @@ namespace TORVOVO.Common.Components
 
             if (tabLMFiles.IsSelected)
             {
-                if (_openDialog == null || string.IsNullOrEmpty(_openDialog.FileName))
+                if (_openDialog == null || _openDialogTab != "Labelmark" || string.IsNullOrEmpty(_openDialog.FileName))
                 {
                     _openDialog = new OpenFileDialogViewModel(Properties.Resources.FileDialogFilter_LabelMarkFiles, Properties.Resources.FileExtension_L6F);
+                    _openDialogTab = "Labelmark";
                 }
 
                 // Starts on the desktop unless a LabelMark folder has been remembered from an
@@ -480,6 +488,7 @@ namespace TORVOVO.Common.Components
                 }
                 
                 _openDialog.Multiselect = false;
+                _openDialogTab = "Import";
 
                 if (this.GetUiService().Show(_openDialog))
                 {
