@@ -181,8 +181,8 @@ namespace TORVOVO.Common.Components
             }
 
             // Clearing and refilling the items can make the bound ListView write SelectedIndex, so
-            // notifications are muted for the rebuild. The visible window is not recalculated
-            // here.
+            // notifications are muted for the rebuild. The visible window is recalculated after
+            // the items are refilled.
             _ignoreNotifications = true;
 
             PageItems.Clear();
@@ -192,6 +192,11 @@ namespace TORVOVO.Common.Components
                 // list.
                 PageItems.Add(new PageButtonViewModel { ButtonPageNumber = i + 1 });
             }
+
+            this.FirstVisibleIndex = 0;
+            this.LastVisibleIndex = Math.Min(PageItems.Count, MaximumVisiblePageItems) - 1;
+            this.SetIndexes(this.SelectedIndex);
+            this.SetThreePointsButton();
 
             _ignoreNotifications = false;
         }
