@@ -136,6 +136,7 @@ namespace TORVOVO.Common.Components
         /// </summary>
         private static bool DownloadEMF(string fileName, string filePath)
         {
+            var fileCreated = false;
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create("https://labelgraphics-storage.example/preprinted-label-images/" + fileName);
@@ -147,6 +148,7 @@ namespace TORVOVO.Common.Components
                     {
                         using (var fileStream = File.Create(filePath))
                         {
+                            fileCreated = true;
                             responseStream.CopyTo(fileStream);
                         }
                     }
@@ -156,6 +158,17 @@ namespace TORVOVO.Common.Components
             catch (Exception ex)
             {
                 ProxyLogger.Instance.Debug("Failed to download " + fileName + ": " + ex.Message);
+                if (fileCreated)
+                {
+                    try
+                    {
+                        File.Delete(filePath);
+                    }
+                    catch (Exception deleteEx)
+                    {
+                        ProxyLogger.Instance.Debug("Failed to delete " + filePath + ": " + deleteEx.Message);
+                    }
+                }
                 return false;
             }
         }
