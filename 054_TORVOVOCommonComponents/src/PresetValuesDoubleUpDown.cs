@@ -155,7 +155,7 @@ namespace TORVOVO.Common.Components
         /// </summary>
         private void UpDown_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            if (e.Text == CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator ||
+            if (e.Text == CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator ||
                 double.TryParse(e.Text, NumberStyles.Number, CultureInfo.CurrentCulture.NumberFormat, out _))
             {
                 e.Handled = false;
@@ -393,6 +393,12 @@ namespace TORVOVO.Common.Components
         {
             if (setValueFromText)
             {
+                // Text that still shows the current value keeps Value as it is.
+                if (Value.HasValue && textInput == ConvertValueToText())
+                {
+                    return true;
+                }
+
                 double? localValue = ConvertTextToValue(textInput);
 
                 if (!localValue.HasValue)
