@@ -15,12 +15,13 @@ namespace TORVOVO.Common.Components
         }
 
         /// <summary>
-        /// Every instance reports the same accessible name, the type name, whatever its value or
-        /// label.
+        /// Reports the accessible name or label set on the control, or the type name when none is
+        /// set.
         /// </summary>
         protected override string GetNameCore()
         {
-            return Control.GetType().Name;
+            string name = base.GetNameCore();
+            return string.IsNullOrEmpty(name) ? Control.GetType().Name : name;
         }
     }
 }

@@ -17,8 +17,8 @@ using System.Windows.Forms.VisualStyles;
 namespace TORVOVO.Common.Components.MeasureUnitsDependentControls
 {
     /// <summary>
-    /// Reports the owner's runtime type name to UI Automation, so the name stays fixed whatever the
-    /// control shows. A subclass reports its own name.
+    /// Reports the accessible name or label set on the control, else the owner's runtime type name,
+    /// so the name stays fixed whatever the control shows. A subclass reports its own name.
     /// </summary>
     public class DoubleUpDownAutomationPeer : FrameworkElementAutomationPeer
     {
@@ -33,13 +33,13 @@ namespace TORVOVO.Common.Components.MeasureUnitsDependentControls
 
         protected override string GetNameCore()
         {
-            return Control.GetType().Name;
+            string name = base.GetNameCore();
+            return string.IsNullOrEmpty(name) ? Control.GetType().Name : name;
         }
     }
 
     /// <summary>
-    /// Same naming rule for the decimal control. The reported name depends only on the owner's
-    /// type.
+    /// Same naming rule for the decimal control.
     /// </summary>
     public class DecimalUpDownAutomationPeer : FrameworkElementAutomationPeer
     {
@@ -54,8 +54,8 @@ namespace TORVOVO.Common.Components.MeasureUnitsDependentControls
 
         protected override string GetNameCore()
         {
-
-            return Control.GetType().Name;
+            string name = base.GetNameCore();
+            return string.IsNullOrEmpty(name) ? Control.GetType().Name : name;
         }
     }
 }
