@@ -96,7 +96,7 @@ namespace TORVOVO.Common.Components
                 catch (Exception e)
                 {
                     // Print-to-file failures become a routed PrintToFileErrorEvent carrying the
-                    // exception and file name; any other failure is rethrown wrapped, from inside
+                    // exception and file name; any other failure is logged and reported, from inside
                     // the dispatcher call.
                     Dispatcher.Invoke(() =>
                     {
@@ -111,7 +111,8 @@ namespace TORVOVO.Common.Components
                         else
                         {
                             // If this happens, we have to log this for visibility.
-                            throw new Exception("Unforseen error in direct printing", e);
+                            _logger.Error("Unforseen error in direct printing", e);
+                            _messageService.ShowError(null, Properties.Resources.PrintPage_GenericFailedToPrintMessage);
                         }
                     });
                 }
