@@ -307,9 +307,16 @@ namespace TORVOVO.Common.Components
             }
 
             // The cloud tracking call runs concurrently with DoPrint. Afterwards it gets at most 3
-            // seconds; a timeout is ignored and the print still completes.
+            // seconds; a timeout is ignored and a failure logged, and the print still completes.
             var printCancelled = DoPrint(true);
-            laborClientTask?.Wait(3000);
+            try
+            {
+                laborClientTask?.Wait(3000);
+            }
+            catch (AggregateException exception)
+            {
+                ProxyLogger.Instance.Error("Error in TrackPrintAsync()", exception);
+            }
             // OnAfterPrint fires only when DoPrint did not report cancellation.
             if (!printCancelled && this.OnAfterPrint != null)
             {
