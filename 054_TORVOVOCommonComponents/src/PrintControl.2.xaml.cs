@@ -247,9 +247,9 @@ namespace TORVOVO.Common.Components
                 // run inside UpdateControl, which sets the flag itself.
                 var previousIsUpdatingPrintControl = IsUpdatingPrintControl;
                 IsUpdatingPrintControl = true;
-                // If no printer is selected, the design's driver name is used, which needs
-                // LabelDesignFile to be set.
-                SetupInkCartridgeControl(_selectedPrinter == null ? LabelDesignFile.PrinterDriverName : _selectedPrinter.DriverName, ColorType, PrintOptions.AlternateColorSetId);
+                // If no printer is selected, the design's driver name is used, or null when no
+                // design is loaded.
+                SetupInkCartridgeControl(_selectedPrinter == null ? LabelDesignFile?.PrinterDriverName : _selectedPrinter.DriverName, ColorType, PrintOptions.AlternateColorSetId);
                 IsUpdatingPrintControl = previousIsUpdatingPrintControl;
 
                 // "Print to File" is left out of the printer mapping, so the design file never has
