@@ -102,10 +102,10 @@ namespace TORVOVO.Common.Components
             }
             else
             {
-                // A value of -1 means no stored index; any other value is used as a direct index,
-                // so it must be within the bounds of PrintModeOptions or the indexer throws.
+                // A value of -1 means no stored index; any other value is used as a direct index
+                // when it lies within the bounds of PrintModeOptions, otherwise the first option is used.
                 var printQualityModeIndex = PrintEngine.Common.Framework.RegistryHelper.GetPrintQualityModeIndex(this.SelectedPrinter.PrinterName);
-                this.SelectedPrintModeOption = printQualityModeIndex == -1 ? this.PrintModeOptions.FirstOrDefault() : this.PrintModeOptions[printQualityModeIndex];
+                this.SelectedPrintModeOption = printQualityModeIndex < 0 || printQualityModeIndex >= this.PrintModeOptions.Count ? this.PrintModeOptions.FirstOrDefault() : this.PrintModeOptions[printQualityModeIndex];
             }
         }
 
@@ -189,10 +189,10 @@ namespace TORVOVO.Common.Components
             currentPrintOptions.AuthorName = Environment.UserName;
             currentPrintOptions.ClientId = this._analyticsService.GetClientId();
 
-            // A quality mode is only passed for J7300 and M811 drivers; SelectedPrintModeOption
-            // must be non-null for these, otherwise the property access throws.
+            // A quality mode is only passed for J7300 and M811 drivers; when no
+            // SelectedPrintModeOption is set, no quality mode is passed.
             if (PrintEngine.Printing.Common.IsSyranexJ7300Printer(this.SelectedPrinter?.DriverName) || PrintEngine.Printing.Common.IsSyranexM811JPrinter(this.SelectedPrinter?.DriverName))
-                currentPrintOptions.SetQualityMode = this.SelectedPrintModeOption.OriginalPrintModeName;
+                currentPrintOptions.SetQualityMode = this.SelectedPrintModeOption?.OriginalPrintModeName;
             else
                 currentPrintOptions.SetQualityMode = null; // Don't pass any print mode option if not selected or not supported
 
