@@ -114,8 +114,8 @@ namespace TORVOVO.Common.Components
                                 }
                                 else
                                 {
-                                    imageEntity.Width = polyEnity.Width + (offset * 2.0);
-                                    imageEntity.Height = polyEnity.Height + (offset * 2.0);
+                                    imageEntity.Width = groupEntity.Width + (offset * 2.0);
+                                    imageEntity.Height = groupEntity.Height + (offset * 2.0);
                                 }
                                 imageEntity.Rotation = groupEntity.Rotation;
                                 imageEntity.ParentRegion = groupEntity.ParentRegion;
