@@ -46,6 +46,12 @@ namespace TORVOVO.Common.Components
             //save copy of print options from earlier
             SideToPrint oldSideToPrint = this.LabelDesignFile.PersistedPrintOptions.SideToPrint;
             Side2PrintType oldSide2Print = this.LabelDesignFile.PersistedPrintOptions.PrintSide2As;
+            string fileName = this.LabelDesignFile.Name;
+            bool needsCacheLabelContentsRestored = false;
+            // These lists are filled by CacheLabelContents and are only read back when
+            // pre-rendering replaced the label contents.
+            var originalLabelContents = new List<LabelContentCollection>();
+            var feedPanelIndexes = new List<LabelContentCollection>();
             // The finally block restores the side options even when sending fails, so the file
             // keeps the sides the user chose outside this print.
             try
@@ -55,7 +61,6 @@ namespace TORVOVO.Common.Components
                 this.LabelDesignFile.PrinterDriverName = SelectedPrinter.DriverName;
 
                 //Store the current name of the design file and replace it with the name that we just previously generated
-                string fileName = this.LabelDesignFile.Name;
                 // The document name is serialized as the file name and becomes the job name on the
                 // printer. The original name is put back after sending.
                 this.LabelDesignFile.Name = this.PrintOptions.DocumentName; //This name will end up being the jobname
@@ -83,11 +88,6 @@ namespace TORVOVO.Common.Components
                 }
 
                 //Clear old label contents and replace with one label (this part prints as one "long label")
-                bool needsCacheLabelContentsRestored = false;
-                // These lists are filled by CacheLabelContents and are only read back when
-                // pre-rendering replaced the label contents.
-                var originalLabelContents = new List<LabelContentCollection>();
-                var feedPanelIndexes = new List<LabelContentCollection>();
                 // Contents are cached before pre-rendering changes them, so the design can be
                 // restored after the file is written.
                 this.CacheLabelContents(ref originalLabelContents, ref feedPanelIndexes);
@@ -146,14 +146,6 @@ namespace TORVOVO.Common.Components
                         this.SendToDoPrint();
                     }
                 }
-                // The saved contents are put back only when pre-rendering swapped them.
-                if (needsCacheLabelContentsRestored)
-                {
-                    this.RestoreLabelContents(originalLabelContents, feedPanelIndexes);
-                }
-
-                //Restore original name
-                this.LabelDesignFile.Name = fileName;
             }
             catch (Exception ex)
             {
@@ -163,6 +155,15 @@ namespace TORVOVO.Common.Components
             }
             finally
             {
+                // The saved contents are put back only when pre-rendering swapped them.
+                if (needsCacheLabelContentsRestored)
+                {
+                    this.RestoreLabelContents(originalLabelContents, feedPanelIndexes);
+                }
+
+                //Restore original name
+                this.LabelDesignFile.Name = fileName;
+
                 //restore print options because the label is also being printed by the user directly from the dropdown menu
                 this.LabelDesignFile.PersistedPrintOptions.SideToPrint = oldSideToPrint;
                 this.LabelDesignFile.PersistedPrintOptions.PrintSide2As = oldSide2Print;
@@ -837,7 +838,9 @@ namespace TORVOVO.Common.Components
                         // The status becomes a 32-character binary string, so index 31 is the
                         // least significant bit. A status of 1 sets index 31 (lock lever), and a
                         // status of 2 sets index 30 (out of media).
-                        int[] errorData = Convert.ToString(_printerServices.GetErrorStatusInfoFromPrinter(printer), 2).PadLeft(32, '0').Select(c => int.Parse(c.ToString())).ToArray();
+                        var errorStatus = _printerServices.GetErrorStatusInfoFromPrinter(printer);
+                        // -1 means no status was read, so no bits are treated as set.
+                        int[] errorData = Convert.ToString(errorStatus == -1 ? 0 : errorStatus, 2).PadLeft(32, '0').Select(c => int.Parse(c.ToString())).ToArray();
                         // Bits are read from the least significant end. Only indexes 23 to 31 are
                         // acted on.
                         for (int i = errorData.Length - 1; i > 0; i--)
