@@ -698,6 +698,7 @@ namespace TORVOVO.Common.Components
             {
                 _outOfRibbon = value;
                 NotifyPropertyChanged("InstalledRibbonMismatch");
+                NotifyPropertyChanged("PrinterReturnedErrors");
                 NotifyPropertyChanged("OutOfRibbon");
             }
         }
@@ -792,6 +793,7 @@ namespace TORVOVO.Common.Components
                 {
                     _installedRibbonMismatch = value;
                     NotifyPropertyChanged("InstalledRibbonMismatch");
+                    NotifyPropertyChanged("PrinterReturnedErrors");
                 }
             }
         }
