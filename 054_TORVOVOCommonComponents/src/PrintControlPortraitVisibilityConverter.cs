@@ -16,8 +16,9 @@ namespace TORVOVO.Common.Components
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            var labelPartSelected = (LabelPartInfo)values[0];
-            var orientation = (PrintControl.PrintControlOrientation)values[1];
+            var labelPartSelected = values[0] as LabelPartInfo;
+            if (!(values[1] is PrintControl.PrintControlOrientation orientation))
+                return Visibility.Visible;
 
             if (labelPartSelected?.IsRigid == true)
                 return Visibility.Visible;
