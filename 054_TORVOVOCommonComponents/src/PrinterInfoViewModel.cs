@@ -288,7 +288,7 @@ namespace TORVOVO.Common.Components
                 }
 
                 //// Check if Authentic Parts and Invalid/Empty Media.
-                else if (deviceRecord.Component.Contains("000A") && bool.TryParse(deviceRecord.Value, out bool authenticPartsEmptyRemaining) && authenticPartsEmptyRemaining)
+                else if (deviceRecord.Component.Contains("000A") && bool.TryParse(deviceRecord.Value, out bool authenticPartsEmptyRemaining) && authenticPartsEmptyRemaining && !IsSupplyInvalid(deviceRecords))
                 {
                     Model.Status.Title = PrinterErrorStatus_InvalidMediaWithAuthenticParts;
                     NotifyFoundPrinterInfoStatus_ErrorWarning(printerStatus);
@@ -323,7 +323,7 @@ namespace TORVOVO.Common.Components
                 else if (PropertyKeys.PerMainAndAppsDisplayedErrorBodyPropertyKey.Matches(deviceRecord.Component, deviceRecord.GUID) || PropertyKeys.AppsDisplayedErrorBodyPropertyKey.Matches(deviceRecord.Component, deviceRecord.GUID))
                 {
                     // Display the description and (recommended remedy) if there is one.
-                    var remedyRecord = deviceRecords.FirstOrDefault(d => PropertyKeys.PerMainAndAppsDisplayedErrorRemedyPropertyKey.Matches(d.Component, d.GUID) || PropertyKeys.AppsDisplayedErrorRemedyPropertyKey.Matches(d.Component, d.GUID) && !string.IsNullOrEmpty(d.Value));
+                    var remedyRecord = deviceRecords.FirstOrDefault(d => (PropertyKeys.PerMainAndAppsDisplayedErrorRemedyPropertyKey.Matches(d.Component, d.GUID) || PropertyKeys.AppsDisplayedErrorRemedyPropertyKey.Matches(d.Component, d.GUID)) && !string.IsNullOrEmpty(d.Value));
                     // An empty or whitespace body gives a null description, and a remedy is then
                     // appended to null, leaving only two line breaks and the remedy.
                     Model.Status.Description = ReformatPrinterStringForVelmenix(deviceRecord.Value);
@@ -505,11 +505,10 @@ namespace TORVOVO.Common.Components
                         }
                     }
 
-                    // Only continuous substrate reaches this block, so the width-by-height format
-                    // inside it is never used from here; non-continuous parts leave the dimensions
-                    // unchanged. Example: 2000 gives width 2 inches, shown as "2" plus the
-                    // continuous abbreviation.
-                    if (double.TryParse(deviceRecord.Value, out double nonTCLabelWidth) && isSubstrateContinuous)
+                    // Continuous substrate shows the width only; non-continuous substrate uses the
+                    // width-by-height format. Example: 2000 gives width 2 inches, shown as "2" plus
+                    // the continuous abbreviation.
+                    if (double.TryParse(deviceRecord.Value, out double nonTCLabelWidth))
                     {
                         var InchWidth = nonTCLabelWidth / 1000;
                         var stringInchWidth = string.Empty;
@@ -591,6 +590,10 @@ namespace TORVOVO.Common.Components
                         Model.SupplyCheck.HasInstalledDevice = false;
                         Model.SupplyCheck.Value = 0;
                         Model.SupplyCheck.PartDimensions = string.Empty;
+                        if (deviceRecord.Component.Contains("000A") && bool.TryParse(deviceRecord.Value, out bool invalidMediaReported) && invalidMediaReported)
+                        {
+                            Model.Status.Title = PrinterErrorStatus_InvalidMediaWithAuthenticParts;
+                        }
                         NotifyFoundPrinterInfoStatus_ErrorWarning(PrinterInfoStatusType.Error);
                         if (deviceRecord.Component.Contains("000A"))
                         {
@@ -891,9 +894,8 @@ namespace TORVOVO.Common.Components
                 return null;
             }
 
-            // Throws if the part has no related part whose number contains the given one, since
-            // FirstOrDefault then returns null.
-            return part.RelatedParts.FirstOrDefault(x => x.YNumber.Contains(yNumber)).PartName;
+            // Returns null if the part has no related part whose number contains the given one.
+            return part.RelatedParts.FirstOrDefault(x => x.YNumber.Contains(yNumber))?.PartName;
         }
 
         /// <summary>
