@@ -1783,10 +1783,10 @@ namespace TORVOVO.Common.Components
                     // the first bytes are 40 9C 00 00, the length is 40000 and decoding starts at
                     // byte 4.
                     int outputLength = BitConverter.ToInt32(compressedBuffer, 0);
-                    // The decode writes into the fixed-size buffer from above, so the declared
-                    // length has to fit within that size. The last argument asks the codec for a
-                    // non-exact-size decode.
-                    LZ4Codec.Decode32(compressedBuffer, 4, outputLength, buffer, 0, buffer.Length, false);
+                    // The decode reads the block after the 4-byte header and writes into the
+                    // fixed-size buffer from above, so the decoded data has to fit within that
+                    // size. The last argument asks the codec for a non-exact-size decode.
+                    LZ4Codec.Decode32(compressedBuffer, 4, compressedBuffer.Length - 4, buffer, 0, buffer.Length, false);
                     // The text is built from the whole buffer, not just the decoded length, so any
                     // bytes past the payload stay as NUL characters in the string.
                     data = Encoding.ASCII.GetString(buffer);
