@@ -103,14 +103,15 @@ namespace TORVOVO.Common.Components
         {
             try
             {
-                // Failures are logged and swallowed, so callers cannot tell from this method
-                // whether the save succeeded.
+                // Failures are logged and then rethrown, so callers learn when the save did not
+                // succeed.
                 LabelDesignFile.SaveContent(profilePath);
             }
             catch (Exception exception)
             {
                 var logger = BWServiceLocator.Current.GetLogger<ProfileDesignFile>();
                 logger.Error("An error occured when saving the ProfileDesignFile header from the filepath " + profilePath + ".", exception);
+                throw;
             }
         }
 
