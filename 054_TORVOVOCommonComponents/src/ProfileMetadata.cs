@@ -36,8 +36,13 @@ namespace TORVOVO.Common.Components
         {
             get
             {
-                // Parses the invariant "F" text written by the setter; throws if the property was
-                // never set, since the backing field is then null.
+                // Parses the invariant "F" text written by the setter; returns the default value if
+                // the property was never set, since the backing field is then null.
+                if (_lastSavedDateTimeUTC == null)
+                {
+                    return default(DateTime);
+                }
+
                 var dt = DateTime.Parse(_lastSavedDateTimeUTC,
                                         DateTimeFormatInfo.InvariantInfo);
                 return dt;
@@ -119,8 +124,7 @@ namespace TORVOVO.Common.Components
             ProfileId = copyFromMetadata.ProfileId;
             ProfileName = copyFromMetadata.ProfileName;
             PartId = copyFromMetadata.PartId;
-            // Goes through the string-backed property, so the copy also loses sub-second precision
-            // and throws if the source date was never set.
+            // Goes through the string-backed property, so the copy also loses sub-second precision.
             LastSavedDateTimeUTC = copyFromMetadata.LastSavedDateTimeUTC;
             AssociatedAppId = copyFromMetadata.AssociatedAppId;
         }
