@@ -80,10 +80,9 @@ namespace TORVOVO.Common.Components
                 //only add partId to no profiles list, if we know that a profile exists for it,
                 //otherwise there is no need to add the partId to this list (performance improvement)
                 bool profileExistsForPart = ProfileMetadataList.Any(p => p.PartId == partId);
-                if (profileExistsForPart)
+                if (profileExistsForPart && !PartsToUseNoProfile.Contains(partId))
                 {
-                    // Duplicates are not checked here, so calling this twice for the same part
-                    // stores the ID twice.
+                    // An ID already in the list is not stored a second time.
                     PartsToUseNoProfile.Add(partId);
                     WriteProfileDatabaseXML();
                 }
@@ -319,7 +318,7 @@ namespace TORVOVO.Common.Components
             {
                 var serializer = new XmlSerializer(typeof(ProfileXmlCollections));
                 // FileMode.Open with the default sharing means that another open writer makes this
-                // read fail, and empty lists are returned.
+                // read fail; that failure is passed on so the sync does not rewrite the file.
                 using (var reader = new FileStream(xmlFilePath, FileMode.Open))
                 {
                     var collection = (ProfileXmlCollections)serializer.Deserialize(reader);
@@ -332,6 +331,12 @@ namespace TORVOVO.Common.Components
             catch (Exception ex)
             {
                 _logger.Error("ReadProfileDatabaseXML error", ex);
+                // A file that could not be opened is kept as it is; one that does not parse is
+                // rebuilt by the sync from the .BWP files.
+                if (ex is IOException)
+                {
+                    throw;
+                }
             }
             return profileList;
         }

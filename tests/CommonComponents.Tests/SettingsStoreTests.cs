@@ -88,6 +88,24 @@ namespace CommonComponents.Tests
         }
 
         [Fact]
+        public void PartSetToNoProfileTwiceUsesItsProfileAgainAfterOneRemoval()
+        {
+            using (var folder = new TempFolder())
+            {
+                var profiles = new ProfilesDBManager(folder.Path);
+                Assert.True(profiles.InitializeProfilesDirectoryAndDb());
+                var partId = Guid.NewGuid();
+                profiles.ProfileMetadataList.Add(new ProfileMetadata { ProfileId = Guid.NewGuid(), PartId = partId });
+
+                profiles.AddPartIdToNoProfileList(partId);
+                profiles.AddPartIdToNoProfileList(partId);
+                profiles.RemovePartIdFromNoProfileList(partId);
+
+                Assert.DoesNotContain(partId, profiles.PartsToUseNoProfile);
+            }
+        }
+
+        [Fact]
         public void CombineSeparatorsComeFromTheShippedListsAndCustomOnesAreKept()
         {
             using (var standard = new TempFolder())
