@@ -778,7 +778,7 @@ namespace TORVOVO.Common.Components
                     // Raised in finally, so the completion handler runs and the splash is gone
                     // even if the compatibility check throws. When evaluation was skipped, the
                     // args are the defaults with no previous selection.
-                    _profileSelectionEvaluationFinished(this, eventArgs);
+                    _profileSelectionEvaluationFinished?.Invoke(this, eventArgs);
                 }
             }
         }
