@@ -31,7 +31,7 @@ namespace TORVOVO.Common.Components
                 }
 
                 this.NotifyPropertyChanged("StartLabel");
-                this.NotifyPropertyChanged("SubTotal");
+                this.NotifyPropertyChanged("Subtotal");
             }
         }
 
@@ -50,7 +50,7 @@ namespace TORVOVO.Common.Components
                 }
 
                 this.NotifyPropertyChanged("EndLabel");
-                this.NotifyPropertyChanged("SubTotal");
+                this.NotifyPropertyChanged("Subtotal");
             }
         }
 
@@ -69,7 +69,7 @@ namespace TORVOVO.Common.Components
                 }
 
                 this.NotifyPropertyChanged("Copies");
-                this.NotifyPropertyChanged("SubTotal");
+                this.NotifyPropertyChanged("Subtotal");
             }
         }
 
@@ -87,7 +87,7 @@ namespace TORVOVO.Common.Components
                     this.m_labelCopies = value;
                 }
 
-                this.NotifyPropertyChanged("SubTotal");
+                this.NotifyPropertyChanged("Subtotal");
                 this.NotifyPropertyChanged("LabelCopies");
             }
         }
