@@ -87,7 +87,7 @@ namespace TORVOVO.Common.Components
                 entity = (RichTextEntity)AddLineToStackedText(lineNumber, applyProperties);
                 // A new line gets the default font only when no properties are supplied; an
                 // existing line is changed only by applyProperties, if given.
-                if (applyProperties == null)
+                if (applyProperties == null && defaultFont != null)
                 {
                     new FontPropertyHolder
                     {
