@@ -1184,6 +1184,7 @@ namespace TORVOVO.Common.Components
                 // Browse saves immediately. IsBrowseButtonSelected stays true during that save, so
                 // the location analytics are skipped.
                 ExecuteSaveCommand(null);
+                BrowsedFileLocationControl.DirectoryPath = null;
                 _analyticsService?.TrackEvent("Save As page. Browse action", "true");
             }
         }
@@ -1248,8 +1249,8 @@ namespace TORVOVO.Common.Components
             FileLocation fileLocation;
 
             // A path picked through Browse takes priority over the selected location. It is reset
-            // once the save command has run, so the next save uses the location list again. Cloud
-            // saves return before this point and never reset it.
+            // once the save command has run, so the next save uses the location list again. Saves
+            // that return before this point are reset by the Browse command after the save.
             if (!string.IsNullOrEmpty(BrowsedFileLocationControl.DirectoryPath))
             {
                 fileLocation = BrowsedFileLocationControl;
