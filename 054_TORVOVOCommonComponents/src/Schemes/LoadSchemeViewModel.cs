@@ -179,6 +179,7 @@ namespace TORVOVO.Common.Components.Schemes
         private bool _isValidFilePath;
         private string _invalidFileErrorMessage;
         private SchemeFilter _schemeFilters;
+        private FileMetadataManager _fileMetadataManager;
 
         private static string userProgramDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
 
@@ -779,7 +780,7 @@ namespace TORVOVO.Common.Components.Schemes
 
                     // If Environment has not been set, this fallback path fails with a null
                     // reference.
-                    return new FileMetadataManager(Environment.DocumentsPath, Environment.AddinsCommonDataPath, fileExtensions, fileExtensions, null);
+                    return _fileMetadataManager ?? (_fileMetadataManager = new FileMetadataManager(Environment.DocumentsPath, Environment.AddinsCommonDataPath, fileExtensions, fileExtensions, null));
                 }
             }
         }
@@ -1516,8 +1517,8 @@ namespace TORVOVO.Common.Components.Schemes
             var docreader = doc.Descendants(settingName).ToArray();
             if (docreader.Any())
             {
-                // Throws if the element exists but lacks the attribute.
-                return docreader.Attributes(attributeName).First().Value;
+                // Gives an empty string if the element exists but lacks the attribute.
+                return docreader.Attributes(attributeName).FirstOrDefault()?.Value ?? string.Empty;
             }
 
             return string.Empty;
