@@ -11,7 +11,7 @@ namespace TORVOVO.Common.Components
     ///     Allows the screenreader to recognize the select printer control and list box items as child elements.
     ///     Also enables the screenreader to invoke selection of the list items.
     /// </summary>
-    public class SelectPrinterControlAutomationPeer : UIElementAutomationPeer
+    public class SelectPrinterControlAutomationPeer : UIElementAutomationPeer, IItemContainerProvider
     {
         /// <summary>
         ///     Creates an AutomationPeer for the SelectPrinterControl.
@@ -80,7 +80,7 @@ namespace TORVOVO.Common.Components
         /// <returns>The provider for the action.</returns>
         public override object GetPattern(PatternInterface patternInterface)
         {
-            // Returning this claims ItemContainer support, although this class does not implement
+            // Returning this claims ItemContainer support, which this class provides through
             // IItemContainerProvider.
             if (patternInterface == PatternInterface.ItemContainer)
             {
@@ -88,6 +88,38 @@ namespace TORVOVO.Common.Components
             }
 
             return base.GetPattern(patternInterface);
+        }
+
+        public IRawElementProviderSimple FindItemByProperty(IRawElementProviderSimple startAfter, int propertyId, object value)
+        {
+            if (propertyId != 0 && propertyId != AutomationElementIdentifiers.NameProperty.Id)
+            {
+                throw new System.ArgumentException("propertyId");
+            }
+
+            var children = GetChildren();
+            if (children == null)
+            {
+                return null;
+            }
+
+            var startPeer = startAfter != null ? PeerFromProvider(startAfter) : null;
+            var found = startPeer == null;
+            foreach (var peer in children)
+            {
+                if (!found)
+                {
+                    found = peer == startPeer;
+                    continue;
+                }
+
+                if (propertyId == 0 || Equals(peer.GetName(), value))
+                {
+                    return ProviderFromPeer(peer);
+                }
+            }
+
+            return null;
         }
 
         /// <summary>
