@@ -171,7 +171,7 @@ namespace PrintEngine.LabelEditor
                                 }
 
                                 // Handle Mirror Linked Entities
-                                if (targetRegion.HasMirrorLinkedEntities)
+                                if (targetRegion.HasMirrorLinkedEntities && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any(zce => zce.LabelEntities.Any(rte => rte.ID == entityToAdd.ID)))
                                 {
                                     // Finds the zone that received the new entity. Its sibling
                                     // zone on the same label becomes the mirror target.

@@ -147,7 +147,7 @@ namespace TORVOVO.Common.Components
                                     this.DefaultEntityProtoType != null);
                                 AddHumanReadableEntityToRegion(entityToAdd, labelNumber, format, deletedEntities);
 
-                                if (targetRegion.HasMirrorLinkedEntities && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any())
+                                if (targetRegion.HasMirrorLinkedEntities && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any(zce => zce.LabelEntities.Any(rte => rte.ID == entityToAdd.ID)))
                                 {
                                     var originalZoneContainer = targetRegion.LabelEntities.OfType<ZoneContainerEntity>()
                                         .Where(zce => zce.LabelEntities.Any(rte => rte.ID == entityToAdd.ID))
@@ -427,8 +427,11 @@ namespace TORVOVO.Common.Components
                     {
                         entityBase = templateEntity.Clone();
                     }
-                    // Throws if the template entity is found in neither design nor template
-                    // regions and no default prototype was set.
+                    else
+                    {
+                        entityBase = EntityFactory.GetLabelObject(columnFormat.EntityTypeId);
+                        entityBase.Initialize();
+                    }
                     entityBase.TemplateObjectId = columnFormat.TemplateObjectId;
                 }
                 else

@@ -345,7 +345,7 @@ namespace TORVOVO.Common.Components
                                 // Mirroring needs at least two zone containers in the region. One
                                 // holds the new field, and another receives the copy.
                                 if (targetRegion.HasMirrorLinkedEntities
-                                    && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any())
+                                    && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any(zce => zce.LabelEntities.Any(rte => rte.ID == entityToAddClone.ID)))
                                 {
                                     ZoneContainerEntity originalZoneContainer = targetRegion.LabelEntities
                                         .OfType<ZoneContainerEntity>()

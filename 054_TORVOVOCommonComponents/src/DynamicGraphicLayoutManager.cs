@@ -450,6 +450,11 @@ namespace TORVOVO.Common.Components
                         // changed.
                         entityPrototype = backupEntity.Clone();
                     }
+                    else
+                    {
+                        entityPrototype = EntityFactory.GetLabelObject(columnFormat.EntityTypeId);
+                        entityPrototype.Initialize();
+                    }
 
                     entityPrototype.TemplateObjectId = columnFormat.TemplateObjectId;
                 }

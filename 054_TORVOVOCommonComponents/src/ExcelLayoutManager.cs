@@ -153,7 +153,7 @@ namespace TORVOVO.Common.Components
                             // When the region links mirrored zones, the same value is also written
                             // into the other zone container and the two entities are linked both
                             // ways by ID.
-                            if (targetRegion.HasMirrorLinkedEntities && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any())
+                            if (targetRegion.HasMirrorLinkedEntities && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any(zce => zce.LabelEntities.Any(rte => rte.ID == entityToAdd.ID)))
                             {
                                 var originalZoneContainer = targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Where(zce => zce.LabelEntities.Where(rte => rte.ID == entityToAdd.ID).Any()).FirstOrDefault();
                                 // The label content for labelNumber must exist here, because
@@ -379,9 +379,15 @@ namespace TORVOVO.Common.Components
                 //In this case the design is not used, so its null. We will use the object Id from ColumnFormat Class
                 if (!columnFormat.TemplateObjectId.Equals(Guid.Empty))
                 {
-                    // First throws if no non-container entity in the design has the template ID.
+                    // If no non-container entity in the design has the template ID, a new entity
+                    // is made from the format's entity type.
                     prototype = design.Regions.
-                    SelectMany(r => r.LabelEntities.GetNonContainerEntities(), (r, e) => e).First(e => e.ID.Equals(columnFormat.TemplateObjectId)).Clone();
+                    SelectMany(r => r.LabelEntities.GetNonContainerEntities(), (r, e) => e).FirstOrDefault(e => e.ID.Equals(columnFormat.TemplateObjectId))?.Clone();
+                    if (prototype == null)
+                    {
+                        prototype = EntityFactory.GetLabelObject(columnFormat.EntityTypeId);
+                        prototype.Initialize();
+                    }
                     // The clone gets a new identity, so the template it came from is recorded
                     // explicitly.
                     prototype.TemplateObjectId = columnFormat.TemplateObjectId;

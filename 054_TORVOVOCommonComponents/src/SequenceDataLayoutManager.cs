@@ -139,7 +139,7 @@ namespace TORVOVO.Common.Components
                                        .Where(zce => zce.LabelEntities.Any(entity => entity.ID == entityToAdd.ID))
                                    .FirstOrDefault();
 
-                                ZoneContainerEntity containerEntity = targetRegion.LabelContents.Where(lc => lc.LabelNumber == labelNumber)
+                                ZoneContainerEntity containerEntity = originalZoneContainer == null ? null : targetRegion.LabelContents.Where(lc => lc.LabelNumber == labelNumber)
                                         .FirstOrDefault()
                                         .LabelEntities.OfType<ZoneContainerEntity>()
                                     .Where(le => le.ID != originalZoneContainer.ID).FirstOrDefault();
@@ -355,9 +355,9 @@ namespace TORVOVO.Common.Components
         /// <returns></returns>
         private EntityBase SetupPrototype(ColumnFormat columnFormat, Design design)
         {
-            // A default prototype, when set, is used as is, and the column format only supplies
+            // A copy of the default prototype, when set, is used, and the column format only supplies
             // the steps below.
-            EntityBase entity = GetDefaultEntityProtoType();
+            EntityBase entity = GetDefaultEntityProtoType()?.Clone();
             if (entity == null)
             {
             EntityBase originalEntity = null;
@@ -378,6 +378,11 @@ namespace TORVOVO.Common.Components
                 if (originalEntity != null)
                 {
                     entity = originalEntity.Clone();
+                }
+                else
+                {
+                    entity = EntityFactory.GetLabelObject(columnFormat.EntityTypeId);
+                    entity.Initialize();
                 }
 
                 entity.TemplateObjectId = columnFormat.TemplateObjectId;

@@ -159,7 +159,7 @@ namespace PrintEngine.UDF.Databinding.LayoutManagers
                                 // In a region with mirror-linked zones, a clone goes into the
                                 // other zone of the same label, and the two entities are linked to
                                 // each other by ID.
-                                if (targetRegion.HasMirrorLinkedEntities && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any())
+                                if (targetRegion.HasMirrorLinkedEntities && targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Any(zce => zce.LabelEntities.Any(rte => rte.ID == entityToAdd.ID)))
                                 {
                                     var originalZoneContainer = targetRegion.LabelEntities.OfType<ZoneContainerEntity>().Where(zce => zce.LabelEntities.Where(rte => rte.ID == entityToAdd.ID).Any()).FirstOrDefault();
                                     var labelContent = targetRegion.LabelContents.Where(lc => lc.LabelNumber == labelNumber).FirstOrDefault();
