@@ -392,7 +392,7 @@ namespace TORVOVO.Common.Components
                 || this.PrinterNotAvailable
                 || this.InvalidMedia
                 || this.MediaInstalled == false
-                || this.RibbonInstalled == false
+                || (this.PrinterSupportsRibbons && this.RibbonInstalled == false)
                 || this.OutOfMedia
                 || this.OutOfRibbon
                 || this.RibbonPanelError;
