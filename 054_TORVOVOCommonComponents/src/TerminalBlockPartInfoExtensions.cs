@@ -361,9 +361,11 @@ namespace TORVOVO.Common.Components
             for (var labelInitalIndex = 0; labelInitalIndex <= region.LabelContents.LastPrintableLabelNbr; labelInitalIndex++)
             {
                 var labelContent = region.LabelContents.Find(labelInitalIndex);
-                // This counts text entities across every label and every line of a block, not just
-                // the text of this label.
-                var textEntityCount = label.Region.LabelEntities.Count(ent => ent is RichTextEntity);
+                // This counts the first-line block text entities of this label only.
+                var textEntityCount = label.Region.LabelEntities.Count(ent => ent is RichTextEntity
+                    && ent.Name.StartsWith(TEXT_BLOCK_NAME_ROOT)
+                    && ent.Contents.First().LabelNumber == labelIndex
+                    && !IsSecondLineTextName(ent.Name));
                 var previusPrintableZoneOffsetY = -1;
 
                 var printableZones = partInfo.Zones
@@ -1601,11 +1603,10 @@ namespace TORVOVO.Common.Components
                 partInfo.AddZone(printableZone);
             }
 
-            // The zone height is read as inches and passed to SetPitch together with
-            // unitOfMeasure.
+            // The zone height is read as inches and passed to SetPitch as inches.
             var inches = TerminalBlockUnitOfMeasureExtensions.FromPartUnits(printableZone.Height, RulerUnit.Inches);
             var block = new TerminalBlockPiece();
-            block.SetPitch(inches, unitOfMeasure);
+            block.SetPitch(inches, RulerUnit.Inches);
             block.Zones.Add(printableZone.Id);
             block.IsSpacerBlock = isSpacer;
             block.LabelIndex = labelNumber;
@@ -1657,6 +1658,15 @@ namespace TORVOVO.Common.Components
         private static string GetNamePrintableZone(int labelIndex, int index, bool isSpacer, bool isTopper)
         {
             return GetZoneName(PRINTABLE_ZONE_NAME_ROOT, labelIndex, index, 1, isSpacer, isTopper);
+        }
+
+        /// <summary>
+        /// Tells whether a text block name carries the second line position.
+        /// </summary>
+        private static bool IsSecondLineTextName(string name)
+        {
+            var parts = name.Split('_');
+            return parts.Length > 1 && parts[parts.Length - 2] == SECOND_TEXT_ENTITY_POSITION.ToString();
         }
 
         /// <summary>
@@ -2532,9 +2542,8 @@ namespace TORVOVO.Common.Components
 
                 var textRectSecondRect = partInfo.GetTextRectForTextEntity(printableZone, TerminalBlockPartInfoExtensions.SECOND_TEXT_ENTITY_POSITION, offSetX, textHeightInInches, textWidthInInches, numberOfLines);
                 var otherLine = PrintEngine.BuildUDF.BuildUDF.CreateText(textRectSecondRect, region, new UdfFont(), string.Empty, true);
-                // The new line takes line one's rotation. This needs line one to exist, because
-                // textBlock is read here.
-                partInfo.SetupTerminalBlockDefaultPropertiesToTextEntity(otherLine, region, block.LabelIndex, index, TerminalBlockPartInfoExtensions.SECOND_TEXT_ENTITY_POSITION, false, textBlock.Rotation, defaultProperties);
+                // The new line takes line one's rotation, or 0 when line one is not found.
+                partInfo.SetupTerminalBlockDefaultPropertiesToTextEntity(otherLine, region, block.LabelIndex, index, TerminalBlockPartInfoExtensions.SECOND_TEXT_ENTITY_POSITION, false, textBlock?.Rotation ?? 0, defaultProperties);
                 MakeCoreEntities.AddEntityToRegion(otherLine, region, labelPlacement);
                 block.TextEntityTwo = otherLine.ID;
             }

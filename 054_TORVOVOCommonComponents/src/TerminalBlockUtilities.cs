@@ -583,7 +583,7 @@ namespace TORVOVO.Common.Components
             {
                 zone = partInfo.Zones.FirstOrDefault(z => (block.Zones.Contains(z.Id)) && (z.Name.StartsWith("TB_PRINTABLE_ZONE_")));
                 var newTerminalBlockPeace = new TerminalBlockPiece();
-                newTerminalBlockPeace.SetPitch(block.PitchInInch, RulerUnit.MetricMillimeters);
+                newTerminalBlockPeace.SetPitch(block.PitchInInch, RulerUnit.Inches);
                 newTerminalBlockPeace.Zones.AddRange(block.Zones);
                 newTerminalBlockPeace.IsSpacerBlock = block.IsSpacerBlock;
                 newTerminalBlockPeace.LabelIndex = labelIndex;
