@@ -23,8 +23,8 @@ namespace TORVOVO.Common.Components
         public static double GetNewBlockPitchValue(ObservableCollection<TerminalBlockPiece> blockItems, RulerUnit unitOfMeasure)
         {
             var newBlockPitchValue = unitOfMeasure == RulerUnit.MetricMillimeters ?
-                                            blockItems.Last(b => !b.IsSpacerBlock).PitchInInch :
-                                            blockItems.Last(b => !b.IsSpacerBlock).PitchInMillimeter;
+                                            blockItems.Last(b => !b.IsSpacerBlock).PitchInMillimeter :
+                                            blockItems.Last(b => !b.IsSpacerBlock).PitchInInch;
             return newBlockPitchValue;
         }
 

@@ -12,8 +12,8 @@ using Xunit;
 
 namespace CommonComponents.Tests
 {
-    // Jobs 5 and 6: font subsetting and the embedded fonts list; fractions, the M811J language,
-    // part offsets and the data import scheme file.
+    // Jobs 5 and 6: font subsetting and the embedded fonts list; fractions, the pitch of a new
+    // terminal block, the M811J language, part offsets and the data import scheme file.
     public class FontsAndUtilitiesTests
     {
         // From Debian's fonts-dejavu-core.
@@ -99,6 +99,17 @@ namespace CommonComponents.Tests
         public void M811JLanguage(string culture, string expected)
         {
             Assert.Equal(expected, M811JLanguageMapper.GetM811JLanguageCode(new CultureInfo(culture)));
+        }
+
+        [Fact]
+        public void NewTerminalBlockPitchIsGivenInTheAskedUnit()
+        {
+            var block = new TerminalBlockPiece();
+            block.SetPitch(1, PrintEngine.LabelEditor.RulerUnit.Inches);
+            var blocks = new System.Collections.ObjectModel.ObservableCollection<TerminalBlockPiece> { block };
+
+            Assert.Equal(1, TerminalBlockUtilities.GetNewBlockPitchValue(blocks, PrintEngine.LabelEditor.RulerUnit.Inches), 6);
+            Assert.Equal(25.4, TerminalBlockUtilities.GetNewBlockPitchValue(blocks, PrintEngine.LabelEditor.RulerUnit.MetricMillimeters), 6);
         }
 
         [Fact]
