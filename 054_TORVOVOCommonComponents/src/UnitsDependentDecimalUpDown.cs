@@ -261,7 +261,7 @@ namespace TORVOVO.Common.Components
                 }
             }
             // A lone separator would fail the parse below, so it is let through here.
-            if (e.Text == System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator)
+            if (e.Text == System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)
             {
                 e.Handled = false;
                 return;
