@@ -136,6 +136,10 @@ namespace TORVOVO.Common.Components
             {
                     valueRet = Math.Round(valueRet, RoundFractional);
                 }
+                else
+                {
+                    return value;
+                }
 
                 if (double.TryParse(
                         valueRet.ToString(CultureInfo.CurrentUICulture),
