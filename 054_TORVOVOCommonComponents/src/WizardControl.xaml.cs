@@ -333,7 +333,7 @@ namespace TORVOVO.Common.Components
                 return;
             }
 
-            var currentStep = CurrentStep;
+            var currentStep = Steps.FirstOrDefault(other => other.IsSelected && other != step);
             if (currentStep != null)
             {
                 // The previous step is detached while it is deselected, so that change is not
