@@ -17,6 +17,9 @@ namespace TELRALOR.Common.Extensions
         const string NON_ALPHANUMERIC_OR_UNDERSCORE = @"[^0-9A-Za-z_]+";
         const string TOO_MANY_UNDERSCORES = @"_{2,}";
 
+        [DllImport("winspool.drv", SetLastError = true)]
+        private static extern bool ClosePrinter(IntPtr hPrinter);
+
         /// <summary>
         /// Unparsable or null text gives 0.
         /// </summary>
@@ -83,6 +86,8 @@ namespace TELRALOR.Common.Extensions
 
                         Marshal.FreeHGlobal(pDriverInfo);
                     }
+
+                    ClosePrinter(hPrinter);
                 }
             }
             catch {}
