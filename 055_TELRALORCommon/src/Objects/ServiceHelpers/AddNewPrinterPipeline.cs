@@ -64,7 +64,7 @@ public class AddNewPrinterPipeline
     /// <summary>
     /// Returns null when the name is already in flight, which drops the duplicate.
     /// </summary>
-    private DiscoveredPrinter AddToPipeline(DiscoveredPrinter found) => PrintersInPipeline.Add(found.Info.PrinterName) ? found : null;
+    private DiscoveredPrinter AddToPipeline(DiscoveredPrinter found) { lock (PrintersInPipeline) return PrintersInPipeline.Add(found.Info.PrinterName) ? found : null; }
 
     private async Task<DiscoveredPrinter> FindPrinterAsync(DiscoveredPrinter found)
     {
@@ -83,7 +83,7 @@ public class AddNewPrinterPipeline
         {
             this.GetLogger().Error($"Error finding {found.Info.PrinterName}", ex);
             // Released so a later discovery with this name can try again.
-            PrintersInPipeline.Remove(found.Info.PrinterName);
+            lock (PrintersInPipeline) PrintersInPipeline.Remove(found.Info.PrinterName);
             return null;
         }
     }
@@ -112,7 +112,7 @@ public class AddNewPrinterPipeline
         catch (Exception ex)
         {
             this.GetLogger().Error($"Error depulicating {found.Info.PrinterName}", ex);
-            PrintersInPipeline.Remove(found.Info.PrinterName);
+            lock (PrintersInPipeline) PrintersInPipeline.Remove(found.Info.PrinterName);
             return null;
         }
     }
@@ -136,10 +136,10 @@ public class AddNewPrinterPipeline
             this.GetLogger().Error($"Error setting up {found.Info.PrinterName}", ex);
             // Both registrations are undone so the device can be found and set up again.
             UniquePrintersInPipeline.Remove(found.Info.PrinterListID);
-            PrintersInPipeline.Remove(found.Info.PrinterName);
+            lock (PrintersInPipeline) PrintersInPipeline.Remove(found.Info.PrinterName);
             return null;
         }
     }
 
-    private void RemoveFromPipeline(string printerName) => PrintersInPipeline.Remove(printerName);
+    private void RemoveFromPipeline(string printerName) { lock (PrintersInPipeline) PrintersInPipeline.Remove(printerName); }
 }
