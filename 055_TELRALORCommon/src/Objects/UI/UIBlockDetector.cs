@@ -65,7 +65,7 @@ public class UIBlockDetector
             {
                 // The stopwatch only starts on the first UI tick and reads 0 until then. With the
                 // 10 ms heartbeat and the 200 ms default, this fires after about 20 missed ticks.
-                if (sw.ElapsedMilliseconds > maxFreezeTimeInMilliseconds)
+                if (Debugger.IsAttached && sw.ElapsedMilliseconds > maxFreezeTimeInMilliseconds)
                 {
                     // Stops in an attached debugger while the UI thread is still stuck, so its
                     // stack can be inspected.
