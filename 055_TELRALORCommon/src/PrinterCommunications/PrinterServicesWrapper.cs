@@ -181,9 +181,13 @@ namespace TELRALOR.Common.PrinterCommunications
             var directPrinters = ParsePrinters(InstalledPrinters.GetDiscoveredPrinterNames("DIRECT_PRINT"), true);
             var windowsPrinters = ParsePrinters(InstalledPrinters.GetDiscoveredPrinterNames("WINDOWS_DRIVER"), false);
 
-            foreach (var printer in directPrinters.Concat(windowsPrinters))
+            var printers = directPrinters.Concat(windowsPrinters).ToList();
+            lock (_printerListLock)
             {
-                PrinterList.Add(printer);
+                foreach (var printer in printers)
+                {
+                    PrinterList.Add(printer);
+                }
             }
         }
 
@@ -285,7 +289,7 @@ namespace TELRALOR.Common.PrinterCommunications
                         var model = GetPrinterComboBoxModel(printer, true, out var addThisPrinter);
                         if(model != null && addThisPrinter)
                         {
-                            PrinterList.Add(model);
+                            lock (_printerListLock) PrinterList.Add(model);
                         }
                     }
 
@@ -322,12 +326,18 @@ namespace TELRALOR.Common.PrinterCommunications
                     if (model != null)
                     {
                         // Rebuilt as a direct printer, so changed names or locations show up. The
-                        // updated model can be null for a non-J7300 printer; it is added to the
-                        // list regardless.
+                        // updated model can be null for a non-J7300 printer; it is then only
+                        // removed from the list.
                         var updatedModel = GetPrinterComboboxFromPrinterContext(printer, true, out var addThisPrinter);
                         //Remove & update
-                        PrinterList.Remove(model);
-                        PrinterList.Add(updatedModel);
+                        lock (_printerListLock)
+                        {
+                            PrinterList.Remove(model);
+                            if (updatedModel != null)
+                            {
+                                PrinterList.Add(updatedModel);
+                            }
+                        }
                     }
                 }
             }
@@ -339,7 +349,7 @@ namespace TELRALOR.Common.PrinterCommunications
                     var model = PrinterList.FirstOrDefault(x => x.PrinterName == removedPrinter.PrinterName);
                     if (model != null)
                     {
-                        PrinterList.Remove(model);
+                        lock (_printerListLock) PrinterList.Remove(model);
                         // Only USB printers publish the unplug event, and only if they were in the
                         // list.
                         if(removedPrinter is PrinterNameWithUSBContext usbPrinter)
@@ -355,7 +365,7 @@ namespace TELRALOR.Common.PrinterCommunications
                 var model = GetPrinterComboBoxModel(addedPrinter, true, out var addThisPrinter);
                 if (model != null && addThisPrinter)
                 {
-                    PrinterList.Add(model);
+                    lock (_printerListLock) PrinterList.Add(model);
                 }
             }
         }
@@ -372,7 +382,7 @@ namespace TELRALOR.Common.PrinterCommunications
                 {
                     // Refresh mode starts the list from empty; Revisit keeps the existing entries
                     // and adds any new ones.
-                    PrinterList.Clear();
+                    lock (_printerListLock) PrinterList.Clear();
                 }
 
                 InstalledPrinters.AddPrintMethodDiscovery("WINDOWS_DRIVER");
