@@ -407,9 +407,8 @@ namespace PrintEngine.UDF.LegacyData
       {
         schemaName = reader.ReadString();
       }
-      // Before schema 35 a column holds exactly one element. This single instance is reused and
-      // mutated for each column and added to every one of them, so all columns share one entity
-      // object.
+      // Before schema 35 a column holds exactly one element. A new instance is made for each
+      // column, so no two columns share an entity object.
       ColumnEntity legacyInitialScheme = null;
       if (fileContext.UdfSchemaVersion < 35)
       {
@@ -428,7 +427,7 @@ namespace PrintEngine.UDF.LegacyData
         // type. From 35 on it moves into the per-entity records read below.
         if (fileContext.UdfSchemaVersion < 35)
         {
-          legacyInitialScheme.ElementType = (VisualElementType)reader.ReadByte();
+          legacyInitialScheme = new ColumnEntity() { ElementType = (VisualElementType)reader.ReadByte() };
         }
 
         col.ColumnDataType = reader.ReadString();
