@@ -72,8 +72,8 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog.AutomationPeers
         {
             var customItemControl = owner as CustomItemsControl;
             // The items host is cast to GraphicPreviewControl. All extent, viewport and scroll
-            // members read from it.
-            GraphicPreviewControl = customItemControl.ItemsHost as GraphicPreviewControl;
+            // members read from it. A group item's peer has none.
+            GraphicPreviewControl = customItemControl?.ItemsHost as GraphicPreviewControl;
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace TORVOVO.Common.Components.Controls.GraphicDialog.AutomationPeers
         {
             if (patternInterface == PatternInterface.Scroll)
             {
-                var itemsControl = (ItemsControl)Owner;
+                var itemsControl = Owner as ItemsControl;
                 if (itemsControl != null)
                 {
                     var cp = CreatePeerForElement(itemsControl);
