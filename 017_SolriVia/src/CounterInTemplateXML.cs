@@ -189,7 +189,7 @@ namespace SolriVia
             {
                 // This match is a substring test on the full path, while the file actually opened
                 // is the ID plus COUNTER_FILE_NAME. The two can disagree.
-                if (Directory.EnumerateFiles(commonDataFolderPath).Any(f => f.Contains(counterScheme.SchemeId.ToString())))
+                if (Directory.Exists(commonDataFolderPath) && Directory.EnumerateFiles(commonDataFolderPath).Any(f => f.Contains(counterScheme.SchemeId.ToString())))
                 {
                     var counterDataAdapter = counterScheme.DataAdapter as SerializedCounterDataAdapter;
                     var path = Path.Combine(commonDataFolderPath, counterScheme.SchemeId.ToString() + ApplicationConstants.COUNTER_FILE_NAME);

@@ -226,7 +226,7 @@ namespace TORVOVO.Common.Components
             {
                 // Any file whose name contains the scheme id triggers a load, but only the exact
                 // path from BuildCounterPath is read.
-                if (Directory.EnumerateFiles(ProgramDataCommonDataFolderPath)
+                if (Directory.Exists(ProgramDataCommonDataFolderPath) && Directory.EnumerateFiles(ProgramDataCommonDataFolderPath)
                     .Any(f => f.Contains(counterScheme.SchemeId.ToString())))
                 {
                     SerializedCounterDataAdapter dataAdapter = counterScheme.DataAdapter as SerializedCounterDataAdapter;
