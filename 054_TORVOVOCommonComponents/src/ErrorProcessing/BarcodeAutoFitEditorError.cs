@@ -321,18 +321,18 @@ namespace TORVOVO.Common.Components.ErrorProcessing
             }
             else
             {
-                // The height is grown in 0.01 steps up to the original height, and growth stops
-                // one step back as soon as the bounds no longer fit the zone size. For example,
-                // with an original height of 0.5 the final height is at most 0.49.
-                for (double i = 0.01; i < height; i += 0.01)
+                // The height is grown in 0.01 steps from its fitted value up to the original
+                // height, and growth stops one step back as soon as the bounds no longer fit
+                // inside the zone.
+                for (double i = barcode.Height + 0.01; barcode.Height < height; i += 0.01)
                 {
-                    Rect barcodeBounds = renderer.CalculateBounds(barcode);
-                    if (zoneBounds.Size.Width < barcodeBounds.Size.Width || zoneBounds.Size.Height < barcodeBounds.Size.Height)
+                    double previousHeight = barcode.Height;
+                    barcode.Height = Math.Min(i, height);
+                    if (!zoneBounds.ContainsWithRound(renderer.CalculateBounds(barcode), 3))
                     {
-                        barcode.Height -= 0.01;
+                        barcode.Height = previousHeight;
                         break;
                     }
-                    barcode.Height = i;
                 }
 
                 // Undo items are pushed only for properties that actually changed: height, then
