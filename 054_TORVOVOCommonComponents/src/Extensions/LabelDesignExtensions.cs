@@ -403,16 +403,15 @@ namespace TORVOVO.Common.Components.Extensions
                     {
                         // if so, bring it back to alignment
                         currentLabelNbr -= oPL;
-                        endLabelNbr -= oPL;
                     }
 
                     // the range selected for labeling may not be enough to potentially affect all the 
                     // template objects and their copies. Expand the range if necessary
 
                     var labelsCount = endLabelNbr - currentLabelNbr + 1;
-                    // A range shorter than one cycle is widened to a full cycle. Continuing the
-                    // example, 6..7 holds 2 labels, fewer than 3, so the end becomes 8 and every
-                    // template label gets a copy.
+                    // A range shorter than one cycle is widened to a full cycle. For example, with
+                    // 3 template labels, 7..7 is aligned to 6..7, 2 labels, fewer than 3, so the
+                    // end becomes 8 and every template label gets a copy.
                     if (templateLabelsCount > labelsCount)
                     {
                         endLabelNbr = currentLabelNbr + templateLabelsCount - 1;
@@ -1139,7 +1138,7 @@ namespace TORVOVO.Common.Components.Extensions
                 if (failedDatasourceList.Any(x => x != null && x.Contains(REPLACE_EXCEPTION)))
                 {
                     ServiceLocatorExtension.GetUserInteractionService(BWServiceLocator.Current).
-                        ShowWarning(failedSources.Find(x => x.Contains(REPLACE_EXCEPTION)).Replace(REPLACE_EXCEPTION, ""));
+                        ShowWarning(failedSources.Find(x => x != null && x.Contains(REPLACE_EXCEPTION)).Replace(REPLACE_EXCEPTION, ""));
                 }
                 else
                 {
@@ -1190,7 +1189,7 @@ namespace TORVOVO.Common.Components.Extensions
                         hidePrinterListOverlaySplash();
                     }
                     ServiceLocatorExtension.GetUserInteractionService(BWServiceLocator.Current).
-                        ShowWarning(failedSources.Find(x => x.Contains(REPLACE_EXCEPTION)).Replace(REPLACE_EXCEPTION, ""));
+                        ShowWarning(failedSources.Find(x => x != null && x.Contains(REPLACE_EXCEPTION)).Replace(REPLACE_EXCEPTION, ""));
                 }
                 else
                 {
