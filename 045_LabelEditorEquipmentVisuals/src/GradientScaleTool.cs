@@ -189,7 +189,7 @@ namespace LabelEditor.EquipmentVisuals
                 if (ShapePreview.LabelEntity == null)
                 {
                     // This just creates the label and sets it on the shape
-                    ShapePreview.LabelEntity = CreateLabelEntity(CurrentLabel, new Rect(rect.TopLeft, new Size(rect.Width.DotsToInches(), rect.Height.DotsToInches())));
+                    ShapePreview.LabelEntity = CreateLabelEntity(CurrentLabel, new Rect(rect.TopLeft, rect.Size.DotsToInches()));
                     AdjustShapeForLabelViewRotation(ShapePreview);
                 }
                 else

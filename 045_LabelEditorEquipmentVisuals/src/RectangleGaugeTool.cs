@@ -180,7 +180,7 @@ namespace LabelEditor.EquipmentVisuals
                 // at mouse down.
                 if (ShapePreview.LabelEntity == null)
                 {
-                    ShapePreview.LabelEntity = CreateLabelEntity(CurrentLabel, new Rect(updatedBound.TopLeft, new Size(updatedBound.Width.DotsToInches(), updatedBound.Height.DotsToInches())));
+                    ShapePreview.LabelEntity = CreateLabelEntity(CurrentLabel, new Rect(updatedBound.TopLeft, updatedBound.Size.DotsToInches()));
                     AdjustShapeForLabelViewRotation(ShapePreview);
                 }
                 else

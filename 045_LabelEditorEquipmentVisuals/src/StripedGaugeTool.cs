@@ -183,7 +183,7 @@ namespace LabelEditor.EquipmentVisuals
                 // update it.
                 if (ShapePreview.LabelEntity == null)
                 {
-                    ShapePreview.LabelEntity = CreateLabelEntity(ToolBase.CurrentLabel, new Rect(newRect.TopLeft, new Size(newRect.Width.DotsToInches(), newRect.Height.DotsToInches())));
+                    ShapePreview.LabelEntity = CreateLabelEntity(ToolBase.CurrentLabel, new Rect(newRect.TopLeft, newRect.Size.DotsToInches()));
                     AdjustShapeForLabelViewRotation(ShapePreview);
                 }
                 else

@@ -35,15 +35,9 @@ namespace TORVOVO.Common.Components
 
             if (info == null)
             {
-                var icon = new byte[0];
-                BWServiceLocator.Current.GetInstance<IHost>()
-                                .GetIApplicationManagementService()
-                                .GetApplicationsIcons()
-                                .TryGetValue(editorId, out icon);
-
                 info = new EditorIndicatorInfo
                 {
-                    Icon = icon,
+                    Icon = GetHostIcon(editorId),
                     ButtonBackground = Color.FromArgb(255, 0, 39, 118),
                     ButtonOverBackground = Color.FromArgb(255, 239, 189, 37),
                     ButtonPressedBackground = Color.FromArgb(255, 219, 169, 26)
@@ -66,13 +60,7 @@ namespace TORVOVO.Common.Components
                         
             if (info == null)
             {
-                var icon = new byte[0];
-                BWServiceLocator.Current.GetInstance<IHost>()
-                                .GetIApplicationManagementService()
-                                .GetApplicationsIcons()
-                                .TryGetValue(editorId, out icon);
-
-                return icon;
+                return GetHostIcon(editorId);
             }
 
             // The canvas is 4 px larger in each dimension, so a 24×24 icon becomes 28×28 with a 2
@@ -100,6 +88,19 @@ namespace TORVOVO.Common.Components
                     return stream.ToArray();
                 }
             }
+        }
+
+        /// <summary>
+        /// The icon the host registered for the editor id; null when it registered none.
+        /// </summary>
+        private static byte[] GetHostIcon(string editorId)
+        {
+            byte[] icon;
+            BWServiceLocator.Current.GetInstance<IHost>()
+                            .GetIApplicationManagementService()
+                            .GetApplicationsIcons()
+                            .TryGetValue(editorId, out icon);
+            return icon;
         }
 
         /// <summary>

@@ -425,13 +425,15 @@ public class AEPPSupportHelper
         }
 
         // An unknown printer reports no print engine, so the file is not sent and no
-        // unsupported-objects dialog is shown; the job takes the normal print path.
-        if (!selectedPrinter.IsPrintToFilePrinter() && printerServices.GetPrinterByName(selectedPrinter.PrinterName) == null)
+        // unsupported-objects dialog is shown; the job takes the normal print path. The printer
+        // found here is the one asked for its print engine below.
+        var printer = selectedPrinter.IsPrintToFilePrinter() ? null : printerServices.GetPrinterByName(selectedPrinter.PrinterName);
+        if (!selectedPrinter.IsPrintToFilePrinter() && printer == null)
         {
             return false;
         }
 
-        if (AreAllEntitiesAndFontsSupportedByPrintEngine(selectedPrinter, labelDesignFile, printerServices))
+        if (AreAllEntitiesAndFontsSupportedByPrintEngine(selectedPrinter, labelDesignFile, printer))
         {
             // File targets cannot report their firmware, so a one-time reminder is shown; the
             // opt-out is saved immediately.
@@ -610,7 +612,7 @@ public class AEPPSupportHelper
     }
 
     private static bool AreAllEntitiesAndFontsSupportedByPrintEngine(PrinterComboBoxModel selectedPrinter, LabelDesignFile labelDesignFile,
-        PrinterServicesWrapper printerServices)
+        IPrinter printer)
     {
         if (selectedPrinter == null || selectedPrinter.PrinterName == null)
         {
@@ -632,8 +634,7 @@ public class AEPPSupportHelper
         }
         else
         {
-            var printer = printerServices.GetPrinterByName(selectedPrinter.PrinterName);
-            // An unknown printer is treated as not supporting the design.
+            // The caller has already turned away a printer that is not found.
             if (printer != null)
             {
                 if (printer.BidirectionalInfo is IAeppPrintEngineInfo printerInfo)
@@ -645,10 +646,6 @@ public class AEPPSupportHelper
                 {
                     throw new Exception("ErrorGettingBidiInformation");
                 }
-            }
-            else
-            {
-                return false;
             }
         }
 

@@ -410,11 +410,6 @@ namespace PrintEngine.UDF.LegacyData
       // Before schema 35 a column holds exactly one element. A new instance is made for each
       // column, so no two columns share an entity object.
       ColumnEntity legacyInitialScheme = null;
-      if (fileContext.UdfSchemaVersion < 35)
-      {
-        // When schema is 34 or less, the element could be a barcode or a text box. Default to barcode.
-        legacyInitialScheme = new ColumnEntity() { ElementType = VisualElementType.Barcode };
-      }
 
       //read table name schema if we load pre 16.
       SelectedTable = new Table(reader.ReadString(), schemaName);
