@@ -49,7 +49,9 @@ namespace TELRALOR.Common.PrinterCommunications
                         {
                             // Waits 1 s after the first failure and 2 s after the second; the
                             // third failure throws, giving three attempts in about 3 s of waiting.
-                            // All retries reuse the same TcpClient.
+                            // Each retry uses a fresh TcpClient.
+                            Client?.Close();
+                            Client = new TcpClient();
                             TimeSpan delay = TimeSpan.FromSeconds(Math.Pow(2, tries));
                             await Task.Delay(delay);
                             ++tries;
