@@ -32,6 +32,7 @@ namespace TELRALOR.Common.PrinterCommunications
         /// replacing Client and Stream under each other.
         /// </summary>
         private bool _isConnecting = false;
+        private readonly object _connectLock = new object();
 
         public UsbPiclClient()
         {
@@ -42,8 +43,18 @@ namespace TELRALOR.Common.PrinterCommunications
         {
             await Task.Run(async () =>
             {
-                while (_isConnecting) await Task.Delay(100).ConfigureAwait(false);
-                _isConnecting = true;
+                while (true)
+                {
+                    lock (_connectLock)
+                    {
+                        if (!_isConnecting)
+                        {
+                            _isConnecting = true;
+                            break;
+                        }
+                    }
+                    await Task.Delay(100).ConfigureAwait(false);
+                }
                 try
                 {
                     // Returning here still runs the finally, which clears _isConnecting.
