@@ -73,6 +73,30 @@ namespace Telralor.Tests
         }
 
         [Fact]
+        public async Task Low_black_ink_stays_a_warning_when_colour_ink_is_out()
+        {
+            using (new TestDatabase())
+            {
+                var aggregator = new EventAggregator();
+                var engine = new PrintEngineService(new SettingsRepo(aggregator), aggregator, new ListedPrinters(), null);
+                var repo = new NotificationRepo();
+                var firstPass = new TaskCompletionSource<bool>();
+                aggregator.GetEvent<NotificationAvailableEvent>().Subscribe(() => firstPass.TrySetResult(true));
+                var notifications = new NotificationService(repo, engine, aggregator, null);
+                await Task.WhenAny(firstPass.Task, Task.Delay(TimeSpan.FromSeconds(30)));
+                engine.Printers.Add(Printers.Record("Printer A", Levels("Printer A", "60", "60", "80").DeviceRecords.ToArray()));
+                engine.UpdateSelectedPrinter("Printer A");
+
+                // Both inks cross a band in one update: CMY is out, black is low.
+                aggregator.GetEvent<BidiUpdatedEvent>().Publish(Levels("Printer A", "10", "0", "80"));
+                await Printers.WaitUntil(() => repo.EnumerateNotificationsAsync("SN-1").Result.Any(n => n.NotificationPropertyKey == "MONO"));
+                var stored = (await repo.EnumerateNotificationsAsync("SN-1")).ToDictionary(n => n.NotificationPropertyKey, n => n.Severity);
+                Assert.Equal(NotificationSeverity.Critical, stored["CMY"]);
+                Assert.Equal(NotificationSeverity.Warning, stored["MONO"]);
+            }
+        }
+
+        [Fact]
         public async Task The_cost_of_a_finished_job_comes_from_ink_and_label_prices()
         {
             using (new TestDatabase())

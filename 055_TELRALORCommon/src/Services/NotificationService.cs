@@ -307,6 +307,7 @@ namespace TELRALOR.Common.Services
                     percentageNotification.NotificationPropertyKey = "MONO";
                     percentageNotification.NotificationDetails = TranslationService.Instance["PrinterErrorStatusShortTitle_InkCartridgeLow"];
                     _gasGaugeNotifications["MONO"] = NotificationSeverity.Warning;
+                    percentageNotification.Severity = NotificationSeverity.Warning;
 
                     if (kRemaining <= 0)
                     {
@@ -338,6 +339,7 @@ namespace TELRALOR.Common.Services
                     percentageNotification.NotificationPropertyKey = "Substrate";
                     percentageNotification.NotificationDetails = TranslationService.Instance["LabelsLowWarning"];
                     _gasGaugeNotifications["Substrate"] = NotificationSeverity.Warning;
+                    percentageNotification.Severity = NotificationSeverity.Warning;
 
                     if (labelRemaining <= 0)
                     {
