@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using ME.MonitoringEngineShared;
 using PrintEngine.PrinterServices.PICL.PiclPrinter;
@@ -93,6 +94,23 @@ namespace Telralor.Tests
                 var stored = (await repo.EnumerateNotificationsAsync("SN-1")).ToDictionary(n => n.NotificationPropertyKey, n => n.Severity);
                 Assert.Equal(NotificationSeverity.Critical, stored["CMY"]);
                 Assert.Equal(NotificationSeverity.Warning, stored["MONO"]);
+            }
+        }
+
+        [Fact]
+        public async Task A_test_label_print_ends_and_reports_maintenance_complete()
+        {
+            using (new TestDatabase())
+            using (var cancel = new CancellationTokenSource())
+            {
+                var aggregator = new EventAggregator();
+                bool complete = false;
+                aggregator.GetEvent<MaintenanceCompleteEvent>().Subscribe(() => complete = true);
+                var engine = new PrintEngineService(new SettingsRepo(aggregator), aggregator, new ListedPrinters(), null);
+
+                await Task.WhenAny(engine.PrintTestLabelAsync(cancel.Token), Task.Delay(TimeSpan.FromSeconds(30)));
+                cancel.Cancel();
+                Assert.True(complete);
             }
         }
 

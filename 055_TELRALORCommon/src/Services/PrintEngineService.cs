@@ -419,6 +419,7 @@ namespace TELRALOR.Common.Services
                 // OperationCanceledException and the completion event is not published.
                 token.ThrowIfCancellationRequested();
                 await Task.Delay(100);
+                currentProgress++;
             }
 
             EventAggregator.GetEvent<MaintenanceCompleteEvent>().Publish();
