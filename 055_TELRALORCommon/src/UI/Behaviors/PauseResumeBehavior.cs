@@ -13,7 +13,8 @@ public class PauseResumeBehavior : Behavior<Button>
     {
         base.OnAttached();
 
-        // The view model comes from the enclosing UserControl found at attach time, not from the
+        // The view model comes from the enclosing UserControl found at attach time (or at click time
+        // if the button was not yet in the visual tree), not from the
         // button's own DataContext. Clicks do nothing when none was found.
         _parentUserControl = AssociatedObject.FindVisualAncestor<UserControl>();
 
@@ -29,6 +30,7 @@ public class PauseResumeBehavior : Behavior<Button>
 
     private async void OnClick(object sender, System.Windows.RoutedEventArgs e)
     {
+        _parentUserControl ??= AssociatedObject.FindVisualAncestor<UserControl>();
         if(_parentUserControl?.DataContext is IPrintControl viewModel)
         {
             await viewModel.PauseResumeJobAsync();

@@ -63,6 +63,7 @@ public class YesNoDialogBehavior : Behavior<Button>
 
     private async void OnClick(object sender, System.Windows.RoutedEventArgs e)
     {
+        ParentUserControl ??= AssociatedObject.FindAncestor<UserControl>() ?? AssociatedObject.FindVisualAncestor<UserControl>();
         // IsDisabled skips the whole click, dialog included.
         if(!IsDisabled && ParentUserControl?.DataContext is IYesNoDataContext viewModel)
         {
