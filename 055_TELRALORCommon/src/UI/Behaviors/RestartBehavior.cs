@@ -22,9 +22,9 @@ public class RestartBehavior : Behavior<Button>
 
     private void OnClick(object sender, RoutedEventArgs e)
     {
-        // The new instance is started from the application's resource assembly before this one
+        // The new instance is started from the current process's executable before this one
         // shuts down.
-        System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+        System.Diagnostics.Process.Start(System.Diagnostics.Process.GetCurrentProcess().MainModule!.FileName);
         Application.Current.Shutdown();
     }
 }
