@@ -111,8 +111,7 @@ namespace TELRALOR.Common.UI.ViewModels.MainTabs
 
         public void Cancel()
         {
-            // Does nothing when no test print has run. After a print it calls a source that is
-            // already disposed.
+            // Does nothing when no test print is running.
             TokenSource?.Cancel();
         }
 
@@ -165,6 +164,7 @@ namespace TELRALOR.Common.UI.ViewModels.MainTabs
                 // Disposes whatever token source the last test print left behind, even though
                 // cleaning never uses it.
                 TokenSource?.Dispose();
+                TokenSource = null;
             }
         }
 
@@ -185,6 +185,7 @@ namespace TELRALOR.Common.UI.ViewModels.MainTabs
             finally
             {
                 TokenSource?.Dispose();
+                TokenSource = null;
             }
         }
     }
