@@ -235,9 +235,9 @@ namespace TELRALOR.Common.UI.ViewModels.MainTabs
 
             if (PrintEngineService.SelectedPrinterInfo != null && Jobs.Count == 0)
             {
-                // Blocks the constructor until the history and parts load finish. It only runs
+                // Starts the history and parts load without blocking the constructor. It only runs
                 // when a printer is already selected at construction.
-                UpdateCalculationsAsync(true).Wait();
+                _ = UpdateCalculationsAsync(true);
             }
         }
 
@@ -354,7 +354,7 @@ namespace TELRALOR.Common.UI.ViewModels.MainTabs
                     AnalyticsService?.TrackEvent("Calculator_Values_entered", report);
                 }
 
-                if (_shouldUpdateDatabase)
+                if (_shouldUpdateDatabase && PrintEngineService.SelectedPrinterInfo != null && PartsPrices != null)
                 {
                     // Not awaited, so a failure in the save does not reach this method. It saves
                     // the whole PartsPrices object, which the price setters have already updated.
