@@ -1047,7 +1047,7 @@ namespace TORVOVO.NetworkPrinters.App
                     // we already know a port exists. SNMP protocol
                     // exception will always be thrown when accessing
                     // these IP's even if printer does not exist.
-                    var exceptionMessage = BuildTestConnectionExceptionErrorMessage(exception);
+                    var exceptionMessage = mainMessage = BuildTestConnectionExceptionErrorMessage(exception);
                     if (showErrorDialog)
                         UserInteraction.ShowErrorWithMoreDetails(moreDetails, exceptionMessage);
                 }
