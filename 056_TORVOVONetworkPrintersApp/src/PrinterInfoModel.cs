@@ -487,7 +487,7 @@ namespace TORVOVO.NetworkPrinters.App
                     IsUpdateFwButtonVisible = false;
                     StatusCheckButtonVisible = true;
                     IsUpdateFwAvailableImageVisible = false;
-                    IsUpdateFwRebootImageVisible = true;
+                    IsUpdateFwRebootImageVisible = false;
                     IsFirmwareUpToDateImageVisible = false;
                     break;
                 case UiToolState.Initial_UpdateAvailable:
