@@ -113,7 +113,8 @@ namespace TORVOVO.Compatibility
                 linesToAdd.RemoveStringProperty("TEMPLATE_PROMPT");
 
 
-                linesToAdd.DataSchemeId = Guid.Empty;
+                if (!zoneContainerEntity.IsWiremarked)
+                    linesToAdd.DataSchemeId = Guid.Empty;
                 linesToAdd.Value.Text = string.Empty;
                 linesToAdd.PreserveOnEmptyText = true;
 
