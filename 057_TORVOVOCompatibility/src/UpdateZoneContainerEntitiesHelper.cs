@@ -1424,9 +1424,9 @@ namespace TORVOVO.Compatibility
         {
             List<RichTextEntity> additionalObjectsCopiedRichText = new List<RichTextEntity>();
 
-            // This dereferences part without a null check, although the callers' parameter
+            // A null part yields no zones, since the callers' parameter
             // defaults to null.
-            var zoneInfo = part.Zones.Where(x => x.ZoneType == ZoneType.Normal);
+            var zoneInfo = part?.Zones.Where(x => x.ZoneType == ZoneType.Normal) ?? Enumerable.Empty<LabelZoneInfo>();
 
             // When the part has exactly one normal zone, every container's ZoneId is rewritten to
             // that zone.
