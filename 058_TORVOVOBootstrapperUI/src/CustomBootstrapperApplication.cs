@@ -59,7 +59,7 @@ namespace TORVOVO.Bootstrapper.UI
                     Engine.Quit(0);
                 }
 
-                if (Command.Action == BAEngine.LaunchAction.Install)
+                else if (Command.Action == BAEngine.LaunchAction.Install)
                 {
                     _model.Install();
                     Engine.Quit(0);
