@@ -61,6 +61,7 @@ namespace PrintEngine.LabelPartsDB
         /// <param name="color">The color to copy.</param>
         protected AbstractColor(AbstractColor color) : this(color.Id)
         {
+            _xmlElementName = color._xmlElementName;
             // Copies only R, G and B, so the copy is always fully opaque whatever alpha the source
             // had.
             Color = Color.FromArgb(color.Color.R, color.Color.G, color.Color.B);
