@@ -181,12 +181,13 @@ namespace PrintEngine.LabelPartsDB
 			// Looks for PRINTER_PART_PAIR children, while the adjustment items decide their own
 			// element names when saving.
 			var partNodes = xmlDoc.SelectNodes("./PartsDatabase/PrinterPartAdjustments/PRINTER_PART_PAIR");
+			StandardPartsAdjustments.Clear();
 			if (partNodes != null)
 				foreach (XmlNode item in partNodes)
 				{
 					var pair = new PrinterPartAdjustment();
 					pair.LoadFromXml(item);
-					// Adds to the existing list without clearing it, so loading twice duplicates
+					// Adds to the list, which was cleared above, so loading twice does not duplicate
 					// entries.
 					StandardPartsAdjustments.Add(pair);
 				}
@@ -200,6 +201,7 @@ namespace PrintEngine.LabelPartsDB
 			try
 			{
 				var fileInfo = new System.IO.FileInfo(FilePath);
+				fileInfo.Refresh();
 				_customDatabaseFileInfo = fileInfo;
 			}
 			catch

@@ -142,6 +142,9 @@ namespace LabelPartsDB.Tests
                 Assert.Equal(LabelOutputOrientation.Landscape, loaded.OutputOrientation);
                 Assert.Equal(ZoneShape.Ellipse, loaded.Zones.Single().Shape);
                 Assert.Equal(7, reloaded.StandardPartsAdjustments.Single().HorizontalAdjustment);
+
+                File.AppendAllText(path, " ");
+                Assert.True(reloaded.CustomPartsFileWasChanged);
             }
         }
 
