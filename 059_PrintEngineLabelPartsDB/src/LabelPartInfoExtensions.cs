@@ -113,7 +113,10 @@ namespace PrintEngine.LabelPartsDB
 
             if (partInfo.OutputOrientation == LabelOutputOrientation.Landscape)
             {
-                rectBound = new Rect(rectBound.Left, rectBound.Top, rectBound.Height,rectBound.Width);
+                // As in GetPrintableZoneBoundsInInchesForLabelContent, die-cut labels are also
+                // mirrored across the label height.
+                var x = partInfo.IsContinuous ? rectBound.Top : milsToInches.Invoke(partInfo.Height) - rectBound.Bottom;
+                rectBound = new Rect(x, rectBound.Left, rectBound.Height,rectBound.Width);
             }
             return rectBound;
         }
