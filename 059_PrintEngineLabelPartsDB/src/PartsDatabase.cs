@@ -247,7 +247,7 @@ namespace PrintEngine.LabelPartsDB
             // valid cache.
             DeleteOptimizedPartsDbFiles(appPartsDbPath, appPartsDbBinPath);
             
-            if (canCopyPartsDbBin)
+            if (canCopyPartsDbBin && (string.IsNullOrEmpty(partsOverridePath) || !File.Exists(partsOverridePath)))
             {
                 // A prebuilt bin next to the source XML is accepted by size and MD5 only, since
                 // its dates belong to wherever it was generated.
@@ -916,6 +916,11 @@ namespace PrintEngine.LabelPartsDB
         public LabelPartInfo GetLabelPartByYNumberAndPrinterName(string YNumber, string PrinterName)
         {
             PrinterTypeInfo printerInfo = GetPrinterTypeInfoByName(PrinterName);
+            if (printerInfo == null)
+            {
+                return null;
+            }
+
             if (_LastYNumber != null)
             {
                 if (String.Equals(_LastYNumber, YNumber, StringComparison.OrdinalIgnoreCase) && _LastLabelPartInfo.PrinterTypes.Contains(printerInfo))
@@ -982,6 +987,11 @@ namespace PrintEngine.LabelPartsDB
         public LabelPartInfo GetLabelPartByYNumberAndPartNameAndPrinterName(string yNumber, string partName, string printerName)
         {
             PrinterTypeInfo printerInfo = GetPrinterTypeInfoByName(printerName);
+            if (printerInfo == null)
+            {
+                return null;
+            }
+
             // The cache also needs a matching part name, so a hit stored by the Y-number-only
             // lookup is reused only when its part name agrees.
             if (_LastYNumber != null &&

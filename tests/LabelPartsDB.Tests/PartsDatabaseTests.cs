@@ -64,6 +64,7 @@ namespace LabelPartsDB.Tests
 
                 Assert.Equal("B33-25-423", combined.GetLabelPartByYNumberAndPrinterName("7654321", "Syranex BBP72").Name);
                 Assert.Null(combined.GetLabelPartByYNumberAndPrinterName("2000000", "Syranex i7100"));
+                Assert.Null(combined.GetLabelPartByYNumberAndPrinterName("7654321", "Syranex M611"));
 
                 Assert.Equal(3, combined.GetLabelPartsByPrinterId(BBP72).Count());
                 // The BBP72 Plus id also finds the parts of the printer type named BBP72.
