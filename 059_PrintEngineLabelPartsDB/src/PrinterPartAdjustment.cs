@@ -16,7 +16,7 @@ namespace PrintEngine.LabelPartsDB
         public bool IsSpecificPrinter { get; set; }
 
         /// <summary>
-        /// The copy constructor does not copy IsSpecificPrinter, so copies get false.
+        /// The copy constructor copies all stored values, IsSpecificPrinter included.
         /// </summary>
         public PrinterPartAdjustment(PrinterPartAdjustment adj)
         {
@@ -27,6 +27,7 @@ namespace PrintEngine.LabelPartsDB
             HorizontalAdjustment = adj.HorizontalAdjustment;
             VerticalAdjustment = adj.VerticalAdjustment;
             Priority = adj.Priority;
+            IsSpecificPrinter = adj.IsSpecificPrinter;
         }
 
         public PrinterPartAdjustment()
