@@ -242,7 +242,7 @@ namespace TORVOVO.DataPipeline.App
 
             try
             {
-                string filePath = DataPipelinePathHelper.GetConfigFilePath(entry.DisplayName, entry.ShortId);
+                string filePath = FindConfigFilePath(entry.DisplayName, entry.ShortId);
 
                 if (!File.Exists(filePath))
                 {
@@ -571,10 +571,9 @@ namespace TORVOVO.DataPipeline.App
 
             try
             {
-                // The path is rebuilt from DisplayName and ShortId. DisplayName may come from the
-                // file contents rather than the file name, so this path can differ from the file
-                // that was listed.
-                string filePath = DataPipelinePathHelper.GetConfigFilePath(entry.DisplayName, entry.ShortId);
+                // The path is found by matching ShortId against the listed file names, because
+                // DisplayName may come from the file contents rather than the file name.
+                string filePath = FindConfigFilePath(entry.DisplayName, entry.ShortId);
 
                 if (!File.Exists(filePath))
                 {
@@ -603,6 +602,25 @@ namespace TORVOVO.DataPipeline.App
             }
 
             RefreshConfigurationsList();
+        }
+
+        internal static string FindConfigFilePath(string displayName, string shortId)
+        {
+            var configDirectory = DataPipelinePathHelper.GetConfigDirectory();
+            if (Directory.Exists(configDirectory))
+            {
+                foreach (var fileInfo in new DirectoryInfo(configDirectory).GetFiles("*.xml"))
+                {
+                    if (DataPipelinePathHelper.TryParseConfigFileName(
+                            Path.GetFileNameWithoutExtension(fileInfo.Name), out _, out var fileShortId)
+                        && string.Equals(fileShortId, shortId, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return fileInfo.FullName;
+                    }
+                }
+            }
+
+            return DataPipelinePathHelper.GetConfigFilePath(displayName, shortId);
         }
     }
 }
