@@ -776,6 +776,7 @@ namespace TORVOVO.DataPipeline.App.ChannelSetup
             _config.ChannelConfig.WatchFileFilter = string.Empty;
             _config.ChannelConfig.IsEnabled = false;
             _config.ChannelConfig.IsPartiallyConfigured = false;
+            (_config.ChannelConfig as SimpleChannels.ChannelConfigBase).ChannelGuid = Guid.Empty;
 
             _parent.PrinterName = string.Empty;
             _parent.TemplateFileName = string.Empty;
