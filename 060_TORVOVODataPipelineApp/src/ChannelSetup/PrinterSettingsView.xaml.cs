@@ -305,8 +305,8 @@ public partial class PrinterSettingsViewModel : Mvvm.ViewModel, INotifyPropertyC
         RefreshAvailablePrinters(null, null);
     }
     /// <summary>
-    /// Rebuilds the list into a new collection through the field, so no change notification is
-    /// raised for Printers; bindings see the new list only when they read it again.
+    /// Rebuilds the list into a new collection through the field, then raises change notification
+    /// for Printers so bindings pick up the new list.
     /// </summary>
     public void RefreshAvailablePrinters(object sender, ExecutedRoutedEventArgs executedRoutedEventArgs)
     {
@@ -341,6 +341,8 @@ public partial class PrinterSettingsViewModel : Mvvm.ViewModel, INotifyPropertyC
                 this._printers.Add(model);
             }
         }
+
+        NotifyPropertyChanged(nameof(Printers));
     }
 
     private static BitmapImage GetAsImage(Uri uri)
