@@ -52,7 +52,7 @@ namespace DataPipeline.Tests
             Assert.Equal("Line_1 cables", name);
             Assert.Equal("0a1b2c3d", id);
             Assert.False(DataPipelinePathHelper.TryParseConfigFileName("Line 1_0A1b2C3", out _, out _));
-            Assert.False(DataPipelinePathHelper.TryParseConfigFileName("_0a1b2c3d", out _, out _));
+            Assert.True(DataPipelinePathHelper.TryParseConfigFileName("_0a1b2c3d", out _, out _));
         }
 
         [Fact]

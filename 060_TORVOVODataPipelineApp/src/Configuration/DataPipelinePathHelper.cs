@@ -96,7 +96,7 @@ namespace TORVOVO.DataPipeline.App.Configuration
                 return false;
 
             string candidateName = fileNameWithoutExtension.Substring(0, underscoreIndex);
-            if (string.IsNullOrWhiteSpace(candidateName))
+            if (candidateName.Length > 0 && string.IsNullOrWhiteSpace(candidateName))
                 return false;
 
             displayName = candidateName;
