@@ -40,7 +40,7 @@ namespace TORVOVO.DataPipeline.App.Converters
                         var indexColumrName = columnsListCollection.IndexOf(tempColumn);
 
                         // A null flag is returned as null.
-                        return dataSourceCollection.ElementAt(indexColumrName).Value;
+                        return dataSourceCollection.ElementAt(indexColumrName);
                     }
                 }
             }
