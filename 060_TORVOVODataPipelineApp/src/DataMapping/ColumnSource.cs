@@ -58,7 +58,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             {
                 // Example: Name null and Index 4 give 0*397 ^ 4 = 4. Unchecked lets the multiply
                 // wrap instead of throwing.
-                return ((Name != null ? Name.GetHashCode() : 0)*397) ^ Index;
+                return ((Name != null ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(Name) : 0)*397) ^ Index;
             }
         }
 
