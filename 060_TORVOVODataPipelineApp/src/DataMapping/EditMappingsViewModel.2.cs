@@ -130,9 +130,9 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                 }
 
                 _selectedRowCopiesColumn = value;
-                // The copies column name is taken from the new selection only when the scheme
-                // already names a copies column. Otherwise it is cleared.
-                Scheme.LabelCopiesColumnName = !IsRowCopiesAlways ? SelectedRowCopiesColumn.Name : string.Empty;
+                // The copies column name is taken from the new selection. A null selection
+                // clears it.
+                Scheme.LabelCopiesColumnName = SelectedRowCopiesColumn != null ? SelectedRowCopiesColumn.Name : string.Empty;
                 IsCopiesColumnValid = ValidateCopiesColumn();
                 OnPropertyChanged(() => SelectedRowCopiesColumn);
             }
@@ -485,10 +485,9 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         {
             ObservableCollection<TemplateOverrideViewModel> templateOverrideModels = sender as ObservableCollection<TemplateOverrideViewModel>;
 
-            // The default template is recomputed only in multi-template override mode and only
-            // while the list is non-empty. Clearing the list does not reach
-            // UpdateDefaultTemplateFile from here.
-            if (templateOverrideModels != null && UseMultipleTemplates && UseSelectedTemplatesOverrideList && templateOverrideModels.Any())
+            // The default template is recomputed only in multi-template override mode. An empty
+            // list is handled by UpdateDefaultTemplateFile.
+            if (templateOverrideModels != null && UseMultipleTemplates && UseSelectedTemplatesOverrideList)
             {
                 UpdateDefaultTemplateFile();
             }
@@ -582,7 +581,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             {
                 // In multi-template override mode, the count used for Save is the largest
                 // per-template mapping count. Templates with 3 and 5 mappings give 5.
-                FieldMapDtoCount = templateOverrideFieldMaps.TemplateOverrideMappings.Values.Max(templateValue => templateValue.Count);
+                FieldMapDtoCount = templateOverrideFieldMaps.TemplateOverrideMappings.Values.Select(templateValue => templateValue.Count).DefaultIfEmpty(0).Max();
             }
 
             SaveCommand.RaiseCanExecuteChanged();
