@@ -145,8 +145,11 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                 };
                 var missingPrinterSettingsWarningDialog = ModalDialogHelper.CreateDialog(missingPrinterNameWarningDialog);
                 missingPrinterSettingsWarningDialog.Title = Properties.Resources.DataPipeline_Title;
-                missingPrinterSettingsWarningDialog.ShowDialog();
-                return;
+                var continueAfterMissingWarning = missingPrinterSettingsWarningDialog.ShowDialog();
+                if (continueAfterMissingWarning == false)
+                {
+                    return;
+                }
             }
             else
 
