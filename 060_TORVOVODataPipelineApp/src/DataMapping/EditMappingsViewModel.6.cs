@@ -211,7 +211,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             //This condition is added specifically for the Edit Mappings.
             //It is to synchronize the labelFiles between the main design file and the Selected
             //TemplateOverrideModel so that the layouts will always be the same.
-            if (UseSelectedTemplatesOverrideList || SelectedTemplateOverrideModel != null)
+            if (UseSelectedTemplatesOverrideList && SelectedTemplateOverrideModel != null)
             {
                 // The selected override receives the same design instance as the main file, so
                 // both layouts stay identical.
