@@ -55,7 +55,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                             fieldsWithHintsFromUDF.Add(item);
                         }
                     }
-                    else if (TemplatePreviewEditor.EditorSurface.LabelDesign.IsLineMode())
+                    else
                     {
                         var zce = item as ZoneContainerEntity;
                         if (zce != null)
@@ -89,15 +89,17 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                                 mp.DataColumn = dataColumn;
                             }
                         }
-                        else if (textEntity.HintText != null)
+                        else if (textEntity.HintText != null && !textEntity.HintText.IsEmpty)
                         {
-                            // Here a hint that matches no column still runs the loop below and
-                            // sets the mappings to null, which clears any earlier mapping for the
-                            // field. MapAllFields keeps the earlier mapping in that case.
+                            // A hint that matches no column leaves any earlier mapping for the
+                            // field in place, as MapAllFields does.
                             dataColumn = DataColumns.FirstOrDefault(c => string.Equals(c.ColumnHeader.Trim(), textEntity.HintText.Text.Trim(), StringComparison.OrdinalIgnoreCase));
-                            foreach (var mp in currentTemplateOverrideModel.Mappings.Where(m => m.TemplateFieldName == textEntity.Name))
+                            if (dataColumn != null)
                             {
-                                mp.DataColumn = dataColumn;
+                                foreach (var mp in currentTemplateOverrideModel.Mappings.Where(m => m.TemplateFieldName == textEntity.Name))
+                                {
+                                    mp.DataColumn = dataColumn;
+                                }
                             }
                         }
 
@@ -124,12 +126,15 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                                 // matches.
                                 dataColumn = DataColumns.FirstOrDefault(c =>
                                     string.Equals(c.ColumnHeader.Trim(), templatePrompt, StringComparison.OrdinalIgnoreCase));
-                                // When the prompt matches no column, dataColumn is null, so the
-                                // loop clears the field's existing mappings.
-                                foreach (var mpt in currentTemplateOverrideModel.Mappings.Where(m =>
-                                             m.TemplateFieldName == barcodeEntity.Name))
+                                // When the prompt matches no column, the field's existing
+                                // mappings are kept.
+                                if (dataColumn != null)
                                 {
-                                    mpt.DataColumn = dataColumn;
+                                    foreach (var mpt in currentTemplateOverrideModel.Mappings.Where(m =>
+                                                 m.TemplateFieldName == barcodeEntity.Name))
+                                    {
+                                        mpt.DataColumn = dataColumn;
+                                    }
                                 }
                             }
                         }
@@ -158,12 +163,15 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                                 // As in the single-template path, the selection also takes in
                                 // mappings already bound to a column whose header equals the
                                 // prompt, not only those named after this image.
-                                foreach (var mpt in currentTemplateOverrideModel.Mappings.Where(m =>
-                                             m.TemplateFieldName == imageEntity.Name || (m.DataColumn != null &&
-                                             string.Equals(m.DataColumn.ColumnHeader.Trim(), templatePrompt,
-                                             StringComparison.OrdinalIgnoreCase))))
+                                if (dataColumn != null)
                                 {
-                                    mpt.DataColumn = dataColumn;
+                                    foreach (var mpt in currentTemplateOverrideModel.Mappings.Where(m =>
+                                                 m.TemplateFieldName == imageEntity.Name || (m.DataColumn != null &&
+                                                 string.Equals(m.DataColumn.ColumnHeader.Trim(), templatePrompt,
+                                                 StringComparison.OrdinalIgnoreCase))))
+                                    {
+                                        mpt.DataColumn = dataColumn;
+                                    }
                                 }
                             }
                         }
@@ -453,10 +461,10 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     }
                 }
             }
-            // A template whose metadata has no PartInfo keeps a null PartInfo, and the Id
-            // comparison below then throws. An empty override list makes First throw as well.
+            // A template whose metadata has no PartInfo keeps a null PartInfo, which compares
+            // as a missing Id below. An empty override list makes First throw.
             var labelPartInfo = TemplateOverrideModels.First().LabelFile;
-            if (TemplateOverrideModels.All(x => x.LabelFile.PartInfo.Id == labelPartInfo.PartInfo.Id))
+            if (TemplateOverrideModels.All(x => x.LabelFile.PartInfo?.Id == labelPartInfo.PartInfo?.Id))
             {
                 return true;
             }
