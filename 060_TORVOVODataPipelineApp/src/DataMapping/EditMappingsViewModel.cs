@@ -252,17 +252,15 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             }
             set
             {
-                // The setter does nothing while Scheme is null or no delimiter type has been
-                // selected yet, so the first assignment from null is always ignored; the initial
-                // value must be set through the field.
-                if (_selectedDelimitType == value || Scheme == null || _selectedDelimitType == null)
+                // The setter does nothing while Scheme is null.
+                if (_selectedDelimitType == value || Scheme == null)
                 {
                     return;
                 }
                 _selectedDelimitType = value;
                 // The custom delimiter type skips SetupScheme here, so choosing it does not change
                 // the scheme until a delimiter character has been entered.
-                if (value.GetType() != typeof(DataDelimiterCustomViewModel))
+                if (value != null && value.GetType() != typeof(DataDelimiterCustomViewModel))
                 {
                     _selectedDelimitType.SetupScheme();
                 }
@@ -347,10 +345,9 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     OnPropertyChanged(() => Database);
                     OnPropertyChanged(() => DataSourceLocation);
                     OnPropertyChanged(() => AvailableTables);
-                    // First throws when the new database has no tables, and AvailableTables is
-                    // null when the scheme has no table information; callers must set a database
-                    // that lists at least one table.
-                    SelectedTable = AvailableTables.First();
+                    // The selection is cleared when the new database has no tables or the scheme
+                    // has no table information.
+                    SelectedTable = AvailableTables?.FirstOrDefault();
                 }
             }
         }
