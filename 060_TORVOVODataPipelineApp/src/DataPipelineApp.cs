@@ -99,7 +99,7 @@ namespace TORVOVO.DataPipeline.App
             ConfigureLogging();
 
             //Set the data adapter file path for User defined Fields data binding
-            PrintEngine.UDF.Databinding.DataBindingFactory.DataAdapterConfigPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase), "Databinding", "DataAdapters.xml");
+            PrintEngine.UDF.Databinding.DataBindingFactory.DataAdapterConfigPath = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), "Databinding", "DataAdapters.xml");
 
             // CodeBase is a URI, so it is turned into a local path here. This gives the add-in's
             // own folder, not the host's working directory.
