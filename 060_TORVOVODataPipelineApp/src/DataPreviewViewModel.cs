@@ -122,8 +122,8 @@ namespace TORVOVO.DataPipeline.App
 
         /// <summary>
         /// The preview works on a clone, so clearing sort, filter, duplicate removal, record
-        /// selection and custom SQL leaves the user's scheme untouched while every raw row is
-        /// shown.
+        /// selection and custom SQL (when a table is selected) leaves the user's scheme untouched
+        /// while every raw row is shown.
         /// </summary>
         protected virtual DataImportScheme GetSchemeForDataPreview(DataImportScheme scheme)
         {
@@ -133,8 +133,11 @@ namespace TORVOVO.DataPipeline.App
             newScheme.ExcludeDuplicateRows = false;
             newScheme.UseAllRecords = true;
             newScheme.SelectedRecords.Clear();
-            newScheme.UseCustomSqlQuery = false;
-            newScheme.CustomSqlQuery = string.Empty;
+            if (newScheme.SelectedTable != null)
+            {
+                newScheme.UseCustomSqlQuery = false;
+                newScheme.CustomSqlQuery = string.Empty;
+            }
             return newScheme;
         }
 
