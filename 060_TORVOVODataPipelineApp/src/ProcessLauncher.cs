@@ -38,7 +38,9 @@ namespace TORVOVO.DataPipeline.App
         private static IEnumerable<Process> FindProcessChildren(Process parent)
         {
             var searcher = new ManagementObjectSearcher(String.Format("Select * From Win32_Process Where ParentProcessID={0}", parent.Id));
-            return searcher.Get().Cast<ManagementObject>().Select(mo => Process.GetProcessById(Convert.ToInt32(mo["ProcessID"])));
+            return searcher.Get().Cast<ManagementObject>()
+                .Select(mo => GetProcessById(Convert.ToInt32(mo["ProcessID"]), out var child) ? child : null)
+                .Where(child => child != null);
         }
 
         public static bool ShowManagementConsoleWindow(int processId)
@@ -96,7 +98,11 @@ namespace TORVOVO.DataPipeline.App
             process.Exited += (sender, args) =>
             {
                 tcs.SetResult(FindProcessChildren(process)
-                    .Where(c => c.ProcessName.StartsWith("mmc"))
+                    .Where(c =>
+                    {
+                        try { return c.ProcessName.StartsWith("mmc"); }
+                        catch (InvalidOperationException) { return false; }
+                    })
                     .Select(c => c.Id)
                     .FirstOrDefault());
                 process.Dispose();
