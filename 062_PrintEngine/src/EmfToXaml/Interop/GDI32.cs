@@ -259,7 +259,7 @@ public class GDI32
     /// A stock object selected in a record has its handle index marked with the high bit, as the
     /// enhanced metafile format defines, rather than an index into the handle table.
     /// </summary>
-    public const uint FIRST_STOCK_HANDLE = 65504u;
+    public const uint FIRST_STOCK_HANDLE = 0x80000000u;
 
     public const int GM_ADVANCED = 2;
 
@@ -271,7 +271,7 @@ public class GDI32
 
     public const int LF_FULLFACESIZE = 64;
 
-    private const int MAX_PATH = 255;
+    private const int MAX_PATH = 260;
 
     public const int MWT_IDENTITY = 1;
 
@@ -1770,7 +1770,7 @@ public class GDI32
     /// and ELF_VENDOR_SIZE. These sizes are character counts, and they set the field offsets that
     /// follow.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    [StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Unicode)]
     public struct EXTLOGFONTW
     {
         public LOGFONTW elfLogFont;
@@ -1858,14 +1858,14 @@ public class GDI32
         public uint lcsGammaBlue;
 
         /// <summary>
-        /// The 255-character buffer matches MAX_PATH above, and it fixes the size of the whole
+        /// The 260-character buffer matches MAX_PATH above, and it fixes the size of the whole
         /// struct.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 255)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
         public string? lcsFilename;
     }
 
-    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    [StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Unicode)]
     public struct LOGCOLORSPACEW
     {
         public uint lcsSignature;
@@ -1886,11 +1886,11 @@ public class GDI32
 
         public uint lcsGammaBlue;
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 255)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
         public string? lcsFilename;
     }
 
-    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    [StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Unicode)]
     public struct LOGFONTW
     {
         public int lfHeight;
