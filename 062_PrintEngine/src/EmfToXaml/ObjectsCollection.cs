@@ -25,7 +25,7 @@ namespace EmfToXaml {
             objArray1[list.Length] = obj;
             list = objArray1;
             _size++;
-            return _size - 1;
+            return list.Length - inc + 1;
         }
 
         public object Clone() {
