@@ -14,8 +14,8 @@ namespace EmfToXaml
 
         internal SetTextColor(EMRSETTEXTCOLOR record)
         {
-            // Convert.ToInt32 throws OverflowException if the colour value has the high bit set.
-            this._color = ColorTranslator.FromWin32(Convert.ToInt32(record.crColor));
+            // The colour value is reinterpreted bit for bit as a signed value, high bit included.
+            this._color = ColorTranslator.FromWin32(unchecked((int)record.crColor));
         }
 
         internal override void ChangeContext()
