@@ -20,10 +20,10 @@ namespace EmfToXaml
         {
             base.ChangeContext();
             base.NewContext();
-            // The extent is added to the current value, not assigned: two records of 100 and 50
-            // give a width of 150.
-            Context._viewPortExtent.Width += this.Extent.Width;
-            Context._viewPortExtent.Height += this.Extent.Height;
+            // The extent replaces the current value: two records of 100 and 50
+            // give a width of 50.
+            Context._viewPortExtent.Width = this.Extent.Width;
+            Context._viewPortExtent.Height = this.Extent.Height;
             // Scale factors must be recomputed after both dimensions change, since they depend on
             // the new extent.
             Context.ComputeScaleFactors();

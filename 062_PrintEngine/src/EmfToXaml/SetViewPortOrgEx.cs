@@ -20,7 +20,7 @@ namespace EmfToXaml
         {
             base.ChangeContext();
             base.NewContext();
-            // The origin is replaced, unlike the extents, which accumulate.
+            // The origin is replaced, like the extents.
             Context._viewPortOrigin = this.ViewPortOrigin;
             // Recomputed at once so records that follow use scale factors matching the new origin.
             Context.ComputeScaleFactors();
