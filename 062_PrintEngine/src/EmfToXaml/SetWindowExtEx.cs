@@ -20,9 +20,9 @@ namespace EmfToXaml
         {
             base.ChangeContext();
             base.NewContext();
-            // The extent accumulates: a current width of 200 plus 100 gives 300.
-            Context._windowExtent.Width += this.Extent.Width;
-            Context._windowExtent.Height += this.Extent.Height;
+            // The extent is replaced: a current width of 200 set to 100 gives 100.
+            Context._windowExtent.Width = this.Extent.Width;
+            Context._windowExtent.Height = this.Extent.Height;
             Context.ComputeScaleFactors();
         }
 
