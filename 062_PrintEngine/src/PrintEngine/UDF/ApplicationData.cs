@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 
 namespace PrintEngine.UDF
 {
@@ -93,10 +94,13 @@ namespace PrintEngine.UDF
                 DataStream = new MemoryStream();
             }
 
-            // The stream is reused but only rewound, not cleared; if SaveToStream writes less than
-            // before, old trailing bytes stay inside Length.
+            // The stream is reused and rewound; when SaveToStream is overridden the stream is cut to what
+            // it wrote, otherwise the payload read earlier is kept as it is.
             DataStream.Seek(0, SeekOrigin.Begin);
             this.SaveToStream(DataStream, context);
+
+            if (GetType().GetMethod("SaveToStream", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(Stream), typeof(UdfSerializationContext) }, null).DeclaringType != typeof(ApplicationData))
+                DataStream.SetLength(DataStream.Position);
 
             long length = DataStream.Length;
 
