@@ -53,9 +53,9 @@ namespace PrintEngine.UDF
             EntityBase item = this.Items[index];
             base.SetItem(index, newItem);
 
-            // Contents are removed from the old item only when it has the same ID as the new one;
-            // otherwise the replaced item keeps them.
-            if (item != null && item.ID == newItem.ID)
+            // Contents are removed from the old item, whatever its ID;
+            // the replaced item keeps none of them.
+            if (item != null)
             {
                 RemoveContentForItem(item);
             }
