@@ -103,8 +103,8 @@ namespace PrintEngine.UDF.Databinding
         /// <returns>New instance of this type.</returns>
         public ColumnFormat Clone()
         {
-            // DefaultProperties is shared by reference, not copied. Column and RotationAnchor are
-            // not copied, so the clone has them null.
+            // DefaultProperties is shared by reference, not copied. Column is
+            // not copied, so the clone has it null.
             ColumnFormat clone = new ColumnFormat();
             clone.EntityTypeId = this.EntityTypeId;
             clone.ZoneId = this.ZoneId;
@@ -114,6 +114,7 @@ namespace PrintEngine.UDF.Databinding
             clone.SideIndex = this.SideIndex;
             clone.LabelNumberOffset = this.LabelNumberOffset;
             clone.EntityBounds = this.EntityBounds;
+            clone.RotationAnchor = this.RotationAnchor;
             return clone;
         }
 
