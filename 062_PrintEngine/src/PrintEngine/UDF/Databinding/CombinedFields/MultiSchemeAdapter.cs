@@ -222,7 +222,7 @@ namespace PrintEngine.UDF.Databinding.CombinedFields
                             var combinedField = CombineFields.Where(a => a.SchemeId == childScheme.SchemeId).FirstOrDefault();
                             // A per-entity column index stored in the dynamic properties overrides
                             // the name match.
-                            if (childScheme.DynamicProperties.ContainsStringPropertyKey(combinedField.LabelEntityId.ToString()))
+                            if (combinedField != null && childScheme.DynamicProperties.ContainsStringPropertyKey(combinedField.LabelEntityId.ToString()))
                                 newColumnIndex = childScheme.DynamicProperties.GetIntProperty(combinedField.LabelEntityId.ToString());
                         }
 
