@@ -313,7 +313,7 @@ namespace PrintEngine.UDF.Databinding.LayoutManagers
                                 string mirroredEntities = oldEntity.GetStringProperty("MirrorLinksToEntities");
                                 ((EntityWithDynamicProperties)entityBase).SetProperty("MirrorLinksToEntities", mirroredEntities);
                             }
-                            zone.LabelEntities[columnFormat.LineNumber.Value] = entityBase;
+                            zone.LabelEntities[targetLineNumber] = entityBase;
                             deletedEntities.Add(new DeletedEntity(oldEntity, oldEntity.ParentRegion, labelNumber, columnFormat.ZoneId.Value,
                                 zone.IsWiremarked ? zone.LineNumberOfLastOriginalText : (int?)(null)));
                         }
