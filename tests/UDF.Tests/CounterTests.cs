@@ -36,6 +36,16 @@ namespace UDF.Tests
         }
 
         [Fact]
+        public void Increment_CountingDown_WrapsPastTheMinimumAndReachesZero()
+        {
+            // A counter from 10 down to 0: 15 steps from 10 wrap once past 0.
+            int overflow = 0;
+            Assert.Equal("6", StringMath.Increment("10", -15, "0", "10", "0123456789", ref overflow));
+            Assert.Equal(1, overflow);
+            Assert.Equal("0", StringMath.Increment("10", -10, "0123456789"));
+        }
+
+        [Fact]
         public void IsValidBase_RejectsRepeatedSymbols()
         {
             Assert.True(StringMath.IsValidBase("0123456789"));

@@ -33,10 +33,10 @@ namespace PrintEngine.UDF.Databinding.SerializedData
             if (secondValue._value.Count == 0)
                 secondValue._value.Add(0);
 
-            if (firstValue._value[firstValue._value.Count-1] < 0 && secondValue._value[secondValue._value.Count - 1] > 0)
+            if (firstValue._value[firstValue._value.Count-1] < 0 && secondValue._value[secondValue._value.Count - 1] >= 0)
                 return -1;
 
-            if (firstValue._value[firstValue._value.Count - 1] > 0 && secondValue._value[secondValue._value.Count - 1] < 0)
+            if (firstValue._value[firstValue._value.Count - 1] >= 0 && secondValue._value[secondValue._value.Count - 1] < 0)
                 return 1;
 
             // After normalization there are no leading zeros, so the longer number is larger.
@@ -155,6 +155,9 @@ namespace PrintEngine.UDF.Databinding.SerializedData
 
                 while (_value.Count > 0 && _value[_value.Count - 1] == 0)
                     _value.RemoveAt(_value.Count - 1);
+
+                if (_hasZero && _value.Count == 0)
+                    _value.Add(0);
 
                 _isNormalized = true;
             }
