@@ -97,6 +97,9 @@ namespace PrintEngine.UDF
             LastLineOfOriginalText = (int?)info.GetValue("LastLineOfOriginalText", typeof(int?));
             _labelEntityId = (Guid)info.GetValue("labelEntityId", typeof(Guid));
             _labelEntity = info.GetEntityBase("DeletedEntity");
+            foreach (SerializationEntry entry in info)
+                if (entry.Name == "ReplaceEntityWithEmpty")
+                    _replaceEntityWithEmpty = (bool)entry.Value;
         }
         /// <summary>
         /// Gets the label entity.
@@ -144,6 +147,7 @@ namespace PrintEngine.UDF
             // null to mean a single label number.
             info.AddValue("LabelRange", LabelRange);
             info.AddValue("labelEntityId", _labelEntityId);
+            info.AddValue("ReplaceEntityWithEmpty", _replaceEntityWithEmpty);
             if (_labelEntity!=null)
                 info.AddEntityBase("DeletedEntity", _labelEntity); 
         }
