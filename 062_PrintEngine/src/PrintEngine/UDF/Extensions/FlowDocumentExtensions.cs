@@ -244,7 +244,7 @@ namespace PrintEngine.UDF.Extensions
                     bool baselineNeeded = paragraph.Inlines.OfType<Run>().Any(x => x.BaselineAlignment != BaselineAlignment.Baseline);
 
                     // Keep in mind that the last symbol in a paragraph CANNOT be removed otherwise the paragraph adopts the behavior of next paragraph.
-                    Inline last = paragraph.Inlines.Last();
+                    Inline last = paragraph.Inlines.LastOrDefault();
 
                     runToRemoveSymbols = paragraph.Inlines.OfType<Run>().Where(x => x.Text.Contains(RichTextRun.ZeroWidthSpace) && !(baselineNeeded && x.BaselineAlignment == BaselineAlignment.Baseline && x.Text == RichTextRun.ZeroWidthSpace && x == last)).FirstOrDefault();
                     if (runToRemoveSymbols != null)
