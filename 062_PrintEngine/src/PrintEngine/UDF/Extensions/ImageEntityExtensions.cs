@@ -55,7 +55,7 @@ namespace PrintEngine.UDF.Extensions
 
 			foreach (var image in source)
 			{
-				if (!imageFiles.Contains(image.FilePath))
+				if (string.IsNullOrEmpty(image.FilePath) || !imageFiles.Contains(image.FilePath))
 				{
 					colors.AddRange(image.GetColors());
 
