@@ -165,9 +165,9 @@ namespace PrintEngine.UDF.Extensions
             // this line.
             Rect bounds = new Rect(entity.Position, new Size(entity.Width, entity.Height));
 
-            if (entity != null && entity.Parent != null)
+            if (entity != null && entity.Parent is ZoneContainerEntity)
             {
-                // A parent that is not a ZoneContainerEntity gives null here.
+                // Only a ZoneContainerEntity parent reaches here, so the cast is never null.
                 ZoneContainerEntity zoneContainer = entity.Parent as ZoneContainerEntity;
                 double zoneContainerRotation = zoneContainer.Rotation;
                 Point center = zoneContainer.ZoneBounds.GetCenter();
