@@ -168,6 +168,7 @@ namespace PrintEngine.UDF
             {
                 grpDestination.FilePath = (string)this.FilePath?.Clone() ?? string.Empty;
                 grpDestination._isChildDepended = this._isChildDepended;
+                grpDestination._isUnique = this._isUnique;
                 // Children are deep-cloned, so the copy does not share entities with the source.
                 foreach (var entity in EntityList)
                     grpDestination.m_InternalEntityList.Add(entity.Clone());

@@ -417,6 +417,7 @@ namespace PrintEngine.UDF
                 // The black and white cache is shared between the original and the copy, not
                 // duplicated.
                 imageEntityDestination.m_monoClass = m_monoClass;
+                imageEntityDestination._isUnique = _isUnique;
 
                 if (IsDataBound)
                 {
