@@ -500,6 +500,8 @@ namespace TORVOVO.Common.Components
                 _cachedRGBValues = new byte[totalBytes];
 
                 Marshal.Copy(ptr, _cachedRGBValues, 0, totalBytes);
+                bitmap.UnlockBits(bmpData);
+                bitmap.Dispose();
             }
 
             byte[] processedImage = _monochromizer.GetMonochromizedImage(_monochromizationMode, _cachedRGBValues, _cachedSize.Width, _cachedSize.Height, ImageProcessParameters);

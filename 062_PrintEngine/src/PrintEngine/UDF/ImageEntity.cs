@@ -118,6 +118,7 @@ namespace PrintEngine.UDF
         private void OnDeserializedMethod(StreamingContext context)
         {
             m_typeId = new Guid("006A4243-C44E-47d3-86E4-690ADD99A87E");
+            m_monoClass = new MonoImageCache<BitmapSource>();
         }
 
         #endregion
@@ -885,6 +886,8 @@ namespace PrintEngine.UDF
             int bufferSize = Math.Abs(bitmapData.Stride) * bitmap.Height;
             byte[] rgbValues = new byte[bufferSize];
             System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, rgbValues, 0, bufferSize);
+            bitmap.UnlockBits(bitmapData);
+            bitmap.Dispose();
 
             Monochromizer monochromizer = new Monochromizer();
 
@@ -944,6 +947,8 @@ namespace PrintEngine.UDF
             int bufferSize = Math.Abs(bitmapData.Stride) * bitmap.Height;
             byte[] rgbValues = new byte[bufferSize];
             System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, rgbValues, 0, bufferSize);
+            bitmap.UnlockBits(bitmapData);
+            bitmap.Dispose();
 
             Monochromizer monochromizer = new Monochromizer();
 
@@ -1013,7 +1018,7 @@ namespace PrintEngine.UDF
         {
             try
             {
-                System.Drawing.Image img = System.Drawing.Image.FromStream(new MemoryStream(imageData));
+                using (System.Drawing.Image img = System.Drawing.Image.FromStream(new MemoryStream(imageData)))
                 if (img.PropertyIdList.Contains(EXIF_ORIENTATION_ID))
                 {
 
