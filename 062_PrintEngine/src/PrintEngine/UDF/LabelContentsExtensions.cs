@@ -140,11 +140,11 @@ namespace PrintEngine.UDF
                                        //Scheme is null, must be that template is OLD
                                        //check checkedField.LabelEntityId and look for that entity inside LabelContent.LabelEntities
                                        var labelEntity = labelContent.LabelEntities.FirstOrDefault(e => e.TemplateObjectId == combinedField.LabelEntityId);
-                                       if (labelEntity == null && childScheme != null)//Must be that label is redesigned, and label entity id is id of the main template, and not current design, 
+                                       if (labelEntity == null && combinedField.SchemeId != Guid.Empty)//Must be that label is redesigned, and label entity id is id of the main template, and not current design, 
                                                                                       //fallback to look by scheme id
                                        {
                                            labelEntity = labelContent.LabelEntities.FirstOrDefault(e =>
-                                            (e is IDataBoundEntity) && ((IDataBoundEntity)e).DataSchemeId == childScheme.SchemeId);
+                                            (e is IDataBoundEntity) && ((IDataBoundEntity)e).DataSchemeId == combinedField.SchemeId);
                                        }
                                        //No entity with data, this child schem is not counted for printability
                                        if (labelEntity != null && !labelEntity.IsTemplateEntityWithDefaultValue())
