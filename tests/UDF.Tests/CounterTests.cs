@@ -1,3 +1,5 @@
+using System.IO;
+using PrintEngine.UDF;
 using PrintEngine.UDF.Databinding.SerializedData;
 using PrintEngine.UDF.Enumerations;
 using PrintEngine.UDF.LinkedData.SchemeObjects;
@@ -43,6 +45,26 @@ namespace UDF.Tests
             Assert.Equal("6", StringMath.Increment("10", -15, "0", "10", "0123456789", ref overflow));
             Assert.Equal(1, overflow);
             Assert.Equal("0", StringMath.Increment("10", -10, "0123456789"));
+        }
+
+        [Fact]
+        public void SerializationScheme_SavedAndRead_LeavesFollowingDataInPlace()
+        {
+            var stream = new MemoryStream();
+            var writer = new UdfBinaryWriter(stream);
+#pragma warning disable CS0618 // kept for older design files, which still hold it
+            var scheme = new SerializationSchemeObject();
+            scheme.Counters.Add(new UdfCounter { StartValue = "001", StepValue = 1, EndValue = "005" });
+            scheme.Serialize(writer, new UdfSerializationContext());
+            writer.Flush();
+            stream.WriteByte(42);
+            stream.Position = 0;
+            var reader = new UdfBinaryReader(stream);
+            var read = new SerializationSchemeObject();
+#pragma warning restore CS0618
+            read.Deserialize(reader, new UdfSerializationContext());
+            Assert.Equal("001", read.Counters[0].StartValue);
+            Assert.Equal(42, reader.ReadByte());
         }
 
         [Fact]

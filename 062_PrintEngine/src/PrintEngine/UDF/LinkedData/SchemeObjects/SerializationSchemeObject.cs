@@ -97,6 +97,13 @@ namespace PrintEngine.UDF.LinkedData.SchemeObjects
             {
                 Counters[ i ].Serialize( writer, fileContext );
             }
+
+            writer.Write( DataInfo110Block != null );
+
+            if (DataInfo110Block != null)
+            {
+                DataInfo110Block.Serialize( writer, fileContext );
+            }
         }
 
         public override void Deserialize( UdfBinaryReader reader, UdfSerializationContext fileContext )
@@ -116,7 +123,7 @@ namespace PrintEngine.UDF.LinkedData.SchemeObjects
                 Counters.Add( counter );
             }
 
-            // A flag marks the optional block; Serialize never writes this flag or the block.
+            // A flag marks the optional block.
             var hasDataInfoBlock = reader.ReadBoolean();
 
             if (hasDataInfoBlock)
