@@ -175,9 +175,9 @@ namespace PrintEngine.UDF
             var newPoints = new List<Point>();
             foreach (var point in m_points)
             {
-                // Each point is scaled about the top left of bounds; with bounds at (0,0), width
+                // Each point is scaled from the shape's minimum and placed from the top left of bounds; with bounds at (0,0), width
                 // 10, and points spanning x 0 to 5, x 5 maps to 10.
-                newPoints.Add(new Point(bounds.X + (point.X - bounds.X) * scaleX, bounds.Y + (point.Y - bounds.Y) * scaleY));
+                newPoints.Add(new Point(bounds.X + (point.X - minX) * scaleX, bounds.Y + (point.Y - minY) * scaleY));
             }
             m_points = newPoints;
         }
