@@ -17,5 +17,16 @@ namespace UDF.Tests
             Assert.Equal(11, line.Points.Max(p => p.X));
             Assert.Equal(11, line.Points.Max(p => p.Y));
         }
+
+        [Fact]
+        public void ArcFrom3Points_RightAngleCorner_FindsTheCircle()
+        {
+            Point center;
+            double radius;
+            IList<Point> points;
+            Assert.Equal(0, PolyLineHelper.ArcFrom3Points(new Point(0, 0), new Point(10, 0), new Point(10, 10), out center, out radius, out points));
+            Assert.Equal(new Point(5, 5), center);
+            Assert.NotEmpty(points);
+        }
     }
 }

@@ -600,7 +600,7 @@ namespace PrintEngine.UDF
             }
 
             // If slope-mark m of both the lines is same, then the lines are parallel
-            if (slopeM1 == slopeM2)
+            if (!isSlopeInf1 && !isSlopeInf2 && slopeM1 == slopeM2)
                 return 1;
 
             // find intersection
