@@ -57,7 +57,7 @@ namespace PrintEngine.UDF
                         var strokeThicknessResult = 0.0;
                         // A missing or non-numeric StrokeThickness leaves the value at 0, which
                         // GenerateUdfByPathData later replaces with a hairline width.
-                        double.TryParse(StrokeThickness, out strokeThicknessResult);
+                        double.TryParse(StrokeThickness, NumberStyles.Float, CultureInfo.InvariantCulture, out strokeThicknessResult);
 
                         // A self-closing Path has no children, so this inner scan is skipped and
                         // only the attribute colours are used.
@@ -66,6 +66,8 @@ namespace PrintEngine.UDF
                             while (rdr.Read())
                             {
                                 nType = rdr.NodeType;
+                                if ((nType == XmlNodeType.EndElement) && (rdr.LocalName == "Path"))
+                                    break;
 
                                 // nType is captured before the two extra Read calls and is not
                                 // refreshed afterwards, so the SolidColorBrush check below still
@@ -282,34 +284,21 @@ namespace PrintEngine.UDF
 
                             else
                             {
-                                // Only the "#rrggbb" form is handled: characters 1-6 are read as
-                                // three hex bytes. For example "#1A2B3C" gives R=0x1A, G=0x2B,
-                                // B=0x3C. Named colours, rgb() and short "#abc" forms throw here.
-                                var token = fill;
-                                string r_str = token.Substring(1, 2);
-                                string g_str = token.Substring(3, 2);
-                                string b_str = token.Substring(5, 2);
-                                byte r = byte.Parse(r_str, NumberStyles.HexNumber);
-                                byte g = byte.Parse(g_str, NumberStyles.HexNumber);
-                                byte b = byte.Parse(b_str, NumberStyles.HexNumber);
-                                polyColor = Color.FromRgb(r, g, b);
+                                // The fill is read with the WPF colour converter, so "#rrggbb",
+                                // short "#abc" and named colours are accepted. For example
+                                // "#1A2B3C" gives R=0x1A, G=0x2B, B=0x3C. rgb() forms throw here.
+                                polyColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(fill);
                             }
 
                         }
                         else if (attrib.Name == "stroke")
                         {
-                            // The stroke is parsed with the same fixed "#rrggbb" layout as the
-                            // fill, so "none" or a named colour throws here.
+                            // The stroke is read with the WPF colour converter; "none" keeps the
+                            // default stroke colour.
                             stroke = attrib.Value;
                             // Handle stroke
-                            var token = stroke;
-                            string r_str = token.Substring(1, 2);
-                            string g_str = token.Substring(3, 2);
-                            string b_str = token.Substring(5, 2);
-                            byte r = byte.Parse(r_str, NumberStyles.HexNumber);
-                            byte g = byte.Parse(g_str, NumberStyles.HexNumber);
-                            byte b = byte.Parse(b_str, NumberStyles.HexNumber);
-                            strokeColor = Color.FromRgb(r, g, b);
+                            if (stroke != "none")
+                                strokeColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(stroke);
 
                         }
                         else if (attrib.Name == "stroke-width")
@@ -335,10 +324,10 @@ namespace PrintEngine.UDF
                         }
                         else if (attrib.Name == "points")
                         {
-                            // Points must be written as "x,y" pairs separated by single spaces. A
-                            // token without a comma is skipped, and values after the second in a
-                            // token are ignored.
-                            string pointsString = attrib.Value.Trim();
+                            // The numbers are regrouped into "x,y" pairs whether they are
+                            // separated by commas, spaces or both; a trailing unpaired number is
+                            // ignored.
+                            string pointsString = JoinCoordinatePairs(attrib.Value);
                             string[] tokens = pointsString.Split(new char[] { ' ' });
                             PolyLine polyLine = null;
                             for (int j = 0; j < tokens.Count(); j++)
@@ -385,8 +374,9 @@ namespace PrintEngine.UDF
                             }
                             // Colours and stroke width are applied only if they appear before
                             // "points" in the attribute order; later attributes do not reach this
-                            // polyline. If no pair parsed, polyLine is still null here and the
-                            // assignment throws.
+                            // polyline. If no pair parsed, there is no polyline to add.
+                            if (polyLine == null)
+                                continue;
                             polyLine.FillColor = polyColor;
                             polyLine.StrokeColor = strokeColor;
                             polyLine.Filled = true;
@@ -436,14 +426,7 @@ namespace PrintEngine.UDF
 
                             else
                             {
-                                var token = fill;
-                                string r_str = token.Substring(1, 2);
-                                string g_str = token.Substring(3, 2);
-                                string b_str = token.Substring(5, 2);
-                                byte r = byte.Parse(r_str, NumberStyles.HexNumber);
-                                byte g = byte.Parse(g_str, NumberStyles.HexNumber);
-                                byte b = byte.Parse(b_str, NumberStyles.HexNumber);
-                                polyColor = Color.FromRgb(r, g, b);
+                                polyColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(fill);
                             }
 
                         }
@@ -451,14 +434,8 @@ namespace PrintEngine.UDF
                         {
                             stroke = attrib.Value;
 
-                            var token = stroke;
-                            string r_str = token.Substring(1, 2);
-                            string g_str = token.Substring(3, 2);
-                            string b_str = token.Substring(5, 2);
-                            byte r = byte.Parse(r_str, NumberStyles.HexNumber);
-                            byte g = byte.Parse(g_str, NumberStyles.HexNumber);
-                            byte b = byte.Parse(b_str, NumberStyles.HexNumber);
-                            strokeColor = Color.FromRgb(r, g, b);
+                            if (stroke != "none")
+                                strokeColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(stroke);
                         }
                         else if (attrib.Name == "stroke-width")
                         {
@@ -481,10 +458,9 @@ namespace PrintEngine.UDF
                         }
                         else if (attrib.Name == "points")
                         {
-                            // Unlike the polyline branch, this text is not trimmed, so leading or
-                            // trailing spaces produce empty tokens, which are then skipped because
-                            // they have no comma.
-                            string pointsString = attrib.Value;
+                            // As in the polyline branch, the numbers are regrouped into "x,y"
+                            // pairs before they are parsed.
+                            string pointsString = JoinCoordinatePairs(attrib.Value);
                             string[] tokens = pointsString.Split(new char[] { ' ' });
 
                             PolyLine polyLine = null;
@@ -533,6 +509,8 @@ namespace PrintEngine.UDF
 
                                 }
                             }
+                            if (polyLine == null)
+                                continue;
                             polyLine.FillColor = polyColor;
                             polyLine.StrokeColor = strokeColor;
                             polyLine.Filled = true;
@@ -621,15 +599,16 @@ namespace PrintEngine.UDF
                                     case 'm':
                                         {
                                             int index1 = i + 1;
+                                            while ((index1 < number_chars) && (d[index1] == ' '))
+                                                index1++;
                                             int index1b = index1;
-                                            // The x value ends at a comma or at a '-' that is not
-                                            // its leading sign, for example "M10-5" gives x=10.
-                                            // The terminator is read before the bound check is
-                                            // applied, so a path that ends straight after the x
-                                            // value throws.
-                                            while ((index1b < number_chars) && (d[index1b] != ',') && ((d[index1b] != '-') || (index1b == index1)))
+                                            // The x value ends at a comma, a space or a '-' that is
+                                            // not its leading sign, for example "M10-5" gives x=10.
+                                            // A path that ends straight after the x value is
+                                            // treated as if a space followed it.
+                                            while ((index1b < number_chars) && (d[index1b] != ',') && (d[index1b] != ' ') && ((d[index1b] != '-') || (index1b == index1)))
                                                 index1b++;
-                                            var terminator = d[index1b];
+                                            var terminator = index1b < number_chars ? d[index1b] : ' ';
                                             if (index1b > index1)
                                                 index1b--;
                                             var subString = d.Substring(index1, index1b - index1 + 1);
@@ -854,14 +833,7 @@ namespace PrintEngine.UDF
 
                             else
                             {
-                                var token = fill;
-                                string r_str = token.Substring(1, 2);
-                                string g_str = token.Substring(3, 2);
-                                string b_str = token.Substring(5, 2);
-                                byte r = byte.Parse(r_str, NumberStyles.HexNumber);
-                                byte g = byte.Parse(g_str, NumberStyles.HexNumber);
-                                byte b = byte.Parse(b_str, NumberStyles.HexNumber);
-                                polyColor = Color.FromRgb(r, g, b);
+                                polyColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(fill);
                             }
                         }
                     }
@@ -974,9 +946,9 @@ namespace PrintEngine.UDF
                 else
                 {
                     // Defaults to the first shape's fill, then prefers a non-label colour so the
-                    // label-coloured parts are not taken as the foreground. This throws if no
-                    // shape was parsed.
-                    foreGroundColor = fgColorList[0];
+                    // label-coloured parts are not taken as the foreground. If no shape was
+                    // parsed, the requested colour is kept.
+                    foreGroundColor = fgColorList.Count > 0 ? fgColorList[0] : foreGroundColor;
                     // for sanitizing color in the image.
                     if (colorList.Count > 1)
                     {
@@ -995,6 +967,18 @@ namespace PrintEngine.UDF
             InscribeIntoBoundingBox(entity, boundingBox);
             colorSetResult = false;
             return entity;
+        }
+
+        /// <summary>
+        /// Regroups the numbers of a points list into "x,y" pairs separated by single spaces.
+        /// </summary>
+        private static string JoinCoordinatePairs(string points)
+        {
+            var numbers = points.Split(new[] { ' ', ',', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            var pairs = new List<string>();
+            for (int n = 0; n + 1 < numbers.Length; n += 2)
+                pairs.Add(numbers[n] + "," + numbers[n + 1]);
+            return string.Join(" ", pairs);
         }
 
         /// <summary>
