@@ -363,7 +363,7 @@ namespace PrintEngine.UDF
                     blankEntity.Width = this.RotatedBoundsInInches().Width;
                     blankEntity.Value.Text = string.Empty;
                     blankEntity.DataSchemeId = Guid.Empty;
-                    this.LabelEntities[((RichTextEntity)entityToRemove).LineNumber] = blankEntity;
+                    this.LabelEntities[this.LabelEntities.IndexOf(entityToRemove)] = blankEntity;
                     changed = true;
                 }
             }
@@ -389,9 +389,8 @@ namespace PrintEngine.UDF
                 }
                 blankEntity.Value.Text = string.Empty;
                 blankEntity.DataSchemeId = Guid.Empty;
-                // The entity's LineNumber is used as the list index, so this assumes each line
-                // sits at its own index.
-                this.LabelEntities[((RichTextEntity)entityToRemove).LineNumber] = blankEntity;
+                // The blank takes the matched entity's own position in the list.
+                this.LabelEntities[this.LabelEntities.IndexOf(entityToRemove)] = blankEntity;
             }
         }
 
@@ -594,10 +593,9 @@ namespace PrintEngine.UDF
                     entitiesTobeRemoved.Add(entity);
                 }
             }
-            entitiesTobeRemoved.ForEach(e => this.LabelEntities.Remove(e));
-            // Replacements are appended at the end, so they do not take the original positions of
-            // the entities they replace.
-            replacementEntities.ForEach(e => this.LabelEntities.Add(e));
+            // Each replacement takes the original position of the entity it replaces.
+            for (int i = 0; i < entitiesTobeRemoved.Count; i++)
+                this.LabelEntities[this.LabelEntities.IndexOf(entitiesTobeRemoved[i])] = replacementEntities[i];
         }    
     }
 }
