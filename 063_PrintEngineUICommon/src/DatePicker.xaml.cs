@@ -220,15 +220,15 @@ namespace PrintEngine.UI.Common {
                 if ((dt.Month == now.Month) && (dt.Year == now.Year) && (foundToday == false) && (day == now.Day)) {
                     dayLabel.Foreground = m_todayBrush;
 
-                    // A new today adorner is made only when there is none, or when the old one has
-                    // no parent. An existing adorner keeps pointing at the label it was created
-                    // for.
-                    if ((m_todayAdorner == null) || (m_todayAdorner.Parent == null)) {
-                        m_todayAdorner = new CircleAdorner(dayLabel);
-                        m_todayAdorner.BorderBrush = m_todayBrush;
-                        m_todayAdorner.BorderWidth = 1.5;
-                        m_adornerLayer.Add(m_todayAdorner);
+                    // The old today adorner is taken off the layer and a new one is made for the
+                    // label that now holds today.
+                    if (m_todayAdorner != null) {
+                        m_adornerLayer.Remove(m_todayAdorner);
                     }
+                    m_todayAdorner = new CircleAdorner(dayLabel);
+                    m_todayAdorner.BorderBrush = m_todayBrush;
+                    m_todayAdorner.BorderWidth = 1.5;
+                    m_adornerLayer.Add(m_todayAdorner);
 
                     // When today is also the chosen day, both circles are drawn on the same label.
                     // The highlight circle is wider (2 against 1.5), so both stay visible.
@@ -425,11 +425,17 @@ namespace PrintEngine.UI.Common {
         private void LeftButtonClicked(System.Object sender, System.Windows.RoutedEventArgs e) {
             System.DateTime dt = this.SelectedDate;
             this.SelectedDate = dt.AddMonths(-1);
+            if (dt.Year != this.SelectedDate.Year) {
+                this.SetupYearContextMenu();
+            }
         }
 
         private void RightButtonClicked(System.Object sender, System.Windows.RoutedEventArgs e) {
             System.DateTime dt = this.SelectedDate;
             this.SelectedDate = dt.AddMonths(1);
+            if (dt.Year != this.SelectedDate.Year) {
+                this.SetupYearContextMenu();
+            }
         }
 
         /// <summary>
