@@ -89,7 +89,7 @@ protected string DefaultValue { get; set; }
                 if (CaretPosition > position)
                     CaretPosition--;
 
-                if (CaretPosition < position && CaretPosition + SelectionLength > position)
+                else if (CaretPosition + SelectionLength > position)
                     SelectionLength--;
             }
         }
