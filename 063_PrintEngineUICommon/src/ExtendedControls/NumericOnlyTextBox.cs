@@ -233,7 +233,7 @@ namespace PrintEngine.UI.Common.ExtendedControls
             else
             {
                 Double doubleval;
-                if (Double.TryParse(value, out doubleval))
+                if (Double.TryParse(value, out doubleval) && !Double.IsNaN(doubleval))
                 {
                     val = doubleval;
                 }
