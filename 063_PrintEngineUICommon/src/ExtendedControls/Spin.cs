@@ -251,6 +251,12 @@ namespace PrintEngine.UI.Common.ExtendedControls
             // change, including ones made in code.
             var tbValueTextPropertyDescriptor = DependencyPropertyDescriptor.FromProperty(TextBox.TextProperty, typeof(NumericOnlyTextBox));
             tbValueTextPropertyDescriptor.AddValueChanged(tbValue, tbValue_TextChanged);
+            Loaded += (s, e) =>
+            {
+                tbValueTextPropertyDescriptor.RemoveValueChanged(tbValue, tbValue_TextChanged);
+                tbValueTextPropertyDescriptor.AddValueChanged(tbValue, tbValue_TextChanged);
+            };
+            Unloaded += (s, e) => tbValueTextPropertyDescriptor.RemoveValueChanged(tbValue, tbValue_TextChanged);
             tbValue.UpOrDownKeyPressed += tbValue_UpOrDownKeyPressed;
             tbValue.MouseWheel += tbValue_MouseWheel;
 
@@ -352,7 +358,7 @@ namespace PrintEngine.UI.Common.ExtendedControls
 
             // Cleared here as well as by the caller, so the flag never stays set.
             s._blockUpdateText = false;
-            s.RaiseEvent(new RoutedPropertyChangedEventArgs<double?>((double?)e.OldValue, (double?)e.NewValue, ValueChangedEvent));
+            s.RaiseEvent(new RoutedEventArgs(ValueChangedEvent, s));
         }
 
         /// <summary>
