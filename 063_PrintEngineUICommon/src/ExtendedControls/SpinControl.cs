@@ -273,11 +273,11 @@ namespace PrintEngine.UI.Common.ExtendedControls
         {
             var prevVal = Value;
 
-            // Value is not clamped after adding Step, so with MaxValue 10, Step 3 and Value 9 the
-            // result is 12. A null Value fails the comparison and goes to the wrap branch, so the
+            // Value is clamped after adding Step, so with MaxValue 10, Step 3 and Value 9 the
+            // result is 10. A null Value fails the comparison and goes to the wrap branch, so the
             // first click on an empty spinner sets it to MinValue.
             if (Value < MaxValue)
-                Value = Value + Step;
+                Value = Math.Min((int)Value + Step, MaxValue);
             else if (IsLoopValues ||
                      Value == null)
                 Value = MinValue;
@@ -295,10 +295,10 @@ namespace PrintEngine.UI.Common.ExtendedControls
         {
             var prevVal = Value;
 
-            // Mirrors IncreaseValue: it can step below MinValue by part of a Step, and a null
+            // Mirrors IncreaseValue: it stops at MinValue rather than stepping below it, and a null
             // Value starts at MaxValue.
             if (Value > MinValue)
-                Value = Value - Step;
+                Value = Math.Max((int)Value - Step, MinValue);
             else if (IsLoopValues || Value == null)
                 Value = MaxValue;
 
