@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -20,8 +21,7 @@ namespace PrintEngine.UI.Common
 
         #region Variables
         /// <summary>
-        /// Regional long time pattern, read once per control; it decides the hour mode and how
-        /// SetTime splits its text.
+        /// Regional long time pattern, read once per control; it decides the hour mode.
         /// </summary>
         private string timePattern = Thread.CurrentThread.CurrentCulture.DateTimeFormat.LongTimePattern;
         /// <summary>
@@ -666,8 +666,8 @@ namespace PrintEngine.UI.Common
         /// <param name="e">Key pressed</param>
         private void FilterAMPMKeyPress(KeyEventArgs e)
         {
-            // Every key except Escape and Enter is marked handled, so typing never edits the AM/PM
-            // text and dialog keys still bubble up.
+            // Every key except Escape, Enter and Tab is marked handled, so typing never edits the
+            // AM/PM text and dialog and focus keys still bubble up.
             bool handled = true;
             if (e.Key == Key.A)
             {
@@ -677,7 +677,7 @@ namespace PrintEngine.UI.Common
             {
                 AMPMLabel.Text = "PM";
             }
-            else if (e.Key == Key.Escape || e.Key == Key.Enter)
+            else if (e.Key == Key.Escape || e.Key == Key.Enter || e.Key == Key.Tab)
             {
                 handled = false;
             }
@@ -692,9 +692,9 @@ namespace PrintEngine.UI.Common
         /// <param name="dateTime">DateTime object</param>
         public void SetTime(DateTime dateTime)
         {
-            // Parsing assumes the culture pattern yields hour:minute:second with the designator
-            // after a space, e.g. "3:07:09 PM" gives 3, 07, 09 and PM.
-            string timeStamp = dateTime.ToString(timePattern);
+            // The time is written in a fixed pattern for the hour mode, with the designator after
+            // a space, e.g. "03:07:09 PM" gives 03, 07, 09 and PM.
+            string timeStamp = dateTime.ToString(HourMode == HourModeSelect.Twelve ? "hh:mm:ss tt" : "HH:mm:ss", CultureInfo.InvariantCulture);
             char[] delims = { ':' };
 
             string[] split = timeStamp.Split(delims);
