@@ -144,11 +144,17 @@ namespace PrintEngine.UI.Common.WizardDialog
 			// An owner that was set earlier is kept.
 			if ( _wizardDialogUI.Owner == null )
 				_wizardDialogUI.Owner = owner;
+			_wizardDialogUI.PageSelected -= HandlePageSelected;
 			_wizardDialogUI.PageSelected += HandlePageSelected;
+			_wizardDialogUI.BackButtonClicked -= HandleBackButtonClicked;
 			_wizardDialogUI.BackButtonClicked += HandleBackButtonClicked;
+			_wizardDialogUI.NextButtonClicked -= HandleNextButtonClicked;
 			_wizardDialogUI.NextButtonClicked += HandleNextButtonClicked;
+			_wizardDialogUI.FinishButtonClicked -= HandleFinishButtonClicked;
 			_wizardDialogUI.FinishButtonClicked += HandleFinishButtonClicked;
+			_wizardDialogUI.CancelButtonClicked -= HandleCancelButtonClicked;
 			_wizardDialogUI.CancelButtonClicked += HandleCancelButtonClicked;
+			_wizardDialogUI.Closing -= HandleClosing;
 			_wizardDialogUI.Closing += HandleClosing;
 			_wizardDialogUI.SetPageFrameSize(_pageFrameSize);
 			_wizardDialogUI.DialogStyle = Style;
