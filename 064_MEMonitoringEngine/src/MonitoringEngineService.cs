@@ -1854,12 +1854,11 @@ namespace ME.MonitoringEngine
                         {
                             var connectionRequestContext = GetConnectionRequestContextFromCollection(connectionContext, connectionRequestIdString);                            
 
-                            if (connectionContext != null)
+                            if (connectionRequestContext != null)
                             {
-                                // The response is sent to every request on the connection, not
-                                // only the one that asked. The context looked up above only serves
-                                // to throw on a malformed id.
-                                SendRunPiclQueryResponseNotification(connectionContext, packet);
+                                // The response is sent only to the request that asked. A
+                                // malformed id throws in the lookup above.
+                                SendRunPiclQueryResponseNotification(connectionRequestContext, packet);
                             }
                         }
                         catch (Exception exception)
