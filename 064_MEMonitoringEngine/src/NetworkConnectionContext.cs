@@ -26,6 +26,7 @@ namespace ME.MonitoringEngine
         internal const int ConnectTimeoutInMilliseconds = 1500;
         private const int ReceiveChunkSize = 64 * 1024;
         private readonly object _lockObject = new object();
+        private readonly object _sendLock = new object();
         private readonly PacketWriter _packetWriter = new PacketWriter();
         private Action<byte[]> _processPiclPacket;
         private Action<Exception> _processException;
@@ -148,7 +149,10 @@ namespace ME.MonitoringEngine
                 Wait(1000);
             }
 
-            _printerSocket.Send(piclRequest);
+            lock (_sendLock)
+            {
+                _printerSocket.Send(piclRequest);
+            }
         }
 
         /// <summary>
@@ -162,8 +166,11 @@ namespace ME.MonitoringEngine
             Interlocked.Exchange(ref _upgradeInProgress, 1);
             try
             {
-                _printerSocket.Send(jsonPiclObjectSerialized);
-                _printerSocket.SendFile(filePath);
+                lock (_sendLock)
+                {
+                    _printerSocket.Send(jsonPiclObjectSerialized);
+                    _printerSocket.SendFile(filePath);
+                }
                 return true;
             }
             finally
@@ -702,7 +709,10 @@ namespace ME.MonitoringEngine
                 while (true)
                 {
                     var nextPacket = _packetWriter.GetNextPacketToWrite();
-                    _printerSocket.Send(nextPacket);
+                    lock (_sendLock)
+                    {
+                        _printerSocket.Send(nextPacket);
+                    }
                 }
             }
             catch (Exception e)
