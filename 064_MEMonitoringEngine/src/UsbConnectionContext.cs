@@ -192,8 +192,8 @@ namespace ME.MonitoringEngine
             
             try
             {
-                // The token source is never recreated here, so after cancellation the read and
-                // write loops exit at once on any later start.
+                // The token source is recreated once the tasks have ended, so a later start
+                // runs with a fresh token.
                 _taskCts.Cancel();
                 if (runningTasks != null)
                 {
@@ -208,6 +208,8 @@ namespace ME.MonitoringEngine
             {
                 ProxyLogger.Instance.Debug(ex);
             }
+
+            _taskCts = new CancellationTokenSource();
 
             try
             {
@@ -741,7 +743,7 @@ namespace ME.MonitoringEngine
         }
 
         /// <summary>
-        /// A PICL Lite printer is matched on PID and port, a non-VID match also being accepted;
+        /// A PICL Lite printer is matched on VID, PID and port;
         /// other printers must match VID, PID and serial number. The first match wins, and no match
         /// throws.
         /// </summary>
@@ -762,7 +764,7 @@ namespace ME.MonitoringEngine
 
                 if (IsPiclLitePrinter)
                 {
-                    if (!(isPidMatch && isPortMatch) && isVidMatch)
+                    if (!(isVidMatch && isPidMatch && isPortMatch))
                     {
                         continue;
                     }
@@ -1095,7 +1097,7 @@ namespace ME.MonitoringEngine
                 }
                 else
                 {
-                    if (response.PropertyGetResponses[0].ID == "0037")
+                    if (response.PropertyGetResponses != null && response.PropertyGetResponses.Count > 0 && response.PropertyGetResponses[0].ID == "0037")
                     {
                         _piclLiteUpgradeModeResponse = true;
                     }
