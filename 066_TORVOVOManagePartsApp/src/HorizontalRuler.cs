@@ -892,7 +892,7 @@ namespace TORVOVO.ManageParts.App
         private double GetTickSize(bool displayText)
         {
             // bigger tick size for all values we display
-            return displayText ? FullThicksize : zoomFactor >= 75 ? (zoomFactor >= 100 ? (zoomFactor >= 150 ? (position % 5 == 0 ? HalfThicksize : ThirdThicksize) : (position % 10 == 0 ? HalfThicksize : position % 5 == 0 ? ThirdThicksize : QuarterThicksize)) : (position % 10 == 0 ? HalfThicksize : position % 5 == 0 ? ThirdThicksize : 0)) : (position % 10 == 0 ? ThirdThicksize : 0);
+            return displayText ? FullThicksize : zoomFactor >= 75 ? (zoomFactor >= 100 ? (zoomFactor >= 150 ? (_startPosition % 5 == 0 ? HalfThicksize : ThirdThicksize) : (_startPosition % 10 == 0 ? HalfThicksize : _startPosition % 5 == 0 ? ThirdThicksize : QuarterThicksize)) : (_startPosition % 10 == 0 ? HalfThicksize : _startPosition % 5 == 0 ? ThirdThicksize : 0)) : (_startPosition % 10 == 0 ? ThirdThicksize : 0);
         }
 
         /// <summary>
@@ -968,8 +968,8 @@ namespace TORVOVO.ManageParts.App
         #region IEnumerator<Tick> Members
 
         /// <summary>
-        /// The tick is filled before the counters advance, so GetTickSize sees the count before
-        /// this step and the first tick sees 0. Returns true while the advanced count stays within
+        /// The tick is filled before the counters advance, so GetTickSize sees this tick's own
+        /// ruler position. Returns true while the advanced count stays within
         /// rulerLength, yielding floor(rulerLength / increment) ticks: length 75 with step 5 yields
         /// 15, from the start position to start + 70. A length below the step yields none. On
         /// false, Current already holds a tick that is not yielded.
