@@ -213,9 +213,9 @@ namespace TORVOVO.ManageParts.App
                     return true;
                 }
 
-                // The part height is formatted with the UI culture and both strings parsed with
-                // the current culture; text that does not parse hides the part.
-                if (double.TryParse(arg.Height.ToString(System.Globalization.CultureInfo.CurrentUICulture), out double testHeight) && double.TryParse(Height, out double height))
+                // The part height is parsed with the UI culture it is formatted with, the typed
+                // text with the current culture; text that does not parse hides the part.
+                if (double.TryParse(arg.Height, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentUICulture, out double testHeight) && double.TryParse(Height, out double height))
                 {
                     // Matches within 20 percent either side, both bounds excluded: entering 10
                     // keeps parts taller than 8 and shorter than 12.
@@ -250,7 +250,7 @@ namespace TORVOVO.ManageParts.App
 
                 // Same 20 percent window as height: entering 50 keeps widths above 40 and below
                 // 60.
-                if (double.TryParse(arg.Width.ToString(System.Globalization.CultureInfo.CurrentUICulture), out double testWidth) && double.TryParse(Width, out double width))
+                if (double.TryParse(arg.Width, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentUICulture, out double testWidth) && double.TryParse(Width, out double width))
                 {
                     var maxWidth = width * 1.20;
                     var minWidth = width * 0.80;
