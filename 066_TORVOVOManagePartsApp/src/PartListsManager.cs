@@ -301,7 +301,7 @@ namespace TORVOVO.ManageParts.App
             }
             else
             {
-                using (var stream = new FileStream(metadataFilePath, FileMode.Open))
+                using (var stream = new FileStream(metadataFilePath, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {
