@@ -135,6 +135,18 @@ namespace ManageParts.Tests
             Assert.Equal(new[] { $"Could not read file '{broken}'", TORVOVO.ManageParts.App.Resources.LocalizedResources.ImportProgress_NoItemsImported }, _messages.Shown);
         }
 
+        [Fact]
+        public void AFileWithNoPartsDoesNotStopTheFilesAfterIt()
+        {
+            var view = LoadedCustomParts();
+            var empty = Path.Combine(_locator.Folder, "empty.xml");
+            new CustomPartsDatabase(empty).Save();
+
+            Import(view.Import, empty, ImportFile(new LabelPartInfo { Id = Guid.NewGuid(), Name = "Wire Marker" }));
+
+            Assert.Equal(new[] { "Cable Tag", "Wire Marker" }, SavedParts().Select(p => p.Name).OrderBy(n => n));
+        }
+
         private sealed class StandInDialog : IModalDialog<ImportProgressDialog>
         {
             public ImportProgressDialog DialogContent => null;

@@ -254,6 +254,14 @@ namespace TORVOVO.ManageParts.App.ViewModels
             catch (Exception)
             {
                 _errors.Add("Import failed");
+                var error = Errors.FirstOrDefault();
+                _errors.Clear();
+                OnCanceled();
+                if (ProgressDialog != null)
+                {
+                    ProgressDialog.Close();
+                }
+                MessageService.ShowMessage(this, error);
             }
         }
 
@@ -282,8 +290,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
                 var items = db.Parts.ToArray();
                 if (!items.Any())
                 {
-                    ContinueImportProgress();
-                    return;
+                    continue;
                 }
 
                 foreach (var importItem in items)
