@@ -431,9 +431,11 @@ namespace TORVOVO.ManageParts.App.ViewModels
                 .ToArray();
             foreach (var item in removableItems)
             {
-                // SelectedPrinter is assumed to be non-null for these rows. A row that has no
-                // printer would throw here.
-                item.SelectedPrinter.PropertyChanged -= SelectedPrinter_PropertyChanged;
+                // A row that has no printer has no printer handler to detach.
+                if (item.SelectedPrinter != null)
+                {
+                    item.SelectedPrinter.PropertyChanged -= SelectedPrinter_PropertyChanged;
+                }
                 ItemsSource.Remove(item);
             }
         }
@@ -573,9 +575,12 @@ namespace TORVOVO.ManageParts.App.ViewModels
 
         private void OnSaved()
         {
-            // Modified is cleared before Commit, so a save that fails validation still leaves the
-            // screen unmarked.
-            ClearChanges();
+            // Modified is cleared before Commit only when validation passes, so a save that fails
+            // validation leaves the screen marked.
+            if (Validate().Length == 0)
+            {
+                ClearChanges();
+            }
             Commit();
         }
 
@@ -816,12 +821,11 @@ namespace TORVOVO.ManageParts.App.ViewModels
 
         private void AddDefaultTestPrintObjects(Region printRegion, Point position, double length, double height)
         {
-            // Size takes height as the width and length as the height, so the block is drawn with
-            // its axes swapped compared to the zone.
-            var rectangle = new Rect(position, new Size(height, length));
+            // Size takes length as the width and height as the height, matching the zone.
+            var rectangle = new Rect(position, new Size(length, height));
             var rectangleEntity = MakeCoreEntities.CreateRectangle(printRegion, rectangle);
             MakeCoreEntities.AddEntityToRegion(rectangleEntity, printRegion);
-            var rect = new Rect(position, new Size(height, length));
+            var rect = new Rect(position, new Size(length, height));
             var richTextEntity = MakeCoreEntities.CreateWrapRichText(printRegion, rect);
             richTextEntity.Value = CreateDocument(height, LocalizedResources.PartAdjustments_TestPrintPart, false);
             MakeCoreEntities.AddEntityToRegion(richTextEntity, printRegion);
