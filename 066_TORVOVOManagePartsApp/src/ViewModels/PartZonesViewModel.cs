@@ -449,10 +449,14 @@ namespace TORVOVO.ManageParts.App.ViewModels
         public void DeletePartZone()
         {
             if (SelectedPartZone == null) return;
-            // The model entry is removed by id before the list entry, while SelectedPartZone still
-            // points at the deleted zone.
+            // The model entry is removed by id before the list entry; the selection then moves to
+            // the zone taking the deleted one's place, or to the last one. With no zone left it is
+            // kept, as the proxy properties and Validate read it without a null check.
             DeletePartZoneToModel(SelectedPartZone);
+            int deletedIndex = _partZonesList.IndexOf(SelectedPartZone);
             _partZonesList.Remove(SelectedPartZone);
+            if (_partZonesList.Count > 0)
+                SelectedPartZone = _partZonesList[Math.Min(Math.Max(deletedIndex, 0), _partZonesList.Count - 1)];
             OnPropertyChanged(() => SelectedPartZone);
         }
 
