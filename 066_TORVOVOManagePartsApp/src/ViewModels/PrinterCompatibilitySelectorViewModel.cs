@@ -158,7 +158,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
           var addingInternalItem = new PrinterComboBoxModel();
 
           addingInternalItem.DriverName = internalItem.DriverName;
-          addingInternalItem.PrinterFriendlyName = internalItem.Model.PrinterName;
+          addingInternalItem.PrinterFriendlyName = internalItem.Model.PrinterFriendlyName;
           addingInternalItem.PrinterName = internalItem.Model.PrinterName;
           addingInternalItem.IsSyranex = internalItem.Model.IsSyranex;
           addingInternalItem.IsDirectPrinter = internalItem.Model.IsDirectPrinter;
