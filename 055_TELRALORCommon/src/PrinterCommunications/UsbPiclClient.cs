@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using WinUSBNet;
 using System.IO;
@@ -28,11 +29,10 @@ namespace TELRALOR.Common.PrinterCommunications
 
         private const string DEFAULT_IP = "127.0.0.1";
         /// <summary>
-        /// Set while a connect is in progress so overlapping calls wait in turn instead of
+        /// Held while a connect is in progress so overlapping calls wait in turn instead of
         /// replacing Client and Stream under each other.
         /// </summary>
-        private bool _isConnecting = false;
-        private readonly object _connectLock = new object();
+        private readonly SemaphoreSlim _connectGate = new SemaphoreSlim(1, 1);
 
         public UsbPiclClient()
         {
@@ -43,21 +43,10 @@ namespace TELRALOR.Common.PrinterCommunications
         {
             await Task.Run(async () =>
             {
-                while (true)
-                {
-                    lock (_connectLock)
-                    {
-                        if (!_isConnecting)
-                        {
-                            _isConnecting = true;
-                            break;
-                        }
-                    }
-                    await Task.Delay(100).ConfigureAwait(false);
-                }
+                await _connectGate.WaitAsync().ConfigureAwait(false);
                 try
                 {
-                    // Returning here still runs the finally, which clears _isConnecting.
+                    // Returning here still runs the finally, which releases _connectGate.
                     if (!ShouldConnect(isUploadClient)) return;
 
                     // Any earlier connection is closed before a new TcpClient replaces it, so a
@@ -152,7 +141,7 @@ namespace TELRALOR.Common.PrinterCommunications
                 }
                 finally
                 {
-                    _isConnecting = false;
+                    _connectGate.Release();
                 }
             }).ConfigureAwait(false);
         }
