@@ -242,7 +242,7 @@ namespace TORVOVO.DataPipeline.App
 
             try
             {
-                string filePath = FindConfigFilePath(entry.DisplayName, entry.ShortId);
+                string filePath = DataPipelinePathHelper.FindConfigFilePath(entry.DisplayName, entry.ShortId);
 
                 if (!File.Exists(filePath))
                 {
@@ -573,7 +573,7 @@ namespace TORVOVO.DataPipeline.App
             {
                 // The path is found by matching ShortId against the listed file names, because
                 // DisplayName may come from the file contents rather than the file name.
-                string filePath = FindConfigFilePath(entry.DisplayName, entry.ShortId);
+                string filePath = DataPipelinePathHelper.FindConfigFilePath(entry.DisplayName, entry.ShortId);
 
                 if (!File.Exists(filePath))
                 {
@@ -602,25 +602,6 @@ namespace TORVOVO.DataPipeline.App
             }
 
             RefreshConfigurationsList();
-        }
-
-        internal static string FindConfigFilePath(string displayName, string shortId)
-        {
-            var configDirectory = DataPipelinePathHelper.GetConfigDirectory();
-            if (Directory.Exists(configDirectory))
-            {
-                foreach (var fileInfo in new DirectoryInfo(configDirectory).GetFiles("*.xml"))
-                {
-                    if (DataPipelinePathHelper.TryParseConfigFileName(
-                            Path.GetFileNameWithoutExtension(fileInfo.Name), out _, out var fileShortId)
-                        && string.Equals(fileShortId, shortId, StringComparison.OrdinalIgnoreCase))
-                    {
-                        return fileInfo.FullName;
-                    }
-                }
-            }
-
-            return DataPipelinePathHelper.GetConfigFilePath(displayName, shortId);
         }
     }
 }

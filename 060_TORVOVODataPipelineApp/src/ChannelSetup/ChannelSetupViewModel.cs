@@ -1351,7 +1351,7 @@ namespace TORVOVO.DataPipeline.App.ChannelSetup
             _dpConfig.ConfigGuid = _config.ChannelConfig.ChannelGuid;
 
             // Set ConfigFilePath if Config file actually exists (files are named {name}_{NNNNNNNN}.xml)
-            string configFilePath = AppViewModel.FindConfigFilePath(configName, shortId);
+            string configFilePath = DataPipelinePathHelper.FindConfigFilePath(configName, shortId);
             if (File.Exists(configFilePath))
             {
                 _dpConfig.MapFields.ChannelConfigFilePath = configFilePath;

@@ -36,6 +36,29 @@ namespace TORVOVO.DataPipeline.App.Configuration
             return Path.Combine(GetConfigDirectory(), BuildConfigFileName(displayName, shortId));
         }
 
+        /// <summary>
+        /// Finds the config file by its short id among the listed files, since the display name
+        /// may come from the file contents rather than the file name; with no match, the path is
+        /// built from both.
+        /// </summary>
+        public static string FindConfigFilePath(string displayName, string shortId)
+        {
+            var configDirectory = GetConfigDirectory();
+            if (Directory.Exists(configDirectory))
+            {
+                foreach (var fileInfo in new DirectoryInfo(configDirectory).GetFiles("*.xml"))
+                {
+                    if (TryParseConfigFileName(Path.GetFileNameWithoutExtension(fileInfo.Name), out _, out var fileShortId)
+                        && string.Equals(fileShortId, shortId, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return fileInfo.FullName;
+                    }
+                }
+            }
+
+            return GetConfigFilePath(displayName, shortId);
+        }
+
         public static string BuildConfigFileName(string displayName, string shortId)
         {
             string safe = SanitizeDisplayName(displayName);
