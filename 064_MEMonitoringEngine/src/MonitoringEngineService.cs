@@ -1152,27 +1152,6 @@ namespace ME.MonitoringEngine
         }
 
         /// <summary>
-        /// This overload notifies every request on the connection and does not skip cancelled ones.
-        /// </summary>
-        private static void SendRunPiclQueryResponseNotification(ConnectionContext connectionContext, byte[] piclResponseAsBytes)
-        {
-            foreach (var connectionRequestContext in connectionContext.ConnectionRequestContexts)
-            {
-                var appDomainClientId = connectionRequestContext.AppDomainClientId;
-                var notificationEvent = new RunPiclQueryResponseEvent(connectionRequestContext.ConnectionRequestId, piclResponseAsBytes);
-
-                lock (_pendingNotificationRequests)
-                {
-                    _pendingNotificationRequests.Enqueue(new NotificationRequest(appDomainClientId, connectionRequestContext.AppDomainClientState.AppDomainCallback, nameof(RunPiclQueryResponseEvent), "RunPiclQueryResponseEventTypeId", notificationEvent.Serialize()));
-                    var appDomainClientIdentifier = connectionRequestContext.ConnectionRequestId;
-                    string serializedPiclObject = (piclResponseAsBytes.CopyToPiclObject<PiclObject>(piclResponseAsBytes.Length)).SerializeObjectToJson<PiclObject>();
-                    Logger.Debug($"Notification Enqueued | EventId: {nameof(RunPiclQueryResponseEvent)} | EventTypeId: RunPiclQueryResponseEventTypeId | AppDomainClientId: [SessionGuid: {appDomainClientId.SessionGuid}, SessionNum: {appDomainClientId.SessionNumber}] | ConnectionId: [ConnGuid: {appDomainClientIdentifier.ConnectionGuid}, ConnNum: {appDomainClientIdentifier.ConnectionNumber}, Behavior: {appDomainClientIdentifier.ConnectionBehavior}] | Payload: {serializedPiclObject}");
-                    _notificationRequestSemaphore.Release();
-                }
-            }
-        }
-
-        /// <summary>
         /// Attaches a request to a live connection that the checker accepts, and moves its
         /// ownership away from the default connection. It returns false with wasCancelled set when
         /// the request was stopped while waiting.
