@@ -85,11 +85,9 @@ namespace Telralor.Tests
                 aggregator.GetEvent<NotificationAvailableEvent>().Subscribe(() => firstPass.TrySetResult(true));
                 var notifications = new NotificationService(repo, engine, aggregator, null);
                 await Task.WhenAny(firstPass.Task, Task.Delay(TimeSpan.FromSeconds(30)));
-                engine.Printers.Add(Printers.Record("Printer A", Levels("Printer A", "60", "60", "80").DeviceRecords.ToArray()));
+                // Both inks are past a band in one pass: CMY is out, black is low.
+                engine.Printers.Add(Printers.Record("Printer A", Levels("Printer A", "10", "0", "80").DeviceRecords.ToArray()));
                 engine.UpdateSelectedPrinter("Printer A");
-
-                // Both inks cross a band in one update: CMY is out, black is low.
-                aggregator.GetEvent<BidiUpdatedEvent>().Publish(Levels("Printer A", "10", "0", "80"));
                 await Printers.WaitUntil(() => repo.EnumerateNotificationsAsync("SN-1").Result.Any(n => n.NotificationPropertyKey == "MONO"));
                 var stored = (await repo.EnumerateNotificationsAsync("SN-1")).ToDictionary(n => n.NotificationPropertyKey, n => n.Severity);
                 Assert.Equal(NotificationSeverity.Critical, stored["CMY"]);
