@@ -8,7 +8,7 @@ using Xunit;
 namespace LabelPartsDB.Tests
 {
     /// <summary>
-    /// Works on a copy of the shipped data (059_PrintEngineLabelPartsDB/data) in a temporary folder.
+    /// Works on a copy of the shipped data (PrintEngine.LabelPartsDB/data) in a temporary folder.
     /// </summary>
     public sealed class TempData : IDisposable
     {
