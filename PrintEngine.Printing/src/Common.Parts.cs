@@ -1,5 +1,5 @@
-// Written for the build: the part and printer checks that the part profiles (054's
-// ApplyProfileHandler) make before copying wire-mark styling: a Wraptor (flagging) printer, a
+// Written for the build: the part and printer checks that the part profiles
+// (TORVOVO.Common.Components' ApplyProfileHandler) make before copying wire-mark styling: a Wraptor (flagging) printer, a
 // flagging part (named so), a chiclet part (a rigid part, as the print preview treats it).
 using System;
 using PrintEngine.LabelPartsDB;

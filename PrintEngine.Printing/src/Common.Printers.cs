@@ -1,6 +1,7 @@
-// Written for the build: the printer-model checks of the print path (024). A model is recognised by
-// its name inside the driver name (case-insensitive), e.g. "Syranex J7300" is a J7300; the IPrinter
-// forms read the printer's driver name. Inkjet printers are those that the printer data marks so.
+// Written for the build: the printer-model checks of the print path (PrintEngine.Printing.Direct).
+// A model is recognised by its name inside the driver name (case-insensitive), e.g. "Syranex J7300"
+// is a J7300; the IPrinter forms read the printer's driver name. Inkjet printers are those that the
+// printer data marks so.
 using System;
 using PrintEngine.PrinterServices;
 using PrintEngine.PrinterSpecificInfo;

@@ -1,5 +1,6 @@
-// Written for the build: the print-processor contract (implemented by 024's Type1DirectPrintProcessor,
-// created by PrintProcessorFactory; called by 026, 046, 054, 066).
+// Written for the build: the print-processor contract (implemented by PrintEngine.Printing.Direct's
+// Type1DirectPrintProcessor, created by PrintProcessorFactory; called by LabelPreview,
+// TORVOVO.BatchPrint.App, TORVOVO.Common.Components and TORVOVO.ManageParts.App).
 using System;
 using System.Collections.Generic;
 using System.IO;

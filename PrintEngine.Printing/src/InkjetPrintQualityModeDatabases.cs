@@ -1,6 +1,7 @@
 // Written for the build: the inkjet print-quality modes per label part (Y number) and substrate
-// (B number), with the colour-profile files of each mode. Read by the print processor (024) to set up
-// the image pipeline, and by the print dialog (054) and the batch print app (046) to list the modes.
+// (B number), with the colour-profile files of each mode. Read by the print processor (PrintEngine.Printing.Direct)
+// to set up the image pipeline, and by the print dialog (TORVOVO.Common.Components) and the batch print
+// app (TORVOVO.BatchPrint.App) to list the modes.
 // One XML file per printer family in the given folder; a missing file leaves that database null.
 using System.Collections.Generic;
 using System.IO;

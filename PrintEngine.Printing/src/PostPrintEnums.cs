@@ -1,5 +1,5 @@
 // Written for the build: the post-print (finishing) choices of a print job, in the namespace that their
-// callers (024, 046, 054) name.
+// callers (PrintEngine.Printing.Direct, TORVOVO.BatchPrint.App, TORVOVO.Common.Components) name.
 namespace PrintEngine.PrinterServices
 {
     /// <summary>What the printer does with a label after printing it.</summary>

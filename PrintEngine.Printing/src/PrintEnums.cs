@@ -1,5 +1,6 @@
-// Written for the build: the print-job choices that the print dialog (054), the batch print app (046),
-// the preview (026) and the print processor (024) read and set. Names that callers use for the same
+// Written for the build: the print-job choices that the print dialog (TORVOVO.Common.Components), the
+// batch print app (TORVOVO.BatchPrint.App), the preview (LabelPreview) and the print processor
+// (PrintEngine.Printing.Direct) read and set. Names that callers use for the same
 // choice share one value.
 namespace PrintEngine.Printing
 {

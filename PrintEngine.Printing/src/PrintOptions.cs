@@ -1,6 +1,6 @@
-// Written for the build: the options of one print job, set by the print dialog (054), the batch print
-// app (046), SolriVia (017) and the parts app (066), and read by the print processor (024) and the
-// preview (026). Every property raises PropertyChanged.
+// Written for the build: the options of one print job, set by the print dialog (TORVOVO.Common.Components),
+// the batch print app (TORVOVO.BatchPrint.App), SolriVia and the parts app (TORVOVO.ManageParts.App), and
+// read by the print processor (PrintEngine.Printing.Direct) and the preview (LabelPreview). Every property raises PropertyChanged.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
-// Written for the build: the layout of a generated print job, page by page (024 GetPrintPageLayoutList,
-// read by 046).
+// Written for the build: the layout of a generated print job, page by page
+// (Type1DirectPrintProcessor.GetPrintPageLayoutList, read by TORVOVO.BatchPrint.App).
 using System.Collections.Generic;
 using System.Drawing;
 using PrintEngine.UDF;

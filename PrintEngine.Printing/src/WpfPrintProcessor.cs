@@ -1,9 +1,9 @@
 // Written for the build: the print processor for printers that have a Windows driver (created by
-// PrintProcessorFactory from Constants.WpfPrintProcessorID; SolriVia (017) prints through it).
+// PrintProcessorFactory from Constants.WpfPrintProcessorID; SolriVia prints through it).
 // Each label of the job is drawn by the renderers (PrintEngine.Renderers) onto one page of a WPF
 // document, and the document goes to the driver's print queue, named by PrintOptions.SelectedPrinter,
 // through an XPS document writer. The direct printers' job layout and VELMENIX files belong to the
-// direct print processor (024), not to this one.
+// direct print processor (PrintEngine.Printing.Direct), not to this one.
 using System;
 using System.Collections.Generic;
 using System.IO;
