@@ -1,5 +1,5 @@
-// SvgRuntime (missing product assembly), written from its callers (054's graphic import): rasterises an
-// SVG onto a background colour and returns the PNG bytes.
+// SvgRuntime (missing product assembly), written from its callers (TORVOVO.Common.Components'
+// graphic import): rasterises an SVG onto a background colour and returns the PNG bytes.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;

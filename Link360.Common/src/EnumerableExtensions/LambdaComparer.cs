@@ -1,6 +1,6 @@
-// Written for the build: an equality comparer made from a comparison function (the categories
-// repository of 054 compares category names with it). Every item hashes alike, so Distinct and
-// the like always ask the function.
+// Written for the build: an equality comparer made from a comparison function (the
+// CategoryRepository of TORVOVO.Common.Components compares category names with it). Every item
+// hashes alike, so Distinct and the like always ask the function.
 using System;
 using System.Collections.Generic;
 
