@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Dialogs (the Windows API Code Pack's common file dialogs):
-// only the members that 054 and 060 call. The dialogs are shown through the Windows Forms file and
+// only the members that TORVOVO.Common.Components and TORVOVO.DataPipeline.App call. The dialogs are shown through the Windows Forms file and
 // folder dialogs; the chosen path comes back in FileName.
 using System;
 using System.Collections.ObjectModel;

@@ -1,6 +1,6 @@
 // Stand-in for the Direct2D render context (a native renderer, not rebuilt here). Initialize
 // always answers false, which the direct print processor treats as "no Direct2D": it then renders
-// its bands with WPF. The members are the ones 024 calls.
+// its bands with WPF. The members are the ones PrintEngine.Printing.Direct calls.
 using System;
 using System.Collections.Generic;
 using System.Windows;
