@@ -87,8 +87,8 @@ namespace PrintEngine.LabelProperties
                 HorizontalAlignment = ToHorizontalAlignment(document.Paragraphs.Count > 0 ? document.Paragraphs[0].TextAlignment : document.TextAlignment);
                 var spacings = document.Paragraphs.Select(p => p.LineSpacing).Distinct().ToList();
                 LineSpacing = spacings.Count == 1 ? spacings[0] : (double?)null;
-                var text2 = document.Text ?? string.Empty;
-                CanToggleVerticalInput = text2.IndexOf(Environment.NewLine, StringComparison.Ordinal) == text2.LastIndexOf(Environment.NewLine, StringComparison.Ordinal);
+                var plainText = document.Text ?? string.Empty;
+                CanToggleVerticalInput = plainText.IndexOf(Environment.NewLine, StringComparison.Ordinal) == plainText.LastIndexOf(Environment.NewLine, StringComparison.Ordinal);
             }
         }
 
