@@ -168,7 +168,7 @@ namespace PrintEngine.Printing
             private static Size GetPageSize(Region region, LabelContent label)
             {
                 double height = label?.OverrideLabelLength != null ? label.OverrideLabelLength.Value / 10000.0 : region.PageProperties.SubLabelHeight;
-                return new Size(region.PageProperties.SubLabelWidth * 96.0, height * 96.0);
+                return new Size(region.PageProperties.SubLabelWidth * RendererBase.DotsPerInch, height * RendererBase.DotsPerInch);
             }
         }
     }

@@ -12,7 +12,7 @@ namespace PrintEngine.Renderers
     /// </summary>
     public static class LabelBackgroundRenderer
     {
-        private const double DotsPerInch = 96.0;
+        private const double DotsPerInch = CommonTextHelper.DotsPerInch;
         private const double PartUnitsPerInch = 10000.0;
 
         public static void CalculateAndDrawBackgroundAreaForEnhancedInkjetPrinter(Region region, SyranexDrawingContext drawingContext, Brush labelBrush, Size labelSize, LabelPartInfo partInfo, double verticalAdjustment, double horizontalAdjustment)
