@@ -201,17 +201,17 @@ namespace IppPrinter
             stream.Flush();
         }
 
-        private static void WriteAttribute(Stream s, byte tag, string name, string value)
+        private static void WriteAttribute(Stream stream, byte tag, string name, string value)
         {
-            var n = Encoding.ASCII.GetBytes(name);
-            var v = Encoding.UTF8.GetBytes(value);
-            s.WriteByte(tag);
-            s.WriteByte((byte)(n.Length >> 8));
-            s.WriteByte((byte)n.Length);
-            s.Write(n, 0, n.Length);
-            s.WriteByte((byte)(v.Length >> 8));
-            s.WriteByte((byte)v.Length);
-            s.Write(v, 0, v.Length);
+            var nameBytes = Encoding.ASCII.GetBytes(name);
+            var valueBytes = Encoding.UTF8.GetBytes(value);
+            stream.WriteByte(tag);
+            stream.WriteByte((byte)(nameBytes.Length >> 8));
+            stream.WriteByte((byte)nameBytes.Length);
+            stream.Write(nameBytes, 0, nameBytes.Length);
+            stream.WriteByte((byte)(valueBytes.Length >> 8));
+            stream.WriteByte((byte)valueBytes.Length);
+            stream.Write(valueBytes, 0, valueBytes.Length);
         }
 
         private static string ReadLine(Stream stream)
@@ -232,9 +232,9 @@ namespace IppPrinter
             int done = 0;
             while (done < count)
             {
-                int n = stream.Read(buffer, done, count - done);
-                if (n == 0) throw new EndOfStreamException();
-                done += n;
+                int read = stream.Read(buffer, done, count - done);
+                if (read == 0) throw new EndOfStreamException();
+                done += read;
             }
             return buffer;
         }
