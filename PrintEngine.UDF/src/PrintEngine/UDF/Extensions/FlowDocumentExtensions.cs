@@ -42,7 +42,7 @@ namespace PrintEngine.UDF.Extensions
             {
                 throw new ArgumentNullException();
             }
-            //LQ00006536 - Loading the RTF to flowDocument with alignment set to center and text() inside textbox wiht Auto Size off, shows text not aligned in the middle
+            //Loading the RTF to flowDocument with alignment set to center and text() inside textbox wiht Auto Size off, shows text not aligned in the middle
             //SolutionL- Need to set alignment to Left in flowDocument prior load to make allignment work propery
             flowDoc.TextAlignment = TextAlignment.Left;
             TextRange textRange = new TextRange(flowDoc.ContentStart, flowDoc.ContentEnd);

@@ -71,7 +71,7 @@ namespace PrintEngine.UDF.Databinding.SerializedData
         /// </summary>
         public override UdfDataTable GetDataTable(DataSourceTableMetadata tableInfo, UdfDataScheme scheme)
         {
-            //  fix for bug #6730 - Auto incrimenting Counter values are reset for second print
+            //  Auto incrimenting Counter values are reset for second print
             // because we return zero.  If this table is empty we get the table info from the
             // serialized table that does havethe generation time value..
             if (!scheme.DynamicProperties.ContainsBooleanPropertyKey("UseCurrentDataTable"))
