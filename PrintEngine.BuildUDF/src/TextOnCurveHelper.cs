@@ -8,7 +8,7 @@ namespace PrintEngine.BuildUDF
     {
         CurveOnTop,
         CurveOnBottom,
-        // Names under which the editor (011, 030) and CreateTextOnArc store and read the orientation.
+        // Names under which the editor (LabelEditor.TextOnCurve, PrintEngine.LabelEditor) and CreateTextOnArc store and read the orientation.
         Above,
         Outside,
         Inside

@@ -22,7 +22,7 @@ namespace PrintEngine.Common
         /// <summary>Never cut.</summary>
         Never,
 
-        /// <summary>Other names the print options of the post-print cutters (054) use for <see cref="Never"/>: no perforation cut.</summary>
+        /// <summary>Other names the print options of the post-print cutters (TORVOVO.Common.Components) use for <see cref="Never"/>: no perforation cut.</summary>
         None = Never,
         NoCutAfterRow = Never
     }

@@ -33,7 +33,7 @@ namespace PrintEngine.Common
         None = NoError,
         WidthTooLarge = LabelIsWiderThanInstalledSupply,
         HeightTooLarge = LabelIsLongerThanInstalledSupply,
-        /// <summary>The print page's (054) name for a label wider than the installed part.</summary>
+        /// <summary>The print page's (TORVOVO.Common.Components) name for a label wider than the installed part.</summary>
         InstalledPartTooSmall = LabelIsWiderThanInstalledSupply,
         /// <summary>Content longer than a panel of the installed ribbon.</summary>
         InstalledRibbonTooSmall = 64,

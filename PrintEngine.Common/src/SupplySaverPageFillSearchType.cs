@@ -7,7 +7,7 @@ namespace PrintEngine.Common
         UseInOrder,
         /// <summary>Search for the best instance of the reference template that could fit in a page</summary>
         UseLargestOne,
-        /// <summary>Other name the batch print job (046) uses: the rest of a partly filled page takes the best fitting label</summary>
+        /// <summary>Other name the batch print job (TORVOVO.BatchPrint.App) uses: the rest of a partly filled page takes the best fitting label</summary>
         Partial = UseLargestOne,
     }
 }

@@ -1,4 +1,4 @@
-// Written for the build: the defaults that the unit-conversion extension methods (053, 044, 021) fall back on.
+// Written for the build: the defaults that the unit-conversion extension methods (PrintEngine.Common, PrintEngine.Common.Framework, ExportUDF) fall back on.
 namespace PrintEngine.Common
 {
     /// <summary>

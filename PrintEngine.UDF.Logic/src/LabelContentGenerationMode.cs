@@ -35,7 +35,7 @@ namespace PrintEngine.UDF.Logic
         /// else on the nearest one below.
         /// </summary>
         BasedOnLabelN = Default,
-        /// <summary>Other names the layout managers (054) use: contents that follow a profile, and those that don't.</summary>
+        /// <summary>Other names the layout managers (TORVOVO.Common.Components) use: contents that follow a profile, and those that don't.</summary>
         AlwaysSpooled = Linked,
         AlwaysSingle = NotLinked,
     }

@@ -80,7 +80,7 @@ namespace PrintEngine.UDF
         Gs1DatamatrixCode = GS1DataMatrix,
         MAXICODE_MODE_2_AND_3 = MaxiCode,
 
-        // A barcode with no symbology chosen (046 does not print it).
+        // A barcode with no symbology chosen (the batch print app, TORVOVO.BatchPrint.App, does not print it).
         Disabled = None
     }
 
