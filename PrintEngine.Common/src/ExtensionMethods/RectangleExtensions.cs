@@ -365,7 +365,7 @@ namespace PrintEngine.Common.ExtensionMethods
         {
             PointF result = thisRect.Location;
             // A rectangle with a negative height gives a point above Top.
-            result.Y += (float)thisRect.Height / 2;
+            result.Y += thisRect.Height / 2;
             return result;
         }
 
@@ -381,7 +381,7 @@ namespace PrintEngine.Common.ExtensionMethods
         public static PointF MiddleRight(this RectangleF thisRect)
         {
             PointF result = new PointF(thisRect.Right, thisRect.Top);
-            result.Y += (float)thisRect.Height / 2;
+            result.Y += thisRect.Height / 2;
             return result;
         }
 
@@ -397,7 +397,7 @@ namespace PrintEngine.Common.ExtensionMethods
         public static PointF MiddleTop(this RectangleF thisRect)
         {
             PointF result = thisRect.Location;
-            result.X += (float)thisRect.Width / 2;
+            result.X += thisRect.Width / 2;
             return result;
         }
 
@@ -413,7 +413,7 @@ namespace PrintEngine.Common.ExtensionMethods
         public static PointF MiddleBottom(this RectangleF thisRect)
         {
             PointF result = new PointF(thisRect.Left, thisRect.Bottom);
-            result.X += (float)thisRect.Width / 2;
+            result.X += thisRect.Width / 2;
             return result;
         }
 
@@ -427,8 +427,7 @@ namespace PrintEngine.Common.ExtensionMethods
         /// <returns></returns>
         public static PointF TopRight(this RectangleF thisRect)
         {
-            PointF result = new PointF(thisRect.Right, thisRect.Top);
-            return result;
+            return new PointF(thisRect.Right, thisRect.Top);
         }
 
         #endregion
@@ -441,8 +440,7 @@ namespace PrintEngine.Common.ExtensionMethods
         /// <returns></returns>
         public static PointF BottomLeft(this RectangleF thisRect)
         {
-            PointF result = new PointF(thisRect.Left, thisRect.Bottom);
-            return result;
+            return new PointF(thisRect.Left, thisRect.Bottom);
         }
 
         #endregion
@@ -455,8 +453,7 @@ namespace PrintEngine.Common.ExtensionMethods
         /// <returns></returns>
         public static PointF BottomRight(this RectangleF thisRect)
         {
-            PointF result = new PointF(thisRect.Right, thisRect.Bottom);
-            return result;
+            return new PointF(thisRect.Right, thisRect.Bottom);
         }
 
         #endregion

@@ -40,11 +40,11 @@ namespace PrintEngine.UDF
                     {
                         // Vertical fill moves to the next column after each full column; with 3
                         // down, label 4 is in column 1.
-                        horzLabelPos = (across - ((int)(currentLabelNum / down))) - 1;
+                        horzLabelPos = (across - (currentLabelNum / down)) - 1;
                     }
                     else
                     {
-                        horzLabelPos = (int)(currentLabelNum / down);
+                        horzLabelPos = currentLabelNum / down;
                     }
                 }
                 else
@@ -61,11 +61,11 @@ namespace PrintEngine.UDF
                     {
                         // Horizontal fill moves to the next row after each full row; with 4
                         // across, label 5 is in row 1.
-                        vertLabelPos = ((down - (int)(currentLabelNum / across)) - 1);
+                        vertLabelPos = ((down - currentLabelNum / across) - 1);
                     }
                     else
                     {
-                        vertLabelPos = (int)(currentLabelNum / across);
+                        vertLabelPos = currentLabelNum / across;
                     }
                 }
             }

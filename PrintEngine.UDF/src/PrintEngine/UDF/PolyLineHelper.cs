@@ -376,7 +376,7 @@ namespace PrintEngine.UDF
             // length is truncated and the percentage rounded, so pt1 and pt2 must be at least one
             // pixel apart. A real length of 10.7 with dist 5 lands 5.35 beyond pt2.
             double totDist = SegmentLength(pt1, pt2) + dist;
-            double origDist = (double)SegmentLength(pt1, pt2);
+            double origDist = SegmentLength(pt1, pt2);
             var percentage = (int)Math.Round(totDist / origDist * 100);
             pt = PercentagePointOnLine(pt1, pt2, percentage);
 
@@ -457,8 +457,8 @@ namespace PrintEngine.UDF
         public static int SegmentLength(Point pt1, Point pt2)
         {
             int length;
-            double a = Math.Pow((double)(pt1.X - pt2.X), 2.0);
-            double b = Math.Pow((double)(pt1.Y - pt2.Y), 2.0);
+            double a = Math.Pow(pt1.X - pt2.X, 2.0);
+            double b = Math.Pow(pt1.Y - pt2.Y, 2.0);
 
             length = (int)Math.Sqrt(a + b);
 
@@ -468,8 +468,8 @@ namespace PrintEngine.UDF
         public static double SegmentLengthFloat(Point pt1, Point pt2)
         {
             double length;
-            double a = Math.Pow((double)(pt1.X - pt2.X), 2.0);
-            double b = Math.Pow((double)(pt1.Y - pt2.Y), 2.0);
+            double a = Math.Pow(pt1.X - pt2.X, 2.0);
+            double b = Math.Pow(pt1.Y - pt2.Y, 2.0);
 
             length = Math.Sqrt(a + b);
 

@@ -39,8 +39,7 @@ namespace PrintEngine.UDF
                 // shift below applies.
                 if (objectCopyStepNumber > 1)
                 {
-                    int diff = startingLabelNumber - ((int)objectCopyStepNumber);
-                    startingLabelNumber = (int)diff;
+                    startingLabelNumber = startingLabelNumber - ((int)objectCopyStepNumber);
                 }
 
                 var difference = startingLabelNumber - ((int)objectCopyStepNumber);
