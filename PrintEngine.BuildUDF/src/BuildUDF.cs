@@ -885,8 +885,7 @@ namespace PrintEngine.BuildUDF
         /// <returns>polyline that make up rounded retangle</returns>
         public static PolyLine BuildRoundedRetanglePolyline(Rect bounds, double radius)
         {
-            PolyLine poly = PolyLineHelper.MakeRoundedRectangle(bounds, radius);
-            return poly;
+            return PolyLineHelper.MakeRoundedRectangle(bounds, radius);
         }
         /// <summary>
         /// Create a Rounded Retangle shape entity in a region

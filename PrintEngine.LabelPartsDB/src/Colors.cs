@@ -85,8 +85,7 @@ namespace PrintEngine.LabelPartsDB
                 byte blue = Color.B;
                 byte alpha = Color.A;
 
-                var brushColor = WinMediaColor.FromArgb(alpha, red, green, blue);
-                return brushColor;
+                return WinMediaColor.FromArgb(alpha, red, green, blue);
             }
         }
 

@@ -145,7 +145,7 @@ namespace PrintEngine.LabelPartsDB
                 if (_combinedPartsDB != null)
                 {
                     // Force Rebuild of the combined database, so that we can broadcast the changed Parts Database Changed event.
-                    var temp = CombinedPartsDB;
+                    _ = CombinedPartsDB;
                 }
             }
         }

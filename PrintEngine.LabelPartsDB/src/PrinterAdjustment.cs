@@ -247,8 +247,7 @@ namespace PrintEngine.LabelPartsDB
         [Obsolete("The PrinterAdjustment Clone() method is obsolete, use the copy constructor instead.")]
         public object Clone()
         {
-            var ret = new PrinterAdjustment(this);
-            return ret;
+            return new PrinterAdjustment(this);
         }
     }
 }

@@ -26,8 +26,7 @@ namespace PrintEngine.UDF
             {
                 Assembly executingAssem = Assembly.GetExecutingAssembly();
                 var uri = new Uri(executingAssem.CodeBase);
-                var EditorConfigPath = Path.GetDirectoryName(uri.LocalPath) + @"\Editor.xml";
-                ConfigUtility.EditorConfigPath = EditorConfigPath;
+                ConfigUtility.EditorConfigPath = Path.GetDirectoryName(uri.LocalPath) + @"\Editor.xml";
             }
         }
 
@@ -66,8 +65,7 @@ namespace PrintEngine.UDF
         {
             Assembly executingAssem = Assembly.GetExecutingAssembly();
             var uri = new Uri(executingAssem.CodeBase);
-            var EditorConfigPath = Path.GetDirectoryName(uri.LocalPath) + @"\Editor.xml";
-            ConfigUtility.EditorConfigPath = EditorConfigPath;
+            ConfigUtility.EditorConfigPath = Path.GetDirectoryName(uri.LocalPath) + @"\Editor.xml";
         }
 
         /// <summary>
@@ -87,17 +85,17 @@ namespace PrintEngine.UDF
             // through GetRemoteStream.
             if (EditorConfigPath.StartsWith("pack://"))
             {
-                Uri fooUri = new Uri(EditorConfigPath);
+                Uri configUri = new Uri(EditorConfigPath);
 
                 StreamResourceInfo xmlStreamInfo;
 
                 if (EditorConfigPath.Contains("application:"))
                 {
-                    xmlStreamInfo = Application.GetResourceStream(fooUri);
+                    xmlStreamInfo = Application.GetResourceStream(configUri);
                 }
                 else
                 {
-                    xmlStreamInfo = Application.GetRemoteStream(fooUri);
+                    xmlStreamInfo = Application.GetRemoteStream(configUri);
                 }
                 StreamReader sr = new StreamReader(xmlStreamInfo.Stream);
                 doc = XDocument.Load(sr);

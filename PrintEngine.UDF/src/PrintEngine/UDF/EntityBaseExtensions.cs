@@ -460,8 +460,7 @@ namespace PrintEngine.UDF
         public static bool HasHumanReadableEntities(this EntityBase entity)
         {
             if (!(entity is BarcodeEntity barcodeEntity)) return false;
-            bool v = barcodeEntity.HasHumanReadableEntities();
-            return v;
+            return barcodeEntity.HasHumanReadableEntities();
         }
 
         public static bool HasHumanReadableEntities(this BarcodeEntity entity)
@@ -490,8 +489,7 @@ namespace PrintEngine.UDF
             if (!(entity is BarcodeEntity barcodeEntity))
                 return Enumerable.Empty<RichTextEntity>();
 
-            IEnumerable<RichTextEntity> allHumanReadableEntities = barcodeEntity.GetAllHumanReadableEntities();
-            return allHumanReadableEntities;
+            return barcodeEntity.GetAllHumanReadableEntities();
 
         }
 

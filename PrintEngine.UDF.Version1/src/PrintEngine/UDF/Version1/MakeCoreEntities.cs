@@ -38,8 +38,7 @@ namespace PrintEngine.UDF.Version1
     /// </summary>
     public static Region CreateNewRegion()
     {
-      Region r = new Region { Name = "default" };
-      return r;
+      return new Region { Name = "default" };
     }
 
     /// <summary>

@@ -562,8 +562,7 @@ namespace PrintEngine.UDF.Databinding
 
 
             // Union drops duplicates that appear both as deleted and as returned by the layout.
-            IEnumerable<DeletedEntity> ret = deletedEntities.Union(applied);
-            return ret;
+            return deletedEntities.Union(applied);
         }
 
         /// <summary>

@@ -132,8 +132,7 @@ namespace PrintEngine.UDF.Databinding.SerializedData
 		{
 			// Reads the value without adding a row or incrementing, so repeated calls return the
 			// same text.
-			var value = CalculateNextValue().ToString();
-			return value;
+			return CalculateNextValue().ToString();
 		}
 
 		public void ResetCounter()
