@@ -1,4 +1,5 @@
 using System.Xml;
+using PrintEngine.Common;
 
 namespace PrintEngine.LabelPartsDB
 {
@@ -35,32 +36,32 @@ namespace PrintEngine.LabelPartsDB
             {
                 // The cast truncates toward zero, so 0.00005 becomes 0 and the value can then
                 // count as "no adjustment".
-                ret.Width = (int)(XmlConvert.ToDouble(node.InnerText) * 10000);
+                ret.Width = (int)(XmlConvert.ToDouble(node.InnerText) * UnitConvert.DefaultPartDimension);
             }
             node = adjustmentNode.SelectSingleNode("./lm:height", nsmgr);
             if (node != null)
             {
-                ret.Height = (int)(XmlConvert.ToDouble(node.InnerText) * 10000);
+                ret.Height = (int)(XmlConvert.ToDouble(node.InnerText) * UnitConvert.DefaultPartDimension);
             }
             node = adjustmentNode.SelectSingleNode("./lm:marginleft", nsmgr);
             if (node != null)
             {
-                ret.MarginLeft = (int)(XmlConvert.ToDouble(node.InnerText) * 10000);
+                ret.MarginLeft = (int)(XmlConvert.ToDouble(node.InnerText) * UnitConvert.DefaultPartDimension);
             }
             node = adjustmentNode.SelectSingleNode("./lm:margintop", nsmgr);
             if (node != null)
             {
-                ret.MarginTop = (int)(XmlConvert.ToDouble(node.InnerText) * 10000);
+                ret.MarginTop = (int)(XmlConvert.ToDouble(node.InnerText) * UnitConvert.DefaultPartDimension);
             }
             node = adjustmentNode.SelectSingleNode("./lm:gapvertical", nsmgr);
             if (node != null)
             {
-                ret.GapVertical = (int)(XmlConvert.ToDouble(node.InnerText) * 10000);
+                ret.GapVertical = (int)(XmlConvert.ToDouble(node.InnerText) * UnitConvert.DefaultPartDimension);
             }
             node = adjustmentNode.SelectSingleNode("./lm:gaphorizontal", nsmgr);
             if (node != null)
             {
-                ret.GapHorizontal = (int)(XmlConvert.ToDouble(node.InnerText) * 10000);
+                ret.GapHorizontal = (int)(XmlConvert.ToDouble(node.InnerText) * UnitConvert.DefaultPartDimension);
             }
             node = adjustmentNode.SelectSingleNode("./lm:sensortype", nsmgr);
             if (node != null)
