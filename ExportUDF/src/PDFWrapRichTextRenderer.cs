@@ -153,8 +153,8 @@ namespace ExportUDF
                     foreach (var line in paragraph.Value)
                     {
                         // Runs are used uncut, since a NoWrap line holds the whole paragraph.
-                        var r1 = line.Length <= 0 ? new List<RichTextRun> { ExtractFirstEmptyRun(paragraph.Key, line.Position) } : paragraph.Key.Runs.ToList();
-                        lineDict.Add(line, r1);
+                        var lineRuns = line.Length <= 0 ? new List<RichTextRun> { ExtractFirstEmptyRun(paragraph.Key, line.Position) } : paragraph.Key.Runs.ToList();
+                        lineDict.Add(line, lineRuns);
                     }
 
                     dict.Add(paragraph.Key, lineDict);

@@ -48,8 +48,8 @@ namespace EmfToXaml {
 
             //read an array of PALETTEENTRYs into the rec
             for (int i = 0; i < rec.lgpl.palNumEntries; i++) {
-                IntPtr ptr1 = Marshal.ReadIntPtr(tmpPtr, palOffset + i * 4);
-                rec.lgpl.palPalEntry[i] = (GDI32Interop.PALETTEENTRY)Marshal.PtrToStructure(ptr1, typeof(GDI32Interop.PALETTEENTRY));
+                IntPtr elementPtr = Marshal.ReadIntPtr(tmpPtr, palOffset + i * 4);
+                rec.lgpl.palPalEntry[i] = (GDI32Interop.PALETTEENTRY)Marshal.PtrToStructure(elementPtr, typeof(GDI32Interop.PALETTEENTRY));
             }
 
             return new EmfToXaml.CreatePalette(rec);
@@ -106,8 +106,8 @@ namespace EmfToXaml {
 
             int count = 28; //offset in struct + size of the above defined data
             for (int i = 0; i < temp.cptl; i++) {
-                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTL)));
-                rec.aptl[i] = (Interop.POINTL)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTL));
+                IntPtr elementPtr = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTL)));
+                rec.aptl[i] = (Interop.POINTL)Marshal.PtrToStructure(elementPtr, typeof(Interop.POINTL));
             }
 
             //the byte array follows the POINTL array in the structure
@@ -126,8 +126,8 @@ namespace EmfToXaml {
 
             int count = 28; //offset in struct + size of the above defined data
             for (int i = 0; i < temp.cpts; i++) {
-                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
-                rec.apts[i] = (Interop.POINTS)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTS));
+                IntPtr elementPtr = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
+                rec.apts[i] = (Interop.POINTS)Marshal.PtrToStructure(elementPtr, typeof(Interop.POINTS));
             }
 
             //the byte array follows the POINTS array in the structur
@@ -145,8 +145,8 @@ namespace EmfToXaml {
 
             int count = 28;
             for (int i = 0; i < temp.cptl; i++) {
-                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * 8);
-                rec.aptl[i] = (Interop.POINTL)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTL));
+                IntPtr elementPtr = IntPtr.Add(this._lpEMFR, count + i * 8);
+                rec.aptl[i] = (Interop.POINTL)Marshal.PtrToStructure(elementPtr, typeof(Interop.POINTL));
             }
 
             return rec;
@@ -162,8 +162,8 @@ namespace EmfToXaml {
 
             int count = 28;
             for (int i = 0; i < temp.cpts; i++) {
-                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
-                rec.apts[i] = (Interop.POINTS)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTS));
+                IntPtr elementPtr = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
+                rec.apts[i] = (Interop.POINTS)Marshal.PtrToStructure(elementPtr, typeof(Interop.POINTS));
             }
 
             return rec;
@@ -182,14 +182,14 @@ namespace EmfToXaml {
             int count = 28; //offset in struct + size of the above defined data
             for (int i = 0; i < temp.nPolys; i++) {
                 count = count + Marshal.SizeOf(typeof(UInt32));
-                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count);
-                rec.aPolyCounts[i] = (UInt32)Marshal.PtrToStructure(ptr1, typeof(UInt32));
+                IntPtr elementPtr = IntPtr.Add(this._lpEMFR, count);
+                rec.aPolyCounts[i] = (UInt32)Marshal.PtrToStructure(elementPtr, typeof(UInt32));
             }
 
             count = count + Marshal.SizeOf(typeof(UInt32)); //added offset
             for (int i = 0; i < temp.cpts; i++) {
-                IntPtr ptr1 = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
-                rec.apts[i] = (Interop.POINTS)Marshal.PtrToStructure(ptr1, typeof(Interop.POINTS));
+                IntPtr elementPtr = IntPtr.Add(this._lpEMFR, count + i * Marshal.SizeOf(typeof(Interop.POINTS)));
+                rec.apts[i] = (Interop.POINTS)Marshal.PtrToStructure(elementPtr, typeof(Interop.POINTS));
             }
 
             return new EmfToXaml.PolyPolygon(rec);

@@ -20,20 +20,20 @@ namespace EmfToXaml {
                 }
             }
 
-            object[] objArray1 = new object[list.Length + inc];
-            list.CopyTo(objArray1, 0);
-            objArray1[list.Length] = obj;
-            list = objArray1;
+            object[] grownList = new object[list.Length + inc];
+            list.CopyTo(grownList, 0);
+            grownList[list.Length] = obj;
+            list = grownList;
             _size++;
             return list.Length - inc + 1;
         }
 
         public object Clone() {
-            ObjectsCollection collection1 = new ObjectsCollection();
-            collection1._size = this._size;
-            collection1.list = new object[list.Length];
-            list.CopyTo(collection1.list, 0);
-            return collection1;
+            ObjectsCollection copy = new ObjectsCollection();
+            copy._size = this._size;
+            copy.list = new object[list.Length];
+            list.CopyTo(copy.list, 0);
+            return copy;
         }
 
         public void CopyTo(System.Array array, int index) {

@@ -356,7 +356,7 @@ public class GDI32
     public static extern IntPtr GetEnhMetaFile(string fileName);
 
     [DllImport("gdi32.dll", EntryPoint = "GetEnhMetaFileBits")]
-    public static extern uint GetEnhMetaFileBits(IntPtr param0, uint param1, out byte[] param2);
+    public static extern uint GetEnhMetaFileBits(IntPtr hemf, uint nSize, out byte[] lpData);
 
     /// <summary>
     /// Passing a zero buffer pointer returns the number of bytes the header needs, so the call can
@@ -385,7 +385,7 @@ public class GDI32
     /// multiply, the given XFORM is applied before the current transform.
     /// </summary>
     [DllImport("gdi32.dll", EntryPoint = "ModifyWorldTransform")]
-    public static extern int ModifyWorldTransform(IntPtr hdc, ref XFORM param1, uint param2);
+    public static extern int ModifyWorldTransform(IntPtr hdc, ref XFORM lpxf, uint mode);
 
     [DllImport("gdi32.dll", EntryPoint = "PlayEnhMetaFile")]
     public static extern int PlayEnhMetaFile(IntPtr hdc, IntPtr hemf, ref RECT lpRect);
@@ -416,7 +416,7 @@ public class GDI32
     public static extern IntPtr SetWinMetaFileBits(int cbBuffer, ref byte lpbBuffer, IntPtr hdcRef, ref METAFILEPICT lpmfp);
 
     [DllImport("gdi32.dll", EntryPoint = "SetWorldTransform")]
-    public static extern int SetWorldTransform(IntPtr hdc, ref XFORM param1);
+    public static extern int SetWorldTransform(IntPtr hdc, ref XFORM lpxf);
 
     [StructLayout(LayoutKind.Sequential)]
     public class EMRCREATEPALETTE_TEMP

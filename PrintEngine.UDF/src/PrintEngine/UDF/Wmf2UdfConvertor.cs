@@ -853,24 +853,24 @@ namespace PrintEngine.UDF
                 // If Polyline contains more than a single point, there is no way it is a silver dot
                 var xCheck = Points[i].Points[0].X;
                 var yCheck = Points[i].Points[0].Y;
-                var check1 = false;
-                var check2 = false;
+                var xVaries = false;
+                var yVaries = false;
                 for (int j = 1; j < Points[i].Points.Count; j++)
                 {
                     if (Points[i].Points[j].X != xCheck)
                     {
-                        check1 = true;
-                        if (check2)
+                        xVaries = true;
+                        if (yVaries)
                             break;
                     }
                     if (Points[i].Points[j].Y != yCheck)
                     {
-                        check2 = true;
-                        if (check1)
+                        yVaries = true;
+                        if (xVaries)
                             break;
                     }
                 }
-                if (check1 && check2)
+                if (xVaries && yVaries)
                 {
                     aPath.AddPolyLine(Points[i]);
                 }

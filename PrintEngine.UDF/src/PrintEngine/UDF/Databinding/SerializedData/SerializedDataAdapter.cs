@@ -98,7 +98,7 @@ namespace PrintEngine.UDF.Databinding.SerializedData
 			var counterArray = Counters.GetCountersByOrder().ToArray();
 			// Both arrays hold the same counter objects. One orders the text, the other orders the
 			// carry when incrementing.
-			var counterArray2 = Counters.GetCountersByPriority().ToArray();
+			var countersByPriority = Counters.GetCountersByPriority().ToArray();
 			// Each generated table starts from the counters' start values, whatever state they
 			// held before.
 			Counters.ResetCounterValues();
@@ -173,7 +173,7 @@ namespace PrintEngine.UDF.Databinding.SerializedData
 				}
 				// Counters advance even for labels that are skipped, so selected records keep
 				// their sequence values.
-				CounterHelper.Increment(counterArray2, 1);  //  increast the first digit of the last counter
+				CounterHelper.Increment(countersByPriority, 1);  //  increast the first digit of the last counter
 				if (scheme.DataPlacement.SequenceRepeats > 1)
 				{
 					// Counters sitting on their end value are remembered, then reset together on
