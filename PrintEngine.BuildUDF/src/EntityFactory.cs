@@ -35,16 +35,16 @@ namespace PrintEngine.BuildUDF
 			try
 			{
 				var assembly = Assembly.Load(config.EntityInfo.Assembly);
-				var tc = assembly.GetType(config.EntityInfo.ClassName, true);
-				var obj = (EntityBase)Activator.CreateInstance(tc);
-				if (obj != null)
+				var labelClass = assembly.GetType(config.EntityInfo.ClassName, true);
+				var entity = (EntityBase)Activator.CreateInstance(labelClass);
+				if (entity != null)
 				{
 					// The created item is stamped with the configured type identifier; the type
 					// must expose a writable ShapeTypeId property, or creation fails.
-					tc.GetProperty("ShapeTypeId").SetValue(obj, config.TypeId, null);
+					labelClass.GetProperty("ShapeTypeId").SetValue(entity, config.TypeId, null);
 				}
 
-				return obj;
+				return entity;
 			}
 			catch (Exception ex)
 			{

@@ -342,12 +342,12 @@ namespace PrintEngine.UDF.Databinding
 
                 for (int r = 0; r < RowCount; r++)
                 {
-                    RichTextDocument me = this.GetRecord(columnIndex, r);
+                    RichTextDocument thisCell = this.GetRecord(columnIndex, r);
                     // index is otherTable's own column position, and it moves forward once per
                     // column checked.
-                    RichTextDocument otherMe = otherTable.GetRecord(index, r);
+                    RichTextDocument otherCell = otherTable.GetRecord(index, r);
                     // This throws if one of this table's cells is null.
-                    if (!me.Equals(otherMe))
+                    if (!thisCell.Equals(otherCell))
                     {
                         return false;
                     }
