@@ -708,25 +708,25 @@ namespace PrintEngine.BuildUDF
         public static PolyLine BuildCrossPolyline(Rect bounds)
         {
             PolyLine poly = new PolyLine();
-            // Despite the names, each step is a quarter of the width or height. Each arm is half
+            // Each step is a quarter of the width or height. Each arm is half
             // the bounds wide, centred. For 100 x 80 bounds, the vertical bar spans x 25 to 75 and
             // the horizontal bar spans y 20 to 60.
-            double upperThird = bounds.Width / 4.0;
-            double lowerThird = bounds.Height / 4.0;
+            double quarterWidth = bounds.Width / 4.0;
+            double quarterHeight = bounds.Height / 4.0;
             // There are twelve corners, walked clockwise from the top-left of the upper arm. The
             // last point comes back to the arm's inner corner, and Closed finishes the outline.
-            poly.Points.Add(new Point(bounds.Left + upperThird, bounds.Top));
-            poly.Points.Add(new Point(bounds.Left + upperThird * 3, bounds.Top));
-            poly.Points.Add(new Point(bounds.Left + upperThird * 3, bounds.Top + lowerThird));
-            poly.Points.Add(new Point(bounds.Left + upperThird * 4, bounds.Top + lowerThird));
-            poly.Points.Add(new Point(bounds.Left + upperThird * 4, bounds.Top + lowerThird * 3));
-            poly.Points.Add(new Point(bounds.Left + upperThird * 3, bounds.Top + lowerThird * 3));
-            poly.Points.Add(new Point(bounds.Left + upperThird * 3, bounds.Top + lowerThird * 4));
-            poly.Points.Add(new Point(bounds.Left + upperThird, bounds.Top + lowerThird * 4));
-            poly.Points.Add(new Point(bounds.Left + upperThird, bounds.Top + lowerThird * 3));
-            poly.Points.Add(new Point(bounds.Left, bounds.Top + lowerThird * 3));
-            poly.Points.Add(new Point(bounds.Left, bounds.Top + lowerThird));
-            poly.Points.Add(new Point(bounds.Left + upperThird, bounds.Top + lowerThird));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth, bounds.Top));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth * 3, bounds.Top));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth * 3, bounds.Top + quarterHeight));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth * 4, bounds.Top + quarterHeight));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth * 4, bounds.Top + quarterHeight * 3));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth * 3, bounds.Top + quarterHeight * 3));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth * 3, bounds.Top + quarterHeight * 4));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth, bounds.Top + quarterHeight * 4));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth, bounds.Top + quarterHeight * 3));
+            poly.Points.Add(new Point(bounds.Left, bounds.Top + quarterHeight * 3));
+            poly.Points.Add(new Point(bounds.Left, bounds.Top + quarterHeight));
+            poly.Points.Add(new Point(bounds.Left + quarterWidth, bounds.Top + quarterHeight));
             poly.Filled = false;
             poly.Closed = true;
             poly.Thickness = 0.01;

@@ -75,9 +75,8 @@ namespace PrintEngine.BuildUDF
             Rect rc = bounds;
             rc.Location = new Point(0, 0);
             double w = rc.Width;
-            // w2 is half the height and w3 is half the width, despite the names.
-            double w2 = rc.Height / 2;
-            double w3 = rc.Width / 2;
+            double halfHeight = rc.Height / 2;
+            double halfWidth = rc.Width / 2;
             Point p;
 
             switch (textartType)
@@ -167,27 +166,27 @@ namespace PrintEngine.BuildUDF
                     topCurve.Add(rc.TopLeft);
                     // V shape: the top dips to mid-height at the centre, and the bottom rises from
                     // mid-height at the sides to the bottom at the centre.
-                    p = new Point(rc.TopLeft.X + w3, rc.TopLeft.Y + w2);
+                    p = new Point(rc.TopLeft.X + halfWidth, rc.TopLeft.Y + halfHeight);
                     topCurve.Add(p);
                     topCurve.Add(rc.TopRight);
-                    p = new Point(rc.TopLeft.X, rc.TopLeft.Y + w2);
+                    p = new Point(rc.TopLeft.X, rc.TopLeft.Y + halfHeight);
                     bottomCurve.Add(p);
-                    p = new Point(rc.TopLeft.X + w3, rc.BottomLeft.Y);
+                    p = new Point(rc.TopLeft.X + halfWidth, rc.BottomLeft.Y);
                     bottomCurve.Add(p);
-                    p = new Point(rc.TopRight.X, rc.TopLeft.Y + w2);
+                    p = new Point(rc.TopRight.X, rc.TopLeft.Y + halfHeight);
                     bottomCurve.Add(p);
                     break;
                 case TextArtType.PeakUp:
-                    p = new Point(rc.TopLeft.X, rc.TopLeft.Y + w2);
+                    p = new Point(rc.TopLeft.X, rc.TopLeft.Y + halfHeight);
                     topCurve.Add(p);
-                    p = new Point(rc.TopLeft.X + w3, rc.TopLeft.Y);
+                    p = new Point(rc.TopLeft.X + halfWidth, rc.TopLeft.Y);
                     topCurve.Add(p);
-                    p = new Point(rc.TopRight.X, rc.TopLeft.Y + w2);
+                    p = new Point(rc.TopRight.X, rc.TopLeft.Y + halfHeight);
                     topCurve.Add(p);
                     bottomCurve.Add(rc.BottomLeft);
                     // The bottom apex sits at mid-height, so in the centre the text band narrows
                     // to the top half.
-                    p = new Point(rc.TopLeft.X + w3, rc.TopLeft.Y + w2);
+                    p = new Point(rc.TopLeft.X + halfWidth, rc.TopLeft.Y + halfHeight);
                     bottomCurve.Add(p);
                     bottomCurve.Add(rc.BottomRight);
                     break;
@@ -195,18 +194,18 @@ namespace PrintEngine.BuildUDF
                     topCurve.Add(rc.TopLeft);
                     // The top falls from the top-left corner to mid-height at the right, and the
                     // bottom rises to match. The band's height stays at half the rectangle.
-                    p = new Point(rc.TopRight.X, rc.TopRight.Y + w2);
+                    p = new Point(rc.TopRight.X, rc.TopRight.Y + halfHeight);
                     topCurve.Add(p);
-                    p = new Point(rc.TopLeft.X, rc.TopLeft.Y + w2);
+                    p = new Point(rc.TopLeft.X, rc.TopLeft.Y + halfHeight);
                     bottomCurve.Add(p);
                     bottomCurve.Add(rc.BottomRight);
                     break;
                 case TextArtType.AngleUp:
-                    p = new Point(rc.TopLeft.X, rc.TopLeft.Y + w2);
+                    p = new Point(rc.TopLeft.X, rc.TopLeft.Y + halfHeight);
                     topCurve.Add(p);
                     topCurve.Add(rc.TopRight);
                     bottomCurve.Add(rc.BottomLeft);
-                    p = new Point(rc.TopRight.X, rc.TopRight.Y + w2);
+                    p = new Point(rc.TopRight.X, rc.TopRight.Y + halfHeight);
                     bottomCurve.Add(p);
                     break;
                 case TextArtType.Fit:

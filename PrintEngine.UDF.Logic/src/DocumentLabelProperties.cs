@@ -238,13 +238,11 @@ namespace PrintEngine.UDF.Logic
         /// <returns></returns>
         public bool IsUsingSeparateProperties()
         {
-            // Despite its name, this flag becomes true when some zone differs from the shared
-            // entry, and that is the value the method returns.
-            bool sameProperties = false;
+            bool separateProperties = false;
 
             if (ZoneProperties.Count == 0)
             {
-                return sameProperties;
+                return separateProperties;
             }
 
             // When no shared (null, -1) entry exists this is null. HasEquivalentProperties then
@@ -256,12 +254,12 @@ namespace PrintEngine.UDF.Logic
                 // when their formatting values differ.
                 if (!Object.ReferenceEquals(props, sameSideProperties) && !props.HasEquivalentProperties(sameSideProperties))
                 {
-                    sameProperties = true;
+                    separateProperties = true;
                     break;
                 }
             }
 
-            return sameProperties;
+            return separateProperties;
         }
 
         #endregion Methods
