@@ -6,12 +6,12 @@ namespace PrintEngine.LabelPartsDB
     public partial class PartsDatabase
     {
         /// <summary>
-        /// Clears the shared colour-name translations (ColorTranslationsCache in Colors.cs).
+        /// Clears the shared colour-name translations (the static ColorTranslationsCache class).
         /// </summary>
         private CacheClearer ColorTranslationsCache { get; } = new CacheClearer(PrintEngine.LabelPartsDB.ColorTranslationsCache.Clear);
 
         /// <summary>
-        /// Clears the shared colour-id to English-name map (ColorIdCache in Colors.cs).
+        /// Clears the shared colour-id to English-name map (the static ColorIdCache class).
         /// </summary>
         private CacheClearer ColorIdCache { get; } = new CacheClearer(PrintEngine.LabelPartsDB.ColorIdCache.Clear);
 
