@@ -46,7 +46,7 @@ namespace ExportUDF
                 Brushes.White,
                 new System.Windows.Media.Pen(
                     Brushes.Black,
-                    0.025.InchesToDots()),
+                    OutlineConstants.OutlineBorderWidth.InchesToDots()),
                 rect);
 
             if (labelObject.Rotation != 0)

@@ -36,7 +36,7 @@ namespace ExportUDF
             }
             // Only the first polyline is drawn; its points are relative to the entity position.
             var points = propertyAdapter.PolyPolyLine.PolyLines[0].Points.ConvertAll(lamItem => new Point(propertyAdapter.Position.X + lamItem.X, propertyAdapter.Position.Y + lamItem.Y)).ToArray();
-            context.DrawPolygon(new XPen(XColors.Black, 0.025), XBrushes.White, points, XFillMode.Winding);
+            context.DrawPolygon(new XPen(XColors.Black, OutlineConstants.OutlineBorderWidth), XBrushes.White, points, XFillMode.Winding);
             if (state != null) context.Restore(state);
         }
 

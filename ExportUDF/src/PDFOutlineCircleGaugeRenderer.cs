@@ -31,7 +31,7 @@ namespace ExportUDF
                 context.RotateAtTransform(labelObject.Rotation, new Point(center.X, center.Y));
             }
 
-            var pen = new XPen(XColors.Black, 0.025);
+            var pen = new XPen(XColors.Black, OutlineConstants.OutlineBorderWidth);
             // The circle radius is half the width; the arc spans 0 to 359 degrees in 1-degree
             // steps and is closed as a polygon.
             var points = PolyLineHelper.MakeArc(center, labelObject.Width / 2, 0, 359, 1, 1).ToArray();

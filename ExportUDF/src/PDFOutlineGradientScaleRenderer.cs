@@ -34,7 +34,7 @@ namespace ExportUDF
             // The cast throws if the entity is not a GroupEntity; this comes after the rotation
             // has been applied.
             var gauge = (GroupEntity)labelObject;
-            var boundPen = new XPen(XColors.Black, 0.025);
+            var boundPen = new XPen(XColors.Black, OutlineConstants.OutlineBorderWidth);
             context.DrawRectangle(boundPen, XBrushes.White, gauge.Position.X, gauge.Position.Y, gauge.Width, gauge.Height);
             // Only the first child with this shape type id is drawn; other children are not drawn.
             var rectangle = gauge.EntityList.FirstOrDefault(lamItem => lamItem.ShapeTypeId == new Guid("9DB7AA25-1328-4A05-8873-BAFAC43D1E43"));

@@ -32,7 +32,7 @@ namespace ExportUDF
                 context.RotateAtTransform(propertyAdapter.Rotation, new Point(center.X, center.Y));
             }
             var adapter = new MagnehelicGaugePropertyAdapter((GroupEntity)labelObject);
-            var pen = new XPen(XColors.Black, 0.025);
+            var pen = new XPen(XColors.Black, OutlineConstants.OutlineBorderWidth);
             foreach (PolyLine p in adapter.PolyPolyLine.PolyLines)
             {
                 context.DrawPolygon(pen, XBrushes.White, p.Points.Select(lamItem => new Point(adapter.Position.X + lamItem.X, adapter.Position.Y + lamItem.Y)).ToArray(), XFillMode.Winding);

@@ -36,7 +36,7 @@ namespace ExportUDF
                 new RectangleGaugePropertyAdapter((GroupEntity)labelObject);
 
             // A fixed thin black pen is used, ignoring the entity's own colors.
-            XPen pen = new XPen(XColors.Black, 0.025);
+            XPen pen = new XPen(XColors.Black, OutlineConstants.OutlineBorderWidth);
 
             foreach (var polyLine in adapter.PolyPolyLine.PolyLines)
             {

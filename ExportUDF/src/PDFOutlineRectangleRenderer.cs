@@ -29,7 +29,7 @@ namespace ExportUDF
                 var center = new Rect(labelObject.Position, new Size(labelObject.Width, labelObject.Height)).GetCenter();
                 context.RotateAtTransform(labelObject.Rotation, new Point(center.X, center.Y));
             }
-            var pen = new XPen(XColors.Black, 0.025);
+            var pen = new XPen(XColors.Black, OutlineConstants.OutlineBorderWidth);
             context.DrawRectangle(pen, XBrushes.White, labelObject.Position.X, labelObject.Position.Y, labelObject.Width, labelObject.Height);
             if (state != null) context.Restore(state);
         }

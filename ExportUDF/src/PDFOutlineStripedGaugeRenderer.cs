@@ -34,7 +34,7 @@ namespace ExportUDF
                 context.RotateAtTransform(labelObject.Rotation, new Point(center.X, center.Y));
             }
             var adapter = new StripedGaugePropertyAdapter((GroupEntity)labelObject);
-            var pen = new XPen(XColors.Black, 0.025);
+            var pen = new XPen(XColors.Black, OutlineConstants.OutlineBorderWidth);
             context.DrawRectangle(pen, XBrushes.White, adapter.Position.X, adapter.Position.Y, adapter.Width, adapter.Height);
             // A bevel join keeps sharp stripe corners from producing long miter spikes.
             pen.LineJoin = XLineJoin.Bevel;
