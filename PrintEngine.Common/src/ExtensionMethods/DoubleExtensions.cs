@@ -218,7 +218,7 @@ namespace PrintEngine.Common.ExtensionMethods
         {
             // 96 logical units per inch is independent of printer dpi, so 1.5 inches gives 144
             // units.
-            return inches * 96;
+            return inches * UnitConvert.DefaultDpi;
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace PrintEngine.Common.ExtensionMethods
         {
             // Convert to inches by dividing dots by 96
             // then multiply by 72 for Points
-            return dots * 72 / 96;
+            return dots * 72 / UnitConvert.DefaultDpi;
         }
 
         /// <summary>
@@ -409,7 +409,7 @@ namespace PrintEngine.Common.ExtensionMethods
         {
             // Convert to inches by dividing points by 72
             // then multiply by 96 for dots
-            return points * 96 / 72;
+            return points * UnitConvert.DefaultDpi / 72;
         }
 
         /// <summary>
