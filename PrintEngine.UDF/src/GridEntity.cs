@@ -18,7 +18,7 @@ namespace PrintEngine.UDF
 
         private const string HandlesAvailabilityKey = "HandlesAvailability";
         private const string HandlesVisibilityKey = "HandlesVisibility";
-        private const string Guid = "7BB12F74-4844-4647-AE77-96D3B6259092";
+        private const string GridTypeId = "7BB12F74-4844-4647-AE77-96D3B6259092";
 
         public GridStructure Structure { get; private set; }
 
@@ -58,8 +58,8 @@ namespace PrintEngine.UDF
 
         public GridEntity(ICellContentWrapperFactory cellContentWrapperFactory)
         {
-            m_typeId = new Guid(Guid);
-            m_shapeTypeId = new Guid(Guid);
+            m_typeId = new Guid(GridTypeId);
+            m_shapeTypeId = new Guid(GridTypeId);
             Structure = new GridStructure(this);
             CellContentWrapperFactory = cellContentWrapperFactory;
             // Changes to column widths and row heights are passed on as Width and Height change
