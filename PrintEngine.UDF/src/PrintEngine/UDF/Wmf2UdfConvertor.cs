@@ -598,55 +598,55 @@ namespace PrintEngine.UDF
                                     case 'l':
                                     case 'm':
                                         {
-                                            int index1 = i + 1;
-                                            while ((index1 < number_chars) && (d[index1] == ' '))
-                                                index1++;
-                                            int index1b = index1;
+                                            int xStart = i + 1;
+                                            while ((xStart < number_chars) && (d[xStart] == ' '))
+                                                xStart++;
+                                            int xEnd = xStart;
                                             // The x value ends at a comma, a space or a '-' that is
                                             // not its leading sign, for example "M10-5" gives x=10.
                                             // A path that ends straight after the x value is
                                             // treated as if a space followed it.
-                                            while ((index1b < number_chars) && (d[index1b] != ',') && (d[index1b] != ' ') && ((d[index1b] != '-') || (index1b == index1)))
-                                                index1b++;
-                                            var terminator = index1b < number_chars ? d[index1b] : ' ';
-                                            if (index1b > index1)
-                                                index1b--;
-                                            var subString = d.Substring(index1, index1b - index1 + 1);
+                                            while ((xEnd < number_chars) && (d[xEnd] != ',') && (d[xEnd] != ' ') && ((d[xEnd] != '-') || (xEnd == xStart)))
+                                                xEnd++;
+                                            var terminator = xEnd < number_chars ? d[xEnd] : ' ';
+                                            if (xEnd > xStart)
+                                                xEnd--;
+                                            var subString = d.Substring(xStart, xEnd - xStart + 1);
                                             thisnum = Convert.ToDouble(subString, CultureInfo.InvariantCulture);
-                                            int index2 = index1b + 2;
+                                            int yStart = xEnd + 2;
                                             // A '-' terminator is the y value's own sign, so y
                                             // starts at that character. A comma is skipped by
                                             // starting one position further on.
                                             if (terminator == '-')
                                             {
                                                 // Strangely, the API doc for Substring says if startIndex = length, an exception will be raised, but if startIndex > length then  an empty string is returned
-                                                index2 = index1b + 1;
+                                                yStart = xEnd + 1;
                                             }
                                             else
                                             {
-                                                index2 = index1b + 2;
+                                                yStart = xEnd + 2;
                                             }
-                                            int index2b = index2;
-                                            if (index2b < number_chars)
+                                            int yEnd = yStart;
+                                            if (yEnd < number_chars)
                                             {
-                                                while ((index2b < number_chars) && (((d[index2b] >= '0') && (d[index2b] <= '9')) || (d[index2b] == '.') || ((d[index2b] == '-') && (index2 == index2b))))
-                                                    index2b++;
-                                                if (index2b > index2)
-                                                    index2b--;
+                                                while ((yEnd < number_chars) && (((d[yEnd] >= '0') && (d[yEnd] <= '9')) || (d[yEnd] == '.') || ((d[yEnd] == '-') && (yStart == yEnd))))
+                                                    yEnd++;
+                                                if (yEnd > yStart)
+                                                    yEnd--;
                                             }
                                             else
                                             {
                                                 // When nothing remains after x, the last character
                                                 // of the string is parsed as y.
-                                                index2 = number_chars - 1;
-                                                index2b = index2;
+                                                yStart = number_chars - 1;
+                                                yEnd = yStart;
                                             }
-                                            subString = d.Substring(index2, index2b - index2 + 1);
+                                            subString = d.Substring(yStart, yEnd - yStart + 1);
                                             thisnumy = Convert.ToDouble(subString, CultureInfo.InvariantCulture);
                                             // Parsing resumes just after y, so a following
                                             // separator or space is handled by the ' ' and default
                                             // branches on the next pass.
-                                            i = index2b + 1;
+                                            i = yEnd + 1;
                                             c = k;
                                             break;
                                         }
@@ -656,20 +656,20 @@ namespace PrintEngine.UDF
                                     case 'h':
                                     case 'v':
                                         {
-                                            int index1 = i + 1;
-                                            int index1b = index1;
-                                            while (index1b < number_chars)
+                                            int valueStart = i + 1;
+                                            int valueEnd = valueStart;
+                                            while (valueEnd < number_chars)
                                             {
-                                                if ((((d[index1b] >= '0') && (d[index1b] <= '9')) || (d[index1b] == '.') || ((d[index1b] == '-') && (index1 == index1b))))
-                                                    index1b++;
+                                                if ((((d[valueEnd] >= '0') && (d[valueEnd] <= '9')) || (d[valueEnd] == '.') || ((d[valueEnd] == '-') && (valueStart == valueEnd))))
+                                                    valueEnd++;
                                                 else
                                                     break;
                                             }
-                                            if (index1b > index1)
-                                                index1b--;
-                                            var subString = d.Substring(index1, index1b - index1 + 1);
+                                            if (valueEnd > valueStart)
+                                                valueEnd--;
+                                            var subString = d.Substring(valueStart, valueEnd - valueStart + 1);
                                             thisnum = Convert.ToDouble(subString, CultureInfo.InvariantCulture);
-                                            i = index1b + 1;
+                                            i = valueEnd + 1;
                                             break;
                                         }
                                     case 'Z':

@@ -226,9 +226,9 @@ namespace PrintEngine.UDF.Databinding.CombinedFields
                                 newColumnIndex = childScheme.DynamicProperties.GetIntProperty(combinedField.LabelEntityId.ToString());
                         }
 
-                        var result = childScheme.ResultTable.RowCount;
+                        var rowCount = childScheme.ResultTable.RowCount;
                         List<UdfDataRow> newRows = new List<UdfDataRow>();
-                        for (int i = 0; i < result; i++)
+                        for (int i = 0; i < rowCount; i++)
                         {
                             //only store the data contained in the right column selected by advanced import
                             UdfDataRow added = new UdfDataRow(1);
