@@ -335,16 +335,16 @@ namespace PrintEngine.UDF
                                 // Handle each token as needed
                                 string xCoord = null;
                                 string yCoord = null;
-                                string[] tokens2 = tokens[j].Split(new char[] { ',' });
-                                for (int k = 0; k < tokens2.Count(); k++)
+                                string[] coordinates = tokens[j].Split(new char[] { ',' });
+                                for (int k = 0; k < coordinates.Count(); k++)
                                 {
                                     switch (k)
                                     {
                                         case 0:
-                                            xCoord = tokens2[k];
+                                            xCoord = coordinates[k];
                                             break;
                                         case 1:
-                                            yCoord = tokens2[k];
+                                            yCoord = coordinates[k];
                                             break;
                                         default:
                                             break;
@@ -470,16 +470,16 @@ namespace PrintEngine.UDF
                                 string xCoord = null;
                                 string yCoord = null;
 
-                                string[] tokens2 = tokens[j].Split(new char[] { ',' });
-                                for (int k = 0; k < tokens2.Count(); k++)
+                                string[] coordinates = tokens[j].Split(new char[] { ',' });
+                                for (int k = 0; k < coordinates.Count(); k++)
                                 {
                                     switch (k)
                                     {
                                         case 0:
-                                            xCoord = tokens2[k];
+                                            xCoord = coordinates[k];
                                             break;
                                         case 1:
-                                            yCoord = tokens2[k];
+                                            yCoord = coordinates[k];
                                             break;
                                         default:
                                             break;
