@@ -1,5 +1,5 @@
 // Written for the build: the generated head of Properties.Resources, whose string properties stand in
-// Resources.Designer.cs and Resources.2-5.Designer.cs; the strings are in Resources.resx.
+// Resources.Designer.cs (keys C to G) and Resources.G-L, L-P, P-S and S-W.Designer.cs (named by the first letters of their keys); the strings are in Resources.resx.
 using System.Globalization;
 using System.Resources;
 
