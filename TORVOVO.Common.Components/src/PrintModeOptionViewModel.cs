@@ -1,5 +1,5 @@
 // Written for the build: one print quality mode that the printer offers, as listed on the print
-// page (PrintControl.PrintModeOptions) and in the batch print settings (046).
+// page (PrintControl.PrintModeOptions) and in the batch print settings.
 namespace TORVOVO.Common.Components
 {
     public class PrintModeOptionViewModel

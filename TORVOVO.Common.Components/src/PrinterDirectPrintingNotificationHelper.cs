@@ -1,5 +1,5 @@
 // Written for the build: runs a direct-print send off the UI thread while the print page (and
-// 046, 066) show their "sending to printer" popup.
+// the batch print and manage parts apps) show their "sending to printer" popup.
 using System;
 using System.Threading.Tasks;
 using PrintEngine.Logging;

@@ -1,4 +1,4 @@
-// Written for the build: filters for printer lists (print page, 046, 056, 066). The supported
+// Written for the build: filters for printer lists (print page, batch print, network printers, manage parts). The supported
 // printers file lists <PrinterType ID="guid" Name="..."/> elements; like PrinterServicesWrapper, a
 // relative path is resolved against this assembly's folder.
 using System;

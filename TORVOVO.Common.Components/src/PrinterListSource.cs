@@ -1,5 +1,5 @@
-// Written for the build: the printer list behind a printer picker (print page, batch print 046,
-// manage parts 066). It follows PrinterServicesWrapper.PrinterList through the caller's filter and
+// Written for the build: the printer list behind a printer picker (print page, batch print,
+// manage parts). It follows PrinterServicesWrapper.PrinterList through the caller's filter and
 // finds the printer that a label file names.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Written for the build: reports the printer picker's use to the analytics service under the
-// context (screen) name that its host gives (the print page, 046's job options).
+// context (screen) name that its host gives (the print page, the batch print app's job options).
 using TORVOVO.Core;
 using TORVOVO.Core.Application;
 

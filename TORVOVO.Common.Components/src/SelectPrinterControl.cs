@@ -1,4 +1,4 @@
-// Written for the build: the printer picker of the print page and of 046's job options. A button
+// Written for the build: the printer picker of the print page and of the batch print app's job options. A button
 // shows the selected printer; it opens a popup whose list box (ItemsListBox) holds the printers
 // handed in through Printers. Choosing one sets SelectedPrinter and raises
 // SelectedPrinterStateChangedEvent; closing the popup raises PopupClosedEvent. Built in code: the

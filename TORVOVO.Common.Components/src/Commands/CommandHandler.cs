@@ -1,5 +1,5 @@
 // Written for the build: the typed command that the batch-print view models (save, open, delete and
-// about pages) bind their buttons to: 063's RelayCommand that hands the command parameter, as T, to
+// about pages) bind their buttons to: PrintEngine.UI.Common's RelayCommand that hands the command parameter, as T, to
 // its action, and asks its predicate whether it may run.
 using System;
 using System.ComponentModel;

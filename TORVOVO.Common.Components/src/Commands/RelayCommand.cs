@@ -1,5 +1,5 @@
 // Written for the build: the command that this assembly's view models import from
-// TORVOVO.Common.Components.Commands. It is 063's PrintEngine.UI.Common.RelayCommand (execute with
+// TORVOVO.Common.Components.Commands. It is PrintEngine.UI.Common.RelayCommand (execute with
 // its parameter, optional can-execute predicate, requery through the CommandManager) under this name.
 using System;
 

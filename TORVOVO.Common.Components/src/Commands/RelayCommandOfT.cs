@@ -1,5 +1,5 @@
 // Written for the build: the typed command that the apps import from TORVOVO.Common.Components.Commands.
-// It is 063's PrintEngine.UI.Common.RelayCommand<T> under this name, as RelayCommand is.
+// It is PrintEngine.UI.Common.RelayCommand<T> under this name, as RelayCommand is.
 using System;
 
 namespace TORVOVO.Common.Components.Commands

@@ -1,4 +1,4 @@
-// Written for the build: the strings of this assembly that the batch print job (046) reads and no
+// Written for the build: the strings of this assembly that the batch print job reads and no
 // file of this part declares (colour mismatch and two-sided warnings); the texts are in Resources.resx.
 namespace TORVOVO.Common.Components.Properties
 {

@@ -9,7 +9,7 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
 {
     /// <summary>
     /// The live side of a data import scheme (used by the data pipeline's field-mapping editor): the
-    /// 062 data scheme that reads the chosen source through its adapter, the records and column
+    /// PrintEngine.UDF data scheme that reads the chosen source through its adapter, the records and column
     /// values read from it, change and error events for the views that show the data, copy and reset.
     /// </summary>
     public partial class DataImportScheme : ICloneable
@@ -56,7 +56,7 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
         }
 
         /// <summary>
-        /// The 062 data scheme of the source: its adapter (made for DataSourceType; delimited text while
+        /// The PrintEngine.UDF data scheme of the source: its adapter (made for DataSourceType; delimited text while
         /// the type is still unknown) set to the file, delimiter and header row, the selected table and
         /// its columns (the selected ones, else all).
         /// </summary>

@@ -11,7 +11,7 @@ namespace TORVOVO.Common.Components.Controls.LoadSchemeControl.Scheme
     /// <summary>
     /// A data import scheme (.lmd/.BWAI, read and written by DataImportSchemeSerializer): the data
     /// source and table, the chosen columns, filter and sort criteria, the records used and how
-    /// they are laid out on labels. The source's tables are read through the 006 data adapter for
+    /// they are laid out on labels. The source's tables are read through the PrintEngine.UDF.DataAdapters adapter for
     /// its DataSourceType.
     /// </summary>
     public partial class DataImportScheme
