@@ -98,7 +98,7 @@ namespace TORVOVO.Common.Components
                             // changed.
                             RestoreColumnFormatProperties(labelEntity, format);
 
-                            // BSR-55106 - set Human readable
+                            // set Human readable
                             var lentity = dbEntity as EntityBase;
                             var hredentities = dbEntity is EntityBase
                                 ? BarcodeHumanReadableEntitiesHelper.GetHumanReadablePrototypeList(lentity, DefaultHumanReadablePrototypes)
@@ -123,7 +123,7 @@ namespace TORVOVO.Common.Components
                                 }
                             }
 
-                            // BSR-52828 Override the number of copies from data
+                            // Override the number of copies from data
                             int drLabelCopies = 1;
                             if (dataColumnIndexForLabelCopies != -1)
                             {

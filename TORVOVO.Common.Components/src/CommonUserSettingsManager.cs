@@ -125,7 +125,6 @@ namespace TORVOVO.Common.Components
 
         /// <summary>
         /// Store new user setting IncludeCategoryNameInFileName to accomodate user input to include category name in file name during the printing to file option
-        /// Ticket 248027
         /// </summary>
         public bool IncludeCategoryNameInFileName
         {
@@ -150,7 +149,6 @@ namespace TORVOVO.Common.Components
 
         /// <summary>
         /// Stores new user setting PrinterAnalyticsFileUploadFrequencyMinutes to increase / decrease the upload frequency value of SystemEventProcessing.json file containing analytics data
-        /// Ticket 250543 - VELMENIX - Allow user to set upload frequency for printer analytics file.
         /// </summary>
         public int PrinterAnalyticsFileUploadFrequencyMinutes
         {
@@ -161,7 +159,6 @@ namespace TORVOVO.Common.Components
         /// <summary>
         /// Stores new user setting AuroraPrinterAnalyticsFileUploadFrequencyMinutes to increase / decrease the upload frequency value of SystemEventProcessing.json file containing analytics data
         /// specific to Magnus and Aurora printers, where the polling frequency is different from other printers.
-        /// Ticket 253582 - VELMENIX - Magnus 3 Analytics File upload frequency change.
         /// </summary>
         public int AuroraPrinterAnalyticsFileUploadFrequencyMinutes
         {
@@ -172,7 +169,6 @@ namespace TORVOVO.Common.Components
         /// <summary>
         /// Stores new user setting I7500PrinterFlowControlResetTimeoutSeconds to increase / decrease the wait time for i7500 flow control reset operation to complete.
         /// It it set to 10 seconds by default but some print jobs may need more when multiple logo writers are used to write graphics 
-        /// Ticket 253744 - VELMENIX - Advanced - Implement 10 second timeout for resetting i7500 flow control.
         /// </summary>
         public int I7500PrinterFlowControlResetTimeoutSeconds
         {

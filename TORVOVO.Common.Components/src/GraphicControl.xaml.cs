@@ -709,7 +709,6 @@ namespace TORVOVO.Common.Components
 			{
 				if (!Convert.ToBoolean(graphicSubCategory.IsHidden))
 				{
-					//Fix for bug #891
 					if (graphicSubCategory.CategoryId == Guid.Empty)
 					{
 						graphicSubCategory.CategoryId = Guid.NewGuid();
@@ -750,7 +749,6 @@ namespace TORVOVO.Common.Components
 
 			foreach (GraphicCategory graphicCategory in graphicCategories)
 			{
-				//fix for bug #891
 				if (graphicCategory.CategoryId == Guid.Empty)
 				{
 					graphicCategory.CategoryId = Guid.NewGuid();
@@ -1410,7 +1408,6 @@ namespace TORVOVO.Common.Components
 								return;
 							}
 
-							//Fix for bug#1158 (GG_LABEL2-49) 
 							//Check if the file already exists in the list of recent files, if it is then just select otherwise add and select
 							if (!_recentGraphics.RecentSelectedGraphics.Any(r => r.GraphicPath.Equals(SelectedGraphicPath)))
 							{
@@ -1517,7 +1514,7 @@ namespace TORVOVO.Common.Components
 				// Updates the stored default before reselecting, so later loads use the same
 				// colour choice.
 				ColorGraphicsAsDefault = checkbox.IsChecked.Value;
-				_retainSubcategorySelection = true; //avoids bug#838 - allows subcategory selection to change in method
+				_retainSubcategorySelection = true; //allows subcategory selection to change in method
 				var selectedCategory = SelectedCategoryId;
 
 				// Clearing the selected id and then restoring it changes the list box's

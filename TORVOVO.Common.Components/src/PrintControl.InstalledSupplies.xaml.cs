@@ -52,7 +52,7 @@ namespace TORVOVO.Common.Components
             var headerMessage = string.Empty;
             if (InstalledCartridgeType != CartridgeType.Unknown)
             {
-                // BV-88596 Intentional condition. In a future release when the configuration is toggled to active.
+                // Intentional condition. In a future release when the configuration is toggled to active.
                 if (_enforceAllCartridgeMismatches || _enforceAlternateColorMismatches)
                 {
                     // Only the two cartridge pairings below count as mismatches; any other
@@ -116,7 +116,7 @@ namespace TORVOVO.Common.Components
                     ServiceLocatorExtension.GetUserInteractionService(BWServiceLocator.Current).Show(viewModel, Properties.Resources.InkCartridge_BiDiErrorTitle);
                 }
 
-                // BV-31325 Allow print using default print mode, when there are not a color set installed. ie. Cleaning cartridge.
+                // Allow print using default print mode, when there are not a color set installed. ie. Cleaning cartridge.
                 printButton.IsEnabled = true;
             }
             else

@@ -648,7 +648,7 @@ namespace TORVOVO.Common.Components
             return CheckInstalledPart == null || CheckInstalledPart.IsInstalledPartCorrect(LabelDesignFile, InstalledPart, SelectedPrinter);
         }
 
-        // Check for Matching PartID is added for fixing TFS issue P-4234
+        // Check for Matching PartID
         private void CheckForInstalledPartMismatch()
         {
             bool tapeColorNull = false;
@@ -672,7 +672,6 @@ namespace TORVOVO.Common.Components
                         PrintOptions.LabelPartInfo.DefaultYNumber = InstalledPart.DefaultYNumber;
                     }
 
-                    //issue-4715
                     //Now IsCustom flag is not reliable.
                     //When print tab is loaded for custom labels, IsCustom will become true for a brief moment while print tab loads whether custom label or not
                     //Currently IsCustom flag is used to decide whether to check DefaultYnumber or not

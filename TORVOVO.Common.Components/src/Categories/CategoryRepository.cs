@@ -116,7 +116,7 @@ if (string.IsNullOrWhiteSpace(categoryMetadata.CategoryName)) return;
             {
                 return;
             }
-            //PBI-16215 - data validation not handled in ui
+            //data validation not handled in ui
             if (this.IsNonDefaultAndDuplicated(categoryMetadata, allContent))
             {
                 return;

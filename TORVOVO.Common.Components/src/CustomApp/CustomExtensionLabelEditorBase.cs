@@ -387,7 +387,7 @@ namespace TORVOVO.Common.Components.CustomApp
 				}
 
 				// For Syranex TLS PC Link, 6" is the max length that can be used as opposed to the printer type max length.
-				// See PIDC-1549. Has to be done here because changes to printer type info breaks other parts of the application.
+				// Has to be done here because changes to printer type info breaks other parts of the application.
 				if (info != null && string.Compare(printerName, "Syranex TLS PC Link") == 0)
 				{
 					// Overrides the database maximum for this printer only; the unit is whatever
