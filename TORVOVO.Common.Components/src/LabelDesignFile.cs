@@ -206,30 +206,30 @@ namespace TORVOVO.Common.Components
 		{
 			if (IsAutoRepeatLength)
 			{
-				List<RichTextStack> list = new List<RichTextStack>();
+				List<RichTextStack> richTextStacks = new List<RichTextStack>();
 				// DefaultIfEmpty yields Guid.Empty when the part has no zones, so each region
 				// still gets one stack.
 				foreach (Guid resizableZoneId in PartInfo.Zones.Select((LabelZoneInfo x) => x.Id).DefaultIfEmpty())
 				{
 					foreach (Region region in UDFDesign.Regions)
 					{
-						list.Add(GetRichTextStackInstance(region, resizableZoneId, labelNumber, defaultFont));
+						richTextStacks.Add(GetRichTextStackInstance(region, resizableZoneId, labelNumber, defaultFont));
 					}
 				}
-				double? num = null;
-				foreach (RichTextStack item in list)
+				double? maxLengthInInches = null;
+				foreach (RichTextStack stack in richTextStacks)
 				{
-					double? maxLengthInInchesNeeded = item.GetMaxLengthInInchesNeeded(minLineNumber);
+					double? maxLengthInInchesNeeded = stack.GetMaxLengthInInchesNeeded(minLineNumber);
 					if (maxLengthInInchesNeeded.HasValue)
 					{
 						// Stacks that need no length are skipped. If none needs one, null is
 						// passed to UpdateLength.
-						num = ((!num.HasValue) ? maxLengthInInchesNeeded : new double?(Math.Max(num.Value, maxLengthInInchesNeeded.Value)));
+						maxLengthInInches = ((!maxLengthInInches.HasValue) ? maxLengthInInchesNeeded : new double?(Math.Max(maxLengthInInches.Value, maxLengthInInchesNeeded.Value)));
 					}
 				}
-				foreach (RichTextStack item2 in list)
+				foreach (RichTextStack stack in richTextStacks)
 				{
-					item2.UpdateLength(num);
+					stack.UpdateLength(maxLengthInInches);
 				}
 			}
 		}
@@ -927,8 +927,8 @@ namespace TORVOVO.Common.Components
 		{
 			foreach (Region region in _udfDesign.Regions)
 			{
-				List<EntityBase> list = new List<EntityBase>();
-				List<KeyValuePair<int, EntityBase>> list2 = new List<KeyValuePair<int, EntityBase>>();
+				List<EntityBase> linesToRemove = new List<EntityBase>();
+				List<KeyValuePair<int, EntityBase>> polyLinesToAdd = new List<KeyValuePair<int, EntityBase>>();
 				foreach (EntityBase labelEntity in region.LabelEntities)
 				{
 					if (labelEntity is LineEntity lineEntity)
@@ -938,47 +938,47 @@ namespace TORVOVO.Common.Components
 						int index = region.LabelEntities.Where((EntityBase x) => x.Equals(lineEntity)).GetLabelNumbers().ToList()
 							.First();
 						PolyPolyLineEntity polyLineEntityFromLineEntity = ConvertLineObject(lineEntity);
-						list.Add(lineEntity);
-						list2.Add(new KeyValuePair<int, EntityBase>(index, polyLineEntityFromLineEntity));
+						linesToRemove.Add(lineEntity);
+						polyLinesToAdd.Add(new KeyValuePair<int, EntityBase>(index, polyLineEntityFromLineEntity));
 					}
 					if (labelEntity is GroupEntity groupEntity)
 					{
-						List<EntityBase> list3 = new List<EntityBase>();
-						List<KeyValuePair<int, EntityBase>> list4 = new List<KeyValuePair<int, EntityBase>>();
+						List<EntityBase> groupLinesToRemove = new List<EntityBase>();
+						List<KeyValuePair<int, EntityBase>> groupPolyLinesToInsert = new List<KeyValuePair<int, EntityBase>>();
 						foreach (EntityBase entity in groupEntity.EntityList)
 						{
-							if (entity is LineEntity lineEntity2)
+							if (entity is LineEntity groupedLineEntity)
 							{
 								// Grouped lines keep their position in the group, so drawing order
 								// inside the group is kept.
-								int index2 = groupEntity.EntityList.IndexOf(lineEntity2);
-								PolyPolyLineEntity polyLineEntityFromLineEntity2 = ConvertLineObject(lineEntity2);
-								polyLineEntityFromLineEntity2.IsInGroup = true;
-								list3.Add(lineEntity2);
-								list4.Add(new KeyValuePair<int, EntityBase>(index2, polyLineEntityFromLineEntity2));
+								int groupIndex = groupEntity.EntityList.IndexOf(groupedLineEntity);
+								PolyPolyLineEntity groupPolyLineEntity = ConvertLineObject(groupedLineEntity);
+								groupPolyLineEntity.IsInGroup = true;
+								groupLinesToRemove.Add(groupedLineEntity);
+								groupPolyLinesToInsert.Add(new KeyValuePair<int, EntityBase>(groupIndex, groupPolyLineEntity));
 							}
 						}
 						// All old lines are removed before any insert. Each saved index was taken
 						// from the original list, so an insert lands at the slot the line held.
-						foreach (EntityBase item in list3)
+						foreach (EntityBase groupLine in groupLinesToRemove)
 						{
-							groupEntity.RemoveEntity(item);
+							groupEntity.RemoveEntity(groupLine);
 						}
-						foreach (KeyValuePair<int, EntityBase> item2 in list4)
+						foreach (KeyValuePair<int, EntityBase> groupPolyLine in groupPolyLinesToInsert)
 						{
-							groupEntity.InsertEntity(item2.Key, item2.Value);
+							groupEntity.InsertEntity(groupPolyLine.Key, groupPolyLine.Value);
 						}
 					}
 				}
 				// Removal and insertion are done after the scan because changing LabelEntities
 				// while enumerating it would throw.
-				foreach (EntityBase item3 in list)
+				foreach (EntityBase line in linesToRemove)
 				{
-					region.RemoveLabelEntity(item3);
+					region.RemoveLabelEntity(line);
 				}
-				foreach (KeyValuePair<int, EntityBase> item4 in list2)
+				foreach (KeyValuePair<int, EntityBase> polyLine in polyLinesToAdd)
 				{
-					region.AddLabelEntity(item4.Value, item4.Key);
+					region.AddLabelEntity(polyLine.Value, polyLine.Key);
 				}
 			}
 		}
@@ -1241,9 +1241,9 @@ namespace TORVOVO.Common.Components
 			{
 				// This reads the field set by SetPersistedPrintOptions just above, so it is not
 				// null here.
-				string value = ((persistedPrintOptions.LabelQuantity > 1) ? $"Quantity: {persistedPrintOptions.LabelQuantity}" : $"Not used");
-				analyticsService.TrackEvent("Save. Label Quantity Count", value);
-				analyticsService.TrackEvent("Save. Label Quantity Prompt at Print", HeaderData.TryGetValue("IsPromptAtPrintQuantity", out var value2) ? value2 : "false");
+				string labelQuantityText = ((persistedPrintOptions.LabelQuantity > 1) ? $"Quantity: {persistedPrintOptions.LabelQuantity}" : $"Not used");
+				analyticsService.TrackEvent("Save. Label Quantity Count", labelQuantityText);
+				analyticsService.TrackEvent("Save. Label Quantity Prompt at Print", HeaderData.TryGetValue("IsPromptAtPrintQuantity", out var promptAtPrintQuantity) ? promptAtPrintQuantity : "false");
 				analyticsService.TrackEvent("File Saved", $"ID: {LabelDesignFileId}, Object Count: {totalCountOfPrintableEntities}");
 				analyticsService.TrackEvent("Save. Embedded fonts included", EmbedTrueTypeFonts.ToString());
 				// Font names come from the header written during SaveContent. A parse failure is
@@ -1252,11 +1252,11 @@ namespace TORVOVO.Common.Components
 				{
 					try
 					{
-						List<EmbeddedFont> list = EmbeddedFontsSerializer.DeserializeFromXml(HeaderData["EmbeddedFonts"]);
-						if (list != null && list.Count > 0)
+						List<EmbeddedFont> embeddedFonts = EmbeddedFontsSerializer.DeserializeFromXml(HeaderData["EmbeddedFonts"]);
+						if (embeddedFonts != null && embeddedFonts.Count > 0)
 						{
-							string value3 = string.Join(", ", list.Select((EmbeddedFont f) => f.FontName));
-							analyticsService.TrackEvent("Save. Embedded fonts", value3);
+							string fontNames = string.Join(", ", embeddedFonts.Select((EmbeddedFont f) => f.FontName));
+							analyticsService.TrackEvent("Save. Embedded fonts", fontNames);
 						}
 					}
 					catch (Exception ex)
@@ -1282,30 +1282,30 @@ namespace TORVOVO.Common.Components
 				}
 				using (analyticsService.StartSuperEvent("Save. Project 11 Feature Super Event"))
 				{
-					int num = 0;
-					int num2 = 0;
-					foreach (Region item in (from r in UDFDesign.Regions.Concat(UDFDesign.TemplateRegions)
+					int picklistBarcodeCount = 0;
+					int picklistItemCount = 0;
+					foreach (Region region in (from r in UDFDesign.Regions.Concat(UDFDesign.TemplateRegions)
 						select r).ToList())
 					{
-						foreach (LabelContent labelContent in item.LabelContents)
+						foreach (LabelContent labelContent in region.LabelContents)
 						{
-							foreach (BarcodeEntity item2 in labelContent.LabelEntities.GetAllEntities().OfType<BarcodeEntity>())
+							foreach (BarcodeEntity barcode in labelContent.LabelEntities.GetAllEntities().OfType<BarcodeEntity>())
 							{
-								if (TemplateObjectHelper.GetHasPickList(item2))
+								if (TemplateObjectHelper.GetHasPickList(barcode))
 								{
-									num++;
-									foreach (IEnumerable<string> item3 in TemplateObjectHelper.GetPickList(item2).Values)
+									picklistBarcodeCount++;
+									foreach (IEnumerable<string> picklistValues in TemplateObjectHelper.GetPickList(barcode).Values)
 									{
-										num2 += item3.Count();
+										picklistItemCount += picklistValues.Count();
 									}
 								}
 							}
 						}
 					}
-					string value = $"Barcode Count: {num}";
-					analyticsService.TrackEvent("Save. Barcode picklist", value);
-					string value2 = $"Picklist Item Count: {num2}";
-					analyticsService.TrackEvent("Save. Barcode picklist item count", value2);
+					string barcodeCountText = $"Barcode Count: {picklistBarcodeCount}";
+					analyticsService.TrackEvent("Save. Barcode picklist", barcodeCountText);
+					string itemCountText = $"Picklist Item Count: {picklistItemCount}";
+					analyticsService.TrackEvent("Save. Barcode picklist item count", itemCountText);
 				}
 			}
 			catch (Exception exception)
@@ -1329,31 +1329,31 @@ namespace TORVOVO.Common.Components
 				}
 				using (analyticsService.StartSuperEvent("Save. Project 11 Feature Super Event"))
 				{
-					Dictionary<string, GraphicPicklistEntry> dictionary = new Dictionary<string, GraphicPicklistEntry>();
-					int num = 0;
-					foreach (Region item in (from r in UDFDesign.Regions.Concat(UDFDesign.TemplateRegions)
+					Dictionary<string, GraphicPicklistEntry> picklistEntries = new Dictionary<string, GraphicPicklistEntry>();
+					int picklistCount = 0;
+					foreach (Region region in (from r in UDFDesign.Regions.Concat(UDFDesign.TemplateRegions)
 						select r).ToList())
 					{
-						foreach (LabelContent labelContent in item.LabelContents)
+						foreach (LabelContent labelContent in region.LabelContents)
 						{
 							IDictionary<string, GraphicPicklistEntry> graphicPicklists = labelContent.GraphicPicklists;
 							if (graphicPicklists.Count <= 0)
 							{
 								continue;
 							}
-							num++;
-							foreach (KeyValuePair<string, GraphicPicklistEntry> item2 in graphicPicklists)
+							picklistCount++;
+							foreach (KeyValuePair<string, GraphicPicklistEntry> picklist in graphicPicklists)
 							{
-								dictionary[item2.Key] = item2.Value;
+								picklistEntries[picklist.Key] = picklist.Value;
 							}
 						}
 					}
-					int value = dictionary.Count;
-					string value2 = $"Picklist Count: {num}, Graphic Count: {value}";
-					analyticsService.TrackEvent("Save. Graphic picklist", value2);
-					int num2 = dictionary.Values.Count((GraphicPicklistEntry e) => e.IsSyranexSvg);
-					string value3 = $"Zentrix SVG Count: {num2}";
-					analyticsService.TrackEvent("Save. Graphic picklist uses Zentrix SVG", value3);
+					int graphicCount = picklistEntries.Count;
+					string countsText = $"Picklist Count: {picklistCount}, Graphic Count: {graphicCount}";
+					analyticsService.TrackEvent("Save. Graphic picklist", countsText);
+					int syranexSvgCount = picklistEntries.Values.Count((GraphicPicklistEntry e) => e.IsSyranexSvg);
+					string svgCountText = $"Zentrix SVG Count: {syranexSvgCount}";
+					analyticsService.TrackEvent("Save. Graphic picklist uses Zentrix SVG", svgCountText);
 				}
 			}
 			catch (Exception exception)
@@ -1368,7 +1368,7 @@ namespace TORVOVO.Common.Components
 		/// </summary>
 		private int GetTotalCountOfPrintableEntities()
 		{
-			int num = 0;
+			int count = 0;
 			if (UDFDesign != null)
 			{
 				foreach (Region region in UDFDesign.Regions)
@@ -1379,14 +1379,14 @@ namespace TORVOVO.Common.Components
 						LabelContent labelContent = region.LabelContents[i];
 						if (labelContent != null)
 						{
-							int num2 = labelContent.LabelEntities.GetAllEntities().Count();
-							int num3 = labelContent.LabelEntities.OfType<ZoneContainerEntity>().Count();
-							num += num2 - num3;
+							int entityCount = labelContent.LabelEntities.GetAllEntities().Count();
+							int zoneContainerCount = labelContent.LabelEntities.OfType<ZoneContainerEntity>().Count();
+							count += entityCount - zoneContainerCount;
 						}
 					}
 				}
 			}
-			return num;
+			return count;
 		}
 
 		/// <summary>
@@ -1590,34 +1590,34 @@ namespace TORVOVO.Common.Components
 			{
 				return;
 			}
-			bool flag = false;
-			List<UdfDataScheme> list = UDFDesign.GetDataSchemes((UdfDataScheme s) => s.DataAdapter.TypeId == DataBindingConstants.SerializedCounterDataAdapterTypeId).ToList();
-			if (list == null || list.Count <= 0)
+			bool warningShown = false;
+			List<UdfDataScheme> counterSchemes = UDFDesign.GetDataSchemes((UdfDataScheme s) => s.DataAdapter.TypeId == DataBindingConstants.SerializedCounterDataAdapterTypeId).ToList();
+			if (counterSchemes == null || counterSchemes.Count <= 0)
 			{
 				return;
 			}
-			foreach (UdfDataScheme item in list ?? Enumerable.Empty<UdfDataScheme>())
+			foreach (UdfDataScheme counterScheme in counterSchemes ?? Enumerable.Empty<UdfDataScheme>())
 			{
-				_ = item.DataAdapter;
+				_ = counterScheme.DataAdapter;
 				CounterInTemplateXML counterInTemplateXML = new CounterInTemplateXML();
-				string fileName = CounterInTemplateXML.BuildCounterPath(item.SchemeId);
+				string fileName = CounterInTemplateXML.BuildCounterPath(counterScheme.SchemeId);
 				if (!counterInTemplateXML.LoadFromFile(fileName))
 				{
-					if (!flag)
+					if (!warningShown)
 					{
 						IUserInteractionService userInteractionService = BWServiceLocator.Current.GetUserInteractionService();
 						if (userInteractionService != null)
 						{
 							userInteractionService.ShowWarning(string.Format(Properties.Resources.CounterInTemplateXmlNotExists_Error_Revised));
 						}
-						flag = true;
+						warningShown = true;
 					}
-					SerializedCounterDataAdapter serializedCounterDataAdapter = item.DataAdapter as SerializedCounterDataAdapter;
+					SerializedCounterDataAdapter serializedCounterDataAdapter = counterScheme.DataAdapter as SerializedCounterDataAdapter;
 					for (int i = 0; i < serializedCounterDataAdapter.Counters.Count; i++)
 					{
 						serializedCounterDataAdapter.Counters[i].CurrentValue = serializedCounterDataAdapter.Counters[i].StartValue;
 					}
-					new CounterInTemplateXML(item).SaveToDisk(fileName);
+					new CounterInTemplateXML(counterScheme).SaveToDisk(fileName);
 				}
 			}
 		}
@@ -1640,9 +1640,9 @@ namespace TORVOVO.Common.Components
 		/// </summary>
 		protected string ResolveName(Dictionary<string, string> header)
 		{
-			string text = ((!string.IsNullOrEmpty(FilePath)) ? Path.GetFileNameWithoutExtension(FilePath) : null);
-			header.TryGetValue("Name", out var value);
-			return text ?? value ?? Name;
+			string fileName = ((!string.IsNullOrEmpty(FilePath)) ? Path.GetFileNameWithoutExtension(FilePath) : null);
+			header.TryGetValue("Name", out var storedName);
+			return fileName ?? storedName ?? Name;
 		}
 
 		/// <summary>
@@ -1657,9 +1657,9 @@ namespace TORVOVO.Common.Components
 				return;
 			}
 			Region region = design.Regions[0];
-			Region region2 = design.Regions[1];
-			int num = Math.Min(region.LabelContents.Count, region2.LabelContents.Count);
-			for (int i = 0; i < num; i++)
+			Region secondRegion = design.Regions[1];
+			int commonLabelCount = Math.Min(region.LabelContents.Count, secondRegion.LabelContents.Count);
+			for (int i = 0; i < commonLabelCount; i++)
 			{
 				// The pass stops at the first label in the first region that has no override, and
 				// later labels are left untouched.
@@ -1670,10 +1670,10 @@ namespace TORVOVO.Common.Components
 				int labelLength = region.LabelContents[i].OverrideLabelLength.GetValueOrDefault();
 				// A missing override in the second region counts as 0, so the first region's value
 				// wins.
-				int labelLength2 = region2.LabelContents[i].OverrideLabelLength.GetValueOrDefault();
-				int value = Math.Max(labelLength, labelLength2);
-				region.LabelContents[i].OverrideLabelLength = value;
-				region2.LabelContents[i].OverrideLabelLength = value;
+				int secondLabelLength = secondRegion.LabelContents[i].OverrideLabelLength.GetValueOrDefault();
+				int longerLength = Math.Max(labelLength, secondLabelLength);
+				region.LabelContents[i].OverrideLabelLength = longerLength;
+				secondRegion.LabelContents[i].OverrideLabelLength = longerLength;
 			}
 		}
 
@@ -1734,103 +1734,103 @@ namespace TORVOVO.Common.Components
 				}
 				if (xPathNavigator.MoveToFollowing("Tiling", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result);
-					printOptions.Tiling = result;
+					bool.TryParse(xPathNavigator.Value, out var tiling);
+					printOptions.Tiling = tiling;
 				}
 				if (xPathNavigator.MoveToFollowing("LabelCopies", string.Empty))
 				{
-					int.TryParse(xPathNavigator.Value, out var result2);
-					printOptions.LabelCopies = result2;
+					int.TryParse(xPathNavigator.Value, out var labelCopies);
+					printOptions.LabelCopies = labelCopies;
 				}
 				if (xPathNavigator.MoveToFollowing("LabelQuantity", string.Empty))
 				{
-					int.TryParse(xPathNavigator.Value, out var result3);
-					printOptions.LabelQuantity = result3;
+					int.TryParse(xPathNavigator.Value, out var labelQuantity);
+					printOptions.LabelQuantity = labelQuantity;
 				}
 				if (xPathNavigator.MoveToFollowing("Collate", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result4);
-					printOptions.Collate = result4;
+					bool.TryParse(xPathNavigator.Value, out var collate);
+					printOptions.Collate = collate;
 				}
 				if (xPathNavigator.MoveToFollowing("Reverse", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result5);
-					printOptions.PrintLabelsInReverse = result5;
+					bool.TryParse(xPathNavigator.Value, out var printLabelsInReverse);
+					printOptions.PrintLabelsInReverse = printLabelsInReverse;
 				}
 				if (xPathNavigator.MoveToFollowing("PrintPagesInReverse", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result6);
-					printOptions.PrintPagesInReverse = result6;
+					bool.TryParse(xPathNavigator.Value, out var printPagesInReverse);
+					printOptions.PrintPagesInReverse = printPagesInReverse;
 				}
 				if (xPathNavigator.MoveToFollowing("Mirror", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result7);
-					printOptions.MirrorPrint = result7;
+					bool.TryParse(xPathNavigator.Value, out var mirrorPrint);
+					printOptions.MirrorPrint = mirrorPrint;
 				}
 				if (xPathNavigator.MoveToFollowing("Rotate180", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result8);
-					printOptions.Rotate180 = result8;
+					bool.TryParse(xPathNavigator.Value, out var rotate180);
+					printOptions.Rotate180 = rotate180;
 				}
 				if (xPathNavigator.MoveToFollowing("LockPrintCopies", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result9);
-					printOptions.LockPrintCopies = result9;
+					bool.TryParse(xPathNavigator.Value, out var lockPrintCopies);
+					printOptions.LockPrintCopies = lockPrintCopies;
 				}
 				if (xPathNavigator.MoveToFollowing("LockPrintSorting", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result10);
-					printOptions.LockPrintSorting = result10;
+					bool.TryParse(xPathNavigator.Value, out var lockPrintSorting);
+					printOptions.LockPrintSorting = lockPrintSorting;
 				}
 				if (xPathNavigator.MoveToFollowing("LockPageLayout", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result11);
-					printOptions.LockPageLayout = result11;
+					bool.TryParse(xPathNavigator.Value, out var lockPageLayout);
+					printOptions.LockPageLayout = lockPageLayout;
 				}
 				if (xPathNavigator.MoveToFollowing("PostPrintUsePrinterSettings", string.Empty))
 				{
-					bool.TryParse(xPathNavigator.Value, out var result12);
-					printOptions.PostPrintUsePrinterSettings = result12;
+					bool.TryParse(xPathNavigator.Value, out var postPrintUsePrinterSettings);
+					printOptions.PostPrintUsePrinterSettings = postPrintUsePrinterSettings;
 				}
 				if (xPathNavigator.MoveToFollowing("PostPrintEnergyValue", string.Empty))
 				{
-					int.TryParse(xPathNavigator.Value, out var result13);
-					printOptions.PostPrintEnergyValue = result13;
+					int.TryParse(xPathNavigator.Value, out var postPrintEnergyValue);
+					printOptions.PostPrintEnergyValue = postPrintEnergyValue;
 				}
 				if (xPathNavigator.MoveToFollowing("PostPrintSpeedValue", string.Empty))
 				{
-					int.TryParse(xPathNavigator.Value, out var result14);
-					printOptions.PostPrintSpeedValue = result14;
+					int.TryParse(xPathNavigator.Value, out var postPrintSpeedValue);
+					printOptions.PostPrintSpeedValue = postPrintSpeedValue;
 				}
 				if (xPathNavigator.MoveToFollowing("PostPrintUserSelectedMode", string.Empty))
 				{
-					Enum.TryParse<PostPrintUserSelectedMode>(xPathNavigator.Value, ignoreCase: true, out var result15);
-					printOptions.PostPrintUserSelectedMode = result15;
+					Enum.TryParse<PostPrintUserSelectedMode>(xPathNavigator.Value, ignoreCase: true, out var postPrintUserSelectedMode);
+					printOptions.PostPrintUserSelectedMode = postPrintUserSelectedMode;
 				}
 				if (xPathNavigator.MoveToFollowing("PostPrintUserSelectedPeelMode", string.Empty))
 				{
-					Enum.TryParse<PostPrintUserSelectedPeelMode>(xPathNavigator.Value, ignoreCase: true, out var result16);
-					printOptions.PostPrintUserSelectedPeelMode = result16;
+					Enum.TryParse<PostPrintUserSelectedPeelMode>(xPathNavigator.Value, ignoreCase: true, out var postPrintUserSelectedPeelMode);
+					printOptions.PostPrintUserSelectedPeelMode = postPrintUserSelectedPeelMode;
 				}
 				if (xPathNavigator.MoveToFollowing("PostPrintAccessoryTypeInstalled", string.Empty))
 				{
-					Enum.TryParse<PostPrintAccessoryInstalled>(xPathNavigator.Value, ignoreCase: true, out var result17);
-					printOptions.PostPrintAccessoryTypeInstalled = result17;
+					Enum.TryParse<PostPrintAccessoryInstalled>(xPathNavigator.Value, ignoreCase: true, out var postPrintAccessoryTypeInstalled);
+					printOptions.PostPrintAccessoryTypeInstalled = postPrintAccessoryTypeInstalled;
 				}
 				if (xPathNavigator.MoveToFollowing("EndOfJobCutOption", string.Empty))
 				{
-					Enum.TryParse<EndOfJobCutOption>(xPathNavigator.Value, ignoreCase: true, out var result18);
-					printOptions.EndOfJobCutOption = result18;
+					Enum.TryParse<EndOfJobCutOption>(xPathNavigator.Value, ignoreCase: true, out var endOfJobCutOption);
+					printOptions.EndOfJobCutOption = endOfJobCutOption;
 				}
 				if (xPathNavigator.MoveToFollowing("PostPrintCutAfterLabelValue", string.Empty))
 				{
-					int.TryParse(xPathNavigator.Value, out var result19);
-					printOptions.PostPrintCutAfterRowValue = result19;
+					int.TryParse(xPathNavigator.Value, out var postPrintCutAfterRowValue);
+					printOptions.PostPrintCutAfterRowValue = postPrintCutAfterRowValue;
 				}
 				if (xPathNavigator.MoveToFollowing("PostPrintPerfAfterLabelValue", string.Empty))
 				{
-					int.TryParse(xPathNavigator.Value, out var result20);
-					printOptions.PostPrintPerfAfterRowValue = result20;
+					int.TryParse(xPathNavigator.Value, out var postPrintPerfAfterRowValue);
+					printOptions.PostPrintPerfAfterRowValue = postPrintPerfAfterRowValue;
 				}
 				// Without a Ranges element the options are returned with no print ranges.
 				if (!xPathNavigator.MoveToFollowing("Ranges", string.Empty))
@@ -2050,11 +2050,11 @@ namespace TORVOVO.Common.Components
 		/// </summary>
 		private string UpdateIncorrectLabelPartName(string labelPartInfo, out string updatedLabelPartInfo)
 		{
-			PrintEngine.LabelPartsDB.LabelPartInfo labelPartInfo2 = PrintEngine.LabelPartsDB.LabelPartInfo.CreateFromBasicData(labelPartInfo);
-			int num = labelPartInfo2.Name.IndexOf("(", StringComparison.Ordinal) + 1;
-			int num2 = labelPartInfo2.Name.IndexOf(")", StringComparison.Ordinal);
-			labelPartInfo2.Name = ((num > 0) ? labelPartInfo2.Name.Substring(num, num2 - num) : labelPartInfo2.Name);
-			updatedLabelPartInfo = labelPartInfo2.GetBasicDataXmlString();
+			PrintEngine.LabelPartsDB.LabelPartInfo parsedPartInfo = PrintEngine.LabelPartsDB.LabelPartInfo.CreateFromBasicData(labelPartInfo);
+			int nameStart = parsedPartInfo.Name.IndexOf("(", StringComparison.Ordinal) + 1;
+			int nameEnd = parsedPartInfo.Name.IndexOf(")", StringComparison.Ordinal);
+			parsedPartInfo.Name = ((nameStart > 0) ? parsedPartInfo.Name.Substring(nameStart, nameEnd - nameStart) : parsedPartInfo.Name);
+			updatedLabelPartInfo = parsedPartInfo.GetBasicDataXmlString();
 			return updatedLabelPartInfo;
 		}
 
