@@ -168,7 +168,7 @@ namespace TORVOVO.Common.Components
                     continue;
                 }
                 var region = EntityProtoType.ParentRegion;
-                var newZoneItems = UdfObjectOperations.CreateZones(region, currentLabelCount, (LabelPartInfo) PartInfo);
+                var newZoneItems = UdfObjectOperations.CreateZones(region, currentLabelCount, PartInfo);
                 var entityPrototype = EntityProtoType.Clone();
                 var entityPrototypeHumanReadableList = entityPrototype.GetHumanReadablePrototypeList(HumanReadablePrototypes);
 

@@ -1082,7 +1082,7 @@ namespace TORVOVO.Common.Components
             {
                 allCloudList?.ForEach(t =>
                     {
-                        this.ThumbnailItems.Add((IFileMetadata)t);
+                        this.ThumbnailItems.Add(t);
                     });
             }
             else
@@ -1092,7 +1092,7 @@ namespace TORVOVO.Common.Components
 
                 tempCloudList?.ForEach(t =>
                 {
-                    this.ThumbnailItems.Add((IFileMetadata)t);
+                    this.ThumbnailItems.Add(t);
                 });
             }
         }

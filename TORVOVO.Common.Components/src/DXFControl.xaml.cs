@@ -101,7 +101,7 @@ namespace TORVOVO.Common.Components
             MaxYInDXF = -1e9;
 
             // rnd.Next(255) yields 0 to 254, so no channel reaches 255; alpha is fully opaque.
-            PolyPolyLineFilledColor = Color.FromArgb((byte)255, (byte)rnd.Next(255), (byte)rnd.Next(255), (byte)rnd.Next(255));
+            PolyPolyLineFilledColor = Color.FromArgb(255, (byte)rnd.Next(255), (byte)rnd.Next(255), (byte)rnd.Next(255));
 
             // Coordinates are integers from 0 to 99, so the width and height come out between 0
             // and 99.

@@ -261,7 +261,7 @@ namespace TORVOVO.Common.Components
             
             // The scheme is cloned so the drop target gets a copy that later changes to this
             // control do not affect. This throws when DataScheme is null.
-            var __columnDragData = new ColumnDragData { DataScheme = (UdfDataScheme)this.DataScheme.Clone(), AutoFit = this.AutoFit, ColumnTitle = __columnTitle };
+            var __columnDragData = new ColumnDragData { DataScheme = this.DataScheme.Clone(), AutoFit = this.AutoFit, ColumnTitle = __columnTitle };
 
             // Create the cursors
             __header.GiveFeedback += this.DragSourceGiveFeedback;

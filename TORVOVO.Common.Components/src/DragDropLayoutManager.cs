@@ -781,7 +781,7 @@ namespace TORVOVO.Common.Components
                 else
                 {
                     //adjust the item's font size and position if the design is a line mode design
-                    if (textEntity.ParentRegion.LabelContents[(int)0].IsLineMode())
+                    if (textEntity.ParentRegion.LabelContents[0].IsLineMode())
                     {
                         LineModeHelper.SetRichTextEntityToRenderedLength(textEntity);
                     }

@@ -143,8 +143,8 @@ namespace TORVOVO.Common.Components
 
         public static void LoadImageEntityFromData(IDataBoundEntity imageEnt, RichTextDocument data)
         {
-            ((EntityBase)(ImageEntity)imageEnt).RemoveIsDynamicallyGeneratedImageInErrorState();
-            ((EntityBase)(ImageEntity)imageEnt).RemoveDynamicallyGeneratedGraphicErrorStateEnum();
+            ((ImageEntity)imageEnt).RemoveIsDynamicallyGeneratedImageInErrorState();
+            ((ImageEntity)imageEnt).RemoveDynamicallyGeneratedGraphicErrorStateEnum();
 
             if (string.IsNullOrWhiteSpace(data.Text))
             {
@@ -477,7 +477,7 @@ namespace TORVOVO.Common.Components
             {
                 ((ImageEntity)entityPrototype).Clear();
             }
-            else if (entityPrototype is GroupEntity && ((EntityBase)(GroupEntity)entityPrototype).ShapeTypeId == new Guid("006A4243-C44E-47D3-86E4-690ADD99A87E"))
+            else if (entityPrototype is GroupEntity && ((GroupEntity)entityPrototype).ShapeTypeId == new Guid("006A4243-C44E-47D3-86E4-690ADD99A87E"))
             {
                 groupEntityInfo = new Tuple<Point, double, double>(entityPrototype.Position, entityPrototype.Height, entityPrototype.Width);
                 ((GroupEntity)entityPrototype).ClearEntities();

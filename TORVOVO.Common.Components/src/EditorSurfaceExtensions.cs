@@ -807,7 +807,7 @@ namespace TORVOVO.Common.Components
                                                 if (richTextEntity != null)
                                                 {
                                                     var templateRichText =
-                                                        ((RichTextEntity)richTextEntity)?.GetTemplateEntity<RichTextEntity>();
+                                                        richTextEntity?.GetTemplateEntity<RichTextEntity>();
                                                     if (templateRichText != null)
                                                     {
                                                         SetRichTextValue(

@@ -98,7 +98,7 @@ namespace TORVOVO.Common.Components
                         var entity = dbEntity as EntityBase;
                         // Taken before the barcode is resized, from the entity's own settings with
                         // the default human-readable prototypes as fallback.
-                        var protoList = entity is EntityBase ? BarcodeHumanReadableEntitiesHelper.GetHumanReadablePrototypeList(entity as EntityBase, DefaultHumanReadablePrototypes) : null;
+                        var protoList = entity is EntityBase ? BarcodeHumanReadableEntitiesHelper.GetHumanReadablePrototypeList(entity, DefaultHumanReadablePrototypes) : null;
                         try
                         {
                             // An empty barcode value is not sized, so encoding is never attempted

@@ -81,7 +81,7 @@ namespace TORVOVO.Common.Components
             {
                 printOptions.IsPrinterSettingsVisible = true;
 
-                printOptions.IsSubstrateSmart = bidi != null && (bidi.SubstrateMode == (int)SubstrateMode.SubstrateModeSmart);
+                printOptions.IsSubstrateSmart = bidi != null && (bidi.SubstrateMode == SubstrateMode.SubstrateModeSmart);
                 printOptions.FirmwareVersion = bidi.FirmwareVersion;
 
                 // These defaults are set first and then replaced by the values read from the

@@ -705,7 +705,7 @@ namespace TORVOVO.Common.Components
 
                 ItemCollection itemCollection = null;
 
-                if ((object)fractionalComboBox != null)
+                if (fractionalComboBox != null)
                 {
                      itemCollection = fractionalComboBox.Items;
                 }

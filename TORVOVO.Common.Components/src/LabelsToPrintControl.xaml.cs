@@ -580,7 +580,7 @@ namespace TORVOVO.Common.Components
 
         public object Data
         {
-            get { return (object)GetValue(DataProperty); }
+            get { return GetValue(DataProperty); }
             set { SetValue(DataProperty, value); }
         }
 

@@ -25,7 +25,7 @@ namespace TORVOVO.Common.Components
             }
             else
             {
-                this.SpeedSlider.TickFrequency = (double)1;
+                this.SpeedSlider.TickFrequency = 1;
                 this.UnitOfMeasure = RulerUnit.Inch;
             }
         }

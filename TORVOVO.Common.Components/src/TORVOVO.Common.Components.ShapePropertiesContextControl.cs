@@ -222,7 +222,7 @@ namespace TORVOVO.Common.Components
                 // so it still appears in the tree.
                 AutomationPeer propertiesEditorPeer = UIElementAutomationPeer
                     .CreatePeerForElement(propContextControl.ShapePropertiesEditor)
-                    ?? new UserControlAutomationPeer((UserControl)propContextControl.ShapePropertiesEditor);
+                    ?? new UserControlAutomationPeer(propContextControl.ShapePropertiesEditor);
 
                 childrenCore.Add(propertiesEditorPeer);
             }

@@ -893,7 +893,7 @@ namespace TORVOVO.Common.Components
         /// <returns>The selected text block shape</returns>
         public static IShape GetCurrentTextBlockControl(this IEnumerable<IShape> shapeList)
         {
-            return (IShape)shapeList.FirstOrDefault(s => s.IsSelected && s.LabelEntity is not null && s.LabelEntity.Name.StartsWith(TEXT_BLOCK_NAME_ROOT));
+            return shapeList.FirstOrDefault(s => s.IsSelected && s.LabelEntity is not null && s.LabelEntity.Name.StartsWith(TEXT_BLOCK_NAME_ROOT));
         }
 
         /// <summary>
@@ -1121,7 +1121,7 @@ namespace TORVOVO.Common.Components
                 // will fail on it.
                 var printableZone = partInfo.Zones.FirstOrDefault(z => z.Name.StartsWith(PRINTABLE_ZONE_NAME_ROOT) && block.Zones.Contains(z.Id));
 
-                UpdateTextBlockShapes(partInfo, label.Region, label, printableZone, block, (int)index, areTwoLines, defaultProperties);
+                UpdateTextBlockShapes(partInfo, label.Region, label, printableZone, block, index, areTwoLines, defaultProperties);
 
                 index++;
             }

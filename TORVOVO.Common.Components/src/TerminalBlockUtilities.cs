@@ -197,7 +197,7 @@ namespace TORVOVO.Common.Components
             startAndEndPoints.Points.Add(endPoint);
             startAndEndPoints.Closed = false;
 
-            var lineEntity = (PolyPolyLineEntity)PrintEngine.BuildUDF.BuildUDF.CreatePolyPoly(region, new List<PolyLine>() { startAndEndPoints });
+            var lineEntity = PrintEngine.BuildUDF.BuildUDF.CreatePolyPoly(region, new List<PolyLine>() { startAndEndPoints });
             // The name encodes label index, block index and corner; the names used here are the
             // enum members as given.
             lineEntity.Name = TerminalBlockPartInfoExtensions.GetNameSeparatorBlock(labelIndex, index, TerminalBlockSeparatorPositionType.TopLeft);
@@ -226,7 +226,7 @@ namespace TORVOVO.Common.Components
             startAndEndPoints.Points.Add(endPoint);
             startAndEndPoints.Closed = false;
 
-            lineEntity = (PolyPolyLineEntity) PrintEngine.BuildUDF.BuildUDF.CreatePolyPoly(region, new List<PolyLine>() { startAndEndPoints });
+            lineEntity = PrintEngine.BuildUDF.BuildUDF.CreatePolyPoly(region, new List<PolyLine>() { startAndEndPoints });
             lineEntity.Name = TerminalBlockPartInfoExtensions.GetNameSeparatorBlock(labelIndex, index, TerminalBlockSeparatorPositionType.ButtonLeft);
             lineEntity.CanMove = false;
             lineEntity.CanSelect = false;
@@ -251,7 +251,7 @@ namespace TORVOVO.Common.Components
             startAndEndPoints.Points.Add(endPoint);
             startAndEndPoints.Closed = false;
 
-            lineEntity = (PolyPolyLineEntity) PrintEngine.BuildUDF.BuildUDF.CreatePolyPoly(region, new List<PolyLine>() { startAndEndPoints });
+            lineEntity = PrintEngine.BuildUDF.BuildUDF.CreatePolyPoly(region, new List<PolyLine>() { startAndEndPoints });
             lineEntity.Name = TerminalBlockPartInfoExtensions.GetNameSeparatorBlock(labelIndex, index, TerminalBlockSeparatorPositionType.TopRight);
             lineEntity.CanMove = false;
             lineEntity.CanSelect = false;
@@ -276,7 +276,7 @@ namespace TORVOVO.Common.Components
             startAndEndPoints.Points.Add(endPoint);
             startAndEndPoints.Closed = false;
 
-            lineEntity = (PolyPolyLineEntity) PrintEngine.BuildUDF.BuildUDF.CreatePolyPoly(region, new List<PolyLine>() { startAndEndPoints });
+            lineEntity = PrintEngine.BuildUDF.BuildUDF.CreatePolyPoly(region, new List<PolyLine>() { startAndEndPoints });
             lineEntity.Name = TerminalBlockPartInfoExtensions.GetNameSeparatorBlock(labelIndex, index, TerminalBlockSeparatorPositionType.ButtonRight);
             lineEntity.CanMove = false;
             lineEntity.CanSelect = false;

@@ -304,7 +304,7 @@ namespace TORVOVO.Common.Components
         {
             base.OnPropertyChanged(e);
 
-            System.Windows.UIElement uiElem = (System.Windows.UIElement)this;
+            System.Windows.UIElement uiElem = this;
 
             AutomationPeer peer = UIElementAutomationPeer.FromElement(uiElem);
         }
