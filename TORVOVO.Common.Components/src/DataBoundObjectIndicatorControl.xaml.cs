@@ -101,8 +101,7 @@ namespace TORVOVO.Common.Components
 
         protected override AutomationPeer OnCreateAutomationPeer()
         {
-            AutomationPeer adAutomationPeer = new DataBoundObjectIndicatorControlAutomationPeer(this);
-            return adAutomationPeer;
+            return new DataBoundObjectIndicatorControlAutomationPeer(this);
         }
 
         /// <summary>

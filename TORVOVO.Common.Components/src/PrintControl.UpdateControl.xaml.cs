@@ -638,7 +638,6 @@ public partial class PrintControl : INotifyPropertyChanged, IDataErrorInfo
         private bool? Type1DirectPrintProcessor_RibbonNotInstalled(object sender, EventArgs e)
         {
             // The dialog result is returned as is, so null is a possible answer for the caller.
-            bool? value = _uiService.ShowWarningWithResult(TORVOVO.Common.Components.Properties.Resources.PrintControl_RibbonNotInstalled);
-            return value;
+            return _uiService.ShowWarningWithResult(TORVOVO.Common.Components.Properties.Resources.PrintControl_RibbonNotInstalled);
         }
 }

@@ -105,8 +105,7 @@ namespace TORVOVO.Common.Components
         {
             get
             {
-                var orderedList = _jobList.OrderBy(j => j.Submitted).ToList();
-                return orderedList;
+                return _jobList.OrderBy(j => j.Submitted).ToList();
             }
         }
 
