@@ -1419,26 +1419,26 @@ namespace TORVOVO.Common.Components
 			{
 				return;
 			}
-			string text = header["EmbeddedFonts"];
-			if (string.IsNullOrEmpty(text))
+			string embeddedFontsXml = header["EmbeddedFonts"];
+			if (string.IsNullOrEmpty(embeddedFontsXml))
 			{
 				return;
 			}
 			try
 			{
-				List<EmbeddedFont> list = EmbeddedFontsSerializer.DeserializeFromXml(text);
-				if (list == null || list.Count == 0)
+				List<EmbeddedFont> embeddedFonts = EmbeddedFontsSerializer.DeserializeFromXml(embeddedFontsXml);
+				if (embeddedFonts == null || embeddedFonts.Count == 0)
 				{
 					return;
 				}
-				foreach (EmbeddedFont item in list)
+				foreach (EmbeddedFont embeddedFont in embeddedFonts)
 				{
-					if (item.EmbeddedFontType != EmbeddedFontType.Restricted && !IsFontInstalledOnSystem(item.FontName))
+					if (embeddedFont.EmbeddedFontType != EmbeddedFontType.Restricted && !IsFontInstalledOnSystem(embeddedFont.FontName))
 					{
-						IntPtr intPtr = FontEmbeddingHelper.InstallFontToMemory(item.FontFile);
-						if (intPtr != IntPtr.Zero)
+						IntPtr fontHandle = FontEmbeddingHelper.InstallFontToMemory(embeddedFont.FontFile);
+						if (fontHandle != IntPtr.Zero)
 						{
-							_embeddedFontHandles.Add(intPtr);
+							_embeddedFontHandles.Add(fontHandle);
 						}
 					}
 				}
@@ -1482,13 +1482,13 @@ namespace TORVOVO.Common.Components
 			{
 				try
 				{
-					List<EmbeddedFont> list = FontEmbeddingHelper.CollectFontsFromDesign(UDFDesign, SubsetFonts);
-					if (list != null && list.Count > 0)
+					List<EmbeddedFont> embeddedFonts = FontEmbeddingHelper.CollectFontsFromDesign(UDFDesign, SubsetFonts);
+					if (embeddedFonts != null && embeddedFonts.Count > 0)
 					{
-						string text = EmbeddedFontsSerializer.SerializeToXml(list);
-						if (!string.IsNullOrEmpty(text))
+						string embeddedFontsXml = EmbeddedFontsSerializer.SerializeToXml(embeddedFonts);
+						if (!string.IsNullOrEmpty(embeddedFontsXml))
 						{
-							HeaderData["EmbeddedFonts"] = text;
+							HeaderData["EmbeddedFonts"] = embeddedFontsXml;
 						}
 					}
 					else
@@ -1843,18 +1843,18 @@ namespace TORVOVO.Common.Components
 					{
 						continue;
 					}
-					PrintRange item = new PrintRange();
+					PrintRange printRange = new PrintRange();
 					string attribute = rangeNavigator.GetAttribute("Start", string.Empty);
 					// A missing or non-numeric range attribute throws here, and the catch below
 					// then returns the options without the remaining ranges.
-					item.StartLabel = int.Parse(attribute);
+					printRange.StartLabel = int.Parse(attribute);
 					attribute = rangeNavigator.GetAttribute("End", string.Empty);
-					item.EndLabel = int.Parse(attribute);
+					printRange.EndLabel = int.Parse(attribute);
 					attribute = rangeNavigator.GetAttribute("Copies", string.Empty);
-					item.Copies = int.Parse(attribute);
+					printRange.Copies = int.Parse(attribute);
 					attribute = rangeNavigator.GetAttribute("LabelCopies", string.Empty);
-					item.LabelCopies = int.Parse(attribute);
-					printOptions.PrintRanges.Add(item);
+					printRange.LabelCopies = int.Parse(attribute);
+					printOptions.PrintRanges.Add(printRange);
 				}
 				return printOptions;
 			}
@@ -1870,10 +1870,10 @@ namespace TORVOVO.Common.Components
 		/// </summary>
 		private string GetPrintOptionsData(PrintOptions po)
 		{
-			string text = string.Empty;
+			string printOptionsXml = string.Empty;
 			if (po == null)
 			{
-				return text;
+				return printOptionsXml;
 			}
 			using (StringWriter stringWriter = new StringWriter())
 			{
@@ -1966,9 +1966,9 @@ namespace TORVOVO.Common.Components
 				xmlTextWriter.WriteEndElement();
 
 				xmlTextWriter.Close();
-				text = stringWriter.ToString();
+				printOptionsXml = stringWriter.ToString();
 			}
-			return text;
+			return printOptionsXml;
 		}
 
 		private string GetSelectedLablesRange(List<int> selectedLabels)
