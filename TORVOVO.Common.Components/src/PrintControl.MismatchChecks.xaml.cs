@@ -793,7 +793,7 @@ namespace TORVOVO.Common.Components
         /// </summary>
         private void CheckForFlashManualPartInstalled()
         {
-            if (BiDiInfo != null && PrintEngine.Printing.Common.IsBradyi7500Printer(SelectedPrinter.DriverName) && BiDiInfo.SubstrateMode == 3)
+            if (BiDiInfo != null && PrintEngine.Printing.Common.IsBradyi7500Printer(SelectedPrinter.DriverName) && BiDiInfo.SubstrateMode == SubstrateMode.Manual)
             {
                 this.FlashManualPartInstalled = true;
 
