@@ -353,7 +353,7 @@ namespace TORVOVO.Common.Components
                     var printableZonesToEvaluate = GetPrintablesZonesToEvaluate(droppedZone, zoneItems, udfDataScheme);
                     var startIndex = printableZonesToEvaluate.IndexOf(droppedZone);
 
-                    var cc = design.Regions[columnFormat.SideIndex];
+                    var sideRegion = design.Regions[columnFormat.SideIndex];
                     // This is the number of zone slots to inspect across labels: for example 3
                     // labels × 2 repeats × 2 copies = 12. It is not derived from the number of
                     // data rows.
@@ -361,7 +361,7 @@ namespace TORVOVO.Common.Components
 
                     // The user is asked at most once per column format. A "No" returns false
                     // immediately and skips the remaining formats.
-                    if (WillDataBeOverWritten(udfDataScheme, startingLabelNumber, startIndex, this.PartInfo, cc, printableZonesToEvaluate, totalZones))
+                    if (WillDataBeOverWritten(udfDataScheme, startingLabelNumber, startIndex, this.PartInfo, sideRegion, printableZonesToEvaluate, totalZones))
                     {
                         var question = this.OverWriteDataQuestion;
 

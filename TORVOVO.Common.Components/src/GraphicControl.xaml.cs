@@ -819,7 +819,7 @@ namespace TORVOVO.Common.Components
 			_selectedGraphicTypeName = (chkBoxShowColorGraphics.IsChecked.GetValueOrDefault()) ?
 				COLOR_GRAPHIC_TYPE : MONOCHROME_GRAPHIC_TYPE;
 
-			GraphicType graphicsType1 = lstGraphicType.FirstOrDefault(t => t.GraphicTypeName.Equals(_selectedGraphicTypeName));
+			GraphicType selectedGraphicType = lstGraphicType.FirstOrDefault(t => t.GraphicTypeName.Equals(_selectedGraphicTypeName));
 
 
 			// Looks up the first graphic type whose name differs from the selected one, so this
@@ -829,7 +829,7 @@ namespace TORVOVO.Common.Components
 
 			foreach (GraphicCategory category in graphicCategories)
 			{
-				var missingCategory = graphicsType1.CategoryList.Where(x => x.CategoryId == category.CategoryId).FirstOrDefault();
+				var missingCategory = selectedGraphicType.CategoryList.Where(x => x.CategoryId == category.CategoryId).FirstOrDefault();
 				if (missingCategory == null)
 				{
 					GraphicsCategoryHelper graphicsCategoryHelper = new GraphicsCategoryHelper();
@@ -1981,23 +1981,23 @@ namespace TORVOVO.Common.Components
 			control.ApplyTemplate();
 			for (int i = 0; i < VisualTreeHelper.GetChildrenCount(control); i++)
 			{
-				DependencyObject child1 = VisualTreeHelper.GetChild(control, i);
+				DependencyObject child = VisualTreeHelper.GetChild(control, i);
 				// Walks down the first child at each level of the items control's visual tree, at
 				// most eight levels deep. It applies each template on the way so the panel already
 				// exists during construction. Any element type not listed here ends the walk with
 				// null.
-				for (int x = 7; x >= 0; child1 = VisualTreeHelper.GetChild(child1, i), x--)
+				for (int x = 7; x >= 0; child = VisualTreeHelper.GetChild(child, i), x--)
 				{
-					if (child1 is ScrollViewer)
-						((ScrollViewer)child1).ApplyTemplate();
-					else if (child1 is Grid)
-						((Grid)child1).ApplyTemplate();
-					else if (child1 is ScrollContentPresenter)
-						((ScrollContentPresenter)child1).ApplyTemplate();
-					else if (child1 is ItemsPresenter)
-						((ItemsPresenter)child1).ApplyTemplate();
-					else if (child1 is GraphicPreviewControl)
-						return (child1) as GraphicPreviewControl;
+					if (child is ScrollViewer)
+						((ScrollViewer)child).ApplyTemplate();
+					else if (child is Grid)
+						((Grid)child).ApplyTemplate();
+					else if (child is ScrollContentPresenter)
+						((ScrollContentPresenter)child).ApplyTemplate();
+					else if (child is ItemsPresenter)
+						((ItemsPresenter)child).ApplyTemplate();
+					else if (child is GraphicPreviewControl)
+						return (child) as GraphicPreviewControl;
 					else
 						return null;
 				}

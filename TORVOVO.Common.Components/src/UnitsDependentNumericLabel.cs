@@ -112,8 +112,8 @@ namespace TORVOVO.Common.Components
                                 System.Globalization.CultureInfo.CurrentUICulture.NumberFormat,
                                 out var valueNet))
                         {
-                            var val1 = label.ConvertToCurrentUnits(valueNet);
-                            result += val1.ToString(CultureInfo.CurrentUICulture).ToString();
+                            var valueInCurrentUnits = label.ConvertToCurrentUnits(valueNet);
+                            result += valueInCurrentUnits.ToString(CultureInfo.CurrentUICulture);
                         }
                         else
                         {
@@ -146,8 +146,8 @@ namespace TORVOVO.Common.Components
                         System.Globalization.NumberStyles.Number,
                         System.Globalization.CultureInfo.CurrentUICulture.NumberFormat, out var valueNet))
             {
-                    var val1 = label.ConvertToCurrentUnits(valueNet);
-                    return val1.ToString(CultureInfo.CurrentUICulture);
+                    var valueInCurrentUnits = label.ConvertToCurrentUnits(valueNet);
+                    return valueInCurrentUnits.ToString(CultureInfo.CurrentUICulture);
                 }
                 else
                 {

@@ -354,9 +354,9 @@ if (string.IsNullOrWhiteSpace(categoryMetadata.CategoryName)) return;
 
         private bool ParseBoolString(string boolString)
         {
-            bool isDefault1;
-            if (bool.TryParse(boolString, out isDefault1))
-                return isDefault1;
+            bool isDefault;
+            if (bool.TryParse(boolString, out isDefault))
+                return isDefault;
             return false;
         }
     }
