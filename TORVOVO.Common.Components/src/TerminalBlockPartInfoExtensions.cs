@@ -849,7 +849,7 @@ namespace TORVOVO.Common.Components
             var shapes = label.GetShapesAllLabels()
                 .Where(s => s.LabelEntity is not null && s.LabelEntity.Name.StartsWith(TEXT_BLOCK_NAME_ROOT));
 
-            // CLS140-170: Shapes have to find across all labels if they are multiple shapes selection
+            // Shapes have to find across all labels if they are multiple shapes selection
             if (shapes.Count() > 1)
             {
                 if (shapes.Any(x => x.IsSelected))
