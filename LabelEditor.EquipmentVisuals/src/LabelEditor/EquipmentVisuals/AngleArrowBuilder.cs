@@ -227,14 +227,14 @@ namespace LabelEditor.EquipmentVisuals
 			double orgX = 0;
 			// This is how far the head overhangs the stem on each side. For example, a head of 1
 			// and a stem of 0.4 give 0.3.
-			double num1 = (arrowHeadWidth - arrowStemWidth) / 2.0;
+			double headOverhang = (arrowHeadWidth - arrowStemWidth) / 2.0;
 			Point item = new Point(orgX, orgY + height);
 			list.Add(item);
 			// With a rounded corner, the stem's top edge stops short of the corner by the radius.
 			double x = useRoundedCorner ? orgX + width - cornerRadius : orgX + width;
-			item = new Point(x - arrowStemWidth - num1, orgY + height);
+			item = new Point(x - arrowStemWidth - headOverhang, orgY + height);
 			list.Add(item);
-			item = new Point(orgX + width - num1, orgY + height);
+			item = new Point(orgX + width - headOverhang, orgY + height);
 			list.Add(item);
 			if (includeArrowHead)
 			{
@@ -251,9 +251,9 @@ namespace LabelEditor.EquipmentVisuals
 				list.AddRange(GenerateArrowHead(stemConnectionPoint1, stemConnectionPoint2, arrowHeadWidth, arrowHeadHeight));
 			}
 
-			x = orgX + width - arrowStemWidth - num1;
-			double num2 = orgY + height - arrowStemWidth;
-			item = new Point(x, num2);
+			x = orgX + width - arrowStemWidth - headOverhang;
+			double y = orgY + height - arrowStemWidth;
+			item = new Point(x, y);
 			list.Add(item);
 			item = new Point(orgX, orgY + height - arrowStemWidth);
 			list.Add(item);
@@ -285,7 +285,7 @@ namespace LabelEditor.EquipmentVisuals
 			// The origin moves right by the head length so the left-pointing head, built with a
 			// negative height, fits starting at x = 0.
 			double orgX = 0 + arrowHeadHeight;
-			double num1 = (arrowHeadWidth - arrowStemWidth) / 2.0;
+			double headOverhang = (arrowHeadWidth - arrowStemWidth) / 2.0;
 			if (includeArrowHead)
 			{
 				Point stemConnectionPoint1 = new Point
@@ -303,8 +303,8 @@ namespace LabelEditor.EquipmentVisuals
 				list.AddRange(GenerateArrowHead(stemConnectionPoint1, stemConnectionPoint2, arrowHeadWidth, -arrowHeadHeight).Reverse());
 			}
 
-			double x1 = orgX + width - arrowHeadHeight - cornerRadius - (num1);
-			double y1 = orgY + height - cornerRadius - (num1);
+			double x1 = orgX + width - arrowHeadHeight - cornerRadius - (headOverhang);
+			double y1 = orgY + height - cornerRadius - (headOverhang);
 			Point vertex = new Point(x1, y1);
 			list.AddRange(PolyLineHelper.MakeArc(vertex, cornerRadius, 90, 180, 1, 1).Reverse());
 			if (includeArrowHead)
@@ -358,8 +358,8 @@ namespace LabelEditor.EquipmentVisuals
 			item = new Point(orgX + width - arrowStemWidth, orgY);
 			list.Add(item);
 			x = orgX + width - arrowStemWidth;
-			double num2 = orgY + height - arrowStemWidth;
-			item = new Point(x, num2);
+			double y = orgY + height - arrowStemWidth;
+			item = new Point(x, y);
 			list.Add(item);
 			item = new Point(orgX, orgY + height - arrowStemWidth);
 			list.Add(item);
@@ -389,33 +389,33 @@ namespace LabelEditor.EquipmentVisuals
 			List<Point> list = new List<Point>();
 			double orgY = 0;
 			double orgX = 0;
-			double num1 = (arrowHeadWidth - arrowStemWidth) / 2.0;
+			double headOverhang = (arrowHeadWidth - arrowStemWidth) / 2.0;
 			Point item = new Point(orgX + width, orgY + height);
 			list.Add(item);
 			double x = useRoundedCorner ? orgX + cornerRadius : orgX;
-			item = new Point(x + arrowStemWidth + num1, orgY + height);
+			item = new Point(x + arrowStemWidth + headOverhang, orgY + height);
 			list.Add(item);
-			item = new Point(orgX + num1, orgY + height);
+			item = new Point(orgX + headOverhang, orgY + height);
 			list.Add(item);
 			if (includeArrowHead)
 			{
 				Point stemConnectionPoint1 = new Point
 				{
-					X = orgX + num1,
+					X = orgX + headOverhang,
 					Y = orgY + arrowHeadHeight
 				};
 				Point stemConnectionPoint2 = new Point
 				{
-					X = orgX + arrowHeadWidth - num1,
+					X = orgX + arrowHeadWidth - headOverhang,
 					Y = orgY + arrowHeadHeight
 				};
 				// Reversed so the head points follow the outline's winding order for a left-sided
 				// arrow.
 				list.AddRange(GenerateArrowHead(stemConnectionPoint1, stemConnectionPoint2, arrowHeadWidth, arrowHeadHeight).Reverse());
 			}
-			x = orgX + arrowStemWidth + num1;
-			double num2 = orgY + height - arrowStemWidth;
-			item = new Point(x, num2);
+			x = orgX + arrowStemWidth + headOverhang;
+			double y = orgY + height - arrowStemWidth;
+			item = new Point(x, y);
 			list.Add(item);
 			item = new Point(orgX + width, orgY + height - arrowStemWidth);
 			list.Add(item);
@@ -439,8 +439,8 @@ namespace LabelEditor.EquipmentVisuals
 			list.Add(item);
 			// Arc center sits one radius in from the top-left corner, and the outer arc sweeps
 			// through that corner.
-			double num2 = orgY + height - cornerRadius;
-			var vertex = new Point(x, num2);
+			double y = orgY + height - cornerRadius;
+			var vertex = new Point(x, y);
 			if (useRoundedCorner)
 			{
 				list.AddRange(PolyLineHelper.MakeArc(vertex, cornerRadius, 180, 270, 1, 1));
@@ -466,8 +466,8 @@ namespace LabelEditor.EquipmentVisuals
 			else
 			{
 				x = orgX + arrowStemWidth;
-				num2 = orgY + height - arrowStemWidth;
-				item = new Point(x, num2);
+				y = orgY + height - arrowStemWidth;
+				item = new Point(x, y);
 				list.Add(item);
 			}
 			item = new Point(orgX + width, orgY + height - arrowStemWidth);
@@ -492,33 +492,33 @@ namespace LabelEditor.EquipmentVisuals
 			List<Point> list = new List<Point>();
 			double orgY = 0;
 			double orgX = 0;
-			double num1 = (arrowHeadWidth - arrowStemWidth) / 2.0;
-			Point item = new Point(orgX + num1 + arrowStemWidth, orgY + height);
+			double headOverhang = (arrowHeadWidth - arrowStemWidth) / 2.0;
+			Point item = new Point(orgX + headOverhang + arrowStemWidth, orgY + height);
 			list.Add(item);
-			item = new Point(orgX + num1 + arrowStemWidth, orgY + arrowHeadHeight);
+			item = new Point(orgX + headOverhang + arrowStemWidth, orgY + arrowHeadHeight);
 			list.Add(item);
 			Point stemConnectionPoint1 = new Point
 			{
-				X = orgX + num1,
+				X = orgX + headOverhang,
 				Y = orgY + arrowHeadHeight
 			};
 			// The right connection point is also the last stem point, so the head joins the stem
 			// without a gap.
 			Point stemConnectionPoint2 = item;
 			list.AddRange(GenerateArrowHead(stemConnectionPoint1, stemConnectionPoint2, arrowHeadWidth, arrowHeadHeight));
-			item = new Point(orgX + num1, orgY + height);
+			item = new Point(orgX + headOverhang, orgY + height);
 			list.Add(item);
-			item = new Point(orgX + num1 + arrowStemWidth, orgY + height);
+			item = new Point(orgX + headOverhang + arrowStemWidth, orgY + height);
 			list.Add(item);
 			// When the head is narrower than the requested width, every point moves right to
 			// center the arrow. For example, width 3 and head width 1 shift it by 1. A wider head
 			// is left at x = 0.
 			if (arrowHeadWidth < width)
 			{
-				double num2 = width / 2 - arrowHeadWidth / 2;
+				double centeringShift = width / 2 - arrowHeadWidth / 2;
 				for (int i = 0; i < list.Count; i++)
 				{
-					list[i] = new Point(list[i].X + num2, list[i].Y);
+					list[i] = new Point(list[i].X + centeringShift, list[i].Y);
 				}	
 			}
 			return list;
@@ -567,13 +567,13 @@ namespace LabelEditor.EquipmentVisuals
 		private static IList<Point> GenerateArrowHead(Point LeftStemConnectionPoint, Point RightStemConnectionPoint, double ArrowHeadwidth, double ArrowHeadheight)
 		{
 			List<Point> list = new List<Point>();
-			double num1 = (ArrowHeadwidth - PolyLineHelper.SegmentLengthFloat(LeftStemConnectionPoint, RightStemConnectionPoint)) / 2.0;
+			double headOverhang = (ArrowHeadwidth - PolyLineHelper.SegmentLengthFloat(LeftStemConnectionPoint, RightStemConnectionPoint)) / 2.0;
 			list.Add(RightStemConnectionPoint);
-			list.Add(PolyLineHelper.PointOnLine(LeftStemConnectionPoint, RightStemConnectionPoint, num1));
+			list.Add(PolyLineHelper.PointOnLine(LeftStemConnectionPoint, RightStemConnectionPoint, headOverhang));
 			Point midpoint = PolyLineHelper.Midpoint(LeftStemConnectionPoint, RightStemConnectionPoint);
 			Point pointPerpendicularToLine = PolyLineHelper.PointPerpendicularToLine(RightStemConnectionPoint, midpoint, ArrowHeadheight);
 			list.Add(pointPerpendicularToLine);
-			list.Add(PolyLineHelper.PointOnLine(RightStemConnectionPoint, LeftStemConnectionPoint, num1));
+			list.Add(PolyLineHelper.PointOnLine(RightStemConnectionPoint, LeftStemConnectionPoint, headOverhang));
 			list.Add(LeftStemConnectionPoint);
 			return list;
 		}
