@@ -24,8 +24,8 @@ namespace LabelEditor.EquipmentVisuals
         /// </summary>
         protected override bool IsShapeValid()
         {
-            bool flag = base.IsShapeValid();
-            if (flag)
+            bool isValid = base.IsShapeValid();
+            if (isValid)
             {
                 if (this.ShapePreview.Height <= 0.0)
                 {
@@ -36,7 +36,7 @@ namespace LabelEditor.EquipmentVisuals
                     return false;
                 }
             }
-            return flag;
+            return isValid;
         }
         public override Cursor GetToolCursor()
         {
@@ -80,15 +80,15 @@ namespace LabelEditor.EquipmentVisuals
                 // to 30.
                 if (ToolBase.IsShiftButtonPressed)
                 {
-                    double num = p.X - base.AnchorPoint.X;
-                    double num2 = p.Y - base.AnchorPoint.Y;
-                    if (Math.Abs(num) > Math.Abs(num2))
+                    double dx = p.X - base.AnchorPoint.X;
+                    double dy = p.Y - base.AnchorPoint.Y;
+                    if (Math.Abs(dx) > Math.Abs(dy))
                     {
-                        p.Y = base.AnchorPoint.Y + (num2 < 0 ? -1 : 1) * Math.Abs(num);
+                        p.Y = base.AnchorPoint.Y + (dy < 0 ? -1 : 1) * Math.Abs(dx);
                     }
                     else
                     {
-                        p.X = base.AnchorPoint.X + (num < 0 ? -1 : 1) * Math.Abs(num2);
+                        p.X = base.AnchorPoint.X + (dx < 0 ? -1 : 1) * Math.Abs(dy);
                     }
                 }
                 p = ToolBase.CurrentLabel.ConstrainPointToLabel(p);
@@ -98,11 +98,11 @@ namespace LabelEditor.EquipmentVisuals
                 this.ShapePreview.Width = rect.Width;
                 this.ShapePreview.Height = rect.Height;
                 // Bounds are reapplied after rotation so the preview covers the rotated area.
-                Rect rect2 = this.ShapePreview.RotatedBounds;
-                this.ShapePreview.Position = rect2.TopLeft;
-                this.ShapePreview.Width = rect2.Width;
-                this.ShapePreview.Height = rect2.Height;
-                rect2 = rect2.DotsToInches();
+                Rect rotatedBounds = this.ShapePreview.RotatedBounds;
+                this.ShapePreview.Position = rotatedBounds.TopLeft;
+                this.ShapePreview.Width = rotatedBounds.Width;
+                this.ShapePreview.Height = rotatedBounds.Height;
+                rotatedBounds = rotatedBounds.DotsToInches();
                 this.ShapePreview.Draw();
                 ToolBase.CurrentLabel.RaiseEvent(new UpdateRulerObjectTrackLineEventArgs(Label.UpdateRulerObjectTrackLineEvent, ToolBase.CurrentLabel, this.ShapePreview.Bounds, true));
             }

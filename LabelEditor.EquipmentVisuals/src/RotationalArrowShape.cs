@@ -248,9 +248,9 @@ namespace LabelEditor.EquipmentVisuals
 
             Point center = new Point(centerX, centerY);
             //Creates the arrow head based on degree provided
-            IList<Point> arcPoints1 = PolyLineHelper.MakeArc(center, this.EntityAdapter.Radius,
+            IList<Point> outerArcPoints = PolyLineHelper.MakeArc(center, this.EntityAdapter.Radius,
                 this.EntityAdapter.StartDegree, this.EntityAdapter.EndDegree, 1, 1);
-            IList<Point> arcPoints2 = PolyLineHelper.MakeArc(center, radius - this.EntityAdapter.ArrowStemWidth,
+            IList<Point> innerArcPoints = PolyLineHelper.MakeArc(center, radius - this.EntityAdapter.ArrowStemWidth,
                 this.EntityAdapter.StartDegree, this.EntityAdapter.EndDegree, 1, 1);
 
             var bounds = BoundsInDots;
@@ -265,14 +265,14 @@ namespace LabelEditor.EquipmentVisuals
             // handles are created.
             if (EntityAdapter.IncludeRightArrowHead)
             {
-                Point rightArcEndOut = arcPoints1[arcPoints1.Count - 1];
-                Point rightArcEndIn = arcPoints2[arcPoints2.Count - 1];
+                Point rightArcEndOut = outerArcPoints[outerArcPoints.Count - 1];
+                Point rightArcEndIn = innerArcPoints[innerArcPoints.Count - 1];
                 // This is the half of the head width that overhangs the stem on each side. For
                 // example, head 0.5 and stem 0.2 give 0.15, which places the width handle at the
                 // head's outer tip beyond the outer arc.
-                double num = ((this.EntityAdapter.ArrowHeadWidth - PolyLineHelper.DistanceBetweenPoints(rightArcEndOut, rightArcEndIn)) / 2.0);
+                double headOverhang = ((this.EntityAdapter.ArrowHeadWidth - PolyLineHelper.DistanceBetweenPoints(rightArcEndOut, rightArcEndIn)) / 2.0);
 
-                var beyondRightPointEnd = PolyLineHelper.PointOnLine(rightArcEndOut, rightArcEndIn, num);
+                var beyondRightPointEnd = PolyLineHelper.PointOnLine(rightArcEndOut, rightArcEndIn, headOverhang);
 
                 Point widthHandlePointAnchor = new Point((beyondRightPointEnd.X + this.EntityAdapter.Bounds.TopLeft.X).InchesToDots(),
                     (beyondRightPointEnd.Y + this.EntityAdapter.Bounds.TopLeft.Y).InchesToDots());
@@ -300,7 +300,7 @@ namespace LabelEditor.EquipmentVisuals
                     HandleType.Stem, Cursors.Hand, Colors.Yellow, ResizeTool.ToolGuid);
 
                 //Handle points for Stem width..
-                Point stemEndPoint = arcPoints2[0];
+                Point stemEndPoint = innerArcPoints[0];
 
                 Point stemWidthAnchor = new Point((stemEndPoint.X + this.EntityAdapter.Bounds.TopLeft.X).InchesToDots(),
                         (stemEndPoint.Y + this.EntityAdapter.Bounds.TopLeft.Y).InchesToDots());
@@ -319,8 +319,8 @@ namespace LabelEditor.EquipmentVisuals
             {
                 // This mirrors the right-head case using the arc's start points. The stem handle
                 // moves to the inner arc's last point.
-                Point leftArcEndOut = arcPoints1[0];
-                Point leftArcEndIn = arcPoints2[0];
+                Point leftArcEndOut = outerArcPoints[0];
+                Point leftArcEndIn = innerArcPoints[0];
                 double halfLeftArrowWidth = ((this.EntityAdapter.ArrowHeadWidth - PolyLineHelper.DistanceBetweenPoints(leftArcEndIn, leftArcEndOut)) / 2.0);
 
                 var beyondLeftPointEnd = PolyLineHelper.PointOnLine(leftArcEndOut, leftArcEndIn, halfLeftArrowWidth);
@@ -347,7 +347,7 @@ namespace LabelEditor.EquipmentVisuals
                     HandleType.Stem, Cursors.Hand, Colors.Yellow, ResizeTool.ToolGuid);
 
                 // Handle Point for Stem width
-                Point stemEndPoint = arcPoints2[arcPoints2.Count - 1];
+                Point stemEndPoint = innerArcPoints[innerArcPoints.Count - 1];
 
                 Point stemWidthAnchor = new Point((stemEndPoint.X + this.EntityAdapter.Bounds.TopLeft.X).InchesToDots(),
                         (stemEndPoint.Y + this.EntityAdapter.Bounds.TopLeft.Y).InchesToDots());
