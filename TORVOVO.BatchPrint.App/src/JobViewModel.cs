@@ -104,7 +104,7 @@ namespace TORVOVO.BatchPrint.App
             OnActivated += OnJobViewModelActivated;
             _analyticsService = BWServiceLocator.Current.GetAnalyticsService();
 
-            //TR17097 - PICL Lite does not get the task complete message as actual print is done by the print service, so
+            //PICL Lite does not get the task complete message as actual print is done by the print service, so
             //ideally marker is set to true at PICL lite start.
             IsPiclLitePrintJobComplete = true;
         }
@@ -362,7 +362,7 @@ namespace TORVOVO.BatchPrint.App
                 if (!Model.Groups.Select(x => x.PrinterName).Intersect(_supplySaverState.Select(x => x.PrinterName)).Any()) IsSupplySaverEnabled = false;
             }
 
-            //TR 13622 Verify that EZ Supply saver selections still exist.
+            //Verify that EZ Supply saver selections still exist.
             if (IsSupplySaverEnabled)
             {
                 foreach (JobGroup jobGroup in Model.Groups)
@@ -545,7 +545,7 @@ namespace TORVOVO.BatchPrint.App
                 BWServiceLocator.Current.GetMessageService().ShowError(null, exception.Message);
             }
 
-            //TR 13622 Verify that EZ Supply saver selections still exist.
+            //Verify that EZ Supply saver selections still exist.
             VerifySupplySaverState();
         }
 
@@ -880,7 +880,7 @@ namespace TORVOVO.BatchPrint.App
                     }
                 }
 
-                // TR-17103 One prompt for problem dataset.
+                // One prompt for problem dataset.
                 if (problemFiles.Any())
                 {
                     StringBuilder sb = new StringBuilder();
@@ -1664,7 +1664,7 @@ namespace TORVOVO.BatchPrint.App
                                    labelPart.Width != supplyInfo?.LabelPartInfo?.Width;
             }
 
-            // TR 21622 - This might be after a printer mapping done in the printer status dialog.
+            // This might be after a printer mapping done in the printer status dialog.
             if (isPartMismatched && !isColorMismatched && supplyInfo?.LabelPartInfo != null)
             {
                 isMismatched = IsPartMismatchedWithMappedSupplies(labelPart, tapeColor, supplyInfo.LabelPartInfo,
@@ -1740,7 +1740,7 @@ namespace TORVOVO.BatchPrint.App
         private bool IsPartMismatchedWithMappedSupplies(LabelPartInfo originalPartInfo, TapeColor tapeColor, LabelPartInfo installedPartInfo, LabelDesignFile labelDesignFile, string currentDriverName)
         {
             bool isMismatched;
-            // TR 20127 - 8.12.0 If there is a YNumber try to use that
+            // If there is a YNumber try to use that
             if (!string.IsNullOrWhiteSpace(originalPartInfo.DefaultYNumber) && originalPartInfo.DefaultYNumber.IsDefaultYNumberCorrectForCurrentTapeColor(tapeColor, originalPartInfo))
             {
                 isMismatched = originalPartInfo.DefaultYNumber.IsPartMismatchWithNewYNumber(installedPartInfo.DefaultYNumber);
@@ -1757,7 +1757,7 @@ namespace TORVOVO.BatchPrint.App
                 return isMismatched;
             }
 
-            // TR 20205 - Find if there is anything that fits.
+            // Find if there is anything that fits.
             isMismatched = !originalPartInfo.DoesInstalledPartMatchWithCurrentRelatedParts(installedPartInfo, tapeColor, false);
             if (isMismatched)
             {
@@ -2799,7 +2799,7 @@ namespace TORVOVO.BatchPrint.App
         /// </summary>
         private void ReloadAllFiles()
         {
-            //Reload all the files to make sure there is no mis-match between printers. (TR22144)
+            //Reload all the files to make sure there is no mis-match between printers.
             var filesToReload = new List<JobFileItem>();
             //First clear all the files
             for (int index = Model.Groups.Count - 1; index >= 0; index--)
