@@ -6,7 +6,7 @@ using System.Windows;
 namespace TORVOVO.MEF.Contracts
 {
     /// <summary>
-    /// A contract used to Drag and Drop designs within TORVOVO (PRR DE13909)
+    /// A contract used to Drag and Drop designs within TORVOVO
     /// </summary>
     public interface IExtensionControl
     {

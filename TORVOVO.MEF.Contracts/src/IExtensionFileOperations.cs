@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace TORVOVO.MEF.Contracts
 {
     /// <summary>
-    /// A contract used to Open and Save designs within TORVOVO (PRR DE13909)
+    /// A contract used to Open and Save designs within TORVOVO
     /// </summary>
     public interface IExtensionFileOperations
     {

@@ -6,7 +6,7 @@ using TORVOVO.Presentation;
 namespace TORVOVO.MEF.Contracts
 {
     /// <summary>
-    /// A contract to be used by MEF for importing tool items into the TORVOVO application (PRR DE13909)
+    /// A contract to be used by MEF for importing tool items into the TORVOVO application
     /// </summary>
     public interface IToolItemContract
     {
