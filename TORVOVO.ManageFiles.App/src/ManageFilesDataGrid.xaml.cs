@@ -579,7 +579,7 @@ namespace TORVOVO.ManageFiles.App
                                 }
 
                                 // If the matched file is locked, but not owned by the user, then we must not let the
-                                // file get overwritten (BW-12905).  The file may have been updated by the enterprise
+                                // file get overwritten.  The file may have been updated by the enterprise
                                 // cloud between the Manage Files' retrieval of the label, and the Save operation.
                                 if (fileEntry.IsLocked)
                                 {
