@@ -8,7 +8,7 @@ namespace ImageProcessing
 		Legacy,
 		BinaryThreshold,
 		BinaryDitherFS,
-		// Names the callers (054, 062) store and select by; None leaves the image as it is.
+		// Names the callers (TORVOVO.Common.Components, PrintEngine.UDF) store and select by; None leaves the image as it is.
 		None,
 		Threshold,
 		LumThreshold,
