@@ -19,7 +19,7 @@ namespace PrintEngine.UDF.DataAdapters;
 /// Excel adapter.
 /// </summary>
 [Serializable]
-[Obsolete("This Class is obsolete but must be kept for deserialization reasons 212761 to address if we can remove this class.  Please use ExcelDataReaderAdapter for simple cases or AdvancedExcelDataReaderAdapter for more complicated scenarios.  Both located in TORVOVO.CommonData.")]
+[Obsolete("This Class is obsolete but must be kept for deserialization reasons.  Please use ExcelDataReaderAdapter for simple cases or AdvancedExcelDataReaderAdapter for more complicated scenarios.  Both located in TORVOVO.CommonData.")]
 public class ExcelAdapter : DatabaseAdapterBase
 {
     /// <summary>
