@@ -114,13 +114,13 @@ namespace LabelEditor.HotShapes
             var p3 = Points[2].DotsToInches();
 
             IList<Point> points;
-            double radins;
+            double radius;
             Point center = Extensions.RectExtensions.GetCenter(Bounds);
             // A non-zero result means no arc was produced; the three points are then used as a
             // straight polyline.
-            var flag = PolyLineHelper.ArcFrom3Points(p1, p2, p3, out center, out radins, out points);
+            var arcResult = PolyLineHelper.ArcFrom3Points(p1, p2, p3, out center, out radius, out points);
             Console.WriteLine(p1 + " " + p3);
-            if (flag != 0)
+            if (arcResult != 0)
             {
                 points = new List<Point>();
 
@@ -131,43 +131,43 @@ namespace LabelEditor.HotShapes
             }
             var pp = new PolyLine();
             pp.Points.AddRange(points);
-            var y = LabelEntity as PolyPolyLineEntity;
-            y.PolyLines.Clear();
+            var polyLineEntity = LabelEntity as PolyPolyLineEntity;
+            polyLineEntity.PolyLines.Clear();
 
             pp.Filled = false;
             pp.Closed = false;
             pp.Thickness = 0.010;
-            y.AddPolyLine(pp);
-            double x, y1;
-            x = Points[0].X;
-            y1 = Points[0].Y;
+            polyLineEntity.AddPolyLine(pp);
+            double minX, minY;
+            minX = Points[0].X;
+            minY = Points[0].Y;
 
-            if (Points[1].X < x)
-                x = Points[1].X;
-            if (Points[1].Y < y1)
-                y1 = Points[1].Y;
+            if (Points[1].X < minX)
+                minX = Points[1].X;
+            if (Points[1].Y < minY)
+                minY = Points[1].Y;
 
-            if (Points[2].X < x)
-                x = Points[2].X;
-            if (Points[2].Y < y1)
-                y1 = Points[2].Y;
+            if (Points[2].X < minX)
+                minX = Points[2].X;
+            if (Points[2].Y < minY)
+                minY = Points[2].Y;
 
             // Position is the top-left of the three control points in dots.
-            Position = new Point(x, y1);
+            Position = new Point(minX, minY);
             // For a full-circle result the curve extends beyond the control points, so the
             // position comes from the minimum of all generated points.
-            if (flag == 0)  // for 360 degree curve
+            if (arcResult == 0)  // for 360 degree curve
             {
-                x = points[0].X;
-                y1 = points[0].Y;
+                minX = points[0].X;
+                minY = points[0].Y;
                 for (var i = 1; i < pp.Points.Count; i++)
                 {
-                    if (points[i].X < x)
-                        x = points[i].X;
-                    if (points[i].Y < y1)
-                        y1 = points[i].Y;
+                    if (points[i].X < minX)
+                        minX = points[i].X;
+                    if (points[i].Y < minY)
+                        minY = points[i].Y;
                 }
-                Position = new Point(x.InchesToDots(), y1.InchesToDots());
+                Position = new Point(minX.InchesToDots(), minY.InchesToDots());
             }
         }
 
