@@ -869,8 +869,8 @@ namespace Syranex.GS1.Services
                 };
             }
 
-            string value2 = requirement.ToString();
-            return string.IsNullOrWhiteSpace(value2) ? new List<string>() : new List<string> { value2 };
+            string text = requirement.ToString();
+            return string.IsNullOrWhiteSpace(text) ? new List<string>() : new List<string> { text };
         }
 
         private static bool ContainsUnresolvedPlaceholders(string message)
