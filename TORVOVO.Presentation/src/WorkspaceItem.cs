@@ -26,7 +26,7 @@ public sealed class WorkspaceItem : INotifyPropertyChanged
         set 
         {
             _isTabEnabled = value;
-            this.PropertyChanged?.Invoke((object)this,new PropertyChangedEventArgs("IsTabEnabled"));
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsTabEnabled"));
         }
     }
     /// <summary>
@@ -43,7 +43,7 @@ public sealed class WorkspaceItem : INotifyPropertyChanged
             this._name = value;
             if (this.PropertyChanged == null)
                 return;
-            this.PropertyChanged((object)this, new PropertyChangedEventArgs("Name"));
+            this.PropertyChanged(this, new PropertyChangedEventArgs("Name"));
         }
     }
 
@@ -72,7 +72,7 @@ public sealed class WorkspaceItem : INotifyPropertyChanged
             }
             if (this.PropertyChanged == null)
                 return;
-            this.PropertyChanged((object)this, new PropertyChangedEventArgs("Content"));
+            this.PropertyChanged(this, new PropertyChangedEventArgs("Content"));
         }
     }
 
@@ -108,14 +108,14 @@ public sealed class WorkspaceItem : INotifyPropertyChanged
     {
         if (this.Content != null)
         {
-            bool flag = this.Content.TryClose();
-            if (!flag)
+            bool contentClosed = this.Content.TryClose();
+            if (!contentClosed)
                 return false;
             this.Content.Closed -= new EventHandler(this.ContentClosed);
             this.Content.NameChanged -= new EventHandler<ValueChangedEventArgs<string>>(this.ContentNameChanged);
         }
         if (this.Closed != null)
-            this.Closed((object)this, EventArgs.Empty);
+            this.Closed(this, EventArgs.Empty);
         return true;
     }
 
@@ -173,7 +173,7 @@ public sealed class WorkspaceItem : INotifyPropertyChanged
     {
         if (this.Closed == null)
             return;
-        this.Closed((object)this, e);
+        this.Closed(this, e);
     }
 
     private void ContentNameChanged(object sender, ValueChangedEventArgs<string> e)
