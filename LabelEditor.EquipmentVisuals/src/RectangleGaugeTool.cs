@@ -295,11 +295,11 @@ namespace LabelEditor.EquipmentVisuals
             double baseValue = adapter.Width;
             if(adapter.Height <= adapter.Width)
             {
-                baseValue = (double)adapter.Width;
+                baseValue = adapter.Width;
             }
             else
             {
-                baseValue = (double)adapter.Height;
+                baseValue = adapter.Height;
             }
             
             // 0.375 is half of what is left after the 0.25 band, so the band sits in the middle.

@@ -136,7 +136,7 @@ namespace LabelEditor.TextOnCurve
             int zoomFactor = args.ZoomFactor.HasValue ? args.ZoomFactor.Value : 100;
 
             // Create a pen that is the correct size for the zoom factor.
-            double thickness = 1 / ((double)zoomFactor / 100.0);
+            double thickness = 1 / (zoomFactor / 100.0);
             Pen selectionOutlinePen = new Pen(new SolidColorBrush(GetSelectionDrawColor(color)), thickness);
             selectionOutlinePen.DashStyle = DashStyles.Dash;
 
