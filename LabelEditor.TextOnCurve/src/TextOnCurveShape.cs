@@ -140,12 +140,12 @@ namespace LabelEditor.TextOnCurve
             Pen selectionOutlinePen = new Pen(new SolidColorBrush(GetSelectionDrawColor(color)), thickness);
             selectionOutlinePen.DashStyle = DashStyles.Dash;
 
-            Point pnt1 = new Point();
+            Point arcCenter = new Point();
             double radius = 0;
             IList<Point> pntArray = null;
             // Points are stored in inches but the outline is drawn in dots, so each one is
             // converted first; a non-zero result means no arc was produced.
-            int result = PolyLineHelper.ArcFrom3Points(Point1.InchesToDots(), Point2.InchesToDots(), Point3.InchesToDots(), out pnt1, out radius, out pntArray);
+            int result = PolyLineHelper.ArcFrom3Points(Point1.InchesToDots(), Point2.InchesToDots(), Point3.InchesToDots(), out arcCenter, out radius, out pntArray);
             // When three points give no arc, for example because they lie on one line, a dashed
             // path through the three points is drawn instead.
             if (result != 0)

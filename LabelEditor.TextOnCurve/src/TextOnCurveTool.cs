@@ -157,12 +157,12 @@ namespace LabelEditor.TextOnCurve
             AllowCurrentLabelToChange = true;
 
             // Hide ruler track lines.
-            UpdateRulerObjectTrackLineEventArgs args2 = new UpdateRulerObjectTrackLineEventArgs(
+            UpdateRulerObjectTrackLineEventArgs args = new UpdateRulerObjectTrackLineEventArgs(
                                                     PrintEngine.LabelEditor.Label.UpdateRulerObjectTrackLineEvent,
                                                     CurrentLabel,
                                                     Rect.Empty,
                                                     false);
-            CurrentLabel.RaiseEvent(args2);
+            CurrentLabel.RaiseEvent(args);
 
             // After one curve is placed, the editor goes back to the pointer tool.
             Label.CurrentTool = ToolFactory.GetTool(PointerTool.ToolGuid);
