@@ -118,18 +118,18 @@ public class PrinterComboBoxModel : INotifyPropertyChanged
 
         if (Location.Length < 2)
         {
-            var id = PrinterName.IndexOf("._pdl-datastream._tcp");
-            var id2 = string.Empty;
-            if (id > 1)
+            var serviceSuffixIndex = PrinterName.IndexOf("._pdl-datastream._tcp");
+            var serviceName = string.Empty;
+            if (serviceSuffixIndex > 1)
             {
-                id2 = PrinterName.Substring(0, id);
+                serviceName = PrinterName.Substring(0, serviceSuffixIndex);
             }
-            if (id <= 1)
+            if (serviceSuffixIndex <= 1)
             {
                 return PrinterFriendlyName;
             }
 
-            return PrinterFriendlyName + " [" + id2 + "]";
+            return PrinterFriendlyName + " [" + serviceName + "]";
         }
 
         return DriverName + " [" + Location + "]";
