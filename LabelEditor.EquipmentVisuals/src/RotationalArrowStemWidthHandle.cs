@@ -67,7 +67,7 @@ namespace LabelEditor.EquipmentVisuals
                     , _shape.EntityAdapter.EndDegree
                     , 1
                     , 1);
-            double val;
+            double stemWidth;
 
             // The arc end used and the sign of the offset depend on which half the angle falls in:
             // moving the pointer past that end widens the stem, moving it back narrows it.
@@ -76,25 +76,25 @@ namespace LabelEditor.EquipmentVisuals
                     // The arc point is shifted by the entity position to reach label inches, and
                     // the pointer is converted from dots, so the difference is in inches.
                     var end = points[0].X + _shape.LabelEntity.Position.X - point.X.DotsToInches();
-                    val = _shape.EntityAdapter.ArrowStemWidth - end;
+                    stemWidth = _shape.EntityAdapter.ArrowStemWidth - end;
                 }
                 else {
                     var end = points[points.Count - 1].X + _shape.LabelEntity.Position.X - point.X.DotsToInches();
-                    val = _shape.EntityAdapter.ArrowStemWidth + end;
+                    stemWidth = _shape.EntityAdapter.ArrowStemWidth + end;
                 }
             }
             else {
                 if ( endAngle >= 0 && startAngle < 180 ) {
-                    var val2 = points[points.Count - 1].X + _shape.LabelEntity.Position.X - point.X.DotsToInches();
-                    val = _shape.EntityAdapter.ArrowStemWidth + val2;
+                    var end = points[points.Count - 1].X + _shape.LabelEntity.Position.X - point.X.DotsToInches();
+                    stemWidth = _shape.EntityAdapter.ArrowStemWidth + end;
                 }
                 else {
-                    var val2 = points[0].X + _shape.LabelEntity.Position.X - point.X.DotsToInches();
-                    val = _shape.EntityAdapter.ArrowStemWidth - val2;
+                    var end = points[0].X + _shape.LabelEntity.Position.X - point.X.DotsToInches();
+                    stemWidth = _shape.EntityAdapter.ArrowStemWidth - end;
                 }
             }
             // Already in inches, so no unit conversion here, unlike the head handles.
-            shape.SetArrowStemWidth( val );
+            shape.SetArrowStemWidth( stemWidth );
 
             Location = new Point(point.X, point.Y);
         }
