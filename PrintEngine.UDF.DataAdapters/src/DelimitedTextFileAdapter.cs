@@ -165,16 +165,16 @@ public class DelimitedTextFileAdapter : DatabaseAdapterBase
                     if (PreProcessFile != null) PreProcessFile(sr);
 
                     // The whole file is read into memory, so memory use grows with file size.
-                    string str = sr.ReadToEnd();
+                    string fileText = sr.ReadToEnd();
                     // If any CRLF is present, only CRLF counts as a line break; otherwise a lone
                     // CR and a lone LF each end a line.
                     string[] lineBreaks =
-                                        str.Contains(
+                                        fileText.Contains(
                                             "\r\n")
                                             ? new[] { "\r\n" }
                                             : new[] { "\r", "\n" };
 
-                    List<string> lines = str.Split(lineBreaks, StringSplitOptions.None).ToList();
+                    List<string> lines = fileText.Split(lineBreaks, StringSplitOptions.None).ToList();
 
                     // Split always returns at least one element, so this never returns for an
                     // empty file; an empty file yields one column named from the empty first line.
