@@ -174,7 +174,7 @@ namespace TORVOVO.Core.Layouts
             LoadXml(filePath);
 
             XmlElement root = _doc.DocumentElement;
-            string temp = null;
+            string packId = null;
 
             foreach (XmlNode node in root.ChildNodes)
             {
@@ -186,7 +186,7 @@ namespace TORVOVO.Core.Layouts
                         {
                             if (inner.Attributes != null && inner.Attributes["ID"]?.Value != null)
                             {
-                                temp = inner.Attributes["ID"]?.Value;
+                                packId = inner.Attributes["ID"]?.Value;
                             }
                             break;
                         }
@@ -194,7 +194,7 @@ namespace TORVOVO.Core.Layouts
                 }
             }
 
-            return temp;
+            return packId;
         }
 
         /// <summary>
