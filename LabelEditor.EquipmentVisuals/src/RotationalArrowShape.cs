@@ -376,15 +376,15 @@ namespace LabelEditor.EquipmentVisuals
         {
             get
             {
-                var temp = EntityAdapter.PolyPolyLine;
+                var polyPolyLine = EntityAdapter.PolyPolyLine;
                 var visualBounds = new Rect();
-                if(temp is object)
+                if(polyPolyLine is object)
                 {
                     Point minPoint = new Point();
                     Point maxPoint = new Point();
-                    if (temp.PolyLines.Count > 0)
+                    if (polyPolyLine.PolyLines.Count > 0)
                     {
-                        var line = temp.PolyLines[0];
+                        var line = polyPolyLine.PolyLines[0];
                         minPoint = new Point(line.Points.Min(x => x.X), line.Points.Min(x => x.Y));
                         maxPoint = new Point(line.Points.Max(x => x.X), line.Points.Max(x => x.Y));
                     }
