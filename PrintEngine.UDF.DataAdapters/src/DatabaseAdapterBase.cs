@@ -239,8 +239,7 @@ namespace PrintEngine.UDF.DataAdapters
 
             // The result is copied into an array so callers do not hold a live view of the
             // dictionary.
-            IEnumerable<DataSourceTableMetadata> retVal = dictTables.Values.ToArray();
-            return retVal;
+            return dictTables.Values.ToArray();
         }
        
         /// <summary>
@@ -581,8 +580,7 @@ namespace PrintEngine.UDF.DataAdapters
                         data = Regex.Replace(data, regExPattern, match =>
                         {
                             var unicodeValue = Convert.ToUInt32(match.Groups[1].Value, 16);
-                            var result = Convert.ToChar(unicodeValue).ToString();
-                            return result;
+                            return Convert.ToChar(unicodeValue).ToString();
                         });
                     }
                 }

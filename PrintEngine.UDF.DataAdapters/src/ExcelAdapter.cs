@@ -225,8 +225,7 @@ public class ExcelAdapter : DatabaseAdapterBase
         }
 
         // Tables whose columns were all unsupported still appear, with an empty column list.
-        IEnumerable<DataSourceTableMetadata> result = tables.Values.ToArray();
-        return result;
+        return tables.Values.ToArray();
     }
 
     /// <summary>
