@@ -683,8 +683,7 @@ namespace TORVOVO.Core {
 		}
 
 		private static bool IsRegisteredAsValueType(Type type) {
-			var registeredAsValueType = type.IsValueType;
-			return registeredAsValueType;
+			return type.IsValueType;
 		}
 
 		private static bool TypeRepresentsComType(Type type) {

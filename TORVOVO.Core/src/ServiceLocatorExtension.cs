@@ -16,8 +16,7 @@ namespace TORVOVO.Core
         {
             try
             {
-                var instance = locator.GetInstance<IAnalyticsService>();
-                return instance;
+                return locator.GetInstance<IAnalyticsService>();
             }
             catch (Exception)
             {
@@ -30,14 +29,12 @@ namespace TORVOVO.Core
         /// </summary>
         public static ILog GetLogger<T>(this IBWServiceLocator locator)
         {
-            var logger = LogManager.GetLogger(typeof(T));
-            return logger;
+            return LogManager.GetLogger(typeof(T));
         }
 
         public static ILog GetLogger(this IBWServiceLocator locator, Type type)
         {
-            var logger = LogManager.GetLogger(type);
-            return logger;
+            return LogManager.GetLogger(type);
         }
 
         /// <summary>
@@ -45,14 +42,12 @@ namespace TORVOVO.Core
         /// </summary>
         public static ILogger CreateLogger<T>(this IBWServiceLocator locator)
         {
-            var logger = new Log4NetLogger(LogManager.GetLogger(typeof(T)));
-            return logger;
+            return new Log4NetLogger(LogManager.GetLogger(typeof(T)));
         }
 
         public static ILogger CreateLogger(this IBWServiceLocator locator, Type type)
         {
-            var logger = new Log4NetLogger(LogManager.GetLogger(type));
-            return logger;
+            return new Log4NetLogger(LogManager.GetLogger(type));
         }
 
         /// <summary>
@@ -65,8 +60,7 @@ namespace TORVOVO.Core
             // Any resolution failure yields null, so callers must handle a missing service.
             try
             {
-                var instance = locator.GetInstance<IUserInteractionService>();
-                return instance;
+                return locator.GetInstance<IUserInteractionService>();
             }
             catch (Exception)
             {

@@ -156,8 +156,7 @@ namespace TORVOVO.Core.Packages
 
             if (File.Exists(iconFilePath))
             {
-                var icon = File.ReadAllBytes(iconFilePath);
-                return icon;
+                return File.ReadAllBytes(iconFilePath);
             }
 
             return null;
