@@ -48,8 +48,7 @@ namespace TORVOVO.Presentation
                     }
                 }
             }
-            Size size = base.MeasureOverride(constraint);
-            return size;
+            return base.MeasureOverride(constraint);
         }
     }
 }
