@@ -20,8 +20,7 @@ namespace LabelEditor.EquipmentVisuals
 
             // Example: start 1, interval 0.5, reading 3 gives (3 - 0) * 0.5 = 1.5. The value must
             // be non-null or this throws.
-            var retVal = (number.Value - (startNumber - 1)) * intervalLength;
-            return retVal;
+            return (number.Value - (startNumber - 1)) * intervalLength;
         }
 
         public static double GetInRangeValue(
@@ -37,8 +36,7 @@ namespace LabelEditor.EquipmentVisuals
             var intervalLength = GetShapeInterval(startNumber, endNumber, interval, gradLength, endingType);
 
             // Inverse of GetInRangeInches; inches must be non-null.
-            var retVal = inches.Value / intervalLength + (startNumber - 1);
-            return retVal;
+            return inches.Value / intervalLength + (startNumber - 1);
         }
 
         private static double GetShapeLength(double width, double height)
