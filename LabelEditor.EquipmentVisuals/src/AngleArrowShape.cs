@@ -173,7 +173,7 @@ namespace LabelEditor.EquipmentVisuals
                     // Half the border width is added on each side, because the stroke is centered
                     // on the outline. For example, a 4-dot border adds 2 dots, converted to
                     // inches, to every edge.
-                    double border = ((LabelObjectDynamicPropertiesAdapter)EntityAdapter).DrawBorder ? ((LabelObjectDynamicPropertiesAdapter)EntityAdapter).BorderWidth.DotsToInches() / 2 : 0;
+                    double border = EntityAdapter.DrawBorder ? EntityAdapter.BorderWidth.DotsToInches() / 2 : 0;
                     visualBounds.Inflate(border, border);
 
                     return visualBounds;

@@ -102,8 +102,8 @@ namespace LabelEditor.EquipmentVisuals
             newHeight = newHeight < minWidth ? minWidth : newHeight;
             newWidth = newWidth < minHeight ? minHeight : newWidth;
 
-            ((LabelObjectDynamicPropertiesAdapter)adapter).Height = newHeight;
-            ((LabelObjectDynamicPropertiesAdapter)adapter).Width = newWidth;
+            adapter.Height = newHeight;
+            adapter.Width = newWidth;
 
             Height = newHeight.InchesToDots();
             Width = newWidth.InchesToDots();
