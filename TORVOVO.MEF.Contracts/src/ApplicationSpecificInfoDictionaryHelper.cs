@@ -23,12 +23,12 @@ namespace TORVOVO.MEF.Contracts
             // A missing key means the prompt is off; only a present entry is checked for its type.
             if (dictionary.ContainsKey(Constants.IsFilePromptAtPrint))
             {
-                object obj = dictionary[Constants.IsFilePromptAtPrint];
+                object promptAtPrint = dictionary[Constants.IsFilePromptAtPrint];
                 // Only a boxed bool counts; a string such as "true" or a null value falls through
                 // to the exception.
-                if (obj is bool)
+                if (promptAtPrint is bool)
                 {
-                    return (bool)obj;
+                    return (bool)promptAtPrint;
                 }
                 // A present entry that is not a bool is treated as bad data rather than silently
                 // read as false.
