@@ -991,7 +991,7 @@ namespace TORVOVO.BatchPrint.App
                                     printOptions.MirrorPrint = jobItem.IsJ7300DriverMirroredPrint ?? printOptions.MirrorPrint;
                                 }
                             }
-                            //#4113385-For Wraptor-prompt a dialog asking for job name
+                            //For Wraptor-prompt a dialog asking for job name
                             if (!string.IsNullOrEmpty(currentDriverName))
                             {
                                 // Declining the job-name dialog skips just this file; the other
