@@ -646,7 +646,7 @@ namespace TORVOVO.BatchPrint.App
             int Columns = group.Count() < childItem.OutputPartInfo.ColumnsPerSheet ? group.Count() : childItem.OutputPartInfo.ColumnsPerSheet;
             // Rows is the number of sheet rows rounded up. Example: 5 labels with 2 columns give 3
             // rows and 2 columns.
-            int Rows = (int)Math.Ceiling((decimal)group.Count() / (decimal)childItem.OutputPartInfo.ColumnsPerSheet);
+            int Rows = (int)Math.Ceiling((decimal)group.Count() / childItem.OutputPartInfo.ColumnsPerSheet);
             int layoutColumns;
             if (childItem.LabelDesignFile.PartInfo.IsContinuous == false)
             {

@@ -38,9 +38,9 @@ namespace ImageProcessing.Parallelism
             // block.
             for (int maxTasks = parallelConfig.MaxDegreeOfParallelism; maxTasks > 1; maxTasks--)
             {
-                blockWidth = (int)Math.Floor((double)(imagePixelWidth - maxTasks - 1) / (double)maxTasks);
+                blockWidth = (int)Math.Floor((double)(imagePixelWidth - maxTasks - 1) / maxTasks);
 
-                blockHeight = (int)Math.Floor((double)imagePixelHeight / (double)maxTasks);
+                blockHeight = (int)Math.Floor((double)imagePixelHeight / maxTasks);
                 // Height is limited to no more than the base (blockWidth - blockHeight), so the
                 // slanted edge never passes the opposite corner.
                 while (blockHeight > (blockWidth - blockHeight))
