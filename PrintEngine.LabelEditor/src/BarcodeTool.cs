@@ -48,7 +48,7 @@ namespace PrintEngine.LabelEditor
 				ShapePreview.Height = 0;
 				// The preview starts unrotated so its Position, Width and Height are read as plain
 				// axis-aligned bounds on mouse up.
-				ShapePreview.Rotation = 0; //bug 57015
+				ShapePreview.Rotation = 0;
 				CurrentLabel.AddPreviewShape(ShapePreview);
 				// The current label is locked for the length of the drag; OnMouseUp unlocks it on
 				// both the valid and the invalid path.
@@ -66,7 +66,7 @@ namespace PrintEngine.LabelEditor
 				currentPoint = CurrentLabel.SnapPointToGrid(currentPoint);
 				if (CurrentLabel.ConstrainObjectsOnLabel)
 				{
-					// bug 56851: ConstrainRectToLabel adjusts to the border of the label but can cut off the preview
+					// ConstrainRectToLabel adjusts to the border of the label but can cut off the preview
 					//	rectangle
 					currentPoint = CurrentLabel.ConstrainPointToLabel(currentPoint);
 				}
@@ -173,7 +173,7 @@ namespace PrintEngine.LabelEditor
 					}
 				}
 			}
-			// Workaround for: PRINT-1601 (P1), PRINT-1602 (P2), PRINT-1630 (P2)
+			// Workaround: a selected shape announces the selection change once more.
 			if (shape.IsSelected)
 			{
 				((EditorSurface)CurrentLabel.EditorSurfaceProperties).OnSelectionChanged();
@@ -225,7 +225,7 @@ namespace PrintEngine.LabelEditor
 			var be = MakeCoreEntities.CreateBarcode(label.Region, bounds);
 
 			var hrl = be.HumanReadableLocation;
-			// bug 49991: the editor surface doesn't show a change after you drag a barcode shape's corner
+			// Fix for the editor surface not showing a change after you drag a barcode shape's corner
 			var editor = label.EditorSurfaceProperties as EditorSurface;
 
 			var barcodeShape = ShapeFactory.GetShape(ToolGuid, be, label.LabelNumber);
@@ -258,7 +258,7 @@ namespace PrintEngine.LabelEditor
 				// Force HRT to redetermine its bounds:
 				if (barcodeShape is IBarcodeShape barcodeShapeWithHr)
 				{
-					// This is only used because of bug 57005.  It is only a problem because
+					// This is only used because of a bug.  It is only a problem because
 					//	the bounds of the barcode are being updated when the HRTs are modified
 					//	or added.  The dirty hack is that if the barcode has data it is not updated.
 					//	The real bug, where the barcode is changing its bounds, is harder to fix

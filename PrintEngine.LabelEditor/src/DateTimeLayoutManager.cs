@@ -112,7 +112,6 @@ namespace PrintEngine.LabelEditor
                             // Replace Enter '\n' with space ' '
                             if (isLineMode)
                             {
-                                // session-917:
                                 // DO NOT USE data.ReplaceChars, as we do NOT want to change the whole text in the document.
                                 data.Text = ReplaceEnterOnSpace(data.Text);
                                 // Must set SetValueFromData for Line Mode after adjusting the data text

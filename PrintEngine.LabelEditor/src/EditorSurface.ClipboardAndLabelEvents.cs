@@ -134,7 +134,6 @@ namespace PrintEngine.LabelEditor
                         var entityRenderer = RendererFactory.GetRenderer(labelObject.LabelObject.TypeId);
                         var bounds = entityRenderer.CalculateBounds(labelObject.LabelObject, true);
 
-                        // Consult Bug #8427
                         bounds = bounds.DotsToInches();
                         // A rotated zone turns the object around the zone's center, so the
                         // axis-aligned bounds can change shape. For example, a 2 x 1 box in a zone
@@ -586,7 +585,7 @@ namespace PrintEngine.LabelEditor
         /// <returns><c>true</c> if [is virtual key] [the specified key]; otherwise, <c>false</c>.</returns>
         private static bool IsVirtualKey(Key key)
         {
-            // Table returned by GetVirtualKey in Label.cs
+            // Table returned by Label.GetVirtualKey
             var keys = new[]
                        {
                            Key.Left, Key.LeftShift, Key.LeftCtrl, Key.LeftAlt, Key.Right, Key.RightShift, 

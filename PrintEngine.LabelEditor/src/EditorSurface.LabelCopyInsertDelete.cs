@@ -596,7 +596,7 @@ namespace PrintEngine.LabelEditor
             this.RefreshView();
 
             // Update DisplayRows just as precaution, but this probably will not change the issue, since the event of last DeselectAllLabelSurfaces() added is trigger by surfaceLabel.IsSelectedChanged 
-            // which been abandoned in EditorCanvas.cs#LabelSurfaces_CollectionChanged.
+            // which been abandoned in EditorCanvas.LabelSurfaces_CollectionChanged.
             this.DisplayRowCount = (int)Math.Ceiling(
                             (double)this.ActiveRegion.LabelContents.Count() /
                             (double)this.DisplayColumnCount);
@@ -696,7 +696,7 @@ namespace PrintEngine.LabelEditor
             this.RefreshView();
 
             // Update DisplayRows just as precaution, but this probably will not change the issue, since the event of last DeselectAllLabelSurfaces() added is trigger by surfaceLabel.IsSelectedChanged 
-            // which been abandoned in EditorCanvas.cs#LabelSurfaces_CollectionChanged.
+            // which been abandoned in EditorCanvas.LabelSurfaces_CollectionChanged.
             this.DisplayRowCount = (int)Math.Ceiling(
                             (double)this.ActiveRegion.LabelContents.Count() /
                             (double)this.DisplayColumnCount);
@@ -780,7 +780,6 @@ namespace PrintEngine.LabelEditor
                         // keeps an otherwise empty label.
                         if (content_IsEmptyOrStreamed && this.IsLineMode)
                         {
-                            // TM-1466
                             // if any text entity has rotation or vertical alignment different from default, just return false, it's not a blank text.
                             foreach (var z in lc.LabelEntities.OfType<ZoneContainerEntity>())
                             {

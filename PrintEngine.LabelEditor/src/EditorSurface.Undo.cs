@@ -70,7 +70,7 @@ namespace PrintEngine.LabelEditor
             }
 
             bool previewTextOverflowed = false;
-            // #6016 Line modes check if any of the other entities on a monogram line have overflow
+            // Line modes check if any of the other entities on a monogram line have overflow
             // by temporarily moving the reference line below the line
             bool isLineSpacingChanging = IsLineSpacingChanging(previousProps, newProps);
             // Holds only the height change of the most recently measured entity. It is applied to
@@ -148,7 +148,7 @@ namespace PrintEngine.LabelEditor
 
                         if (previewTextOverflowed)
                         {
-                            // #7386, stop checking if any line has overflow
+                            // Stop checking if any line has overflow
                             break;
                         }
                     }
@@ -213,7 +213,7 @@ namespace PrintEngine.LabelEditor
         /// </summary>
         private void SelectionProperties_PropertiesChanged(object sender, AppChangedPropertiesEventArgs e)
         {
-            // #7246 select mode is the only user-interface change that can call this handler
+            // Select mode is the only user-interface change that can call this handler
             // because it is the only mode that updates LabelProperties.SelectProperties
             if (!e.NewState.Any())
             {
@@ -295,7 +295,7 @@ namespace PrintEngine.LabelEditor
 
                         if (rotatedEntityChanged || barcodeChanged)
                         {
-                            // Works with MIR-4124; might need to be updated if there are performance issues
+                            // Might need to be updated if there are performance issues
                             SelectionProperties.Reload();
                         }
                     }
@@ -472,7 +472,7 @@ namespace PrintEngine.LabelEditor
                                 {
                                     RaiseShapeTextChangedEventWithoutRichTextEditBox(shape as RichTextShape, e, prevClep, newClep);
                                     SelectionProperties.Reload();
-                                    // Works with MIR-4124; might need to be updated if there are performance issues
+                                    // Might need to be updated if there are performance issues
                                     textChangeRaised = true;
                                 }
                             }
@@ -492,7 +492,7 @@ namespace PrintEngine.LabelEditor
                                 // non-text shape in the stacked text shape would throw.
                                 var rtEntity = emptyLineShape.LabelEntity as RichTextEntity;
 
-                                // IOOSETL-29524 since we are going to do this to every entity in the column, lets at least
+                                // Since we are going to do this to every entity in the column, lets at least
                                 // check to see if the text is empty before calling the database to check if is empty line. Dont
                                 // forget to check if it is placeholder Text !!!
                                 //
@@ -517,7 +517,7 @@ namespace PrintEngine.LabelEditor
                                         (rtEntity.ParentZoneContainer.IsWiremarked &&
                                          rtEntity.GetOriginalEntity() == le))
                                     {
-                                        // Work on IOOSETL-28545, and block opening the shape if a change is made while it is open IOOSETL-29590.
+                                        // Block opening the shape if a change is made while it is open.
                                         // We can't easily determine if the change to the placeholder text corresponds to the shape inside the open text editor.
                                         // At this point, every change is going to affect the open shape, as the shape is populated from placeholder text.
                                         // Hence, the open text editor will be closed, and the branch for setting the properties of the shape from the
@@ -542,7 +542,7 @@ namespace PrintEngine.LabelEditor
                                         {
                                             foreach (Guid textEntityGuid in rtEntity.GetMirrorLinkedEntityIds())
                                             {
-                                                // IOOSETL-29586: empty mirror-linked line-mode entities were
+                                                // Empty mirror-linked line-mode entities were
                                                 // applied with the CompositeLabelEntityProperties that was
                                                 // modified for the line-mode entity above, rather than
                                                 // the CompositeLabelEntityProperties that was selected
@@ -587,7 +587,7 @@ namespace PrintEngine.LabelEditor
                                                                   .Where(z => z.ZoneId != zoneContainerEntity.ZoneId)
                                                                   .FirstOrDefault();
 
-                        // IOOSETL-34457: for the master split, copyToContainer was returning a null reference
+                        // For the master split, copyToContainer was returning a null reference
                         if (copyToContainer != null)
                         {
                             copyToContainer.VerticalAlignment = zoneContainerEntity.VerticalAlignment;
@@ -604,7 +604,7 @@ namespace PrintEngine.LabelEditor
                     }
                 }
 
-                // #7309 make variable text settings apply across labels
+                // Make variable text settings apply across labels
                 if (!LabelContentFactory.IsProfileDefined())
                 {
                     // Labels are numbered so that everything after the last printable label, and
@@ -619,7 +619,7 @@ namespace PrintEngine.LabelEditor
                         primarySurfaceNbr = primarySurface.LabelSurfaceNumber;
                     }
 
-                    // #7309 updates should start after label 2 if label 1 is filled
+                    // Updates should start after label 2 if label 1 is filled
                     if (firstLabelNbrToUpdate <= primarySurfaceNbr)
                     {
                         firstLabelNbrToUpdate = primarySurfaceNbr + 1;
@@ -706,7 +706,7 @@ namespace PrintEngine.LabelEditor
             PropertiesChangedHistoryItem retVal;
             if (IsLineMode && IsDuplicateEnds && e.Entities.Any() && e.Entities.First() is EntityWithDynamicProperties)
             {
-                // IOOSETL-28537: for text entities, undo/redo stack will change line-mode entity properties
+                // For text entities, undo/redo stack will change line-mode entity properties
                 // should also change the mirrored linked entity properties, otherwise undo/redo always
                 // stays on line-mode entities
                 // need to add the mirrored-linked entities to the list of entities

@@ -210,7 +210,7 @@ namespace PrintEngine.LabelEditor
 
 
                 var visual = e.OriginalSource as Visual;
-                // BFC-1057 - Starting with .NET 4.5, a mouse capture on the parent Visual causes the mouse events to be sent to the 
+                // Starting with .NET 4.5, a mouse capture on the parent Visual causes the mouse events to be sent to the 
                 //  Visual, that has the mouse capture. It no longer responds to any events from the child Visuals, even if mouse is over them.
                 // This causes problems with ComboBox drop down buttons
                 // Fix - if any Visual under the cursor is of type ComboBoxItem(Button is a child of ComboBoxItem), don't 
@@ -300,7 +300,7 @@ namespace PrintEngine.LabelEditor
                 // surfaces are being selected again.
                 using (this.EditorSurface.SelectionChangedController.SuppressSelectionChanged())
                 {
-                    // This is a fix for BFC-738 
+                    // This is a fix for a label surface being deselected
                     //ToolBase:OnMouseUp() was calling label.DeselectLabel() that has code somewhere to set LabelSurface.IsSelected = false
                     //This was causing the issue in second scenario - Keep Ctrl key pressed and then press Alt, this causes the last label surface to be unselected inspite of having several shapes off the label
                     foreach (var child in this.EditorSurface.Children.OfType<LabelSurface>())
@@ -532,7 +532,7 @@ namespace PrintEngine.LabelEditor
         }
 
         /// <summary>
-        /// This code was written to fix: BFC-737 - Selection is not behaving as expected when we hold ctrl the key and click a label surface with no shapes on it.
+        /// This code was written to fix: selection is not behaving as expected when we hold ctrl the key and click a label surface with no shapes on it.
         /// 
         /// This method handles the case when there is no object(label or shape) on a label surface to select and deselect. In this case the we need to deselect
         /// the label surface but as the empty label surface don't have any objects we cannot get a corresponding label on mouse down and mouse up. We have added code 
@@ -628,7 +628,7 @@ namespace PrintEngine.LabelEditor
         {
             base.OnLostMouseCapture(e);
 
-            //BFC-425 and BFC-431: Causes a NullRef during unload with VBDTMLBL.UDF menus. Fix added inside.
+            //Causes a NullRef during unload with VBDTMLBL.UDF menus. Fix added inside.
             try
             {
                 // Losing capture while a tool is mid-press ends the press with a synthetic left

@@ -9,7 +9,7 @@ namespace PrintEngine.LabelEditor
         Multiple,
         SingleRow,
 
-        /// <summary>Other names 054's editors use: the usual view of all labels, one label, the
+        /// <summary>Other names TORVOVO.Common.Components' editors use: the usual view of all labels, one label, the
         /// row of the selected label (die-cut parts) and one continuous strip label with its ruler.</summary>
         Normal = Multiple,
         LabelView = Single,

@@ -38,7 +38,7 @@ namespace PrintEngine.LabelEditor
 				ShapePreview.Position = pPoint;
 				ShapePreview.Width = 0;
 				ShapePreview.Height = 0;
-				ShapePreview.Rotation = 0; //bug 57015
+				ShapePreview.Rotation = 0;
 				CurrentLabel.AddPreviewShape(ShapePreview);
 				AllowCurrentLabelToChange = false;
 				AnchorPoint = pPoint;
@@ -54,7 +54,7 @@ namespace PrintEngine.LabelEditor
 				currentPoint = CurrentLabel.SnapPointToGrid(currentPoint);
 				if (CurrentLabel.ConstrainObjectsOnLabel)
 				{
-					// bug 56851: ConstrainRectToLabel adjusts to the border of the label but can cut off the preview
+					// ConstrainRectToLabel adjusts to the border of the label but can cut off the preview
 					//	rectangle
 					currentPoint = CurrentLabel.ConstrainPointToLabel(currentPoint);
 				}
@@ -165,7 +165,7 @@ namespace PrintEngine.LabelEditor
 
 			shape.Rotate(labelRotation); //transform rotation by label rotation to have net effect of zero
 
-			// Workaround for: PRINT-1601 (P1), PRINT-1602 (P2), PRINT-1630 (P2)
+			// Workaround: a selected shape announces the selection change once more.
 			if (shape.IsSelected)
 			{
 				((EditorSurface)CurrentLabel.EditorSurfaceProperties).OnSelectionChanged();

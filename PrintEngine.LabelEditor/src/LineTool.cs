@@ -155,8 +155,6 @@ namespace PrintEngine.LabelEditor
         private static void AdjustShapeForLabelViewRotation(IShape shape)
         {
             /*
-             * Issue 0792
-             * 
              * The actual Label from the Label Surface View will have a 
              * rotation transform that needs to be accounted for when
              * adding a line in order to assure that the object is in

@@ -62,9 +62,6 @@ namespace PrintEngine.LabelEditor
             }
 
             /*
-             * Issue 0906
-             * Issue 0799
-             * 
              * We need to make sure we use the label's SelectionGroup so
              * that we can move multiple objects at once, the CurrentDrawObject
              * from the ToolBase will be the first shape that was hit testing
@@ -104,8 +101,6 @@ namespace PrintEngine.LabelEditor
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 /*
-                 * Issue 1184
-                 * 
                  * We need to tell the object that it is starting
                  * to be moved as the first thing that happens
                  * during the drag
@@ -148,8 +143,6 @@ namespace PrintEngine.LabelEditor
                             var Offsetpoint = CurrentLabel.ConstrainRectToLabel(ShapePreview.RotatedBounds).Transform(ShapePreview.Position);
                             ShapePreview.OffsetPreview(Offsetpoint.X - ShapePreview.Position.X, Offsetpoint.Y - ShapePreview.Position.Y);
                             /*
-                             * Issue 0824
-                             * 
                              * We need to add the test for ToolBase.CurrentLabel.SnapToObjects
                              * before processing any other code to move the label pretty -
                              * it was causing the centering lines to be drawn all the time
@@ -187,8 +180,6 @@ namespace PrintEngine.LabelEditor
                         CurrentLabel.RemoveOldALignmentLines();
                     }
                     /*
-                     * Issue 0618
-                     * 
                      * We need to check for the existance of any cross-zone movement
                      * that will be happening to the shape that should also inform
                      * any dependent shapes to move as well, so we have to look for
@@ -198,8 +189,6 @@ namespace PrintEngine.LabelEditor
                     var originalPosition = EditorSurface.GetPositionOfFirstCrossZoneShapeEntity(CurrentDrawObject);
 
                     /*
-                     * Issue 1110
-                     * 
                      * We need to use our own Offset value here and not what
                      * the result of the Move() method would be because the
                      * Move() will return the offset calculated based upon
@@ -214,8 +203,6 @@ namespace PrintEngine.LabelEditor
                     previousOffset = EditorSurface.CalculateCrossZoneDataBoundEntityOffset(originalPosition, CurrentDrawObject);
 
                     /*
-                     * Issue 0618
-                     * 
                      * After we apply the translation to the shape, we need
                      * to see if the offset of the shape being translated caused
                      * a change of zone, if so, we need to update any dependent
@@ -231,8 +218,6 @@ namespace PrintEngine.LabelEditor
                     CurrentDrawObject.MoveAndDrawHandles();
 
                     /*
-                     * Issue 1068
-                     * 
                      * We need to check to assure that the DrawObject is within the
                      * appropriate bounds of the label when the Shape is moving in
                      * order to set the Permission error state property if a drawn
@@ -269,8 +254,6 @@ namespace PrintEngine.LabelEditor
             CurrentEditorSurfaceView.Cursor = Label.CurrentTool.GetToolCursor(e);
 
             /*
-             * Issue 1184
-             * 
              * We need to tell any shapes that implements the
              * IMovable interface that the move operation 
              * completed
@@ -316,7 +299,6 @@ namespace PrintEngine.LabelEditor
 
             var lineShape = CurrentDrawObject as ILineShape;
             /*
-             * Issue 0807
              * Special Handling for Line Shape
              */
             if (lineShape != null)
@@ -338,8 +320,6 @@ namespace PrintEngine.LabelEditor
             this.ShapePreview.CloneLabelEntity(CurrentDrawObject);
 
             /*
-                 * Issue 1019
-                 * 
                  * We need to call this method to properly update the Position
                  * and Bounds of the Shape for the ShapePreviewShape class so
                  * that they are correctly initialized
@@ -347,8 +327,6 @@ namespace PrintEngine.LabelEditor
             ShapePreview.SetInitialState(CurrentDrawObject.BoundsInDots.TopLeft, CurrentDrawObject.BoundsInDots.Width, CurrentDrawObject.BoundsInDots.Height);
 
             /*
-                  * Issue 0825
-                  * 
                   * When the ShapePreview is cloned, alignmentAnchor is also cloned which causes a problem in aligning
                   * shapes with one that moves in the next operation, so we have to set the alignmentAnchor to a not on the visual point that will not be used
                   * */
@@ -368,7 +346,7 @@ namespace PrintEngine.LabelEditor
         {
             Rect rotatedBounds = ShapePreview.RotatedBounds;
             /*
-             * Issue 0799 - Fix for DblSided Label and MoveTool
+             * Fix for DblSided Label and MoveTool
              * Why Comparing with _Top: Code tries to determine which label is TOP, hence comparing shape with that label
              * Why Checking for Visibility: If TOP label is not-Visible then the object is being moved on the Bottom label[Label[1]]
              *                                  in that case we should ignore the [LabelHeight] offset being added to the rettangle Top

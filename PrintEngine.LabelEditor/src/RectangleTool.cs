@@ -42,7 +42,7 @@ namespace PrintEngine.LabelEditor
             if (CurrentLabel.ZoneContains(startPoint) || !CurrentLabel.ConstrainObjectsOnLabel)
             {
                 // If we are inside the current label's zone or constrain doesn't matter,
-                // then according to new rules as of bug 15129, we need to close all open objects 
+                // then according to new rules, we need to close all open objects 
                 // and deselect selected objects before starting a new draw.
 
                 CurrentEditorSurface.CloseOpenShapes();

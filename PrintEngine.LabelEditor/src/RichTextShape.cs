@@ -1878,7 +1878,7 @@ namespace PrintEngine.LabelEditor
 
         protected override HitTestResult HitTestCore(PointHitTestParameters hitTestParameters)
         {
-            // Allow to insert text in rich text HH-10980
+            // Allow to insert text in rich text
             if (IsOpenForEditing)
             {
                 return null;

@@ -26,7 +26,7 @@ namespace PrintEngine.LabelEditor
         private LabelSurface m_labelSurface;
         private Rect m_objectBounds = Rect.Empty;
 
-        /// <summary>The caption for the maximum length of an auto-size label (set by 054's custom editors).</summary>
+        /// <summary>The caption for the maximum length of an auto-size label (set by TORVOVO.Common.Components' custom editors).</summary>
         public string MaximumLabelLengthText { get; set; }
 
         /// <summary>The caption for the calculated length of an auto-size label, in the ruler's unit.</summary>

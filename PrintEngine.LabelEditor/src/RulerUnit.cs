@@ -8,8 +8,8 @@ namespace PrintEngine.LabelEditor
         Inch,
         Millimeter,
 
-        // The other names under which the editor's callers (030, 045, 046, 054, 066) read the
-        // same two units.
+        // The other names under which the editor's callers (this assembly, LabelEditor.EquipmentVisuals,
+        // TORVOVO.BatchPrint.App, TORVOVO.Common.Components, TORVOVO.ManageParts.App) read the same two units.
         Inches = Inch,
         inches = Inch,
         US = Inch,

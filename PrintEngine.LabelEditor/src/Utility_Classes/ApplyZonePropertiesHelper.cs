@@ -516,7 +516,6 @@ namespace PrintEngine.LabelEditor.Utility_Classes
 						if (rte.IsFixedSize && rte.Parent != null)
 						{
 							// If the font didn't actually resize due to options being turned off, then don't do this. Prints self-expanding text empty field
-							// See bug 6132.
 							rte.IsFixedSize = false;
 						}
 					}
