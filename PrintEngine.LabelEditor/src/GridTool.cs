@@ -18,19 +18,19 @@ namespace PrintEngine.LabelEditor
         {
             // The same ToolGuid picks both the entity and the shape, so the two casts depend on
             // the factories mapping this id to GridEntity and GridShape.
-            var obj = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
-            obj.ParentRegion = label.Region;
+            var grid = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
+            grid.ParentRegion = label.Region;
             // ParentRegion is assigned before Initialize is called. The same order is used in
             // every creation method here.
-            obj.Initialize();
+            grid.Initialize();
 
-            obj.Position = bounds.TopLeft;
-            obj.Height = bounds.Height;
-            obj.Width = bounds.Width;
+            grid.Position = bounds.TopLeft;
+            grid.Height = bounds.Height;
+            grid.Width = bounds.Width;
 
-            BuildFirstTestGrid(obj);
+            BuildFirstTestGrid(grid);
 
-            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, obj, label.LabelNumber);
+            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, grid, label.LabelNumber);
 
             // Raised once the layout is complete, so the new shape reflects the built structure
             // rather than an empty grid.
@@ -46,15 +46,15 @@ namespace PrintEngine.LabelEditor
         /// </summary>
         public void CreateFirstTestGridByPosition(Label label, Point position)
         {
-            var obj = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
-            obj.ParentRegion = label.Region;
-            obj.Initialize();
+            var grid = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
+            grid.ParentRegion = label.Region;
+            grid.Initialize();
 
-            obj.Position = position;
+            grid.Position = position;
 
-            BuildFirstTestGrid(obj);
+            BuildFirstTestGrid(grid);
 
-            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, obj, label.LabelNumber);
+            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, grid, label.LabelNumber);
 
             shape.OnLabelEntityPropertyChanged();
 
@@ -63,15 +63,15 @@ namespace PrintEngine.LabelEditor
 
         public void CreateSecondTestGridByPosition(Label label, Point position)
         {
-            var obj = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
-            obj.ParentRegion = label.Region;
-            obj.Initialize();
+            var grid = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
+            grid.ParentRegion = label.Region;
+            grid.Initialize();
 
-            obj.Position = position;
+            grid.Position = position;
 
-            BuildSecondTestGrid(obj);
+            BuildSecondTestGrid(grid);
 
-            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, obj, label.LabelNumber);
+            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, grid, label.LabelNumber);
 
             shape.OnLabelEntityPropertyChanged();
 
@@ -80,19 +80,19 @@ namespace PrintEngine.LabelEditor
 
         public void CreateThirdTestGridByPosition(Label label, Point position)
         {
-            var obj = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
-            obj.ParentRegion = label.Region;
-            obj.Initialize();
+            var grid = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
+            grid.ParentRegion = label.Region;
+            grid.Initialize();
 
-            obj.Position = position;
+            grid.Position = position;
             // The third, fourth and fifth layouts set both zone flags before building; the first
             // two layouts leave them untouched.
-            obj.ResizeBottomZoneSeparately = true;
-            obj.ResizeTopZoneSeparately = true;
+            grid.ResizeBottomZoneSeparately = true;
+            grid.ResizeTopZoneSeparately = true;
 
-            BuildThirdTestGrid(obj);
+            BuildThirdTestGrid(grid);
 
-            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, obj, label.LabelNumber);
+            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, grid, label.LabelNumber);
 
             shape.OnLabelEntityPropertyChanged();
 
@@ -101,17 +101,17 @@ namespace PrintEngine.LabelEditor
 
         public void CreateFourthTestGridByPosition(Label label, Point position)
         {
-            var obj = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
-            obj.ParentRegion = label.Region;
-            obj.Initialize();
+            var grid = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
+            grid.ParentRegion = label.Region;
+            grid.Initialize();
 
-            obj.Position = position;
-            obj.ResizeBottomZoneSeparately = true;
-            obj.ResizeTopZoneSeparately = true;
+            grid.Position = position;
+            grid.ResizeBottomZoneSeparately = true;
+            grid.ResizeTopZoneSeparately = true;
 
-            BuildFourthTestGrid(obj);
+            BuildFourthTestGrid(grid);
 
-            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, obj, label.LabelNumber);
+            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, grid, label.LabelNumber);
 
             shape.OnLabelEntityPropertyChanged();
 
@@ -120,17 +120,17 @@ namespace PrintEngine.LabelEditor
 
         public void CreateFifthTestGridByPosition(Label label, Point position)
         {
-            var obj = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
-            obj.ParentRegion = label.Region;
-            obj.Initialize();
+            var grid = (GridEntity)EntityFactory.GetLabelObject(ToolGuid);
+            grid.ParentRegion = label.Region;
+            grid.Initialize();
 
-            obj.Position = position;
-            obj.ResizeBottomZoneSeparately = true;
-            obj.ResizeTopZoneSeparately = true;
+            grid.Position = position;
+            grid.ResizeBottomZoneSeparately = true;
+            grid.ResizeTopZoneSeparately = true;
 
-            BuildFifthTestGrid(obj);
+            BuildFifthTestGrid(grid);
 
-            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, obj, label.LabelNumber);
+            var shape = (GridShape)ShapeFactory.GetShape(ToolGuid, grid, label.LabelNumber);
 
             shape.OnLabelEntityPropertyChanged();
 
