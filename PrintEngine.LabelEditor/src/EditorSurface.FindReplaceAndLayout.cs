@@ -535,19 +535,19 @@ namespace PrintEngine.LabelEditor
       var selectedEntities = new List<EntityBase> { labelEntity };
       // With deleteAllLinkedToDataItem set, every non-container entity bound to the same scheme,
       // column and format is deleted as well.
-      if (deleteAllLinkedToDataItem && labelEntity is IDataBoundEntity item1 && item1.IsDataBound)
+      if (deleteAllLinkedToDataItem && labelEntity is IDataBoundEntity dataBoundEntity && dataBoundEntity.IsDataBound)
       {
-        foreach (var allLabelContent in region.LabelContents)
+        foreach (var labelContent in region.LabelContents)
         {
-          foreach (var allDataColumns in allLabelContent.LabelEntities.GetNonContainerEntities<IDataBoundEntity>())
-            if (allDataColumns.DataSchemeId == item1.DataSchemeId &&
-                allDataColumns.DataColumn == item1.DataColumn &&
-                allDataColumns.ColumnFormatIndex == item1.ColumnFormatIndex &&
-                allDataColumns is EntityBase &&
-                !selectedEntities.Contains(allDataColumns as EntityBase)
+          foreach (var otherBoundEntity in labelContent.LabelEntities.GetNonContainerEntities<IDataBoundEntity>())
+            if (otherBoundEntity.DataSchemeId == dataBoundEntity.DataSchemeId &&
+                otherBoundEntity.DataColumn == dataBoundEntity.DataColumn &&
+                otherBoundEntity.ColumnFormatIndex == dataBoundEntity.ColumnFormatIndex &&
+                otherBoundEntity is EntityBase &&
+                !selectedEntities.Contains(otherBoundEntity as EntityBase)
                 )
             {
-              selectedEntities.Add(allDataColumns as EntityBase);
+              selectedEntities.Add(otherBoundEntity as EntityBase);
             }
         }
       }

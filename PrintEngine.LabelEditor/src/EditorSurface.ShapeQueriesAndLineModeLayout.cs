@@ -212,10 +212,10 @@ namespace PrintEngine.LabelEditor
                 return;
             if (!DefaultProperties.FontProperties.FontSize.HasValue)
                 return;
-            EntityBase obj = EntityFactory.GetLabelObject(FreeFormRichTextTool.ToolGuid);
+            EntityBase sampleEntity = EntityFactory.GetLabelObject(FreeFormRichTextTool.ToolGuid);
 
-            IRenderer renderer = RendererFactory.GetRenderer(obj.TypeId);
-            RichTextEntity richText = obj as RichTextEntity;
+            IRenderer renderer = RendererFactory.GetRenderer(sampleEntity.TypeId);
+            RichTextEntity richText = sampleEntity as RichTextEntity;
             ITextRenderer textRenderer = renderer as ITextRenderer;
             if (richText == null || textRenderer == null)
                 return;
@@ -307,12 +307,12 @@ namespace PrintEngine.LabelEditor
                         {
                             foreach (ZoneContainerEntity container in content.LabelEntities.OfType<ZoneContainerEntity>())
                             {
-                                foreach (EntityBase obj in container.LabelEntities)
+                                foreach (EntityBase childEntity in container.LabelEntities)
                                 {
                                     // A zone is added once for each of its selected children,
                                     // which is fine here because only the distinct values are
                                     // compared.
-                                    if (SelectionManager.IsEntitySelectedOnLabel(obj, label, region))
+                                    if (SelectionManager.IsEntitySelectedOnLabel(childEntity, label, region))
                                     {
                                         justifyBottom.Add(container.VerticalAlignment);
                                     }
@@ -451,9 +451,9 @@ namespace PrintEngine.LabelEditor
                         {
                             foreach (ZoneContainerEntity container in content.LabelEntities.OfType<ZoneContainerEntity>())
                             {
-                                foreach (EntityBase obj in container.LabelEntities)
+                                foreach (EntityBase childEntity in container.LabelEntities)
                                 {
-                                    if (SelectionManager.IsEntitySelectedOnLabel(obj, label, region))
+                                    if (SelectionManager.IsEntitySelectedOnLabel(childEntity, label, region))
                                     {
                                         rotationAngles.Add(container.Rotation);
                                     }

@@ -43,10 +43,10 @@ namespace PrintEngine.LabelEditor
 
             // Each array holds one dictionary per region, indexed by the region's position in
             // LabelDesign.Regions. Both arrays have two slots, so a region index above 1 would be
-            // out of range. regionIndex records z-orders before the change and regionNewIndex
+            // out of range. oldZOrdersByRegion records z-orders before the change and newZOrdersByRegion
             // records them after.
-            var regionIndex = new[] { new Dictionary<EntityBase, double>(), new Dictionary<EntityBase, double>() };
-            var regionNewIndex = new[] { new Dictionary<EntityBase, double>(), new Dictionary<EntityBase, double>() };
+            var oldZOrdersByRegion = new[] { new Dictionary<EntityBase, double>(), new Dictionary<EntityBase, double>() };
+            var newZOrdersByRegion = new[] { new Dictionary<EntityBase, double>(), new Dictionary<EntityBase, double>() };
 
             var dbEntity = entity.Entity as IDataBoundEntity;
             // Data-bound, copied and across-zone-copied elements have a counterpart on other
@@ -66,8 +66,8 @@ namespace PrintEngine.LabelEditor
                     labelContentsAndCopyEntity = entity.Entity.ParentRegion.LabelContents.Select(labelContent => new
                     {
                         labelContent = labelContent,
-                        curretnDbEntity = labelContent.LabelEntities.GetNonContainerEntities<IDataBoundEntity>().FirstOrDefault(e => e.DataSchemeId == dbEntity.DataSchemeId)
-                    }).Where(a => a.curretnDbEntity != null).Select(a => new { LabelContent = a.labelContent, Entity = (EntityBase)a.curretnDbEntity }).ToArray();
+                        currentDbEntity = labelContent.LabelEntities.GetNonContainerEntities<IDataBoundEntity>().FirstOrDefault(e => e.DataSchemeId == dbEntity.DataSchemeId)
+                    }).Where(a => a.currentDbEntity != null).Select(a => new { LabelContent = a.labelContent, Entity = (EntityBase)a.currentDbEntity }).ToArray();
                 }
                 else if (entity.Entity.IsEntityObjectCopied())
                 {
@@ -93,25 +93,25 @@ namespace PrintEngine.LabelEditor
                     }).Where(a => a.CopyEntity != null).Select(a => new { LabelContent = a.labelContent, Entity = a.CopyEntity }).ToArray();
                 }
 
-                int regionIndex1 = LabelDesign.Regions.IndexOf(entity.Entity.ParentRegion);
+                int regionIndex = LabelDesign.Regions.IndexOf(entity.Entity.ParentRegion);
                 foreach (var item in labelContentsAndCopyEntity)
                 {
                     // The old z-order must be captured before the delegate runs, because the
                     // delegate changes ZOrder in place.
-                    regionIndex[regionIndex1].Add(item.Entity, item.Entity.ZOrder);
+                    oldZOrdersByRegion[regionIndex].Add(item.Entity, item.Entity.ZOrder);
                     changeZOrderDelegate(item.LabelContent, item.Entity);
                     // A label surface may not exist for every label number. Only existing surfaces
                     // have their z-orders invalidated; the model is updated regardless.
-                    var item1 = GetLabelSurfaceFromLabelNumberInternal(item.LabelContent.LabelNumber);
-                    if (item1 != null)
+                    var labelSurface = GetLabelSurfaceFromLabelNumberInternal(item.LabelContent.LabelNumber);
+                    if (labelSurface != null)
                     {
-                        var item2 = item1.Labels[regionIndex1];
-                        if (item2 != null)
+                        var label = labelSurface.Labels[regionIndex];
+                        if (label != null)
                         {
-                            item2.InvalidateZOrders();
+                            label.InvalidateZOrders();
                         }
                     }
-                    regionNewIndex[regionIndex1].Add(item.Entity, item.Entity.ZOrder);
+                    newZOrdersByRegion[regionIndex].Add(item.Entity, item.Entity.ZOrder);
                 }
             }
             else
@@ -119,23 +119,23 @@ namespace PrintEngine.LabelEditor
                 EntityBase newEntity = entity.Entity;
                 // A plain element is reordered only on the first label it is listed on.
                 var labelNumber = entity.Labels.First();
-                int regionIndex1 = LabelDesign.Regions.IndexOf(newEntity.ParentRegion);
-                var labelContent1 = newEntity.ParentRegion.LabelContents.Find(labelNumber);
-                if (labelContent1 != null)
+                int regionIndex = LabelDesign.Regions.IndexOf(newEntity.ParentRegion);
+                var labelContent = newEntity.ParentRegion.LabelContents.Find(labelNumber);
+                if (labelContent != null)
                 {
-                    regionIndex[regionIndex1].Add(newEntity, newEntity.ZOrder);
-                    changeZOrderDelegate(labelContent1, entity.Entity);
+                    oldZOrdersByRegion[regionIndex].Add(newEntity, newEntity.ZOrder);
+                    changeZOrderDelegate(labelContent, entity.Entity);
 
-                    var item1 = GetLabelSurfaceFromLabelNumberInternal(labelNumber);
-                    if (item1 != null)
+                    var labelSurface = GetLabelSurfaceFromLabelNumberInternal(labelNumber);
+                    if (labelSurface != null)
                     {
-                        var item2 = item1.Labels[regionIndex1];
-                        if (item2 != null)
+                        var label = labelSurface.Labels[regionIndex];
+                        if (label != null)
                         {
-                            item2.InvalidateZOrders();
+                            label.InvalidateZOrders();
                         }
                     }
-                    regionNewIndex[regionIndex1].Add(entity.Entity, entity.Entity.ZOrder);
+                    newZOrdersByRegion[regionIndex].Add(entity.Entity, entity.Entity.ZOrder);
                 }
             }
 
@@ -144,7 +144,7 @@ namespace PrintEngine.LabelEditor
             int index = 0;
             foreach (var region in Regions)
             {
-                PushUndoItem(new ChangeZOrderHistoryItem(region, regionIndex[index], regionNewIndex[index]));
+                PushUndoItem(new ChangeZOrderHistoryItem(region, oldZOrdersByRegion[index], newZOrdersByRegion[index]));
                 index++;
             }
             UpdateLabelsToUdf();

@@ -190,11 +190,11 @@ namespace PrintEngine.LabelEditor.CommandHistory
 
                 foreach (var item in compositeHistoryItem.HistoryItems)
                 {
-                    foreach (var item2 in GetEntitiesFromHistoryItem(item))
+                    foreach (var entity in GetEntitiesFromHistoryItem(item))
                     {
-                        if (!entities.Contains(item2))
+                        if (!entities.Contains(entity))
                         {
-                            entities.Add(item2);
+                            entities.Add(entity);
                         }
                     }
                 }
