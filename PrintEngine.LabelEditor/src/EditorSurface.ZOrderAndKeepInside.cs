@@ -213,8 +213,8 @@ namespace PrintEngine.LabelEditor
             var barcodeEntity = entity as BarcodeEntity;
             var oldSize = new Size(entity.Width, entity.Height);
             var pos = entity.Position;
-            var lep1 = lineEntity?.Point1 ?? new Point();
-            var lep2 = lineEntity?.Point2 ?? new Point();
+            var oldPoint1 = lineEntity?.Point1 ?? new Point();
+            var oldPoint2 = lineEntity?.Point2 ?? new Point();
             var barDensity = barcodeEntity?.Density ?? 0;
 
             // These are the unrotated bounds. Rotation is applied through rotationMatrix, about
@@ -316,8 +316,8 @@ namespace PrintEngine.LabelEditor
             // in any of them counts as a resize.
             var resizedEntity = new ResizedEntity(entity, oldSize, new Size(entity.Width, entity.Height),
                         pos, entity.Position,
-                        lep1, lineEntity?.Point1 ?? new Point(),
-                        lep2, lineEntity?.Point2 ?? new Point(),
+                        oldPoint1, lineEntity?.Point1 ?? new Point(),
+                        oldPoint2, lineEntity?.Point2 ?? new Point(),
                         barDensity, barcodeEntity?.Density ?? 0);
             if (resizedEntity.HasChanges())
             {
@@ -346,8 +346,8 @@ namespace PrintEngine.LabelEditor
             var barcodeEntity = entity as BarcodeEntity;
             var oldSize = new Size(entity.Width, entity.Height);
             var pos = entity.Position;
-            var lep1 = lineEntity?.Point1 ?? new Point();
-            var lep2 = lineEntity?.Point2 ?? new Point();
+            var oldPoint1 = lineEntity?.Point1 ?? new Point();
+            var oldPoint2 = lineEntity?.Point2 ?? new Point();
             var barDensity = barcodeEntity?.Density ?? 0;
 
             var entityBounds = new Rect(entity.Position, new Size(entity.Width, entity.Height));
@@ -436,8 +436,8 @@ namespace PrintEngine.LabelEditor
 
             var resizedEntity = new ResizedEntity(entity, oldSize, new Size(entity.Width, entity.Height),
                         pos, entity.Position,
-                        lep1, lineEntity?.Point1 ?? new Point(),
-                        lep2, lineEntity?.Point2 ?? new Point(),
+                        oldPoint1, lineEntity?.Point1 ?? new Point(),
+                        oldPoint2, lineEntity?.Point2 ?? new Point(),
                         barDensity, barcodeEntity?.Density ?? 0);
 
             if (resizedEntity.HasChanges())

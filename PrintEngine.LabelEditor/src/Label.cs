@@ -3637,37 +3637,37 @@ namespace PrintEngine.LabelEditor
                     if(shaper.LabelEntity != null)
                     {
                         cloner.LoadFrom(shaper.LabelEntity);
-                        var cloneProperties1 = new CompositeLabelEntityProperties();
+                        var clonedProperties = new CompositeLabelEntityProperties();
                         // State is cloned before the move so undo has the old position. The same
                         // cloner is reloaded for each entity.
                         foreach (var holder in cloner.PropertyHolders)
-                            cloneProperties1.Add(holder.CloneOriginalState());
-                        origPropertyDict.Add(shaper.LabelEntity, cloneProperties1);
+                            clonedProperties.Add(holder.CloneOriginalState());
+                        origPropertyDict.Add(shaper.LabelEntity, clonedProperties);
                     }
                 }
             }
             else if(shape.LabelEntity != null)
             {
                 cloner.LoadFrom(shape.LabelEntity);
-                var cloneProperties1 = new CompositeLabelEntityProperties();
+                var clonedProperties = new CompositeLabelEntityProperties();
                 foreach (var holder in cloner.PropertyHolders)
-                    cloneProperties1.Add(holder.CloneOriginalState());           
-                origPropertyDict.Add(shape.LabelEntity, cloneProperties1);
+                    clonedProperties.Add(holder.CloneOriginalState());           
+                origPropertyDict.Add(shape.LabelEntity, clonedProperties);
             }
 
             // now actually move the shape and save the state
             shape.MoveShape(offsetPoint, false);
-            if (shape is SelectionShape shape1)
+            if (shape is SelectionShape selectionShape)
             {
-                foreach (ShapeBase shaper in shape1.Shapes)
+                foreach (ShapeBase shaper in selectionShape.Shapes)
                 {
                     if (shaper.LabelEntity != null)
                     {
                         cloner.LoadFrom(shaper.LabelEntity);
-                        var cloneProperties1 = new CompositeLabelEntityProperties();
+                        var clonedProperties = new CompositeLabelEntityProperties();
                         foreach (var holder in cloner.PropertyHolders)
-                            cloneProperties1.Add(holder.CloneOriginalState());
-                        newPropertyDict.Add(shaper.LabelEntity, cloneProperties1);
+                            clonedProperties.Add(holder.CloneOriginalState());
+                        newPropertyDict.Add(shaper.LabelEntity, clonedProperties);
                         affectedEntities.Add(shaper.LabelEntity);
                     }
                 }
@@ -3675,10 +3675,10 @@ namespace PrintEngine.LabelEditor
             else if (shape.LabelEntity != null)
             {
                 cloner.LoadFrom(shape.LabelEntity);
-                var cloneProperties1 = new CompositeLabelEntityProperties();
+                var clonedProperties = new CompositeLabelEntityProperties();
                 foreach (var holder in cloner.PropertyHolders)
-                    cloneProperties1.Add(holder.CloneOriginalState());
-                newPropertyDict.Add(shape.LabelEntity, cloneProperties1);
+                    clonedProperties.Add(holder.CloneOriginalState());
+                newPropertyDict.Add(shape.LabelEntity, clonedProperties);
                 affectedEntities.Add(shape.LabelEntity);
             }
             PropertiesChangedHistoryItem historyItem = new PropertiesChangedHistoryItem(

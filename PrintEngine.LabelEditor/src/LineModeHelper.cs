@@ -233,13 +233,13 @@ namespace PrintEngine.LabelEditor
 
             var clone = (ZoneContainerEntity)zoneContainerEntity.Clone();
             clone.LabelEntities.Clear();
-            foreach (var t in zoneContainerEntity.LabelEntities.OfType<RichTextEntity>())
+            foreach (var line in zoneContainerEntity.LabelEntities.OfType<RichTextEntity>())
             {
                 // Lines are cloned through the source container and then renumbered, so the copy's
                 // line numbers are contiguous from its own order.
-                var t2 = zoneContainerEntity.CloneTextLine(t);
-                t2.Parent = clone;
-                clone.AddLabelEntity(t2);
+                var lineClone = zoneContainerEntity.CloneTextLine(line);
+                lineClone.Parent = clone;
+                clone.AddLabelEntity(lineClone);
             }
             clone.RenumberLines();
 

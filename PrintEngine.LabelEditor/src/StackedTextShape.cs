@@ -1146,16 +1146,16 @@ namespace PrintEngine.LabelEditor
                         if (zoneContainerEntity.IsTemplate && zoneContainerEntity.IsFixedSize)
                         {
                             // Fixed-size template zones force every line to the zone width.
-                            foreach (var e1 in zoneContainerEntity.LabelEntities)
+                            foreach (var lineEntity in zoneContainerEntity.LabelEntities)
                             {
-                                e1.Width = zoneContainerEntity.RotatedBoundsInInches().Width;
+                                lineEntity.Width = zoneContainerEntity.RotatedBoundsInInches().Width;
                                 // If zone container is placed in another container then we need to adjust width of the entity
                                 // so the text will fit correctly
-                                if (e1.Parent != null)
+                                if (lineEntity.Parent != null)
                                 {
                                     // The width of the nested container follows the visual width.
                                     // At 90 or 270 degrees that is the rotated height.
-                                    e1.As<RichTextEntity>().ParentZoneContainer.Width = (zoneContainerEntity.Rotation == 0 || zoneContainerEntity.Rotation == 180) ? zoneContainerEntity.RotatedBoundsInInches().Width : zoneContainerEntity.RotatedBoundsInInches().Height;
+                                    lineEntity.As<RichTextEntity>().ParentZoneContainer.Width = (zoneContainerEntity.Rotation == 0 || zoneContainerEntity.Rotation == 180) ? zoneContainerEntity.RotatedBoundsInInches().Width : zoneContainerEntity.RotatedBoundsInInches().Height;
                                 }
                             }
                         }
