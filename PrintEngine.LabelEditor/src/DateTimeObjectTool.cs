@@ -102,13 +102,13 @@ namespace PrintEngine.LabelEditor
                         {
                             // The first stacked text shape with any selected line wins; later
                             // shapes are not checked.
-                            if (((object)shape) is StackedTextShape)
+                            if (shape is StackedTextShape)
                             {
-                                foreach (var textShape in ((StackedTextShape)((object)shape)).Shapes)
+                                foreach (var textShape in ((StackedTextShape)shape).Shapes)
                                 {
                                     if (textShape.IsSelected)
                                     {
-                                        stackedTextShape = (StackedTextShape)((object)shape);
+                                        stackedTextShape = (StackedTextShape)shape;
                                         break;
                                     }
                                 }

@@ -288,7 +288,7 @@ namespace PrintEngine.LabelEditor
 
 						// Force redraw if selection adorner is active to reset the rotation and transform
 						if (shape.IsSelected)
-							((EditorSurface)(object)CurrentLabel.EditorSurfaceProperties).OnSelectionChanged();
+							((EditorSurface)CurrentLabel.EditorSurfaceProperties).OnSelectionChanged();
 					}
 				}
 			}
