@@ -443,8 +443,7 @@ namespace PrintEngine.LabelEditor
             // The returned size is the liner spacing in dots, measured from the surface origin to
             // the printable corner of the first label.
             var offset = View.CalcLabelOffset(0, GetChildSize);
-            var templateSize = new Size(unprintableLeftInThousandthInch + offset.X, unprintableTopInThousandthInch + offset.Y);
-            return templateSize;
+            return new Size(unprintableLeftInThousandthInch + offset.X, unprintableTopInThousandthInch + offset.Y);
         }
 
         #endregion

@@ -178,9 +178,7 @@ namespace PrintEngine.LabelEditor
         /// </returns>
         internal LabelSurface GetLabelSurfaceAtPoint(MouseButtonEventArgs e)
         {
-            var labelSurface = EditorSurfaceView.HitTestLabelSurface(ToolBase.CurrentEditorSurfaceView, e.GetPosition(ToolBase.CurrentEditorSurfaceView));
-
-            return labelSurface;
+            return EditorSurfaceView.HitTestLabelSurface(ToolBase.CurrentEditorSurfaceView, e.GetPosition(ToolBase.CurrentEditorSurfaceView));
         }
 
         /// <summary>
@@ -190,8 +188,7 @@ namespace PrintEngine.LabelEditor
         /// <returns>The <see cref="Label"/> at the specified point.</returns>
         public Label GetLabelAtPoint(MouseEventArgs e)
         {
-            var label = EditorSurfaceView.HitTestLabel(ToolBase.CurrentEditorSurfaceView, e.GetPosition(ToolBase.CurrentEditorSurfaceView));
-            return label;
+            return EditorSurfaceView.HitTestLabel(ToolBase.CurrentEditorSurfaceView, e.GetPosition(ToolBase.CurrentEditorSurfaceView));
         }
 
         /// <summary>

@@ -288,8 +288,7 @@ namespace PrintEngine.LabelEditor
         {
             // Puts a newline between every character, e.g. "AB" becomes "A" + newline + "B"; an
             // empty string stays empty.
-            string verticalValue = string.Join(Environment.NewLine, value.ToCharArray());
-            return verticalValue;
+            return string.Join(Environment.NewLine, value.ToCharArray());
         }
 
         /// <summary>
@@ -636,8 +635,7 @@ namespace PrintEngine.LabelEditor
                             if (stringToSearch != string.Empty && copy.IndexOf(stringToSearch, position.StartIndex) >= 0)
                             {
                                 int startIndex = copy.IndexOf(stringToSearch, position.StartIndex);
-                                SearchPosition foundrichText = new SearchPosition(editorSurface, currentLabel, currentEntity, startIndex);
-                                return foundrichText;
+                                return new SearchPosition(editorSurface, currentLabel, currentEntity, startIndex);
                             }
                         }
                     }
@@ -659,8 +657,7 @@ namespace PrintEngine.LabelEditor
                         {
                             // For an empty find string on an empty field, IndexOf returns 0.
                             int startIndex = copy.IndexOf(stringToSearch);
-                            SearchPosition foundrichText = new SearchPosition(editorSurface, currentLabel, currentEntity, startIndex);
-                            return foundrichText;
+                            return new SearchPosition(editorSurface, currentLabel, currentEntity, startIndex);
                         }
                     }
                 }

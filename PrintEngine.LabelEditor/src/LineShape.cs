@@ -27,8 +27,7 @@ namespace PrintEngine.LabelEditor
             {
                 Point p1 = UdfLine.Point1;
                 Point p2 = UdfLine.Point2;
-                Rect rect = new Rect(p1, p2);
-                return rect;
+                return new Rect(p1, p2);
             }
         }
 
@@ -45,8 +44,7 @@ namespace PrintEngine.LabelEditor
 
                 Point p1 = rotation.Transform(UdfLine.Point1);
                 Point p2 = rotation.Transform(UdfLine.Point2);
-                Rect rect = new Rect(p1, p2);
-                return rect;
+                return new Rect(p1, p2);
             }
         }
 

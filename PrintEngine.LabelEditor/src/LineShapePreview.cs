@@ -26,8 +26,7 @@ namespace PrintEngine.LabelEditor
             {
                 Point p1 = GetPoint1();
                 Point p2 = GetPoint2();
-                Rect rect = new Rect(p1, p2);
-                return rect;
+                return new Rect(p1, p2);
             }
         }
 
@@ -40,8 +39,7 @@ namespace PrintEngine.LabelEditor
 
                 Point p1 = rotation.Transform(GetPoint1());
                 Point p2 = rotation.Transform(GetPoint2());
-                Rect rect = new Rect(p1, p2);
-                return rect;
+                return new Rect(p1, p2);
             }
         }
         #endregion

@@ -233,8 +233,7 @@ namespace PrintEngine.LabelEditor
         {
             get
             {
-                double offsetTop = this.BorderThickness.Top + this.Padding.Top;
-                return offsetTop;
+                return this.BorderThickness.Top + this.Padding.Top;
             }
         }
         private TranslateTransform shiftTransform = new TranslateTransform();
@@ -270,8 +269,7 @@ namespace PrintEngine.LabelEditor
                     offsetTop -= whiteSpace.Top;
                 }
 
-                var offsetBounds = new Rect(offsetLeft, offsetTop, width, height);
-                return offsetBounds;
+                return new Rect(offsetLeft, offsetTop, width, height);
             }
         }
         public RichTextEditBox(IEditorSurface editor)
@@ -366,8 +364,7 @@ namespace PrintEngine.LabelEditor
                 }
             }
 
-            var actualHeight = Height;
-            return actualHeight;
+            return Height;
         }
 
         public void EnumerateParagraphsOfText()
@@ -1090,8 +1087,7 @@ namespace PrintEngine.LabelEditor
             // Text counts as off the label only when it lies outside the container and has also
             // grown in width or height since LastValidText. A shrinking edit is never undone, even
             // while it is still outside.
-            bool result = (considerAutoFit ? !textWithinBounds && !RichTextShape.AutoFit : !textWithinBounds) && (after.Width > before.Width || after.Height > before.Height);
-            return result;
+            return (considerAutoFit ? !textWithinBounds && !RichTextShape.AutoFit : !textWithinBounds) && (after.Width > before.Width || after.Height > before.Height);
         }
         private bool IsNextCharOffTheLabel(RichTextDocument document, out Rect textBounds)
         {

@@ -1548,8 +1548,7 @@ namespace PrintEngine.LabelEditor
             // The measured size is the unrotated bounds in dots; rotation is not counted in
             // layout.
             Rect bounds = BoundsInDots;
-            Size size = new Size(bounds.Width, bounds.Height);
-            return size;
+            return new Size(bounds.Width, bounds.Height);
         }      
 
         public virtual void Draw(SyranexDrawingContext drawingContext)

@@ -95,8 +95,7 @@ namespace PrintEngine.LabelEditor
         {
             ITool tool = ToolFactory.GetTool(toolId);
 
-            IShape newShape = tool.CreateShapeFromPoints(label, points);
-            return newShape;
+            return tool.CreateShapeFromPoints(label, points);
         }
 
         public static IShape CreateShape(Label label, Guid toolId, IList<Point> points, Guid uniqueId)
