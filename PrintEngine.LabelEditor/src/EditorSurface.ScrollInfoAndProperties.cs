@@ -716,16 +716,16 @@ namespace PrintEngine.LabelEditor
         public double PreviousSetLength { get; set; }
 
 
-        private RulerUnit _untiOfMeasure;
+        private RulerUnit _unitOfMeasure;
 
         public RulerUnit UnitOfMeasure
         {
-            get { return _untiOfMeasure; }
+            get { return _unitOfMeasure; }
             set
             {
                 // Setting this always rebuilds the drawing parts of every label on realized
                 // surfaces, even if the unit is unchanged.
-                _untiOfMeasure = value;
+                _unitOfMeasure = value;
 
                 // regenerate drawing parts to account for changes from rounding measurements in new units vs. prior units
                 foreach (var labelSurface in Children.OfType<LabelSurface>())
