@@ -123,12 +123,12 @@ namespace PrintEngine.LabelEditor
             MinimumZoomFactorProperty = DependencyProperty.Register("MinimumZoomFactor",
                                         typeof(int),
                                         typeof(EditorSurface),
-                                        new PropertyMetadata(10, MinimumZoomFactorChanged));
+                                        new PropertyMetadata(Constants.MinimumZoomFactor, MinimumZoomFactorChanged));
 
             MaximumZoomFactorProperty = DependencyProperty.Register("MaximumZoomFactor",
                                         typeof(int),
                                         typeof(EditorSurface),
-                                        new PropertyMetadata(800, MaximumZoomFactorChanged));
+                                        new PropertyMetadata(Constants.MaximumZoomFactor, MaximumZoomFactorChanged));
 
             LastUsedDateTimeExpressionProperty = DependencyProperty.Register("LastUsedDateTimeExpression",
                                                      typeof(DateTimeExpression), typeof(EditorSurface),
@@ -230,9 +230,9 @@ namespace PrintEngine.LabelEditor
         /// <summary>
         /// The maximum supported labels for the current part.
         /// </summary>
-        private int _maximumSupportedLabels = 10000;
+        private int _maximumSupportedLabels = Constants.MaxNumberOfLabels;
 
-        private int _maximumUndoCapacity = 10000;
+        private int _maximumUndoCapacity = Constants.MaxUndoCapacity;
         public int MaximumUndoCapacity
         {
             get { return _maximumUndoCapacity; }
