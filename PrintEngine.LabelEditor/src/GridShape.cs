@@ -502,7 +502,7 @@ namespace PrintEngine.LabelEditor
                         AnchorPoint = columnLeftPointInDots,
                         Cursor = System.Windows.Input.Cursors.SizeWE,
                         HandleColor = secondaryHandleColor,
-                        Radius = 4,
+                        Radius = Constants.HandleRadius,
                         IsLocked = IsLocked,
                         ColumnIndex = i,
                         OppositeX = nextColumnRightPointInDots.X

@@ -878,7 +878,7 @@ namespace PrintEngine.LabelEditor
             handle.HandleType = handleTypeEnum;
             handle.Cursor = cursor;
             handle.HandleColor = handleColor;
-            handle.Radius = 4;
+            handle.Radius = Constants.HandleRadius;
             handle.IsLocked = IsLocked;
 
             if(LabelEntity != null && !LabelEntity.CanResize)
