@@ -636,8 +636,8 @@ namespace PrintEngine.LabelEditor
             }
             else
             {
-                var size1 = m_renderer.CalculateBounds(LabelEntity).Size;
-                size = new Size(size1.Width, size1.Height);
+                var boundsSize = m_renderer.CalculateBounds(LabelEntity).Size;
+                size = new Size(boundsSize.Width, boundsSize.Height);
             }
 
             if (!IsBarcodeDataValidWithDensity())

@@ -116,9 +116,9 @@ namespace PrintEngine.LabelEditor
       {
         return null;
       }
-      var shape1 = label.GetShapes().First(s => object.ReferenceEquals(s.LabelEntity, newEntity));
+      var newShape = label.GetShapes().First(s => object.ReferenceEquals(s.LabelEntity, newEntity));
       var templateEntity = shape.LabelEntity.GetTemplateEntity<RichTextEntity>();
-      if (templateEntity != null && shape1.LabelEntity is RichTextEntity labelEntity)
+      if (templateEntity != null && newShape.LabelEntity is RichTextEntity labelEntity)
       {
         // Paragraphs are padded up to the template's count before its formatting is restored, so
         // every template paragraph has a matching one on the new entity.
@@ -130,7 +130,7 @@ namespace PrintEngine.LabelEditor
         }
         templateEntity.Value.RestoreFormatingTo(labelEntity.Value);
       }
-      return shape1;
+      return newShape;
     }
 
     private void AddEntityToZoneContainer(EntityBase entity, IList<int> labelNumbers)

@@ -4112,14 +4112,14 @@ namespace PrintEngine.LabelEditor
                             // save the original location and properties
                             var cloner = new PropertiesStorage();
                             cloner.LoadFrom(js.LabelEntity);
-                            var cloneProperties1 = new CompositeLabelEntityProperties();
+                            var clonedProperties = new CompositeLabelEntityProperties();
                             foreach (var holder in cloner.PropertyHolders)
-                                cloneProperties1.Add(holder.CloneOriginalState());
+                                clonedProperties.Add(holder.CloneOriginalState());
 
                             // The first captured "before" state is kept. An entity met again on
                             // another label keeps its state from before any move in this pass.
                             if (!srcPropertyDict.ContainsKey(js.LabelEntity))
-                                srcPropertyDict.Add(js.LabelEntity, cloneProperties1);
+                                srcPropertyDict.Add(js.LabelEntity, clonedProperties);
                             
                             js.MoveShape(moveShape, false);
                             js.Draw();
@@ -4127,14 +4127,14 @@ namespace PrintEngine.LabelEditor
 
                             // save the new location and properties
                             cloner.LoadFrom(js.LabelEntity);
-                            cloneProperties1 = new CompositeLabelEntityProperties();
+                            clonedProperties = new CompositeLabelEntityProperties();
                             foreach (var holder in cloner.PropertyHolders)
-                                cloneProperties1.Add(holder.CloneOriginalState());
+                                clonedProperties.Add(holder.CloneOriginalState());
                             // The "after" state is replaced each time, so redo restores the last
                             // position reached.
                             if (newPropertyDict.ContainsKey(js.LabelEntity))
                                 newPropertyDict.Remove(js.LabelEntity);
-                            newPropertyDict.Add(js.LabelEntity, cloneProperties1);
+                            newPropertyDict.Add(js.LabelEntity, clonedProperties);
 
                             affectedEntities.Add(js.LabelEntity);
                         }

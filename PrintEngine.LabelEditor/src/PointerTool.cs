@@ -701,21 +701,21 @@ namespace PrintEngine.LabelEditor
 				return;
 
             // First throws if no shape on the label contains the new entity.
-            StackedTextShape shape2 = CurrentLabel.GetShapes().First(s => s.ContainsLabelEntity(newEntity)) as StackedTextShape;
+            StackedTextShape newStackedTextShape = CurrentLabel.GetShapes().First(s => s.ContainsLabelEntity(newEntity)) as StackedTextShape;
 
-			if (shape2 != null)
+			if (newStackedTextShape != null)
 			{
-	            ZoneContainerEntity zeEntity = shape2.GetZoneContainer();
+	            ZoneContainerEntity zeEntity = newStackedTextShape.GetZoneContainer();
 
 				if (zeEntity.IsWiremarked)
 		            zeEntity.StartWireMark();
 			}
 
-            RichTextShape tS = shape2.GetTextShape(newEntity.LineNumber);
-            if (!tS.IsSelected)
-                CurrentLabel.SelectTheShape(tS);
-            tS.OpenForEditing(linkedPosition);
-            tS.Draw();
+            RichTextShape textShape = newStackedTextShape.GetTextShape(newEntity.LineNumber);
+            if (!textShape.IsSelected)
+                CurrentLabel.SelectTheShape(textShape);
+            textShape.OpenForEditing(linkedPosition);
+            textShape.Draw();
         }
 
         private void OpenShapeForEditing(ShapeBase shape)
