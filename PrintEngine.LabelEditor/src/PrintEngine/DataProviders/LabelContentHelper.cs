@@ -131,12 +131,12 @@ namespace PrintEngine.DataProviders
 
                         if (cmprZoneId == zoneId)
                         {
-                            RichTextEntity c1 = compareEntity as RichTextEntity;
-                            RichTextEntity c2 = entity as RichTextEntity;
+                            RichTextEntity compareText = compareEntity as RichTextEntity;
+                            RichTextEntity entityText = entity as RichTextEntity;
 
-                            if (c1 != null && c2 != null && c1.LineNumber == c2.LineNumber)
+                            if (compareText != null && entityText != null && compareText.LineNumber == entityText.LineNumber)
                             {
-                                sameEntity = c2;
+                                sameEntity = entityText;
                                 break;
                             }
                         }
