@@ -195,8 +195,8 @@ namespace PrintEngine.LabelEditor
                 var size = renderer.Measure(entity);
                 // Measure returns WPF units of 1/96 inch, so dividing by 96 gives inches. For
                 // example, 192 units becomes 2.
-                entity.Width = (double)size.Width / 96d;
-                entity.Height = (double)size.Height / 96d;
+                entity.Width = size.Width / 96d;
+                entity.Height = size.Height / 96d;
             }
         }
 
