@@ -640,21 +640,21 @@ namespace PrintEngine.LabelEditor
                 Tuple<double, double> resize = ResizeForRotation();
                 if (null != resize)
                 {
-                    Rect new2BoundsInDots = this.BoundsInInches;
-                    Point newCenter2 = new2BoundsInDots.GetCenter();
+                    Rect resizedBoundsInInches = this.BoundsInInches;
+                    Point resizedCenter = resizedBoundsInInches.GetCenter();
                     if (null != this.LabelEntity && this.LabelEntity.RotationAnchor == PositionPoint.TopLeft)
                     {
-                        newCenter2 = new2BoundsInDots.TopLeft;
+                        resizedCenter = resizedBoundsInInches.TopLeft;
                     }
-                    RotateTransform currentTransform2 = new RotateTransform(Rotation, newCenter2.X, newCenter2.Y);
+                    RotateTransform resizedTransform = new RotateTransform(Rotation, resizedCenter.X, resizedCenter.Y);
                     // Inflate adds the amount on each side, so the difference is halved to reach
                     // the rotated size exactly.
-                    new2BoundsInDots.Inflate((resize.Item1 - new2BoundsInDots.Width)
-                                             / 2, (resize.Item2 - new2BoundsInDots.Height) / 2);
-                    return new2BoundsInDots;
+                    resizedBoundsInInches.Inflate((resize.Item1 - resizedBoundsInInches.Width)
+                                             / 2, (resize.Item2 - resizedBoundsInInches.Height) / 2);
+                    return resizedBoundsInInches;
                 }
 
-                Rect newBoundsInDots = this.BoundsInInches;
+                Rect newBoundsInInches = this.BoundsInInches;
                 //take into account the rotated label bounds, if the element is inside a rotated zone
                 //  zone rotation is applied to all inner entites
                 if (ParentGroup != null)
@@ -663,16 +663,16 @@ namespace PrintEngine.LabelEditor
                     var labelEntityRotation = zone.Rotation;
                     var rotationCenter = zone.ZoneBounds.GetCenter();
                     var transform = new RotateTransform(labelEntityRotation, rotationCenter.X, rotationCenter.Y);
-                    newBoundsInDots = transform.TransformBounds(newBoundsInDots);
+                    newBoundsInInches = transform.TransformBounds(newBoundsInInches);
                 }
-                Point newCenter = newBoundsInDots.GetCenter();
+                Point newCenter = newBoundsInInches.GetCenter();
                 if (null != this.LabelEntity && this.LabelEntity.RotationAnchor == PositionPoint.TopLeft)
                 {
-                    newCenter = newBoundsInDots.TopLeft;
+                    newCenter = newBoundsInInches.TopLeft;
                 }
                 RotateTransform currentTransform = new RotateTransform(Rotation, newCenter.X, newCenter.Y);
-                newBoundsInDots = currentTransform.TransformBounds(newBoundsInDots);
-                return newBoundsInDots;
+                newBoundsInInches = currentTransform.TransformBounds(newBoundsInInches);
+                return newBoundsInInches;
             }
         }
 
