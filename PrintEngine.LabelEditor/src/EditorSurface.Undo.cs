@@ -533,10 +533,10 @@ namespace PrintEngine.LabelEditor
                                         }
 
                                         ApplyFilteredTextPropertiesToEmptyLineModeEntity(fontProps, rtProps, rtEntity);
-                                        var shapesForEntity3 = GetShapesForEntity(rtEntity);
-                                        foreach (ShapeBase shape2 in shapesForEntity3)
+                                        var rtEntityShapes = GetShapesForEntity(rtEntity);
+                                        foreach (ShapeBase rtEntityShape in rtEntityShapes)
                                         {
-                                            shape2.OnLabelEntityPropertyChanged();
+                                            rtEntityShape.OnLabelEntityPropertyChanged();
                                         }
                                         if (rtEntity.GetMirrorLinkedEntityIds() != null)
                                         {
@@ -555,10 +555,10 @@ namespace PrintEngine.LabelEditor
                                                 if (currentRtEntity != null)
                                                 {
                                                     ApplyFilteredTextPropertiesToEmptyLineModeEntity(fontProps, rtProps, currentRtEntity);
-                                                    var shapes3 = GetShapesForEntity(currentRtEntity);
-                                                    foreach (ShapeBase shape3 in shapes3)
+                                                    var linkedEntityShapes = GetShapesForEntity(currentRtEntity);
+                                                    foreach (ShapeBase linkedEntityShape in linkedEntityShapes)
                                                     {
-                                                        shape3.OnLabelEntityPropertyChanged();
+                                                        linkedEntityShape.OnLabelEntityPropertyChanged();
                                                     }
                                                 }
 

@@ -104,8 +104,8 @@ namespace PrintEngine.LabelEditor
                             baseEntity.BackColor = color;
                             baseEntity.ForeColor = color;
 
-                            if ( baseEntity is EntityWithDynamicProperties withDynamicProperties2 )
-                                withDynamicProperties2.RemoveStringProperty( "ColorPickerSourceList" );
+                            if ( baseEntity is EntityWithDynamicProperties baseEntityWithProperties )
+                                baseEntityWithProperties.RemoveStringProperty( "ColorPickerSourceList" );
                         }
 
                         // Pushes the edited entities back into the design before the UI is told of
