@@ -1528,8 +1528,8 @@ namespace PrintEngine.LabelEditor
             // A point is treated as a 1×1 rect so it uses the same margin rule. With a non-zero
             // percentage the margin is tiny, and a point is effectively checked against the plain
             // label.
-            Rect r1 = new Rect(point.X, point.Y, 1, 1);
-            return Contains(r1);
+            Rect pointRect = new Rect(point.X, point.Y, 1, 1);
+            return Contains(pointRect);
         }
 
         /// <summary>

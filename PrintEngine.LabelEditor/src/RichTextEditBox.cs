@@ -1196,14 +1196,14 @@ namespace PrintEngine.LabelEditor
                 TextPointer textPointer = this.Selection.End.GetNextInsertionPosition(LogicalDirection.Forward);
                 if (textPointer is not null)
                 {
-                    Run run0 = textPointer.Parent as Run;
-                    if (run0 is not null)
+                    Run nextRun = textPointer.Parent as Run;
+                    if (nextRun is not null)
                     {
                         // A caret just before a sub/superscript placeholder run is moved inside
                         // it, so typed text takes its formatting.
-                        if (FontProperties.GetDummyRunForSupcriptSuperscript(run0) && run0 != Selection.Start.Parent)
+                        if (FontProperties.GetDummyRunForSupcriptSuperscript(nextRun) && nextRun != Selection.Start.Parent)
                         {
-                            var newCaretPosition = run0.ElementStart.GetInsertionPosition(LogicalDirection.Forward);
+                            var newCaretPosition = nextRun.ElementStart.GetInsertionPosition(LogicalDirection.Forward);
                             this.CaretPosition = newCaretPosition;
                             return;
                         }

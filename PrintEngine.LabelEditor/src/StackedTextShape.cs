@@ -1310,31 +1310,31 @@ namespace PrintEngine.LabelEditor
             }
 
             // With no lines, the whole zone height counts as empty space above and is hatched.
-            double height1 = zoneContainerEntity.LabelEntities.Any() ? zoneContainerEntity.LabelEntities.First().GetBoundsInDots().Top - lineRect.Top : lineRect.Height;
-            if (height1 > 0)
+            double gapAbove = zoneContainerEntity.LabelEntities.Any() ? zoneContainerEntity.LabelEntities.First().GetBoundsInDots().Top - lineRect.Top : lineRect.Height;
+            if (gapAbove > 0)
             {
                 start = new Point(lineRect.X, lineRect.Y);
                 Point end = new Point(start.X + lineRect.Width, start.Y);
-                var size = new Size(lineRect.Width, height1);
+                var size = new Size(lineRect.Width, gapAbove);
                 var region = new Rect(start, size);
 
                 // A solid separator is drawn at the boundary between the hatched gap and the first
                 // line.
-                start.Offset(0, height1);
-                end.Offset(0, height1);
+                start.Offset(0, gapAbove);
+                end.Offset(0, gapAbove);
                 drawingContext.DrawLine(SolidPen, start, end);
                 drawingContext.DrawRectangle(ForwardHatchVisualBrush, null, region);
             }
 
-            // With no lines, height2 is 0, so nothing is drawn below.
-            double height2 = zoneContainerEntity.LabelEntities.Any() ? lineRect.Bottom - zoneContainerEntity.LabelEntities.Last().GetBoundsInDots().Bottom : 0;
-            if (height2 > 0)
+            // With no lines, gapBelow is 0, so nothing is drawn below.
+            double gapBelow = zoneContainerEntity.LabelEntities.Any() ? lineRect.Bottom - zoneContainerEntity.LabelEntities.Last().GetBoundsInDots().Bottom : 0;
+            if (gapBelow > 0)
             {
                 if (zoneContainerEntity.VerticalAlignment == VerticalAlignment.Top || zoneContainerEntity.VerticalAlignment == VerticalAlignment.Center)
                 {
                     start = new Point(lineRect.Left, zoneContainerEntity.LabelEntities.Last().GetBounds().Bottom.InchesToDots());
                     Point end = new Point(start.X + lineRect.Width, start.Y);
-                    var size = new Size(lineRect.Width, height2);
+                    var size = new Size(lineRect.Width, gapBelow);
                     var region = new Rect(start, size);
                     drawingContext.DrawLine(SolidPen, start, end);
                     if (size.Height > 0)
