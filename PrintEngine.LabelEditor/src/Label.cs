@@ -1174,14 +1174,14 @@ namespace PrintEngine.LabelEditor
                 // find a different element to set the focus
                 bool settingFocus = false;
                 var scope = FocusManager.GetFocusScope(focusedElement);
-                for (DependencyObject obj = VisualTreeHelper.GetParent(focusedElement);
-                        obj != null && !settingFocus;
-                        obj = VisualTreeHelper.GetParent(obj))
+                for (DependencyObject ancestor = VisualTreeHelper.GetParent(focusedElement);
+                        ancestor != null && !settingFocus;
+                        ancestor = VisualTreeHelper.GetParent(ancestor))
                 {
-                    IInputElement FE = obj as IInputElement;
-                    if (FE.Focusable)
+                    IInputElement ancestorElement = ancestor as IInputElement;
+                    if (ancestorElement.Focusable)
                     {
-                        FocusManager.SetFocusedElement(scope, FE);
+                        FocusManager.SetFocusedElement(scope, ancestorElement);
                         settingFocus = true;
                     }
                 }

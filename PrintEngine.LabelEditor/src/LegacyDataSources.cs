@@ -403,7 +403,7 @@ namespace PrintEngine.LabelEditor
             // non-empty, or Substring throws ArgumentOutOfRangeException.
             connectionString = connectionString.Substring(0, connectionString.Length - 1);
             OdbcConnectionStringBuilder connectionStringBuilder = new OdbcConnectionStringBuilder(connectionString);
-            StringBuilder str = new StringBuilder();
+            StringBuilder odbcConnectionString = new StringBuilder();
             OleDbConnectionStringBuilder microsoftConnStr = new OleDbConnectionStringBuilder();
 
             String fil = GetValueByKey(connectionStringBuilder, "fil");
@@ -440,19 +440,19 @@ namespace PrintEngine.LabelEditor
                     {
                         extendedProperties = extendedProperties.Substring(1, extendedProperties.Length - 1);
                     }
-                    str.AppendFormat("{0};", extendedProperties);
+                    odbcConnectionString.AppendFormat("{0};", extendedProperties);
                 }
 
                 String uid = GetValueByKey(connectionStringBuilder, "uid");
                 if (!String.IsNullOrEmpty(uid))
                 {
-                    str.AppendFormat("UID={0};", uid);
+                    odbcConnectionString.AppendFormat("UID={0};", uid);
                     microsoftConnStr.Add("User ID", uid);
                 }
                 String pwd = GetValueByKey(connectionStringBuilder, "pwd");
                 if (!String.IsNullOrEmpty(pwd))
                 {
-                    str.AppendFormat("PWD={0};", pwd);
+                    odbcConnectionString.AppendFormat("PWD={0};", pwd);
                     microsoftConnStr.Add("Password", pwd);
                 }
                 String persistent = GetValueByKey(connectionStringBuilder, "persist security info");
@@ -471,7 +471,7 @@ namespace PrintEngine.LabelEditor
                 microsoftConnStr.Provider = "SQLOLEDB.1";
                 // The ODBC connection is opened only to learn the server name. The OLE DB string
                 // then points SQLOLEDB at that server.
-                using (OdbcConnection connection = new OdbcConnection(str.ToString()))
+                using (OdbcConnection connection = new OdbcConnection(odbcConnectionString.ToString()))
                 {
                     connection.Open();
 

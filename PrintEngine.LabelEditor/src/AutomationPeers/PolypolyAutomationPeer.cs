@@ -29,7 +29,7 @@ namespace PrintEngine.LabelEditor.AutomationPeers
             double totalXPoints = 0;
             double totalYPoints = 0;
 
-            string str = base.GetItemStatusCore();
+            string itemStatus = base.GetItemStatusCore();
             var owner = Owner as ShapeBase;
 
             if (owner != null)
@@ -54,15 +54,15 @@ namespace PrintEngine.LabelEditor.AutomationPeers
                                     totalYPoints += point.Y;
                                 }
 
-                                str += ",<Polyline>";
-                                str += this.CreatePolylineString(totalXPoints, totalYPoints, line.FillColor, line.StrokeColor);
+                                itemStatus += ",<Polyline>";
+                                itemStatus += this.CreatePolylineString(totalXPoints, totalYPoints, line.FillColor, line.StrokeColor);
                             }
                         }
                     }
                 }
             }
 
-            return str.ToString();
+            return itemStatus.ToString();
         }
 
         /// <summary>
