@@ -635,13 +635,13 @@ namespace PrintEngine.LabelEditor
                 barcodeObject.Template = BarcodeProperties.GetDefaultMask(barcodeType, humanReadableLocation, data);
             }
 
-            string retVal = GetBarcodeVisibleTextHelper(barcodeObject);
+            string visibleText = GetBarcodeVisibleTextHelper(barcodeObject);
             if (removeTemplate)
             {
                 barcodeObject.Template = string.Empty;
             }
 
-            return retVal;
+            return visibleText;
         }
 
         private static string GetBarcodeVisibleTextHelper(BarcodeEntity barcodeObject)

@@ -100,13 +100,13 @@ namespace PrintEngine.LabelEditor.CommandHistory
             // leaves no history entry.
             if (IsTopOfNesting)
             {
-                var tmp = CurrentHistoryItem;
+                var closedBlock = CurrentHistoryItem;
                 CurrentHistoryItem = null;
-                if (tmp != null && tmp.Count > 0)
+                if (closedBlock != null && closedBlock.Count > 0)
                 {
                     // CurrentHistoryItem is already null here, so this Push goes to the base
                     // history rather than back into the block.
-                    Push(tmp);
+                    Push(closedBlock);
                 }
             }
         }
