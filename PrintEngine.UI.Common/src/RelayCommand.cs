@@ -1,5 +1,6 @@
 // Written for the build: the delegate command that callers importing PrintEngine.UI.Common build
-// (031 BubbleAdornerLayout, 016, 054 PaginationViewModels/WizardControl, 066).
+// (TORVOVO.Presentation's BubbleAdornerLayout, WeldaVik, TORVOVO.Common.Components' PaginationViewModels/WizardControl,
+// TORVOVO.ManageParts.App).
 using System;
 using System.Windows.Input;
 

@@ -1,8 +1,8 @@
 // Written for the build: the app's query of the App Store's printer upgrade list (firmware and label
-// libraries). The client these calls name, 029's TORVOVO.Licensing.Presentation.AppStoreManager, is out of
-// 029's build (its other methods take the shell's PackItem); this class holds only the member the app calls,
+// libraries). The client these calls name, TORVOVO.Licensing.Presentation.AppStoreManager, is out of
+// that assembly's build (its other methods take the shell's PackItem); this class holds only the member the app calls,
 // made the same way: GET <AppStoreServerUrl>printerinfo?useDev=true, read with DataContractSerializer.
-// Once 029's AppStoreManager builds, this file can go and the app uses that one.
+// Once TORVOVO.Licensing.Presentation's AppStoreManager builds, this file can go and the app uses that one.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;

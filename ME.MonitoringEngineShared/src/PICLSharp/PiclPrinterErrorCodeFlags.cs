@@ -18,7 +18,7 @@ namespace PICLSharp
     SubstateStallError = 32,
     SubstrateOutError = 64,
     HeadOpenError = 128,
-    // Names the print page (054) reads the same flags under.
+    // Names the print page (TORVOVO.Common.Components' PrintControl) reads the same flags under.
     CUTTER_JAM = CutError,
     SUBSTRATE_MISMATCH = MediaIsInvalid,
     SUBSTRATE_NOT_FOUND = SubstrateRemainingOut,

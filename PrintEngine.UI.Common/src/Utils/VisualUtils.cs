@@ -1,5 +1,5 @@
-// Written for the build: tree helpers that the validator callouts (063), the editor's automation
-// peers (030) and 054 call: ancestor and child searches over the WPF element tree.
+// Written for the build: tree helpers that the validator callouts, the editor's automation
+// peers (PrintEngine.LabelEditor) and TORVOVO.Common.Components call: ancestor and child searches over the WPF element tree.
 using System;
 using System.Windows;
 using System.Windows.Media;

@@ -123,7 +123,7 @@ namespace ME.MonitoringEngineShared
     PrintComplete = 2,
     PrintError = 3,
     Unknown = 4,
-    // The name the printer info dialog (054) reads a finished job under.
+    // The name the printer info dialog (TORVOVO.Common.Components' PrinterInfoViewModel) reads a finished job under.
     Completed = PrintComplete
   }
 
