@@ -271,11 +271,11 @@ namespace TORVOVO.ManageParts.App
 					{
 						// Portrait arranges the preview as Width by Height. Landscape, below,
 						// swaps the two.
-						previewControl.Arrange(new Rect(point, new Size(((int)this.LabelPart.Width).PartDimensionInInches().InchesToDots(), ((int)this.LabelPart.Height).PartDimensionInInches().InchesToDots())));
+						previewControl.Arrange(new Rect(point, new Size(this.LabelPart.Width.PartDimensionInInches().InchesToDots(), this.LabelPart.Height.PartDimensionInInches().InchesToDots())));
 					}
 					else
 					{
-						previewControl.Arrange(new Rect(point, new Size(((int)this.LabelPart.Height).PartDimensionInInches().InchesToDots(), ((int)this.LabelPart.Width).PartDimensionInInches().InchesToDots())));
+						previewControl.Arrange(new Rect(point, new Size(this.LabelPart.Height.PartDimensionInInches().InchesToDots(), this.LabelPart.Width.PartDimensionInInches().InchesToDots())));
 					}
 				}
 			}
@@ -354,17 +354,17 @@ namespace TORVOVO.ManageParts.App
 					// thickness, so the 4-unit stroke stays inside the margin area. A margin
 					// narrower than the pen gives a negative size, and CreateValidSize handles
 					// that case.
-					startOffset.X = startOffset.X - ((int)LabelPart.MarginLeft).PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
+					startOffset.X = startOffset.X - LabelPart.MarginLeft.PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
 					startOffset.Y = startOffset.Y + EditingOutlinePen.Thickness / 2;
-					width = ((int)LabelPart.MarginLeft).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
-					height = ((int)LabelPart.Height).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					width = LabelPart.MarginLeft.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					height = LabelPart.Height.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
 				}
 				else
 				{
 					startOffset.X = startOffset.X + EditingOutlinePen.Thickness / 2;
-					startOffset.Y = startOffset.Y - ((int)LabelPart.MarginLeft).PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
-					height = ((int)LabelPart.MarginLeft).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
-					width = ((int)LabelPart.Height).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					startOffset.Y = startOffset.Y - LabelPart.MarginLeft.PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
+					height = LabelPart.MarginLeft.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					width = LabelPart.Height.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
 				}
 				Size partSize = CreateValidSize(width, height);
 				Rect partRectangle = new Rect(startOffset, partSize);
@@ -385,16 +385,16 @@ namespace TORVOVO.ManageParts.App
 				if (LabelPart.OutputOrientation == LabelOutputOrientation.Portrait)
 				{
 					startOffset.X = startOffset.X + EditingOutlinePen.Thickness / 2;
-					startOffset.Y = startOffset.Y - ((int)LabelPart.MarginTop).PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
-					height = ((int)LabelPart.MarginTop).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
-					width = ((int)LabelPart.Width).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					startOffset.Y = startOffset.Y - LabelPart.MarginTop.PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
+					height = LabelPart.MarginTop.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					width = LabelPart.Width.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
 				}
 				else
 				{
-					startOffset.X = startOffset.X - ((int)LabelPart.MarginTop).PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
+					startOffset.X = startOffset.X - LabelPart.MarginTop.PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
 					startOffset.Y = startOffset.Y + EditingOutlinePen.Thickness / 2;
-					width = ((int)LabelPart.MarginTop).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
-					height = ((int)LabelPart.Width).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					width = LabelPart.MarginTop.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					height = LabelPart.Width.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
 				}
 				Size partSize = CreateValidSize(width, height);
 				Rect partRectangle = new Rect(startOffset, partSize);
@@ -415,16 +415,16 @@ namespace TORVOVO.ManageParts.App
 					Point startOffset = CalcLabelOffset(i);
 					if (LabelPart.OutputOrientation == LabelOutputOrientation.Portrait)
 					{
-						startOffset.X = startOffset.X + ((int)LabelPart.Width).PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
+						startOffset.X = startOffset.X + LabelPart.Width.PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
 						startOffset.Y = startOffset.Y + EditingOutlinePen.Thickness / 2;
 					}
 					else
 					{
 						startOffset.X = startOffset.X + EditingOutlinePen.Thickness / 2;
-						startOffset.Y = startOffset.Y + ((int)LabelPart.Width).PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
+						startOffset.Y = startOffset.Y + LabelPart.Width.PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
 					}
-					double width = ((int)LabelPart.GapHorizontal).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
-					double height = ((int)LabelPart.Height).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					double width = LabelPart.GapHorizontal.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+					double height = LabelPart.Height.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
 					Size partSize = CreateValidSize(width, height);
 					// In landscape the gap rectangle's sides are swapped, to follow the rotated
 					// sheet.
@@ -450,16 +450,16 @@ namespace TORVOVO.ManageParts.App
 				if (LabelPart.OutputOrientation == LabelOutputOrientation.Portrait)
 				{
 					startOffset.X = startOffset.X + EditingOutlinePen.Thickness / 2;
-					startOffset.Y = startOffset.Y + ((int)LabelPart.Height).PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
+					startOffset.Y = startOffset.Y + LabelPart.Height.PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
 				}
 				else
 				{
-					startOffset.X = startOffset.X + ((int)LabelPart.Height).PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
+					startOffset.X = startOffset.X + LabelPart.Height.PartDimensionInInches().InchesToDots() * scaleRatio + EditingOutlinePen.Thickness / 2;
 					startOffset.Y = startOffset.Y + EditingOutlinePen.Thickness / 2;
 					
 				}
-				double width = ((int)LabelPart.Width).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
-				double height = ((int)LabelPart.GapVertical).PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+				double width = LabelPart.Width.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
+				double height = LabelPart.GapVertical.PartDimensionInInches().InchesToDots() * scaleRatio - EditingOutlinePen.Thickness;
 				Size partSize = CreateValidSize(width, height);
 				if (LabelPart.OutputOrientation == LabelOutputOrientation.Landscape)
 				{
@@ -473,13 +473,13 @@ namespace TORVOVO.ManageParts.App
 		private void DrawLinerWidthOutline(DrawingContext drawingContext)
 		{
 			double scaleRatio = GetScaleRatio();
-			double width = ((int)LabelPart.WebWidth).PartDimensionInInches().InchesToDots() * scaleRatio;
+			double width = LabelPart.WebWidth.PartDimensionInInches().InchesToDots() * scaleRatio;
 			// The top margin is counted twice, once for the top and once for the bottom. There are
 			// RowsPerSheet - 1 gaps between rows. This sum is in unscaled dots and is only scaled
 			// on the next step, while width is already scaled.
-			double height = 2 * ((int)LabelPart.MarginTop).PartDimensionInInches().InchesToDots() +
-							((int)LabelPart.Height).PartDimensionInInches().InchesToDots() * this.LabelPart.RowsPerSheet +
-							((int)LabelPart.GapVertical).PartDimensionInInches().InchesToDots() * (this.LabelPart.RowsPerSheet - 1);
+			double height = 2 * LabelPart.MarginTop.PartDimensionInInches().InchesToDots() +
+							LabelPart.Height.PartDimensionInInches().InchesToDots() * this.LabelPart.RowsPerSheet +
+							LabelPart.GapVertical.PartDimensionInInches().InchesToDots() * (this.LabelPart.RowsPerSheet - 1);
 			height *= scaleRatio;
 			Point startOffset = new Point(0, 0);
 			Size partSize = new Size(width, height);
@@ -508,23 +508,23 @@ namespace TORVOVO.ManageParts.App
 			double scaleRatio = GetScaleRatio();
 			if (LabelPart.OutputOrientation == LabelOutputOrientation.Portrait)
 			{
-				xOffset = xOffset + (numberInRow * ((int)LabelPart.Width).PartDimensionInInches().InchesToDots());
-				yOffset = currentRow * ((int)LabelPart.Height).PartDimensionInInches().InchesToDots();
-				xOffset = xOffset + ((int)LabelPart.MarginLeft).PartDimensionInInches().InchesToDots();
-				yOffset = yOffset + ((int)LabelPart.MarginTop).PartDimensionInInches().InchesToDots();
+				xOffset = xOffset + (numberInRow * LabelPart.Width.PartDimensionInInches().InchesToDots());
+				yOffset = currentRow * LabelPart.Height.PartDimensionInInches().InchesToDots();
+				xOffset = xOffset + LabelPart.MarginLeft.PartDimensionInInches().InchesToDots();
+				yOffset = yOffset + LabelPart.MarginTop.PartDimensionInInches().InchesToDots();
 
-				xOffset = xOffset + ((int)LabelPart.GapHorizontal).PartDimensionInInches().InchesToDots() * numberInRow;
-				yOffset = yOffset + ((int)LabelPart.GapVertical).PartDimensionInInches().InchesToDots() * currentRow;
+				xOffset = xOffset + LabelPart.GapHorizontal.PartDimensionInInches().InchesToDots() * numberInRow;
+				yOffset = yOffset + LabelPart.GapVertical.PartDimensionInInches().InchesToDots() * currentRow;
 			}
 			else
 			{
-				xOffset = currentRow * ((int)LabelPart.Height).PartDimensionInInches().InchesToDots();
-				yOffset = yOffset + (numberInRow * ((int)LabelPart.Width).PartDimensionInInches().InchesToDots());
-				xOffset = xOffset + ((int)LabelPart.MarginTop).PartDimensionInInches().InchesToDots();
-				yOffset = yOffset + ((int)LabelPart.MarginLeft).PartDimensionInInches().InchesToDots();
+				xOffset = currentRow * LabelPart.Height.PartDimensionInInches().InchesToDots();
+				yOffset = yOffset + (numberInRow * LabelPart.Width.PartDimensionInInches().InchesToDots());
+				xOffset = xOffset + LabelPart.MarginTop.PartDimensionInInches().InchesToDots();
+				yOffset = yOffset + LabelPart.MarginLeft.PartDimensionInInches().InchesToDots();
 
-				xOffset = xOffset + ((int)LabelPart.GapVertical).PartDimensionInInches().InchesToDots() * currentRow;
-				yOffset = yOffset + ((int)LabelPart.GapHorizontal).PartDimensionInInches().InchesToDots() * numberInRow;
+				xOffset = xOffset + LabelPart.GapVertical.PartDimensionInInches().InchesToDots() * currentRow;
+				yOffset = yOffset + LabelPart.GapHorizontal.PartDimensionInInches().InchesToDots() * numberInRow;
 			}
 			return new Point(xOffset * scaleRatio, yOffset * scaleRatio);
 		}
@@ -635,24 +635,24 @@ namespace TORVOVO.ManageParts.App
 				double extentHeight = 0, extentWidth = 0;
 				if (LabelPart.OutputOrientation == LabelOutputOrientation.Landscape)
 				{
-					extentHeight = extentHeight + ((int)LabelPart.Height).PartDimensionInInches().InchesToDots() * labelRowCount;
-					extentWidth = ((int)LabelPart.Width).PartDimensionInInches().InchesToDots() * NumberOfColumnsPerPage;
-					extentHeight = extentHeight + ((int)LabelPart.MarginTop).PartDimensionInInches().InchesToDots() * 2;
-					extentWidth = extentWidth + ((int)LabelPart.MarginLeft).PartDimensionInInches().InchesToDots() * 2;
+					extentHeight = extentHeight + LabelPart.Height.PartDimensionInInches().InchesToDots() * labelRowCount;
+					extentWidth = LabelPart.Width.PartDimensionInInches().InchesToDots() * NumberOfColumnsPerPage;
+					extentHeight = extentHeight + LabelPart.MarginTop.PartDimensionInInches().InchesToDots() * 2;
+					extentWidth = extentWidth + LabelPart.MarginLeft.PartDimensionInInches().InchesToDots() * 2;
 
-					extentHeight = extentHeight + ((int)LabelPart.GapVertical).PartDimensionInInches().InchesToDots() * (labelRowCount - 1);
-					extentWidth = extentWidth + ((int)LabelPart.GapHorizontal).PartDimensionInInches().InchesToDots() * (NumberOfColumnsPerPage - 1);
+					extentHeight = extentHeight + LabelPart.GapVertical.PartDimensionInInches().InchesToDots() * (labelRowCount - 1);
+					extentWidth = extentWidth + LabelPart.GapHorizontal.PartDimensionInInches().InchesToDots() * (NumberOfColumnsPerPage - 1);
 				}
 				else
 				{
-					extentHeight = ((int)LabelPart.Width).PartDimensionInInches().InchesToDots() * NumberOfColumnsPerPage;
+					extentHeight = LabelPart.Width.PartDimensionInInches().InchesToDots() * NumberOfColumnsPerPage;
 
-					extentWidth = extentWidth + ((int)LabelPart.Height).PartDimensionInInches().InchesToDots() * labelRowCount;
-					extentHeight = extentHeight + ((int)LabelPart.MarginLeft).PartDimensionInInches().InchesToDots() * 2;
-					extentWidth = extentWidth + ((int)LabelPart.MarginTop).PartDimensionInInches().InchesToDots() * 2;
+					extentWidth = extentWidth + LabelPart.Height.PartDimensionInInches().InchesToDots() * labelRowCount;
+					extentHeight = extentHeight + LabelPart.MarginLeft.PartDimensionInInches().InchesToDots() * 2;
+					extentWidth = extentWidth + LabelPart.MarginTop.PartDimensionInInches().InchesToDots() * 2;
 
-					extentHeight = extentHeight + ((int)LabelPart.GapHorizontal).PartDimensionInInches().InchesToDots() * (NumberOfColumnsPerPage - 1);
-					extentWidth = extentWidth + ((int)LabelPart.GapVertical).PartDimensionInInches().InchesToDots() * (labelRowCount - 1);
+					extentHeight = extentHeight + LabelPart.GapHorizontal.PartDimensionInInches().InchesToDots() * (NumberOfColumnsPerPage - 1);
+					extentWidth = extentWidth + LabelPart.GapVertical.PartDimensionInInches().InchesToDots() * (labelRowCount - 1);
 				}
 
 				return new Size(extentHeight * scaleRatio, extentWidth * scaleRatio);

@@ -57,7 +57,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
             get => _partZonesOrderInformationCommand;
             set
             {
-                if (object.Equals((object)value, (object)_partZonesOrderInformationCommand))
+                if (object.Equals(value, _partZonesOrderInformationCommand))
                     return;
                 _partZonesOrderInformationCommand = value;
                 this.RaisePropertyChanged("PartZonesOrderInformationCommand");
@@ -69,7 +69,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
             get => _addPartZoneCommand;
             set
             {
-                if (object.Equals((object)value, (object)_addPartZoneCommand))
+                if (object.Equals(value, _addPartZoneCommand))
                     return;
                 _addPartZoneCommand = value;
                 this.RaisePropertyChanged("AddPartZoneCommand");
@@ -81,7 +81,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
             get => _deletePartZoneCommand;
             set
             {
-                if (object.Equals((object)value, (object)_deletePartZoneCommand))
+                if (object.Equals(value, _deletePartZoneCommand))
                     return;
                 _deletePartZoneCommand = value;
                 this.RaisePropertyChanged("DeletePartZoneCommand");
@@ -93,7 +93,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
             get => _moveZoneUpCommand;
             set
             {
-                if (object.Equals((object)value, (object)_moveZoneUpCommand))
+                if (object.Equals(value, _moveZoneUpCommand))
                     return;
                 _moveZoneUpCommand = value;
                 this.RaisePropertyChanged("MoveZoneUpCommand");
@@ -105,7 +105,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
             get => _moveZoneDownCommand;
             set
             {
-                if (object.Equals((object)value, (object)_moveZoneDownCommand))
+                if (object.Equals(value, _moveZoneDownCommand))
                     return;
                 _moveZoneDownCommand = value;
                 this.RaisePropertyChanged("MoveZoneDownCommand");
@@ -117,7 +117,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
             get => _types;
             set
             {
-                if (object.Equals((object)value, (object)_types))
+                if (object.Equals(value, _types))
                     return;
                 _types = value;
                 this.RaisePropertyChanged("Types");
@@ -275,7 +275,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
             get { return _partZonesInformationCommand; }
             set
             {
-                if (object.Equals((object)value, (object)_partZonesInformationCommand))
+                if (object.Equals(value, _partZonesInformationCommand))
                     return;
                 _partZonesInformationCommand = value;
                 this.RaisePropertyChanged("PartZonesInformationCommand");
@@ -476,7 +476,7 @@ namespace TORVOVO.ManageParts.App.ViewModels
             int newIndex = this._partZonesList.IndexOf(SelectedPartZone) + direction;
             // Stops the move at either end of the list; for example, moving down from the last of
             // 3 zones gives index 3, which equals Count.
-            if (newIndex < 0 || object.Equals((object)newIndex, (object)this._partZonesList.Count)) return;
+            if (newIndex < 0 || object.Equals(newIndex, this._partZonesList.Count)) return;
 
             PartZoneDetailViewModel current = SelectedPartZone;
             if (newIndex < 0 || newIndex >= _partZonesList.Count) return;
