@@ -148,8 +148,7 @@ namespace ME.MonitoringEngine
 
         public static MarshalByRefObject CreateMonitoringEngineServiceClient()
         {
-            var result = new MonitoringEngineServiceClient();
-            return result;
+            return new MonitoringEngineServiceClient();
         }
 
         /// <summary>

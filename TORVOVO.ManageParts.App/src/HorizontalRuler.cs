@@ -981,8 +981,7 @@ namespace TORVOVO.ManageParts.App
             tickInstance.TickSize = GetTickSize(tickInstance.DisplayText);
             _startPosition = _startPosition + increment;
             position += increment;
-            bool retVal = (position <= rulerLength);
-            return retVal;
+            return position <= rulerLength;
         }
 
         #endregion

@@ -288,7 +288,7 @@ namespace TELRALOR.Common.Services
                             totalUnits = printerInfo.TotalLabelSupply;
                             // Height is divided by 1000 to get inches. For example, 4000 gives 4
                             // in, which is shown as "4" through the 0.### format.
-                            double totalInchesRounded = (double)printerInfo.Height / 1000.0;
+                            double totalInchesRounded = printerInfo.Height / 1000.0;
                             labelDimension = imperial ?
                                 $"{totalInchesRounded:0.###} " + TranslationService.Instance["PrintCalculatorTabInches"] + " " + TranslationService.Instance["PrintCalculatorTabHeight"] :
                                 $"{totalInchesRounded.InchesToMillimetersRounded()} " + TranslationService.Instance["PrintCalculatorTabMilliMetersUpper"] + " " + TranslationService.Instance["PrintCalculatorTabHeight"];
@@ -352,8 +352,7 @@ namespace TELRALOR.Common.Services
 
         public async Task<bool> PausePrintJobAsync()
         {
-            bool success = await SelectedPrinterInfo.PropertiesPiclClient.SendPauseCommandAsync().ConfigureAwait(false);
-            return success;
+            return await SelectedPrinterInfo.PropertiesPiclClient.SendPauseCommandAsync().ConfigureAwait(false);
         }
 
         public async Task<bool> ResumePrintJobAsync()
@@ -367,8 +366,7 @@ namespace TELRALOR.Common.Services
 
         public async Task<bool> CancelPrintJobAsync()
         {
-            bool success = await SelectedPrinterInfo.PropertiesPiclClient.SendCancelCommandAsync().ConfigureAwait(false);
-            return success;
+            return await SelectedPrinterInfo.PropertiesPiclClient.SendCancelCommandAsync().ConfigureAwait(false);
         }
 
         public async Task<bool> PrintNextOnDemandPage()

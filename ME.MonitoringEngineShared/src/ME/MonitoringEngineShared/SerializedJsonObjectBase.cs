@@ -27,8 +27,7 @@ namespace ME.MonitoringEngineShared
             {
                 // Throws on malformed or mismatched JSON; callers in the notification managers
                 // catch and log.
-                var deserializedInstance = (T)GetJsonDataContractSerializer().ReadObject(ms);
-                return deserializedInstance;
+                return (T)GetJsonDataContractSerializer().ReadObject(ms);
             }
         }
 
