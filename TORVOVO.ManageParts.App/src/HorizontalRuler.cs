@@ -151,9 +151,9 @@ namespace TORVOVO.ManageParts.App
                         // Each DrawInch call draws inch i and its sixteenths to its right, so
                         // looping from floor(min) up to ceil(max) - 1 covers the partly visible
                         // inches at both edges. Example: min 1.4 and max 4.2 draw inches 1 to 4.
-                        int yMax = (int)Math.Ceiling(horizontalMaxInInches);
-                        int yMin = (int)Math.Floor(horizontalMinInInches);
-                        for (int i = yMin; i < yMax; i++)
+                        int maxInch = (int)Math.Ceiling(horizontalMaxInInches);
+                        int minInch = (int)Math.Floor(horizontalMinInInches);
+                        for (int i = minInch; i < maxInch; i++)
                             DrawInch(drawingContext, pen, i);
                         break;
                     }
@@ -161,15 +161,15 @@ namespace TORVOVO.ManageParts.App
                     {
                         // Both edges are widened outward to whole millimetres, matching the
                         // integer tick positions the enumerator produces.
-                        double yMinMMDouble = Math.Floor(horizontalMinInInches.InchesToMM());
+                        double visibleMinMM = Math.Floor(horizontalMinInInches.InchesToMM());
                         double visibleMaxMM = Math.Ceiling(horizontalMaxInInches.InchesToMM());
                         // Length is the visible span plus 25.4 mm, rounded to nearest by
                         // Convert.ToInt32: a 50 mm span gives 75.4, so 75. Enumeration starts at
                         // the left edge's whole millimetre.
-                        var tickEnumerator = new TickEnumerator(ZoomFactor, Convert.ToInt32(visibleMaxMM - yMinMMDouble + 25.4), (int)yMinMMDouble);
+                        var tickEnumerator = new TickEnumerator(ZoomFactor, Convert.ToInt32(visibleMaxMM - visibleMinMM + 25.4), (int)visibleMinMM);
                         // instructs this view that guidelines will be used at 
                         // different locations until the corresponding 'Pop'.
-                        drawingContext.PushGuidelineSet(GetGuidelines(yMinMMDouble, visibleMaxMM, tickEnumerator));
+                        drawingContext.PushGuidelineSet(GetGuidelines(visibleMinMM, visibleMaxMM, tickEnumerator));
                         // foreach takes a fresh copy from GetEnumerator, so tickEnumerator itself
                         // is not advanced. The Pop after the loop must come before the border so
                         // the guideline set covers only the ticks.
@@ -196,9 +196,9 @@ namespace TORVOVO.ManageParts.App
             var guidelineSet = new GuidelineSet();
             // Stepping by Increment keeps one guideline per tick slot: at zoom 80 the step is 5,
             // so 0 to 40 mm yields 8 guidelines.
-            for (int temp = (int)leftMostViewableInMM; temp < rightMostViewableInMM; temp += tickEnumerator.Increment)
+            for (int mm = (int)leftMostViewableInMM; mm < rightMostViewableInMM; mm += tickEnumerator.Increment)
             {
-                guidelineSet.GuidelinesX.Add(temp * MmWidth + 0.5);
+                guidelineSet.GuidelinesX.Add(mm * MmWidth + 0.5);
             }
 
             return guidelineSet;
@@ -569,9 +569,9 @@ namespace TORVOVO.ManageParts.App
         private GuidelineSet GetGuidelines(double topMostViewableinMM, double bottomMostViewableinMM, TickEnumerator tickEnumerator)
         {
             var guidelineSet = new GuidelineSet();
-            for (int temp = (int)topMostViewableinMM; temp < bottomMostViewableinMM; temp += tickEnumerator.Increment)
+            for (int mm = (int)topMostViewableinMM; mm < bottomMostViewableinMM; mm += tickEnumerator.Increment)
             {
-                guidelineSet.GuidelinesY.Add(temp * MmHeight + 0.5);
+                guidelineSet.GuidelinesY.Add(mm * MmHeight + 0.5);
             }
 
             return guidelineSet;
