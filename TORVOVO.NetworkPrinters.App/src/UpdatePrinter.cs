@@ -1487,12 +1487,10 @@ namespace TORVOVO.NetworkPrinters.App
         {
             if (result == UpdateProcessResult.DownloadAndSaveVariant)
             {
-                if (Common.IsBradyi7500Printer(printerInfoModel.DriverName)) return "i7500_FALCON";
+                if (Common.IsBradyi7500Printer(printerInfoModel.DriverName)) return PrinterAppStoreMapper.I7500_FALCON_ID;
             }
 
-            var appstoreAlias = PrinterAppStoreMapper.GetAppStoreAlias(printerInfoModel.ToAppStoreContext(), updateType);
-
-            return appstoreAlias;
+            return PrinterAppStoreMapper.GetAppStoreAlias(printerInfoModel.ToAppStoreContext(), updateType);
         }
 
         private void SetPrinterDataXmlAttributeValueFromAttributeName(string printerName,
