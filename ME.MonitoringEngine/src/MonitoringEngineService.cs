@@ -1919,9 +1919,7 @@ namespace ME.MonitoringEngine
             var connectionRequestIdNumber = int.Parse(splitString[1]);
 
             // Cannot compare using ToString() method - Requests with serial number results in incorrect GUID string
-            var connectionRequestContext = connectionContext.ConnectionRequestContexts.FirstOrDefault(item => item.ConnectionRequestId.ConnectionGuid == connectionRequestIdGuid && item.ConnectionRequestId.ConnectionNumber == connectionRequestIdNumber);
-
-            return connectionRequestContext;
+            return connectionContext.ConnectionRequestContexts.FirstOrDefault(item => item.ConnectionRequestId.ConnectionGuid == connectionRequestIdGuid && item.ConnectionRequestId.ConnectionNumber == connectionRequestIdNumber);
         }
 
         /// <summary>

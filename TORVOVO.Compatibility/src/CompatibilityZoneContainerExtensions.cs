@@ -280,9 +280,7 @@ namespace TORVOVO.Compatibility
 
             var heightLeft = rotatedBoundsInInches.Height - totalBounds;
 
-            int numberOfLines = (int)Math.Floor(heightLeft / lastLine.Height);
-
-            return numberOfLines;
+            return (int)Math.Floor(heightLeft / lastLine.Height);
         }
 
         /// <summary>

@@ -1201,9 +1201,7 @@ namespace TORVOVO.Compatibility
             RichTextEntity richTextEntity,
             double comparePosition)
         {
-            double diff = Math.Round(Math.Abs(richTextEntity.Position.Y - comparePosition), 2);
-
-            return diff;
+            return Math.Round(Math.Abs(richTextEntity.Position.Y - comparePosition), 2);
         }
 
         /// <summary>

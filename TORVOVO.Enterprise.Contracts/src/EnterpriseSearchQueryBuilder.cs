@@ -32,9 +32,7 @@ namespace TORVOVO.Enterprise.Contracts
 
             if (!fieldFilters.Any()) return null;
 
-            var filter = string.Format("{0}", string.Join(" and ", fieldFilters));
-
-            return filter;
+            return string.Join(" and ", fieldFilters);
         }
 
         /// <summary>
@@ -74,9 +72,7 @@ namespace TORVOVO.Enterprise.Contracts
 
             if (!fieldFilters.Any()) return null;
 
-            var filter = string.Format("{0}", string.Join(" and ", fieldFilters));
-
-            return filter;            
+            return string.Join(" and ", fieldFilters);            
         }
 
         #endregion

@@ -39,9 +39,7 @@ namespace TORVOVO.NetworkPrinters.App
 
             if (this._assembly != null)
             {
-                var assemblyVersion = this._assembly.GetName().Version;
-            
-                return assemblyVersion;
+                return this._assembly.GetName().Version;
             }
         
             // 0.0 is returned if no assembly is available.

@@ -617,9 +617,7 @@ namespace TELRALOR.Common.PrinterCommunications
                     // Deserialize the response
                     stream.Position = 0;
                     var serializer = new DataContractJsonSerializer(typeof(JsonPiclObject));
-                    var response = (JsonPiclObject)serializer.ReadObject(stream);
-
-                    return response;
+                    return (JsonPiclObject)serializer.ReadObject(stream);
                 }
             }
             catch (Exception ex)
