@@ -879,12 +879,12 @@ namespace ME.MonitoringEngine
         /// </summary>
         private static async void RunMonitoringEngineTasks()
         {
-            var task1 = new Task(UsbConnectionServiceTask, TaskCreationOptions.LongRunning);
-            task1.Start();
-            var task2 = new Task(NetworkConnectionServiceTask, TaskCreationOptions.LongRunning);
-            task2.Start();
-            var task3 = new Task(ProcessNotificationRequestsTask, TaskCreationOptions.LongRunning);
-            task3.Start();
+            var usbConnectionTask = new Task(UsbConnectionServiceTask, TaskCreationOptions.LongRunning);
+            usbConnectionTask.Start();
+            var networkConnectionTask = new Task(NetworkConnectionServiceTask, TaskCreationOptions.LongRunning);
+            networkConnectionTask.Start();
+            var notificationRequestsTask = new Task(ProcessNotificationRequestsTask, TaskCreationOptions.LongRunning);
+            notificationRequestsTask.Start();
 
             var startTime = DateTime.Now;
             Logger.Info("Running");

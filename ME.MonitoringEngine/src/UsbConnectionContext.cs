@@ -300,9 +300,9 @@ namespace ME.MonitoringEngine
                         Buffer.BlockCopy(bytes, 0, usbPacket, 0, usbPacket.Length);
 
 
-                        var test1 = PiclObjectHelper.CompareByteArrays(usbPacket, 0, PiclGuidIdentifier.JSON_PiclFileTransfer_GUID);
-                        var test2 = PiclObjectHelper.CompareByteArrays(usbPacket, 0, PiclGuidIdentifier.JSON_PiclLite_GUID);
-                        if (test1 || test2)
+                        var isFileTransferPacket = PiclObjectHelper.CompareByteArrays(usbPacket, 0, PiclGuidIdentifier.JSON_PiclFileTransfer_GUID);
+                        var isPiclLitePacket = PiclObjectHelper.CompareByteArrays(usbPacket, 0, PiclGuidIdentifier.JSON_PiclLite_GUID);
+                        if (isFileTransferPacket || isPiclLitePacket)
                         {
                             lastVersionPacket = true;
                         }
@@ -1113,9 +1113,9 @@ namespace ME.MonitoringEngine
         {
             var piclObjectGet = new PiclLiteObject();
             var idList = new List<PropertyGetRequest>();
-            var idItem1 = new PropertyGetRequest();
-            idItem1.ID = "0037";
-            idList.Add(idItem1);
+            var upgradeModeEnableRequest = new PropertyGetRequest();
+            upgradeModeEnableRequest.ID = "0037";
+            idList.Add(upgradeModeEnableRequest);
             piclObjectGet.PropertyGetRequests = idList;
             var request = piclObjectGet.ToByteArray(PiclGuidIdentifier.JSON_PiclLite_GUID);
             _packetWriter.WritePacket(request);

@@ -266,7 +266,7 @@ namespace TORVOVO.ManageParts.App
         private PrinterServicesWrapper StartPrinterServicesWrapper(PartsDBFactory partsDBFactory, string sharedPartsComponentPath)
         {
             //start DP Services separately as it propagated through other labelprinter applications. 
-            var enableDirectPrintSettings2 = new Dictionary<string, string>
+            var enableDirectPrintSettings = new Dictionary<string, string>
             {
                 {
                     "DIRECT_PRINT.Manual",
@@ -275,7 +275,7 @@ namespace TORVOVO.ManageParts.App
                 { "DIRECT_PRINT.USB", string.Empty },
                 { "DIRECT_PRINT.Bonjour", string.Empty }
             };
-            PrinterServicesWrapper.StartPrinterDiscoveryServices(enableDirectPrintSettings2);
+            PrinterServicesWrapper.StartPrinterDiscoveryServices(enableDirectPrintSettings);
 
             //create new PrinterServicesWrapper so it properly setted up for manageparts. it is used for printermodel enumeration hints
             PrinterServicesWrapper printerServicesWrapper = new PrinterServicesWrapper(partsDBFactory.CombinedPartsDB, sharedPartsComponentPath, IgnoreDriversWithDirectPrintSupport.ManageParts, "SupportedPrinters.xml");

@@ -80,10 +80,10 @@ namespace PICLSharp
             }
 
             // Deserialize
-            MemoryStream stream1 = new MemoryStream(buffer, 20, jsonMessageLength);
+            MemoryStream jsonStream = new MemoryStream(buffer, 20, jsonMessageLength);
             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
-            System.Diagnostics.Debug.WriteLine(Encoding.ASCII.GetString(stream1.ToArray()));
-            return (T)ser.ReadObject(stream1);
+            System.Diagnostics.Debug.WriteLine(Encoding.ASCII.GetString(jsonStream.ToArray()));
+            return (T)ser.ReadObject(jsonStream);
         }
         /// <summary>
         /// Trims the buffer to piclRequestByteSize so that the length check in ToPiclObject
