@@ -256,10 +256,10 @@ namespace TORVOVO.NetworkPrinters.App
                     }
                     catch (Exception)
                     {
-                        var e = "While testing if printer firmware can be upgraded, a version string could not be parsed, " +
+                        var message = "While testing if printer firmware can be upgraded, a version string could not be parsed, " +
                             $"printer version: {currentFirmwareVersion}, minimum version (user settings): {minimumFirmwareVersionString}, " +
                             $"printer name: {printerName}. Validate that printer firmware and the minimum version that is upgradable (user settings) are correctly formatted (i.e. x.y.z)";
-                        BWServiceLocator.Current.GetLogger<MWNetworkPrintersApp>().Warn(e);
+                        BWServiceLocator.Current.GetLogger<MWNetworkPrintersApp>().Warn(message);
                     }
                 }
             }
@@ -649,11 +649,11 @@ namespace TORVOVO.NetworkPrinters.App
             }
             catch (Exception)
             {
-                var e = "While testing if printer firmware can be upgraded (candidate version is not older than current printer version), " +
+                var message = "While testing if printer firmware can be upgraded (candidate version is not older than current printer version), " +
                               $"a version string could not be parsed, printer version: {upgradablePrinter.FirmwareVersion}, " +
                               $"candidate version (from JSON firmware upgrade file): {candidateVersion}, printer name: {upgradablePrinter.PrinterInfo.Name}. " +
                               $"Validate that printer firmware version and the candidate version are correctly formatted (i.e. x.y.z)";
-                throw new Exception(e);
+                throw new Exception(message);
             }
 
             var currentDowngradeSetting = GetPrinterDataXmlAttributeValueFromAttributeName(upgradablePrinter.PrinterInfo.Name,
