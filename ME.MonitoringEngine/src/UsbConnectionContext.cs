@@ -310,7 +310,7 @@ namespace ME.MonitoringEngine
                         {
                             if (PiclObjectHelper.CompareByteArrays(usbPacket, 0, PiclGuidIdentifier.JSON_Picl_GUID))
                             {
-                                if (winUsbPacketLength < 20)
+                                if (winUsbPacketLength < (int)PiclPacket.Offset.PiclResponsePayload)
                                 {
                                     //the specified packet after the guid is not the totalResponsePacketLength, presumably the next packet
                                     if (winUsbPacketLength != usbPacket.Length)
@@ -350,10 +350,10 @@ namespace ME.MonitoringEngine
                         }
                         else
                         {
-                            totalResponsePacketLength = BitConverter.ToInt32(bytes, 16);
+                            totalResponsePacketLength = BitConverter.ToInt32(bytes, (int)PiclPacket.Offset.Size);
                             // Example: length 1000 in a 512-byte read counts 492 payload bytes,
                             // leaving 508.
-                            totalPayloadPacketLength = Math.Min(totalResponsePacketLength, winUsbPacketLength - 20); //we have another 20 bytes in the packet (GUID + 4 bytes for length)
+                            totalPayloadPacketLength = Math.Min(totalResponsePacketLength, winUsbPacketLength - (int)PiclPacket.Offset.PiclResponsePayload); //we have another 20 bytes in the packet (GUID + 4 bytes for length)
                         }
 
                         totalResponsePacketLength -= totalPayloadPacketLength;
@@ -394,7 +394,7 @@ namespace ME.MonitoringEngine
         /// </summary>
         public byte[] ReadBcsPiclResponse(int? timeout = null)
         {
-            var usbPacket = new byte[20];
+            var usbPacket = new byte[(int)PiclPacket.Offset.PiclResponsePayload];
 
             // ReceiveData returns 0 without reading when there is no socket; the IsConnected
             // checks that follow turn that into an exception.
@@ -404,7 +404,7 @@ namespace ME.MonitoringEngine
                 throw new Exception("While reading PICL response, network socket is not connected");
             }
 
-            var totalPayloadPacketLength = BitConverter.ToInt32(usbPacket, 16);
+            var totalPayloadPacketLength = BitConverter.ToInt32(usbPacket, (int)PiclPacket.Offset.Size);
             var all = ReceiveBcsPayload(usbPacket, totalPayloadPacketLength);
             if (!IsConnected())
             {

@@ -38,13 +38,13 @@ namespace PICLSharp
             using (MemoryStream stream = new MemoryStream())
             {
                 // reserve space for the guid and the length
-                stream.Position = 20;
+                stream.Position = (int)PiclPacket.Offset.PiclResponsePayload;
 
                 // Write the json data after the guid and message length location
                 serializer.WriteObject(stream, this);
 
                 // calc the size of json data
-                int piclMessageByteSize = (int)(stream.Position - 20);
+                int piclMessageByteSize = (int)(stream.Position - (int)PiclPacket.Offset.PiclResponsePayload);
 
                 // Go back to the start to add the guid and msg length
                 stream.Position = 0;
@@ -70,17 +70,17 @@ namespace PICLSharp
         {
             // Check message length
             byte[] messageLengthBuff = new byte[4];
-            Buffer.BlockCopy(buffer, 16, messageLengthBuff, 0, 4);
+            Buffer.BlockCopy(buffer, (int)PiclPacket.Offset.Size, messageLengthBuff, 0, 4);
             int jsonMessageLength = BitConverter.ToInt32(messageLengthBuff, 0);
             // Example: a 120-byte buffer allows a length of at most 100. The buffer must hold at
             // least 20 bytes, or BlockCopy throws.
-            if(jsonMessageLength < 0 || jsonMessageLength > buffer.Length - 20)
+            if(jsonMessageLength < 0 || jsonMessageLength > buffer.Length - (int)PiclPacket.Offset.PiclResponsePayload)
             {
                 return default;
             }
 
             // Deserialize
-            MemoryStream jsonStream = new MemoryStream(buffer, 20, jsonMessageLength);
+            MemoryStream jsonStream = new MemoryStream(buffer, (int)PiclPacket.Offset.PiclResponsePayload, jsonMessageLength);
             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
             System.Diagnostics.Debug.WriteLine(Encoding.ASCII.GetString(jsonStream.ToArray()));
             return (T)ser.ReadObject(jsonStream);
