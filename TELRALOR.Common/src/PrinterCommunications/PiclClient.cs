@@ -552,9 +552,9 @@ namespace TELRALOR.Common.PrinterCommunications
                 // Frame: 16-byte GUID, 4-byte length in machine byte order (little-endian on
                 // Windows), then the JSON. A 100-byte body gives a 120-byte frame with the length
                 // at offset 16 and the body at offset 20.
-                var massageBytelength = BitConverter.GetBytes(Convert.ToInt32(stream.Length));
+                var messageByteLength = BitConverter.GetBytes(Convert.ToInt32(stream.Length));
                 Buffer.BlockCopy(jsonIdGuid, 0, messageBytes, 0, jsonIdGuid.Length);
-                Buffer.BlockCopy(massageBytelength, 0, messageBytes, 16, 4);
+                Buffer.BlockCopy(messageByteLength, 0, messageBytes, 16, 4);
 
                 // Rewinds after WriteObject so the body can be copied into the frame.
                 stream.Position = 0;
