@@ -26,8 +26,8 @@ namespace TORVOVO.Compatibility
                 UpdateObjectCopiesGraphicsMode.ManipulateObjectCopiesEntitiesForVELMENIX(design);
             }
 
-            else if ((header.ContainsKey("FileFormat")
-                && Constants.LabelMarkFileFormats.Contains(header["FileFormat"])))
+            else if ((header.ContainsKey(Constants.HeaderKeyFileFormat)
+                && Constants.LabelMarkFileFormats.Contains(header[Constants.HeaderKeyFileFormat])))
             {
                 if (Helper.IsLM6FileOrTemplate(header))
                 {
@@ -41,7 +41,7 @@ namespace TORVOVO.Compatibility
                 }
 
                 /*Legacy template files: Placeholder property of Entities will be set as true if text is present in it*/
-                if (Constants.LabelMarkTemplateFormats.Contains(header["FileFormat"]))
+                if (Constants.LabelMarkTemplateFormats.Contains(header[Constants.HeaderKeyFileFormat]))
                 {
                     ManipulateEntityPropertiesForTemplates(design);
                 }

@@ -29,17 +29,17 @@ namespace TORVOVO.Compatibility
         {
             // Formats are matched by exact, case-sensitive codes. An unknown format changes
             // nothing.
-            if ((fileFormat == "MWT" || fileFormat == "TORVOVO"))
+            if ((fileFormat == Constants.VELMENIXTemplate || fileFormat == Constants.VELMENIXFile))
             {
                 UpdateZoneContainerEntitiesForVELMENIX(design, part, isAutoSizeLabel, forceFixedSize);
             }
             else
             {
-                if (fileFormat == "L6F" || fileFormat == "L6T")
+                if (fileFormat == Constants.LM6File || fileFormat == Constants.LM6Template)
                 {
                     UpdateZoneContainerEntitiesForLM6(design, part, isAutoSizeLabel, forceFixedSize);
                 }
-                else if (fileFormat == "L5F" || fileFormat == "L5T")
+                else if (fileFormat == Constants.LM5File || fileFormat == Constants.LM5Template)
                 {
                     UpdateZoneContainerEntitiesForLM5(design, part, isAutoSizeLabel, forceFixedSize);
                 }
@@ -1022,11 +1022,11 @@ namespace TORVOVO.Compatibility
                             // counters map to the advanced editor.
                             if (adapter.Counters.Count == 1)
                             {
-                                scheme.EditorId = "Sequence";
+                                scheme.EditorId = Constants.SequenceID;
                             }
                             else
                             {
-                                scheme.EditorId = "AdvancedSequence";
+                                scheme.EditorId = Constants.AdvancedSequenceID;
                             }
 
                             for (int i = 0; i < adapter.Counters.Count; i++)
@@ -1038,7 +1038,7 @@ namespace TORVOVO.Compatibility
                     }
                     else if (scheme.TypeId == BoundDataTypeGuids.DatabaseData)
                     {
-                        scheme.EditorId = "AdvancedImport";
+                        scheme.EditorId = Constants.AdvancedImportID;
                     }
                 }
             }
@@ -1581,7 +1581,7 @@ namespace TORVOVO.Compatibility
                     // The list entry is replaced by a clone, so the tags stay off the live entity.
                     // The original ID is restored, because the lookups below match on ID.
                     clonedObjectCopiedObjectsWithIdenticalIDs[alreadyInspectedCount] = (RichTextEntity)clonedObjectCopiedObjectsWithIdenticalIDs[alreadyInspectedCount].Clone();
-                    clonedObjectCopiedObjectsWithIdenticalIDs[alreadyInspectedCount].SetProperty("StartingLabelNumber", parentOCCount);
+                    clonedObjectCopiedObjectsWithIdenticalIDs[alreadyInspectedCount].SetProperty(Constants.OBJECT_COPY_STARTING_LABEL_NUMBER_TEMP, parentOCCount);
                     clonedObjectCopiedObjectsWithIdenticalIDs[alreadyInspectedCount].SetProperty("ObjectCopyStepNumber", springOCCount - parentOCCount);
                     clonedObjectCopiedObjectsWithIdenticalIDs[alreadyInspectedCount].SetProperty("ObjectCopiedSetIdKey", Guid.NewGuid().ToString());
                     clonedObjectCopiedObjectsWithIdenticalIDs[alreadyInspectedCount].SetProperty("ObjectCopyLayoutType", ObjectCopyLayoutType.ToAllLabelsWithinCopyWidth.ToString());
