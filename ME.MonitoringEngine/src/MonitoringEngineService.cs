@@ -73,7 +73,7 @@ namespace ME.MonitoringEngine
                 }
             }
 
-            commandResultTypeId = "StartMonitoringServiceCommandResultTypeId";
+            commandResultTypeId = StartMonitoringServiceCommandResult.CommandResultTypeId;
             commandResultsAsJsonBytes = new StartMonitoringServiceCommandResult(_monitoringEngineServiceVersion).Serialize();
             return true;
         }
@@ -111,7 +111,7 @@ namespace ME.MonitoringEngine
 
             if (!pass)
             {
-                commandResultsTypeId = "GenericCommandResultTypeId";
+                commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                 commandResultsAsJson = new GenericCommandResult(new[] { "invalid arguments" }).Serialize();
                 return false;
             }
@@ -130,7 +130,7 @@ namespace ME.MonitoringEngine
                 }
                 else
                 {
-                    commandResultsTypeId = "GenericCommandResultTypeId";
+                    commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                     commandResultsAsJson = new GenericCommandResult(new[] { "invalid app domain client id" }).Serialize();
                     return false;
                 }
@@ -179,7 +179,7 @@ namespace ME.MonitoringEngine
             appDomainClientId = new AppDomainClientIdentifier(Guid.NewGuid(), appDomainSessionId);
             _appDomainClients[appDomainClientId] = new AppDomainClientContext(appDomainClientId, commandArguments.AppName, commandArguments.ConnectionName, applicationCallback as IMonitoringEngineServiceCallback_1);
 
-            commandResultsTypeId = "ConnectToMonitoringEngineServiceCommandResultTypeId";
+            commandResultsTypeId = ConnectToMonitoringEngineServiceCommandResult.CommandResultTypeId;
             commandResultsAsJsonBytes = new ConnectToMonitoringEngineServiceCommandResult(appDomainClientId).Serialize();
             return true;
         }
@@ -228,12 +228,12 @@ namespace ME.MonitoringEngine
 
             if (pass)
             {
-                commandResultsTypeId = "GenericCommandResultTypeId";
+                commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                 commandResultsAsJsonBytes = new GenericCommandResult().Serialize();
             }
             else
             {
-                commandResultsTypeId = "GenericCommandResultTypeId";
+                commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                 commandResultsAsJsonBytes = new GenericCommandResult(errors.ToArray()).Serialize();
             }
             return pass;
@@ -372,7 +372,7 @@ namespace ME.MonitoringEngine
                 Logger.Debug(diagnosticText.ToString());
             }
 
-            commandResultsTypeId = "GenericCommandResultTypeId";
+            commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
             commandResultsAsJsonBytes = new GenericCommandResult(null, null, diagnosticText.ToString()).Serialize();
             return true;
         }
@@ -393,7 +393,7 @@ namespace ME.MonitoringEngine
                 {
                     if (!_requestIdToConnectionId.ContainsKey(connectionRequestId))
                     {
-                        commandResultsTypeId = "GenericCommandResultTypeId";
+                        commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                         Logger.Warn("Connection Request Not Found");
                         commandResultsAsJsonBytes = new GenericCommandResult(null, "Connection Request Not Found").Serialize();
                         return true;
@@ -406,7 +406,7 @@ namespace ME.MonitoringEngine
 
                         if (connectionContext == null)
                         {
-                            commandResultsTypeId = "GenericCommandResultTypeId";
+                            commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                             Logger.Warn("Connection Id Not Found");
                             commandResultsAsJsonBytes = new GenericCommandResult(null, "Connection Id Not Found").Serialize();
                             return true;
@@ -417,7 +417,7 @@ namespace ME.MonitoringEngine
                             var connectionRequestContext = connectionContext.ConnectionRequestContexts.FirstOrDefault(x => x.ConnectionRequestId == connectionRequestId);
                             if (connectionRequestContext == null)
                             {
-                                commandResultsTypeId = "GenericCommandResultTypeId";
+                                commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                                 Logger.Error("Connection Request Id Not Found");
                                 commandResultsAsJsonBytes = new GenericCommandResult(null, "connection request not found").Serialize();
                                 return true;
@@ -466,7 +466,7 @@ namespace ME.MonitoringEngine
                 }
             }
 
-            commandResultsTypeId = "StopMonitoringDeviceCommandResultTypeId";
+            commandResultsTypeId = StopMonitoringDeviceCommandResult.CommandResultTypeId;
             commandResultsAsJsonBytes = new StopMonitoringDeviceCommandResult().Serialize();
             return true;
         }
@@ -488,7 +488,7 @@ namespace ME.MonitoringEngine
 
                 if (connectionContext == null)
                 {
-                    commandResultsTypeId = "GenericCommandResultTypeId";
+                    commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                     Logger.Warn("Connection Not Found");
                     commandResultsAsJsonBytes = new GenericCommandResult(null, "Connection Not Found").Serialize();
                     return true;
@@ -501,7 +501,7 @@ namespace ME.MonitoringEngine
                     var connectionRequestContexts = connectionContext.GetConnectionRequestContexts(appDomainClientId);
                     if (connectionRequestContexts == null || connectionRequestContexts.Length < 1)
                     {
-                        commandResultsTypeId = "GenericCommandResultTypeId";
+                        commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                         Logger.Warn("Connection Request Not Found");
                         commandResultsAsJsonBytes = new GenericCommandResult(null, "Connection Request Not Found").Serialize();
                         return true;
@@ -518,7 +518,7 @@ namespace ME.MonitoringEngine
                 }
             }
 
-            commandResultsTypeId = "QueryCollectedDeviceRecordsCommandResultTypeId";
+            commandResultsTypeId = QueryCollectedDeviceRecordsCommandResult.CommandResultTypeId;
             commandResultsAsJsonBytes = new QueryCollectedDeviceRecordsCommandResult(serialNumber, firmwareDriver, collectedDeviceRecords).Serialize();
             return true;
         }
@@ -536,7 +536,7 @@ namespace ME.MonitoringEngine
 
                 if (connectionContext == null)
                 {
-                    commandResultsTypeId = "GenericCommandResultTypeId";
+                    commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                     Logger.Warn("Connection Not Found");
                     commandResultsAsJsonBytes = new GenericCommandResult(null, "Connection Not Found").Serialize();
                     return true;
@@ -553,7 +553,7 @@ namespace ME.MonitoringEngine
                 }
             }
 
-            commandResultsTypeId = "QueryConnectionStatusCommandDefaultResultTypeId";
+            commandResultsTypeId = QueryConnectionStatusCommandDefaultResult.CommandResultTypeId;
             commandResultsAsJsonBytes = new QueryConnectionStatusCommandDefaultResult(results.ToArray()).Serialize();
 
             return true;
@@ -589,7 +589,7 @@ namespace ME.MonitoringEngine
             {
 
                 Logger.Error(ex);
-                commandResultsTypeId = "GenericCommandResultTypeId";
+                commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                 commandResultsAsJsonBytes = new GenericCommandResult(null, "Connection Not Found").Serialize();
                 return true;
             }
@@ -600,7 +600,7 @@ namespace ME.MonitoringEngine
                     if (!connectionContext.IsConnected())
                     {
                         Logger.Warn("Connection Not Found");
-                        commandResultsTypeId = "GenericCommandResultTypeId";
+                        commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                         commandResultsAsJsonBytes = new GenericCommandResult(null, "Connection Not Found").Serialize();
                         return true;
                     }
@@ -609,7 +609,7 @@ namespace ME.MonitoringEngine
                 }
             }
 
-            commandResultsTypeId = "RunPiclQueryCommandResultTypeId";
+            commandResultsTypeId = RunPiclQueryCommandResult.CommandResultTypeId;
             commandResultsAsJsonBytes = new RunPiclQueryCommandResult().Serialize();
 
             return true;
@@ -632,7 +632,7 @@ namespace ME.MonitoringEngine
 
             if (string.IsNullOrWhiteSpace(hostNameOrIpAddress))
             {
-                commandResultsTypeId = "GenericCommandResultTypeId";
+                commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                 Logger.Error("Host Name Not Specified");
                 commandResultsAsJsonBytes = new GenericCommandResult(new[] { "Host Name Not Specified" }).Serialize();
                 return false;
@@ -668,7 +668,7 @@ namespace ME.MonitoringEngine
 
             var results = new StartMonitoringNetworkDeviceCommandResult(networkConnectionRequestContext.ConnectionRequestId);
             commandResultsAsJsonBytes = results.Serialize();
-            commandResultsTypeId = "StartMonitoringNetworkDeviceCommandResultTypeId";
+            commandResultsTypeId = StartMonitoringNetworkDeviceCommandResult.CommandResultTypeId;
             return true;
         }
 
@@ -913,7 +913,7 @@ namespace ME.MonitoringEngine
 
             if (string.IsNullOrWhiteSpace(serialNumber) && string.IsNullOrWhiteSpace(port))
             {
-                commandResultsTypeId = "GenericCommandResultTypeId";
+                commandResultsTypeId = GenericCommandResult.CommandResultTypeId;
                 commandResultsAsJson = new GenericCommandResult(null, "invalid command arguments").Serialize();
                 return false;
             }
@@ -942,7 +942,7 @@ namespace ME.MonitoringEngine
 
             var results = new StartMonitoringUsbDeviceCommandResult(usbConnectionRequestContext.ConnectionRequestId);
             commandResultsAsJson = results.Serialize();
-            commandResultsTypeId = "StartMonitoringUsbDeviceCommandResultTypeId";
+            commandResultsTypeId = StartMonitoringUsbDeviceCommandResult.CommandResultTypeId;
             return true;
         }
 
@@ -1086,7 +1086,7 @@ namespace ME.MonitoringEngine
                 connectionContext.SetHasOutstandingConnectionStatusNotification(appDomainClientId);
                 // The callback is allowed to be null here. ProcessNotificationRequestsTask catches
                 // the resulting exception when it calls HandleEvent.
-                _pendingNotificationRequests.Enqueue(new NotificationRequest(appDomainClientId, connectionRequestContext.AppDomainClientState?.AppDomainCallback, nameof(ConnectionStatusEvent), "ConnectionStatusEventTypeId", notificationEvent.Serialize()));
+                _pendingNotificationRequests.Enqueue(new NotificationRequest(appDomainClientId, connectionRequestContext.AppDomainClientState?.AppDomainCallback, nameof(ConnectionStatusEvent), ConnectionStatusEvent.EventIdentifierTypeId, notificationEvent.Serialize()));
                 var appDomainClientIdentifier = connectionContext.ConnectionId;
                 string serializedNotificationEvent = Encoding.UTF8.GetString(notificationEvent.Serialize());
                 Logger.Debug($"Notification Enqueued | EventId: {nameof(ConnectionStatusEvent)} | EventTypeId: ConnectionStatusEventTypeId | AppDomainClientId: [SessionGuid: {appDomainClientId.SessionGuid}, SessionNum: {appDomainClientId.SessionNumber}] | ConnectionId: [ConnGuid: {appDomainClientIdentifier.ConnectionGuid}, ConnNum: {appDomainClientIdentifier.ConnectionNumber}, Behavior: {appDomainClientIdentifier.ConnectionBehavior}] | Payload: {serializedNotificationEvent}");
@@ -1116,7 +1116,7 @@ namespace ME.MonitoringEngine
                 if (connectionContext.HasOutstandingDeviceRecordsAvailableNotification(appDomainClientId)) return;
                 connectionContext.SetHasOutstandingDeviceRecordsAvailableNotification(appDomainClientId);
 
-                _pendingNotificationRequests.Enqueue(new NotificationRequest(appDomainClientId, connectionRequestContext.AppDomainClientState.AppDomainCallback, nameof(DeviceRecordsAvailableEvent), "DeviceRecordsAvailableEventTypeId", notificationEvent.Serialize()));
+                _pendingNotificationRequests.Enqueue(new NotificationRequest(appDomainClientId, connectionRequestContext.AppDomainClientState.AppDomainCallback, nameof(DeviceRecordsAvailableEvent), DeviceRecordsAvailableEvent.EventIdentifierTypeId, notificationEvent.Serialize()));
                 _notificationRequestSemaphore.Release();
             }
         }
@@ -1134,7 +1134,7 @@ namespace ME.MonitoringEngine
 
             lock (_pendingNotificationRequests)
             {
-                _pendingNotificationRequests.Enqueue(new NotificationRequest(appDomainClientId, connectionRequestContext.AppDomainClientState.AppDomainCallback, nameof(RunPiclQueryResponseEvent), "RunPiclQueryResponseEventTypeId", notificationEvent.Serialize()));
+                _pendingNotificationRequests.Enqueue(new NotificationRequest(appDomainClientId, connectionRequestContext.AppDomainClientState.AppDomainCallback, nameof(RunPiclQueryResponseEvent), RunPiclQueryResponseEvent.EventIdentifierTypeId, notificationEvent.Serialize()));
                 var appDomainClientIdentifier = connectionRequestContext.ConnectionRequestId;
                 string serializedPiclObject = (piclResponseAsBytes.CopyToPiclObject<PiclObject>(piclResponseAsBytes.Length)).SerializeObjectToJson<PiclObject>();
                 Logger.Debug($"Notification Enqueued | EventId: {nameof(RunPiclQueryResponseEvent)} | EventTypeId: RunPiclQueryResponseEventTypeId | AppDomainClientId: [SessionGuid: {appDomainClientId.SessionGuid}, SessionNum: {appDomainClientId.SessionNumber}] | ConnectionId: [ConnGuid: {appDomainClientIdentifier.ConnectionGuid}, ConnNum: {appDomainClientIdentifier.ConnectionNumber}, Behavior: {appDomainClientIdentifier.ConnectionBehavior}] | Payload: {serializedPiclObject}");

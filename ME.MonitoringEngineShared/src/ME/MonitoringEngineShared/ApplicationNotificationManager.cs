@@ -143,9 +143,9 @@ namespace ME.MonitoringEngineShared
                     }
                 }
             }
-            else if (eventId == "DeviceRecordsAvailableEvent")
+            else if (eventId == DeviceRecordsAvailableEvent.EventIdentifier)
             {
-                if (eventTypeId == "DeviceRecordsAvailableEventTypeId")
+                if (eventTypeId == DeviceRecordsAvailableEvent.EventIdentifierTypeId)
                 {
                     var deviceRecordsAvailableEvent = DeviceRecordsAvailableEvent.Create(eventTypeId, eventAsJsonBytes);
 

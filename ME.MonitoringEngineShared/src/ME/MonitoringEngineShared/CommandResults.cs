@@ -91,7 +91,7 @@ namespace ME.MonitoringEngineShared
 
         public bool IsGenericResult
         {
-            get { return this.CommandResultTypeId == "GenericCommandResultTypeId"; }
+            get { return this.CommandResultTypeId == GenericCommandResult.CommandResultTypeId; }
         }
 
         public GenericCommandResult GenericCommandResult

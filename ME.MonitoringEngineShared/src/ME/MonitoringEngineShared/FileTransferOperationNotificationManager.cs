@@ -173,9 +173,9 @@ namespace ME.MonitoringEngineShared
                     }
                 }
             }
-            else if (eventId == "RunFileTransferOperationResponseEvent")
+            else if (eventId == RunFileTransferOperationResponseEvent.EventIdentifier)
             {
-                if (eventTypeId == "RunFileTransferOperationResponseEventTypeId")
+                if (eventTypeId == RunFileTransferOperationResponseEvent.EventIdentifierTypeId)
                 {
                     try
                     {

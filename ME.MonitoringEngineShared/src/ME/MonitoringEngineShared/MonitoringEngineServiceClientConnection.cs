@@ -35,7 +35,7 @@ namespace ME.MonitoringEngineShared
             var command = new StartMonitoringNetworkDeviceCommand(hostnameOrIpAddress, portNumber, _connectionBehavior, false, null, subscribeAllProperties, getAllProperties);
             // Execute's own return value is ignored; success is judged only by whether the result
             // is the generic (failure) result.
-            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, "StartMonitoringNetworkDeviceCommand", "StartMonitoringNetworkDeviceCommandTypeId", command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
+            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, StartMonitoringNetworkDeviceCommand.CommandId, StartMonitoringNetworkDeviceCommand.CommandArgumentsTypeId, command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
             var commandResult = new CommandResult<StartMonitoringNetworkDeviceCommandResult>(commandResultTypeId, commandResultAsJsonBytes);
             if (commandResult.IsGenericResult)
             {
@@ -55,7 +55,7 @@ namespace ME.MonitoringEngineShared
             }
 
             var command = new StartMonitoringUsbDeviceCommand(serialNumber, port, vid, pid, _connectionBehavior, driverName, isPiclLitePrinter, isBcsUsbPrinter, subscribeAllProperties, getAllProperties);
-            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, "StartMonitoringUsbDeviceCommand", "StartMonitoringUsbDeviceCommandTypeId", command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
+            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, StartMonitoringUsbDeviceCommand.CommandId, StartMonitoringUsbDeviceCommand.CommandArgumentsTypeId, command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
             var commandResult = new CommandResult<StartMonitoringUsbDeviceCommandResult>(commandResultTypeId, commandResultAsJsonBytes);
             if (commandResult.IsGenericResult)
             {
@@ -74,7 +74,7 @@ namespace ME.MonitoringEngineShared
             }
 
             var command = new StopMonitoringDeviceCommand(connectionRequestId);
-            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, "StopMonitoringDeviceCommand", "StopMonitoringDeviceCommandTypeId", command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
+            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, StopMonitoringDeviceCommand.CommandId, StopMonitoringDeviceCommand.CommandArgumentsTypeId, command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
             var commandResult = new CommandResult<StopMonitoringDeviceCommandResult>(commandResultTypeId, commandResultAsJsonBytes);
             if (commandResult.IsGenericResult)
             {
@@ -95,7 +95,7 @@ namespace ME.MonitoringEngineShared
             }
 
             var command = new QueryConnectionStatusCommand(connectionId);
-            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, "QueryConnectionStatusCommand", "QueryConnectionStatusCommandTypeId", command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
+            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, QueryConnectionStatusCommand.CommandId, QueryConnectionStatusCommand.CommandArgumentsTypeId, command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
             var commandResult = new CommandResult<QueryConnectionStatusCommandDefaultResult>(commandResultTypeId, commandResultAsJsonBytes);
             if (commandResult.IsGenericResult)
             {
@@ -117,7 +117,7 @@ namespace ME.MonitoringEngineShared
             }
 
             var command = new QueryCollectedDeviceRecordsCommand(connectionId);
-            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, "QueryCollectedDeviceRecordsCommand", "QueryCollectedDeviceRecordsCommandTypeId", command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
+            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, QueryCollectedDeviceRecordsCommand.CommandId, QueryCollectedDeviceRecordsCommand.CommandArgumentsTypeId, command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
             var commandResult = new CommandResult<QueryCollectedDeviceRecordsCommandResult>(commandResultTypeId, commandResultAsJsonBytes);
             if (commandResult.IsGenericResult)
             {
@@ -137,7 +137,7 @@ namespace ME.MonitoringEngineShared
             }
 
             var command = new RunPiclQueryCommand(connectionId, connectionRequestId, piclQueryAsBytes);
-            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, "RunPiclQueryCommand", "RunPiclQueryCommandTypeId", command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
+            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, RunPiclQueryCommand.CommandId, RunPiclQueryCommand.CommandArgumentsTypeId, command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
             var commandResult = new CommandResult<RunPiclQueryCommandResult>(commandResultTypeId, commandResultAsJsonBytes);
             if (commandResult.IsGenericResult)
             {
@@ -156,7 +156,7 @@ namespace ME.MonitoringEngineShared
 
             // Sent as a RunPiclQueryCommand payload under the file transfer command identifiers.
             var command = new RunPiclQueryCommand(connectionId, connectionRequestId, fileQueryAsBytes);
-            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, "RunFileTransferOperationCommand", "RunFileTransferOperationCommandTypeId", command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
+            _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, RunFileTransferOperationCommand.CommandId, RunFileTransferOperationCommand.CommandArgumentsTypeId, command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
             var commandResult = new CommandResult<RunFileTransferOperationCommandResult>(commandResultTypeId, commandResultAsJsonBytes);
             if (commandResult.IsGenericResult)
             {
@@ -178,7 +178,7 @@ namespace ME.MonitoringEngineShared
                 var command = new DisconnectFromMonitoringServiceCommand(_appDomainClientId);
                 // Returns the engine's answer directly; the finally block still tears down the
                 // connection.
-                return _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, "DisconnectFromMonitoringServiceCommand", "DisconnectFromMonitoringServiceCommandTypeId", command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
+                return _monitoringEngineServiceInterface.Execute(_appDomainClientIdAsJsonBytes, DisconnectFromMonitoringServiceCommand.CommandId, DisconnectFromMonitoringServiceCommand.CommandArgumentsTypeId, command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
             }
             catch (Exception ex)
             {

@@ -61,7 +61,7 @@ namespace ME.MonitoringEngineShared
             // startup reports failure.
             var startCommand = new StartMonitoringServiceCommand(4, pathToLogsFolder);
             byte[] response;
-            _monitoringEngineInterface.StartMonitoringEngineService("StartMonitoringServiceCommandTypeId", startCommand.Serialize(), out commandReponseTypeId, out response);
+            _monitoringEngineInterface.StartMonitoringEngineService(StartMonitoringServiceCommand.CommandArgumentsTypeId, startCommand.Serialize(), out commandReponseTypeId, out response);
             var commandResult = new CommandResult<StartMonitoringServiceCommandResult>(commandReponseTypeId, response);
             if (commandResult.IsGenericResult)
             {
@@ -249,7 +249,7 @@ namespace ME.MonitoringEngineShared
             string commandReponseTypeId;
             var connectCommand = new ConnectToMonitoringServiceCommand(appName, connectionName);
             byte[] response;
-            _monitoringEngineInterface.Execute(null, "ConnectToMonitoringServiceCommand", "ConnectToMonitoringServiceCommandTypeId", connectCommand.Serialize(), appCallback, out commandReponseTypeId, out response);
+            _monitoringEngineInterface.Execute(null, ConnectToMonitoringServiceCommand.CommandId, ConnectToMonitoringServiceCommand.CommandArgumentsTypeId, connectCommand.Serialize(), appCallback, out commandReponseTypeId, out response);
             var commandResult = new CommandResult<ConnectToMonitoringEngineServiceCommandResult>(commandReponseTypeId, response);
             // A generic result means the service refused the connection; the out value is null and
             // false is returned rather than throwing.

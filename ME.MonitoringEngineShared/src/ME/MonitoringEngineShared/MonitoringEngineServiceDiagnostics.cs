@@ -17,7 +17,7 @@ namespace ME.MonitoringEngineShared
             }
 
             var command = new PrintDebugDiagnosticsCommand(printDiagnosticsInfo, logDiagnosticsInfo);
-            monitoringEngineServiceInterface.Execute(null, "PrintDebugDiagnosticsCommand", "PrintDebugDiagnosticsCommandTypeId", command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
+            monitoringEngineServiceInterface.Execute(null, PrintDebugDiagnosticsCommand.CommandId, PrintDebugDiagnosticsCommand.CommandTypeId, command.Serialize(), null, out string commandResultTypeId, out byte[] commandResultAsJsonBytes);
             var commandResult = new CommandResult<GenericCommandResult>(commandResultTypeId, commandResultAsJsonBytes);
             // Diagnostics text comes back as the generic result, so here IsGenericResult means
             // success.

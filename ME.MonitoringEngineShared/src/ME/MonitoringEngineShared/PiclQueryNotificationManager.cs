@@ -171,9 +171,9 @@ namespace ME.MonitoringEngineShared
         {
             try
             {
-                if (eventId == "ConnectionStatusEvent")
+                if (eventId == ConnectionStatusEvent.EventIdentifier)
                 {
-                    if (eventTypeId == "ConnectionStatusEventTypeId")
+                    if (eventTypeId == ConnectionStatusEvent.EventIdentifierTypeId)
                     {
                         var connectionStatusEvent = ConnectionStatusEvent.Create(eventTypeId, eventAsJsonBytes);
                         if (connectionStatusEvent == null)
@@ -200,9 +200,9 @@ namespace ME.MonitoringEngineShared
                         }
                     }
                 }
-                else if (eventId == "RunPiclQueryResponseEvent")
+                else if (eventId == RunPiclQueryResponseEvent.EventIdentifier)
                 {
-                    if (eventTypeId == "RunPiclQueryResponseEventTypeId")
+                    if (eventTypeId == RunPiclQueryResponseEvent.EventIdentifierTypeId)
                     {
                         // Unlike connection status, a null result is not filtered here, so null
                         // could be queued.
