@@ -37,7 +37,7 @@ namespace TELRALOR.Common.PrinterCommunications
                         await Client.ConnectAsync(ipString, DefaultPort).ConfigureAwait(false);
                         Stream = Client.GetStream();
                         // Reads wait at most 2000 ms before failing.
-                        Stream.ReadTimeout = 2000;
+                        Stream.ReadTimeout = DEFAULT_READ_TIMEOUT;
                         PrinterInfo.IsConnected = true;
                         //This ensures we won't try to create an additional Upload connection subsequent times we connect as needed:
                         IsUploadConnected = true;

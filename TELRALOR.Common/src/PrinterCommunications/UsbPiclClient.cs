@@ -85,7 +85,7 @@ namespace TELRALOR.Common.PrinterCommunications
                             Stream = Client.GetStream();
                             // Uploads get a longer read timeout because their replies can take
                             // longer than the 2 seconds given to normal clients.
-                            Stream.ReadTimeout = (isUploadClient ? 6000 /* 6 sec read for upload client */ : 2000 /* 2 sec read for normal client */);
+                            Stream.ReadTimeout = (isUploadClient ? UPLOAD_CLIENT_READ_TIMEOUT /* 6 sec read for upload client */ : DEFAULT_READ_TIMEOUT /* 2 sec read for normal client */);
                             Stream.Write(initMsg, 0, initMsg.Length);
 
                             //Sanity Check
