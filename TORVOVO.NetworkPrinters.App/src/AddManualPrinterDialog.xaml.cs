@@ -17,7 +17,7 @@ namespace TORVOVO.NetworkPrinters.App
 {
     public partial class AddManualPrinterDialog : UserControl, IModalDialogContent
     {
-        private const int MaxDisplayNameLength = 25;
+        internal const int MaxDisplayNameLength = 25;
 
         private readonly PrinterServicesWrapper _printerServicesWrapper;
 

@@ -216,7 +216,7 @@ namespace TORVOVO.NetworkPrinters.App
                 UserInteraction.ShowError(Resources.AddPrinter_Form_Bad_Printer_Name_Value);
                 isError = true;
             }
-            else if (printerInfo.PrinterDisplayName.Length > 25)
+            else if (printerInfo.PrinterDisplayName.Length > AddManualPrinterDialog.MaxDisplayNameLength)
             {
                 UserInteraction.ShowError(Resources.AddPrinter_Form_Bad_Printer_Name_Length);
                 isError = true;
