@@ -814,9 +814,9 @@ namespace ME.MonitoringEngine
                 {
                     if (socketException.SocketErrorCode == System.Net.Sockets.SocketError.TimedOut)
                     {
-                        // The 1500 ms in this message is literal text and is not read from the
-                        // socket settings.
-                        Logger.Error($"[Connection Failed] {hostNameOrIpAddress}:{portNumber ?? 9102} - Connect timed out after {1500}ms");
+                        // The time in this message is NetworkConnectionContext's fixed connect timeout,
+                        // not read from the socket settings.
+                        Logger.Error($"[Connection Failed] {hostNameOrIpAddress}:{portNumber ?? 9102} - Connect timed out after {NetworkConnectionContext.ConnectTimeoutInMilliseconds}ms");
                     }
                     else
                     {
