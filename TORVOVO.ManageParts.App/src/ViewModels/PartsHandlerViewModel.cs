@@ -43,9 +43,9 @@ namespace TORVOVO.ManageParts.App.ViewModels
             // Matching is by Id, so an entry already in the target is kept and the source copy is
             // skipped. ToArray builds the list before any Add, so the target collection is not
             // changed while it is being queried.
-            foreach (var existing in sourceDb.PrinterTypes.Where(existing => !((PartsDatabase)targetDb).PrinterTypes.Any(item => item.Id == existing.Id)).ToArray())
+            foreach (var existing in sourceDb.PrinterTypes.Where(existing => !targetDb.PrinterTypes.Any(item => item.Id == existing.Id)).ToArray())
             {
-                ((PartsDatabase)targetDb).PrinterTypes.Add(existing);
+                targetDb.PrinterTypes.Add(existing);
             }
         }
 
@@ -59,9 +59,9 @@ namespace TORVOVO.ManageParts.App.ViewModels
 
             // Families follow the same Id rule as printer types: only Ids missing from the target
             // are added.
-            foreach (var existing in sourceDb.Families.Where(existing => !((PartsDatabase)targetDb).Families.Any(item => item.Id == existing.Id)).ToArray())
+            foreach (var existing in sourceDb.Families.Where(existing => !targetDb.Families.Any(item => item.Id == existing.Id)).ToArray())
             {
-                ((PartsDatabase)targetDb).Families.Add(existing);
+                targetDb.Families.Add(existing);
             }
         }
     }
