@@ -47,14 +47,13 @@ namespace TORVOVO.DataPipeline.App.DataMapping
   {
     private void OnBrowseForTemplateFile()
     {
-      string filter = string.Join(";", ((IEnumerable<string>) EditMappingsViewModel.ValidTemplateFileExtensions).Select<string, string>((Func<string, string>) (ext => string.Format("*{0}", (object) ext))));
+      string filter = string.Join(";", EditMappingsViewModel.ValidTemplateFileExtensions.Select(ext => string.Format("*{0}", ext)));
       OpenFileDialog openFileDialog = new OpenFileDialog()
       {
-        Filter = string.Format(global::TORVOVO.DataPipeline.App.Properties.Resources.EditMappingsBrowseForSampleFileFilterTextFormat, (object) filter),
+        Filter = string.Format(global::TORVOVO.DataPipeline.App.Properties.Resources.EditMappingsBrowseForSampleFileFilterTextFormat, filter),
         CheckFileExists = true
       };
-      bool? nullable = openFileDialog.ShowDialog();
-      if (!nullable.GetValueOrDefault() || IsDesignOnlyPrinter(openFileDialog.FileName))
+      if (!openFileDialog.ShowDialog().GetValueOrDefault() || IsDesignOnlyPrinter(openFileDialog.FileName))
       {
         return;
       }
@@ -67,12 +66,11 @@ namespace TORVOVO.DataPipeline.App.DataMapping
       string filter = "*.BWT";
       OpenFileDialog openFileDialog = new OpenFileDialog()
       {
-        Filter = string.Format(global::TORVOVO.DataPipeline.App.Properties.Resources.EditMappingsBrowseForSampleFileFilterTextFormat, (object) filter),
+        Filter = string.Format(global::TORVOVO.DataPipeline.App.Properties.Resources.EditMappingsBrowseForSampleFileFilterTextFormat, filter),
         CheckFileExists = true,
         Multiselect = true
       };
-      bool? nullable = openFileDialog.ShowDialog();
-      if (!nullable.GetValueOrDefault() || IsDesignOnlyPrinter(openFileDialog.FileNames))
+      if (!openFileDialog.ShowDialog().GetValueOrDefault() || IsDesignOnlyPrinter(openFileDialog.FileNames))
       {
         return;
       }
@@ -82,7 +80,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         string path = filenames[index];
         // Paths are compared exactly, so the same file picked again is not added twice. The same
         // file with different casing is still treated as a new path.
-        if (!this.TemplateOverrideModels.Any<TemplateOverrideViewModel>((Func<TemplateOverrideViewModel, bool>) (x => x.TemplateOverrideFilePath == path)))
+        if (!this.TemplateOverrideModels.Any(x => x.TemplateOverrideFilePath == path))
         {
           TemplateOverrideViewModel overrideViewModel = new TemplateOverrideViewModel(path, Path.GetFileName(path), this);
           this.TemplateOverrideModels.Add(overrideViewModel);
@@ -93,13 +91,13 @@ namespace TORVOVO.DataPipeline.App.DataMapping
       if (this.SelectedTemplateOverrideModel == null)
         this.SelectedTemplateOverrideModel = this.TemplateOverrideModels[0];
       this.UpdateColumnImage();
-      this.OnPropertyChanged<ObservableCollection<TemplateOverrideViewModel>>((Expression<Func<ObservableCollection<TemplateOverrideViewModel>>>) (() => this.TemplateOverrideModels));
+      this.OnPropertyChanged(() => this.TemplateOverrideModels);
     }
 
     public bool IsExcelFile(string file)
     {
       string ext = Path.GetExtension(file);
-      return ((IEnumerable<string>) EditMappingsViewModel.ExcelExtensions).Any<string>((Func<string, bool>) (x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase)));
+      return EditMappingsViewModel.ExcelExtensions.Any(x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase));
     }
 
     public bool IsTextFile(string file)
@@ -107,19 +105,19 @@ namespace TORVOVO.DataPipeline.App.DataMapping
       string ext = Path.GetExtension(file);
       // Anything that is neither an Excel nor a JSON extension counts as text, including files
       // with no extension.
-      return !((IEnumerable<string>) EditMappingsViewModel.ExcelExtensions).Any<string>((Func<string, bool>) (x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase))) && !((IEnumerable<string>) EditMappingsViewModel.JsonExtensions).Any<string>((Func<string, bool>) (x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase)));
+      return !EditMappingsViewModel.ExcelExtensions.Any(x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase)) && !EditMappingsViewModel.JsonExtensions.Any(x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase));
     }
 
     public bool IsJsonFile(string file)
     {
       string ext = Path.GetExtension(file);
-      return ((IEnumerable<string>) EditMappingsViewModel.JsonExtensions).Any<string>((Func<string, bool>) (x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase)));
+      return EditMappingsViewModel.JsonExtensions.Any(x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase));
     }
 
     public bool IsValidTemplateFileExtension(string file)
     {
       string ext = Path.GetExtension(file);
-      return ((IEnumerable<string>) EditMappingsViewModel.ValidTemplateFileExtensions).Any<string>((Func<string, bool>) (x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase)));
+      return EditMappingsViewModel.ValidTemplateFileExtensions.Any(x => string.Equals(x, ext, StringComparison.OrdinalIgnoreCase));
     }
 
     private void OnReadSampleFile(IModalDialogContent view)
@@ -160,13 +158,13 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         this.LastValidTemplateFilePath = this.TemplateFilePath;
     }
     
-    private bool IsValidSampleFilePath() => !this.GetErrors<string>((Expression<Func<string>>) (() => this.SampleFileFullPath)).Any<string>();
+    private bool IsValidSampleFilePath() => !this.GetErrors(() => this.SampleFileFullPath).Any();
 
-    private bool IsValidSampleFilePath(IModalDialogContent view) => !this.GetErrors<string>((Expression<Func<string>>) (() => this.SampleFileFullPath)).Any<string>();
+    private bool IsValidSampleFilePath(IModalDialogContent view) => !this.GetErrors(() => this.SampleFileFullPath).Any();
 
-    private bool IsValidTemplateFilePath() => !this.GetErrors<string>((Expression<Func<string>>) (() => this.TemplateFilePath)).Any<string>();
+    private bool IsValidTemplateFilePath() => !this.GetErrors(() => this.TemplateFilePath).Any();
 
-    private bool IsValidTemplateFilePath(IModalDialogContent view) => !this.GetErrors<string>((Expression<Func<string>>) (() => this.TemplateFilePath)).Any<string>();
+    private bool IsValidTemplateFilePath(IModalDialogContent view) => !this.GetErrors(() => this.TemplateFilePath).Any();
 
     /// <summary>
     /// Restores the screen from a saved channel config. Template fields are loaded first so that
@@ -174,7 +172,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
     /// </summary>
     private void LoadFromConfig(ChannelConfigExDto config)
     {
-        ExceptionHelper.EnsureArgumentNotNull((object) config, nameof (config));
+        ExceptionHelper.EnsureArgumentNotNull(config, nameof (config));
         TemplatePreviewDefaults();
         this.LoadFieldNamesFromUdf(config.ChannelConfig.TemplateFullPath, true, null);
         this.TemplateFileName = config.ChannelConfig.TemplateFile;
@@ -201,7 +199,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         // flag is used if a database file is set; otherwise the text adapter's HasHeaderRow is
         // used.
         this.IsFirstRowHeader = channelConfig.ExcelAdapterSettings == null || (channelConfig.ExcelAdapterSettings.DatabaseFile != null ? channelConfig.ExcelAdapterSettings.IsFirstRowHeader : channelConfig.AdapterSettings.HasHeaderRow);
-        if (!string.IsNullOrEmpty(this.SampleFileFullPath) && (!string.IsNullOrEmpty(this.TemplateFilePath) || this.TemplateOverrideModels.Any<TemplateOverrideViewModel>()))
+        if (!string.IsNullOrEmpty(this.SampleFileFullPath) && (!string.IsNullOrEmpty(this.TemplateFilePath) || this.TemplateOverrideModels.Any()))
         {
           if (this.IsValidSampleFilePath())
             this.OnUpdateColumns();
@@ -209,11 +207,11 @@ namespace TORVOVO.DataPipeline.App.DataMapping
           this.SetDelimiter(channelConfig.AdapterSettings != null ? channelConfig.AdapterSettings.Delimiter : ',');
           this.RegisterMappings();
           this.DeclareControlVariables();
-          this.LoadMappings((IEnumerable<Binding>) config.ChannelConfig.FieldMap, (ObservableCollection<MappedPairViewModel>) null);
+          this.LoadMappings(config.ChannelConfig.FieldMap, null);
           if (config.ChannelConfig.TemplateOverrideFieldMaps.Count > 0)
           {
             this.LoadTemplateOverrideMappings(config.ChannelConfig.TemplateOverrideFieldMaps);
-            if (this.SelectedTemplateOverrideModel == null && this.TemplateOverrideModels.Any<TemplateOverrideViewModel>())
+            if (this.SelectedTemplateOverrideModel == null && this.TemplateOverrideModels.Any())
               this.SelectedTemplateOverrideModel = this.TemplateOverrideModels[0];
           }
           else if (this.IsValidTemplateFilePath())
@@ -221,7 +219,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
           this.UpdateColumnImage();
           this.MissingFilesCheck();
         }
-        else if (!string.IsNullOrEmpty(this.SampleFileFullPath) && string.IsNullOrEmpty(this.TemplateFilePath) && !this.TemplateOverrideModels.Any<TemplateOverrideViewModel>())
+        else if (!string.IsNullOrEmpty(this.SampleFileFullPath) && string.IsNullOrEmpty(this.TemplateFilePath) && !this.TemplateOverrideModels.Any())
         {
           if (this.IsValidSampleFilePath())
             this.OnUpdateColumns();
@@ -229,7 +227,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
           this.LoadTemplateOverrideMappings(config.ChannelConfig.TemplateOverrideFieldMaps);
           this.RegisterMappings();
           this.DeclareControlVariables();
-          this.LoadMappings((IEnumerable<Binding>) config.ChannelConfig.FieldMap, (ObservableCollection<MappedPairViewModel>) null);
+          this.LoadMappings(config.ChannelConfig.FieldMap, null);
           this.UpdateColumnImage();
         }
         else
@@ -347,9 +345,9 @@ namespace TORVOVO.DataPipeline.App.DataMapping
     /// </summary>
     internal void ResetCounterIfCounterInTemplateXmlNotExists(Design design)
     {
-      bool flag = false;
-      List<UdfDataScheme> itemsList = design.GetDataSchemes((Func<UdfDataScheme, bool>) (s => s.DataAdapter.TypeId == DataBindingConstants.SerializedCounterDataAdapterTypeId)).ToList<UdfDataScheme>();
-      if (itemsList != null && itemsList.Count<UdfDataScheme>() > 0)
+      bool warningShown = false;
+      List<UdfDataScheme> itemsList = design.GetDataSchemes(s => s.DataAdapter.TypeId == DataBindingConstants.SerializedCounterDataAdapterTypeId).ToList();
+      if (itemsList != null && itemsList.Count() > 0)
       {
         foreach (UdfDataScheme scheme in itemsList ?? Enumerable.Empty<UdfDataScheme>())
         {
@@ -359,22 +357,21 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             Directory.CreateDirectory(this._countersCommonDataFolderPath);
           // One file per scheme: scheme id followed by COUNTER_FILE_NAME in the shared counters
           // folder.
-          string str = Path.Combine(this._countersCommonDataFolderPath, scheme.SchemeId.ToString() + ApplicationConstants.COUNTER_FILE_NAME);
-          if (!new CounterInTemplateXML().LoadFromFile(str))
+          string counterFilePath = Path.Combine(this._countersCommonDataFolderPath, scheme.SchemeId.ToString() + ApplicationConstants.COUNTER_FILE_NAME);
+          if (!new CounterInTemplateXML().LoadFromFile(counterFilePath))
           {
-            if (!flag)
+            if (!warningShown)
             {
               IUserInteractionService userInteractionService = BWServiceLocator.Current.GetUserInteractionService();
               userInteractionService?.ShowWarning(string.Format(global::TORVOVO.Common.Components.Properties.Resources.CounterInTemplateXmlNotExists_Error_Revised), (string) null);
-              flag = true;
+              warningShown = true;
             }
-            SerializedCounterDataAdapter dataAdapter1 = dataAdapter as SerializedCounterDataAdapter;
+            SerializedCounterDataAdapter counterAdapter = dataAdapter as SerializedCounterDataAdapter;
             // The cast assumes that every scheme matching the serialized-counter type id really is
-            // a SerializedCounterDataAdapter. Otherwise dataAdapter1 is null and this line throws.
-            for (int index = 0; index < dataAdapter1.Counters.Count; ++index)
-              dataAdapter1.Counters[index].CurrentValue = dataAdapter1.Counters[index].StartValue;
-            CounterInTemplateXML inTemplateXml = new CounterInTemplateXML(scheme);
-            inTemplateXml.SaveToDisk(str);
+            // a SerializedCounterDataAdapter. Otherwise counterAdapter is null and this line throws.
+            for (int index = 0; index < counterAdapter.Counters.Count; ++index)
+              counterAdapter.Counters[index].CurrentValue = counterAdapter.Counters[index].StartValue;
+            new CounterInTemplateXML(scheme).SaveToDisk(counterFilePath);
           }
         }
       }
@@ -386,49 +383,48 @@ namespace TORVOVO.DataPipeline.App.DataMapping
     /// </summary>
     private void UpdateCountersInTemplate(Design labelDesign)
     {
-      IEnumerable<UdfDataScheme> itemsList = labelDesign.GetDataSchemes((Func<UdfDataScheme, bool>) (s => s.DataAdapter.TypeId == DataBindingConstants.SerializedCounterDataAdapterTypeId)).ToList<UdfDataScheme>();
+      IEnumerable<UdfDataScheme> itemsList = labelDesign.GetDataSchemes(s => s.DataAdapter.TypeId == DataBindingConstants.SerializedCounterDataAdapterTypeId).ToList();
       foreach (UdfDataScheme dataScheme in itemsList ?? Enumerable.Empty<UdfDataScheme>())
       {
-        IUdfDataAdapter dataAdapter1 = dataScheme.DataAdapter;
-        SerializedCounterDataAdapter dataAdapter = dataAdapter1 as SerializedCounterDataAdapter;
-        string str = Path.Combine(this._countersCommonDataFolderPath, dataScheme.SchemeId.ToString() + ApplicationConstants.COUNTER_FILE_NAME);
+        SerializedCounterDataAdapter dataAdapter = dataScheme.DataAdapter as SerializedCounterDataAdapter;
+        string counterFilePath = Path.Combine(this._countersCommonDataFolderPath, dataScheme.SchemeId.ToString() + ApplicationConstants.COUNTER_FILE_NAME);
         // This is break, not continue: the first scheme without a counter file stops processing
         // for all the schemes after it.
-        if (!new CounterInTemplateXML().LoadFromFile(str))
+        if (!new CounterInTemplateXML().LoadFromFile(counterFilePath))
           break;
-        foreach (LabelContent labelContent in labelDesign.Regions.SelectMany<Region, LabelContent>((Func<Region, IEnumerable<LabelContent>>) (x => x.LabelContents)).ToList<LabelContent>())
+        foreach (LabelContent labelContent in labelDesign.Regions.SelectMany(x => x.LabelContents).ToList())
         {
-          foreach (EntityBase labelEntity in labelContent.LabelEntities.Where<EntityBase>((Func<EntityBase, bool>) (e => e is RichTextEntity || e is BarcodeEntity)).ToList<EntityBase>())
+          foreach (EntityBase labelEntity in labelContent.LabelEntities.Where(e => e is RichTextEntity || e is BarcodeEntity).ToList())
           {
-            if (labelEntity is RichTextEntity richTextEntity1)
+            if (labelEntity is RichTextEntity richTextEntity)
             {
-              if (richTextEntity1.DataSchemeId.Equals(dataScheme.SchemeId))
+              if (richTextEntity.DataSchemeId.Equals(dataScheme.SchemeId))
               {
                 // AddValueToScheme is called once per bound entity, so two entities on the same
                 // scheme may receive different values.
-                richTextEntity1.Value.Text = dataAdapter.AddValueToScheme();
-                if (richTextEntity1.IsVerticalInputEnabled)
-                  richTextEntity1.Value = TextManipulationUtilities.VerticalizeText(richTextEntity1.Value);
-                if (richTextEntity1.AutoFit)
+                richTextEntity.Value.Text = dataAdapter.AddValueToScheme();
+                if (richTextEntity.IsVerticalInputEnabled)
+                  richTextEntity.Value = TextManipulationUtilities.VerticalizeText(richTextEntity.Value);
+                if (richTextEntity.AutoFit)
                 {
-                  ITextRenderer textRenderer = RendererFactory.GetRenderer(richTextEntity1.TypeId) as ITextRenderer;
-                  Size bounds = new Size(((double) richTextEntity1.Width).InchesToDots(), ((double) richTextEntity1.Height).InchesToDots());
-                  textRenderer.AutoFitTextToBounds((EntityBase) richTextEntity1, bounds);
+                  ITextRenderer textRenderer = RendererFactory.GetRenderer(richTextEntity.TypeId) as ITextRenderer;
+                  Size bounds = new Size(richTextEntity.Width.InchesToDots(), richTextEntity.Height.InchesToDots());
+                  textRenderer.AutoFitTextToBounds(richTextEntity, bounds);
                 }
               }
             }
-            else if (labelEntity is BarcodeEntity barcodeEntity1 && barcodeEntity1.DataSchemeId.Equals(dataScheme.SchemeId))
+            else if (labelEntity is BarcodeEntity barcodeEntity && barcodeEntity.DataSchemeId.Equals(dataScheme.SchemeId))
             {
-              barcodeEntity1.Value = dataAdapter.AddValueToScheme();
+              barcodeEntity.Value = dataAdapter.AddValueToScheme();
               // Human-readable text under the barcode is refreshed to match the new barcode value.
-              BarcodeHumanReadableEntitiesHelper.UpdateValueForHumanReadableEntities(barcodeEntity1);
+              BarcodeHumanReadableEntitiesHelper.UpdateValueForHumanReadableEntities(barcodeEntity);
             }
           }
         }
         // Each pair holds the counter's position and its current value, for example (0, "0005").
         // IndexOf returns the first equal item, so counters that compare equal share the same
         // index.
-        List<System.Collections.Generic.KeyValuePair<int, string>> values = dataAdapter.Counters.Select<SerializedCounter, System.Collections.Generic.KeyValuePair<int, string>>((Func<SerializedCounter, System.Collections.Generic.KeyValuePair<int, string>>) (c => new System.Collections.Generic.KeyValuePair<int, string>(dataAdapter.Counters.IndexOf(c), c.CurrentValue))).ToList<System.Collections.Generic.KeyValuePair<int, string>>();
+        List<System.Collections.Generic.KeyValuePair<int, string>> values = dataAdapter.Counters.Select(c => new System.Collections.Generic.KeyValuePair<int, string>(dataAdapter.Counters.IndexOf(c), c.CurrentValue)).ToList();
         dataScheme.RestoreCounterCurrentValues(values, true);
       }
     }
@@ -446,7 +442,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         CachedBarcodeTemplates.Clear();
         // The result is discarded; the call is kept only for whatever GetDataSchemes does while
         // enumerating the schemes.
-        templateDesign.GetDataSchemes((Func<UdfDataScheme, bool>)(x => true)).ToArray();
+        templateDesign.GetDataSchemes(x => true).ToArray();
 
         foreach (Region region in templateDesign.Regions)
         {
@@ -580,11 +576,11 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             // InvalidCastException.
             foreach (Region templateRegion in templateDesign.TemplateRegions)
             {
-                foreach (ZoneContainerEntity entity2 in templateRegion.LabelEntities.Where<EntityBase>(le => le is ZoneContainerEntity))
+                foreach (ZoneContainerEntity zoneContainer in templateRegion.LabelEntities.Where<EntityBase>(le => le is ZoneContainerEntity))
                 {
-                    foreach (RichTextEntity le in entity2.LabelEntities)
+                    foreach (RichTextEntity le in zoneContainer.LabelEntities)
                     {
-                        le.Parent = entity2;
+                        le.Parent = zoneContainer;
                     }
                 }
             }
