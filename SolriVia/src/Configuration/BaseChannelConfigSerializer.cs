@@ -68,23 +68,23 @@ namespace SolriVia.Configuration
     {
       // WatchFolder and its path and fileFilter attributes are required here; if any is missing, a
       // NullReferenceException is thrown.
-      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", "cc", (object) "WatchFolder"), NamespaceResolver);
-      config.WatchFolderPath = element.Attribute((XName) "path").Value;
-      config.WatchFileFilter = element.Attribute((XName) "fileFilter").Value;
+      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", "cc", "WatchFolder"), NamespaceResolver);
+      config.WatchFolderPath = element.Attribute("path").Value;
+      config.WatchFileFilter = element.Attribute("fileFilter").Value;
       // shouldGenerateReprints is optional, so older files without it leave the config's existing
       // value in place.
-      if (element.Attribute((XName) "shouldGenerateReprints") != null)
-        config.ShouldGenerateReprints = XmlConvert.ToBoolean(element.Attribute((XName) "shouldGenerateReprints").Value);
+      if (element.Attribute("shouldGenerateReprints") != null)
+        config.ShouldGenerateReprints = XmlConvert.ToBoolean(element.Attribute("shouldGenerateReprints").Value);
     }
 
     protected void ReadDefinitionOption(XElement root, ChannelConfig config)
     {
-      XElement element = ((XContainer) root).XPathSelectElement(string.Format("./{0}:{1}", (object) "cc", (object) "DefinitionStep"), this.NamespaceResolver);
+      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", "cc", "DefinitionStep"), this.NamespaceResolver);
       // With no DefinitionStep element the option defaults to LocalWatchFolder, but an unparsable
       // attribute leaves the current value unchanged.
       if (element != null)
       {
-        XAttribute attribute = element.Attribute((XName) "selectedDefinitionOption");
+        XAttribute attribute = element.Attribute("selectedDefinitionOption");
         DefinitionOption result;
         if (attribute != null && Enum.TryParse<DefinitionOption>(attribute.Value, out result))
           config.SelectedDefinitionOption = result;
@@ -95,26 +95,26 @@ namespace SolriVia.Configuration
 
     protected void ReadNetworkConfiguration(XElement root, ChannelConfig config)
     {
-      XElement element = ((XContainer) root).XPathSelectElement(string.Format("./{0}:{1}", (object) "cc", (object) "NetworkConfiguration"), this.NamespaceResolver);
+      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", "cc", "NetworkConfiguration"), this.NamespaceResolver);
       if (element != null)
       {
-        XAttribute attribute1 = element.Attribute((XName) "ipAddress");
-        XAttribute attribute2 = element.Attribute((XName) "portNumber");
-        if (attribute1 != null)
-          config.IPAddress = attribute1.Value;
+        XAttribute ipAddressAttribute = element.Attribute("ipAddress");
+        XAttribute portNumberAttribute = element.Attribute("portNumber");
+        if (ipAddressAttribute != null)
+          config.IPAddress = ipAddressAttribute.Value;
         // A missing port only skips the port; the address read above is kept.
-        if (attribute2 == null)
+        if (portNumberAttribute == null)
           return;
-        config.PortNumber = attribute2.Value;
+        config.PortNumber = portNumberAttribute.Value;
       }
     }
 
     protected void ReadEPlanSampleCategory(XElement root, ChannelConfig config)
     {
-      XElement element = ((XContainer) root).XPathSelectElement(string.Format("./{0}:{1}", (object) "cc", (object) nameof (EPlanSampleCategory)), this.NamespaceResolver);
+      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", "cc", nameof (EPlanSampleCategory)), this.NamespaceResolver);
       if (element == null)
         return;
-      XAttribute attribute = element.Attribute((XName) "ePlanSampleCategory");
+      XAttribute attribute = element.Attribute("ePlanSampleCategory");
       EPlanSampleCategory result;
       if (attribute == null || !Enum.TryParse<EPlanSampleCategory>(attribute.Value, out result))
         return;
@@ -123,64 +123,63 @@ namespace SolriVia.Configuration
 
     protected void ReadErrorFolder(XNode root, ChannelConfig config, string relativePathRoot)
     {
-      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", (object) "cc", (object) "ErrorFolder"), NamespaceResolver);
+      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", "cc", "ErrorFolder"), NamespaceResolver);
       // With no ErrorFolder element, the error folder is "Error" under relativePathRoot, e.g.
       // C:\in plus Error gives C:\in\Error.
-      string path = element != null ? element.Attribute((XName) "path").Value : "Error";
+      string path = element != null ? element.Attribute("path").Value : "Error";
       config.ErrorFolderPath = BaseChannelConfigSerializer.ResolveFolderPath(path, relativePathRoot);
     }
 
     protected void ReadSuccessFolder(XNode root, ChannelConfig config)
     {
-      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", (object) "cc", (object) "SuccessFolder"), this.NamespaceResolver);
+      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", "cc", "SuccessFolder"), this.NamespaceResolver);
       // An absent SuccessFolder is stored as an empty string, not null, and is not resolved to a
       // full path.
-      string str = element != null ? element.Attribute((XName) "path").Value : string.Empty;
-      config.SuccessFolderPath = str;
+      config.SuccessFolderPath = element != null ? element.Attribute("path").Value : string.Empty;
     }
 
     protected void ReadWorkFolder(XNode root, ChannelConfig config, string rootForRelativePath)
     {
-      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", (object) "cc", (object) "WorkFolder"), this.NamespaceResolver);
-      string str = element != null ? element.Attribute((XName) "path").Value : string.Empty;
+      XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", "cc", "WorkFolder"), this.NamespaceResolver);
+      string workFolderPath = element != null ? element.Attribute("path").Value : string.Empty;
       // An empty work path stays empty so it is not turned into the parent folder itself;
       // otherwise relative paths are resolved against rootForRelativePath.
-      config.InternalWorkFolderPath = string.IsNullOrEmpty(str) ? str : BaseChannelConfigSerializer.ResolveFolderPath(str, rootForRelativePath);
+      config.InternalWorkFolderPath = string.IsNullOrEmpty(workFolderPath) ? workFolderPath : BaseChannelConfigSerializer.ResolveFolderPath(workFolderPath, rootForRelativePath);
     }
 
     protected XElement WriteConfig(ChannelConfig config, params Func<ChannelConfig, object>[] content)
     {
       // Attribute order is fixed: flags first, then displayName when not blank, then channelID and
       // channelGuid, then the child elements in the order the delegates are passed.
-      XElement xelement = new XElement(this.Namespace.GetName(this.RootTagName), (object) new XAttribute((XName) "partiallyConfigured", (object) XmlConvert.ToString(config.IsPartiallyConfigured)), (object) new XAttribute((XName) "hasEverStarted", (object) XmlConvert.ToString(config.HasEverStarted)), (object) new XAttribute((XName) "enabled", (object) XmlConvert.ToString(config.IsEnabled)), (object) new XAttribute((XName) "active", (object) XmlConvert.ToString(config.IsActive)));
+      XElement xelement = new XElement(this.Namespace.GetName(this.RootTagName), new XAttribute("partiallyConfigured", XmlConvert.ToString(config.IsPartiallyConfigured)), new XAttribute("hasEverStarted", XmlConvert.ToString(config.HasEverStarted)), new XAttribute("enabled", XmlConvert.ToString(config.IsEnabled)), new XAttribute("active", XmlConvert.ToString(config.IsActive)));
       if (!string.IsNullOrWhiteSpace(config.ChannelName))
-        xelement.Add((object) new XAttribute((XName) "displayName", (object) config.ChannelName));
-      xelement.Add((object) new XAttribute((XName) "channelID", (object) config.ChannelId));
-      xelement.Add((object) new XAttribute((XName) "channelGuid", (object) config.ChannelGuid.ToString()));
+        xelement.Add(new XAttribute("displayName", config.ChannelName));
+      xelement.Add(new XAttribute("channelID", config.ChannelId));
+      xelement.Add(new XAttribute("channelGuid", config.ChannelGuid.ToString()));
       // A delegate that returns null adds nothing, which is how WriteErrorFolder and
       // WriteSuccessFolder leave out their elements.
-      xelement.Add((object) ((IEnumerable<Func<ChannelConfig, object>>) content).Select<Func<ChannelConfig, object>, object>((Func<Func<ChannelConfig, object>, object>) (f => f(config))));
+      xelement.Add(content.Select(f => f(config)));
       return xelement;
     }
 
     protected XElement WriteDefinitionOption(ChannelConfig config)
     {
-      return new XElement(this.Namespace.GetName("DefinitionStep"), (object) new XAttribute((XName) "selectedDefinitionOption", (object) config.SelectedDefinitionOption));
+      return new XElement(this.Namespace.GetName("DefinitionStep"), new XAttribute("selectedDefinitionOption", config.SelectedDefinitionOption));
     }
 
     protected XElement WriteNetworkConfiguration(ChannelConfig config)
     {
-      return new XElement(this.Namespace.GetName("NetworkConfiguration"), (object) new XAttribute((XName) "ipAddress", (object) config.IPAddress), (object) new XAttribute((XName) "portNumber", (object) config.PortNumber));
+      return new XElement(this.Namespace.GetName("NetworkConfiguration"), new XAttribute("ipAddress", config.IPAddress), new XAttribute("portNumber", config.PortNumber));
     }
 
     protected XElement WriteEPlanSampleCategory(ChannelConfig config)
     {
-      return new XElement(this.Namespace.GetName(nameof (EPlanSampleCategory)), (object) new XAttribute((XName) "ePlanSampleCategory", (object) config.EPlanSampleCategory));
+      return new XElement(this.Namespace.GetName(nameof (EPlanSampleCategory)), new XAttribute("ePlanSampleCategory", config.EPlanSampleCategory));
     }
 
     protected XElement WriteWatchFolder(ChannelConfig config)
     {
-      return new XElement(this.Namespace.GetName("WatchFolder"), (object) new XAttribute((XName) "path", (object) config.WatchFolderPath), (object) new XAttribute((XName) "fileFilter", (object) config.WatchFileFilter), (object) new XAttribute((XName) "shouldGenerateReprints", (object) config.ShouldGenerateReprints));
+      return new XElement(this.Namespace.GetName("WatchFolder"), new XAttribute("path", config.WatchFolderPath), new XAttribute("fileFilter", config.WatchFileFilter), new XAttribute("shouldGenerateReprints", config.ShouldGenerateReprints));
     }
 
     protected XElement WriteErrorFolder(ChannelConfig config)
@@ -188,31 +187,31 @@ namespace SolriVia.Configuration
       // The default error folder is not written, so reading back its absence gives the same
       // WatchFolder\Error path.
       if (string.IsNullOrWhiteSpace(config.ErrorFolderPath) || this.IsDefaultErrorFolder(config.WatchFolderPath, config.ErrorFolderPath))
-        return (XElement) null;
-      return new XElement(this.Namespace.GetName("ErrorFolder"), (object) new XAttribute((XName) "path", (object) config.ErrorFolderPath));
+        return null;
+      return new XElement(this.Namespace.GetName("ErrorFolder"), new XAttribute("path", config.ErrorFolderPath));
     }
 
     private bool IsDefaultErrorFolder(string watchFolderPath, string errorFolderPath)
     {
       // Compared without case after resolving relative paths, so "Error" and "C:\in\error" both
       // count as the default for watch folder C:\in.
-      string str1 = BaseChannelConfigSerializer.ResolveFolderPath(errorFolderPath, watchFolderPath);
-      string str2 = Path.Combine(watchFolderPath, "Error");
-      return string.Equals(str1, str2, StringComparison.InvariantCultureIgnoreCase);
+      string resolvedErrorFolderPath = BaseChannelConfigSerializer.ResolveFolderPath(errorFolderPath, watchFolderPath);
+      string defaultErrorFolderPath = Path.Combine(watchFolderPath, "Error");
+      return string.Equals(resolvedErrorFolderPath, defaultErrorFolderPath, StringComparison.InvariantCultureIgnoreCase);
     }
 
     protected XElement WriteSuccessFolder(ChannelConfig config)
     {
       if (string.IsNullOrWhiteSpace(config.SuccessFolderPath))
-        return (XElement) null;
-      return new XElement(this.Namespace.GetName("SuccessFolder"), (object) new XAttribute((XName) "path", (object) config.SuccessFolderPath));
+        return null;
+      return new XElement(this.Namespace.GetName("SuccessFolder"), new XAttribute("path", config.SuccessFolderPath));
     }
 
     protected XElement WriteWorkFolder(ChannelConfig config)
     {
       if (string.IsNullOrWhiteSpace(config.InternalWorkFolderPath))
-        return (XElement) null;
-      return new XElement(this.Namespace.GetName("WorkFolder"), (object) new XAttribute((XName) "path", (object) config.InternalWorkFolderPath));
+        return null;
+      return new XElement(this.Namespace.GetName("WorkFolder"), new XAttribute("path", config.InternalWorkFolderPath));
     }
 
     protected static string ResolveFolderPath(string path, string parentPath)
@@ -243,15 +242,15 @@ namespace SolriVia.Configuration
         return XmlConvert.ToBoolean(xattribute.Value);
       // Without the attribute, a Defaults/Printer element with a name attribute must be present; a
       // missing or empty name marks the channel partially configured.
-      XElement xelement = ((XContainer) element).XPathSelectElement(string.Format("./{0}:{1}/{0}:{2}", (object) "cc", (object) "Defaults", (object) "Printer"), this.NamespaceResolver);
-      config.PrinterName = xelement.Attribute((XName) "name").Value;
-      bool flag = string.IsNullOrEmpty(config.PrinterName);
-      element.SetAttributeValue(XName.Get("partiallyConfigured"), XmlConvert.ToString(flag));
+      XElement xelement = element.XPathSelectElement(string.Format("./{0}:{1}/{0}:{2}", "cc", "Defaults", "Printer"), this.NamespaceResolver);
+      config.PrinterName = xelement.Attribute("name").Value;
+      bool isPartiallyConfigured = string.IsNullOrEmpty(config.PrinterName);
+      element.SetAttributeValue(XName.Get("partiallyConfigured"), XmlConvert.ToString(isPartiallyConfigured));
       // A channel found to have a printer is also forced to enabled="true" in the element, but
       // config.IsEnabled, read earlier, is not changed.
-      if (!flag)
+      if (!isPartiallyConfigured)
         element.SetAttributeValue(XName.Get("enabled"), XmlConvert.ToString(true));
-      return flag;
+      return isPartiallyConfigured;
     }
   }
 }
