@@ -134,7 +134,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             SetControlVariables();
             SetAdapterSettings();
 
-            //   WO3184 - If we have no template override or printer override selected, we ask the user if this was intended - this could be a mistake. 
+            //   If we have no template override or printer override selected, we ask the user if this was intended - this could be a mistake. 
 
             if (!TemplateOverrideAndPrinterOverrideSupplyCheck())
             {
@@ -506,7 +506,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                                 if (tempFieldMap != null)
                                 {
                                     LoadMappings(tempFieldMap, null);
-                                    PopulateSampleFileTemplate(LabelFile.UDFDesign, tempFieldMap, null); //WO3663
+                                    PopulateSampleFileTemplate(LabelFile.UDFDesign, tempFieldMap, null);
                                 }
 
                                 UpdateColumnImage();

@@ -259,7 +259,7 @@ namespace TORVOVO.Shell.FileManagement
                     }
                     catch (Exception e)
                     {
-                        //Bug 28145 no standardized error messages for missing file
+                        //No standardized error messages for missing file
                         _messageService.Show(Application.Current.MainWindow, string.Format(Resources.Common_ErrorMessages_FileNotFound, ""), Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
                         _logger.Error(e.ToString());
                         return false;
@@ -268,7 +268,7 @@ namespace TORVOVO.Shell.FileManagement
 
                     if (fileContent == null || labelInfo == null)
                     {
-                        //Bug 28145 no standardized error messages for missing file
+                        //No standardized error messages for missing file
                         _messageService.Show(Application.Current.MainWindow, string.Format(Resources.Common_ErrorMessages_FileNotFound, ""), Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
                         return false;
                     }
@@ -411,7 +411,7 @@ namespace TORVOVO.Shell.FileManagement
 
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
-                    // DeserializationHelper (054/026) picks the version-1 or version-2 reader; the version-1 reader is not
+                    // DeserializationHelper (TORVOVO.Common.Components, LabelPreview) picks the version-1 or version-2 reader; the version-1 reader is not
                     // in the tree and neither copy compiles here, so the version-2 reader is used.
                     IUdfSerializer serializer = new UdfSerializer();
                     var _headerData = serializer.GetHeaderData(fs);
