@@ -127,13 +127,13 @@ namespace SolriVia
 				TemplateOverrideItem firstOverrideItem = templateOverride.GetFirstOrDefault();
 				// Loads the first override template again, so it ends up loaded twice; an empty
 				// override would give a null item here.
-				LabelDesignFile sourceTemplate2 = LabelDesignFile.Load(ValidateTemplateFilePath(firstOverrideItem.TemplateFile));
+				LabelDesignFile defaultSourceTemplate = LabelDesignFile.Load(ValidateTemplateFilePath(firstOverrideItem.TemplateFile));
 				DensityCalculatorHelper.UpdateBarcodesToOptimumDensity(
-					sourceTemplate2.PrinterDriverName,
-					sourceTemplate2.UdfDesign,
+					defaultSourceTemplate.PrinterDriverName,
+					defaultSourceTemplate.UdfDesign,
 					0);
-				LabelDesignFile labelFile2 = LabelDesignFile.CreateFromTemplate(sourceTemplate2);
-				incomingItem.SetField("GeneratedLabelFile", labelFile2, true);
+				LabelDesignFile defaultLabelFile = LabelDesignFile.CreateFromTemplate(defaultSourceTemplate);
+				incomingItem.SetField("GeneratedLabelFile", defaultLabelFile, true);
 			}
 		}
 

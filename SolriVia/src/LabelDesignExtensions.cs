@@ -700,18 +700,18 @@ namespace SolriVia
                 string currentSource = null;
                 bool isDesignFrontDataSchemeExist = labelDesignFile.UdfDesign.FirstSide.LabelEntities.GetNonContainerEntities<IDataBoundEntity>()?.Any(x => x.DataSchemeId == dataScheme.SchemeId) == true;
                 bool isDesignBackDataSchemeExist = labelDesignFile.UdfDesign?.SecondSide?.LabelEntities.GetNonContainerEntities<IDataBoundEntity>()?.Any(x => x.DataSchemeId == dataScheme.SchemeId) == true;
-                bool isDesignTemplateBackBarcodeExist = labelDesignFile.UdfDesign?.TemplateRegions?.FirstOrDefault()?.LabelEntities.GetNonContainerEntities<IDataBoundEntity>()?.Any(x => x.DataSchemeId == dataScheme.SchemeId) == true;
+                bool isDesignTemplateFrontDataSchemeExist = labelDesignFile.UdfDesign?.TemplateRegions?.FirstOrDefault()?.LabelEntities.GetNonContainerEntities<IDataBoundEntity>()?.Any(x => x.DataSchemeId == dataScheme.SchemeId) == true;
 
-                bool isDesignTemplateBackBarcodeExist2 = false;
+                bool isDesignTemplateBackDataSchemeExist = false;
                 if (labelDesignFile.UdfDesign.TemplateRegions.Count > 1)
                 {
-                    isDesignTemplateBackBarcodeExist2 = labelDesignFile.UdfDesign.TemplateRegions.LastOrDefault()?.LabelEntities.GetNonContainerEntities<IDataBoundEntity>()?.Any(x => x.DataSchemeId == dataScheme.SchemeId) == true;
+                    isDesignTemplateBackDataSchemeExist = labelDesignFile.UdfDesign.TemplateRegions.LastOrDefault()?.LabelEntities.GetNonContainerEntities<IDataBoundEntity>()?.Any(x => x.DataSchemeId == dataScheme.SchemeId) == true;
                 }
 
                 if (isDesignFrontDataSchemeExist ||
                     isDesignBackDataSchemeExist ||
-                    isDesignTemplateBackBarcodeExist ||
-                    isDesignTemplateBackBarcodeExist2)
+                    isDesignTemplateFrontDataSchemeExist ||
+                    isDesignTemplateBackDataSchemeExist)
                 {
                     // A generic Excel adapter is swapped for a reader adapter chosen by the editor
                     // that created the scheme. If the EditorId matches neither value, the adapter
