@@ -1197,12 +1197,12 @@ namespace TORVOVO.Shell.Addins
             if (group.MainApplication != null && group.MainApplication.IsLoaded)
             {
                 group.MainApplication.ApplicationProxy.Application.Close();
-                var controller1 = AddInController.GetAddInController(@group.MainApplication.ApplicationProxy.Application);
+                var mainController = AddInController.GetAddInController(@group.MainApplication.ApplicationProxy.Application);
 
-                controller1.Shutdown();
+                mainController.Shutdown();
 
-                var appContainer1 = _allApps.Single(a => a.Id == @group.MainApplication.ApplicationProxy.ApplicationName);
-                appContainer1.ApplicationProxy = null;
+                var mainAppContainer = _allApps.Single(a => a.Id == @group.MainApplication.ApplicationProxy.ApplicationName);
+                mainAppContainer.ApplicationProxy = null;
             }
 
             group.ActiveAppId = null;
