@@ -21,26 +21,25 @@ namespace TORVOVO.DataPipeline.App.Converters
                 var columnsListCollection = values[1] as ObservableCollection<DataColumnViewModel>;
                 if (columnsListCollection != null)
                 {
-                    var tmp = values[2];
-                    var BindedColumn = tmp as string;
-                    if (BindedColumn != null)
+                    var boundColumn = values[2] as string;
+                    if (boundColumn != null)
                     {
                         
                         // Headers are compared after trimming, so surrounding whitespace does not
                         // prevent a match.
-                        var tempColumn = columnsListCollection.FirstOrDefault(c => c.ColumnHeader.Trim() == BindedColumn.Trim());
+                        var matchingColumn = columnsListCollection.FirstOrDefault(c => c.ColumnHeader.Trim() == boundColumn.Trim());
 
                         // No match or no flags gives an empty string instead of a bool.
-                        if (tempColumn == null || dataSourceCollection.Count.Equals(0))
+                        if (matchingColumn == null || dataSourceCollection.Count.Equals(0))
                         {
                             return string.Empty;
                         }
 
                         // The flag list is assumed to be aligned by index with the column list.
-                        var indexColumrName = columnsListCollection.IndexOf(tempColumn);
+                        var columnIndex = columnsListCollection.IndexOf(matchingColumn);
 
                         // A null flag is returned as null.
-                        return dataSourceCollection.ElementAt(indexColumrName);
+                        return dataSourceCollection.ElementAt(columnIndex);
                     }
                 }
             }

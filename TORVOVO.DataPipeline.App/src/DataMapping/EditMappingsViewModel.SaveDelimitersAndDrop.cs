@@ -451,7 +451,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                 return;
 
             Scheme = new DataImportScheme(ApplicationConstants.DATA_AUTOMATION) { Delimiter = CalculatedDelimiter.ToString() };
-            var foo = Scheme.UdfDataScheme.DataAdapter.TypeId;
+            var dataAdapterTypeId = Scheme.UdfDataScheme.DataAdapter.TypeId;
 
             // The existing spreadsheet view model is reused if there is one, and a new one is
             // created only when it is null.
