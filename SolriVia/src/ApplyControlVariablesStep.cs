@@ -376,8 +376,8 @@ namespace SolriVia
                 childWorkItemsForParent.Add(childWorkItem);
                 if (_shouldGenerateReprints)
                 {
-                    string file1 = File.ReadAllText(localizedCsvPath);
-                    CreateReprintData(incomingItem, reprintGuid, new string[] { _defaultPrinterName }, new string[] { file1 });
+                    string csvText = File.ReadAllText(localizedCsvPath);
+                    CreateReprintData(incomingItem, reprintGuid, new string[] { _defaultPrinterName }, new string[] { csvText });
                 }
             }
 

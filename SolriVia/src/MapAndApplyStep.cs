@@ -1077,22 +1077,22 @@ namespace SolriVia
         {
             foreach (var item in templateOverride)
             {
-                var item2 = item.Value;
-                var labelFile = item2.DesignFile;
+                var overrideItem = item.Value;
+                var labelFile = overrideItem.DesignFile;
                 FieldMap currentSelectedFieldMaps = null; 
                 // Only a NullReferenceException is caught, so any other exception from the lookup
                 // still propagates.
                 try
                 {
                     currentSelectedFieldMaps = _templateOverrideFieldMaps.TemplateOverrideMappings?
-                        .FirstOrDefault(x => String.Equals(item2.TemplateFile, x.Key, StringComparison.OrdinalIgnoreCase)).Value;
+                        .FirstOrDefault(x => String.Equals(overrideItem.TemplateFile, x.Key, StringComparison.OrdinalIgnoreCase)).Value;
                 }
                 catch (NullReferenceException)
                 {
                     currentSelectedFieldMaps = null; 
                 }
-                this.ApplySchemeToDesign(labelFile, item2.DataScheme, false, counterSchemes,
-                    item2, currentSelectedFieldMaps);
+                this.ApplySchemeToDesign(labelFile, overrideItem.DataScheme, false, counterSchemes,
+                    overrideItem, currentSelectedFieldMaps);
             }
         }
 
