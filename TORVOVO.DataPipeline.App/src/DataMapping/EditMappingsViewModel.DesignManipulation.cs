@@ -452,7 +452,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             
             // Opening the file is outside the try, so a missing or locked file throws to the
             // caller.
-            using (var stream1 = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+            using (var templateStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 try
                 {
@@ -460,7 +460,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                     Dictionary<string, string> headerData;
                     try
                     {
-                        headerData = serializer.GetHeaderData(stream1);
+                        headerData = serializer.GetHeaderData(templateStream);
                     }
                     catch (InvalidFileFormatException ex)
                     {
@@ -507,7 +507,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
 
             foreach (var fileName in fileNames)
             {
-                using (var stream1 = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                using (var templateStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {
@@ -515,7 +515,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                         Dictionary<string, string> headerData;
                         try
                         {
-                            headerData = serializer.GetHeaderData(stream1);
+                            headerData = serializer.GetHeaderData(templateStream);
                         }
                         catch (InvalidFileFormatException ex)
                         {
