@@ -87,8 +87,7 @@ namespace DaEventViewerRuntime
                 bw.Write(messagePayload);
             }
 
-            var outputData = memoryStreamMessageBlob.ToArray();
-            return outputData;
+            return memoryStreamMessageBlob.ToArray();
         }
 
         /// <summary>

@@ -189,8 +189,7 @@ namespace SolriVia.EventLogConfig
             // wevtutil prints "channelAccess: " with a space after the colon, so the split takes
             // the text after it; removing "\r" strips the carriage return that Windows line
             // endings leave, which Multiline "$"-less matching keeps in the captured line.
-            var channelAccess = channelAccessMatch.Value.Split(new[] { "channelAccess: " }, StringSplitOptions.None)[1].Replace("\r", "");
-            return channelAccess;
+            return channelAccessMatch.Value.Split(new[] { "channelAccess: " }, StringSplitOptions.None)[1].Replace("\r", "");
         }
 
         /// <summary>

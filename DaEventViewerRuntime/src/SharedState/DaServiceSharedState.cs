@@ -64,9 +64,7 @@ namespace DaEventViewerRuntime.SharedState
         {
             DaServiceSharedStateBinaryDataPackager<DaServiceSharedState> binaryDataPackager =
                 new DaServiceSharedStateBinaryDataPackager<DaServiceSharedState>();
-            byte[] serializedVersion = binaryDataPackager.DaServiceSerializeToBinaryEventRecordData(this, useCompression: true);
-
-            return serializedVersion;
+            return binaryDataPackager.DaServiceSerializeToBinaryEventRecordData(this, useCompression: true);
         }
 
         [JsonConstructor]
