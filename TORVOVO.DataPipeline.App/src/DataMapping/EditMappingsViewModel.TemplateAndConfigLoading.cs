@@ -50,7 +50,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
       string filter = string.Join(";", EditMappingsViewModel.ValidTemplateFileExtensions.Select(ext => string.Format("*{0}", ext)));
       OpenFileDialog openFileDialog = new OpenFileDialog()
       {
-        Filter = string.Format(global::TORVOVO.DataPipeline.App.Properties.Resources.EditMappingsBrowseForSampleFileFilterTextFormat, filter),
+        Filter = string.Format(Properties.Resources.EditMappingsBrowseForSampleFileFilterTextFormat, filter),
         CheckFileExists = true
       };
       if (!openFileDialog.ShowDialog().GetValueOrDefault() || IsDesignOnlyPrinter(openFileDialog.FileName))
@@ -66,7 +66,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
       string filter = "*.BWT";
       OpenFileDialog openFileDialog = new OpenFileDialog()
       {
-        Filter = string.Format(global::TORVOVO.DataPipeline.App.Properties.Resources.EditMappingsBrowseForSampleFileFilterTextFormat, filter),
+        Filter = string.Format(Properties.Resources.EditMappingsBrowseForSampleFileFilterTextFormat, filter),
         CheckFileExists = true,
         Multiselect = true
       };
@@ -363,7 +363,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             if (!warningShown)
             {
               IUserInteractionService userInteractionService = BWServiceLocator.Current.GetUserInteractionService();
-              userInteractionService?.ShowWarning(string.Format(global::TORVOVO.Common.Components.Properties.Resources.CounterInTemplateXmlNotExists_Error_Revised), (string) null);
+              userInteractionService?.ShowWarning(string.Format(global::TORVOVO.Common.Components.Properties.Resources.CounterInTemplateXmlNotExists_Error_Revised), null);
               warningShown = true;
             }
             SerializedCounterDataAdapter counterAdapter = dataAdapter as SerializedCounterDataAdapter;
