@@ -35,11 +35,11 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         /// Auto-matches the placeholder fields of one alternative template against the data
         /// columns. It writes into that template's override mappings rather than the main Mappings.
         /// </summary>
-        private void GenerateTemplateOverrideMappedFields(LabelDesignFile tempLateDesignFile)
+        private void GenerateTemplateOverrideMappedFields(LabelDesignFile templateDesignFile)
         {
-            var design = tempLateDesignFile.UDFDesign;
+            var design = templateDesignFile.UDFDesign;
             InitializeEditorStateDto();
-            var currentTemplateOverrideModel = TemplateOverrideModels.FirstOrDefault(c => string.Equals(c.TemplateOverrideFilePath, tempLateDesignFile.FilePath));
+            var currentTemplateOverrideModel = TemplateOverrideModels.FirstOrDefault(c => string.Equals(c.TemplateOverrideFilePath, templateDesignFile.FilePath));
             var fieldsWithHintsFromUDF = new ObservableCollection<EntityBase>();
             foreach (var region in design.Regions)
             {
@@ -502,7 +502,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         /// Collects every placeholder in the preview design that shares the selected entity's name.
         /// Names are compared exactly, so matching is case-sensitive here, unlike column matching.
         /// </summary>
-        private ObservableCollection<EntityBase> getSameNamedEntityBases(EntityBase selectedEntity)
+        private ObservableCollection<EntityBase> GetSameNamedEntityBases(EntityBase selectedEntity)
         {
             var sameNamedItems = new ObservableCollection<EntityBase>();
             foreach (var region in TemplatePreviewEditor.EditorSurface.LabelDesign.Regions)

@@ -205,10 +205,10 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         /// </summary>
         protected void DeleteObject_Execute()
         {
-            var localInfo = TemplatePreviewEditor.EditorSurface.GetSelectedEntities().FirstOrDefault();
+            var selectedEntity = TemplatePreviewEditor.EditorSurface.GetSelectedEntities().FirstOrDefault();
             // Every entity sharing the selected entity's name is cleared, so all copies of a field
             // lose their mapping together.
-            var entityBases = getSameNamedEntityBases(localInfo);
+            var entityBases = GetSameNamedEntityBases(selectedEntity);
             if (UseSelectedTemplatesOverrideList && UseMultipleTemplates)
             {
                 foreach (var entityBase in entityBases)
