@@ -487,7 +487,7 @@ namespace DaEventViewerRuntime
             {
                 // Example: asking for 50 gives 50, and asking for 5000 is capped at 1024.
                 _numberOfExistingEventRecordsToRead =
-                    Math.Min((int)_numberOfExistingEventRecordsToRead, (int)numberOfExistingEventRecordsToRead);
+                    Math.Min(_numberOfExistingEventRecordsToRead, (int)numberOfExistingEventRecordsToRead);
             }
 
             return SetupQueryAndConnectToEventRecordsServer(EventViewerRuntimeState.ReadingFirstExistingRecord,
