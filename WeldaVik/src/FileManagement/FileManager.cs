@@ -414,20 +414,20 @@ namespace TORVOVO.Shell.FileManagement
                     // DeserializationHelper (TORVOVO.Common.Components, LabelPreview) picks the version-1 or version-2 reader; the version-1 reader is not
                     // in the tree and neither copy compiles here, so the version-2 reader is used.
                     IUdfSerializer serializer = new UdfSerializer();
-                    var _headerData = serializer.GetHeaderData(fs);
+                    var headerData = serializer.GetHeaderData(fs);
 
-                    if (_headerData != null && _headerData.Count > 0)
+                    if (headerData != null && headerData.Count > 0)
                     {
-                        if (_headerData.ContainsKey("AppName"))
-                            appName = _headerData["AppName"];
+                        if (headerData.ContainsKey("AppName"))
+                            appName = headerData["AppName"];
 
-                        if (_headerData.ContainsKey("FileFormat"))
+                        if (headerData.ContainsKey("FileFormat"))
                         {
-                            if (_headerData["FileFormat"].ToLower() == "l6f" || _headerData["FileFormat"].ToLower() == "l5f")
+                            if (headerData["FileFormat"].ToLower() == "l6f" || headerData["FileFormat"].ToLower() == "l5f")
                             {
                                 fs.Seek(0, SeekOrigin.Begin);
 
-                                var labelDocument = serializer.Deserialize(fs, out _headerData);
+                                var labelDocument = serializer.Deserialize(fs, out headerData);
 
                                 if (labelDocument.FirstSide.LabelEntities.Any(x => x is ZoneContainerEntity))
                                 {

@@ -577,9 +577,9 @@ namespace TORVOVO.Shell.Packs
                 return new Tuple<bool, string>(false, commandLineArgsForRestart);
             }
             bool shouldCheckAgain = false;
-            var _componentsToUpdate = new List<string>();
-            var _layoutPacksToUpdate = new List<string>();
-            var _applicationToUpdate = new List<string>();
+            var componentsToUpdate = new List<string>();
+            var layoutPacksToUpdate = new List<string>();
+            var applicationToUpdate = new List<string>();
             AllPackItems = new List<PackItem>();
 
             var messageService = BWServiceLocator.Current.GetInstance<MessageService>();
@@ -710,12 +710,12 @@ namespace TORVOVO.Shell.Packs
                     List<string> depCompToUpdate;
                     List<string> depAppmToUpdate;
                     shouldCheckAgain |= CheckDependencyUpdate(packItem.Dependencies, out depCompToUpdate, out depAppmToUpdate);
-                    AddCompponentsAndAppsForUpdate(_componentsToUpdate, depCompToUpdate, _applicationToUpdate, depAppmToUpdate, packNames);
+                    AddCompponentsAndAppsForUpdate(componentsToUpdate, depCompToUpdate, applicationToUpdate, depAppmToUpdate, packNames);
                 }
             }
             if (shouldCheckAgain)
             {
-                packageFileStreams.AddRange(GetAdditionalDependencyPackStreams(_componentsToUpdate, _layoutPacksToUpdate, _applicationToUpdate, packNames));
+                packageFileStreams.AddRange(GetAdditionalDependencyPackStreams(componentsToUpdate, layoutPacksToUpdate, applicationToUpdate, packNames));
             }
 
             if (appDomainUnloaded)
