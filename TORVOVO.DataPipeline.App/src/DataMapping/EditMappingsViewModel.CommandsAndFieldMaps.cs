@@ -310,8 +310,8 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         {
             // Each click steps the zoom by 5. A step that would pass the minimum clamps to it
             // instead, so a factor of 12 with a minimum of 10 becomes 10, not 7.
-            if (TemplatePreviewEditor.EditorSurface.ZoomFactor - 5 >= TemplatePreviewEditor.EditorSurface.MinimumZoomFactor)
-                TemplatePreviewEditor.EditorSurface.ZoomFactor -= 5;
+            if (TemplatePreviewEditor.EditorSurface.ZoomFactor - ZOOM_STEP >= TemplatePreviewEditor.EditorSurface.MinimumZoomFactor)
+                TemplatePreviewEditor.EditorSurface.ZoomFactor -= ZOOM_STEP;
             else
                 TemplatePreviewEditor.EditorSurface.ZoomFactor = TemplatePreviewEditor.EditorSurface.MinimumZoomFactor;
         }
@@ -337,8 +337,8 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         {
             // Zooming in mirrors zooming out: 5 per click, clamped at the maximum. A factor of 97
             // with a maximum of 100 becomes 100.
-            if (TemplatePreviewEditor.EditorSurface.ZoomFactor + 5 <= TemplatePreviewEditor.EditorSurface.MaximumZoomFactor)
-                TemplatePreviewEditor.EditorSurface.ZoomFactor += 5;
+            if (TemplatePreviewEditor.EditorSurface.ZoomFactor + ZOOM_STEP <= TemplatePreviewEditor.EditorSurface.MaximumZoomFactor)
+                TemplatePreviewEditor.EditorSurface.ZoomFactor += ZOOM_STEP;
             else
                 TemplatePreviewEditor.EditorSurface.ZoomFactor = TemplatePreviewEditor.EditorSurface.MaximumZoomFactor;
         }
