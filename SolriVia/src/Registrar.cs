@@ -309,7 +309,7 @@ namespace SolriVia
 
                 if (string.IsNullOrWhiteSpace(cfg.ErrorFolderPath))
                 {
-                    cfg.ErrorFolderPath = "Error";
+                    cfg.ErrorFolderPath = Constants.DefaultErrorFolderName;
                 }
 
                 // Messages left over from earlier checks are cleared before the IDs are created.

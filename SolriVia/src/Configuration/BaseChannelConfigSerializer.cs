@@ -126,7 +126,7 @@ namespace SolriVia.Configuration
       XElement element = root.XPathSelectElement(string.Format("./{0}:{1}", "cc", "ErrorFolder"), NamespaceResolver);
       // With no ErrorFolder element, the error folder is "Error" under relativePathRoot, e.g.
       // C:\in plus Error gives C:\in\Error.
-      string path = element != null ? element.Attribute("path").Value : "Error";
+      string path = element != null ? element.Attribute("path").Value : Constants.DefaultErrorFolderName;
       config.ErrorFolderPath = BaseChannelConfigSerializer.ResolveFolderPath(path, relativePathRoot);
     }
 
@@ -196,7 +196,7 @@ namespace SolriVia.Configuration
       // Compared without case after resolving relative paths, so "Error" and "C:\in\error" both
       // count as the default for watch folder C:\in.
       string resolvedErrorFolderPath = BaseChannelConfigSerializer.ResolveFolderPath(errorFolderPath, watchFolderPath);
-      string defaultErrorFolderPath = Path.Combine(watchFolderPath, "Error");
+      string defaultErrorFolderPath = Path.Combine(watchFolderPath, Constants.DefaultErrorFolderName);
       return string.Equals(resolvedErrorFolderPath, defaultErrorFolderPath, StringComparison.InvariantCultureIgnoreCase);
     }
 
