@@ -588,7 +588,7 @@ namespace SolriVia
             DataTable csvTableWithoutEncapsulation;
             try
             {
-                using (CsvReader csv = new CsvReader(new StreamReader(inputDataPath), _dataHasHeaderRow, _inputFileDelimiter, '\0', '"', '#', LumenWorks.Framework.IO.Csv.ValueTrimmingOptions.UnquotedOnly))
+                using (CsvReader csv = new CsvReader(new StreamReader(inputDataPath), _dataHasHeaderRow, _inputFileDelimiter, Constants.NullEncapsulator, '"', '#', LumenWorks.Framework.IO.Csv.ValueTrimmingOptions.UnquotedOnly))
                 {
                     csv.DuplicateHeaderEncountered += (s, e) =>
                     {
