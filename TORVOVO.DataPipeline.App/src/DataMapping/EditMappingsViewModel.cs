@@ -361,10 +361,10 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                 object value;
                 // The visual state lives in SharedState so it is shared with other holders of the
                 // same dictionary; it is created on first read and reused after.
-                if (!SharedState.TryGetValue("DataPreviewVisualState", out value))
+                if (!SharedState.TryGetValue(DataPreviewVisualStateSharedStateKey, out value))
                 {
                     value = new DataColumnVisualState();
-                    SharedState["DataPreviewVisualState"] = value;
+                    SharedState[DataPreviewVisualStateSharedStateKey] = value;
                 }
                 return (DataColumnVisualState)value;
             }
@@ -1023,7 +1023,7 @@ namespace TORVOVO.DataPipeline.App.DataMapping
                         // than one character.
                         if (string.IsNullOrEmpty(UserDefinedDelimiter))
                         {
-                            return ',';
+                            return DefaultDelimiter;
                         }
                         return Convert.ToChar(UserDefinedDelimiter);
                 }
