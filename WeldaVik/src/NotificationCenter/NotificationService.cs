@@ -38,7 +38,7 @@ namespace TORVOVO.Shell.NotificationCenter
 
         private List<Notification> _availableNotifications;
         private List<System.Windows.UIElement> _viewableNotifications;
-        private string _notificationsIconImageSource = "/Images/ic_notifications_bell_filled.png";
+        private string _notificationsIconImageSource = EmbeddedBellIconPath;
 
         private List<NotificationHistoryItem> _notificationHistoryItems;
 
