@@ -394,9 +394,9 @@ namespace TORVOVO.DataPipeline.App.DataMapping
             SaveCommand.RaiseCanExecuteChanged();
         }
 
-        private void OnControlVariablesSelect(object var)
+        private void OnControlVariablesSelect(object selection)
         {
-            ObservableCollection<object> selectedItems = var as ObservableCollection<object>;
+            ObservableCollection<object> selectedItems = selection as ObservableCollection<object>;
             if (selectedItems != null)
             {
                 // Only the first selected item is used as the column. Which control mapping
