@@ -333,13 +333,13 @@ namespace TORVOVO.DataPipeline.App.DataMapping
         } //end of CustomDelimiter
 
         /// <summary>Select the data delimiter value</summary>
-        private void DelimiterSelectionForData(DelimiterOption SelectedDelimiter)
+        private void DelimiterSelectionForData(DelimiterOption delimiterOption)
         {
             // CustomDelimiter runs first so that the custom entry already holds the user-defined
             // text when the default branch selects it.
             CustomDelimiter();
 
-            switch (SelectedDelimiter)
+            switch (delimiterOption)
             {
                 case DelimiterOption.Tab:
                     SelectedDelimitType = DelimitTypes.Where(x => x.MatchesDelimeter("\t")).FirstOrDefault();
