@@ -142,7 +142,7 @@ namespace PrintEngine.Printing.Direct
                             if (zoneCoentainerEntity != null)
                             {
                                 bool bRotated = false;
-                                //last minute fix 29421 -->special handling for zone cell rotation
+                                //special handling for zone cell rotation
                                 if (zoneCoentainerEntity.Rotation != 0)
                                 {
                                     bRotated = true;
@@ -218,7 +218,6 @@ namespace PrintEngine.Printing.Direct
                     // offset and restored after the loop. An exception inside the loop would leave
                     // it changed.
                     PointF savedLocation = renderData.Location;
-                    //last min fix-->29421
                     renderData.Location = new PointF((float)cutOffset, (float)unSignedCutOffset);
 
 
@@ -262,8 +261,8 @@ namespace PrintEngine.Printing.Direct
         private void DrawNonCutableShape(EntityBase labelEntity, DirectRenderData renderData)
         {
             bool bDraw;
-            //issue 25539:If the grid is the only entity that cannot be cut then Revert the
-            //changes done earlier as part of issue 25539 as this will also impact the cut mask generation
+            //If the grid is the only entity that cannot be cut then Revert the
+            //changes done earlier as this will also impact the cut mask generation
             var tempShape = (ShapeBase)ShapeFactory.GetShape(labelEntity.ShapeTypeId, labelEntity, LabelNumber);
 
             //check global setting of printer for start indent black text
@@ -276,7 +275,7 @@ namespace PrintEngine.Printing.Direct
 
             if (bDraw)
             {
-                //issue 31006 check if there are any text while generating dwg with black ink for Full color special mode
+                //check if there are any text while generating dwg with black ink for Full color special mode
                 var richTextShape = tempShape as RichTextShape;
                 if (richTextShape != null)
                 {
@@ -286,11 +285,11 @@ namespace PrintEngine.Printing.Direct
                 //last minute fix -->to avoid parallel rendering with multiple background threads while cut and print-->
                 lock (lockObject)
                 {
-                    //issue 30859 - grid line is no need to be printed for full color special mode
+                    //grid line is no need to be printed for full color special mode
                     ShapeBase.fullColorBlackTextDwgMode = renderData.fullColorBlackTextDwgMode; //only for printing drawing mode is selected
-                    ShapeBase.bDrawTextAsGeometry = true; //issue 31301 -->all the text on labels should be converted as geometry in area of interest(issue 31003) for full color printing
+                    ShapeBase.bDrawTextAsGeometry = true; //all the text on labels should be converted as geometry in area of interest for full color printing
 
-                    ShapeBase.bDrawGridEntityCellContent = true; //Issue 53337 in 42 - Grid content was not appearing while Printing text on cut label
+                    ShapeBase.bDrawGridEntityCellContent = true; //Grid content was not appearing while Printing text on cut label
                     ShapeBase.bDrawGroupEntityCutElements = false;
 
                     ShapeBase.bIgnorePickListPlaceholderBorder = true;

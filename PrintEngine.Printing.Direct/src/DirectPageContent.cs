@@ -255,7 +255,7 @@ namespace PrintEngine.Printing.Direct
                 nLabelIndex++;
             }
 
-            //issue 18772 - supply saver cutonly
+            //supply saver cutonly
             labelWidth = m_fPageWidth;
             labelHeight = m_fPageHeight;
             // With several labels per page the returned width is one sub-label wide, but the
@@ -318,7 +318,7 @@ namespace PrintEngine.Printing.Direct
         #endregion
 
         #region Label Rendering related functions
-        // issue 19468-cut and print multiple label begin
+        // cut and print multiple label begin
         /***********************************************************************************************
         *
         * Method Name		:	GetLabelPosition.
@@ -349,7 +349,7 @@ namespace PrintEngine.Printing.Direct
 
             return new PointF(nX, nY);
         }
-        // issue 19468-cut and print multiple label end
+        // cut and print multiple label end
 
         /***********************************************************************************************
             *
@@ -382,7 +382,7 @@ namespace PrintEngine.Printing.Direct
                 }
 
                 var bgColor = m_region.BackColor;
-                //issue 26152+25972: white background is needed to be printed white for the specified model only
+                //white background is needed to be printed white for the specified model only
                 if (Common.IsSyranexJ7300Printer(m_options.SelectedPrinter.PrinterInfo.DriverName))
                 {
                     bgColor = Color.FromArgb(255, 255, 255, 255);

@@ -46,7 +46,6 @@ namespace PrintEngine.Printing.Direct
             m_fPageWidth = printRegion.Width;
             m_fPageHeight = printRegion.Height;
 
-            //issue 18772
             if (m_options.SupplySaver && m_region.PageProperties.LabelsPerPage > 1)
             {
                 m_fPageWidth = m_region.PageProperties.SubLabelWidth;
@@ -55,7 +54,6 @@ namespace PrintEngine.Printing.Direct
             int nCol = options.LabelSaverCol;
             int nRow = options.LabelSaverRow;
 
-            //29002
             if (nCol != 1 || nRow != 1)
             {
                 if (nCol > m_region.PageProperties.HorizontalQty)
@@ -143,7 +141,7 @@ namespace PrintEngine.Printing.Direct
             // calculation and is not the number of pages built in m_pages.
             int tempLabelCount = m_labelCount + this.m_labelsToSkip;
             int nLabelsPerPage = m_region.PageProperties.LabelsPerPage;
-            //issue 18772-supply saver cut only
+            //supply saver cut only
             if (m_options.SupplySaver && m_region.PageProperties.LabelsPerPage > 1)
             {
                 nLabelsPerPage = 1;

@@ -21,7 +21,7 @@ namespace PrintEngine.Printing.Direct
                                 m_OverallPageHeight;
         public int m_nPrintPageType;
 
-        //Fix for 30670 Turn off removing of cut entity for supply saver as it will cause labels on the cut line to not have entities to be cut.
+        //Turn off removing of cut entity for supply saver as it will cause labels on the cut line to not have entities to be cut.
         //if SupplySaver is true, supply saver has already added the cut vectors, skip adding cut vector in cdplprintpagestartevent
         public bool m_bSupplySaverAddedCutVectors;
         /// <summary>

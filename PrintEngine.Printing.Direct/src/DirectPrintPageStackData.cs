@@ -28,7 +28,7 @@ namespace PrintEngine.Printing.Direct
                                 m_PageHeight;
         public List<double> m_UnprintableLeft,
                                 m_UnprintableTop;
-        public List<LabelHilightOption> m_labelHilightOption; //Fix for.25077
+        public List<LabelHilightOption> m_labelHilightOption;
         public List<RFIDLabelDataDTO> m_RfidData;
 
         #endregion
@@ -53,7 +53,7 @@ namespace PrintEngine.Printing.Direct
             newDirectPrintPageStackData.m_PageHeight = new List<double>(this.m_PageHeight);
             newDirectPrintPageStackData.m_UnprintableLeft = new List<double>(this.m_UnprintableLeft);
             newDirectPrintPageStackData.m_UnprintableTop = new List<double>(this.m_UnprintableTop);
-            newDirectPrintPageStackData.m_labelHilightOption = new List<LabelHilightOption>(this.m_labelHilightOption); //Fix for.25077
+            newDirectPrintPageStackData.m_labelHilightOption = new List<LabelHilightOption>(this.m_labelHilightOption);
             newDirectPrintPageStackData.m_RfidData = new List<RFIDLabelDataDTO>(this.m_RfidData);
             return newDirectPrintPageStackData;
         }

@@ -216,7 +216,6 @@ namespace PrintEngine.Printing.Direct
                 }
             }
 
-            // BM-2325
             if (m_renderData.PdplGenerator != null)
             {
                 // For these drivers the generator is cast to one concrete type, so the configured
@@ -647,7 +646,7 @@ namespace PrintEngine.Printing.Direct
 
             // For a discrete job on this printer, the master and sub parts are the same, so the
             // label part's own name is used.
-            if (m_renderData?.Options?.PrintJobType == PrintJobType.Discrete && Common.IsBradyi7500Printer(m_options.SelectedPrinter.Name))//BM-7806
+            if (m_renderData?.Options?.PrintJobType == PrintJobType.Discrete && Common.IsBradyi7500Printer(m_options.SelectedPrinter.Name))
             {
                 //PrintOptions: master and subs are the same part
                 m_renderData.substrateTapePartName = m_renderData?.Options?.LabelPartInfo.Name ?? string.Empty;
@@ -993,7 +992,7 @@ namespace PrintEngine.Printing.Direct
                 }
             }
 
-            //BM-992: if rotation is on, also need to mirror the PPSL
+            //if rotation is on, also need to mirror the PPSL
             if ((renderData.Options.LabelPartInfo.Rotation == 180) ^ renderData.bRotate180)
             {
                 switch (renderData.nPageProcessingStartLoc)

@@ -71,7 +71,7 @@ namespace PrintEngine.Printing.Direct
             // because PrintPageStart then sends STX M per page.
             if (!SendOnePageAtATime && !Common.IsWraptorA6500Printer(renderData.Options.SelectedPrinter))
             {
-                // Unchanged STX D for wraptor print job PQ-9682.
+                // Unchanged STX D for wraptor print job.
                 VglStxCommands.SendStxD(renderData.PrintJobOutputStream, renderData.printJobPageCount);
             }
             
@@ -105,7 +105,7 @@ namespace PrintEngine.Printing.Direct
 
             if (!SendOnePageAtATime && !Common.IsWraptorA6500Printer(renderData.Options.SelectedPrinter))
             {
-                // Unchanged STX M for wraptor print job PQ-9682.
+                // Unchanged STX M for wraptor print job.
                 VglStxCommands.SendStxM(renderData.PrintJobOutputStream, renderData.Options.EndOfJobCutOption);
             }
         }
@@ -129,7 +129,7 @@ namespace PrintEngine.Printing.Direct
 
             if (!Common.IsWraptorA6500Printer(renderData.Options.SelectedPrinter))
             {
-                // Unchanged STX L for wraptor print job PQ-9682.
+                // Unchanged STX L for wraptor print job.
                 int pageWidth = (int)(renderData.fPageWidth * renderData.xUPI);
                 // Per-page size comes from the rendered page, not the label part, so it can differ
                 // from the job-level size sent at job start.
@@ -145,7 +145,7 @@ namespace PrintEngine.Printing.Direct
                 VglStxCommands.SendStxW(renderData.PrintJobOutputStream, false);
             }
 
-            VglStxCommands.SendSTXA(renderData.PrintJobOutputStream);// always send this command or there is no cutter response when printing PQ-1485
+            VglStxCommands.SendSTXA(renderData.PrintJobOutputStream);// always send this command or there is no cutter response when printing
             VglStxCommands.SendSTXQ(renderData.PrintJobOutputStream);
             VglStxCommands.SendSTXa(renderData.PrintJobOutputStream);
             VglStxCommands.SendSTXI(renderData.PrintJobOutputStream, _pageCount);

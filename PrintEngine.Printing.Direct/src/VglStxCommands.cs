@@ -42,7 +42,7 @@ namespace PrintEngine.Printing.Direct
                 destStream.Write(buff, 0, buff.Length);
                 int maxBytes = Math.Min(labelPartName.Length, 10);
 
-                if (isAlwaysSendFullName) // PQ-1291
+                if (isAlwaysSendFullName)
                 {
                     maxBytes = labelPartName.Length;
                 }
