@@ -318,7 +318,7 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
             Part.Name = data.GetPartNumberStringWithoutMaterial();
             Part.DefaultYNumber = data.GetYNumberString();
 
-            // CMSDK-528: If we have no Y-number or part number,
+            // If we have no Y-number or part number,
             // we have to assume we have the incorrect cartridge type.
             // 
             // Return a null part so the UI will ask the user to enter
