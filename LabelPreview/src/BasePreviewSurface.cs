@@ -1,5 +1,5 @@
 // Written for the build: the common base of PreviewSurface and PrintPreviewSurface. It loads a label
-// file or stream (DisplayFile/DisplayStream, called from 054 OpenPreviewControl) and hands the design
+// file or stream (DisplayFile/DisplayStream, called from TORVOVO.Common.Components' OpenPreviewControl) and hands the design
 // with its part to the surface; paging is left to each surface.
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Written for the build: the print-preview pane that 054's PrintControlPortrait and PrintControlLandscape
+// Written for the build: the print-preview pane that TORVOVO.Common.Components' PrintControlPortrait and PrintControlLandscape
 // place (preview:PrintPreview). PrintPreviewControl is a virtualizing panel that reaches its labels
 // through ItemsControl.GetItemsOwner, so it is this items control's items host, inside a scroll
 // viewer that hands the scrolling to it (IScrollInfo). SetupPrintPreviewType picks the surface for the

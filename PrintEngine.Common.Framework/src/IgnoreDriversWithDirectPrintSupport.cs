@@ -1,6 +1,6 @@
 // Written for the build: the value put under the "IgnoreDriversWithDirectPrintSupport" discovery
-// option (Constants.DriverDiscovery_IgnoreDriversWithDirectPrintSupport) by 054, 017, 060, 055, 066,
-// 046, 056 and 007; it says whether Windows driver printers that also print directly are listed.
+// option (Constants.DriverDiscovery_IgnoreDriversWithDirectPrintSupport) by TORVOVO.Common.Components, SolriVia,
+// TELRALOR.Common and the TORVOVO apps; it says whether Windows driver printers that also print directly are listed.
 namespace PrintEngine.Common.Framework
 {
     public enum IgnoreDriversWithDirectPrintSupport

@@ -1,4 +1,4 @@
-// Written for the build: the point comparer 033's GridOutlineBuilder groups line ends with.
+// Written for the build: the point comparer PrintEngine.UDF's GridOutlineBuilder groups line ends with.
 using System;
 using System.Collections.Generic;
 using System.Windows;

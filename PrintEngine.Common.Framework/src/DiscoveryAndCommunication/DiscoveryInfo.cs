@@ -1,4 +1,4 @@
-// Written for the build: what each discovery method tells about a printer it found (implemented in 037 and 040).
+// Written for the build: what each discovery method tells about a printer it found (implemented in PrintersDiscovery and PrintEngine.PrinterServices).
 using System.Collections.Generic;
 
 namespace PrintEngine.Common.Framework.DiscoveryAndCommunication

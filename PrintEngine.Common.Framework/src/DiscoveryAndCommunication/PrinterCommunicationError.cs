@@ -1,4 +1,5 @@
-// Written for the build: the communication errors that 001, 003, 004, 022, 024, 025, 039 and 056 collect and report.
+// Written for the build: the communication errors that the printer connections, the printer services, direct printing
+// and TORVOVO.NetworkPrinters.App collect and report.
 using System;
 using System.Collections.Generic;
 

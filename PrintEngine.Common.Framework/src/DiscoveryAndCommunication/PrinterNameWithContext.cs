@@ -1,4 +1,4 @@
-// Written for the build: the discovery key that 022, 025, 037, 040, 054, 055 and 056 use. A printer is known by
+// Written for the build: the discovery key that discovery, the printer services, direct printing and the applications use. A printer is known by
 // its name (compared without regard to case) and carries the discovery method's own data as its context.
 using System;
 

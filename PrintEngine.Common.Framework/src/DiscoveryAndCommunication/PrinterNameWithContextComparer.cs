@@ -1,4 +1,4 @@
-// Written for the build: the key comparer of 040's discovered-printer dictionaries.
+// Written for the build: the key comparer of PrintEngine.PrinterServices' discovered-printer dictionaries.
 using System.Collections.Generic;
 
 namespace PrintEngine.Common.Framework.DiscoveryAndCommunication

@@ -1,4 +1,4 @@
-// Written for the build: picks the print processor for a region (implemented by 022's DirectPrintProcessorSelector).
+// Written for the build: picks the print processor for a region (implemented by PrintEngine.PrinterServices.DirectPrint's DirectPrintProcessorSelector).
 using System;
 using PrintEngine.UDF;
 

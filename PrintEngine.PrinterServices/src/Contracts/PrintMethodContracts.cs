@@ -1,4 +1,4 @@
-// Written for the build: the contracts between Printers and a print method (the DIRECT_PRINT provider of 022,
+// Written for the build: the contracts between Printers and a print method (the DIRECT_PRINT provider of PrintEngine.PrinterServices.DirectPrint,
 // loaded by type name from PrinterData.xml), and the options they pass.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Written for the build: printer checks shared by the print path (024 DirectLabelRenderer), the print
-// preview (026 PrintPreviewControl) and the print dialog (054 PrintControl).
+// Written for the build: printer checks shared by the print path (DirectLabelRenderer), the print
+// preview (PrintPreviewControl) and the print dialog (TORVOVO.Common.Components' PrintControl).
 using PrintEngine.PrinterSpecificInfo;
 
 namespace PrintEngine.Printing

@@ -1,5 +1,5 @@
 // Written for the build: the driver name of the Caltenor (J2000) colour printer, which the print page
-// compares against a printer's driver name (054's CartridgeColorSetHelper).
+// compares against a printer's driver name (TORVOVO.Common.Components' CartridgeColorSetHelper).
 namespace PrintEngine.PrinterServices.Caltenor
 {
     /// <summary>
