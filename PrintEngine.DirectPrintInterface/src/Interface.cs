@@ -651,7 +651,7 @@ namespace PrintEngine.DirectPrintInterface
                 { 
                     // Counts down from nRetryCount to 0, so there are at most nRetryCount + 1
                     // attempts. For example, nRetryCount 1 gives two attempts.
-                    for (int ii6 = nRetryCount; ii6 >= 0; ii6--)
+                    for (int retriesLeft = nRetryCount; retriesLeft >= 0; retriesLeft--)
                     {
                         if (printerCommunicationErrors != null)
                         {
@@ -660,26 +660,26 @@ namespace PrintEngine.DirectPrintInterface
                             printerCommunicationErrors.Clear();
                         }
 
-                        byte[] query6;
+                        byte[] statusQuery;
 
                         // Network printers without the new wifi chip get a longer query and answer
                         // in a framed format. All other printers get the short query.
                         if (IsNetworkPrinter(printerName, "") && (IsNewWifiChipPrinter == false))
-                            query6 = new byte[10] { 27, 66, 2, 0, 0, 0, 24, 16, 27, 73 };
+                            statusQuery = new byte[10] { 27, 66, 2, 0, 0, 0, 24, 16, 27, 73 };
                         else
-                            query6 = new byte[2] { 27, 73 };
+                            statusQuery = new byte[2] { 27, 73 };
 
-                        int nByte62;
-                        em = Write(printerName, query6, out nByte62, 5000, printerCommunicationErrors);
+                        int nBytesWritten;
+                        em = Write(printerName, statusQuery, out nBytesWritten, 5000, printerCommunicationErrors);
 
-                        int nByte6;
-                        byte[] result6;
+                        int nBytesRead;
+                        byte[] reply;
                         // For unframed replies, one read of up to 2000 bytes is taken as the whole
                         // reply.
                         if (!IsNetworkPrinter(printerName, "") || IsNewWifiChipPrinter)
                         {
-                            result6 = new byte[1000 * 2];
-                            em = ReadFromPrinter(printerName, 5000, ref result6, out nByte6, true, printerCommunicationErrors);
+                            reply = new byte[1000 * 2];
+                            em = ReadFromPrinter(printerName, 5000, ref reply, out nBytesRead, true, printerCommunicationErrors);
                         }
                         else
                         {
@@ -687,33 +687,33 @@ namespace PrintEngine.DirectPrintInterface
                             // Framed reply: the first 2 bytes form a header, and the second byte
                             // is the total reply length including those 2 bytes. For example, a
                             // value of 10 means 8 more bytes follow.
-                            result6 = new byte[2];
+                            reply = new byte[2];
                             int nTimeout = 5000;
                             // Reads straight into the exact-sized array (useTempBytes false), so a
                             // driver read cannot return more than the frame asks for.
-                            em = ReadFromPrinter(printerName, nTimeout, ref result6, out nByte6, false);
+                            em = ReadFromPrinter(printerName, nTimeout, ref reply, out nBytesRead, false);
                             if (em == ErrorMessage.ReadSuccess)
                             {
-                                ms.Write(result6, 0, result6.Length);
+                                ms.Write(reply, 0, reply.Length);
                                 // A length of 2 or less means no payload, and the attempt counts
                                 // as failed.
-                                if (result6[1] > 2)
+                                if (reply[1] > 2)
                                 {
-                                    byte[] queryData = new byte[result6[1] - 2];
-                                    em = ReadFromPrinter(printerName, nTimeout, ref queryData, out nByte6, false);
+                                    byte[] queryData = new byte[reply[1] - 2];
+                                    em = ReadFromPrinter(printerName, nTimeout, ref queryData, out nBytesRead, false);
                                     if (em == ErrorMessage.ReadSuccess)
                                     {
                                         ms.Write(queryData, 0, queryData.Length);
 
-                                        // On success, result6 holds header and payload together,
-                                        // and nByte6 is their combined length.
-                                        nByte6 = (int)ms.Length;
-                                        result6 = ms.ToArray();
+                                        // On success, reply holds header and payload together,
+                                        // and nBytesRead is their combined length.
+                                        nBytesRead = (int)ms.Length;
+                                        reply = ms.ToArray();
                                     }
                                 }
                                 else
                                 {
-                                    nByte6 = 0;
+                                    nBytesRead = 0;
                                     em = ErrorMessage.ReadFailed;
                                 }
                             }
@@ -721,15 +721,15 @@ namespace PrintEngine.DirectPrintInterface
 
                         if(em == ErrorMessage.ReadSuccess)
                         {
-                            buffer = new byte[nByte6];
-                            Array.Copy(result6, buffer, nByte6);
+                            buffer = new byte[nBytesRead];
+                            Array.Copy(reply, buffer, nBytesRead);
                             // Forcing the counter to 0 ends the loop after this pass and skips the
                             // pause below.
-                            ii6 = 0;
+                            retriesLeft = 0;
                         }
 
                         // Waits one second between attempts but not after the last one.
-                        if (ii6 > 0)
+                        if (retriesLeft > 0)
                             Thread.Sleep(1000);
                     }
                 }
