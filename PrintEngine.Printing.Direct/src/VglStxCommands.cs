@@ -189,8 +189,8 @@ namespace PrintEngine.Printing.Direct
             Buffer.BlockCopy(buf, 0, buff, length, buf.Length);
             destStream.Write(buff, 0, buff.Length);
             byte[] temp = new byte[10];
-            int num = ConvertNum(ref temp, 0, pageCount, false, false, true, 10); // label number
-            destStream.Write(temp, 0, num);
+            int bytesWritten = ConvertNum(ref temp, 0, pageCount, false, false, true, 10); // label number
+            destStream.Write(temp, 0, bytesWritten);
             byte lastByte = 13;
             destStream.WriteByte(lastByte);
         }
@@ -249,8 +249,8 @@ namespace PrintEngine.Printing.Direct
 
             // The result is a sign and 4 ASCII digits, 5 bytes in all. For example, 25 becomes
             // "+0025". Counts of 10000 or more keep only their low 4 digits.
-            int num = ConvertNum(ref pBuff, 4, documents, true, false, true, 10);
-            destStream.Write(pBuff, 0, num);
+            int bytesWritten = ConvertNum(ref pBuff, 4, documents, true, false, true, 10);
+            destStream.Write(pBuff, 0, bytesWritten);
         }
 
         public static void SendStxC(Stream destStream, int copies)
@@ -259,8 +259,8 @@ namespace PrintEngine.Printing.Direct
             destStream.Write(buff, 0, buff.Length);
             byte[] pBuff = new byte[5];
 
-            int num = ConvertNum(ref pBuff, 4, copies, true, false, true, 10);
-            destStream.Write(pBuff, 0, num);
+            int bytesWritten = ConvertNum(ref pBuff, 4, copies, true, false, true, 10);
+            destStream.Write(pBuff, 0, bytesWritten);
         }
 
         public static void SendStxc(Stream destStream, bool collate)

@@ -362,9 +362,9 @@ namespace PrintEngine.Printing.Direct.Streaming
 
                 // This overload takes no offset, so each pass hands only the bytes not yet
                 // written to the printer.
-                int num;
-                DirectPrinterInterface.Write(PrinterName, bytesWritten == 0 ? bytes : bytes.Skip(bytesWritten).ToArray(), out num, _overrideTimeOut, printerCommunicationErrors);
-                bytesWritten += num;
+                int writtenThisPass;
+                DirectPrinterInterface.Write(PrinterName, bytesWritten == 0 ? bytes : bytes.Skip(bytesWritten).ToArray(), out writtenThisPass, _overrideTimeOut, printerCommunicationErrors);
+                bytesWritten += writtenThisPass;
                 // Any error reported by the interface aborts the page by throwing.
                 CheckPrintcommunicationError(printerCommunicationErrors);
                 // Without chunking, one write is counted as complete so the loop ends after a
@@ -393,16 +393,16 @@ namespace PrintEngine.Printing.Direct.Streaming
 
         private async Task<int> SyncWriteAsync(byte[] bytes, int flowControlTimeoutValue, int writePortMaxByteCount, int bytesWritten)
         {
-            int num = 0;
+            int writtenThisPass = 0;
             List<PrintEngine.Common.Framework.DiscoveryAndCommunication.PrinterCommunicationError> printerCommunicationErrors = new List<PrintEngine.Common.Framework.DiscoveryAndCommunication.PrinterCommunicationError>();
             
             // The loop resumes from the offset already written, so a partial write sends only the
             // remainder. If Write keeps returning 0 bytes with no error, the loop never ends.
             while (bytesWritten < writePortMaxByteCount)
             {
-                DirectPrinterInterface.Write(PrinterName, bytes, bytesWritten, writePortMaxByteCount - bytesWritten, out num, _syncTimeOutValue, printerCommunicationErrors);
+                DirectPrinterInterface.Write(PrinterName, bytes, bytesWritten, writePortMaxByteCount - bytesWritten, out writtenThisPass, _syncTimeOutValue, printerCommunicationErrors);
 
-                bytesWritten += num;
+                bytesWritten += writtenThisPass;
                 CheckPrintcommunicationError(printerCommunicationErrors);
                 if (bytesWritten < writePortMaxByteCount)
                 {
