@@ -156,9 +156,9 @@ namespace PrintersDiscovery
 
                 if (runtimeConfig != null)
                 {
-                    bool? HideLegacyDriversArg = runtimeConfig.BoolArgument("CheckAvailability");
-                    if (HideLegacyDriversArg != null)
-                        _checkAvailability = (bool)HideLegacyDriversArg;
+                    bool? checkAvailabilityArg = runtimeConfig.BoolArgument("CheckAvailability");
+                    if (checkAvailabilityArg != null)
+                        _checkAvailability = (bool)checkAvailabilityArg;
 
                     bool? includeMetadataArg = runtimeConfig.BoolArgument("IsIncludeMetadataPrinters");
                     if (includeMetadataArg != null)
@@ -1122,7 +1122,7 @@ namespace PrintersDiscovery
                         // the matching current entry.
                         if (matched != null && printer.Context is DirectPrinterData)
                         {
-                            ((DirectPrinterData)(object)printer.Context).UserDefinedPrinterName = matched.UserGivenPrinterName;
+                            ((DirectPrinterData)printer.Context).UserDefinedPrinterName = matched.UserGivenPrinterName;
                         }
                     }
                 }

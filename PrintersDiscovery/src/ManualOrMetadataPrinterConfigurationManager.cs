@@ -395,27 +395,27 @@ namespace PrintersDiscovery
 			peSupportedFonts = string.Empty;
 			lock (_lockObject)
 			{
-				var list = GetManualEntries(path, out bool valid);
+				var manualEntries = GetManualEntries(path, out bool valid);
 				if (!valid)
 				{
 					return;
 				}
 
-				var list2 = GetMetadataEntries(path, out valid);
+				var metadataEntries = GetMetadataEntries(path, out valid);
 				if (!valid)
 				{
 					return;
 				}
 
 				// Manual entries take precedence when the same name exists in both sections.
-				var manualPrinter = list.FirstOrDefault(record => 0 == string.Compare(record.PrinterName, printerName, true));
+				var manualPrinter = manualEntries.FirstOrDefault(record => 0 == string.Compare(record.PrinterName, printerName, true));
 				if (null != manualPrinter)
 				{
 					peVersion = manualPrinter.PrintEngineVersion;
 					peSupportedFonts = manualPrinter.PrintEngineSupportedFonts;
 					return;
 				}
-				var metadataPrinter = list2.FirstOrDefault(record => 0 == string.Compare(record.PrinterName, printerName, true));
+				var metadataPrinter = metadataEntries.FirstOrDefault(record => 0 == string.Compare(record.PrinterName, printerName, true));
 				if (null != metadataPrinter)
 				{
 					peVersion = metadataPrinter.PrintEngineVersion;
