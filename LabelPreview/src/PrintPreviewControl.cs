@@ -1763,12 +1763,12 @@ namespace LabelPreview
             PrintLabelPreview labelPreview = null;
             UIElementCollection children = InternalChildren;
             IItemContainerGenerator generator = ItemContainerGenerator;
-            object obj = new object();
+            object placeholder = new object();
 
             // grow the items collection so that it is the size of our labels list
             while (itemsControl.Items.Count <= labelIndex)
             {
-                itemsControl.Items.Add(obj);
+                itemsControl.Items.Add(placeholder);
                 itemsControl.Items[itemsControl.Items.Count - 1] = null;
             }
 

@@ -930,8 +930,8 @@ namespace PrintEngine.PrinterSpecificInfo
             // GetEntryAssembly returns null when the code is hosted without a managed entry point,
             // so the executing assembly is the fallback. CodeBase is a URI, and LocalPath turns it
             // into a file path.
-            string str = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).CodeBase;
-            Uri uri = new Uri(str);
+            string codeBase = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).CodeBase;
+            Uri uri = new Uri(codeBase);
             InstallLocation = Path.GetDirectoryName(uri.LocalPath);
             return InstallLocation;
         }
