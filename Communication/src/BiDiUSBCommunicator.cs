@@ -282,8 +282,7 @@ namespace Communication
         /// </summary>
         private bool WaitForExecution(int time)
         {
-            bool output = _manualTimeTo.WaitOne(time - 500);
-            return output;
+            return _manualTimeTo.WaitOne(time - 500);
         }
 
         /// <summary>

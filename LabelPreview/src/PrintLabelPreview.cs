@@ -700,8 +700,7 @@ namespace LabelPreview
 		}
 		protected override string GetNameCore()
 		{
-			string name = "PreviewLabel" + m_labelNumber.ToString();
-			return name;
+			return "PreviewLabel" + m_labelNumber.ToString();
 		}
 		protected override List<AutomationPeer> GetChildrenCore()
 		{

@@ -97,8 +97,7 @@ namespace PrintEngine.PrinterServices.DirectPrint
         /// </summary>
         public string GetDefaultPrinterName()
         {
-            string defaultPrintername = null;
-            return defaultPrintername;
+            return null;
         }
 
         /// <summary>

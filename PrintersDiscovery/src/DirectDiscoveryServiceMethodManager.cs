@@ -18,8 +18,7 @@ namespace PrintersDiscovery
         {
             var discoveryServiceType = discoveryServiceMethodManager.DiscoveryServiceType;
             var enumerateDiscoveredPrintersMethod = discoveryServiceType.GetMethod("EnumerateDiscoveredPrinters");
-            var discoveredPrinterDatas = (List<PrinterNameWithContext>)enumerateDiscoveredPrintersMethod.Invoke(null, null);
-            return discoveredPrinterDatas;
+            return (List<PrinterNameWithContext>)enumerateDiscoveredPrintersMethod.Invoke(null, null);
         }
 
         /// <summary>

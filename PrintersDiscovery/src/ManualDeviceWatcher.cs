@@ -591,15 +591,12 @@ namespace PrintersDiscovery
                 deviceInfoList.Add(deviceInfo);
             }
 
-            List<PrinterNameWithContext> list = DiscoveryManager.CreateDirectPrintDataList(Constants.DIRECT_PRINT_PROVIDER_MANUAL, deviceInfoList).Select(directPrinterData => new PrinterNameWithNetworkContext(directPrinterData.PrinterName, directPrinterData)).ToList<PrinterNameWithContext>();
-
-            return list;
+            return DiscoveryManager.CreateDirectPrintDataList(Constants.DIRECT_PRINT_PROVIDER_MANUAL, deviceInfoList).Select(directPrinterData => new PrinterNameWithNetworkContext(directPrinterData.PrinterName, directPrinterData)).ToList<PrinterNameWithContext>();
         }
 
         private static List<DirectPrinterData> EnumerateMetadataPrinters()
         {
-            List<DirectPrinterData> latestMetadataPrinterDatas = GetAvailableMetadataPrinters();
-            return latestMetadataPrinterDatas;
+            return GetAvailableMetadataPrinters();
         }
 
         public static List<DirectPrinterData> GetAvailableMetadataPrinters()

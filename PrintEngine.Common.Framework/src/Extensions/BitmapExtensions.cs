@@ -66,8 +66,7 @@ namespace PrintEngine.Common.Framework.Extensions
                 encoder.Save(memoryStrem);
                 using (var streamImage = new Bitmap(memoryStrem))
                 {
-                    var image = new Bitmap(streamImage);
-                    return image;
+                    return new Bitmap(streamImage);
                 }
             }
         }

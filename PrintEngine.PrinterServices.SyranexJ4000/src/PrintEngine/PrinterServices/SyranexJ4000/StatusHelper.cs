@@ -275,8 +275,7 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
             // The mode is part of the name, so Read and Write locks on the same printer are
             // separate mutexes.
             string mutexName = printerName + " - " + mode + " - " + _libraryMutexGuid;
-            Mutex mutex = new Mutex(false, mutexName);
-            return mutex;
+            return new Mutex(false, mutexName);
         }
 
         // Wait for the mutex; an abandoned mutex counts as acquired
