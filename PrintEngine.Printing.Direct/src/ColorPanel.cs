@@ -172,7 +172,7 @@ namespace PrintEngine.Printing.Direct
 
             cnt = 0;
             Index = m_cWritten - 1;
-            Mask = (Byte) 0x01;
+            Mask = 0x01;
 
             // Finds the rightmost set bit of the last written byte.
             while (Mask != 0)
@@ -191,7 +191,7 @@ namespace PrintEngine.Printing.Direct
                     if (Mask == 0)
                     {
                         Index--;
-                        Mask = (Byte) 0x01;
+                        Mask = 0x01;
                     }
                 }
                 else
@@ -208,7 +208,7 @@ namespace PrintEngine.Printing.Direct
             {
                 if ((Mask = (byte) (Mask >> 1)) == 0)
                 {
-                    Mask = (byte) 0x80;
+                    Mask = 0x80;
                     Index++;
                 }
             }
@@ -544,7 +544,7 @@ namespace PrintEngine.Printing.Direct
             {
                 // XOR with the current colour mask shows which bits switch colour, e.g. 0x0F on
                 // white gives one 4-bit white run then black.
-                diff = (UInt32)(dataPtr[dp] ^ mask);
+                diff = dataPtr[dp] ^ mask;
                 if (diff != 0)
                 {
                     if ((diff & 0x80) != 0)

@@ -84,17 +84,17 @@ namespace PrintEngine.Printing.Direct
                     center.X = entityX + (entityWidth / 2);
                     center.Y = entityY + (entityHeight / 2);
 
-                    DirectPrintUtilityFunctions.RotateEntityPoints(worldCoordinates, (int)(nNoOfPoints), polyPolyLineEntity.Rotation, center);
+                    DirectPrintUtilityFunctions.RotateEntityPoints(worldCoordinates, nNoOfPoints, polyPolyLineEntity.Rotation, center);
                 }
                 if (renderData.groupEntityRotationAngle != 0)
                 {
-                    DirectPrintUtilityFunctions.RotateEntityPoints(worldCoordinates, (int)(nNoOfPoints), renderData.groupEntityRotationAngle, renderData.groupEntityRotationAnchor);
+                    DirectPrintUtilityFunctions.RotateEntityPoints(worldCoordinates, nNoOfPoints, renderData.groupEntityRotationAngle, renderData.groupEntityRotationAnchor);
                 }
-                DirectPrintUtilityFunctions.AdjustEntityPoints(worldCoordinates, (int)(nNoOfPoints), renderData);
+                DirectPrintUtilityFunctions.AdjustEntityPoints(worldCoordinates, nNoOfPoints, renderData);
                 System.Drawing.Point[] outputPoints = new System.Drawing.Point[nNoOfPoints];
-                DirectPrintUtilityFunctions.FinalizeCutPoints(worldCoordinates, (int)(nNoOfPoints), outputPoints);
+                DirectPrintUtilityFunctions.FinalizeCutPoints(worldCoordinates, nNoOfPoints, outputPoints);
                 // Each polyline is sent as a separate cut path.
-                renderData.CdplGenerator.CutPath(renderData, outputPoints, (int)(nNoOfPoints),false);
+                renderData.CdplGenerator.CutPath(renderData, outputPoints, nNoOfPoints,false);
             }
         }
 

@@ -893,7 +893,7 @@ namespace PrintEngine.Printing.Direct
                         SetSelectedSpotColorPanelIndex(selectedSpotColorPanelIndex, spotColorBitmapOffset + j, (byte)indexInSpotColorPanels);
 
                         // Flag this spot color as active
-                        activeSpotColors[(sbyte)indexInSpotColorPanels] = (byte)1;
+                        activeSpotColors[(sbyte)indexInSpotColorPanels] = 1;
 
                         previousCutWasOverlap = true;
                         previousSpotColor = pixelValue;

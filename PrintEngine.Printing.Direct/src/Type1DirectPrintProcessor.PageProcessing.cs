@@ -73,7 +73,7 @@ namespace PrintEngine.Printing.Direct
             {
                 if (m_renderData.Options.Collate == true)
                 {
-                    limit = (int)(DirectPrintPageDataList.Count / m_renderData.Options.LabelCopies);
+                    limit = DirectPrintPageDataList.Count / m_renderData.Options.LabelCopies;
                 }
             }
 

@@ -686,11 +686,11 @@ namespace PrintEngine.Printing.Direct
                     // pad the next band by 2 inch
                     if (renderData.bLandscape)
                     {
-                        nPixelPadForPageEdgeXOnNext = (int)(2 * renderData.yUPI);
+                        nPixelPadForPageEdgeXOnNext = 2 * renderData.yUPI;
                     }
                     else
                     {
-                        nPixelPadForPageEdgeYOnNext = (int)(2 * renderData.yUPI);
+                        nPixelPadForPageEdgeYOnNext = 2 * renderData.yUPI;
                     }
 
                     // A false result from Initialize is turned into an exception so that it takes

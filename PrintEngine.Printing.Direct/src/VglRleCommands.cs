@@ -116,7 +116,7 @@ namespace PrintEngine.Printing.Direct
             int nPromptType, bool bPrintInOrderSent, int nPanelColor)
         {
             byte[] data = { 0x1B, (byte)'R' };
-            byte[] data2 = { 0x1B,(byte)'F', (byte)0x00 };
+            byte[] data2 = { 0x1B,(byte)'F', 0x00 };
 
             data2[2] = 0x00;
 

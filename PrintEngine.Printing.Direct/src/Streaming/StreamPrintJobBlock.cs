@@ -73,7 +73,7 @@ namespace PrintEngine.Printing.Direct.Streaming
                         break;
 
                     default:
-                        _syncTimeOutValue = (int)_overrideTimeOut;
+                        _syncTimeOutValue = _overrideTimeOut;
                         break;
                 }
             }
