@@ -315,7 +315,7 @@ namespace LabelPreview
 			{
                 // The clone is changed below, such as its height overridden, so the part's own
                 // zone data stays untouched.
-                LabelZoneInfo zoneClone = (LabelZoneInfo)zone.Clone();
+                LabelZoneInfo zoneClone = zone.Clone();
 
 				// A fully transparent zone color means the zone uses the label background.
 				Color zoneColor = zone.BackColor == Color.FromArgb(0, 0, 0, 0) ? LabelBackground : zone.BackColor;

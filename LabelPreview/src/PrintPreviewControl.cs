@@ -2045,7 +2045,7 @@ namespace LabelPreview
         protected double GetScaleRatio()
         {
             // The zoom is a percentage. Example: 150 gives a ratio of 1.5.
-            return (double)PrintPreviewZoomFactor / 100.0;
+            return PrintPreviewZoomFactor / 100.0;
         }
 
         private void UpdateAllAutosizeLocations()

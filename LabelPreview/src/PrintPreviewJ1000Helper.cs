@@ -37,7 +37,7 @@ namespace LabelPreview
         {
             double heightToLastRow = row * rowHeight;
             int rowIndex = row + 1;
-            double percentageOfSpacingOffsetTop = (double)rowIndex * CHICLET_PRINTER_OFFSET;
+            double percentageOfSpacingOffsetTop = rowIndex * CHICLET_PRINTER_OFFSET;
             // Integer division, so rows 0 and 1 share tray 0 and add no handle height;
             // labelsByTray must not be zero.
             int currentTray = row / labelsByTray;
@@ -58,9 +58,9 @@ namespace LabelPreview
         /// </summary>
         public static double GetXOffSetExtent(int childrenPerRow, double rowWidth)
         {
-            double percentageOfChildrenWidthToRow = (double)childrenPerRow * rowWidth;
+            double percentageOfChildrenWidthToRow = childrenPerRow * rowWidth;
             int childrenAnOffset = childrenPerRow + 1;
-            double percentageOfSpacingOffsetBetweenChildren = (double)childrenAnOffset * CHICLET_PRINTER_OFFSET;
+            double percentageOfSpacingOffsetBetweenChildren = childrenAnOffset * CHICLET_PRINTER_OFFSET;
             double extentForRow = percentageOfChildrenWidthToRow + percentageOfSpacingOffsetBetweenChildren;
 
             return extentForRow;
