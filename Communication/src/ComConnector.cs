@@ -89,8 +89,8 @@ namespace Communication
 
             this._devicePath = devicePath;
             this._deviceName = deviceName;
-            this._iDeviceConnector = (printerType != PrinterType.NetworkPrinter) ? (IDeviceConnector)new USBDeviceConnector() : new EthernetDeviceConnector();
-            this._iBiBiCommunicator = (printerType != PrinterType.NetworkPrinter) ? (IBiDiCommunicator)new BiDiUSBCommunicator() : new BiDiEthernetCommunicator();
+            this._iDeviceConnector = (printerType != PrinterType.NetworkPrinter) ? new USBDeviceConnector() : new EthernetDeviceConnector();
+            this._iBiBiCommunicator = (printerType != PrinterType.NetworkPrinter) ? new BiDiUSBCommunicator() : new BiDiEthernetCommunicator();
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace Communication
                 if (Open(CommandType.BiDi, 5000, out errorMessage, printerCommunicationErrors))
                 {
                     
-                    var isWritten = WriteDataToPrinter((byte[])Constants.LockCommand, 5000, out noOfBytes, out errorMessage, printerCommunicationErrors);
+                    var isWritten = WriteDataToPrinter(Constants.LockCommand, 5000, out noOfBytes, out errorMessage, printerCommunicationErrors);
                     if (isWritten)
                     {
                         var dataToRead = new byte[10];

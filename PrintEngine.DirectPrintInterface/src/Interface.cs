@@ -92,7 +92,7 @@ namespace PrintEngine.DirectPrintInterface
         {
             get
             {
-                return m_current_comConnector == null ? (ComConnector.PrinterType?)null
+                return m_current_comConnector == null ? null
                                                       : m_current_comConnector.CurrentPrinterType;
             }
         }
