@@ -2161,7 +2161,7 @@ namespace PrintEngine.PrinterServices.PICL
                     substrateValues.isDieCut = bool.Parse(piclLiteObjectPropertyGetResponse.Value);
                     // PICL Lite has no continuous flag, so continuous is taken as the opposite of
                     // die cut.
-                    substrateValues.isContinuous = substrateValues.isDieCut == null ? null : (bool?)!substrateValues.isDieCut;
+                    substrateValues.isContinuous = substrateValues.isDieCut == null ? null : !substrateValues.isDieCut;
                 }
                 else if ("0045" == piclLiteObjectPropertyGetResponse.ID) { substrateValues.usesNotchSensor = bool.Parse(piclLiteObjectPropertyGetResponse.Value); }
                 else if ("003F" == piclLiteObjectPropertyGetResponse.ID) { substrateValues.numberOfAreas = int.Parse(piclLiteObjectPropertyGetResponse.Value); }

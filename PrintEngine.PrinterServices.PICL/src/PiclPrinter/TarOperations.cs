@@ -44,14 +44,14 @@ namespace PrintEngine.PrinterServices.PICL.PiclPrinter
                     {
                         byte theByte = buffer[i];
                         // Is this a newline not preceded by a CR?
-                        if (theByte == ((byte)0x0A) && !convertNewLines)
+                        if (theByte == 0x0A && !convertNewLines)
                         {
                             // Prepend byte with CR
-                            outStream.WriteByte(((byte)0x0D));
+                            outStream.WriteByte(0x0D);
                         }
                         // This flag carries across reads, so a CR ending one 4096-byte read still
                         // stops an extra CR before an LF that starts the next read.
-                        convertNewLines = theByte == ((byte)0x0D);
+                        convertNewLines = theByte == 0x0D;
                         // Write the byte out
                         outStream.WriteByte(theByte);
                     }
