@@ -104,7 +104,7 @@ namespace PrintersDiscovery
                     PiclSupportType piclSupportType;
                     Enum.TryParse(Text(printer, "PiclSupportType"), true, out piclSupportType);
                     BidiQueryProtocol protocol;
-                    BidiQueryProtocol? bidiQueryProtocol = Enum.TryParse(Text(printer, "BidiQueryProtocol"), true, out protocol) ? protocol : (BidiQueryProtocol?)null;
+                    BidiQueryProtocol? bidiQueryProtocol = Enum.TryParse(Text(printer, "BidiQueryProtocol"), true, out protocol) ? protocol : null;
                     bool getBidirectionalData = Text(printer, "GetBidirectionalData") != "false";
                     bool useDirect2d = Text(printer, "UseDirect2d") == "true";
 

@@ -26,7 +26,7 @@ namespace PrintersDiscovery
         {
             string value;
             int result;
-            return _arguments.TryGetValue(name, out value) && int.TryParse(value, out result) ? result : (int?)null;
+            return _arguments.TryGetValue(name, out value) && int.TryParse(value, out result) ? result : null;
         }
 
         /// <summary>Null when the argument is absent or not true/false.</summary>
@@ -34,7 +34,7 @@ namespace PrintersDiscovery
         {
             string value;
             bool result;
-            return _arguments.TryGetValue(name, out value) && bool.TryParse(value, out result) ? result : (bool?)null;
+            return _arguments.TryGetValue(name, out value) && bool.TryParse(value, out result) ? result : null;
         }
     }
 }
