@@ -336,7 +336,7 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
 
             // One row per sheet with LabelsAcross columns; a value of 0 from the tag would give
             // zero columns.
-            Part.ColumnsPerSheet = (int)data.LabelsAcross; //axiom says we always have one label per column.
+            Part.ColumnsPerSheet = data.LabelsAcross; //axiom says we always have one label per column.
             Part.RowsPerSheet = 1;
             Part.GapHorizontal = data.GapHorizontal * 10;
             Part.GapVertical = data.GapVertical * 10;
@@ -345,7 +345,7 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
             Part.UnPrintableLeft = 0;
             Part.UnPrintableTop = 0;
 
-            Part.Rotation = (double)0;
+            Part.Rotation = 0;
 
             // Die-Cut is the default family; only Continuous sensing replaces it.
             Part.FamilyInfo = new LabelFamilyInfo(LabelFamilyInfo.DieCutPartFamilyId, "Die-Cut");

@@ -158,7 +158,7 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
                 TotalLabelQuantity = torlafenStatus.totalQuantity;
                 _yNumber = torlafenStatus.yNumber;
                 RemainingLabelQuantity = torlafenStatus.remainingQuantity;
-                LabelsAcross = (int)torlafenStatus.labelsAcross;
+                LabelsAcross = torlafenStatus.labelsAcross;
 
                 // OMGWTF failing to use constants
                 if ((torlafenStatus.CartridgeType & 0x60) > 0)
