@@ -502,9 +502,9 @@ namespace PrintEngine.Printing.Direct
             return bRetVal;
         }
 
-        void StartRunLengthLine(DirectRenderData renderData, int num)
+        void StartRunLengthLine(DirectRenderData renderData, int nByteCount)
         {
-            renderData.PdplGenerator.StartRunLengthLine(m_PrintJobOutputStream, num);
+            renderData.PdplGenerator.StartRunLengthLine(m_PrintJobOutputStream, nByteCount);
         }
 
         void CompressAddLine(DirectRenderData renderData, Byte[] ptr, Int16 cnt)

@@ -378,7 +378,7 @@ namespace PrintEngine.Printing.Direct
 			throw new NotSupportedException();
 		}
 
-		public void SendLineRepeat(Stream destStream, int num)
+		public void SendLineRepeat(Stream destStream, int nRepeatCount)
 		{
 
 		}
@@ -393,7 +393,7 @@ namespace PrintEngine.Printing.Direct
 
 		}
 
-		public void StartRunLengthLine(Stream destStream, int num)
+		public void StartRunLengthLine(Stream destStream, int nByteCount)
 		{
 
 		}

@@ -78,8 +78,8 @@ namespace PrintEngine.Printing.Direct
         /// function does not support a end line parameter, but instead needs to send the line directly as binary bits
 		/// </summary>
 		/// <param name="destStream"></param>
-		/// <param name="num"></param>
-		void StartRunLengthLine(Stream destStream, int num);
+		/// <param name="nByteCount"></param>
+		void StartRunLengthLine(Stream destStream, int nByteCount);
 		/// <summary>
 		/// Send the actual line of binary data
 		/// </summary>
@@ -96,8 +96,8 @@ namespace PrintEngine.Printing.Direct
 		/// generic function to send a line repeat command to the printer language command stream
 		/// </summary>
 		/// <param name="destStream"></param>
-		/// <param name="num"></param>
-		void SendLineRepeat(Stream destStream, int num);
+		/// <param name="nRepeatCount"></param>
+		void SendLineRepeat(Stream destStream, int nRepeatCount);
 		/// <summary>
 		/// returns the language enum that the language supports for sending images to the printer
 		/// </summary>

@@ -81,7 +81,7 @@ namespace PrintEngine.Printing.Direct
         {
         }
 
-        public void StartRunLengthLine(Stream destStream, int num)
+        public void StartRunLengthLine(Stream destStream, int nByteCount)
         {
         }
 
@@ -111,7 +111,7 @@ namespace PrintEngine.Printing.Direct
             return false;
         }
 
-        public void SendLineRepeat(Stream destStream, int num)
+        public void SendLineRepeat(Stream destStream, int nRepeatCount)
         {
         }
 

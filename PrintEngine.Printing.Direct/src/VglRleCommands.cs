@@ -82,13 +82,13 @@ namespace PrintEngine.Printing.Direct
             destStream.WriteByte((byte)(nEmptyLineCount >> 8));
         }
 
-        public static void SendEscH68(System.IO.Stream destStream, int num)
+        public static void SendEscH68(System.IO.Stream destStream, int nByteCount)
         {
             byte[] data = { 0x1B, (byte)'h' };
 
             destStream.Write(data, 0, 2);
-            destStream.WriteByte((byte)num);
-            destStream.WriteByte((byte)(num >> 8));
+            destStream.WriteByte((byte)nByteCount);
+            destStream.WriteByte((byte)(nByteCount >> 8));
         }
 
         public static void SendEscG67(System.IO.Stream destStream, Int16 nByteCount)

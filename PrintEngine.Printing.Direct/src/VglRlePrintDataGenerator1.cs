@@ -43,9 +43,9 @@ namespace PrintEngine.Printing.Direct
             VglRleCommands.SendEscZ(destStream, nEmptyLineCount);
         }
 
-        public void StartRunLengthLine(System.IO.Stream destStream, int num)
+        public void StartRunLengthLine(System.IO.Stream destStream, int nByteCount)
         {
-            VglRleCommands.SendEscH68(destStream, num);
+            VglRleCommands.SendEscH68(destStream, nByteCount);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace PrintEngine.Printing.Direct
             return false;
         }
 
-        public void SendLineRepeat(System.IO.Stream destStream, int num)
+        public void SendLineRepeat(System.IO.Stream destStream, int nRepeatCount)
         {
 
             return;

@@ -62,9 +62,9 @@ namespace PrintEngine.Printing.Direct
             VglRleCommands.SendEscZ(destStream, nEmptyLineCount);
         }
 
-        public void StartRunLengthLine(Stream destStream, int num)
+        public void StartRunLengthLine(Stream destStream, int nByteCount)
         {
-            VglRleCommands.SendEscH68(destStream, num);
+            VglRleCommands.SendEscH68(destStream, nByteCount);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace PrintEngine.Printing.Direct
             return false;
         }
 
-        public void SendLineRepeat(Stream destStream, int num)
+        public void SendLineRepeat(Stream destStream, int nRepeatCount)
         {
         }
 

@@ -37,9 +37,9 @@ namespace PrintEngine.Printing.Direct
             VglRleCommands.SendEscZ(destStream, nEmptyLineCount);
         }
 
-        public void StartRunLengthLine(Stream destStream, int num)
+        public void StartRunLengthLine(Stream destStream, int nByteCount)
         {
-            VglRleCommands.SendEscH68(destStream, num);
+            VglRleCommands.SendEscH68(destStream, nByteCount);
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace PrintEngine.Printing.Direct
             return false;
         }
 
-        public void SendLineRepeat(Stream destStream, int num)
+        public void SendLineRepeat(Stream destStream, int nRepeatCount)
         {
         }
 

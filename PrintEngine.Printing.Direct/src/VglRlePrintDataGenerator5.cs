@@ -192,8 +192,8 @@ namespace PrintEngine.Printing.Direct
         /// Starts a run length encoded line by sending the number of bytes in the next line.
         /// </summary>
         /// <param name="destStream"></param>
-        /// <param name="num"></param>
-        public void StartRunLengthLine(Stream destStream, int num)
+        /// <param name="nByteCount"></param>
+        public void StartRunLengthLine(Stream destStream, int nByteCount)
         {
             // A run-length line always starts at column 0, so a nonzero X offset left by the
             // previous dot row is reset first.
@@ -203,8 +203,8 @@ namespace PrintEngine.Printing.Direct
                 VglStxCommands.SendXCURS(destStream, _rasterLineByteOffset);
             }
 
-            // The row byte count is sent as a single byte, so num above 255 is truncated.
-            VglStxCommands.SendRleRow(destStream, num);
+            // The row byte count is sent as a single byte, so nByteCount above 255 is truncated.
+            VglStxCommands.SendRleRow(destStream, nByteCount);
             _rasterLineCount++;
         }
 

@@ -173,10 +173,10 @@ namespace PrintEngine.Printing
         /// </summary>
         public bool RequiresSingleLabelPrintJobs() => true;
         public void SendEmptyLines(Stream destStream, int nEmptyLineCount) { }
-        public void StartRunLengthLine(Stream destStream, int num) { }
+        public void StartRunLengthLine(Stream destStream, int nByteCount) { }
         public void SendGraphicsLine(Stream destStream, byte[] pData, short nByteCount) { }
         public bool SupportsLineRepeat() => false;
-        public void SendLineRepeat(Stream destStream, int num) => throw new InvalidOperationException("not supported");
+        public void SendLineRepeat(Stream destStream, int nRepeatCount) => throw new InvalidOperationException("not supported");
         public void SetRibbonColor(Stream destStream, bool bOverPrint, int nPromptType, bool bPrintInOrderSent, int nPanelColor) { }
         public void SendMonoBitmap(DirectRenderData renderData, int? color, Stream bitmapImageData) => throw new InvalidOperationException("not supported");
         public bool UseStartGraphicsLine() => false;
