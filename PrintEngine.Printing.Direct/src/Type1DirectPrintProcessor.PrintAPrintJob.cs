@@ -508,12 +508,12 @@ namespace PrintEngine.Printing.Direct
                     if (m_renderData.bTwoSidedPrintJob)
                     {
                         // reverse sides
-                        var directPrintPageDataList2 = new List<DirectPrintPageData>(directPrintPageDataList);
+                        var secondSidePageDataList = new List<DirectPrintPageData>(directPrintPageDataList);
                         if (m_renderData.Options.PrintSide2As == Side2PrintType.SaveAndRotate)
                         {
-                            ReverseDirectPrintPageList(directPrintPageDataList2);
+                            ReverseDirectPrintPageList(secondSidePageDataList);
                         }
-                        await SendPagesToStreamAsync(directPrintPageDataList2, m_streamPrintJobBlock, true).ConfigureAwait(false);
+                        await SendPagesToStreamAsync(secondSidePageDataList, m_streamPrintJobBlock, true).ConfigureAwait(false);
                     }
                     // Complete is called only after both sides are queued. Awaiting Completion
                     // then holds the connection open until every page has been written.

@@ -232,11 +232,11 @@ namespace PrintEngine.Printing
                 else
                 {
                     // For USB connections, use WinUSB to send IPP-over-USB traffic directly
-                    string usbDeviceName = null, deviceSerialNumber = null, usbDeviceText = null;
-                    uint usbValue1 = 0, usbValue2 = 0;
-                    bool usbFlag1 = false, usbFlag2 = false;
+                    string usbDeviceName = null, deviceSerialNumber = null, usbPort = null;
+                    uint usbVid = 0, usbPid = 0;
+                    bool isPiclLitePrinter = false, isBcsUsbPrinter = false;
                     // Only the serial number from this call is used to pick the USB device.
-                    pi.PMInformation.GetUsbPrinterInfo(out usbDeviceName, out deviceSerialNumber, out usbDeviceText, out usbValue1, out usbValue2, out usbFlag1, out usbFlag2);
+                    pi.PMInformation.GetUsbPrinterInfo(out usbDeviceName, out deviceSerialNumber, out usbPort, out usbVid, out usbPid, out isPiclLitePrinter, out isBcsUsbPrinter);
                     _stream = new WinUsbStream(deviceSerialNumber);
                     _ippHttpClient = new IppHttpClient(_stream);
                     uri = renderData.Options.SelectedPrinter.Name;
