@@ -380,8 +380,8 @@ namespace PrintersDiscovery
       {
         // Read only the common header first, because lParam points to different structures
         // depending on dbchDevicetype.
-        DEV_BROADCAST_HDR formatTest2 = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_HDR));
-        if (formatTest2.dbchDevicetype == DBT_DEVTYP_DEVICEINTERFACE)
+        DEV_BROADCAST_HDR broadcastHeader = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_HDR));
+        if (broadcastHeader.dbchDevicetype == DBT_DEVTYP_DEVICEINTERFACE)
         {
           var broadcastDeviceInterface = (DEV_BROADCAST_DEVICEINTERFACE)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_DEVICEINTERFACE));
           ProxyLogger.Instance.Debug("UsbDeviceWatcher: " + wParam + " [" + broadcastDeviceInterface.dbccName + "]");
