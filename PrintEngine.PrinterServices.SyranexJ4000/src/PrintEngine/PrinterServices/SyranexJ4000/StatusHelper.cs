@@ -73,9 +73,9 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
                         {
                             retStatus = GetStatusRaw(stream, true, printerName);
                         }
-                        catch (Exception ex3)
+                        catch (Exception ex)
                         {
-                            ProxyLogger.Instance.Error(ex3);
+                            ProxyLogger.Instance.Error(ex);
                         }
                     }
                 }
