@@ -1,14 +1,14 @@
 namespace Syranex.Printing.Core;
 
 /// <summary>
-/// Backend SYRIMEX page-label cutting behavior.
+/// Backend PWG page-label cutting behavior.
 /// </summary>
 public enum CutMode
 {
     /// <summary>No automatic cut.</summary>
     Never = 0,
     /// <summary>
-    /// Written directly into the header's cut field by SyrimexHeaderBuilder.
+    /// Written directly into the header's cut field by PwgHeaderBuilder.
     /// </summary>
     AfterSet = 3,
     AfterPage = 4

@@ -88,9 +88,9 @@ internal static class IppConstants
         public const string Utf8 = "utf-8";
         public const string EnUs = "en-us";
         /// <summary>
-        /// Identifies the document payload as SYRIMEX raster, the output of the header builder and
+        /// Identifies the document payload as PWG raster, the output of the header builder and
         /// RlePackBits.
         /// </summary>
-        public const string SyrimexRasterMimeType = "image/syrimex-raster";
+        public const string PwgRasterMimeType = "image/pwg-raster";
     }
 }

@@ -10,7 +10,7 @@ namespace Syranex.Printing.Core;
 /// <summary>
 /// Writes one IPP Print-Job request as a chunked HTTP POST on a stream (socket, USB or file): the
 /// HTTP header, a chunk with the IPP operation and job attributes, then per page a chunk with the
-/// SYRIMEX page header and chunks with the compressed raster bands, and finally the empty chunk.
+/// PWG page header and chunks with the compressed raster bands, and finally the empty chunk.
 /// The stream belongs to the caller.
 /// </summary>
 public class IppHttpClient
@@ -65,7 +65,7 @@ public class IppHttpClient
         WriteAttribute(ms, IppConstants.Tags.NameWithoutLanguage, IppConstants.Attributes.RequestingUserName, Environment.UserName);
         if (!string.IsNullOrEmpty(config.JobName))
             WriteAttribute(ms, IppConstants.Tags.NameWithoutLanguage, IppConstants.Attributes.JobName, config.JobName!);
-        WriteAttribute(ms, IppConstants.Tags.MimeMediaType, IppConstants.Attributes.DocumentFormat, IppConstants.Values.SyrimexRasterMimeType);
+        WriteAttribute(ms, IppConstants.Tags.MimeMediaType, IppConstants.Attributes.DocumentFormat, IppConstants.Values.PwgRasterMimeType);
 
         ms.WriteByte(IppConstants.Tags.JobAttributes);
         WriteAttribute(ms, IppConstants.Tags.Keyword, IppConstants.Attributes.Media, MediaName(config));
@@ -76,14 +76,14 @@ public class IppHttpClient
         WriteAttribute(ms, IppConstants.Tags.Enum, IppConstants.Attributes.Finishings, (int)config.Finishings);
         ms.WriteByte(IppConstants.Tags.EndOfAttributes);
 
-        ms.Write(SyrimexConstants.SyncWordBytes, 0, SyrimexConstants.SyncWordBytes.Length);
+        ms.Write(PwgConstants.SyncWordBytes, 0, PwgConstants.SyncWordBytes.Length);
         return WriteChunkAsync(ms.ToArray(), cancellationToken);
     }
 
     /// <summary>Writes the page header built from the page configuration as one chunk.</summary>
-    public Task WritePageHeaderChunkAsync(SyrimexPageConfig page, CancellationToken cancellationToken = default)
+    public Task WritePageHeaderChunkAsync(PwgPageConfig page, CancellationToken cancellationToken = default)
     {
-        return WriteChunkAsync(SyrimexHeaderBuilder.Build(page), cancellationToken);
+        return WriteChunkAsync(PwgHeaderBuilder.Build(page), cancellationToken);
     }
 
     /// <summary>

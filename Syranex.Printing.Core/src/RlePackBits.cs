@@ -5,7 +5,7 @@ using System.Text;
 namespace Syranex.Printing.Core;
 
 /// <summary>
-/// Compresses 24bpp RGB image rows with the PackBits-style encoding of SYRIMEX raster:
+/// Compresses 24bpp RGB image rows with the PackBits-style encoding of PWG raster:
 /// - Each row starts with its repeat count minus one (up to 256 identical rows).
 /// - A run of 2 to 128 identical pixels is written as the count minus one, then the pixel.
 /// - A single pixel is written as 0, then the pixel.

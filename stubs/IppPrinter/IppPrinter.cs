@@ -33,7 +33,7 @@ namespace IppPrinter
         public const int OperationNotSupported = 0x0501;
 
         private const int PrintJob = 0x0002;
-        private const string RasterFormat = "image/syrimex-raster";
+        private const string RasterFormat = "image/pwg-raster";
 
         private readonly List<IppJob> _jobs = new List<IppJob>();
         private TcpListener _listener;

@@ -28,7 +28,7 @@ namespace Printing.Tests
                         MediaCatalogNumber = "M4C-500", MediaWidthIn = 2, MediaHeightIn = 1.5,
                         Finishings = Finishings.Cut
                     });
-                    await client.WritePageHeaderChunkAsync(new SyrimexPageConfig { Width = 2, Height = 1 });
+                    await client.WritePageHeaderChunkAsync(new PwgPageConfig { Width = 2, Height = 1 });
                     await client.WritePageBandChunkAsync(new byte[] { 1, 2, 3, 1, 2, 3 }, 2);
                     await client.WriteChunkedHttpRequestFooterAsync();
 

@@ -24,7 +24,7 @@ namespace Printing.Tests
                     var client = new IppHttpClient(stream);
                     await client.WriteChunkedHttpRequestHeaderAsync();
                     await client.WriteJobHeaderChunkAsync(new IppJobConfig { PrinterUri = "ipp://Printer1/ipp/print", Impressions = 1, Finishings = Finishings.MinorLabelSeparation });
-                    await client.WritePageHeaderChunkAsync(new SyrimexPageConfig { Width = 3, Height = 2, DpiX = 300, DpiY = 300, CutMode = CutMode.AfterPage });
+                    await client.WritePageHeaderChunkAsync(new PwgPageConfig { Width = 3, Height = 2, DpiX = 300, DpiY = 300, CutMode = CutMode.AfterPage });
                     // Two identical rows: a literal pair, then a single pixel.
                     byte[] row = { 1, 1, 1, 2, 2, 2, 3, 3, 3 };
                     await client.WritePageBandChunkAsync(row.Concat(row).ToArray(), 3);
@@ -37,7 +37,7 @@ namespace Printing.Tests
                 Assert.EndsWith("\r\n0\r\n\r\n", text);
 
                 int header = text.IndexOf("\r\n704\r\n", System.StringComparison.Ordinal) + 7; // 1796 bytes
-                Assert.Equal("SyrimexRaster", Encoding.ASCII.GetString(file, header, 13));
+                Assert.Equal("PwgRaster", Encoding.ASCII.GetString(file, header, 9));
                 Assert.Equal(new byte[] { 0, 0, 0, 4 }, file.Skip(header + 268).Take(4).ToArray());
 
                 int band = header + 1796 + 2;

@@ -23,7 +23,7 @@ namespace PrintEngine.Printing
         private IppHttpClient _ippHttpClient;
         private Stream _stream;
         private TcpClient _tcpClient;
-        private SyrimexPageConfig _pageConfig;
+        private PwgPageConfig _pageConfig;
 
         public bool LandscapeIsRotated;
 
@@ -87,7 +87,7 @@ namespace PrintEngine.Printing
             int numCopiesMinusOne = renderData.Options.Collate ? 0 : (renderData.Options?.LabelCopies - 1) ?? 0;
             // Page size in device pixels is inches times units per inch, truncated, e.g. 4.0 in at
             // 300 gives 1200.
-            _pageConfig = new SyrimexPageConfig
+            _pageConfig = new PwgPageConfig
             {
                 Width = (int)(renderData.fPageWidth * renderData.xUPI),
                 Height = (int)(renderData.fPageHeight * renderData.yUPI),

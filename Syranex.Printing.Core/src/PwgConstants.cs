@@ -4,9 +4,9 @@ namespace Syranex.Printing.Core;
 
 /// <summary>
 /// Offsets into the fixed-size page header. Multi-byte fields are written big-endian by
-/// SyrimexHeaderBuilder, and each string field gets at most 63 bytes plus a terminating zero.
+/// PwgHeaderBuilder, and each string field gets at most 63 bytes plus a terminating zero.
 /// </summary>
-internal static class SyrimexConstants
+internal static class PwgConstants
 {
     /* HEADER */
     public const int HeaderSize = 1796;

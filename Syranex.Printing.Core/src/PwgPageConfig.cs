@@ -1,13 +1,13 @@
 namespace Syranex.Printing.Core;
 
 /// <summary>
-/// Describes how to configure a SYRIMEX page header for a print job.
+/// Describes how to configure a PWG page header for a print job.
 /// </summary>
-public record SyrimexPageConfig
+public record PwgPageConfig
 {
-    /// <summary>Width in pixels. Used to generate (most of) the SYRIMEX header.</summary>
+    /// <summary>Width in pixels. Used to generate (most of) the PWG header.</summary>
     public int Width { get; set; }
-    /// <summary>Height in pixels. Used to generate (most of) the SYRIMEX header.</summary>
+    /// <summary>Height in pixels. Used to generate (most of) the PWG header.</summary>
     public int Height { get; set; }
     /// <summary>
     /// Stride in whole bytes. Describes the amount of storage required for a single

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Foundation.Tests.SyranexPrintingCore
 {
-    public class SyrimexRasterTests
+    public class PwgRasterTests
     {
         private static uint ReadUInt32(byte[] b, int offset) =>
             (uint)(b[offset] << 24 | b[offset + 1] << 16 | b[offset + 2] << 8 | b[offset + 3]);
@@ -12,27 +12,27 @@ namespace Foundation.Tests.SyranexPrintingCore
         [Fact]
         public void HeaderCarriesThePageConfigBigEndian()
         {
-            var header = SyrimexHeaderBuilder.Build(new SyrimexPageConfig
+            var header = PwgHeaderBuilder.Build(new PwgPageConfig
             {
                 Width = 100, Height = 50, DpiX = 300, DpiY = 300, NumCopies = -2, CutMode = CutMode.AfterPage, Quality = "Draft"
             });
 
-            Assert.Equal(SyrimexConstants.HeaderSize, header.Length);
-            Assert.Equal("SyrimexRaster", System.Text.Encoding.ASCII.GetString(header, 0, 13));
+            Assert.Equal(PwgConstants.HeaderSize, header.Length);
+            Assert.Equal("PwgRaster", System.Text.Encoding.ASCII.GetString(header, 0, 9));
             Assert.Equal(0, header[13]);
-            Assert.Equal(100u, ReadUInt32(header, SyrimexConstants.OffsetWidth));
-            Assert.Equal(300u, ReadUInt32(header, SyrimexConstants.OffsetHWResolutionX));
-            Assert.Equal(4u, ReadUInt32(header, SyrimexConstants.OffsetCutMedia));
-            Assert.Equal(0u, ReadUInt32(header, SyrimexConstants.OffsetNumCopies));
-            Assert.Equal((uint)SyrimexConstants.PrintQuality.Draft, ReadUInt32(header, SyrimexConstants.OffsetPrintQuality));
-            Assert.Equal(300u, ReadUInt32(header, SyrimexConstants.OffsetBytesPerLine));
+            Assert.Equal(100u, ReadUInt32(header, PwgConstants.OffsetWidth));
+            Assert.Equal(300u, ReadUInt32(header, PwgConstants.OffsetHWResolutionX));
+            Assert.Equal(4u, ReadUInt32(header, PwgConstants.OffsetCutMedia));
+            Assert.Equal(0u, ReadUInt32(header, PwgConstants.OffsetNumCopies));
+            Assert.Equal((uint)PwgConstants.PrintQuality.Draft, ReadUInt32(header, PwgConstants.OffsetPrintQuality));
+            Assert.Equal(300u, ReadUInt32(header, PwgConstants.OffsetBytesPerLine));
         }
 
         [Fact]
         public void QualityOtherThanDefaultOrDraftIsHighWithVendorOptimize()
         {
-            Assert.Equal(((uint)SyrimexConstants.PrintQuality.High, "syranex-Photo"), SyrimexHeaderBuilder.MapQualityStringToSyrimexValues("Photo"));
-            Assert.Equal(((uint)SyrimexConstants.PrintQuality.Normal, ""), SyrimexHeaderBuilder.MapQualityStringToSyrimexValues(null));
+            Assert.Equal(((uint)PwgConstants.PrintQuality.High, "syranex-Photo"), PwgHeaderBuilder.MapQualityStringToPwgValues("Photo"));
+            Assert.Equal(((uint)PwgConstants.PrintQuality.Normal, ""), PwgHeaderBuilder.MapQualityStringToPwgValues(null));
         }
 
         [Fact]
