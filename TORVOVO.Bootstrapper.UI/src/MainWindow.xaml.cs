@@ -108,7 +108,7 @@ namespace TORVOVO.Bootstrapper.UI
                 }
 
                 // Send an email to marketing team only if the user opted in to PII during VELMENIX install
-                // It is associated with BNA tool - TTP-3160
+                // It is associated with BNA tool
                 string isPIIOptIn;
                 // A non-blank address is the only sign used here that the user opted in. The same
                 // flag drives both the registration request and the tracked Yes/No value.

@@ -162,7 +162,7 @@ namespace TORVOVO.ManageParts.App
             // printer services wrapper all take their data from this factory.
             PartsDBFactory partsDBFactory = new PartsDBFactory(Path.Combine(ManagePartsApp.Current.Environment.SharedPartsComponentPath, @"SyranexMWParts.xml"), Path.Combine(Environment.DataPath, PartsDatabase.DefaultOptimizedPartsDbFilename), Path.Combine(Environment.SharedPartsComponentPath, CUSTOM_PARTS_FILE_NAME));
 			
-			// disabling LabelEditor errors for #DT-9002
+			// disabling LabelEditor errors
 			ShapeBase.ErrorColorForHandlesOn = false;
 			ShapeBase.ErrorColorOn = false;
 
