@@ -43,9 +43,9 @@ namespace PrintEngine.LabelEditor.CommandHistory
             }
             if (LabelEntity != null)
             {
-                // The entity gets Hide as its show flag, and the previous state is taken to be its
-                // negation.
-                LabelEntity.CanShowOnScreen = Hide;
+                // The entity is hidden from the screen when Hide is true, like the shape above,
+                // and the previous state is taken to be its negation.
+                LabelEntity.CanShowOnScreen = !Hide;
             }
         }
 
@@ -61,7 +61,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
 
             if (LabelEntity != null)
             {
-                LabelEntity.CanShowOnScreen = !Hide;
+                LabelEntity.CanShowOnScreen = Hide;
             }
         }
     }
@@ -88,7 +88,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
         /// Initializes a new instance of a HideUnhideShapeHistoryItem class.
         /// </summary>
         /// <param name="shape">Gets the shape.</param>
-        /// <param name="hide">True, if unhide.</param>
+        /// <param name="hide">True, if hide.</param>
         public HideUnhideShapeHistoryItem(IShape shape, bool hide)
         {
             _hideUnhideEntities = new List<HideUnhideEntity>() { new HideUnhideEntity(shape, hide) };
@@ -100,7 +100,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
         /// Initializes a new instance of a HideUnhideShapeHistoryItem class.
         /// </summary>
         /// <param name="labelEntity">Gets the labelEntity.</param>
-        /// <param name="hide">True, if unhide.</param>
+        /// <param name="hide">True, if hide.</param>
         public HideUnhideShapeHistoryItem(EntityBase labelEntity, bool hide)
         {
             _hideUnhideEntities = new List<HideUnhideEntity>() { new HideUnhideEntity(labelEntity, hide) };
@@ -111,7 +111,7 @@ namespace PrintEngine.LabelEditor.CommandHistory
         /// Initializes a new instance of a HideUnhideShapeHistoryItem class.
         /// </summary>
         /// <param name="hideUnhideEntities">Gets the labelEntity.</param>
-        /// <param name="hide">True, if unhide.</param>
+        /// <param name="hide">True, if hide.</param>
         public HideUnhideShapeHistoryItem(IEnumerable<EntityBase> hideUnhideEntities, bool hide)
         {
             // This selection is lazy, so new wrappers are created on every undo and redo from the
