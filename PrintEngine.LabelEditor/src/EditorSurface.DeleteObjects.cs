@@ -151,9 +151,9 @@ namespace PrintEngine.LabelEditor
                 {
                     foreach (UDF.Region region in Regions)
                     {
-                        // ToList takes a snapshot before deletion; this deletes every selected
-                        // entity, not only date and time ones.
-                        foreach (EntityBase entity in this.SelectionManager.GetSelectedEntitiesOnLabel(selectedLabelNumber, region).ToList())
+                        // ToList takes a snapshot before deletion; only the selected date and
+                        // time entities are deleted.
+                        foreach (EntityBase entity in this.SelectionManager.GetSelectedEntitiesOnLabel(selectedLabelNumber, region).Where(e => e.IsDateTimeEntity(LabelDesign)).ToList())
                         {
                             DeleteShapeAtDataLevel(region, entity, false);
                         }
