@@ -67,7 +67,8 @@ namespace PrintEngine.LabelEditor
             if ( CurrentLabel == null || CurrentEditorSurface == null ) return;
 
             Point position = e.GetPosition(CurrentLabel);
-            if ( CurrentLabel.Contains( position ) )
+            // The frame tool recolors the frame itself, so the selection is left alone for it.
+            if ( CurrentLabel.Contains( position ) && !( this is EyedropperFrameTool ) )
             {
                 DpiScale dpi = VisualTreeHelper.GetDpi( CurrentLabel );
                 Point topLeftClickPoint = CurrentLabel.PointToScreen(new Point(0, 0));
