@@ -372,11 +372,11 @@ namespace PrintEngine.LabelEditor
             // moves the least distance along one axis.
             if (Math.Abs(ix - x0) < Math.Abs(iy - y0))
             {
-                projectedPoint.Y = iy;
+                projectedPoint.X = ix;
             }
             else
             {
-                projectedPoint.X = ix;
+                projectedPoint.Y = iy;
             }
 
             return projectedPoint;
