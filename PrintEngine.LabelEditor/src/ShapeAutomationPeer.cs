@@ -7,6 +7,7 @@ using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Windows.Automation;
 using PrintEngine.UDF.Extensions;
+using PrintEngine.Common.Framework.Extensions;
 using PrintEngine.UDF;
 using System.Linq;
 
@@ -398,8 +399,8 @@ namespace PrintEngine.LabelEditor
         /// <param name="height">The height the UI Element should be resized to.</param>
         public void Resize(double width, double height)
         {
-            Shape.LabelEntity.Width = width;
-            Shape.LabelEntity.Height = height;
+            Shape.LabelEntity.Width = width.DotsToInches();
+            Shape.LabelEntity.Height = height.DotsToInches();
             Shape.OnLabelEntityPropertyChanged();
         }
 
