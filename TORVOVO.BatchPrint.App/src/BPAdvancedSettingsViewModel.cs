@@ -349,15 +349,14 @@ namespace TORVOVO.BatchPrint.App
 
         private void SetInkjectPrintQualityList()
         {
-            // Reads the selected printer's driver name, so a status without a printer model throws
-            // here.
-            if (PrintEngine.Printing.Common.IsSyranexJ7300Printer(PrinterSelectionStatus.PrinterModel.DriverName))
+            // A status without a printer model has no driver name, so neither list is filled.
+            if (PrintEngine.Printing.Common.IsSyranexJ7300Printer(PrinterSelectionStatus.PrinterModel?.DriverName))
             {
                 SetupInkjetPrintQualityControl(BWServiceLocator.Current?.GetInkjetPrintQualityModeDatabases().J7300PrintQualityDataBase, JobFileItem);
             }
             else
             {
-                if (PrintEngine.Printing.Common.IsSyranexM811JPrinter(PrinterSelectionStatus.PrinterModel.DriverName))
+                if (PrintEngine.Printing.Common.IsSyranexM811JPrinter(PrinterSelectionStatus.PrinterModel?.DriverName))
                 {
                     SetupInkjetPrintQualityControl(BWServiceLocator.Current?.GetInkjetPrintQualityModeDatabases().M811JPrintQualityDataBase, JobFileItem);
                 }
