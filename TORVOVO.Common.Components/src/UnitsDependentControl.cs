@@ -43,9 +43,9 @@ namespace TORVOVO.Common.Components
          element.SetValue(UnitOfMeasureProperty, value);
       }
 
-      public static bool GetUnitOfMeasure(UIElement element)
+      public static RulerUnit GetUnitOfMeasure(UIElement element)
       {
-         return (bool)element.GetValue(UnitOfMeasureProperty);
+         return (RulerUnit)element.GetValue(UnitOfMeasureProperty);
       }
    }
 }
