@@ -20,7 +20,7 @@ namespace TORVOVO.Common.Components
                                                                                 "ExcludeDecimal",
                                                                                 typeof(bool),
                                                                                 typeof(UnitsDependentNumericLabel),
-                                                                                new PropertyMetadata(null));
+                                                                                new PropertyMetadata(false));
 
         /// <summary>
         /// Dependency property for <see cref="OverrideInchesText"/> property
