@@ -299,5 +299,20 @@ namespace SolriVia.Tests
                 cts.Cancel();
             }
         }
+
+        [Fact]
+        public void WriteDataTableToCSVFile_KeepsAFieldHoldingTheDelimiterInOneColumn()
+        {
+            var table = new System.Data.DataTable();
+            table.Columns.Add("Part");
+            table.Columns.Add("Note");
+            table.Rows.Add("A", "5 mm, red");
+            string csv = Path.Combine(NewFolder(), "parts.csv");
+
+            Extensions.DataTableExtensions.WriteDataTableToCSVFile(table, csv, ',', true);
+
+            // Read back as the delimited text adapter reads each line.
+            Assert.Equal(new[] { "A", "5 mm, red" }, PrintEngine.UDF.DataAdapters.TextFileDataParser.SplitDelimitedData(File.ReadAllLines(csv)[1], ","));
+        }
     }
 }

@@ -9,8 +9,8 @@ namespace SolriVia.Extensions
     public static  class DataTableExtensions
     {
         /// <summary>
-        /// Values are not quoted or escaped, so a field containing the delimiter or a newline
-        /// splits across columns or lines.
+        /// A field containing the delimiter is enclosed in double quotes; fields are not otherwise
+        /// quoted or escaped, so a field containing a newline splits across lines.
         /// </summary>
         public static void WriteDataTableToCSVFile( this DataTable dataTable , string outputFile , char delimiter , bool writeHeader )
         {
@@ -18,13 +18,13 @@ namespace SolriVia.Extensions
 
             if ( writeHeader )
             {
-                var headerValues = dataTable.Columns.Cast<DataColumn>().Select( column => column.ColumnName );
+                var headerValues = dataTable.Columns.Cast<DataColumn>().Select( column => EncloseField( column.ColumnName , delimiter.ToString() ) );
                 builder.AppendLine( string.Join( delimiter.ToString() , headerValues ) );
             }
 
             foreach ( DataRow row in dataTable.Rows )
             {
-                var values = row.ItemArray.Select(field => field.ToString());
+                var values = row.ItemArray.Select(field => EncloseField( field.ToString() , delimiter.ToString() ));
                 builder.AppendLine( string.Join( delimiter.ToString() , values ) );
             }
             // Overwrites any existing file at outputFile.
@@ -43,13 +43,13 @@ namespace SolriVia.Extensions
 
             if ( writeHeader )
             {
-                var headerValues = dataTable.Columns.Cast<DataColumn>().Select( column => column.ColumnName );
+                var headerValues = dataTable.Columns.Cast<DataColumn>().Select( column => EncloseField( column.ColumnName , delimiter.ToString() ) );
                 csvString.AppendLine( string.Join( delimiter.ToString() , headerValues ) );
             }
 
             foreach ( DataRow row in dataTable.Rows )
             {
-                var values = row.ItemArray.Select(field => field.ToString());
+                var values = row.ItemArray.Select(field => EncloseField( field.ToString() , delimiter.ToString() ));
 
                 csvString.AppendLine( string.Join( delimiter.ToString() , values ) );
             }
@@ -113,13 +113,13 @@ namespace SolriVia.Extensions
          
             if ( writeHeader )
             {
-                var headerValues = dataTable.Columns.Cast<DataColumn>().Select( column => column.ColumnName );
+                var headerValues = dataTable.Columns.Cast<DataColumn>().Select( column => EncloseField( column.ColumnName , delimiter.ToString() ) );
                 builder.AppendLine( string.Join( delimiter.ToString() , headerValues ) );
             }
 
             foreach ( DataRow row in dataTable.Rows )
             {
-                var values = row.ItemArray.Select(field => field.ToString());
+                var values = row.ItemArray.Select(field => EncloseField( field.ToString() , delimiter.ToString() ));
 
                 var data = string.Join( delimiter.ToString() , values );
 
@@ -127,6 +127,15 @@ namespace SolriVia.Extensions
             }
 
             return builder.ToString();
+        }
+
+        /// <summary>
+        /// Encloses a field containing the delimiter in double quotes, which the delimited text
+        /// reader takes as one field.
+        /// </summary>
+        private static string EncloseField( string field , string delimiter )
+        {
+            return field.Contains( delimiter ) ? "\"" + field + "\"" : field;
         }
     }
 }
