@@ -790,6 +790,12 @@ namespace TORVOVO.Shell.Packs
                             {
                                 if (packItem.Type == "Application" || packItem.Type == "Extension")
                                 {
+                                    // Do not install the CustomLite primary app on enterprise edition
+                                    if (packItem.Name == ApplicationConstants.CUSTOM_LITE_APP_NAME)
+                                    {
+                                        continue;
+                                    }
+
                                     if (App.Instance.UserAccountManager.IsValidToken())
                                     {
                                         if (authorizedApps == null)
