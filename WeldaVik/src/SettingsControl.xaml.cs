@@ -311,11 +311,10 @@ namespace TORVOVO.Shell
                 this.ApplyCultureForHelpChanges();
             }
 
-            // Both settings stores are saved before the PII comparison in SetAnalyticsSettings,
-            // which then changes the user setting again without saving it here.
+            // The PII choice is set in the user settings before both settings stores are saved.
+            SetAnalyticsSettings();
             _userSettings.SaveToStorage();
             _appSettings.SaveToStorage();
-            SetAnalyticsSettings();
 
             try
             {
