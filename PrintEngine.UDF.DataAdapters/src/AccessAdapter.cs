@@ -55,7 +55,7 @@ namespace PrintEngine.UDF.DataAdapters
             }
             else
             {
-                throw new InvalidOperationException(Resources.MicrosoftACE_NotInstalled);
+                throw new AccessDataBaseEngineNotInstalledException(Resources.MicrosoftACE_NotInstalled);
             }
             builder.DataSource = DatabaseFile;
             return builder.ToString();
