@@ -48,9 +48,9 @@ namespace PrintEngine.UDF.DataAdapters
         public override DatabaseAdapterBase Clone()
         {
             LotusAdapter clone = new LotusAdapter();
-            // Only the file path is copied; the header flag and query keep their defaults in the
-            // clone.
             clone.DatabaseFile = DatabaseFile;
+            clone.IsFirstRowHeader = IsFirstRowHeader;
+            clone.Query = Query.Clone();
 
             return clone;
         }

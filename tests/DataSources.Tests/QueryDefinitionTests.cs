@@ -31,5 +31,17 @@ namespace DataSources.Tests
             Assert.Equal("SHIPPED >= '2021-03-04' AND NAME LIKE 'O''B%' ", query.FilterCriteriaString);
             Assert.Equal("NAME", query.SortCriteriaString);
         }
+
+        [Fact]
+        public void LotusCloneKeepsQueryAndHeaderFlag()
+        {
+            var lotus = new LotusAdapter { DatabaseFile = "parts.wk3", IsFirstRowHeader = true };
+            lotus.Query.IsDistinct = true;
+
+            var clone = lotus.Clone();
+
+            Assert.True(clone.IsFirstRowHeader);
+            Assert.True(clone.Query.IsDistinct);
+        }
     }
 }
