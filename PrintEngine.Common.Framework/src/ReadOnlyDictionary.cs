@@ -37,8 +37,11 @@ namespace PrintEngine.Common.Framework
         public TValue this[TKey key]
         {
             get { return _source[key]; }
-            // The setter writes to the source even though IsReadOnly reports true.
-            set { _source[key] = value; }
+            set
+            {
+                throw new NotSupportedException(
+                  "Can not set element of read only dictionary.");
+            }
         }
         public ICollection<TKey> Keys
         {
