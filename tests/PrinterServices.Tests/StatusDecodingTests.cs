@@ -45,12 +45,12 @@ namespace PrinterServices.Tests
         [Fact]
         public void J4000StatusGivesMediaSensorZonesAndCartridge()
         {
-            var zones = new[] { new J4000ZoneInfo { width = 100, height = 50 } };
+            var zones = new[] { new J4000ZoneInfo { width = 100, height = 50 }, new J4000ZoneInfo() };
             var status = new J4000Status
             {
                 dataValid = 0x81, mediaType = 0x04, labelWidth = 2000, labelHeight = 1000, linerWidth = 2250,
                 vgap = 125, labelsAcross = 2, yNumber = 7654321, totalQuantity = 900, remainingQuantity = 450,
-                senseTypeBits = (byte)SensorType.Gap, CartridgeType = 0x20, zoneInfo = zones
+                senseTypeBits = (byte)SensorType.Gap, CartridgeType = 0x20, zoneCount = 1, zoneInfo = zones
             };
             var data = new SyranexJ4000Data();
 

@@ -385,8 +385,8 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
             Part.WebWidth = data.LinerWidth * 10;
 
 
-            // Data.Zones holds every fixed-size array slot copied from the status, not only the
-            // first zoneCount entries, so unused slots also become zones.
+            // Data.Zones holds only the first zoneCount entries of the status, so unused slots do
+            // not become zones.
             if (data.Zones != null)
             {	// There are Zones?  Throw them on board for the new shiny uprint processing BIDI
 				for (int z = 0; z < data.Zones.Length; z++)

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using GardeTor;
 using PrintEngine.Logging;
 
@@ -185,8 +186,8 @@ namespace PrintEngine.PrinterServices.SyranexJ4000
                 // null.
                 if (torlafenStatus.zoneInfo != null)
                 {
-                    // Copy by value
-                    Zones = (J4000ZoneInfo[])torlafenStatus.zoneInfo.Clone();
+                    // Copy by value; only the first zoneCount slots hold zones
+                    Zones = torlafenStatus.zoneInfo.Take(torlafenStatus.zoneCount).ToArray();
                 }
             }
         }
