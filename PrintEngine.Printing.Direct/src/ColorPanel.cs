@@ -420,8 +420,8 @@ namespace PrintEngine.Printing.Direct
         }
 
         /// <summary>
-        /// Writes this panel into the job stream and resets its counters; returns true when the
-        /// panel was discarded or skipped as empty.
+        /// Writes this panel into the job stream and resets its counters and its stream; returns
+        /// true when the panel was discarded or skipped as empty.
         /// </summary>
         public bool SpoolPanel(DirectRenderData renderData, bool bMono, int nPromptType,
                                                          bool bPrintInOrderSent, bool bPageEnd, bool bDiscardPanel,
@@ -437,6 +437,7 @@ namespace PrintEngine.Printing.Direct
                 m_nRasterLineCount = 0;
                 m_nRepeatLineCount = 0;
                 m_panelHasWrittenPixel = false;
+                m_PrintJobOutputStream.SetLength(0);
                 return true;
             }
 
@@ -498,6 +499,7 @@ namespace PrintEngine.Printing.Direct
 
             m_nRasterLineCount = 0;
             m_panelHasWrittenPixel = false;
+            m_PrintJobOutputStream.SetLength(0);
 
             return bRetVal;
         }

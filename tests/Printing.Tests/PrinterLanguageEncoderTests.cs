@@ -101,5 +101,23 @@ namespace Printing.Tests
             Assert.Equal(new short[] { 150, 150, 50, 0 }, generator.XYCuts[0]);
             Assert.Equal(new short[] { 0, 0, 100, 0, 0, 100 }, generator.XYCuts[1]);
         }
+
+        [Fact]
+        public void ASpooledColorPanelSendsItsLinesOnce()
+        {
+            var job = new MemoryStream();
+            var renderData = new DirectRenderData { PdplGenerator = new VglRlePrintDataGenerator2(), PrintJobOutputStream = job };
+            var panel = new ColorPanel(renderData, 0, 16, false);
+            panel.SetPixel(0, 0x80);
+            panel.NextLine(renderData, 16, 1);
+            bool sent = false;
+
+            Assert.True(panel.SpoolPanel(renderData, true, 1, false, false, false, false, ref sent));
+            long firstPage = job.Length;
+            panel.SpoolPanel(renderData, true, 1, false, false, false, false, ref sent);
+
+            Assert.NotEqual(0, firstPage);
+            Assert.Equal(firstPage, job.Length);
+        }
     }
 }
