@@ -311,9 +311,8 @@ namespace ExportUDF
                 double startingY = polyLine.Points[0].Y + entityPosition.Y;
                 stringBuilder.Append("M " + FormatNumber(startingX) + " " + FormatNumber(startingY));
 
-                List<Point> polyLinePoints = polyLine.Points;
-                // Removes the first point from the entity's own list, so converting the same
-                // entity twice loses a point each time.
+                List<Point> polyLinePoints = new List<Point>(polyLine.Points);
+                // Removes the first point from a copy only, so the entity keeps all its points.
                 polyLinePoints.RemoveAt(0);
 
                 foreach (Point point in polyLinePoints)
