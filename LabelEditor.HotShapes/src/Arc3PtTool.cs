@@ -221,9 +221,12 @@ namespace LabelEditor.HotShapes
         /// <returns>IShape.</returns>
         public override IShape CreateShapeFromRect(Label label, Rect bounds)
         {
-            // Only two points are supplied, so CreateShapeFromPoints throws here.
-            IList<Point> pointList = new List<Point>(2);
-            pointList.Add(bounds.TopLeft);
+            // bounds is in inches while CreateShapeFromPoints takes dots; the arc runs from the
+            // bottom-left corner through the middle of the top edge to the bottom-right corner.
+            bounds = bounds.InchesToDots();
+            IList<Point> pointList = new List<Point>(3);
+            pointList.Add(bounds.BottomLeft);
+            pointList.Add(new Point(bounds.Left + bounds.Width / 2, bounds.Top));
             pointList.Add(bounds.BottomRight);
             return CreateShapeFromPoints(label, pointList);
         }
