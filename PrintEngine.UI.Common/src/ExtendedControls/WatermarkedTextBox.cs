@@ -122,10 +122,10 @@ namespace PrintEngine.UI.Common.ExtendedControls
         {
             if (!IsWatermarked) return;
 
-            // Cleared before Text is emptied, so UserText becomes empty through the text-changed
-            // handler.
+            // Cleared before Text is set, so the text-changed handler keeps UserText, which may
+            // have been set while the watermark was shown.
             IsWatermarked = false;
-            Text = string.Empty;
+            Text = UserText;
             Foreground = UserTextForeground;
         }
 
@@ -175,7 +175,7 @@ namespace PrintEngine.UI.Common.ExtendedControls
         public void ShowAsUserText(string newText)
         {
             HideWatermark();
-            // Fires TextChanged only when newText differs from the emptied text; the filter is
+            // Fires TextChanged only when newText differs from the text shown now; the filter is
             // checked against Text, not against newText.
             SetUserText(newText);
         }
