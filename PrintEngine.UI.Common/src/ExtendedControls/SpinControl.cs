@@ -226,12 +226,12 @@ namespace PrintEngine.UI.Common.ExtendedControls
             else
             {
                 // Typed numbers are clamped, not rejected: with MinValue 1 and MaxValue 1000,
-                // typing 5000 gives 1000 and typing 0 gives 1. A value past int.MaxValue but
-                // within uint casts to int as negative, so the clamp has to come before the cast.
+                // typing 5000 gives 1000. A value past int.MaxValue but within uint casts to int
+                // as negative, so the clamp has to come before the cast. A value below MinValue
+                // may be the first digits of a valid one (5 on the way to 50 with MinValue 10), so
+                // it is kept while editing and raised to MinValue by StopEditMode.
                 if (newVal > MaxValue)
                     Value = MaxValue;
-                else if (newVal < MinValue)
-                    Value = MinValue;
                 else
                     Value = (int)newVal;
 
@@ -369,6 +369,9 @@ namespace PrintEngine.UI.Common.ExtendedControls
         {
             if (!IsInEditMode)
                 return;
+
+            if (Value < MinValue)
+                Value = MinValue;
 
             // The TextBlock goes back before focus is moved, so the swap takes effect even when
             // the box did not have focus.
