@@ -14,7 +14,7 @@ namespace LabelEditor.EquipmentVisuals
     /// </summary>
     public class RotationalArrowHeadHeightHandle : HandleBase
     {
-        private readonly AngleArrowShape _shape;
+        private readonly RotationalArrowShape _shape;
 
 
         private RotationalArrowHeadHeightHandle( UIElement adornedElement ) : base(adornedElement)
@@ -43,9 +43,9 @@ namespace LabelEditor.EquipmentVisuals
             HandleColor = handleColor;
             Radius = 4;
             HandleType = handleType;
-            // Null when the adorned element is not an AngleArrowShape; Constrain then passes
+            // Null when the adorned element is not a RotationalArrowShape; Constrain then passes
             // points through unchanged.
-            _shape = adornedElement as AngleArrowShape;
+            _shape = adornedElement as RotationalArrowShape;
         }
 
         public override void HandleThePreview( Point point, IShapePreview shapePreview
