@@ -53,14 +53,13 @@ public class WatchFolderSettingsViewModel : ViewModel, INotifyPropertyChanged
     {
         set
         {
-            // value.ChannelConfig is read before the null check on config below, so a null
-            // ChannelConfig throws there instead of taking the default branch.
+            // A null ChannelConfig leaves reprints off and takes the default branch below.
             if (value == null)
             {
                 throw new ArgumentNullException(nameof(Config));
             }
 
-            this.ShouldGenerateReprints = value.ChannelConfig.ShouldGenerateReprints;
+            this.ShouldGenerateReprints = value.ChannelConfig?.ShouldGenerateReprints ?? false;
 
             SolriVia.ChannelConfig config = value.ChannelConfig;
 
