@@ -360,11 +360,11 @@ namespace TORVOVO.Bootstrapper.UI
                 if (MessageService.Show(this, string.Format(Properties.Resources.CancelInstallationConfirmation, Properties.Resources.ProductName), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
                     BootstrapperApplicationModel.IsCanceled = true;
-                    // Cancelling the close keeps the window open while the engine rolls back. The
-                    // InstallationCanceled handler closes it later. Answering No lets the close go
-                    // ahead.
-                    e.Cancel = true;
                 }
+                // Cancelling the close keeps the window open while the engine rolls back. The
+                // InstallationCanceled handler closes it later. Answering No keeps it open too,
+                // and the installation goes on.
+                e.Cancel = true;
             }
         }
 
