@@ -475,7 +475,7 @@ namespace TORVOVO.NetworkPrinters.App
         {
             bool isPrinterOnline;
 
-            if ((upgradablePrinter?.PrinterInfo?.Status & PrinterStatus.Offline) == PrinterStatus.Offline)
+            if (upgradablePrinter?.PrinterInfo?.Status != PrinterStatus.Offline)
             {
                 isPrinterOnline = true;
             }
