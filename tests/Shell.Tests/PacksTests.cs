@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Ionic.Zip;
 using TORVOVO.Core.Layouts;
 using TORVOVO.InstallAction;
+using TORVOVO.Shell;
 using TORVOVO.Shell.Packs;
 using Xunit;
 
@@ -24,6 +26,24 @@ namespace Shell.Tests
         public override void Dispose()
         {
         }
+    }
+
+    /// <summary>A component item whose installer reports the given result.</summary>
+    public class ReportingPackItem : ComponentPackItem, IInstaller
+    {
+        private readonly InstallationResult _result;
+
+        public ReportingPackItem(string name, InstallationResult result)
+        {
+            Type = PackItemsFactory.ComponentType;
+            Name = name;
+            Version = new Version(1, 0);
+            _result = result;
+        }
+
+        public override IInstaller GetInstaller(ProductEnvironment environment) => this;
+
+        public InstallationResult Install(PackBase pack, string name, string entry, InstallationType installationType) => _result;
     }
 
     public class PacksTests : IDisposable
@@ -96,6 +116,37 @@ namespace Shell.Tests
                 Assert.Equal(InstallationResult.Succeeded, result);
                 Assert.Equal("ActionDomain|Labels", File.ReadAllText(Path.Combine(_root, "Labels", "ran.txt")));
             }
+        }
+
+        [Fact]
+        public void AFailedItemIsNotSavedAsInstalledWhenAnotherItemSucceeds()
+        {
+            using (var locator = new ShellLocator())
+            {
+                var metadataFile = Path.Combine(locator.Environment.AppDataPath, "InstalledPacksMetadata.xml");
+                File.Delete(metadataFile);
+                try
+                {
+                    var manager = new PackManager(locator.Environment);
+                    Assert.Equal(InstallationResult.Failed, InstallPackItem(manager, new ReportingPackItem("Fonts", InstallationResult.Failed)));
+                    Assert.Equal(InstallationResult.Succeeded, InstallPackItem(manager, new ReportingPackItem("Labels", InstallationResult.Succeeded)));
+
+                    // The next run reads the saved metadata: only the item that succeeded counts as installed.
+                    var nextRun = new PackManager(locator.Environment);
+                    Assert.Equal(InstallationResult.Succeeded, InstallPackItem(nextRun, new ReportingPackItem("Fonts", InstallationResult.Succeeded)));
+                    Assert.Equal(InstallationResult.NotRequired, InstallPackItem(nextRun, new ReportingPackItem("Labels", InstallationResult.Succeeded)));
+                }
+                finally
+                {
+                    File.Delete(metadataFile);
+                }
+            }
+        }
+
+        private static InstallationResult InstallPackItem(PackManager manager, PackItem item)
+        {
+            var installPackItem = typeof(PackManager).GetMethod("InstallPackItem", BindingFlags.NonPublic | BindingFlags.Instance);
+            return (InstallationResult)installPackItem.Invoke(manager, new object[] { null, item });
         }
 
         [Fact]

@@ -951,6 +951,13 @@ namespace TORVOVO.Shell.Packs
 
             InstallationResult installationResult = CreateBackupsAndInstall(installedEntry, item, pack, isLayoutPack);
 
+            // A failed install keeps the recorded entry as it was, so no later save records the
+            // failed item as installed.
+            if (installationResult == InstallationResult.Failed)
+            {
+                return installationResult;
+            }
+
             if (!isLayoutPack)
             {
                 var existing = InstalledPacksMetadata.Items.FirstOrDefault(x => x.Name == item.Name);
@@ -959,9 +966,7 @@ namespace TORVOVO.Shell.Packs
                     InstalledPacksMetadata.Items.Remove(existing);
                 }
 
-                // The new item is recorded even when the install failed. It is only written to
-                // disk when the result is not Failed, so a failure changes just the in-memory list
-                // until a later successful save persists it.
+                // The new item replaces the recorded one and is written to disk.
                 InstalledPacksMetadata.Items.Add(item);
                 if (installationResult != InstallationResult.Failed)
                 {
