@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using PrintEngine.LabelEditor;
 using PrintEngine.LabelEditor.CommandHistory;
 using PrintEngine.LabelPartsDB;
@@ -78,6 +81,26 @@ namespace LabelEditor.Tests
             rotation.Undo();
 
             Assert.Equal(0, replacement.Rotation);
+        }
+
+        [Fact]
+        public void DataMappingRedo_AfterTheHistoryWasSavedAndLoaded_ChangesTheEntityInTheDesign()
+        {
+            var design = new Design();
+            var region = new Region { Width = 2, Height = 1 };
+            design.AddRegion(region);
+            var barcode = new BarcodeEntity();
+            region.AddLabelEntity(barcode, 0);
+            var context = new StreamingContext(StreamingContextStates.All, new object[] { null, design });
+            var formatter = new BinaryFormatter(LabelObjectSurrogates.CreateSelector(context), context);
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, new DataMappingHistoryItem(design, null, barcode, 2, null, null));
+            stream.Position = 0;
+            var mapping = (DataMappingHistoryItem)formatter.Deserialize(stream);
+
+            mapping.Redo();
+
+            Assert.Equal(2, barcode.DataColumn);
         }
     }
 }

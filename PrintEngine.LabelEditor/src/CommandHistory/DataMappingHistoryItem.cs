@@ -55,9 +55,10 @@ namespace PrintEngine.LabelEditor.CommandHistory
             // context's object array.
             _design = (Design)((object[])context.Context)[1];
             _oldUdfDataScheme = (UdfDataScheme)info.GetValue("OldUdfDataScheme", typeof(UdfDataScheme));
-            // The entity is serialized by value, so after a round trip it is a separate instance
-            // from the one held in the design.
-            _affectedEntity = (EntityBase)info.GetValue("AffectedEntity", typeof(EntityBase));
+            // The entity is serialized by value, so after a round trip the design's entity with its
+            // ID is used; the stored copy only when the design no longer holds it.
+            var storedEntity = (EntityBase)info.GetValue("AffectedEntity", typeof(EntityBase));
+            _affectedEntity = _design.Find(storedEntity.ID) ?? storedEntity;
             _columnNumber = (int)info.GetValue("ColumnNumber", typeof(int));
             _oldTextValue = (string)info.GetValue("OldTextValue", typeof(string));
             _newTextValue = (string)info.GetValue("NewTextValue", typeof(string));
