@@ -593,8 +593,8 @@ namespace PrintEngine.LabelEditor
 			double closestCornerDistance = double.MaxValue;
 			EntityBase closestZoneToClick = content.LabelEntities.First();
 			// A strict less-than keeps the first zone found when the edge gaps are equal, unless
-			// the corner distance wins. If every zone returns MaxValue, meaning no zone lies
-			// outside the click or none is a ZoneContainerEntity, the first entity is returned.
+			// the corner distance wins. If every zone returns MaxValue, meaning none is a
+			// ZoneContainerEntity, the first entity is returned.
 			foreach (EntityBase entity in content.LabelEntities)
 			{
 				double distanceToCorner = double.MaxValue;
@@ -653,8 +653,8 @@ namespace PrintEngine.LabelEditor
 			}
 
 			// The result is the smaller of the X and Y gaps, not the Euclidean distance. A click
-			// inside the rect on both axes keeps Double.MaxValue, so a zone that contains the
-			// click is never picked over one that lies outside it.
+			// inside the rect on both axes gives 0, so a zone that contains the click is picked
+			// over one that lies outside it.
 			if (yDistanceRoundtripSquared > 0.0)
 			{
 				double tempDistance = Math.Min(Math.Abs(clickLocation.Y - rect.Top), Math.Abs(clickLocation.Y - rect.Bottom));
@@ -662,6 +662,10 @@ namespace PrintEngine.LabelEditor
 				{
 					shortestDistanceFromBoundsToClick = tempDistance;
 				}
+			}
+			else if (xDistanceRoundtripSquared <= 0.0)
+			{
+				shortestDistanceFromBoundsToClick = 0.0;
 			}
 
 			// These corner values are squared distances, used only to break ties between zones
