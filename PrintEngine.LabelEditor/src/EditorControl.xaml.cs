@@ -532,9 +532,13 @@ namespace PrintEngine.LabelEditor
                         return null;
                     }
 
-                    // A segment with an index is read as an indexed property named propertyName on
-                    // the current container. A null value at any step ends the walk with null.
-                    container = propertyInfo.GetValue(container, index != null ? new object[] { index } : null);
+                    // A segment with an index reads the property, then the item at that index
+                    // through the value's indexer. A null value at any step ends the walk with null.
+                    container = propertyInfo.GetValue(container, null);
+                    if (index != null && container != null)
+                    {
+                        container = container.GetType().GetProperty("Item").GetValue(container, new object[] { index });
+                    }
                     if (container == null)
                     {
                         return null;
