@@ -76,5 +76,24 @@ namespace UDF.Tests
             Assert.Equal(Color.Black.ToArgb(), context.CurrentPen.Color.ToArgb());
             Assert.Null(records[2].Context.CurrentBrush);
         }
+
+        [Fact]
+        public void Read_CreatePalette_ReadsTheEntriesHeldInTheRecord()
+        {
+            var data = Metafile(w =>
+            {
+                // CreatePalette #1: version 0x300 and two entries (red, green, blue, flags) inline.
+                Record(w, 49, 1, 0x300 | (2 << 16), 0x00302010, 0x01605040);
+            });
+
+            var records = EmfRecordReader.Read(data);
+
+            var palette = Assert.IsType<CreatePalette>(records[1]);
+            Assert.Equal(1, palette.PaletteIndex);
+            Assert.Equal(2, palette.Palette.Entries.Length);
+            Assert.Equal(Color.FromArgb(0x10, 0x20, 0x30), palette.Palette.Entries[0].EntryColor);
+            Assert.Equal(Color.FromArgb(0x40, 0x50, 0x60), palette.Palette.Entries[1].EntryColor);
+            Assert.Equal(1, (int)palette.Palette.Entries[1].Flags);
+        }
     }
 }

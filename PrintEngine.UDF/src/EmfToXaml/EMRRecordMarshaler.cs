@@ -42,13 +42,13 @@ namespace EmfToXaml {
             rec.lgpl.palPalEntry = new GDI32Interop.PALETTEENTRY[rec.lgpl.palNumEntries];
 
             int paletteEntryOffset = Marshal.OffsetOf(temp.GetType(), "lgpl").ToInt32();
-            IntPtr tmpPtr = Marshal.ReadIntPtr(this._lpEMFR, paletteEntryOffset);
+            IntPtr tmpPtr = IntPtr.Add(this._lpEMFR, paletteEntryOffset);
 
-            int palOffset = Marshal.OffsetOf(rec.lgpl.GetType(), "palPalEntry").ToInt32();
+            int palOffset = Marshal.OffsetOf(temp.lgpl.GetType(), "palPalEntry").ToInt32();
 
             //read an array of PALETTEENTRYs into the rec
             for (int i = 0; i < rec.lgpl.palNumEntries; i++) {
-                IntPtr elementPtr = Marshal.ReadIntPtr(tmpPtr, palOffset + i * 4);
+                IntPtr elementPtr = IntPtr.Add(tmpPtr, palOffset + i * 4);
                 rec.lgpl.palPalEntry[i] = (GDI32Interop.PALETTEENTRY)Marshal.PtrToStructure(elementPtr, typeof(GDI32Interop.PALETTEENTRY));
             }
 

@@ -496,7 +496,7 @@ public class GDI32
         public short palNumEntries;
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1)]
-        public IntPtr[]? palPalEntry;
+        public PALETTEENTRY[]? palPalEntry;
     }
 
     /// <summary>
