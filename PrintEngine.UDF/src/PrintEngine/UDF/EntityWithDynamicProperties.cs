@@ -907,9 +907,9 @@ namespace PrintEngine.UDF
         public override void Deserialize(UdfBinaryReader reader, UdfSerializationContext fileContext)
         {
             base.Deserialize(reader, fileContext);
-            // Each section starts with a one-byte count, so at most 255 entries per type survive a
-            // round trip. The section order must match Serialize exactly.
-            byte count = reader.ReadByte();
+            // Each section starts with its count: an Int32 from schema 61 on, one byte in older
+            // files. The section order must match Serialize exactly.
+            int count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -918,7 +918,7 @@ namespace PrintEngine.UDF
                 _propIntColl.Add(key, value);
             }
    
-            count = reader.ReadByte();
+            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -926,7 +926,7 @@ namespace PrintEngine.UDF
                 _propStringColl.Add(key, value);
             }
              
-            count = reader.ReadByte();
+            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -934,7 +934,7 @@ namespace PrintEngine.UDF
                 _propDoubleColl.Add(key, value);
             }
 
-            count = reader.ReadByte();
+            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -942,7 +942,7 @@ namespace PrintEngine.UDF
                 _propBoolColl.Add(key, value);
             }
              
-            count = reader.ReadByte();
+            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -950,7 +950,7 @@ namespace PrintEngine.UDF
                 _propColorColl.Add(key, value);
             }
 
-            count = reader.ReadByte();
+            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -980,44 +980,44 @@ namespace PrintEngine.UDF
 
         private void WriteDynamicProperties(UdfBinaryWriter writer)
         {
-            // The count is cast to byte, so more than 255 entries wraps (256 becomes 0), while
-            // every entry is still written. The file is then unreadable by Deserialize.
-            writer.Write((byte)_propIntColl.Count);
+            // Each count is written as an Int32 (schema 61), so more than 255 entries of a type
+            // are read back whole.
+            writer.Write(_propIntColl.Count);
             foreach (string key in _propIntColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propIntColl[key]);
             } 
             
-            writer.Write((byte)_propStringColl.Count);
+            writer.Write(_propStringColl.Count);
             foreach (string key in _propStringColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propStringColl[key]);
             }
 
-            writer.Write((byte)_propDoubleColl.Count);
+            writer.Write(_propDoubleColl.Count);
             foreach (string key in _propDoubleColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propDoubleColl[key]);
             }
 
-            writer.Write((byte)_propBoolColl.Count);
+            writer.Write(_propBoolColl.Count);
             foreach (string key in _propBoolColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propBoolColl[key]);
             }
 
-            writer.Write((byte)_propColorColl.Count);
+            writer.Write(_propColorColl.Count);
             foreach (string key in _propColorColl.Keys)
             {
                 writer.Write(key);
                 writer.Write(_propColorColl[key]);
             }
 
-            writer.Write((byte)_propPointColl.Count);
+            writer.Write(_propPointColl.Count);
             foreach (string key in _propPointColl.Keys)
             {
                 writer.Write(key);
