@@ -233,7 +233,7 @@ namespace PrintEngine.UDF
 
                 Rect entityBounds = new Rect(Parent.ParentEntity.Position.X + EntityBounds.Left, Parent.ParentEntity.Position.Y + EntityBounds.Top, EntityBounds.Width, EntityBounds.Height);
                 // The content is rotated about the table's centre. Only its centre is moved, and
-                // the top-left corner is found again from the entity's current size.
+                // the top-left corner is found again from the size the content gets.
                 if (Parent.ParentEntity.Rotation != 0)
                 {
                     GridEntity parentEntity = Parent.ParentEntity;
@@ -244,9 +244,9 @@ namespace PrintEngine.UDF
 
                     entityCenter = entityCenter.Rotate(rotationCenter, parentEntity.Rotation);
 
-                    // The current LabelEntity size is used here, not the new bounds, because the
-                    // rotated centre must match the entity as it stands.
-                    Point newEntityPoint = new Point(entityCenter.X - LabelEntity.Width / 2.0, entityCenter.Y - LabelEntity.Height / 2.0);
+                    // The new bounds' size is used here, so the content, once resized to it, has
+                    // its centre on the rotated cell centre.
+                    Point newEntityPoint = new Point(entityCenter.X - EntityBounds.Width / 2.0, entityCenter.Y - EntityBounds.Height / 2.0);
                     entityBounds = new Rect(newEntityPoint.X, newEntityPoint.Y, EntityBounds.Width, EntityBounds.Height);
                 }
 
@@ -257,11 +257,11 @@ namespace PrintEngine.UDF
                 }
                 else
                 {
-                    LabelEntity.Position = entityBounds.TopLeft;
                     // Resize takes factors, not sizes. A zero target uses 0.001 so the entity
                     // never collapses to nothing. For example, width 2 scaled to 1 gives a factor
-                    // of 0.5.
+                    // of 0.5. Resize scales the position too, so the position is set after it.
                     LabelEntity.Resize((entityBounds.Width > 0 ? entityBounds.Width : 0.001) / LabelEntity.Width, (entityBounds.Height > 0 ? entityBounds.Height : 0.001) / LabelEntity.Height);
+                    LabelEntity.Position = entityBounds.TopLeft;
                 }
             }
         }
