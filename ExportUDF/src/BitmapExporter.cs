@@ -446,9 +446,9 @@ namespace ExportUDF
 
                 foreach (LabelContent label in region.LabelContents)
                 {
-                    // When blank labels are skipped, labelIndex is not advanced. The next rendered
-                    // label then gets the skipped label's index.
-                    if (label.LabelEntities.Count == 0 && !renderBlankLabels) { continue; } // Do not render blank labels
+                    // A skipped blank label still advances labelIndex, so each rendered label keeps
+                    // its own index.
+                    if (label.LabelEntities.Count == 0 && !renderBlankLabels) { labelIndex++; continue; } // Do not render blank labels
                     
                     AddLabelToBitmaps(renderedRegions, region.PageProperties, null, dpi, region.BackColor, label,
                         labelIndex++, null, useLengthOverride);
