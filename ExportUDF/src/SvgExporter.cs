@@ -244,12 +244,14 @@ namespace ExportUDF
             // example "#FFFFFF"; otherwise the cast or the conversion throws.
             var importedColor = (SolidColorBrush)new BrushConverter().ConvertFrom(labelColor);
             var entityRotation = entity.Rotation.ToString();
+            var rotation = entity.Rotation;
 
-            // Sets the design entity's Rotation to 0 and never restores it, so the design is
-            // changed after export.
+            // Sets the design entity's Rotation to 0 for the bitmap only, then restores it, so the
+            // design is left as it was.
             entity.Rotation = 0;
 
             var bitmap = BitmapExporter.ExportToBitmap(entity, importedColor, 96, true);
+            entity.Rotation = rotation;
 
             BitmapEncoder encoder = new BmpBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(bitmap));
