@@ -647,8 +647,9 @@ namespace PrintEngine.Printing.Direct
 
             while (h < j)
             {
-                // Each output byte holds up to 128 pixels, e.g. a 300 pixel run needs 3 bytes.
-                runs += ((results[h] & 0x7fff) - 1) / 128 + 1;
+                // Each output byte holds up to 128 pixels, e.g. a 300 pixel run needs 3 bytes; an
+                // empty first white run needs none.
+                runs += ((results[h] & 0x7fff) + 127) / 128;
                 h++;
             }
             StartRunLengthLine(renderData, (int) runs);

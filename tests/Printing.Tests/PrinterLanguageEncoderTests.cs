@@ -119,5 +119,40 @@ namespace Printing.Tests
             Assert.NotEqual(0, firstPage);
             Assert.Equal(firstPage, job.Length);
         }
+
+        /// <summary>Keeps the byte counts that run-length lines announce.</summary>
+        private class RunLengthCounts : IPrintDataPrinterLanguageGenerator
+        {
+            public readonly System.Collections.Generic.List<int> Announced = new System.Collections.Generic.List<int>();
+            public void StartRunLengthLine(Stream destStream, int nByteCount) { Announced.Add(nByteCount); }
+            public PrinterLanguageImageType PrinterLanguageImageTypeSupported() { return PrinterLanguageImageType.RLE; }
+            public bool SupportsLineRepeat() { return false; }
+            public void PrintJobStart(DirectRenderData renderData, bool sendSTX = true) { }
+            public void PrintPageStart(DirectRenderData renderData) { }
+            public void PrintPageEnd(DirectRenderData renderData, DirectPrintPageData pageData) { }
+            public void PrintJobEnd(DirectRenderData renderData) { }
+            public void SendEmptyLines(Stream destStream, int nEmptyLineCount) { }
+            public void SendGraphicsLine(Stream destStream, byte[] pData, short nByteCount) { }
+            public void SendLineRepeat(Stream destStream, int nRepeatCount) { }
+            public void SetRibbonColor(Stream destStream, bool bOverPrint, int nPromptType, bool bPrintInOrderSent, int nPanelColor) { }
+            public void SendMonoBitmap(DirectRenderData renderData, int? color, Stream bitmapImageData) { }
+            public bool RequiresSingleLabelPrintJobs() { return false; }
+            public IPrintDataPrinterLanguageGenerator Clone(bool createNewPrintPageAndLayers = false) { return this; }
+        }
+
+        [Fact]
+        public void ALineStartingBlackAnnouncesTheRunBytesItWrites()
+        {
+            var generator = new RunLengthCounts();
+            var renderData = new DirectRenderData { PdplGenerator = generator, PrintJobOutputStream = new MemoryStream() };
+            var panel = new ColorPanel(renderData, 0, 48, false);
+            for (int i = 0; i < 6; i++)
+                panel.SetPixel(i, 0xFF);
+
+            panel.NextLine(renderData, 48, 1);
+
+            // 48 black pixels after an empty white run go out as one run byte.
+            Assert.Equal(new[] { 1 }, generator.Announced);
+        }
     }
 }
