@@ -98,6 +98,9 @@ namespace ExportUDF
 
                 else if (labelEntity is RichTextEntity)
                 {
+                    // The hint is the value while the outline is made, then set back, so the
+                    // design keeps its hint text.
+                    var hintText = (labelEntity as RichTextEntity).HintText;
                     (labelEntity as RichTextEntity).HintText = (labelEntity as RichTextEntity).Value.Clone();
                     RichTextEntity textEntity = labelEntity as RichTextEntity;
                     var textLength = textEntity.Value.DocumentEnd.Offset;
@@ -106,6 +109,7 @@ namespace ExportUDF
                     // same without the font. The font and text go only into the group's desc and
                     // data attributes.
                     var outline = RichTextRenderer.ConvertToVector(textEntity);
+                    textEntity.HintText = hintText;
                     var outlineEntityBounds = outline.GetBounds();
                     // The outline does not take on the entity's rotation by itself; it is copied
                     // here so the path gets the same rotate transform.
