@@ -60,5 +60,31 @@ namespace MonitoringEngine.Tests
             Assert.DoesNotContain("v-G:Counter", messages[1]);
             Assert.Contains("v-G:Other", messages[1]);
         }
+
+        [Fact]
+        public void PropertyUpdatingFasterThanTheIntervalIsLoggedAgainOnceTheIntervalHasPassed()
+        {
+            var key = "NET:" + Guid.NewGuid().ToString("N") + ":G:FrameCounter";
+            var interval = TimeSpan.FromMilliseconds(200);
+            bool shouldLogPayload;
+            int totalUpdates;
+            DateTime lastReceivedTime;
+            PiclLogger.EvaluatePropertyThrottle(key, interval, out shouldLogPayload, out totalUpdates, out lastReceivedTime);
+            Assert.True(shouldLogPayload);
+
+            // An update every 20 ms: the payload is due again about every 200 ms.
+            int logged = 0;
+            var end = DateTime.UtcNow.AddSeconds(5);
+            while (logged < 2 && DateTime.UtcNow < end)
+            {
+                System.Threading.Thread.Sleep(20);
+                PiclLogger.EvaluatePropertyThrottle(key, interval, out shouldLogPayload, out totalUpdates, out lastReceivedTime);
+                if (shouldLogPayload)
+                {
+                    logged++;
+                }
+            }
+            Assert.Equal(2, logged);
+        }
     }
 }

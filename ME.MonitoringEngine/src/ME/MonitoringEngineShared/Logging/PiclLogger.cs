@@ -42,9 +42,9 @@ namespace ME.MonitoringEngineShared.Logging {
 
         /// <summary>
         /// Returns shouldLogPayload true on the first sighting of a key or once throttleInterval
-        /// has passed since the previous update. LastReceivedTime advances on every call, so a
-        /// property updating more often than the interval is never dumped again until a gap of at
-        /// least throttleInterval appears.
+        /// has passed since the last logged payload. LastReceivedTime advances only when the
+        /// payload is logged, so a property updating more often than the interval is dumped once
+        /// per interval.
         /// </summary>
         public static void EvaluatePropertyThrottle(string guid, TimeSpan throttleInterval, out bool shouldLogPayload, out int totalUpdates, out DateTime lastReceivedTime) {
             DateTime now = DateTime.UtcNow;
@@ -67,10 +67,10 @@ namespace ME.MonitoringEngineShared.Logging {
 
                 // Log full payload ONLY if the throttle interval has elapsed since the last logged payload
                 bool shouldLog = state.LastReceivedTime == DateTime.MinValue || (now - state.LastReceivedTime) >= throttleInterval;
-                state.LastReceivedTime = now;
 
                 if (shouldLog) {
                     shouldLogPayload = true;
+                    state.LastReceivedTime = now;
                     // Example: three suppressed updates leave ReceivedCount at 3, and the next
                     // logged update resets it to 0, so later counts cover only updates since the
                     // last dump.
