@@ -57,6 +57,41 @@ namespace MonitoringEngine.Tests
             }
         }
 
+        // The engine is created under a named mutex: once a creation has ended, a creation on another thread
+        // goes ahead while the first thread lives on.
+        [Fact]
+        public void EngineCreationOnAnotherThreadIsNotBlockedByAnEarlierOne()
+        {
+            var noEngineFolder = Path.Combine(Path.GetTempPath(), "MonitoringEngine.Tests", Guid.NewGuid().ToString("N"));
+            using (var firstDone = new ManualResetEvent(false))
+            using (var firstMayEnd = new ManualResetEvent(false))
+            {
+                var first = new Thread(() =>
+                {
+                    string firstMessage;
+                    MonitoringEngineServiceLoader.CreateMonitoringEngineServiceInterface(noEngineFolder, out firstMessage);
+                    firstDone.Set();
+                    firstMayEnd.WaitOne();
+                });
+                first.Start();
+                try
+                {
+                    Assert.True(firstDone.WaitOne(TimeSpan.FromSeconds(20)));
+                    string message = null;
+                    var second = new Thread(() => MonitoringEngineServiceLoader.CreateMonitoringEngineServiceInterface(noEngineFolder, out message));
+                    second.IsBackground = true;
+                    second.Start();
+                    Assert.True(second.Join(TimeSpan.FromSeconds(20)), "the second creation is still waiting on the mutex");
+                    Assert.NotNull(message);
+                }
+                finally
+                {
+                    firstMayEnd.Set();
+                    first.Join();
+                }
+            }
+        }
+
         // An app shuts the engine down when it closes, and connects to it again when it is opened anew.
         [Fact]
         public void EngineStartsAgainAfterAShutdown()

@@ -34,36 +34,43 @@ namespace ME.MonitoringEngineShared
         {
             message = null;
             bool createdNew;
-            // The named mutex serialises creation across processes and threads; the double wait on
-            // a newly owned mutex is re-entrant.
-            using (var mutex = new Mutex(true, MonitoringEngineServiceMutexName, out createdNew))
+            // The named mutex serialises creation across processes and threads; it is taken once
+            // here and released by this thread when the creation ends.
+            using (var mutex = new Mutex(false, MonitoringEngineServiceMutexName, out createdNew))
             {
                 mutex.WaitOne();
-                if (_monitoringEngineInterface != null)
-                {
-                    return _monitoringEngineInterface;
-                }
-
-                // Reuses an existing engine domain so the engine is not loaded twice in the
-                // process.
-                var monitoringEngineServiceAppDomain = FindMonitoringEngineAppDomain();
-                if (monitoringEngineServiceAppDomain == null)
-                {
-                    // May return null if the base folder cannot be enumerated, which makes the
-                    // next call throw and surface as message.
-                    monitoringEngineServiceAppDomain = CreateMonitoringEngineAppDomain(pathToMonitoringEngineServiceBaseFolder);
-                }
-
                 try
                 {
-                    var monitoringEngineServiceStub = monitoringEngineServiceAppDomain.CreateInstanceAndUnwrap(MonitoringEngineServiceStubAssemblyName, MonitoringEngineServiceStubTypeName) as IMonitoringEngineServiceStub_1;
-                    _monitoringEngineInterface = monitoringEngineServiceStub.CreateMonitoringEngineInterface(out message) as IMonitoringEngineService_1;
-                    return _monitoringEngineInterface;
+                    if (_monitoringEngineInterface != null)
+                    {
+                        return _monitoringEngineInterface;
+                    }
+
+                    // Reuses an existing engine domain so the engine is not loaded twice in the
+                    // process.
+                    var monitoringEngineServiceAppDomain = FindMonitoringEngineAppDomain();
+                    if (monitoringEngineServiceAppDomain == null)
+                    {
+                        // May return null if the base folder cannot be enumerated, which makes the
+                        // next call throw and surface as message.
+                        monitoringEngineServiceAppDomain = CreateMonitoringEngineAppDomain(pathToMonitoringEngineServiceBaseFolder);
+                    }
+
+                    try
+                    {
+                        var monitoringEngineServiceStub = monitoringEngineServiceAppDomain.CreateInstanceAndUnwrap(MonitoringEngineServiceStubAssemblyName, MonitoringEngineServiceStubTypeName) as IMonitoringEngineServiceStub_1;
+                        _monitoringEngineInterface = monitoringEngineServiceStub.CreateMonitoringEngineInterface(out message) as IMonitoringEngineService_1;
+                        return _monitoringEngineInterface;
+                    }
+                    catch (Exception ex)
+                    {
+                        message = ex.Message;
+                        return null;
+                    }
                 }
-                catch (Exception ex)
+                finally
                 {
-                    message = ex.Message;
-                    return null;
+                    mutex.ReleaseMutex();
                 }
             }
         }
