@@ -540,9 +540,13 @@ namespace SolriVia
                 try
                 {
                     // False means the file vanished or stayed locked for the whole wait, so no
-                    // work item is produced.
+                    // work item is produced; the entry is dropped so a later event for the path
+                    // starts a new attempt.
                     if (!FileIsFree(SourcePathName))
                     {
+                        Handler dropped;
+                        _step.Working.TryRemove(SourcePathName, out dropped);
+                        _step.Pending.TryRemove(SourcePathName, out dropped);
                         return false; // Couldn't do anything with the file
                     }
 
@@ -596,8 +600,11 @@ namespace SolriVia
                 {
                     Registrar.GetInstance().Log.ErrorFormat(0, Properties.Resources.WatcherFileErrorFormat, ex,
                         SourcePathName, _destPathName);
-                    // Logged and rethrown, so the failure ends the task; the entry stays in
-                    // Pending or Working, and further events for that path are skipped.
+                    // Logged and rethrown, so the failure ends the task; the entry leaves
+                    // Pending and Working, so a later event for that path starts a new attempt.
+                    Handler dropped;
+                    _step.Working.TryRemove(SourcePathName, out dropped);
+                    _step.Pending.TryRemove(SourcePathName, out dropped);
                     throw;
                 }
                 return true; // Handled the file

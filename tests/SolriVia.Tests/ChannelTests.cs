@@ -167,6 +167,39 @@ namespace SolriVia.Tests
         }
 
         [Fact]
+        public void FolderInlet_TakesAFileItsWriterHeldLongerThanTheStepWaits_OnceTheWriterIsDone()
+        {
+            string root = NewFolder();
+            var config = PrintConfig(3102, root);
+            var input = new WorkQueue();
+            var folder = new FolderWatcherStep("FolderWatcher", input);
+            string channelData = Path.GetDirectoryName(FolderWatcherStep.ChannelReprintDataFolderPath(config.ChannelId));
+            try
+            {
+                folder.Init(config);
+                folder.PrepareBeforeRun();
+
+                // A large file whose writer keeps it locked past the step's wait of about 50 seconds.
+                using (var writer = new StreamWriter(new FileStream(Path.Combine(config.WatchFolderPath, "parts.csv"), FileMode.CreateNew, FileAccess.Write, FileShare.None)))
+                {
+                    writer.Write("Part,Printer,Copies\r\n");
+                    writer.Flush();
+                    Thread.Sleep(TimeSpan.FromSeconds(55));
+                    writer.Write("A,P1,2\r\n");
+                }
+
+                Assert.True(WaitFor(() => input.Count == 1, 15));
+                Assert.Equal(Path.Combine(config.InternalWorkFolderPath, "parts.csv"), input.Get().GetField<string>("InputDataFilePath"));
+                Assert.False(File.Exists(Path.Combine(config.WatchFolderPath, "parts.csv")));
+            }
+            finally
+            {
+                folder.CleanupAfterRun();
+                Directory.Delete(channelData, true);
+            }
+        }
+
+        [Fact]
         public void ApplyControlVariables_RejectsDataWithoutTheTemplateColumn()
         {
             string root = NewFolder();
