@@ -174,9 +174,13 @@ namespace PrintersDiscovery
 		{
 			lock (_lockObject)
 			{
-				// A malformed file still returns its readable entries here, and saving afterwards
-				// drops the rejected ones.
+				// The update is refused when any entry is malformed so the rewrite cannot discard the
+				// rejected entries.
 				var list = GetManualEntries(path, out bool valid);
+				if (!valid)
+				{
+					return false;
+				}
 				if (null == list)
 				{
 					list = new List<ManualPrinterDiscoveryData>();
@@ -235,6 +239,10 @@ namespace PrintersDiscovery
 				}
 
 				var manualList = GetManualEntries(path, out valid);
+				if (!valid)
+				{
+					return false;
+				}
 				if (null == manualList)
 				{
 					manualList = new List<ManualPrinterDiscoveryData>();
@@ -318,6 +326,10 @@ namespace PrintersDiscovery
 				list.Remove(record);
 
 				var manualList = GetManualEntries(path, out valid);
+				if (!valid)
+				{
+					return false;
+				}
 				if (null == manualList)
 				{
 					manualList = new List<ManualPrinterDiscoveryData>();
@@ -461,7 +473,7 @@ namespace PrintersDiscovery
 				return showsList;
 			}
 
-			// A file without this section is reported invalid, which blocks removals and caching
+			// A file without this section is reported invalid, which blocks edits and caching
 			// until a save rewrites it.
 			var entries = data.Element("ManualPrinterEntries");
 			if (null == entries)

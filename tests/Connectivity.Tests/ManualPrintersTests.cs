@@ -32,6 +32,29 @@ namespace Connectivity.Tests
         }
 
         [Fact]
+        public void EditsLeaveAnEntryMissingItsHostInTheFile()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(ManualPrintersTests).Assembly.CodeBase).LocalPath), "Syranex.ManualPrinters.xml");
+            File.Delete(file);
+            Assert.True(ManualDeviceWatcher.AddOrUpdateManualPrinterEntry("BBP12", "Front desk", "10.0.0.9", "Front"));
+            Assert.True(ManualDeviceWatcher.AddOrUpdateMetadataPrinterEntry(new DirectPrinterData("METADATA") { PrinterName = "Lab printer" }));
+            XElement root = XElement.Load(file);
+            root.Element("ManualPrinterEntries").Add(new XElement("ManualPrinterEntry", new XAttribute("PrinterName", "Back office"), new XAttribute("DriverName", "BBP12")));
+            root.Save(file);
+            var kept = new[] { "Front desk", "Back office" };
+
+            bool added = ManualDeviceWatcher.AddOrUpdateManualPrinterEntry("i7100", "Warehouse", StandInPrinter.Address, "Dock");
+            Assert.Equal(kept, XElement.Load(file).Element("ManualPrinterEntries").Elements("ManualPrinterEntry").Select(e => (string)e.Attribute("PrinterName")));
+            Assert.False(added);
+
+            bool metadataAdded = ManualDeviceWatcher.AddOrUpdateMetadataPrinterEntry(new DirectPrinterData("METADATA") { PrinterName = "Dock printer" });
+            bool metadataRemoved = ManualDeviceWatcher.RemoveMetadataPrinter("Lab printer");
+            Assert.Equal(kept, XElement.Load(file).Element("ManualPrinterEntries").Elements("ManualPrinterEntry").Select(e => (string)e.Attribute("PrinterName")));
+            Assert.False(metadataAdded);
+            Assert.False(metadataRemoved);
+        }
+
+        [Fact]
         public void MetadataEntryIsWrittenToANewFile()
         {
             string file = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(ManualPrintersTests).Assembly.CodeBase).LocalPath), "Syranex.ManualPrinters.xml");
