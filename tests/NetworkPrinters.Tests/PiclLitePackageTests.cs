@@ -152,7 +152,7 @@ namespace NetworkPrinters.Tests
         }
 
         /// <summary>An M511 as the check sees it: its name and the firmware version it reports.</summary>
-        private class PiclLitePrinter : IUpgradablePrinter
+        internal class PiclLitePrinter : IUpgradablePrinter
         {
             public PiclLitePrinter(string name, string firmwareVersion)
             {

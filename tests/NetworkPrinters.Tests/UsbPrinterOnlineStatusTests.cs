@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.Serialization;
 using PrintEngine.Common.Framework.DiscoveryAndCommunication;
 using PrintEngine.PrinterServices;
@@ -22,33 +21,9 @@ namespace NetworkPrinters.Tests
         public void OfflineStatusIsTheOnlyOneShownOffline(PrinterStatus status, bool expectedOnline)
         {
             var viewModel = (UsbPrintersViewModel)FormatterServices.GetUninitializedObject(typeof(UsbPrintersViewModel));
-            var printer = new UsbPrinter { PrinterInfo = new PrinterInformation { Status = status } };
+            var printer = new PiclLitePackageTests.PiclLitePrinter("M511", null) { PrinterInfo = new PrinterInformation { Status = status } };
 
             Assert.Equal(expectedOnline, viewModel.GetPrinterOnlineStatus(printer));
-        }
-
-        private class UsbPrinter : IUpgradablePrinter
-        {
-            public string Name { get; set; }
-            public PrinterInformation PrinterInfo { get; set; }
-            public IPrintMethodInteraction IPrintMethodInteraction { get; set; }
-            public SyranexPrinterInformation SyranexPrinterInfo { get; set; }
-            public bool IsBidirectional => true;
-            public IBidirectionalInformation BidirectionalInfo => null;
-            public IBidirectionalInformation BidirectionalInfoWithRetry => null;
-            public string AppInvoking { get; set; }
-            public string PrinterName { get; set; }
-            public string Location { get; set; }
-            public string SerialNumber { get; set; }
-            public string LastError { get; set; }
-            public string FirmwareVersion => null;
-            public string LabelLibraryVersion => null;
-            public string FWUpgradeFileType { get; set; }
-            public string YBUpgradeFileType { get; set; }
-            public int PrinterDpi => 300;
-            public void SendUpgradePackage(string upgradePackage, UpgradeTypeEnum upgradeTypeEnum, bool isBcsUsbPrinter) => throw new NotSupportedException();
-            public bool IsOnlyAbleToUpdateLabelLibrary() => false;
-            public bool IsOnlyAbleToUpdateFirmware() => false;
         }
     }
 }
