@@ -907,9 +907,9 @@ namespace PrintEngine.UDF
         public override void Deserialize(UdfBinaryReader reader, UdfSerializationContext fileContext)
         {
             base.Deserialize(reader, fileContext);
-            // Each section starts with its count: an Int32 from schema 61 on, one byte in older
-            // files. The section order must match Serialize exactly.
-            int count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
+            // Each section starts with its count (see ReadCount). The section order must match
+            // Serialize exactly.
+            int count = ReadCount(reader, fileContext);
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -918,7 +918,7 @@ namespace PrintEngine.UDF
                 _propIntColl.Add(key, value);
             }
    
-            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
+            count = ReadCount(reader, fileContext);
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -926,7 +926,7 @@ namespace PrintEngine.UDF
                 _propStringColl.Add(key, value);
             }
              
-            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
+            count = ReadCount(reader, fileContext);
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -934,7 +934,7 @@ namespace PrintEngine.UDF
                 _propDoubleColl.Add(key, value);
             }
 
-            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
+            count = ReadCount(reader, fileContext);
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -942,7 +942,7 @@ namespace PrintEngine.UDF
                 _propBoolColl.Add(key, value);
             }
              
-            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
+            count = ReadCount(reader, fileContext);
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -950,7 +950,7 @@ namespace PrintEngine.UDF
                 _propColorColl.Add(key, value);
             }
 
-            count = fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
+            count = ReadCount(reader, fileContext);
             for (int i = 0; i < count; i++)
             {
                 string key = reader.ReadString();
@@ -976,6 +976,14 @@ namespace PrintEngine.UDF
         {
             base.Serialize(writer, fileContext);
             WriteDynamicProperties(writer);
+        }
+
+        /// <summary>
+        /// Reads a section's count: an Int32 from schema 61 on, one byte in older files.
+        /// </summary>
+        private static int ReadCount(UdfBinaryReader reader, UdfSerializationContext fileContext)
+        {
+            return fileContext.UdfSchemaVersion >= 61 ? reader.ReadInt32() : reader.ReadByte();
         }
 
         private void WriteDynamicProperties(UdfBinaryWriter writer)
