@@ -544,9 +544,7 @@ namespace SolriVia
                     // starts a new attempt.
                     if (!FileIsFree(SourcePathName))
                     {
-                        Handler dropped;
-                        _step.Working.TryRemove(SourcePathName, out dropped);
-                        _step.Pending.TryRemove(SourcePathName, out dropped);
+                        Untrack();
                         return false; // Couldn't do anything with the file
                     }
 
@@ -572,11 +570,7 @@ namespace SolriVia
                     }
 
                     // Now remove the metadata from the step's internal cache because we handled the file
-                    Handler handler;
-                    // The entry is removed from both dictionaries because the file may be tracked
-                    // in either one, depending on which event queued it.
-                    _step.Working.TryRemove(SourcePathName, out handler);
-                    _step.Pending.TryRemove(SourcePathName, out handler);
+                    Untrack();
 
                     // Output path for the reprint data command
                     string reprintDataPathFormat = Path.Combine(_step.ReprintDataFolder, "{0}.zip");
@@ -602,12 +596,21 @@ namespace SolriVia
                         SourcePathName, _destPathName);
                     // Logged and rethrown, so the failure ends the task; the entry leaves
                     // Pending and Working, so a later event for that path starts a new attempt.
-                    Handler dropped;
-                    _step.Working.TryRemove(SourcePathName, out dropped);
-                    _step.Pending.TryRemove(SourcePathName, out dropped);
+                    Untrack();
                     throw;
                 }
                 return true; // Handled the file
+            }
+
+            /// <summary>
+            /// Removes the file from the step's internal cache, from both dictionaries because the
+            /// file may be tracked in either one, depending on which event queued it.
+            /// </summary>
+            private void Untrack()
+            {
+                Handler handler;
+                _step.Working.TryRemove(SourcePathName, out handler);
+                _step.Pending.TryRemove(SourcePathName, out handler);
             }
 
             /// <summary>
