@@ -968,10 +968,7 @@ namespace TORVOVO.Shell.Packs
 
                 // The new item replaces the recorded one and is written to disk.
                 InstalledPacksMetadata.Items.Add(item);
-                if (installationResult != InstallationResult.Failed)
-                {
-                    SaveInstalledPacksMetadata();
-                }
+                SaveInstalledPacksMetadata();
 
             }
             else
@@ -985,10 +982,7 @@ namespace TORVOVO.Shell.Packs
                 // The cast assumes every item of type "Layout" is a LayoutPackItem. Any other
                 // layout item throws here.
                 InstalledLayoutPacks.Add(LayoutPackItem.ToInstalledLayoutPack((LayoutPackItem)item));
-                if (installationResult != InstallationResult.Failed)
-                {
-                    SaveToInstalledLayoutPacksInfoXml();
-                }
+                SaveToInstalledLayoutPacksInfoXml();
             }
             return installationResult;
         }
