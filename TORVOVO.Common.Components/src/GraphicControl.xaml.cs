@@ -476,7 +476,7 @@ namespace TORVOVO.Common.Components
 				pathToFile = Path.Combine(graphicXmlFilePath, METADATAFILE);
 			}
 
-			if (!Directory.Exists(graphicXmlFilePath) || !File.Exists(pathToFile))
+			if (!Directory.Exists(Path.GetDirectoryName(pathToFile)) || !File.Exists(pathToFile))
 				result = false;
 			else
 			{
