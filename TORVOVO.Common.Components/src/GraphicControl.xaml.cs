@@ -778,7 +778,7 @@ namespace TORVOVO.Common.Components
 						else
 							count++;
 					}
-					if (count == 0)
+					if (count < graphicCategory.SubCategoryList.Count)
 						graphicsCategoryHelper.CategoryEnabledFlag = true;
 					else
 					{
