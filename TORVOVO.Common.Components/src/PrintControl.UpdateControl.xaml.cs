@@ -408,7 +408,7 @@ public partial class PrintControl : INotifyPropertyChanged, IDataErrorInfo
             {
                 // If any regions in printregion contain a entity with a override label length that does not match the other
                 var labelContent = PrintRegion.LabelContents;
-                var firstLength = labelContent.FirstOrDefault().OverrideLabelLength;
+                var firstLength = labelContent.FirstOrDefault()?.OverrideLabelLength;
                 // labeltextmap excludes non printable entities and we want to know if there is an override length
                 // if any override length is set we cannot set the cut per label
                 bool regionOverrideLengthDoesntMatchOthers = labelContent == null
