@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -31,6 +32,8 @@ namespace Telralor.Tests
 
         public void Dispose()
         {
+            // The saved language loaded by a test becomes every thread's default; later tests start without it.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
             try { Directory.Delete(Folder, true); } catch { }
         }
     }
@@ -73,6 +76,19 @@ namespace Telralor.Tests
                 Assert.Equal(30, stored.KCartridgePrice);
                 Assert.Equal(45, stored.CmyCartridgePrice);
                 Assert.Equal(2, reloaded.PartsPrices.Count);
+            }
+        }
+
+        [Fact]
+        public async Task The_saved_language_is_the_callers_culture_once_the_settings_load()
+        {
+            using (new TestDatabase())
+            {
+                await new SettingsRepo(new EventAggregator()).AddOrUpdateSettingsAsync(false, "Metric", "fr-FR");
+
+                new SettingsRepo(new EventAggregator());
+                Assert.Equal("fr-FR", CultureInfo.CurrentCulture.Name);
+                Assert.Equal("fr-FR", CultureInfo.CurrentUICulture.Name);
             }
         }
 

@@ -323,10 +323,11 @@ namespace TELRALOR.Common.Data
 
             // Update the culture.
             var cultureInfo = new CultureInfo(SavedSettings.SelectedLanguageCode);
-            // Sets culture for the current thread, so formatting and resource lookups use the
-            // saved language.
-            CultureInfo.CurrentCulture = cultureInfo;
-            CultureInfo.CurrentUICulture = cultureInfo;
+            // Sets culture for this flow and as the default of every thread, so formatting and
+            // resource lookups use the saved language also on the caller's thread, which a culture
+            // set inside this async method alone does not reach.
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = cultureInfo;
+            CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = cultureInfo;
 
             this.GetLogger().Info("Loaded settings:"
                              + $"{Environment.NewLine}\tHide Print History: {SavedSettings.IsPrinterHistoryHidden}"
