@@ -80,6 +80,21 @@ namespace Telralor.Tests
         }
 
         [Fact]
+        public async Task New_cartridge_prices_reach_every_cached_label_supply_of_the_printer()
+        {
+            using (new TestDatabase())
+            {
+                var repo = new SettingsRepo(new EventAggregator());
+                IPartsPrices first = await repo.GetOrAddPricesAsync("PRN-1", "LS-4x6");
+                await repo.GetOrAddPricesAsync("PRN-1", "LS-2x1");
+
+                await repo.UpdateOrAddPricesAsync("PRN-1", new PartsPrices { PrinterId = "PRN-1", LabelSupplyId = "LS-2x1", KCartridgePrice = 30, CmyCartridgePrice = 45 });
+                Assert.Equal(30, first.KCartridgePrice);
+                Assert.Equal(45, first.CmyCartridgePrice);
+            }
+        }
+
+        [Fact]
         public async Task The_saved_language_is_the_callers_culture_once_the_settings_load()
         {
             using (new TestDatabase())

@@ -259,6 +259,12 @@ namespace TELRALOR.Common.Data
                              + $"{Environment.NewLine}\tto {prices}.");
 
             PartsPrices[(printerId, prices.LabelSupplyId)] = prices;
+            // Every cached label supply of the printer shares its cartridge prices.
+            foreach (IPartsPrices printerPrices in PartsPrices.Where(p => p.Key.printerId == printerId).Select(p => p.Value))
+            {
+               printerPrices.KCartridgePrice = prices.KCartridgePrice;
+               printerPrices.CmyCartridgePrice = prices.CmyCartridgePrice;
+            }
 
             // Update the database.
             using (var db = new AuroraDataContext(DbPath))
@@ -268,7 +274,7 @@ namespace TELRALOR.Common.Data
                CartridgePrices cartridgePrices = await db.CartridgePrices
                                                       .FirstAsync(p => p.PrinterId == printerId).ConfigureAwait(false);
                // Cartridge prices are per printer, so this changes them for every label supply of
-               // that printer in the database, but only this pair in the cache.
+               // that printer in the database, as above in the cache.
                cartridgePrices.KCartridgePrice = prices.KCartridgePrice;
                cartridgePrices.CmyCartridgePrice = prices.CmyCartridgePrice;
 
