@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -101,6 +102,21 @@ namespace LabelEditor.Tests
             mapping.Redo();
 
             Assert.Equal(2, barcode.DataColumn);
+        }
+
+        [Fact]
+        public void HideOfAnEntityList_IsSavedAndLoadedWithTheHistory()
+        {
+            var barcode = new BarcodeEntity();
+            var context = new StreamingContext(StreamingContextStates.All, new object[] { null, new Design() });
+            var formatter = new BinaryFormatter(LabelObjectSurrogates.CreateSelector(context), context);
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, new HideUnhideShapeHistoryItem(new List<EntityBase> { barcode }, true));
+            stream.Position = 0;
+
+            var hide = (HideUnhideShapeHistoryItem)formatter.Deserialize(stream);
+
+            Assert.Single(hide.Entities);
         }
     }
 }

@@ -114,9 +114,9 @@ namespace PrintEngine.LabelEditor.CommandHistory
         /// <param name="hide">True, if hide.</param>
         public HideUnhideShapeHistoryItem(IEnumerable<EntityBase> hideUnhideEntities, bool hide)
         {
-            // This selection is lazy, so new wrappers are created on every undo and redo from the
-            // caller's sequence as it is then.
-            _hideUnhideEntities = hideUnhideEntities.Select(he => new HideUnhideEntity(he, hide));
+            // The wrappers are made once, so undo and redo act on the entities given now, not on
+            // what the caller's sequence holds later.
+            _hideUnhideEntities = hideUnhideEntities.Select(he => new HideUnhideEntity(he, hide)).ToList();
             _entities = new ReadOnlyCollection<EntityBase>(hideUnhideEntities.ToList());
         }
         #endregion
