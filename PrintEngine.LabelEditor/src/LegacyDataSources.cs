@@ -808,11 +808,13 @@ namespace PrintEngine.LabelEditor
                                 else
                                 {
                                     isDataColumn = false;
+                                    break;
                                 }
                             }
                             else
                             {
                                 isDataColumn = false;
+                                break;
                             }
                         }
 

@@ -68,6 +68,25 @@ namespace LabelEditor.Tests
             }
         }
 
+        [Fact]
+        public void DelimitedTextFile_ColumnWithANonDateSample_StaysTextAndKeepsItsValues()
+        {
+            string path = WriteFile("Name,Born\r\nBob,unknown\r\nAnn,2021-03-04\r\n");
+            try
+            {
+                var source = new DelimitedTextFileDataSource(path, new[] { ',' }, true);
+
+                var data = source.GetDataSet(source.Tables.Single(), new QueryDefinition()).Tables[0];
+
+                Assert.Equal(typeof(string), data.Columns["Born"].DataType);
+                Assert.Equal("unknown", data.Rows[0]["Born"]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         private static string WriteFile(string text)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
