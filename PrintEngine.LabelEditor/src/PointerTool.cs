@@ -714,6 +714,9 @@ namespace PrintEngine.LabelEditor
 				if (zeEntity.IsWiremarked)
 		            zeEntity.StartWireMark();
 			}
+			// A new entity that no stacked text shape holds has no line to open.
+			else
+				return;
 
             RichTextShape textShape = newStackedTextShape.GetTextShape(newEntity.LineNumber);
             if (!textShape.IsSelected)
