@@ -357,16 +357,15 @@ namespace ExportUDF
             {
                 if (!polyPolyEntity.Rotation.Equals(0) || (textExpandCondensePercentage != 100 && textExpandCondensePercentage != 0))
                 {
-                    // When rotation and scaling both apply, two transform values are written after
-                    // one "transform=", which is not a single valid attribute, so LoadXml would
-                    // throw.
-                    pathSnippet += "transform=";
+                    // When rotation and scaling both apply, both go into the one quoted transform
+                    // value, the rotation first.
+                    pathSnippet += "transform=\"";
                     if (!polyPolyEntity.Rotation.Equals(0))
                     {
                         var rtX = polyPolyEntity.Position.X + (polyPolyEntity.Width / 2);
                         var rtY = polyPolyEntity.Position.Y + (polyPolyEntity.Height / 2);
 
-                        pathSnippet += $"\"rotate({polyPolyEntity.Rotation.ToString()}, {rtX.InchesToDots()}, {rtY.InchesToDots()})\" ";
+                        pathSnippet += $"rotate({polyPolyEntity.Rotation.ToString()}, {rtX.InchesToDots()}, {rtY.InchesToDots()}) ";
                     }
 
                     if (textExpandCondensePercentage != 100 && textExpandCondensePercentage != 0)
@@ -374,8 +373,10 @@ namespace ExportUDF
                         var rtX = polyPolyEntity.Position.X + (polyPolyEntity.Width / 2);
                         // Turns the percentage into a factor, for example 80 becomes 0.8.
                         textExpandCondensePercentage = textExpandCondensePercentage / 100;
-                        pathSnippet += $"\"scale({textExpandCondensePercentage} 1) translate({FormatNumber(rtX)})\" ";
+                        pathSnippet += $"scale({textExpandCondensePercentage} 1) translate({FormatNumber(rtX)}) ";
                     }
+
+                    pathSnippet += "\" ";
 
                 }
             }
