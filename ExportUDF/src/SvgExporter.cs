@@ -504,8 +504,9 @@ namespace ExportUDF
 
         /// <summary>
         /// Only PolyPolyLineEntity members and nested groups are exported; other member types are
-        /// skipped without a message. Each member takes the group's rotation and is wrapped again,
-        /// so each "Icon" group contains the icons that came before it.
+        /// skipped without a message. Each member keeps its own rotation and is wrapped again, so
+        /// each "Icon" group contains the icons that came before it. The group's rotation is a
+        /// transform about the group centre around all its members, as the renderers draw it.
         /// </summary>
         private string ParseGroupEntity(GroupEntity groupEntity, string entitySnippet, StringBuilder stringBuilder)
         {
@@ -515,15 +516,22 @@ namespace ExportUDF
                 if (entityBase.GetType() == typeof(PolyPolyLineEntity))
                 {
                     PolyPolyLineEntity entity = entityBase as PolyPolyLineEntity;
-                    entity.Rotation = groupEntity.Rotation;
                     entitySnippet = ConvertPolyPolyEntityToSVG(entity, stringBuilder, entitySnippet);
                     entitySnippet = WrapSnippetSVG(entitySnippet, "Icon", string.Empty, string.Empty);
                 }
                 else if (entityBase.GetType() == typeof(GroupEntity))
                 {
                     GroupEntity entity = entityBase as GroupEntity;
-                    entitySnippet = ParseGroupEntity(entity, entitySnippet, stringBuilder);
+                    entitySnippet += ParseGroupEntity(entity, string.Empty, stringBuilder);
                 }
+            }
+
+            if (!groupEntity.Rotation.Equals(0))
+            {
+                var rtX = groupEntity.Position.X + (groupEntity.Width / 2);
+                var rtY = groupEntity.Position.Y + (groupEntity.Height / 2);
+
+                entitySnippet = $"<g transform=\"rotate({groupEntity.Rotation.ToString()}, {rtX.InchesToDots()}, {rtY.InchesToDots()})\"> {entitySnippet} </g>";
             }
 
             return entitySnippet;

@@ -5,7 +5,8 @@
 // (delay-signed), taken from Mono's WindowsBase, which shares it. The label editor's, the common
 // components' and the UDF tests use it too (label objects, whose colours are Colors); as WPF's,
 // Color is not serializable. The printing tests use it for the direct print processor (its render
-// data holds a RenderTargetBitmap).
+// data holds a RenderTargetBitmap). The preview tests use it for the SVG export (a polyline
+// shape's FillRule).
 using System.Reflection;
 [assembly: AssemblyVersion("4.0.0.0")]
 
@@ -18,6 +19,8 @@ namespace System.Windows
 
 namespace System.Windows.Media
 {
+    public enum FillRule { EvenOdd, Nonzero }
+
     public struct Color : IEquatable<Color>
     {
         public byte A { get; set; }

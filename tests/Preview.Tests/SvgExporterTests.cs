@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using ExportUDF;
+using PrintEngine.UDF;
+using Xunit;
+
+namespace Preview.Tests
+{
+    public class SvgExporterTests
+    {
+        [Fact]
+        public void GroupRotationTurnsItsMembersAboutTheGroupCentreAndLeavesTheirOwnRotation()
+        {
+            var member = new PolyPolyLineEntity();
+            member.AddPolyLineByPoints(new List<Point> { new Point(1, 1), new Point(2, 1), new Point(2, 2) });
+            member.Rotation = 30;
+            var other = new PolyPolyLineEntity();
+            other.AddPolyLineByPoints(new List<Point> { new Point(3, 3), new Point(4, 3), new Point(4, 4) });
+            var group = new GroupEntity();
+            group.AddEntity(member);
+            group.AddEntity(other);
+            group.Rotation = 90;
+            var region = new Region();
+            region.AddLabelEntity(group);
+            var design = new Design();
+            design.AddRegion(region);
+
+            var stream = new SvgExporter().ExportToSvg(design, 3, 3, "#FFFFFF", "Portrait", "label");
+            stream.Position = 0;
+            string svg = new StreamReader(stream).ReadToEnd();
+
+            Assert.Equal(30, member.Rotation);
+            Assert.Contains("rotate(90, 240, 240)", svg);
+            Assert.Contains("rotate(30, 144, 144)", svg);
+        }
+    }
+}
