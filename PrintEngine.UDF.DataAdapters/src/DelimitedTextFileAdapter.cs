@@ -625,9 +625,15 @@ public class DelimitedTextFileAdapter : DatabaseAdapterBase
     {
         base.Deserialize(reader, context);
         // The read order must match Serialize: base fields, then Delimiters, then
-        // IsFirstRowHeader; Encapsulator is not persisted.
+        // IsFirstRowHeader, then (schema 62 on) Encapsulator and DisableDateTimeFormatting.
         Delimiters = reader.ReadString();
         IsFirstRowHeader = reader.ReadBoolean();
+        if (context.UdfSchemaVersion >= 62)
+        {
+            string encapsulator = reader.ReadString();
+            Encapsulator = encapsulator.Length > 0 ? encapsulator[0] : (char?)null;
+            DisableDateTimeFormatting = reader.ReadBoolean();
+        }
     }
 
     /// <summary>
@@ -640,5 +646,8 @@ public class DelimitedTextFileAdapter : DatabaseAdapterBase
         base.Serialize(writer, context);
         writer.Write(this.Delimiters);
         writer.Write(this.IsFirstRowHeader);
+        // An empty string stands for no encapsulator (schema 62).
+        writer.Write(this.Encapsulator.HasValue ? this.Encapsulator.Value.ToString() : string.Empty);
+        writer.Write(this.DisableDateTimeFormatting);
     }
 }

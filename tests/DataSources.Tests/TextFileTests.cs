@@ -58,6 +58,22 @@ namespace DataSources.Tests
         }
 
         [Fact]
+        public void SavedAndReloadedAdapterKeepsItsEncapsulatorAndDateInference()
+        {
+            File.WriteAllText(_file, "Name,Shipped\r\n|Cable, red|,2021-03-04\r\nDuct,2021-05-06\r\n");
+            var saved = new DelimitedTextFileAdapter { DatabaseFile = _file, IsFirstRowHeader = true, Encapsulator = '|', DisableDateTimeFormatting = false };
+            var stream = new MemoryStream();
+            saved.Serialize(new UdfBinaryWriter(stream), new UdfSerializationContext());
+            stream.Position = 0;
+            var adapter = new DelimitedTextFileAdapter();
+            adapter.Deserialize(new UdfBinaryReader(stream), new UdfSerializationContext { UdfSchemaVersion = Design.CurrentUdfSchemaVersion });
+
+            var table = adapter.GetTablesInformation(null).Single();
+            Assert.Equal(typeof(DateTime).FullName, table.Columns[1].DataType);
+            Assert.Equal(new[] { "Cable, red", "Duct" }, Column(adapter.GetDataTable(table, null), 0));
+        }
+
+        [Fact]
         public void WithoutHeaderColumnsAreNumberedAndFilterSortDistinctApply()
         {
             File.WriteAllText(_file, "b\t2\na\t1\nb\t2\nc\t3\n");

@@ -16,7 +16,7 @@ namespace PrintEngine.UDF
     public class Design : IUdfSerializable
     {
         /// <summary>Schema version written by this code (the highest version the readers know).</summary>
-        public const int CurrentUdfSchemaVersion = 61;
+        public const int CurrentUdfSchemaVersion = 62;
 
         private readonly List<UdfDataScheme> m_dataSchemes = new List<UdfDataScheme>();
         private readonly Dictionary<string, byte[]> m_images = new Dictionary<string, byte[]>();
