@@ -33,6 +33,24 @@ namespace UdfVersion1.Tests
         }
 
         [Fact]
+        public void ColumnWithANonDateFirstSampleStaysTextAndKeepsItsValues()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "Name,Code\r\nCable,abc\r\nDuct,2021-05-06\r\n");
+                var source = new DelimitedTextFileDataSource(path, new[] { ',' }, true);
+                var all = source.GetDataSet(source.Tables.Single(), new PrintEngine.UDF.DataAdapters.QueryDefinition()).Tables[0];
+                Assert.Equal("abc", all.Rows[0]["Code"]);
+                Assert.Equal("2021-05-06", all.Rows[1]["Code"]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void StoredDateFormatReadsBack()
         {
             var stored = new DateTimeExpression();

@@ -287,8 +287,8 @@ namespace PrintEngine.UDF.LegacyData
                         }
                         bool isDate = false;
 
-                        // Each pass overwrites isDate, so a column becomes DateTime only when its
-                        // second sample parses. TryParse uses the current culture.
+                        // A column becomes DateTime only when every sample parses; a missing second
+                        // sample makes it string. TryParse uses the current culture.
                         for (int j = 0; j <= 1; j++)
                         {
                             if (data[i, j] != null)
@@ -304,6 +304,8 @@ namespace PrintEngine.UDF.LegacyData
                             }
                             else
                                 isDate = false;
+
+                            if (!isDate) break;
                         }
 
                         if (isDate)
