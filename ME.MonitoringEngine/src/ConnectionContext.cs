@@ -76,6 +76,17 @@ namespace ME.MonitoringEngine {
         public bool IsPiclLitePrinterInUpgradeMode { get; set; }
 
         /// <summary>
+        /// A file-transfer or polled result of this connection's printer, which
+        /// MonitoringEngineService splices into its next single-response packet under the
+        /// connection's lock.
+        /// </summary>
+        public string LastRequestResponseValue { get; set; }
+
+        public string LastRequestResponseStatus { get; set; }
+
+        public PiclObject LastRequestResponsePiclObject { get; set; }
+
+        /// <summary>
         /// Collection of connection requests from all AppDomains
         /// </summary>
         public ReadOnlyCollection<ConnectionRequestContext> ConnectionRequestContexts => _readonlyConnectionRequestContexts;

@@ -1648,18 +1648,9 @@ namespace ME.MonitoringEngine
         }
 
         /// <summary>
-        /// These fields are shared across all connections and are accessed under each connection's
-        /// own lock.
-        /// </summary>
-        private static string _lastRequestResponseValue = null;
-        private static string _lastRequestResponseStatus = null;
-        private static PiclObject _lastRequestResponsePiclObject = null;
-
-        /// <summary>
-        /// Runs under the connection lock. It records file-transfer results in static fields that
-        /// all connections share, then splices them into the next single-response packet so the
-        /// client gets them as one property response. A result left by one printer can therefore be
-        /// consumed by a packet from another.
+        /// Runs under the connection lock. It records file-transfer results for the connection, then
+        /// splices them into its next single-response packet so the client gets them as one
+        /// property response.
         /// </summary>
         private static void ProcessPiclPacketResponse(ConnectionContext connectionContext, PiclObject piclObject, ref byte[] packet)
         {
@@ -1672,7 +1663,7 @@ namespace ME.MonitoringEngine
                 {
                     if (response.GUID.Contains(SubstratePrinterPropertiesGroupKey.Group))
                     {
-                        _lastRequestResponsePiclObject = piclObject;
+                        connectionContext.LastRequestResponsePiclObject = piclObject;
                     }
                 }                    
             }
@@ -1684,25 +1675,25 @@ namespace ME.MonitoringEngine
             {
                 if (!string.IsNullOrWhiteSpace(piclObject.FileDownloadResponse.Name))
                 {
-                    _lastRequestResponseValue = Path.Combine(piclObject.FileDownloadResponse.Location, piclObject.FileDownloadResponse.Name);
-                    _lastRequestResponseStatus = piclObject.FileDownloadResponse.Result;
+                    connectionContext.LastRequestResponseValue = Path.Combine(piclObject.FileDownloadResponse.Location, piclObject.FileDownloadResponse.Name);
+                    connectionContext.LastRequestResponseStatus = piclObject.FileDownloadResponse.Result;
                     return;
                 }
                 else if (!string.IsNullOrWhiteSpace(piclObject.FileUploadResponse.FileName))
                 {
                     WritePrinterAnalyticsFile(piclObject.FileUploadResponse.FileName, packet);
-                    _lastRequestResponseStatus = piclObject.FileUploadResponse.ServiceResult;
+                    connectionContext.LastRequestResponseStatus = piclObject.FileUploadResponse.ServiceResult;
                     return;
                 } 
                 else if (!string.IsNullOrWhiteSpace(piclObject.GetFreeMemoryResponse.Location))
                 {
-                    _lastRequestResponseValue = $"{piclObject.GetFreeMemoryResponse.FreeMemoryBytes}";
-                    _lastRequestResponseStatus = piclObject.GetFreeMemoryResponse.Result;
+                    connectionContext.LastRequestResponseValue = $"{piclObject.GetFreeMemoryResponse.FreeMemoryBytes}";
+                    connectionContext.LastRequestResponseStatus = piclObject.GetFreeMemoryResponse.Result;
                     return;
                 }
                 else if (!string.IsNullOrWhiteSpace(piclObject.FileDeleteResponse.FileName))
                 {
-                    _lastRequestResponseStatus = piclObject.FileDeleteResponse.ServiceResult;
+                    connectionContext.LastRequestResponseStatus = piclObject.FileDeleteResponse.ServiceResult;
                     return;
                 }
                 else if (!string.IsNullOrWhiteSpace(piclObject.DirectoryBrowseResponse.Location))
@@ -1717,9 +1708,9 @@ namespace ME.MonitoringEngine
                         {
                             directoryFiles += c + "*";
                         }
-                        _lastRequestResponseValue = directoryFiles.Remove(directoryFiles.Length -1, 1);
+                        connectionContext.LastRequestResponseValue = directoryFiles.Remove(directoryFiles.Length -1, 1);
                     }
-                    _lastRequestResponseStatus = piclObject.DirectoryBrowseResponse.ServiceResult;
+                    connectionContext.LastRequestResponseStatus = piclObject.DirectoryBrowseResponse.ServiceResult;
                     return;
                 }
             }
@@ -1733,20 +1724,20 @@ namespace ME.MonitoringEngine
                     (component == MotionSuspendedPropertyKey.ComponentKey.Component && guid == MotionSuspendedPropertyKey.CompoundKey) ||
                     (component == UpgradeProcessCheckPropertyKey.ComponentKey.Component && guid == UpgradeProcessCheckPropertyKey.CompoundKey))
                 {
-                    _lastRequestResponseValue = piclObject.PropertyGetResponses[0].Value;
-                    _lastRequestResponseStatus = piclObject.PropertyGetResponses[0].Status;
+                    connectionContext.LastRequestResponseValue = piclObject.PropertyGetResponses[0].Value;
+                    connectionContext.LastRequestResponseStatus = piclObject.PropertyGetResponses[0].Status;
                     return;
                 }
                 
                 // A pending status takes precedence over a saved object. Both are reset once used,
                 // so each stored result is delivered at most once.
-                if (_lastRequestResponseStatus != null)
+                if (connectionContext.LastRequestResponseStatus != null)
                 {
                     piclObject.PropertyGetResponses = new List<PropertyGetResponse>() {
                         new PropertyGetResponse { Component = component,
                             GUID = guid,
-                            Value = _lastRequestResponseValue,
-                            Status = _lastRequestResponseStatus
+                            Value = connectionContext.LastRequestResponseValue,
+                            Status = connectionContext.LastRequestResponseStatus
                         }
                     };
 
@@ -1754,17 +1745,17 @@ namespace ME.MonitoringEngine
                     // ProcessPiclPacket forwards this packet, not the one read from the wire.
                     packet = piclObject.ToByteArray(PiclGuidIdentifier.JSON_PiclFileTransfer_GUID);
 
-                    _lastRequestResponseValue = null;
-                    _lastRequestResponseStatus = null;
+                    connectionContext.LastRequestResponseValue = null;
+                    connectionContext.LastRequestResponseStatus = null;
                 }
-                else if (_lastRequestResponsePiclObject != null)
+                else if (connectionContext.LastRequestResponsePiclObject != null)
                 {
-                    _lastRequestResponsePiclObject.PropertyGetResponses.Add(new PropertyGetResponse
+                    connectionContext.LastRequestResponsePiclObject.PropertyGetResponses.Add(new PropertyGetResponse
                     {Component = component, GUID = guid, Value = "", Status = ""});
 
-                    packet = _lastRequestResponsePiclObject.ToByteArray(PiclGuidIdentifier.JSON_PiclFileTransfer_GUID);
+                    packet = connectionContext.LastRequestResponsePiclObject.ToByteArray(PiclGuidIdentifier.JSON_PiclFileTransfer_GUID);
 
-                    _lastRequestResponsePiclObject = null;
+                    connectionContext.LastRequestResponsePiclObject = null;
                 }
             }
         }

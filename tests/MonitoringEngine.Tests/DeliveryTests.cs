@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Threading;
+using ME.MonitoringEngine;
 using ME.MonitoringEngineShared;
 using ME.MonitoringEngineShared.Commands;
+using PICLSharp;
+using PICLSharp.PropertyStructs.Picl;
 using Xunit;
 
 namespace MonitoringEngine.Tests
@@ -72,6 +77,28 @@ namespace MonitoringEngine.Tests
                 Assert.Equal(requestId, queued.ConnectionRequestId);
                 Assert.Equal(new byte[] { 1, 2, 3 }, queued.PiclResponseAsBytes);
             }
+        }
+
+        // A polled upgrade status is spliced into the next single response of the printer that sent it, not of another.
+        [Fact]
+        public void PolledUpgradeStatusGoesIntoTheNextResponseOfItsOwnPrinterOnly()
+        {
+            var process = typeof(MonitoringEngineService).GetMethod("ProcessPiclPacketResponse", BindingFlags.NonPublic | BindingFlags.Static);
+            var first = new DefaultConnectionContext(new ConnectionIdentifier(Guid.NewGuid(), 1, ConnectionBehavior.Standard));
+            var second = new DefaultConnectionContext(new ConnectionIdentifier(Guid.NewGuid(), 2, ConnectionBehavior.Standard));
+            Func<ConnectionContext, string, string, string, string> receive = (connection, component, guid, value) =>
+            {
+                var piclObject = new PiclObject { PropertyGetResponses = new List<PropertyGetResponse> { new PropertyGetResponse { Component = component, GUID = guid, Value = value, Status = "Successful" } } };
+                var args = new object[] { connection, piclObject, piclObject.ToByteArray(PiclGuidIdentifier.JSON_Picl_GUID) };
+                process.Invoke(null, args);
+                return PiclObjectHelper.ToPiclObject<PiclObject>((byte[])args[2]).PropertyGetResponses[0].Value;
+            };
+            var upgradeInProgress = PropertyKeys.UpgradeInProgressPropertyKey;
+
+            receive(first, upgradeInProgress.ComponentKey.Component, upgradeInProgress.CompoundKey, "upgrading");
+
+            Assert.Equal("own", receive(second, PrintSpooler, AllJobsGroup + ":J1", "own"));
+            Assert.Equal("upgrading", receive(first, PrintSpooler, AllJobsGroup + ":J1", "own"));
         }
     }
 }
