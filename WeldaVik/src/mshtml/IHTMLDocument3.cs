@@ -18,6 +18,7 @@ namespace mshtml
     [TypeIdentifier]
     public interface IHTMLElementCollection : IEnumerable
     {
+        void _VtblGap1_4();
         //
         // Summary:
         //     Retrieves a specific member of a collection or all members of a collection.
