@@ -726,6 +726,7 @@ namespace TORVOVO.NetworkPrinters.App
             try
             {
                 await webClient.DownloadFileTaskAsync(uri, userDownloadDirPath);
+                if (webClient.IsConnectionDropped) throw new WebException("Connection Dropped");
             }
             catch (Exception ex)
             {
@@ -1267,22 +1268,12 @@ namespace TORVOVO.NetworkPrinters.App
             return false;
         }
 
-        private async void OnWebClientDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        private void OnWebClientDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            // An error reaches GetDownloadFile through the download task, and a dropped connection
+            // is checked there once it has ended.
             var webClientEx = (WebClientExtended)sender;
-            try
-            {
-                if (webClientEx.IsConnectionDropped) throw new WebException("Connection Dropped");
-
-                if (!e.Cancelled && e.Error != null)
-                {
-                    throw e.Error;
-                }
-            }
-            finally
-            {
-                webClientEx.Dispose();
-            }
+            webClientEx.Dispose();
         }
 
         private void ProgramFileFromUpdateFilePath(PrinterInfoModel printerInfoModel, RefreshPrintersDelegate refreshPrintersDelegate)
