@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -151,7 +152,8 @@ namespace PrintEngine.UI.Common.ExtendedControls
             {
                 case FilterModeType.Integer:
                     int tmpInt;
-                    if (!int.TryParse(newText, out tmpInt)) passesFilter = false;
+                    // A lone minus sign passes, so a negative number can be typed.
+                    if (newText != NumberFormatInfo.CurrentInfo.NegativeSign && !int.TryParse(newText, out tmpInt)) passesFilter = false;
                     break;
                 case FilterModeType.UnsignedInteger:
                     uint tmpUint;
