@@ -33,6 +33,20 @@ namespace CommonComponents.Tests
         }
 
         [Fact]
+        public void UnreadableCategorySettingsAreNotOverwritten()
+        {
+            using (var folder = new TempFolder())
+            {
+                string file = folder.File("CategorySettings.xml");
+                File.WriteAllText(file, "<Categories><Category Name=\"Pipes\"");
+
+                new CategoryRepository(folder.Path).Add(new CategoryMetadata { CategoryName = "Valves" });
+
+                Assert.Equal("<Categories><Category Name=\"Pipes\"", File.ReadAllText(file));
+            }
+        }
+
+        [Fact]
         public void RenamedDefaultCategoryIsFoundByItsEnglishName()
         {
             using (var folder = new TempFolder())

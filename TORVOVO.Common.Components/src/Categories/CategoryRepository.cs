@@ -69,8 +69,9 @@ namespace TORVOVO.Common.Components.Categories
                 catch
                 {
                     // Any failure, such as malformed XML or a bad path, falls back to an empty
-                    // root instead of throwing; path may still be empty if combining failed.
-                    return new KeyValuePair<string, XDocument>(path, this.GetDefaultRoot());
+                    // root instead of throwing; path may still be empty if combining failed. An
+                    // existing file that could not be read keeps no path, so Commit leaves it as is.
+                    return new KeyValuePair<string, XDocument>(File.Exists(path) ? null : path, this.GetDefaultRoot());
                 }
             });
         }
@@ -253,6 +254,7 @@ if (string.IsNullOrWhiteSpace(categoryMetadata.CategoryName)) return;
         /// </summary>
         public void Commit()
         {
+            if (this.GetXmlPath() == null) return;
             var file = new FileInfo(this.GetXmlPath());
             if (file.Directory != null && !file.Directory.Exists)
             {
