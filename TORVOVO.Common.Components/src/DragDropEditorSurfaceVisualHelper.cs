@@ -338,9 +338,13 @@ namespace TORVOVO.Common.Components
                         eventShape.AddDragDropDecorator(true);
                     }
                 }
+                else
+                {
+                    // A barcode that failed the checks above keeps the effect None.
+                    e.Handled = true;
+                    return;
+                }
 
-                // Move is set even when no decorator was added because the barcode failed the
-                // checks above.
                 e.Effects = DragDropEffects.Move;
             }
             else if (eventShape is ImageShape)
