@@ -92,9 +92,9 @@ namespace TORVOVO.Common.Components
             {
                 if (label.ExcludeDecimal)
                 {
-                    return Properties.Resources.UnitsIndicationLabel_MillimetersShortForm;
+                    return Properties.Resources.UnitsIndicationLabel_MillimetersShortFormNoPeriod;
                 }
-                return Properties.Resources.UnitsIndicationLabel_MillimetersShortFormNoPeriod;
+                return Properties.Resources.UnitsIndicationLabel_MillimetersShortForm;
             }
 
             // This check comes after the millimetre branch, so the override only ever applies to
