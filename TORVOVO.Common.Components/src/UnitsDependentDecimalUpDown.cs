@@ -130,12 +130,12 @@ namespace TORVOVO.Common.Components
                         double minMMs = ((double)Minimum.Value).InchesToMM();
                         double curmm = ((double)Value.Value).InchesToMM();
 
-                        var roundMinmm = minMMs.Round(0);
-                        // The comparison is in whole millimetres, and equality counts. With
-                        // Minimum 0.1 in (2.54 mm, which rounds to 3), a Value of 0.11 in (2.794
-                        // mm, also 3) is reset to 0.1 in when AllowValueOutsideBounds is false.
+                        var roundMinmm = minMMs.Round(DecimalPlaces ?? 2);
+                        // The comparison is at the shown precision. With Minimum 0.1 in (2.54
+                        // mm), a Value of 0.09 in (2.29 mm) is reset to 0.1 in when
+                        // AllowValueOutsideBounds is false, and 0.11 in (2.79 mm) is kept.
                         // Value is reassigned while the text is being built.
-                        if (curmm.Round(0) <= roundMinmm)
+                        if (curmm.Round(DecimalPlaces ?? 2) < roundMinmm)
                         {
                             if (AllowValueOutsideBounds.HasValue)
                             {
@@ -155,8 +155,8 @@ namespace TORVOVO.Common.Components
                         double maxMMs = ((double)Maximum.Value).InchesToMM();
                         double curmm = ((double)Value.Value).InchesToMM();
 
-                        var roundMaxmm = maxMMs.Round(0);
-                        if (curmm.Round(0) >= roundMaxmm)
+                        var roundMaxmm = maxMMs.Round(DecimalPlaces ?? 2);
+                        if (curmm.Round(DecimalPlaces ?? 2) > roundMaxmm)
                         {
                             if (AllowValueOutsideBounds.HasValue)
                             {
