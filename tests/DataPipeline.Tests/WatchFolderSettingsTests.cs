@@ -1,3 +1,4 @@
+using System.Reflection;
 using TORVOVO.DataPipeline.App.ChannelSetup;
 using TORVOVO.DataPipeline.App.Channels;
 using Xunit;
@@ -13,6 +14,19 @@ namespace DataPipeline.Tests
 
             Assert.Equal("txt", vm.FileExtension);
             Assert.False(vm.ShouldGenerateReprints);
+        }
+
+        [Fact]
+        public void RelativeFolderSameAsTheOtherIsReportedInsteadOfThrowing()
+        {
+            // The setters map drives through mpr.dll, which Mono lacks, so both typed folders are put in place directly.
+            var vm = new WatchFolderSettingsViewModel();
+            foreach (string field in new[] { "_watchFolderPath", "_successFolderPath" })
+            {
+                typeof(WatchFolderSettingsViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vm, "labels");
+            }
+
+            Assert.NotNull(vm.ValidateWatchAndSuccessFolderPaths());
         }
     }
 }

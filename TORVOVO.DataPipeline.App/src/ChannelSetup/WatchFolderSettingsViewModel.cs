@@ -386,8 +386,8 @@ public class WatchFolderSettingsViewModel : ViewModel, INotifyPropertyChanged
 
     private static string NormalizePath(string path)
     {
-        // new Uri throws on a relative path, so both inputs must be absolute.
-        return Path.GetFullPath(new Uri(path).LocalPath)
+        // A relative or partial path, as typed so far, resolves against the working folder.
+        return Path.GetFullPath(path)
             .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)
             .ToUpperInvariant();
     }
