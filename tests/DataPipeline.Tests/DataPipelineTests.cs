@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Tar;
+using TORVOVO.DataPipeline.App.Channels;
 using TORVOVO.DataPipeline.App.Configuration;
 using TORVOVO.DataPipeline.App.Services;
 using TORVOVO.DataPipeline.App.Services.BdpPackage;
@@ -40,6 +41,16 @@ namespace DataPipeline.Tests
             Assert.NotSame(config, service.GetChannelConfig(1000));
             Assert.Single(service.ChannelConfigs);
             Assert.Null(service.GetChannelConfig(1));
+        }
+
+        [Fact]
+        public void ChannelDescriptionShowsTheWatchFolderOfItsConfig()
+        {
+            var config = new SolriVia.ChannelConfig("PrintChannel") { ChannelId = 1000, WatchFolderPath = Path.Combine(_folder, "Incoming") };
+
+            var channel = new ChannelViewModel(new ChannelService(), new ChannelConfigExDto(config, false));
+
+            Assert.Equal("Incoming", channel.ChannelStatusDescription);
         }
 
         [Fact]

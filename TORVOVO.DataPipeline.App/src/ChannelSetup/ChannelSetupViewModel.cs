@@ -557,6 +557,7 @@ namespace TORVOVO.DataPipeline.App.ChannelSetup
                         // are written back.
                         _config.ChannelConfig.WatchFileFilter = "*." + vm.FileExtension;
                         _config.ChannelConfig.WatchFolderPath = vm.WatchFolderPath;
+                        _parent.WatchFolderPath = vm.WatchFolderPath;
                         GetTileViewModel(WatchTileTag).Title = Properties.Resources.SetupTile_WatchFolder_Title;
                     }
                     else

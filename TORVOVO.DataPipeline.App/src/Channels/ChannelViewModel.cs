@@ -124,6 +124,7 @@ namespace TORVOVO.DataPipeline.App.Channels
                 // flow restores the retained name afterwards.
                 Name = string.IsNullOrEmpty(value.ChannelConfig.ChannelName) ? Resources.DefaultChannelName : value.ChannelConfig.ChannelName;
 
+                WatchFolderPath = value.ChannelConfig.WatchFolderPath;
                 WatchFolderName = System.IO.Path.GetFileNameWithoutExtension(WatchFolderPath);
 
                 // Any template column name means templates are chosen per row, and
