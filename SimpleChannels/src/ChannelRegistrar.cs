@@ -303,9 +303,8 @@ namespace SimpleChannels
 
             try
             {
-                // A null result from the handler, or a duplicate id, is caught below and only
-                // logged. The method then returns the channel, which may be null, and a duplicate
-                // may be returned even though it was never registered.
+                // A null result from the handler, or a duplicate id, is logged below and thrown
+                // on, so no null or unregistered channel is returned.
                 channel = CreateChannelHandler(configBase);
 
                 if (channel == null)
@@ -323,6 +322,7 @@ namespace SimpleChannels
                     0,
                     Properties.Resources.ExceptionHeader,
                     ex);
+                throw;
             }
 
             return channel;
@@ -844,9 +844,9 @@ namespace SimpleChannels
                     {
                         var channel = CreateChannel(config);
 
-                        // CreateChannel can return null after logging, which makes this line throw
-                        // NullReferenceException. LogAndThrow below then stops the loop, leaving
-                        // the channels created so far registered.
+                        // A channel that CreateChannel cannot create or register throws, and
+                        // LogAndThrow below then stops the loop, leaving the channels created so
+                        // far registered.
                         channelIds.Add(channel.Id);
                     }
                     else

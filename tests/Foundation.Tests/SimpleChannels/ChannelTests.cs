@@ -148,5 +148,21 @@ namespace Foundation.Tests.SimpleChannels
             Assert.NotNull(registrar.GetChannelById(41));
             Assert.Single(registrar.Channels);
         }
+
+        [Fact]
+        public void Registrar_RefusesAChannelWhoseIdIsTaken()
+        {
+            var registrar = new ChannelRegistrar();
+            registrar.CreateChannelHandler = config =>
+            {
+                var ch = new TestChannel();
+                ch.Init(config);
+                return ch;
+            };
+            var first = registrar.CreateChannel(new TestConfig { ChannelName = "first", ChannelId = 42 });
+
+            Assert.Throws<ArgumentException>(() => registrar.CreateChannelIdList(new[] { new TestConfig { ChannelName = "second", ChannelId = 42 } }));
+            Assert.Same(first, registrar.GetChannelById(42));
+        }
     }
 }
