@@ -1191,15 +1191,22 @@ namespace ME.MonitoringEngine
         }
 
         /// <summary>
-        /// Queues the download request, then writes the file in 512-byte chunks directly to the
-        /// transport. Files whose name contains "I4311" skip the pauses, and for .SWU files of that
-        /// kind one response is read here on this thread. Always returns true; failures surface as
-        /// exceptions.
+        /// Writes the download request, then the file in 512-byte chunks, directly to the
+        /// transport, so the request always goes ahead of the file. Files whose name contains
+        /// "I4311" skip the pauses, and for .SWU files of that kind one response is read here on
+        /// this thread. Always returns true; failures surface as exceptions.
         /// </summary>
         private bool WritePiclUpgradeFileToPipe(byte[] jsonPiclObjectSerialized,string filePath,bool requiresZeroLengthPacket)
         {
             ProxyLogger.Instance.Debug("Writing upgrade file over USB...");
-            _packetWriter.WritePacket(jsonPiclObjectSerialized);
+            if (IsBcsUsbPrinter)
+            {
+                BcsUsbStream.Write(jsonPiclObjectSerialized, 0, jsonPiclObjectSerialized.Length);
+            }
+            else
+            {
+                OutputPipe.Write(jsonPiclObjectSerialized);
+            }
             var hasV8Bootloader = Path.GetFileName(filePath).ToUpperInvariant().Contains("I4311");
             if (!hasV8Bootloader)
             {

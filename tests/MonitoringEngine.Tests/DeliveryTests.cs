@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using ME.MonitoringEngine;
@@ -99,6 +101,32 @@ namespace MonitoringEngine.Tests
 
             Assert.Equal("own", receive(second, PrintSpooler, AllJobsGroup + ":J1", "own"));
             Assert.Equal("upgrading", receive(first, PrintSpooler, AllJobsGroup + ":J1", "own"));
+        }
+
+        // A V8-bootloader upgrade file reaches the USB transport after its download request, even while the write task
+        // has sent nothing yet.
+        [Fact]
+        public void UsbUpgradeFileGoesOutAfterItsDownloadRequest()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "I4311_" + Guid.NewGuid().ToString("N") + ".bin");
+            File.WriteAllBytes(file, new byte[] { 0xAA, 0xBB, 0xCC });
+            try
+            {
+                var usb = new UsbConnectionContext(new ConnectionIdentifier(Guid.NewGuid(), 1, ConnectionBehavior.Standard), new object(), 1, 2, "S1", "1", false, true, false, false);
+                var transport = new MemoryStream();
+                typeof(UsbConnectionContext).GetProperty("BcsUsbStream", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(usb, transport);
+                var request = new PiclObject { FileDownloadRequest = new FileDownloadRequestStructure(file, "/upgrade", 3, "MD5", "0") };
+
+                usb.SendPiclRequest(request.ToByteArray(PiclGuidIdentifier.JSON_Picl_GUID));
+
+                var sent = transport.ToArray();
+                Assert.True(PiclObjectHelper.CompareByteArrays(sent, 0, PiclGuidIdentifier.JSON_PiclFileTransfer_GUID));
+                Assert.Equal(new byte[] { 0xAA, 0xBB, 0xCC }, sent.Skip(sent.Length - 3));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
     }
 }
