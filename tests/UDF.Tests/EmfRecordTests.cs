@@ -1,6 +1,9 @@
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
 using EmfToXaml;
+using EmfToXaml.Interop;
 using Xunit;
 
 namespace UDF.Tests
@@ -94,6 +97,30 @@ namespace UDF.Tests
             Assert.Equal(Color.FromArgb(0x10, 0x20, 0x30), palette.Palette.Entries[0].EntryColor);
             Assert.Equal(Color.FromArgb(0x40, 0x50, 0x60), palette.Palette.Entries[1].EntryColor);
             Assert.Equal(1, (int)palette.Palette.Entries[1].Flags);
+        }
+
+        [Fact]
+        public void ExtTextOutRecord_ReadsTheTextFieldsAtTheirOffsetsInTheRecord()
+        {
+            // EMR_EXTTEXTOUTW: bounds, graphics mode, scales, then the text: reference point, 2 chars,
+            // string at 76, options 4, rectangle, dx at 80; then "Hi" and the two widths.
+            var stream = new MemoryStream();
+            Record(new BinaryWriter(stream), 84, 0, 0, 10, 10, 1, 0, 0, 5, 6, 2, 76, 4, 1, 2, 3, 4, 80, 'H' | ('i' << 16), 7, 7);
+            var data = stream.ToArray();
+
+            var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                var record = (GDI32.EMREXTTEXTOUTA)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(GDI32.EMREXTTEXTOUTA));
+                Assert.Equal("Hi", Encoding.Unicode.GetString(data, (int)record.emrtext.offString, (int)record.emrtext.nChars * 2));
+                Assert.Equal(4u, record.emrtext.fOptions);
+                Assert.Equal(3, record.emrtext.rcl.right);
+                Assert.Equal(80u, record.emrtext.offDx);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
     }
 }

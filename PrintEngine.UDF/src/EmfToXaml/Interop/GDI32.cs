@@ -762,7 +762,7 @@ public class GDI32
 
         public uint cbBmi;
 
-        public IntPtr offBits;
+        public uint offBits;
 
         public uint cbBits;
     }
@@ -776,11 +776,11 @@ public class GDI32
 
         public uint iUsage;
 
-        public IntPtr offBmi;
+        public uint offBmi;
 
         public uint cbBmi;
 
-        public IntPtr offBits;
+        public uint offBits;
 
         public uint cbBits;
     }
@@ -853,11 +853,11 @@ public class GDI32
 
         public uint ihPen;
 
-        public IntPtr offBmi;
+        public uint offBmi;
 
         public uint cbBmi;
 
-        public IntPtr offBits;
+        public uint offBits;
 
         public uint cbBits;
 
@@ -1716,7 +1716,7 @@ public class GDI32
 
         public uint nChars;
 
-        public IntPtr offString;
+        public uint offString;
 
         public uint fOptions;
 
@@ -1812,7 +1812,7 @@ public class GDI32
 
         public int elpColor;
 
-        public IntPtr elpHatch;
+        public uint elpHatch;
 
         public uint elpNumEntries;
 
