@@ -198,9 +198,9 @@ namespace PrintEngine.UDF
         /// <returns>UDF converted as a Group Entity</returns>
         public static GroupEntity GetUdfEntityFromSVGFile(byte[] imageData, string imagepath, Color foreGroundColor, out bool colorSetResult, Rect boundingBox, Color labelColor, out Rect aspectAdjustedBoundingBox, bool centerImageInBoundingBox, bool MaintainImageAspectRatioLoadingIntoBoundingBox, bool preventRecoloring = false)
         {
-            // Parses SVG polyline, polygon and path elements into filled shapes. It tracks the
-            // overall coordinate extent to fit the target box to the drawing's aspect ratio, then
-            // recolours the result when at most one non-label colour is present.
+            // Parses SVG polyline, polygon and path elements into filled shapes. It fits the
+            // target box to the aspect ratio of the shapes kept, then recolours the result when
+            // at most one non-label colour is present.
             var newColorsList = new ColorsList();
             var entity = new GroupEntity();
             var aPath = new PolyPolyLineEntity();
@@ -211,8 +211,8 @@ namespace PrintEngine.UDF
             List<Boolean> filled = new List<Boolean>();
             List<Double> thickness = new List<Double>();
 
-            // These start at +/-1e9 so the first point read replaces them. If no point is read at
-            // all, the width and height stay negative and the ratio computed below is meaningless.
+            // These start at +/-1e9 so the first point read replaces them. They take in every point
+            // read, also those of the shapes dropped below, so the aspect ratio is not taken from them.
             double leftMostX = 1000000000;
             double topMostY = 1000000000;
             double rightMostX = -1000000000;
@@ -878,11 +878,11 @@ namespace PrintEngine.UDF
             entity.AddEntity(aPath);
 
 
-            // The drawing's raw extent gives its width/height ratio. For example a 200x100 drawing
-            // gives 2.0, and a 300x300 box (ratio 1.0) then becomes 300x150 when the aspect ratio
-            // is kept.
-            var w = rightMostX - leftMostX;
-            var h = bottomMostY - topMostY;
+            // The extent of the shapes kept, which InscribeIntoBoundingBox scales by, gives the
+            // width/height ratio. For example a 200x100 drawing gives 2.0, and a 300x300 box
+            // (ratio 1.0) then becomes 300x150 when the aspect ratio is kept.
+            var w = GetBoundingBoxOfGroupEntity(entity).Width;
+            var h = GetBoundingBoxOfGroupEntity(entity).Height;
             var boundingBoxRatio = w / h;
             var boundingBoxWidth = boundingBox.Width;
             var boundingBoxHeight = boundingBox.Height;
@@ -1077,8 +1077,8 @@ namespace PrintEngine.UDF
         /// </summary>
         static void InscribeIntoBoundingBox(GroupEntity groupEntity, Rect boundingBox)
         {
-            // The extent comes from GetBoundingRect, which measures from the origin, so a drawing
-            // offset from (0,0) is scaled smaller than the box suggests.
+            // The extent comes from GetBoundingRect, which measures from the origin; the shapes'
+            // points are stored relative to their top-left, so this is the drawing's own extent.
             var aRect = GetBoundingBoxOfGroupEntity(groupEntity);
             var ratioX = boundingBox.Width / aRect.Width;
             var ratioy = boundingBox.Height / aRect.Height;
