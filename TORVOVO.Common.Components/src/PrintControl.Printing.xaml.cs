@@ -171,7 +171,7 @@ namespace TORVOVO.Common.Components
             // rotation and cut whenever they have been set.
             this.GetPrintOptionsFromCommonSettings();
 
-            if (PrintEngine.Printing.Common.IsSyranexJ7300Printer(this.SelectedPrinter?.PrinterName) && !this.SelectedPrinter.IsDirectPrinter)
+            if (PrintEngine.Printing.Common.IsSyranexJ7300Printer(this.SelectedPrinter?.DriverName) && !this.SelectedPrinter.IsDirectPrinter)
             {
                 PrintOptions.MirrorPrint = this._isJ7300DriverMirroredPrint.HasValue ? this._isJ7300DriverMirroredPrint.Value : this.PrintOptions.MirrorPrint;
                 PrintOptions.Rotate180 = this._isJ7300DriverRotated180.HasValue ? this._isJ7300DriverRotated180.Value : this.PrintOptions.Rotate180;

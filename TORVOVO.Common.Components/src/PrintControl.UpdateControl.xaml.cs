@@ -512,9 +512,9 @@ public partial class PrintControl : INotifyPropertyChanged, IDataErrorInfo
         {
             // Unsubscribing first keeps the handler attached at most once per processor across
             // repeated calls. It is attached when a counter is printed and this is not a reprint,
-            // or whenever the printer name identifies a J7300.
+            // or whenever the driver name identifies a J7300.
             printProcessor.PrintCompleted -= PrintProcessorPrintCompleted;
-            if (PrintOptions.HasCounter && IsReprintingCounterLabels == false || PrintEngine.Printing.Common.IsSyranexJ7300Printer(SelectedPrinter.PrinterName))
+            if (PrintOptions.HasCounter && IsReprintingCounterLabels == false || PrintEngine.Printing.Common.IsSyranexJ7300Printer(SelectedPrinter.DriverName))
             {
                 printProcessor.PrintCompleted += PrintProcessorPrintCompleted;
             }
