@@ -164,6 +164,7 @@ namespace TORVOVO.Common.Components.ErrorProcessing
         {
             double originalDensity = barcode.Density;
             double originalFontSize = barcode.Font.Size;
+            Point originalPosition = barcode.Position;
 
             IRenderer renderer = RendererFactory.GetRenderer(barcode.TypeId);
             bool isAutoFitted = false, decreaseDensity = true;
@@ -335,8 +336,13 @@ namespace TORVOVO.Common.Components.ErrorProcessing
                     }
                 }
 
-                // Undo items are pushed only for properties that actually changed: height, then
-                // density, then font size. The font size is recorded in points.
+                // Undo items are pushed only for properties that actually changed: position,
+                // height, then density, then font size. The font size is recorded in points.
+                if (originalPosition != barcode.Position)
+                {
+                    editorSurface.PushUndoItem(new MoveSelectionHistoryItem(new MovedEntity(barcode, originalPosition, barcode.Position), editorSurface));
+                }
+
                 if (height != barcode.Height)
                 {
                     var oldState = new Dictionary<EntityBase, IEntityProperties>
