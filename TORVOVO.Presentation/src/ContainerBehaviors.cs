@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace TORVOVO.Presentation
 {
@@ -18,12 +19,12 @@ namespace TORVOVO.Presentation
 
         /// <summary>
         /// Item size is measured once per container from its first child and kept for the life of
-        /// the process, so later changes to item size are not picked up. The dictionaries hold
-        /// strong references to the containers.
+        /// the container, so later changes to item size are not picked up. The tables hold the
+        /// containers weakly, so they do not keep a container alive.
         /// </summary>
-        private static Dictionary<FrameworkElement, double> _itemWidthCache = new Dictionary<FrameworkElement, double>();
+        private static ConditionalWeakTable<FrameworkElement, object> _itemWidthCache = new ConditionalWeakTable<FrameworkElement, object>();
 
-        private static Dictionary<FrameworkElement, double> _itemHeightCache = new Dictionary<FrameworkElement, double>();
+        private static ConditionalWeakTable<FrameworkElement, object> _itemHeightCache = new ConditionalWeakTable<FrameworkElement, object>();
 
         #endregion
 
@@ -88,12 +89,13 @@ namespace TORVOVO.Presentation
             ScrollViewer.SetVerticalScrollBarVisibility(container, ScrollBarVisibility.Hidden); // HACK
 
             // With an item width of 0 every child passes the test below and stays visible.
-            if (!_itemWidthCache.TryGetValue(container, out double itemWidth))
+            if (!_itemWidthCache.TryGetValue(container, out object cachedWidth))
             {
-                itemWidth = children.First().ActualWidth;
-                _itemWidthCache.Add(container, itemWidth);
+                cachedWidth = children.First().ActualWidth;
+                _itemWidthCache.Add(container, cachedWidth);
             }
 
+            double itemWidth = (double)cachedWidth;
             double availableWidth = container.ActualWidth;
 
             // Children are filled in order: with a width of 250 and items of 100, the first two
@@ -174,12 +176,13 @@ namespace TORVOVO.Presentation
 
             ScrollViewer.SetHorizontalScrollBarVisibility(container, ScrollBarVisibility.Hidden); // HACK
 
-            if (!_itemHeightCache.TryGetValue(container, out double itemHeight))
+            if (!_itemHeightCache.TryGetValue(container, out object cachedHeight))
             {
-                itemHeight = children.First().ActualHeight;
-                _itemHeightCache.Add(container, itemHeight);
+                cachedHeight = children.First().ActualHeight;
+                _itemHeightCache.Add(container, cachedHeight);
             }
 
+            double itemHeight = (double)cachedHeight;
             double availableHeight = container.ActualHeight;
 
             foreach (var child in children)
