@@ -304,9 +304,6 @@ namespace ExportUDF
             string pathSnippet = string.Empty;
 
             PolyLine previousPolyLine = null;
-            // Becomes false once the formatting changes between polylines. After that, no rotate
-            // or scale transform is written for any of this entity's paths.
-            var differentFormatting = true;
             string tempPathSnippet = string.Empty;
 
             foreach (PolyLine polyLine in polyPolyEntity.PolyLines)
@@ -340,7 +337,6 @@ namespace ExportUDF
                 }
                 else
                 {
-                    differentFormatting = false;
                     pathSnippet += "\"/>";
                     // Closes the finished run and keeps it aside; the new run becomes pathSnippet
                     // and is closed after the loop.
@@ -352,38 +348,39 @@ namespace ExportUDF
             }
 
             pathSnippet += "\" ";
+            // The rotate and scale transform goes on every path of the entity, also when the
+            // formatting changes between its polylines.
+            string transform = string.Empty;
 
-            if (differentFormatting)
+            if (!polyPolyEntity.Rotation.Equals(0) || (textExpandCondensePercentage != 100 && textExpandCondensePercentage != 0))
             {
-                if (!polyPolyEntity.Rotation.Equals(0) || (textExpandCondensePercentage != 100 && textExpandCondensePercentage != 0))
+                // When rotation and scaling both apply, both go into the one quoted transform
+                // value, the rotation first.
+                transform += "transform=\"";
+                if (!polyPolyEntity.Rotation.Equals(0))
                 {
-                    // When rotation and scaling both apply, both go into the one quoted transform
-                    // value, the rotation first.
-                    pathSnippet += "transform=\"";
-                    if (!polyPolyEntity.Rotation.Equals(0))
-                    {
-                        var rtX = polyPolyEntity.Position.X + (polyPolyEntity.Width / 2);
-                        var rtY = polyPolyEntity.Position.Y + (polyPolyEntity.Height / 2);
+                    var rtX = polyPolyEntity.Position.X + (polyPolyEntity.Width / 2);
+                    var rtY = polyPolyEntity.Position.Y + (polyPolyEntity.Height / 2);
 
-                        pathSnippet += $"rotate({polyPolyEntity.Rotation.ToString()}, {rtX.InchesToDots()}, {rtY.InchesToDots()}) ";
-                    }
-
-                    if (textExpandCondensePercentage != 100 && textExpandCondensePercentage != 0)
-                    {
-                        var rtX = polyPolyEntity.Position.X + (polyPolyEntity.Width / 2);
-                        // Turns the percentage into a factor, for example 80 becomes 0.8.
-                        textExpandCondensePercentage = textExpandCondensePercentage / 100;
-                        pathSnippet += $"scale({textExpandCondensePercentage} 1) translate({FormatNumber(rtX)}) ";
-                    }
-
-                    pathSnippet += "\" ";
-
+                    transform += $"rotate({polyPolyEntity.Rotation.ToString()}, {rtX.InchesToDots()}, {rtY.InchesToDots()}) ";
                 }
+
+                if (textExpandCondensePercentage != 100 && textExpandCondensePercentage != 0)
+                {
+                    var rtX = polyPolyEntity.Position.X + (polyPolyEntity.Width / 2);
+                    // Turns the percentage into a factor, for example 80 becomes 0.8.
+                    textExpandCondensePercentage = textExpandCondensePercentage / 100;
+                    transform += $"scale({textExpandCondensePercentage} 1) translate({FormatNumber(rtX)}) ";
+                }
+
+                transform += "\" ";
+
             }
 
-            pathSnippet += " />";
+            pathSnippet += transform + " />";
 
-            polygonSnippet += tempPathSnippet;
+            // The runs closed in the loop end in "\"/>" and take the same transform there.
+            polygonSnippet += tempPathSnippet.Replace("\"/>", "\" " + transform + "/>");
             polygonSnippet += pathSnippet;
 
             return polygonSnippet;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows;
 using ExportUDF;
 using PrintEngine.UDF;
@@ -33,6 +34,27 @@ namespace Preview.Tests
             Assert.Equal(30, member.Rotation);
             Assert.Contains("rotate(90, 240, 240)", svg);
             Assert.Contains("rotate(30, 144, 144)", svg);
+        }
+
+        [Fact]
+        public void RotatedTextArtWithPolylinesOfDifferentThicknessTurnsEveryPath()
+        {
+            var textArt = new PolyPolyLineEntity();
+            textArt.AddPolyLine(new PolyLine { Thickness = 0.01, Points = new List<Point> { new Point(1, 1), new Point(2, 1), new Point(2, 2) } });
+            textArt.AddPolyLine(new PolyLine { Thickness = 0.02, Points = new List<Point> { new Point(2, 2), new Point(3, 2), new Point(3, 3) } });
+            textArt.SetProperty<string>("TextArtTextKey", "AB");
+            textArt.SetProperty<string>("TextArtFontFamilyKey", "Arial");
+            textArt.Rotation = 30;
+            var region = new Region();
+            region.AddLabelEntity(textArt);
+            var design = new Design();
+            design.AddRegion(region);
+
+            var stream = new SvgExporter().ExportToSvg(design, 4, 4, "#FFFFFF", "Portrait", "label");
+            stream.Position = 0;
+            string svg = new StreamReader(stream).ReadToEnd();
+
+            Assert.Equal(2, Regex.Matches(svg, @"<path [^>]*transform=""rotate\(30, 192, 192\)").Count);
         }
     }
 }
