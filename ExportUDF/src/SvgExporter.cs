@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Security;
 using System.Security.Policy;
@@ -197,12 +198,12 @@ namespace ExportUDF
                 // Landscape swaps the two values, so the SVG width is the label height in dots.
                 case "Landscape":
                     {
-                        headerSVG = string.Format(headerSVG, labelHeightDots, labelWidthDots, designName);
+                        headerSVG = string.Format(CultureInfo.InvariantCulture, headerSVG, labelHeightDots, labelWidthDots, designName);
                         break;
                     }
                 case "Portrait":
                     {
-                        headerSVG = string.Format(headerSVG, labelWidthDots, labelHeightDots, designName);
+                        headerSVG = string.Format(CultureInfo.InvariantCulture, headerSVG, labelWidthDots, labelHeightDots, designName);
                         break;
                     }
                 default:
@@ -247,7 +248,7 @@ namespace ExportUDF
             // labelColor must be a string BrushConverter can parse into a solid colour, for
             // example "#FFFFFF"; otherwise the cast or the conversion throws.
             var importedColor = (SolidColorBrush)new BrushConverter().ConvertFrom(labelColor);
-            var entityRotation = entity.Rotation.ToString();
+            var entityRotation = entity.Rotation.ToString(CultureInfo.InvariantCulture);
             var rotation = entity.Rotation;
 
             // Sets the design entity's Rotation to 0 for the bitmap only, then restores it, so the
@@ -278,12 +279,12 @@ namespace ExportUDF
                 var rtX = entity.Position.X + (entity.Width / 2);
                 var rtY = entity.Position.Y + (entity.Height / 2);
 
-                stringBuilder.AppendFormat(" transform=\"rotate({0} {1} {2})\" ", entityRotation, rtX.InchesToDots(), rtY.InchesToDots());
+                stringBuilder.AppendFormat(CultureInfo.InvariantCulture, " transform=\"rotate({0} {1} {2})\" ", entityRotation, rtX.InchesToDots(), rtY.InchesToDots());
             }
 
             // Position goes through InchesToDots, but width and height are cut to whole dots, so a
             // fraction of a dot is dropped.
-            stringBuilder.AppendFormat(
+            stringBuilder.AppendFormat(CultureInfo.InvariantCulture,
                 "x=\"{0}\" y=\"{1}\" width=\"{2}\" height=\"{3}\" xmlns=\"http://www.w3.org/2000/svg\"  xmlns:xlink=\"http://www.w3.org/1999/xlink\" xlink:href=\"data:;base64,{4}\"",
                     entity.Position.X.InchesToDots(), entity.Position.InchesToDots().Y, (int)entity.Width.InchesToDots(),
                     (int)entity.Height.InchesToDots(), base64);
@@ -362,7 +363,7 @@ namespace ExportUDF
                     var rtX = polyPolyEntity.Position.X + (polyPolyEntity.Width / 2);
                     var rtY = polyPolyEntity.Position.Y + (polyPolyEntity.Height / 2);
 
-                    transform += $"rotate({polyPolyEntity.Rotation.ToString()}, {rtX.InchesToDots()}, {rtY.InchesToDots()}) ";
+                    transform += FormattableString.Invariant($"rotate({polyPolyEntity.Rotation}, {rtX.InchesToDots()}, {rtY.InchesToDots()}) ");
                 }
 
                 if (textExpandCondensePercentage != 100 && textExpandCondensePercentage != 0)
@@ -370,7 +371,7 @@ namespace ExportUDF
                     var rtX = polyPolyEntity.Position.X + (polyPolyEntity.Width / 2);
                     // Turns the percentage into a factor, for example 80 becomes 0.8.
                     textExpandCondensePercentage = textExpandCondensePercentage / 100;
-                    transform += $"scale({textExpandCondensePercentage} 1) translate({FormatNumber(rtX)}) ";
+                    transform += FormattableString.Invariant($"scale({textExpandCondensePercentage} 1) translate({FormatNumber(rtX)}) ");
                 }
 
                 transform += "\" ";
@@ -407,10 +408,10 @@ namespace ExportUDF
             point3.Y = point1.Y + rectangleEntity.Height;
 
             // stringBuilder is reused to keep from creating another new stringBuilder
-            stringBuilder.Append(point1.X.InchesToDots().ToString() + " " + point1.Y.InchesToDots().ToString());
-            stringBuilder.Append(", " + point2.X.InchesToDots().ToString() + " " + point2.Y.InchesToDots().ToString());
-            stringBuilder.Append(", " + point3.X.InchesToDots().ToString() + " " + point3.Y.InchesToDots().ToString());
-            stringBuilder.Append(", " + point4.X.InchesToDots().ToString() + " " + point4.Y.InchesToDots().ToString());
+            stringBuilder.Append(point1.X.InchesToDots().ToString(CultureInfo.InvariantCulture) + " " + point1.Y.InchesToDots().ToString(CultureInfo.InvariantCulture));
+            stringBuilder.Append(", " + point2.X.InchesToDots().ToString(CultureInfo.InvariantCulture) + " " + point2.Y.InchesToDots().ToString(CultureInfo.InvariantCulture));
+            stringBuilder.Append(", " + point3.X.InchesToDots().ToString(CultureInfo.InvariantCulture) + " " + point3.Y.InchesToDots().ToString(CultureInfo.InvariantCulture));
+            stringBuilder.Append(", " + point4.X.InchesToDots().ToString(CultureInfo.InvariantCulture) + " " + point4.Y.InchesToDots().ToString(CultureInfo.InvariantCulture));
 
             polygonSnippet = $"<polygon points=\"{stringBuilder.ToString()}\" ";
 
@@ -420,7 +421,7 @@ namespace ExportUDF
                 var rtX = rectangleEntity.Position.X + (rectangleEntity.Width / 2);
                 var rtY = rectangleEntity.Position.Y + (rectangleEntity.Height / 2);
 
-                polygonSnippet += $"transform=\"rotate({rectangleEntity.Rotation.ToString()}, {rtX.InchesToDots()}, {rtY.InchesToDots()})\" ";
+                polygonSnippet += FormattableString.Invariant($"transform=\"rotate({rectangleEntity.Rotation}, {rtX.InchesToDots()}, {rtY.InchesToDots()})\" ");
             }
 
             polygonSnippet += GetRectangleEntityFormatting(rectangleEntity);
@@ -528,7 +529,7 @@ namespace ExportUDF
                 var rtX = groupEntity.Position.X + (groupEntity.Width / 2);
                 var rtY = groupEntity.Position.Y + (groupEntity.Height / 2);
 
-                entitySnippet = $"<g transform=\"rotate({groupEntity.Rotation.ToString()}, {rtX.InchesToDots()}, {rtY.InchesToDots()})\"> {entitySnippet} </g>";
+                entitySnippet = FormattableString.Invariant($"<g transform=\"rotate({groupEntity.Rotation}, {rtX.InchesToDots()}, {rtY.InchesToDots()})\"> {entitySnippet} </g>");
             }
 
             return entitySnippet;
@@ -552,7 +553,7 @@ namespace ExportUDF
         private string FormatNumber(double number)
         {
             // SVG does not automatically scale inches to 96 dpi. 
-            return String.Format("{0:0.00000}", number * 96);
+            return String.Format(CultureInfo.InvariantCulture, "{0:0.00000}", number * 96);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows;
 using ExportUDF;
 using PrintEngine.UDF;
@@ -55,6 +57,35 @@ namespace Preview.Tests
             string svg = new StreamReader(stream).ReadToEnd();
 
             Assert.Equal(2, Regex.Matches(svg, @"<path [^>]*transform=""rotate\(30, 192, 192\)").Count);
+        }
+
+        [Fact]
+        public void UnderACommaDecimalCultureNumbersAreWrittenWithDots()
+        {
+            var shape = new PolyPolyLineEntity();
+            shape.AddPolyLineByPoints(new List<Point> { new Point(1.5, 1), new Point(2, 1), new Point(2, 2) });
+            shape.Rotation = 22.5;
+            var region = new Region();
+            region.AddLabelEntity(shape);
+            var design = new Design();
+            design.AddRegion(region);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            string svg;
+            try
+            {
+                var stream = new SvgExporter().ExportToSvg(design, 2, 1.55, "#FFFFFF", "Portrait", "label");
+                stream.Position = 0;
+                svg = new StreamReader(stream).ReadToEnd();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Contains("width=\"148.8px\"", svg);
+            Assert.Contains("d=\"M 144.00000 96.00000 L 192.00000 96.00000", svg);
+            Assert.Contains("rotate(22.5, 168, 144)", svg);
         }
     }
 }
