@@ -1,3 +1,4 @@
+using System.IO;
 using System.Reflection;
 using TORVOVO.DataPipeline.App.ChannelSetup;
 using TORVOVO.DataPipeline.App.Channels;
@@ -27,6 +28,20 @@ namespace DataPipeline.Tests
             }
 
             Assert.NotNull(vm.ValidateWatchAndSuccessFolderPaths());
+        }
+
+        [Fact]
+        public void WatchFolderMovedOffTheSuccessFolderLetsSaveAgain()
+        {
+            string successFolder = Path.GetTempPath();
+            string watchFolder = Directory.CreateDirectory(Path.Combine(successFolder, "watch")).FullName;
+            var vm = new WatchFolderSettingsViewModel { FileExtension = "txt", UseSuccessFolder = true, SuccessFolderPath = successFolder };
+
+            vm.WatchFolderPath = successFolder;
+            Assert.False(vm.SaveChangesCommand.CanExecute(null));
+            vm.WatchFolderPath = watchFolder;
+
+            Assert.True(vm.SaveChangesCommand.CanExecute(null));
         }
     }
 }

@@ -140,8 +140,10 @@ public class WatchFolderSettingsViewModel : ViewModel, INotifyPropertyChanged
             if (SetProperty(ref _watchFolderPath, value))
             {
                 // A watch folder equal to the success folder flags the success folder, not this
-                // one.
-                ValidationResult validationResult = this.ValidateWatchAndSuccessFolderPaths();
+                // one. The success folder is checked afresh, as its own setter does, so that error
+                // clears once the two differ.
+                SetErrors(() => SuccessFolderPath, new List<string>());
+                ValidationResult validationResult = this.ValidateSuccessFolder(this._successFolderPath);
                 if (validationResult != ValidationResult.Success)
                 {
                     SetErrors(() => SuccessFolderPath, new List<string> { validationResult.ErrorMessage });
