@@ -93,6 +93,10 @@ namespace TORVOVO.BatchPrint.App
                 {
                     Model.PrinterName = _printerSelectionStatus.PrinterModel.PrinterName;
                     Model.DriverName = _printerSelectionStatus.PrinterModel.DriverName;
+                    // A newly chosen J7300 or M811J printer gets its quality modes, and the quality
+                    // control shows only for a J7300.
+                    SetInkjectPrintQualityControlVisibility();
+                    SetInkjectPrintQualityList();
                 }
 
                 // SetView runs after the printer and driver names are written, because it looks up
