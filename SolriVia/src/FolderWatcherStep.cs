@@ -212,6 +212,13 @@ namespace SolriVia
         {
             base.PrepareBeforeRun();
 
+            // A watcher built without a path (the watch folder was unreachable at Init) stays idle:
+            // ReinitializeWatcher checks the folder and enables a watcher once the folder is back.
+            if (string.IsNullOrEmpty(Watcher.Path))
+            {
+                return;
+            }
+
             // Look in the watcher folder for any files that might've been dropped there before starting the channel.
             CheckForFilesOnStartup();
 
@@ -235,8 +242,9 @@ namespace SolriVia
             Watcher.Dispose();
             Watcher = null;
 
-            // Move any remaining files from the work folder to the error folder
-            foreach (string file in Directory.EnumerateFiles(WorkFolder, FileFilter))
+            // Move any remaining files from the work folder to the error folder; the work folder is
+            // missing when the watch folder was unreachable at Init and no file has come in since.
+            foreach (string file in Directory.Exists(WorkFolder) ? Directory.EnumerateFiles(WorkFolder, FileFilter) : Enumerable.Empty<string>())
             {
                 string fileName = string.Empty;
                 try

@@ -199,6 +199,27 @@ namespace SolriVia.Tests
             }
         }
 
+        /// <summary>A watch folder under a file can be neither reached nor created, as on a share that is down.</summary>
+        private static ChannelConfig UnreachableWatchFolderConfig(uint id, out string share)
+        {
+            string root = NewFolder();
+            var config = PrintConfig(id, root);
+            share = Path.Combine(root, "share");
+            File.WriteAllText(share, "");
+            config.WatchFolderPath = Path.Combine(share, "in");
+            return config;
+        }
+
+        [Fact]
+        public void FolderInlet_StartsAndStopsWhileItsWatchFolderIsUnreachable()
+        {
+            var folder = new FolderWatcherStep("FolderWatcher", new WorkQueue());
+            folder.Init(UnreachableWatchFolderConfig(3103, out _));
+
+            folder.PrepareBeforeRun();
+            folder.CleanupBeforeShutDown();
+        }
+
         [Fact]
         public void ApplyControlVariables_RejectsDataWithoutTheTemplateColumn()
         {
