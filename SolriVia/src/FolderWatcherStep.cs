@@ -238,6 +238,8 @@ namespace SolriVia
         public override void CleanupBeforeShutDown()
         {
             base.CleanupBeforeShutDown();
+            // The reconnect timer stops with the channel, so it builds no watcher after shutdown.
+            retryConnectionTimer?.Dispose();
             CleanupAfterRun();
             Watcher.Dispose();
             Watcher = null;

@@ -221,6 +221,25 @@ namespace SolriVia.Tests
         }
 
         [Fact]
+        public void FolderInlet_ShutDownWhileItsWatchFolderIsUnreachable_TakesNoFileOnceTheFolderIsBack()
+        {
+            var config = UnreachableWatchFolderConfig(3104, out string share);
+            var input = new WorkQueue();
+            var folder = new FolderWatcherStep("FolderWatcher", input);
+            folder.Init(config);
+            Thread.Sleep(1000); // the reconnect timer's first try, made at once, finds no folder
+            folder.CleanupBeforeShutDown();
+
+            // The share comes back with a file; the reconnect timer retries every 10 seconds.
+            File.Delete(share);
+            Directory.CreateDirectory(config.WatchFolderPath);
+            File.WriteAllText(Path.Combine(config.WatchFolderPath, "parts.csv"), "Part,Printer,Copies\r\nA,P1,1\r\n");
+
+            Assert.False(WaitFor(() => input.Count > 0, 12));
+            Assert.True(File.Exists(Path.Combine(config.WatchFolderPath, "parts.csv")));
+        }
+
+        [Fact]
         public void ApplyControlVariables_RejectsDataWithoutTheTemplateColumn()
         {
             string root = NewFolder();
