@@ -211,18 +211,6 @@ namespace PrintEngine.UDF
             List<Boolean> filled = new List<Boolean>();
             List<Double> thickness = new List<Double>();
 
-            // These start at +/-1e9 so the first point read replaces them. They take in every point
-            // read, also those of the shapes dropped below, so the aspect ratio is not taken from them.
-            double leftMostX = 1000000000;
-            double topMostY = 1000000000;
-            double rightMostX = -1000000000;
-            double bottomMostY = -1000000000;
-
-            leftMostX = 1000000000;
-            topMostY = 1000000000;
-            rightMostX = -1000000000;
-            bottomMostY = -1000000000;
-
             var doc = new XDocument();
             // Bytes take priority over the path; the file is read from disk only when imageData is
             // null.
@@ -361,14 +349,6 @@ namespace PrintEngine.UDF
                                     var yValue = Convert.ToDouble(yCoord, CultureInfo.InvariantCulture);
 
                                     var point = new System.Windows.Point(xValue, yValue);
-                                    if (xValue < leftMostX)
-                                        leftMostX = xValue;
-                                    if (xValue > rightMostX)
-                                        rightMostX = xValue;
-                                    if (yValue < topMostY)
-                                        topMostY = yValue;
-                                    if (yValue > bottomMostY)
-                                        bottomMostY = yValue;
                                     polyLine.Points.Add(point);
                                 }
                             }
@@ -496,14 +476,6 @@ namespace PrintEngine.UDF
                                     var yValue = Convert.ToDouble(yCoord, CultureInfo.InvariantCulture);
 
                                     var point = new System.Windows.Point(xValue, yValue);
-                                    if (xValue < leftMostX)
-                                        leftMostX = xValue;
-                                    if (xValue > rightMostX)
-                                        rightMostX = xValue;
-                                    if (yValue < topMostY)
-                                        topMostY = yValue;
-                                    if (yValue > bottomMostY)
-                                        bottomMostY = yValue;
 
                                     polyLine.Points.Add(point);
 
@@ -753,14 +725,6 @@ namespace PrintEngine.UDF
                                         {
                                             polyLine = new PolyLine();
                                             var point = new System.Windows.Point(x, y);
-                                            if (x < leftMostX)
-                                                leftMostX = x;
-                                            if (x > rightMostX)
-                                                rightMostX = x;
-                                            if (y < topMostY)
-                                                topMostY = y;
-                                            if (y > bottomMostY)
-                                                bottomMostY = y;
 
                                             polyLine.Points.Add(point);
 
@@ -784,14 +748,6 @@ namespace PrintEngine.UDF
                                                 polyLine = new PolyLine();
                                             }
                                             var point = new System.Windows.Point(x, y);
-                                            if (x < leftMostX)
-                                                leftMostX = x;
-                                            if (x > rightMostX)
-                                                rightMostX = x;
-                                            if (y < topMostY)
-                                                topMostY = y;
-                                            if (y > bottomMostY)
-                                                bottomMostY = y;
 
                                             polyLine.Points.Add(point);
                                         }
@@ -881,8 +837,9 @@ namespace PrintEngine.UDF
             // The extent of the shapes kept, which InscribeIntoBoundingBox scales by, gives the
             // width/height ratio. For example a 200x100 drawing gives 2.0, and a 300x300 box
             // (ratio 1.0) then becomes 300x150 when the aspect ratio is kept.
-            var w = GetBoundingBoxOfGroupEntity(entity).Width;
-            var h = GetBoundingBoxOfGroupEntity(entity).Height;
+            var keptExtent = GetBoundingBoxOfGroupEntity(entity);
+            var w = keptExtent.Width;
+            var h = keptExtent.Height;
             var boundingBoxRatio = w / h;
             var boundingBoxWidth = boundingBox.Width;
             var boundingBoxHeight = boundingBox.Height;
